@@ -1,0 +1,11 @@
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
+{
+    /// <summary>
+    /// Enterprise is zero, so a default or unset value reads as Enterprise.
+    /// </summary>
+    public enum enProductVersion
+    {
+        EnterpriseVersion = 0,
+        StandardVersion = 1
+    }
+}

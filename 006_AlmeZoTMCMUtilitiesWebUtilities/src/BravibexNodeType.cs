@@ -1,0 +1,20 @@
+namespace AlmeZo.TMCM.Utilities.WebUtilities
+{
+    public enum BravibexNodeType
+    {
+        /// <summary>
+        /// Same names and values as eNode_Type; keep the two enums matched, member by member.
+        /// </summary>
+        Unknown_Node = 0,
+        Product_Entity_Node = 1,
+        Account_Entity_Node = 2,
+        Domain_Entity_Node = 3,
+        Cascading_Entity_Node = 4,
+        Service_Entity_Node = 5,
+        Cluster_Entity_Node = 6,
+        Agent_Node = 7,
+        Folder_Node = 8,
+        BRAVIBEX_Node = 9,
+        Temp_View_Node = 10
+    }
+}

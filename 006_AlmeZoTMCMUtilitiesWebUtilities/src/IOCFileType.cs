@@ -1,0 +1,12 @@
+namespace AlmeZo.TMCM.Utilities.WebUtilities
+{
+	public enum IOCFileType
+	{
+		/// <summary>
+		/// Values start at 1, and the members after it count upward from that.
+		/// </summary>
+		OpenIOC = 1,
+		STIX,
+		YARA
+	}
+}

@@ -1,0 +1,12 @@
+namespace AlmeZo.TMCM.Utilities.WebUtilities
+{
+    public enum ObjectCategory
+    {
+        /// <summary>
+        /// Implicit ordinals: ADUser is 0 and ADGroup is 1.
+        /// </summary>
+        ADUser,
+        ADGroup
+    }
+
+}

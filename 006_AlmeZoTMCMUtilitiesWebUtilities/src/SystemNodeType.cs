@@ -1,0 +1,13 @@
+namespace AlmeZo.TMCM.Utilities.WebUtilities
+{
+    public enum SystemNodeType
+    {
+        /// <summary>
+        /// Explicit values starting at 1.
+        /// </summary>
+        Root = 1,
+        LocalFolder = 2,
+        CascadingFolder = 3,
+        NewEntity = 4
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+namespace AlmeZo.CALLEDOR.Utilities.DB
+{
+    /// <summary>
+    /// Writes menu dictionaries into tb_MenuList, replacing its whole contents.
+    /// </summary>
+    public class MenuListWrapper
+    {
+        private static readonly log4net.ILog m_log = log4net.LogManager.GetLogger(typeof(MenuListWrapper));
+
+        public static void UpdateDatabase(IAutoConn conn, List<Dictionary<string, string>> menuData)
+        {
+            m_log.Debug("__MENU__: Enter UpdateDatabase");
+            MenuListDatabaseWrapper table = new MenuListDatabaseWrapper(conn, "tb_MenuList");
+            table.RetrieveSchemaFromDatabase();
+            // The clear is committed before the new rows are added, so a failure later on leaves
+            // the table empty rather than half old, half new.
+            table.ClearTable();
+            table.UpdateToDatabase();
+
+            m_log.DebugFormat("__MENU__: Start to update MenuList to database. Menu count = {0}", menuData.Count);
+            for (int i = 0; i < menuData.Count; i++)
+            {
+                Dictionary<string, string> dict = menuData[i];
+                // Each dictionary key must name a tb_MenuList column, or the row assignment below
+                // throws.
+                if (dict.ContainsKey("MenuId") == true)
+                {
+                    DataRow row = table.NewRow();
+
+                    foreach (KeyValuePair<string, string> kvp in dict)
+                    {
+                        row[kvp.Key] = kvp.Value;
+                    }
+                     // The indexers throw KeyNotFoundException if Title, Link or another logged
+                     // key is missing, even though only MenuId was checked.
+                     m_log.DebugFormat("__MENU__: menuid = {0}, parentMenuId = {1}, title = {2}, alias = {3}, link = {4} , IsPlugIn = {5}", dict["MenuId"], dict["ParentMenuId"], dict["Title"], dict["Alias"], dict["Link"], dict["IsPlugIn"]);
+                }
+            }
+            table.UpdateToDatabase();
+
+            m_log.Debug("__MENU__: End to update MenuList to database.");
+        }
+    }
+}

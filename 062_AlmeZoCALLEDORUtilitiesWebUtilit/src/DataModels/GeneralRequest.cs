@@ -1,0 +1,10 @@
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPITwoFactorAuthUtility.DataModels
+{
+    /// <summary>
+    /// Wraps a request body in a single untyped param field.
+    /// </summary>
+    public class GeneralRequest
+    {
+        public object param { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace CydaNia.VELNENORServer.Types
+{
+	public class AuthenticateUserResponse
+    {
+       public int  EnterpriseIndex;       
+       public string Token;
+       public string ePK;
+    }
+}

@@ -1,0 +1,11 @@
+namespace CydaNia.VELNENORServer.Types
+{
+    public class ChangePasscodeRequest
+    {
+        public string Username;
+        public string CurrentPasscode;
+        public string NewPasscode;
+        public string Evidance;
+        public int PasscodeType;
+    }
+}

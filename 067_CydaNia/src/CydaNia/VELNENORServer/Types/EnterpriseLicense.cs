@@ -1,0 +1,8 @@
+namespace CydaNia.VELNENORServer.Types
+{
+    public class EnterpriseLicense
+    {
+        public string ActivationCode;
+        public string LicenseProfile;
+    }
+}

@@ -1,0 +1,9 @@
+namespace CydaNia.VELNENORServer.Types
+{
+    public class ImportADGroupUser
+    {
+        public ADServerInfo ServerInfo;
+        public string GroupDN;
+        public int GroupType;
+    }
+}

@@ -1,0 +1,34 @@
+namespace AlmeZo.TMCM.Utilities.WebUtilities.ReportWizard
+{
+	#region Shared definition
+	/// <summary>
+	/// Unknown is pinned to 99 so new content kinds can be added after GroupPieChart without
+	/// shifting it.
+	/// </summary>
+	public enum ContentType
+	{
+		StaticText,
+		LineChart,
+		BarChart,
+		PieChart,
+		DynamicTable,
+		GridTable,
+		GroupPieChart,
+		Unknown = 99
+	}
+
+	public enum FieldType {
+	    Data,
+	    Series,
+	    Category,
+	    Unknown
+	}
+
+    public enum ABCpdfEngineType
+    {
+        MSHtml = 1,
+        Gecko
+    }
+
+	#endregion
+}

@@ -1,0 +1,17 @@
+namespace LogForwarder.Config
+{
+    /// <summary>
+    /// Wraps LogForwarder.ini.
+    /// </summary>
+    internal class LogForwarderINI : IniWrapper
+    {
+        public LogForwarderINI() :base("LogForwarder.ini")
+        {
+        }
+
+        ~LogForwarderINI()
+        {
+
+        }
+    }
+}

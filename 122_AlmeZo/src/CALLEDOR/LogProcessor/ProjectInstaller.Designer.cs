@@ -1,0 +1,24 @@
+namespace AlmeZo.CALLEDOR.LogProcessor
+{
+    partial class ProjectInstaller
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        private void InitializeComponent()
+        {
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,17 @@
+using System.Messaging;
+using System.Data.SqlClient;
+
+using AlmeZo.TMCM.MCP;
+
+namespace AlmeZo.TMCM.LogProcessor.InsertAction
+{
+	/// <summary>
+	/// Fills one SQL parameter from the command arguments; ParameterName identifies which parameter
+	/// it targets.
+	/// </summary>
+	public interface IParameterBinding
+	{
+		void BindParameter(SqlParameter param, ICommandArgs args);
+		string ParameterName { get; }
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace AlmeZo.TMCM.LogProcessor.InsertAction
+{
+	
+	/// <summary>
+	/// Thrown by ForEachAction when a group marked Required is absent from the log message.
+	/// </summary>
+	public class LogFieldNotFoundException : Exception
+	{
+		public LogFieldNotFoundException(string msg) : base(msg)
+		{
+		}
+	}
+
+}

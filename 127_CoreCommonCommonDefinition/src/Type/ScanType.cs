@@ -1,0 +1,23 @@
+using System;
+
+namespace Core.Common.CommonDefinition.Type
+{
+    /// <summary>
+    /// Stored as numbers; UNKNOWN is -1, and RETRO takes 0.
+    /// </summary>
+    public enum ScanType
+    {
+        UNKNOWN = -1,
+        RETRO = 0,
+        WINDOWS_REGISTRY = 1,
+        YARA = 2,
+        IOC = 3,
+        HUNTING = 4,
+        SWEEPING = 5,
+        DISKSCAN = 6,
+        LOG = 7,
+        INSTALL = 8,
+        UNINSTALL = 9,
+        PIVOT_QUERY = 10,
+    }
+}

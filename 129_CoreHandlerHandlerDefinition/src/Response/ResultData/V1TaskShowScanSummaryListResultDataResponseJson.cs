@@ -1,0 +1,17 @@
+using Core.Common.CommonDefinition.Paramter;
+using Core.Handler.HandlerDefinition.Response.ResultData.Common;
+using System.Collections.Generic;
+
+namespace Core.Handler.HandlerDefinition.Response.ResultData
+{
+    public class V1TaskShowScanSummaryListResultDataResponseJson : ShowScanSummaryListResultDataResponseJson
+    {
+        public V1TaskShowScanSummaryListResultDataResponseJson(List<ParmDictionary> scanSummaryDicList, int offset, int limit, int total) : base(scanSummaryDicList, offset, limit, total)
+        {
+        }
+
+        public V1TaskShowScanSummaryListResultDataResponseJson(List<ParmDictionary> scanSummaryDicList) : base(scanSummaryDicList)
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebHandlerParser.WebApiSessionIDHelper;
+
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility
+{
+    public enum AuthType
+    {
+        /// <summary>
+        /// This is the only declared value, so an AuthType holds none unless cast from another
+        /// number.
+        /// </summary>
+        none,
+    }
+}

@@ -1,0 +1,13 @@
+namespace TicAgent4MDR
+{
+    public enum ValidateMsgType
+    {
+        /// <summary>
+        /// Success is 0, so an unset value reads as Success.
+        /// </summary>
+        Success = 0,
+        NotRegistry,
+        NetworkError,
+        UnknownError
+    }
+}

@@ -1,0 +1,32 @@
+namespace AlmeZo.CALLEDOR.SaaSUtility.ReturnCode
+{
+    /// <summary>
+    /// Zero is success and every failure is negative; the values are grouped by range, so new codes
+    /// should keep to a free range.
+    /// </summary>
+    public enum SAAS_ERROR_CODE 
+    {
+        SUCCESS = 0,
+        INVLAID_PARAMTER = -1,
+        NETWORK_ERROR = -2,
+        DB_ERROR = -3,
+
+        
+        AC_KEY_NOT_SUPOORTED = -4,
+        AC_KEY_ONLINE_UPDATE_FAIL = -5,
+             
+        ALTER_DB_SCHEMA_ERROR = -6,
+        ALTER_DB_SETTING_ERROR = -7,
+
+        
+        PROCESSES_CRASH = -71,
+        SERVICES_DEAD = -72,
+        
+        UNKNOWN_ERROR = -99,
+
+
+        CANNNOT_FIND_INSTALLATION_FOLDER = -100,
+
+        CANNNOT_FIND_REG_KEY = -101,
+    }
+}
