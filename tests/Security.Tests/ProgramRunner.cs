@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Security.Tests
+{
+    /// <summary>Starts a program of bin/ the way the README does (mono bin/X.exe ...) and reads what it gave.</summary>
+    public static class ProgramRunner
+    {
+        public static readonly string Root = FindRoot();
+
+        static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Security.sln")))
+                dir = dir.Parent;
+            return dir?.FullName ?? throw new InvalidOperationException("Security.sln not found");
+        }
+
+        /// <summary>The exit code a program returning <paramref name="code"/> shows on this OS (0..255).</summary>
+        public static int Code(int code) => code & 0xFF;
+
+        public static (int ExitCode, string Output) Run(string exe, string arguments, string stdin = null,
+            string workDir = null, int timeoutMs = 60000, bool xvfb = false)
+        {
+            var path = Path.Combine(Root, "bin", exe);
+            var psi = new ProcessStartInfo(xvfb ? "xvfb-run" : "mono",
+                (xvfb ? "-a mono " : "") + "\"" + path + "\" " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                RedirectStandardInput = true,
+                WorkingDirectory = workDir ?? Path.Combine(Root, "bin"),
+            };
+            psi.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "cmd") + ":" + Environment.GetEnvironmentVariable("PATH");
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var p = Process.Start(psi))
+            {
+                var err = p.StandardError.ReadToEndAsync();
+                var output = p.StandardOutput.ReadToEndAsync();
+                if (stdin != null) p.StandardInput.Write(stdin);
+                p.StandardInput.Close();
+                if (!p.WaitForExit(timeoutMs)) { p.Kill(); throw new TimeoutException(exe + " " + arguments); }
+                p.WaitForExit();
+                return (p.ExitCode, output.Result + err.Result);
+            }
+        }
+    }
+}
