@@ -18,7 +18,7 @@
 //                                                named as DestinationTableName gives it ([ ] ignored)
 // <answer> = { "results": [ { "columns": ["<name> <type>", ...], "rows": [[v, ...], ...] }, ... ],
 //              "output": { "@name": v }, "return": n, "rows_affected": n, "error": "message" }
-// all members optional; "error" answers a SQL error (number 50000) instead. A column with no name is
+// all members optional (output names with or without @); "error" answers a SQL error (number 50000) instead. A column with no name is
 // written as its type alone ("int"). Types: tinyint smallint int bigint bit real float datetime
 // (date, datetime2, smalldatetime are sent as datetime) uniqueidentifier decimal(p,s) numeric(p,s)
 // nvarchar(n|max) nchar(n) varchar(n|max) char(n) varbinary(n|max) binary(n) (binary values in base64;
