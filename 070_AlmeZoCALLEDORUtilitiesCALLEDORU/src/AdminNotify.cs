@@ -19,7 +19,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities
         private ILog m_log = log4net.LogManager.GetLogger(typeof(AdminNotify));
 
         private string m_connStr;
-        private SMTPUtility.SMTPUitlity m_smtpUtil = null;
+        private SMTPUitlity m_smtpUtil = null;
         private List<string> m_adminMailList = new List<string>();
         private string m_strCMServerName = null;
 
@@ -31,7 +31,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities
         {
             m_connStr = strConn;
 
-            m_smtpUtil = new SMTPUtility.SMTPUitlity();
+            m_smtpUtil = new SMTPUitlity();
             m_adminMailList = GetAdministratorsMailAddresses();
             m_strCMServerName = GetCMServerName();
         }
