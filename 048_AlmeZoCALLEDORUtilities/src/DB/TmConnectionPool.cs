@@ -112,7 +112,9 @@ namespace AlmeZo.CALLEDOR.Utilities.DB
 
             // The pool sizes given to this class replace those in the source string, so ADO.NET's
             // pool matches the semaphore limit.
-            buffer.Append("Min Pool Size=").Append(minPoolSize).Append(";Max Pool Size=").Append(maxPoolSize).Append(";Asynchronous Processing=True");
+            // "Asynchronous Processing" is not appended: .NET 4.5+ ignores it and Mono's SqlClient
+            // rejects the keyword (NotSupportedException on every open).
+            buffer.Append("Min Pool Size=").Append(minPoolSize).Append(";Max Pool Size=").Append(maxPoolSize);
             // Zero or less keeps whatever timeout the source string already had.
             if (timeout > 0)
             {

@@ -1,0 +1,155 @@
+using System;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using AlmeZo.CALLEDOR.Utilities;
+using AlmeZo.CALLEDOR.Utilities.Configuration;
+using AlmeZo.CALLEDOR.Utilities.DB;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Security.Tests
+{
+    [Collection("ProductRegistry")]
+    public class FoundationDbTests
+    {
+        const string Tvcs = @"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS";
+
+        static string TempDir() =>
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "foundationdb-" + Path.GetRandomFileName())).FullName;
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ConnectionStringComesFromRegistryAndDataSourceXml()
+        {
+            var home = TempDir();
+            File.WriteAllText(Path.Combine(home, "DataSource.xml"),
+                $"<DataSource><Source ID=\"sa\" Password=\"{new EncryptDecrypt().NewEncryptStr("s3cret;pw")}\"/></DataSource>");
+            Registry.SetValue(Tvcs, "HomeDirectory", home);
+            Registry.SetValue(Tvcs, "SQLServer", "127.0.0.1,14330");
+            Registry.SetValue(Tvcs, "DBName", "db_ControlManager");
+            Registry.SetValue(Tvcs, "SQLWinAccount", "0");
+
+            var settings = new SystemConnectionStrings("/WebApp", "db_CMConnectionString");
+            var conn = new SqlConnectionStringBuilder(settings.GetConnectionString(out string provider));
+
+            Assert.Equal("System.Data.SqlClient", provider);
+            Assert.Equal("127.0.0.1,14330", conn.DataSource);
+            Assert.Equal("db_ControlManager", conn.InitialCatalog);
+            Assert.Equal("sa", conn.UserID);
+            Assert.Equal("s3cret;pw", conn.Password);
+            Assert.False(conn.IntegratedSecurity);
+
+            var pool = new TmConnectionPool(4, 1, 15, settings);
+            var effective = new SqlConnectionStringBuilder(pool.EffectiveConnectionString);
+            Assert.Equal(4, effective.MaxPoolSize);
+            Assert.Equal(15, effective.ConnectTimeout);
+        }
+
+        [Fact]
+        public void PoolReplacesPoolSizesOfTheGivenStringAndRejectsAnEmptyOne()
+        {
+            var pool = new TmConnectionPool(5, 2, "Server=127.0.0.1;Max Pool Size=100;Min Pool Size=1;Asynchronous Processing=False");
+            Assert.Equal("Server=127.0.0.1;Min Pool Size=2;Max Pool Size=5", pool.EffectiveConnectionString);
+            Assert.Throws<ConnectionPoolException>(() => new TmConnectionPool(5, 2, ""));
+        }
+
+        [Fact]
+        public void FailedOpenGivesTheSlotBackAndNoSlotIsTakenBackPastTheCap()
+        {
+            // Nothing listens on the port: every open fails. With a cap of 1, a failed open that kept
+            // its slot would block the second GetConnection for ever.
+            var pool = new TmConnectionPool(1, 0, $"Server=127.0.0.1,{FreePort()};User ID=sa;Password=x;Connect Timeout=2");
+            int released = 0;
+            pool.OnConnectionReleased += _ => released++;
+            for (int i = 0; i < 2; i++)
+            {
+                Exception error = null;
+                var attempt = new Thread(() => { try { pool.GetConnection(); } catch (Exception e) { error = e; } });
+                attempt.Start();
+                Assert.True(attempt.Join(30000), "GetConnection blocked: the failed open kept its slot");
+                Assert.IsType<SqlException>(error);
+            }
+            Assert.Equal(2, released);
+            Assert.Throws<SemaphoreFullException>(() => pool.ReturnConn());
+        }
+
+        [Fact]
+        public void EncryptDecryptRoundTrip()
+        {
+            var crypt = new EncryptDecrypt();
+            string secret = "Pa$$w0rd ümlaut;=";
+            string stored = crypt.NewEncryptStr(secret);
+            Assert.NotEqual(secret, stored);
+            Assert.Equal(secret, crypt.NewDecryptStr(stored));
+        }
+
+        [Fact]
+        public void ZipWrapperZipsNonEmptyFilesAndLeavesNoZipOnError()
+        {
+            var dir = TempDir();
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(dir, "empty.txt"), "");
+            var zipPath = Path.Combine(dir, "out.zip");
+            var zip = new ZipWrapper(zipPath);
+            zip.FileList[Path.Combine(dir, "a.txt")] = "docs/a.txt";
+            zip.FileList[Path.Combine(dir, "empty.txt")] = "empty.txt";
+
+            Assert.True(zip.Eecute());
+            using (var read = new ICSharpCode.SharpZipLib.Zip.ZipFile(zipPath))
+            {
+                Assert.Equal(1, read.Count);
+                using (var entry = new StreamReader(read.GetInputStream(read.GetEntry("docs/a.txt"))))
+                    Assert.Equal("alpha", entry.ReadToEnd());
+            }
+
+            zip.FileList[Path.Combine(dir, "missing.txt")] = "missing.txt";
+            Assert.Throws<FileNotFoundException>(() => zip.Eecute());
+            Assert.False(File.Exists(zipPath));
+        }
+
+        [Fact]
+        public void SmtpSenderMailReachesTheSmtpServer()
+        {
+            var dir = TempDir();
+            var attachment = Path.Combine(dir, "report.csv");
+            File.WriteAllText(attachment, "a,b\n1,2\n");
+            int port = FreePort();
+            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SmtpServer.exe")}\" {port} \"{Path.Combine(dir, "mail")}\"")
+            { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var server = Process.Start(psi))
+            {
+                try
+                {
+                    server.StandardOutput.ReadLine(); // "listening"
+                    var sender = new SmtpSender("127.0.0.1", port) { Subject = "Weekly report", Body = "See attached." };
+                    sender.MailList.Add(new PostAddress("Admin", "admin@example.test"));
+                    sender.Attachments.Add(attachment);
+                    sender.Attachments.Add(Path.Combine(dir, "skipped.exe"));
+                    sender.Send();
+
+                    Assert.Equal("DONE", sender.Status);
+                    string mail = File.ReadAllText(Path.Combine(dir, "mail", "1.eml"));
+                    Assert.Contains("RCPT TO:<admin@example.test>", mail);
+                    Assert.Contains("Administrator@sender.example", mail);
+                    Assert.Contains("Weekly report", mail);
+                    Assert.Contains("report.csv", mail);
+                    Assert.DoesNotContain("skipped.exe", mail);
+                }
+                finally { server.Kill(); }
+            }
+        }
+    }
+}
