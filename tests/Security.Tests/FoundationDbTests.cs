@@ -121,6 +121,26 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void MenuListXmlBecomesNestedSetRowsWithoutTheIgnoredMenu()
+        {
+            var file = Path.Combine(TempDir(), "MenuList.xml");
+            File.WriteAllText(file, "<CALLEDOR><Root id=\"1\" name=\"Home\"><Menu id=\"10\" name=\"Logs\" url=\"log.aspx?a=1&amp;b=2\" target=\"_blank\"/>" +
+                "<Menu id=\"8000\" name=\"Hidden\"><Menu id=\"11\" name=\"Child\" alias=\"Kid\"/></Menu></Root></CALLEDOR>");
+
+            var rows = new MenuListXmlConverter(file).XmlToDictionary();
+
+            Assert.Equal(new[] { "1", "10", "11" }, rows.ConvertAll(r => r["MenuId"]).ToArray());
+            Assert.Equal(new[] { "1", "2", "4" }, rows.ConvertAll(r => r["LeftIndex"]).ToArray());
+            Assert.Equal("7", rows[0]["RightIndex"]);
+            Assert.Equal("1", rows[1]["ParentMenuId"]);
+            Assert.Equal("", rows[2]["ParentMenuId"]);
+            Assert.Equal("log.aspx?a=1&amp;b=2", rows[1]["Link"]);
+            Assert.Equal("_blank", rows[1]["Target"]);
+            Assert.Equal("Logs", rows[1]["Alias"]);
+            Assert.Equal("Kid", rows[2]["Alias"]);
+        }
+
+        [Fact]
         public void SmtpSenderMailReachesTheSmtpServer()
         {
             var dir = TempDir();
