@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
 using System.Threading;
 using AlmeZo.CALLEDOR.Utilities;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
@@ -138,6 +140,26 @@ namespace Security.Tests
             Assert.Equal("_blank", rows[1]["Target"]);
             Assert.Equal("Logs", rows[1]["Alias"]);
             Assert.Equal("Kid", rows[2]["Alias"]);
+        }
+
+        [Fact]
+        public void ScanEngineHandsTheFileSha1ToTheCallback()
+        {
+            var file = Path.Combine(TempDir(), "sample.tmp");
+            File.WriteAllText(file, "scan me");
+            byte[] seen = null;
+            ATSEWrapper.VS_ADV_FILE_INFO_CALLBACK_FUNC callback = (vsc, block, para) =>
+            {
+                var info = (ATSEWrapper.VSAFI_CDMD_V1)Marshal.PtrToStructure(block, typeof(ATSEWrapper.VSAFI_CDMD_V1));
+                if (info.header.uiID == (uint)ATSEWrapper.AFI_BLOCK_ID.AFI_CDMD_V1_ID) seen = info.sha1;
+                return 0;
+            };
+            int session = 0;
+            Assert.True(ATSEWrapper.InitVS(ref session) >= 0);
+            Assert.True(ATSEWrapper.SetAFIConfig(session, callback) >= 0);
+            Assert.True(ATSEWrapper.ScanFile(session, file) >= 0);
+            Assert.True(ATSEWrapper.UninitATSE(session) >= 0);
+            Assert.Equal(SHA1.Create().ComputeHash(File.ReadAllBytes(file)), seen);
         }
 
         [Fact]
