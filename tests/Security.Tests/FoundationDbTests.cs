@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
@@ -7,6 +8,7 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Threading;
+using System.Threading.Tasks;
 using AlmeZo.CALLEDOR.Utilities;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
 using AlmeZo.CALLEDOR.Utilities.DB;
@@ -33,18 +35,22 @@ namespace Security.Tests
             return port;
         }
 
-        [Fact]
-        public void ConnectionStringComesFromRegistryAndDataSourceXml()
+        static SystemConnectionStrings WriteSettings(string sqlServer)
         {
             var home = TempDir();
             File.WriteAllText(Path.Combine(home, "DataSource.xml"),
                 $"<DataSource><Source ID=\"sa\" Password=\"{new EncryptDecrypt().NewEncryptStr("s3cret;pw")}\"/></DataSource>");
             Registry.SetValue(Tvcs, "HomeDirectory", home);
-            Registry.SetValue(Tvcs, "SQLServer", "127.0.0.1,14330");
+            Registry.SetValue(Tvcs, "SQLServer", sqlServer);
             Registry.SetValue(Tvcs, "DBName", "db_ControlManager");
             Registry.SetValue(Tvcs, "SQLWinAccount", "0");
+            return new SystemConnectionStrings("/WebApp", "db_CMConnectionString");
+        }
 
-            var settings = new SystemConnectionStrings("/WebApp", "db_CMConnectionString");
+        [Fact]
+        public void ConnectionStringComesFromRegistryAndDataSourceXml()
+        {
+            var settings = WriteSettings("127.0.0.1,14330");
             var conn = new SqlConnectionStringBuilder(settings.GetConnectionString(out string provider));
 
             Assert.Equal("System.Data.SqlClient", provider);
@@ -53,11 +59,42 @@ namespace Security.Tests
             Assert.Equal("sa", conn.UserID);
             Assert.Equal("s3cret;pw", conn.Password);
             Assert.False(conn.IntegratedSecurity);
+        }
 
-            var pool = new TmConnectionPool(4, 1, 15, settings);
-            var effective = new SqlConnectionStringBuilder(pool.EffectiveConnectionString);
-            Assert.Equal(4, effective.MaxPoolSize);
-            Assert.Equal(15, effective.ConnectTimeout);
+        static Process StartSqlServer(string json, out string port)
+        {
+            var dir = TempDir();
+            File.WriteAllText(Path.Combine(dir, "data.json"), json);
+            var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+            port = server.StandardOutput.ReadLine().Split(':')[1];
+            return server;
+        }
+
+        [Fact]
+        public void PoolFromSettingsHandsOutUpToItsCapAndWaitsForAReturn()
+        {
+            using (var server = StartSqlServer("{}", out string port))
+            {
+                try
+                {
+                    var pool = new TmConnectionPool(2, 0, 15, WriteSettings("127.0.0.1," + port));
+                    Assert.Contains("Max Pool Size=2", pool.EffectiveConnectionString);
+
+                    var first = pool.GetConnection();
+                    var second = pool.GetConnection();
+                    Assert.Equal(ConnectionState.Open, second.SqlConn.State);
+                    var third = Task.Run(() => pool.GetConnection());
+                    Assert.False(third.Wait(1500), "a third connection was handed out past the cap of 2");
+                    first.Dispose();
+                    Assert.True(third.Wait(15000));
+                    Assert.Equal(ConnectionState.Open, third.Result.SqlConn.State);
+                    second.Dispose();
+                    third.Result.Dispose();
+                    Assert.Throws<SemaphoreFullException>(() => pool.ReturnConn());
+                }
+                finally { server.Kill(); }
+            }
         }
 
         [Fact]
@@ -69,7 +106,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void FailedOpenGivesTheSlotBackAndNoSlotIsTakenBackPastTheCap()
+        public void FailedOpenGivesTheSlotBack()
         {
             // Nothing listens on the port: every open fails. With a cap of 1, a failed open that kept
             // its slot would block the second GetConnection for ever.
@@ -85,7 +122,6 @@ namespace Security.Tests
                 Assert.IsType<SqlException>(error);
             }
             Assert.Equal(2, released);
-            Assert.Throws<SemaphoreFullException>(() => pool.ReturnConn());
         }
 
         [Fact]
