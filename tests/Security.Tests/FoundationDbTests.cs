@@ -61,9 +61,9 @@ namespace Security.Tests
             Assert.False(conn.IntegratedSecurity);
         }
 
-        static Process StartSqlServer(string json, out string port)
+        static Process StartSqlServer(string json, out string port, out string dir)
         {
-            var dir = TempDir();
+            dir = TempDir();
             File.WriteAllText(Path.Combine(dir, "data.json"), json);
             var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
                 { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
@@ -74,7 +74,7 @@ namespace Security.Tests
         [Fact]
         public void PoolFromSettingsHandsOutUpToItsCapAndWaitsForAReturn()
         {
-            using (var server = StartSqlServer("{}", out string port))
+            using (var server = StartSqlServer("{}", out string port, out _))
             {
                 try
                 {
@@ -92,6 +92,30 @@ namespace Security.Tests
                     second.Dispose();
                     third.Result.Dispose();
                     Assert.Throws<SemaphoreFullException>(() => pool.ReturnConn());
+                }
+                finally { server.Kill(); }
+            }
+        }
+
+        [Fact]
+        public void UserMenuComesFromItsProcedureAndANonZeroReturnGivesNull()
+        {
+            Func<int, string> answer = ret => @"{ ""procedures"": { ""sp_UserFavorite_GetMenu"": { ""results"": [ { ""columns"": [""MenuId varchar(10)"", ""Title nvarchar(50)""],
+                ""rows"": [[""10"", ""Logs""]] } ], ""return"": " + ret + " } } }";
+            using (var server = StartSqlServer(answer(0), out string port, out string dir))
+            {
+                try
+                {
+                    string conn = $"Data Source=127.0.0.1,{port};User ID=sa;Password=x";
+                    var user = Guid.NewGuid();
+                    var menu = MenuFavriteWrapper.GetUserMenu(conn, user.ToString(), "1", "");
+                    Assert.Equal("Logs", menu.Rows[0]["Title"]);
+
+                    File.WriteAllText(Path.Combine(dir, "data.json"), answer(1));
+                    Assert.Null(MenuFavriteWrapper.GetUserMenu(conn, user.ToString(), "1", "10"));
+                    var log = File.ReadAllText(Path.Combine(dir, "log.txt"));
+                    Assert.Contains($"sp_UserFavorite_GetMenu @userID={user}, @parentMenuId='1'\n", log);
+                    Assert.Contains("@parentMenuId='1', @menuId='10'", log);
                 }
                 finally { server.Kill(); }
             }
