@@ -216,7 +216,7 @@ namespace IxbeRex
                 string[] sourceFiles = Directory.GetFiles(sourceDir, "*.zip");
                 foreach (string file in sourceFiles)
                 {
-                    string[] fileDate = file.Split('\\');
+                    string[] fileDate = file.Split('\\', '/');
                     string zipName = fileDate.Length == 0 ? String.Empty : fileDate[fileDate.Length - 1];
                     if (!zipName.ToLower().Equals(HotFixTempZipName.ToLower()))
                     {
@@ -239,7 +239,7 @@ namespace IxbeRex
                 string[] sourceFiles = Directory.GetFiles(sourceDir, "*.exe");
                 foreach (string file in sourceFiles)
                 {
-                    string[] fileDate = file.Split('\\');
+                    string[] fileDate = file.Split('\\', '/');
                     string exeName = fileDate.Length == 0 ? String.Empty : fileDate[fileDate.Length - 1];
                     if (!exeName.ToLower().Equals(HotFixTempZipName.ToLower()))
                     {

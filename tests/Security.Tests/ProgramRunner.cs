@@ -21,7 +21,7 @@ namespace Security.Tests
         public static int Code(int code) => code & 0xFF;
 
         public static (int ExitCode, string Output) Run(string exe, string arguments, string stdin = null,
-            string workDir = null, int timeoutMs = 60000, bool xvfb = false)
+            string workDir = null, int timeoutMs = 60000, bool xvfb = false, bool ioMap = true)
         {
             var path = Path.Combine(Root, "bin", exe);
             var psi = new ProcessStartInfo(xvfb ? "xvfb-run" : "mono",
@@ -34,7 +34,7 @@ namespace Security.Tests
                 WorkingDirectory = workDir ?? Path.Combine(Root, "bin"),
             };
             psi.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "cmd") + ":" + Environment.GetEnvironmentVariable("PATH");
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (ioMap) psi.EnvironmentVariables["MONO_IOMAP"] = "all"; // off where the code makes C:\ paths
             using (var p = Process.Start(psi))
             {
                 var err = p.StandardError.ReadToEndAsync();
