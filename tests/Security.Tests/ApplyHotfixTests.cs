@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Security.Tests
 {
+    [Collection("ProductRegistry")]
     public class ApplyHotfixTests
     {
         const string HotfixKey = @"SOFTWARE\AlmeZo\TVCS\HOTFIX";
