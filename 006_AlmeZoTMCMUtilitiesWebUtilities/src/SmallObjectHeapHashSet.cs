@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace AlmeZo.TMCM.Utilities.WebUtilities
+namespace CALLEDOR.Utilities.Data.SmallObjectUtils
 {
     /// <summary>
     /// Set that keeps its items in chunks of at most 5000, so no single HashSet grows large enough

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace AlmeZo.TMCM.Utilities.WebUtilities
+namespace CALLEDOR.Utilities.Data.SmallObjectUtils
 {
     /// <summary>
     /// List that keeps its items in chunks of 5000, so indexes map to a chunk and an offset and no

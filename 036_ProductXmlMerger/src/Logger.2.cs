@@ -5,10 +5,10 @@ using log4net.Appender;
 namespace ProductXmlMerger
 {
     /// <summary>
-    /// Holds one shared log4net logger for the whole tool. Program reads Instance into a static
-    /// field, so every class writes through the same "Test" logger.
+    /// Holds one shared log4net logger for the whole tool. Program reads Instance (Logger.cs, the
+    /// "Logger" logger) into a static field; this part makes the class public and adds "Test".
     /// </summary>
-    public class Logger
+    public partial class Logger
     {
         #region local definitions
         /// <summary>
@@ -16,10 +16,6 @@ namespace ProductXmlMerger
         /// or the output goes only where the root logger sends it.
         /// </summary>
         private static ILog Test_logger = LogManager.GetLogger("Test");
-        public static ILog Instance
-        {
-            get { return Test_logger; }
-        }
         #endregion
     }
 }

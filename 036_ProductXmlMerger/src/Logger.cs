@@ -5,7 +5,7 @@ namespace ProductXmlMerger
     /// <summary>
     /// Logger class based on log4net.
     /// </summary>
-    class Logger
+    partial class Logger
     {
         private static log4net.ILog s_logger;
 

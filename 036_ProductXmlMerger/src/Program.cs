@@ -581,8 +581,8 @@ namespace ProductXmlMerger
 
                 IDMapping.Category IDMappingTmp = pIDMapping.Category.Where(x => x.Type == "SELDEVEX_PRODUCT_TVCS").FirstOrDefault();
 
-                IDMapping.TableMapping_Item pTableMapping = IDMappingTmp.TableMapping;
-                IDMapping.MessageIDMappingTableCategory pMessageIDMappingTable = pIDMapping.Category.Where(x => x.Type == "SELDEVEX_PRODUCT_TVCS").FirstOrDefault().MessageIDMappingTable;
+                IDMapping.TableMapping pTableMapping = IDMappingTmp.TableMapping;
+                IDMapping.MessageIDMappingTable pMessageIDMappingTable = pIDMapping.Category.Where(x => x.Type == "SELDEVEX_PRODUCT_TVCS").FirstOrDefault().MessageIDMappingTable;
 
                 foreach (var pIDMappingTableTmp in IDMappingTmp.IDMappingTable)
                 {
@@ -640,9 +640,9 @@ namespace ProductXmlMerger
 
             // Only IDMappingTable is merged from apMerged. The main category keeps its own table
             // mapping and message tables.
-            IDMapping.TableMapping_Item pTableMapping = apMerged.Category.Where(x => x.Type == "SELDEVEX_PRODUCT_TVCS").FirstOrDefault().TableMapping;         
+            IDMapping.TableMapping pTableMapping = apMerged.Category.Where(x => x.Type == "SELDEVEX_PRODUCT_TVCS").FirstOrDefault().TableMapping;         
             IDMapping.Category IDMappingTmp = apMerged.Category.Where(x => x.Type == "SELDEVEX_PRODUCT_TVCS").FirstOrDefault();
-            IDMapping.MessageIDMappingTableCategory pMessageIDMappingTable = apMerged.Category.Where(x => x.Type == "SELDEVEX_PRODUCT_TVCS").FirstOrDefault().MessageIDMappingTable;
+            IDMapping.MessageIDMappingTable pMessageIDMappingTable = apMerged.Category.Where(x => x.Type == "SELDEVEX_PRODUCT_TVCS").FirstOrDefault().MessageIDMappingTable;
             
             foreach (var pIDMappingTableTmp in IDMappingTmp.IDMappingTable)
             {
