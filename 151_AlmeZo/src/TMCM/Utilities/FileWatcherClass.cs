@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace AlmeZo.TMCM.Utilities
+namespace AlmeZo.CALLEDOR.Utilities
 {
     /// <summary>
     /// Watches a single existing file and forwards its Changed events to OnFileChange.

@@ -5,7 +5,7 @@ using System.Xml.XPath;
 using Wintellect.PowerCollections;
 
 
-namespace AlmeZo.TMCM.Utilities.XmlUtility
+namespace AlmeZo.CALLEDOR.Utilities.XmlUtility
 {
     /// <summary>
     /// Reads TMCM/EVENT entries once, in the constructor. Later edits to the file are not picked

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using System.Xml.XPath;
 
-namespace AlmeZo.TMCM.Utilities.XmlUtility
+namespace AlmeZo.CALLEDOR.Utilities.XmlUtility
 {
     /// <summary>
     /// Static-only holder, and the private constructor prevents instances.

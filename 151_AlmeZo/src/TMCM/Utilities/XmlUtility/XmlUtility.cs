@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using System.Xml;
 using Wintellect.PowerCollections;
 
-namespace AlmeZo.TMCM.Utilities.XmlUtility
+namespace AlmeZo.CALLEDOR.Utilities.XmlUtility
 {
     public class XmlWrapperException : UtilityException
     {

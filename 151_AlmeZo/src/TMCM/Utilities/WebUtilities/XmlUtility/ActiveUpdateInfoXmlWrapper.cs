@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 {
     public class ActiveUpdateInfoXmlWrapper : XmlWrapper
     {

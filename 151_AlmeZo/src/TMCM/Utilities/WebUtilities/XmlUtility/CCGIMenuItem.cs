@@ -1,4 +1,4 @@
-namespace AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 {
     /// <summary>
     /// Holds a page URL and the IsNeedApInfo flag, with no checks on either value.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Xml;
 
-namespace AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 {
 	/// <summary>
 	/// Wraps a menu XML file, mapping each CCGI menu ID to its URL, its NeedApInfo flag and its ASP

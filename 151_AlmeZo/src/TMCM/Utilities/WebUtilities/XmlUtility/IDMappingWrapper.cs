@@ -3,9 +3,9 @@ using System.Xml.XPath;
 using System.IO;
 using System.Collections.Generic;
 using log4net;
-using AlmeZo.TMCM.Utilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.XmlUtility;
 
-namespace AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 {
     /// <summary>
     /// Reads IDMapping.xml through XmlQuery, caches ID-to-name lookups and reloads itself when the

@@ -7,7 +7,7 @@ using System.Reflection;
 using log4net;
 using AlmeZo.TMCM.Utilities.IPC;
 
-namespace AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 {
 	public class ScheduleDownloadID
 	{
