@@ -29,6 +29,7 @@ namespace Security.Tests
                 "<MapItem Name='Server' ID='20' AliasName='srv'/><MapItem Name='Agent' ID='0x1F' AliasName='ag'/></IDMappingTable></Category></IDMapping>");
             var map = XmlResourceManager.GetIDMappingResource(file);
             Assert.Same(map, XmlResourceManager.GetIDMappingResource(file));
+            Assert.Null(XmlResourceManager.GetIDMappingResource(file + ".missing"));
             Assert.Equal(20, map.GetIDbyNameFromIDMappingTable("Server", "SLF_PRODUCT_TVCS", "ProductType"));
             Assert.Equal(-1, map.GetIDbyNameFromIDMappingTable("None", "SLF_PRODUCT_TVCS", "ProductType"));
             Assert.Equal("Agent", map.GetNamebyIDFromIDMappingTable(31, "SLF_PRODUCT_TVCS", "ProductType"));

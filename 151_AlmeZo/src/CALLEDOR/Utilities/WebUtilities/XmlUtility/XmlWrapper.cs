@@ -197,9 +197,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         }
     }
 
-    /// <summary>One loaded wrapper per file (and language), shared by every caller.</summary>
+    /// <summary>One loaded wrapper per file (and language), shared by every caller; null when the file can't be loaded (callers test for it).</summary>
     public static class XmlResourceManager
     {
+        private static readonly ILog s_log = LogManager.GetLogger(typeof(XmlResourceManager));
         private static readonly Dictionary<string, XmlWrapper> s_resources = new Dictionary<string, XmlWrapper>();
 
         private static T Get<T>(string key, string file, Func<T> create) where T : XmlWrapper
@@ -210,7 +211,15 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
                 if (!s_resources.TryGetValue(key, out wrapper))
                 {
                     wrapper = create();
-                    wrapper.LoadFromFile(file);
+                    try
+                    {
+                        wrapper.LoadFromFile(file);
+                    }
+                    catch (Exception ex)
+                    {
+                        s_log.ErrorFormat("Cannot load {0}: {1}", file, ex.Message);
+                        return null;
+                    }
                     s_resources[key] = wrapper;
                 }
                 return (T)wrapper;
