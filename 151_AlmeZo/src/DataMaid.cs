@@ -3,6 +3,10 @@ using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.ComponentModel;
 
+// xsd output without a namespace: kept in its own namespace so that its Document, NewDataSet, ...
+// do not hide same-named types of other namespaces in every file of the library and its users.
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.DataMaid {
+
 	/// <remarks/>
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.42")]
 	[System.SerializableAttribute()]
@@ -320,3 +324,4 @@ using System.ComponentModel;
 			}
 		}
 	}
+}

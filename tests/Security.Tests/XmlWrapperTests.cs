@@ -101,6 +101,15 @@ namespace Security.Tests
             XmlErrorMessageWrapper.InitErrorMessageWrapper(File_("ErrorMessage.xml", "<TMCM><ERROR ERROR_CODE='-5' Description='Denied'/></TMCM>"));
             Assert.Equal("Denied", XmlErrorMessageWrapper.GetErrorMessage(-5));
 
+            var meta = new LogMetaQuery(File_("Log_Meta.xml", "<document><ExtractorTypes><Type name='d' value='3'/><Type name='t' value='7'/></ExtractorTypes><Logs>" +
+                "<Log MsgID='1725'><Processing><Parsing><ExtractorsTypeList>14 3;10</ExtractorsTypeList></Parsing></Processing></Log>" +
+                "<Log MsgID='1723'><Processing><Parsing><ExtractorsTypeList>3 5</ExtractorsTypeList></Parsing></Processing></Log><Log MsgID='9'/></Logs></document>"));
+            var types = new System.Collections.Generic.List<int>();
+            meta.GetTypeIDs(types);
+            Assert.Equal(new[] { 3, 7 }, types);
+            meta.Get_NRSandCAV_ExtractorsTypeList(out types);
+            Assert.Equal(new[] { 3, 5, 10, 14 }, types.OrderBy(x => x));
+
             var au = new ActiveUpdateInfoXmlWrapper();
             au.LoadFromFile(File_("ActiveUpdateInfo.xml", "<ActiveUpdateInfo><Component Type='Pattern' Value='0x00001234' StrMapId='PTN'/><Component Type='Engine' Value='5678' StrMapId='ENG'/></ActiveUpdateInfo>"));
             Assert.Equal("PTN", au.GetStrMapIdByComponentTypeValue("Pattern", 0x1234));
