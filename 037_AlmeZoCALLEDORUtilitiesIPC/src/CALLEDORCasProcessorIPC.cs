@@ -5,7 +5,6 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
     using System.Security.Cryptography;
 
     using AlmeZo.CALLEDOR.Utilities;
-    using AlmeZo.CALLEDOR.Utilities.Common;
 
     /// <summary>
     /// Client for the cascading service. Every request is the secret, a two-byte request code and

@@ -7,7 +7,6 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
     using System.Diagnostics;
 
     using AlmeZo.CALLEDOR.Utilities;
-    using AlmeZo.CALLEDOR.Utilities.Common;
 
     /// <summary>
     /// Client that asks a local service to replicate product settings; it reads only the reply

@@ -71,10 +71,10 @@ namespace ProcessEventSender
 			ushort Command = 0;
 			ushort ReplyCommand = 0;
 			
-			using (AlmeZo.TMCM.Utilities.IPC.StreamBuffer sb = new AlmeZo.TMCM.Utilities.IPC.StreamBuffer())
+			using (AlmeZo.CALLEDOR.Utilities.IPC.StreamBuffer sb = new AlmeZo.CALLEDOR.Utilities.IPC.StreamBuffer())
 			{
 				// The salt is added before any payload so it precedes the command in the buffer.
-				sb.AddSalt (AlmeZo.TMCM.Utilities.IPC.Helper.Secret);
+				sb.AddSalt (AlmeZo.CALLEDOR.Utilities.IPC.Helper.Secret);
 				// Check command
 				switch (m_Command)
 				{
@@ -101,7 +101,7 @@ namespace ProcessEventSender
 				// Send request and wait
 				try
 				{
-					reply = (new AlmeZo.TMCM.Utilities.IPC.IPCClient("127.0.0.1", m_usReceiverPort)).Send(sb);
+					reply = (new AlmeZo.CALLEDOR.Utilities.IPC.IPCClient("127.0.0.1", m_usReceiverPort)).Send(sb);
 				}
 			    catch (SocketException)
 				{

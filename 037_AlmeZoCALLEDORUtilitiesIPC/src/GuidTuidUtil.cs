@@ -1,0 +1,17 @@
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
+{
+    /// <summary>
+    /// GUID to TUID form, written from its callers (CALLEDORDeployNowIPC; declared in no part): the same
+    /// regrouping as 136's ServerCommonUtility.GUIDConvertToTUID (32 hex digits as 12-8-4-4-4).
+    /// </summary>
+    public static class GuidTuidUtil
+    {
+        public static string GUIDConvertToTUID(string strGUID)
+        {
+            string s = strGUID.Replace("-", "");
+            if (strGUID.IndexOf('-') != 8)
+                return strGUID;
+            return s.Substring(0, 12) + "-" + s.Substring(12, 8) + "-" + s.Substring(20, 4) + "-" + s.Substring(24, 4) + "-" + s.Substring(28, 4);
+        }
+    }
+}
