@@ -23,6 +23,9 @@
 // (date, datetime2, smalldatetime are sent as datetime) uniqueidentifier decimal(p,s) numeric(p,s)
 // nvarchar(n|max) nchar(n) varchar(n|max) char(n) varbinary(n|max) binary(n) (binary values in base64;
 // text, ntext, xml, image are sent as varchar(max), nvarchar(max), nvarchar(max), varbinary(max)).
+// A result set may add "table": "<name>", "keys": ["<column>", ...]: in browse mode (a batch with
+// SET NO_BROWSETABLE ON or FOR BROWSE, as SqlClient sends for KeyInfo) its base table and key columns
+// go with it (TABNAME, COLINFO), which DbCommandBuilder needs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -273,7 +276,7 @@ class Reader
 class Connection
 {
     readonly TcpClient client; Stream s;
-    int packetSize = 4096; byte packetId; string bulkTable;
+    int packetSize = 4096; byte packetId; string bulkTable; bool browse;
     const byte Done = 0xFD, DoneProc = 0xFE, DoneInProc = 0xFF, More = 1, Error = 2, Count = 0x10;
     public Connection(TcpClient c) { client = c; }
 
@@ -351,13 +354,14 @@ class Connection
                 r.SkipAllHeaders();
                 var text = r.Rest();
                 SqlServer.Log(text);
+                browse = Regex.IsMatch(text, @"NO_BROWSETABLE ON|FOR BROWSE", RegexOptions.IgnoreCase);
                 var meta = Regex.Match(text, @"SET FMTONLY ON select \* from (.+?) SET FMTONLY OFF", RegexOptions.IgnoreCase);
                 var insert = Regex.Match(text, @"^\s*insert bulk (.+?) \(", RegexOptions.IgnoreCase);
                 if (meta.Success) BulkMetadata(w, meta.Groups[1].Value.Replace("[", "").Replace("]", ""));
                 else if (insert.Success) { bulkTable = insert.Groups[1].Value; DoneToken(w, Done, 0, 0); }
                 else Reply(w, SqlServer.Find("statements", text, false), null);
                 break;
-            case 3: Rpc(r, w); break;
+            case 3: browse = false; Rpc(r, w); break;
             case 7: // BULK_LOAD: COLMETADATA, ROWs, DONE
                 var cols = new List<Ty>(); int rows = 0;
                 for (byte tok; (tok = r.U8()) != Done;)
@@ -412,7 +416,7 @@ class Connection
             return;
         }
         foreach (var rs in e["results"] ?? new JArray())
-            Result(w, SqlServer.Columns(rs["columns"]), rs["rows"] ?? new JArray(), ps != null ? DoneInProc : Done, More);
+            Result(w, SqlServer.Columns(rs["columns"]), rs["rows"] ?? new JArray(), ps != null ? DoneInProc : Done, More, browse ? rs : null);
         if (ps != null)
         {
             w.Write((byte)0x79); w.Write((int?)e["return"] ?? 0);
@@ -430,10 +434,16 @@ class Connection
         DoneToken(w, ps != null ? DoneProc : Done, affected != null ? Count : (ushort)0, affected ?? 0);
     }
 
-    void Result(BinaryWriter w, List<(string Name, Ty Type)> cols, JToken rows, byte done, ushort status)
+    void Result(BinaryWriter w, List<(string Name, Ty Type)> cols, JToken rows, byte done, ushort status, JToken browseInfo = null)
     {
         w.Write((byte)0x81); w.Write((ushort)cols.Count);
         foreach (var c in cols) { w.Write(0); w.Write((ushort)0x09); c.Type.WriteInfo(w); BVar(w, c.Name); }
+        if (browseInfo?["table"] != null) // browse mode: TABNAME (one one-part name), COLINFO (table 1, KEY flag 0x08)
+        {
+            Token(w, 0xA4, b => { b.Write((byte)1); UsVar(b, (string)browseInfo["table"]); });
+            var keys = (browseInfo["keys"] ?? new JArray()).Select(k => (string)k).ToList();
+            Token(w, 0xA5, b => { for (int i = 0; i < cols.Count; i++) b.Write(new byte[] { (byte)(i + 1), 1, (byte)(keys.Contains(cols[i].Name) ? 8 : 0) }); });
+        }
         foreach (var row in rows)
         {
             w.Write((byte)0xD1);
