@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -20,6 +21,9 @@ namespace Security.Tests
         public static int Runs, Failures;
         public bool Run() { Interlocked.Increment(ref Runs); return true; }
         public bool Failed() { Interlocked.Increment(ref Failures); return true; }
+        public static readonly ConcurrentDictionary<string, int> Calls = new ConcurrentDictionary<string, int>();
+        public bool Call(string job) { Calls.AddOrUpdate(job, 1, (_, n) => n + 1); return true; }
+        public static int CallsOf(string job) => Calls.TryGetValue(job, out int n) ? n : 0;
     }
 
     /// <summary>Exposes the wait a cron schedule armed its timer with.</summary>
@@ -76,6 +80,23 @@ namespace Security.Tests
                 Assert.Equal(stopped, JobProbe.Runs);
             }
             Assert.Contains("Step \"s1\" returns true", Messages());
+        }
+
+        [Fact]
+        public void JobsAddedInCodeRunWithTheirParametersAtTheirTimeAndRemoveJobStopsOne()
+        {
+            using (var engine = Engine(""))
+            {
+                var at = DateTime.Now.AddSeconds(2);
+                engine.JobInfo.AddJob("every", "Security.Tests::JobProbe.Call", 1, new object[] { "every" }).ScheduleRun();
+                engine.JobInfo.RepeatAt($"{at.Hour}:{at.Minute}:{at.Second}", 1, "daily", "Security.Tests::JobProbe.Call", new object[] { "daily" }).ScheduleRun();
+                Assert.True(WaitFor(() => JobProbe.CallsOf("daily") == 1 && JobProbe.CallsOf("every") >= 2), "a job added in code did not run");
+                engine.JobInfo.RemoveJob("every");
+                int every = JobProbe.CallsOf("every");
+                Thread.Sleep(1300);
+                Assert.Equal(every, JobProbe.CallsOf("every"));
+                Assert.Equal(1, JobProbe.CallsOf("daily"));
+            }
         }
 
         [Fact]
