@@ -1,9 +1,4 @@
 namespace DsmApi {
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlIncludeAttribute(typeof(TransportObject))]
-    [System.Web.Services.WebServiceBindingAttribute(Name="ManagerSoapBinding", Namespace="urn:Manager")]
     public partial class ManagerService : System.Web.Services.Protocols.SoapHttpClientProtocol {
         private void OnscheduleDeleteOperationCompleted(object arg) {
             if ((this.scheduleDeleteCompleted != null)) {

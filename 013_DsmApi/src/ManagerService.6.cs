@@ -9,11 +9,6 @@ using System.Threading;
 namespace DsmApi {
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Web.Services.WebServiceBindingAttribute(Name="ManagerSoapBinding", Namespace="urn:Manager")]
-    [System.Xml.Serialization.XmlIncludeAttribute(typeof(TransportObject))]
     public partial class ManagerService : System.Web.Services.Protocols.SoapHttpClientProtocol {
         /// <remarks/>
         public SecurityUpdateTransport EndsecurityUpdateStore(System.IAsyncResult asyncResult) {
