@@ -5,7 +5,6 @@ using System.Xml;
 using ComponentSpace.SAML2;
 using ComponentSpace.SAML2.Bindings;
 using ComponentSpace.SAML2.Protocols;
-using ComponentSpace.SAML2.Metadata;
 
 using System.Security.Cryptography.X509Certificates;
 
@@ -13,7 +12,7 @@ using LASSO = ComponentSpace.SAML2.Profiles.SSOBrowser;
 using SAML = ComponentSpace.SAML2.Assertions;
 
 using AlmeZo.TMCM.Utilities.WebUtilities.ADFS.DataModels;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
 
 namespace AlmeZo.TMCM.Utilities.WebUtilities.ADFS

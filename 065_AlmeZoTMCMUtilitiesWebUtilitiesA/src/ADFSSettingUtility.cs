@@ -7,7 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
 
 using AlmeZo.TMCM.Utilities.WebUtilities.ADFS.DataModels;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
 namespace AlmeZo.TMCM.Utilities.WebUtilities.ADFS
 {
