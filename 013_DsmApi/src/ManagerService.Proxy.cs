@@ -2,7 +2,8 @@
 // part: the callback field of every operation, the events ManagerService.cs does not declare, the
 // authenticate operation (its event is declared; every operation takes the session ID it returns),
 // the completed-event delegates and argument classes, and the transport and enum types the
-// signatures name (without members: the code reads none).
+// signatures name (without members: the code reads none; each enum has one placeholder value, as
+// the XML serializer maps no enum without a member: a value the server sends that is not there fails to read).
 namespace DsmApi {
     using System.ComponentModel;
     using System.Threading;
@@ -458,35 +459,35 @@ namespace DsmApi {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
     public class EditableSettingTransport { }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumCompareResults { }
+    public enum EnumCompareResults { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumDPIRuleAction { }
+    public enum EnumDPIRuleAction { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumDPIRuleIf { }
+    public enum EnumDPIRuleIf { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumDPIRulePriority { }
+    public enum EnumDPIRulePriority { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumDPIRuleSeverity { }
+    public enum EnumDPIRuleSeverity { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumDPIRuleTemplateType { }
+    public enum EnumDPIRuleTemplateType { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumEditableSettingKey { }
+    public enum EnumEditableSettingKey { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumEventOrigin { }
+    public enum EnumEventOrigin { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumIntegrityRuleSeverity { }
+    public enum EnumIntegrityRuleSeverity { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumSecurityProfileAntiMalwareState { }
+    public enum EnumSecurityProfileAntiMalwareState { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumSecurityProfileDPIState { }
+    public enum EnumSecurityProfileDPIState { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumSecurityProfileFirewallState { }
+    public enum EnumSecurityProfileFirewallState { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumSecurityProfileIntegrityState { }
+    public enum EnumSecurityProfileIntegrityState { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumSecurityProfileLogInspectionState { }
+    public enum EnumSecurityProfileLogInspectionState { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
-    public enum EnumSecurityProfileRecommendationState { }
+    public enum EnumSecurityProfileRecommendationState { None }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
     public class FirewallEventListTransport { }
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:Manager")]
