@@ -36,10 +36,9 @@ namespace ComponentSpace.SAML2
         {
             XmlElement sig = Signature(element);
             if (sig == null) return false;
-            XmlElement copy = Load(element.OuterXml);
-            SignedXml signed = new SignedXml(copy);
-            signed.LoadXml(Signature(copy));
-            string id = copy.GetAttribute("ID");
+            SignedXml signed = new SignedXml(element);
+            signed.LoadXml(sig);
+            string id = element.GetAttribute("ID");
             foreach (Reference r in signed.SignedInfo.References)
                 if (r.Uri != "" && r.Uri != "#" + id) return false;
             return signed.CheckSignature(cert, true);
