@@ -30,7 +30,7 @@ namespace Security.Tests
                     var ctx = http.GetContext();
                     string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
                     seen += body;
-                    string op = Regex.Match(body, @"<Body[^>]*>\s*<(\w+)", RegexOptions.IgnoreCase).Groups[1].Value;
+                    string op = Regex.Match(body, @"Body>\s*<(\w+)").Groups[1].Value;
                     string value = op == "authenticate" ? "sid-42" : "9";
                     byte[] answer = System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
                         $"<{op}Response xmlns=\"urn:Manager\"><{op}Return>{value}</{op}Return></{op}Response></soapenv:Body></soapenv:Envelope>");
