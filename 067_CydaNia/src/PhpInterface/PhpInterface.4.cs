@@ -2,12 +2,11 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Globalization;
-using CydaNia.Web;
 using CydaNia.VELNENORServer;
+using CydaNia.Web;
 using CydaNia.VELNENORServer.Types;
-using DevicePolicies = CydaNia.VELNENORServer.Types.DevicePolicies;
+using UserType = CydaNia.Web.UserType; // both namespaces have a UserType: this file means the console's
 using Group = CydaNia.VELNENORServer.Types.Group;
-using Report = CydaNia.VELNENORServer.Types.Report;
 using CydaNia;
 
 namespace PhpInterface

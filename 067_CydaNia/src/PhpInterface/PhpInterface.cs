@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Web;
 using System.Runtime.Serialization.Json;
 using CydaNia.VELNENORServer;
+using VELNENORServer = CydaNia.VELNENORServer; // the qualified names below start at VELNENORServer
 
 using CydaNia;
 

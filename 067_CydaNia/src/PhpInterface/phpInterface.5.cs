@@ -557,7 +557,7 @@ namespace PhpInterface
 
             DeviceStatusLogsQuery deviceStatusLogsQuery = new DeviceStatusLogsQuery()
             {
-                DeviceStatus = DeviceStatus.Disabled,
+                DeviceStatus = (int)DeviceStatus.Disabled,
                 MessageIDs = messageIDList,
                 StartRecord = startIndex,
                 MaxRecord = rows

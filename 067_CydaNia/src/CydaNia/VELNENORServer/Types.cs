@@ -3,7 +3,7 @@ namespace CydaNia.VELNENORServer
     using System;
     using System.Runtime.Serialization;
 
-    public partial class Types
+    namespace Types // a namespace, as the Types/ folder declares it (a class of this name clashed with it)
     {
         public enum ConnectionMethod { GET, POST };
 
@@ -57,6 +57,9 @@ namespace CydaNia.VELNENORServer
 
             [DataMember]
             public int DecompLen { set; get; }
+
+            /// <summary>The name PhpInterface.8.cs uses for the results.</summary>
+            public static class Results { public const ServerResponceResult ok = ServerResponceResult.Success; }
         }
 
         /// ---------------------------------------
@@ -124,7 +127,11 @@ namespace CydaNia.VELNENORServer
         {
             Success = 0,
             Failure = 1,
-            InvalidCommKey = 2
+            InvalidCommKey = 2,
+            // further names the callers use
+            OperationSuccessed = Success,
+            InvalidToken = 3,
+            ExpiredToken = 4
         }
     }
 }

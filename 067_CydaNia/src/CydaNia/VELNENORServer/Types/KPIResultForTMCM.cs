@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace CydaNia.VELNENORServer.Types
 {
-    public class KPIResultForTMCM
+    public class KPIResultForCALLEDOR
     {
         public String EnterpriseName;
         public String GeneratedDateTime;

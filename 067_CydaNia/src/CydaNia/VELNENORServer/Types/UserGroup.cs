@@ -1,5 +1,4 @@
 using System;
-using ServerPublicTypes;
 
 namespace CydaNia.VELNENORServer.Types
 {
