@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Security.Tests
@@ -60,6 +63,43 @@ namespace Security.Tests
             int errorCode = 0;
             Run("", (php, url) => Assert.False(php.Connect("clerk", "pw", url, "Ent", 15, null, ref errorCode)));
             Assert.Equal(2, errorCode);
+        }
+
+        [Fact]
+        public void RequestsGoThroughSocks5ProxyWithItsUser()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            string user = null;
+            Task.Run(() =>
+            {
+                while (true)
+                {
+                    var c = proxy.AcceptTcpClient().GetStream();
+                    Func<int, byte[]> read = n => { var b = new byte[n]; for (int g = 0; g < n;) g += c.Read(b, g, n - g); return b; };
+                    read(read(2)[1]);
+                    c.Write(new byte[] { 5, 2 }, 0, 2);
+                    read(1);
+                    user = System.Text.Encoding.ASCII.GetString(read(read(1)[0])) + ":" + System.Text.Encoding.ASCII.GetString(read(read(1)[0]));
+                    c.Write(new byte[] { 1, 0 }, 0, 2);
+                    var req = read(10);
+                    var target = new TcpClient("127.0.0.1", req[8] << 8 | req[9]).GetStream();
+                    c.Write(new byte[] { 5, 0, 0, 1, 127, 0, 0, 1, 0, 0 }, 0, 10);
+                    Task.Run(() => target.CopyTo(c));
+                    Task.Run(() => c.CopyTo(target));
+                }
+            });
+            var info = new[] { "1", "127.0.0.1", ((IPEndPoint)proxy.LocalEndpoint).Port.ToString(), "1", "pu", "pp", "socks5" };
+            int errorCode = 0;
+            var log = Run("", (php, url) =>
+            {
+                Assert.True(php.Connect(new[] { url, "admin", "pw", "Ent" }, info, ref errorCode));
+                Assert.True(php.GetEnterpriseUsers());
+                Assert.Contains("\\\"UserIndex\\\":7", php.userResult);
+            });
+            proxy.Stop();
+            Assert.Equal("pu:pp", user);
+            Assert.Contains("GET /VELNENORService/user token=tok-1", log);
         }
     }
 }
