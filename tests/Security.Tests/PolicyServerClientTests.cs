@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -100,6 +101,21 @@ namespace Security.Tests
             proxy.Stop();
             Assert.Equal("pu:pp", user);
             Assert.Contains("GET /VELNENORService/user token=tok-1", log);
+        }
+    
+        [Fact]
+        public void TraceLineGoesToTheLogPipe()
+        {
+            using (var pipe = new NamedPipeServerStream("TMPSLOG_NamedPipe", PipeDirection.In))
+            {
+                var got = Task.Run(() => { pipe.WaitForConnection(); var ms = new MemoryStream(); pipe.CopyTo(ms); return ms.ToArray(); });
+                CydaNia.MATrace.WriteLine("PolicyTest", CydaNia.MATrace.LogLevel.Customer, "hello", TraceEventType.Warning, 7);
+                Assert.True(got.Wait(5000));
+                var fields = System.Text.Encoding.Unicode.GetString(got.Result).Split('\t');
+                Assert.Equal("LOG_WRITE", fields[0]);
+                Assert.Equal(Process.GetCurrentProcess().Id.ToString(), fields[2]);
+                Assert.EndsWith("[PolicyTest] hello", fields[7]);
+            }
         }
     }
 }
