@@ -7,15 +7,15 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Bussiness
     {
         private static readonly log4net.ILog _logger           = log4net.LogManager.GetLogger(typeof(EndpointMessageDRConfigurationWrapper));
         private static readonly string _typeName             = typeof(EndpointMessageDRConfigurationWrapper).Name;
-        private readonly Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper _systemConfigurationXmlWrapper;
+        private readonly AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper _systemConfigurationXmlWrapper;
         private readonly string _connectionString;
 
         public EndpointMessageDRConfigurationWrapper()
         {
             // autoReload lets later reads pick up config file changes made after construction.
-            _systemConfigurationXmlWrapper = new Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper(autoReload: true);
+            _systemConfigurationXmlWrapper = new AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper(autoReload: true);
 
-            var sqlConnString = new Utilities.Web.WebConnectionStrings("db_CMConnectionString");
+            var sqlConnString = new AlmeZo.CALLEDOR.Utilities.Web.WebConnectionStrings("db_CMConnectionString");
             _connectionString = sqlConnString.GetConnectionString();
         }
 
@@ -27,7 +27,7 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Bussiness
         {
             _logger.DebugFormat(">>> Enter: {0}.{1}", _typeName, System.Reflection.MethodBase.GetCurrentMethod().Name);
 
-            var casToken = Utilities.PolicyDatabaseWrapper.SCOService.GetCASToken(_connectionString);
+            var casToken = AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.SCOService.GetCASToken(_connectionString);
 
             _logger.DebugFormat("___{0}.{1}___: CASTokenResult.Succeeded = {2}"  , _typeName, System.Reflection.MethodBase.GetCurrentMethod().Name , casToken?.Succeeded);
             _logger.DebugFormat("___{0}.{1}___: CASTokenResult.ServiceUrl = {2}" , _typeName, System.Reflection.MethodBase.GetCurrentMethod().Name , casToken?.ServiceUrl);
@@ -146,7 +146,7 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Bussiness
             _logger.DebugFormat(">>> Enter: {0}.{1}", _typeName, System.Reflection.MethodBase.GetCurrentMethod().Name);
 
             bool isAccountActivated = false;
-            var syncSCOProductServerStatusResult = Utilities.PolicyDatabaseWrapper.SCOService.SyncSCOProductServerStatus(_connectionString);
+            var syncSCOProductServerStatusResult = AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.SCOService.SyncSCOProductServerStatus(_connectionString);
 
             _logger.DebugFormat("___{0}.{1}___: syncSCOProductServerStatusResult = {2}", _typeName, System.Reflection.MethodBase.GetCurrentMethod().Name, syncSCOProductServerStatusResult);
 
@@ -157,8 +157,8 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Bussiness
             // other code, or text that does not parse, gives false.
             if( Enum.TryParse(
                 value : jsonResult.SelectToken("DocumentElement").Value<string>("Result"), 
-                result: out Utilities.PolicyDatabaseCommonUtility.ReturnCode returnCode) && 
-                returnCode == Utilities.PolicyDatabaseCommonUtility.ReturnCode.Return_Successful)
+                result: out AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility.ReturnCode returnCode) && 
+                returnCode == AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility.ReturnCode.Return_Successful)
             {
                 isAccountActivated = true;
             }
@@ -177,16 +177,16 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Bussiness
         /// <param name="apiType"></param>
         /// <param name="supportAPIType"></param>
         /// <returns></returns>
-        private bool confirmPermission(Shared.EndpointMessageDRApiType apiType, Utilities.PolicyDatabaseWrapper.CASTokenResult.CASAPIType supportAPIType)
+        private bool confirmPermission(Shared.EndpointMessageDRApiType apiType, AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.CASTokenResult.CASAPIType supportAPIType)
         {
             switch (apiType)
             {
                 case Shared.EndpointMessageDRApiType.CAS_SweepForEmailMessage:
-                    return supportAPIType.HasFlag(Utilities.PolicyDatabaseWrapper.CASTokenResult.CASAPIType.SupportsEmailMessageSweeping);
+                    return supportAPIType.HasFlag(AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.CASTokenResult.CASAPIType.SupportsEmailMessageSweeping);
                 case Shared.EndpointMessageDRApiType.CAS_ImpactAssessment:
                     // Impact assessment needs the same sweeping capability flag as the sweep
                     // itself.
-                    return supportAPIType.HasFlag(Utilities.PolicyDatabaseWrapper.CASTokenResult.CASAPIType.SupportsEmailMessageSweeping);
+                    return supportAPIType.HasFlag(AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.CASTokenResult.CASAPIType.SupportsEmailMessageSweeping);
                 default:
                     throw new ArgumentOutOfRangeException("apiType");
             }

@@ -5,8 +5,8 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using SocksSharp;
 using SocksSharp.Proxy;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Shared;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared;
 
 namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Bussiness
 {

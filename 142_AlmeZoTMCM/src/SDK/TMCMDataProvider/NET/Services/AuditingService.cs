@@ -1,7 +1,7 @@
 using System;
 using System.Web;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
-using AlmeZo.TMCM.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 
 namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
 {

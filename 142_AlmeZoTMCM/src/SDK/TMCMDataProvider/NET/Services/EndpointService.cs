@@ -41,10 +41,10 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
         {
             m_Logger.DebugFormat("__{0}__: {1}: Enter Function", this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name);
             List<EndpointEntity> endpointList = new List<EndpointEntity>();
-            AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness.Endpoint endpoint = new Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness.Endpoint(ConnectionStringService.GetConnectionString());
+            AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness.Endpoint endpoint = new AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness.Endpoint(ConnectionStringService.GetConnectionString());
             try
             {
-                List<Utilities.TMCMUtilities.TMCMAPIUtility.NET.Shared.EndpointEntity> endpointsFromDB = new List<Utilities.TMCMUtilities.TMCMAPIUtility.NET.Shared.EndpointEntity>();
+                List<AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared.EndpointEntity> endpointsFromDB = new List<AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared.EndpointEntity>();
                 // An explicit user takes precedence over the session user; if both are missing,
                 // the call throws.
                 if (user != null)
@@ -61,7 +61,7 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
                 }
 
                 // Only the Guid is copied from each database row.
-                foreach (AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Shared.EndpointEntity endpointSchema in endpointsFromDB)
+                foreach (AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared.EndpointEntity endpointSchema in endpointsFromDB)
                 {
                     endpointList.Add(new EndpointEntity()
                     {
@@ -111,7 +111,7 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
                     }
                 }
 
-                using (AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Data.DatabaseUtility dbMgr = new Utilities.TMCMUtilities.TMCMAPIUtility.NET.Data.DatabaseUtility(ConnectionStringService.GetConnectionString()))
+                using (AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data.DatabaseUtility dbMgr = new AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data.DatabaseUtility(ConnectionStringService.GetConnectionString()))
                 {
                     using (DataTable dt = new DataTable())
                     {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
 namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
 {

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Web;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Shared;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared;
 
 namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
 {

@@ -21,15 +21,15 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
             MITRE_Techniques = 1,
         }
 
-        private readonly Utilities.WebUtilities.XmlUtility.StringTableXmlWrapper stringTableXmlWrapper;
+        private readonly AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.StringTableXmlWrapper stringTableXmlWrapper;
         private readonly IDMappingService idMappingService;
         private readonly string stringTableFilePath;
 
         public StringTableService() 
         {
-            stringTableXmlWrapper = new Utilities.WebUtilities.XmlUtility.StringTableXmlWrapper();
+            stringTableXmlWrapper = new AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.StringTableXmlWrapper();
             idMappingService = new IDMappingService();
-            Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper systemConfigurationXmlWrapper = new Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper();
+            AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper systemConfigurationXmlWrapper = new AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper();
             systemConfigurationXmlWrapper.LoadFromFile("");
 
             // The install path value is joined with no separator, so it must already end in a

@@ -1,10 +1,10 @@
 using System;
 using System.Net;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
-using AlmeZo.TMCM.Utilities;
-using AlmeZo.TMCM.Utilities.Web;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
-using AlmeZo.TMCM.Web.Utilities;
+using AlmeZo.CALLEDOR.Utilities;
+using AlmeZo.CALLEDOR.Utilities.Web;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Web.Utilities;
 
 namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
 {
@@ -78,7 +78,7 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
                     sm_iPort = Convert.ToInt32(sysConfigXmlWrapper.GetValueByParameterName("m_uiWebServer_Port"));
                 }
 
-                sm_strInstallPath = CommonRegistry.GetTmcmInstallPath();
+                sm_strInstallPath = CommonRegistry.GetCalledorInstallPath();
             }
         }
 

@@ -6,6 +6,7 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared
     public enum TMCM_SERVER_RUNNING_MODE
     {
         ON_PREMISE,
+        ENTERPRISE = ON_PREMISE,
         SAAS
     }
 }

@@ -75,9 +75,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         {
         }
 
-        public SystemConfigurationXmlWrapper(bool loadDefault)
+        /// <summary>Loads the default file (callers name the flag autoReload).</summary>
+        public SystemConfigurationXmlWrapper(bool autoReload)
         {
-            if (loadDefault)
+            if (autoReload)
                 LoadFromFile();
         }
 

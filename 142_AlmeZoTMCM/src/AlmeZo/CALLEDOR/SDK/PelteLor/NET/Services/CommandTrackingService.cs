@@ -4,13 +4,14 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Xml;
-using AlmeZo.CALLEDOR.SDK.PelteLor.NET.Shared;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using UtilityShared = AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
 using log4net;
 using System.Web;
+using CALLEDOR_UserInfo = AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared.TMCM_UserInfo; // one user class under both names
 
-namespace AlmeZo.CALLEDOR.SDK.PelteLor.NET.Services
+namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
 {
     /// <summary>
     /// Provides a mechanism to query and update command tracking entities
@@ -128,7 +129,7 @@ namespace AlmeZo.CALLEDOR.SDK.PelteLor.NET.Services
         /// </summary>
         /// <param name="sdkCommandTracking">Command tracking in SDK layer</param>
         /// <returns>Command tracking in Utility layer</returns>
-        private UtilityShared.CommandTrackingEntity Transform(AlmeZo.CALLEDOR.SDK.PelteLor.NET.Shared.CommandTrackingEntity sdkCommandTracking)
+        private UtilityShared.CommandTrackingEntity Transform(AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared.CommandTrackingEntity sdkCommandTracking)
         {
             UtilityShared.CommandTrackingEntity calledorEntity = new UtilityShared.CommandTrackingEntity();
             calledorEntity.CommandTrackingID = sdkCommandTracking.CommandTrackingID;
@@ -147,7 +148,7 @@ namespace AlmeZo.CALLEDOR.SDK.PelteLor.NET.Services
             // The item status is carried by its integer value, so both status enums must keep the
             // same numbering. An SDK value with no match in the utility enum is passed on as a
             // bare number.
-            foreach (AlmeZo.CALLEDOR.SDK.PelteLor.NET.Shared.CommandItemTrackingEntity item in sdkCommandTracking.Items)
+            foreach (AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared.CommandItemTrackingEntity item in sdkCommandTracking.Items)
             {
                 // Each item takes the parent's MessageID, not one of its own, and the SDK EntityID
                 // becomes the ReceiverID.
@@ -184,7 +185,7 @@ namespace AlmeZo.CALLEDOR.SDK.PelteLor.NET.Services
             sdkEntity.Parameters = calledorCommandTracking.Parameters;
             foreach (UtilityShared.CommandItemTrackingEntity item in calledorCommandTracking.Items)
             {
-                AlmeZo.CALLEDOR.SDK.PelteLor.NET.Shared.CommandItemTrackingEntity sdkItem = new CommandItemTrackingEntity()
+                AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared.CommandItemTrackingEntity sdkItem = new CommandItemTrackingEntity()
                 {
                     ItemID = item.ItemID,
                     EntityID = item.ReceiverID,

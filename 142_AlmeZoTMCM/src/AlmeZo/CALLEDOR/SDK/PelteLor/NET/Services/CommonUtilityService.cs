@@ -1,7 +1,7 @@
 using System;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 
-namespace AlmeZo.CALLEDOR.SDK.PelteLor.NET.Services
+namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
 {
     /// <summary>
     /// Provides a mechanism to do common conversion.

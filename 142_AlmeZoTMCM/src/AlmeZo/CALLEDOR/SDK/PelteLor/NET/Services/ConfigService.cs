@@ -3,12 +3,12 @@ using System.Collections.Generic;
 
 using log4net;
 using System.Reflection;
-using AlmeZo.CALLEDOR.SDK.PelteLor.NET.Shared;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using TMCMAPIUtility = AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
 using System.Web.Configuration;
 
-namespace AlmeZo.CALLEDOR.SDK.PelteLor.NET.Services
+namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
 {
     /// <summary>
     /// Provides an interface to get system configuration value.

@@ -5,10 +5,10 @@ using System.Web.Configuration;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
-using AlmeZo.CALLEDOR.SDK.PelteLor.NET.Shared;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using System.Security.Cryptography;
 
-namespace AlmeZo.CALLEDOR.SDK.PelteLor.NET.Services
+namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
 {
     /// <summary>
     /// This class is designed to provide service for connection string's adding, updating, and getting.
