@@ -1,6 +1,6 @@
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services;
 using log4net;
-using CommonDefinition.Extensions;
+using Core.Common.CommonDefinition.Extensions;
 
 namespace Core.Common.CommonDefinition.CmService
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using log4net;
-using CommonDefinition.Extensions;
+using Core.Common.CommonDefinition.Extensions;
 
 namespace Core.Common.CommonDefinition.CmService
 {

@@ -1,4 +1,4 @@
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -5,7 +5,7 @@ using System.Runtime;
 using System.Web;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Bussiness;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
-using AlmeZo.TMCM.Utilities.WebUtilities.Confirguration.Membership;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 
 namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
 {

@@ -3,6 +3,7 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared
 	public enum TMCMGenericError
 	{
 		Success,
+		SUCCESS = Success,
 		UnSupportAction,
 		UnknownError,
 		XMLError,
