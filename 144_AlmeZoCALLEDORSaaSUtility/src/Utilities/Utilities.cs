@@ -8,11 +8,9 @@ using System.Xml.XPath;
 using System.Diagnostics;
 using System.Threading;
 using Microsoft.Win32;
-using AlmeZo.CALLEDOR.SecurityProvider;
 using System.Collections.Generic;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using Newtonsoft.Json;
-using CALLEDOR.SaaSUtility.Data;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIEventNotificationSettingsUtility.DataModels;
 using log4net;
 
