@@ -1,0 +1,278 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Bussiness;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
+using Core.Common.CommonDefinition.CmService;
+using Core.Common.CommonDefinition.Error;
+using Core.Common.CommonDefinition.Response;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>The TMCM SDK data provider (142), the Core definitions over it (127), the policy database
+    /// utilities (136), the SaaS utility (144) and the WebServiceProvider ConfigService (104): the product's
+    /// settings in Mono's registry and SystemConfiguration.xml, the database in stubs/SqlServer.</summary>
+    [Collection("ProductRegistry")]
+    public class TmcmSdkTests : IDisposable
+    {
+        const string Tvcs = @"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS";
+        readonly string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sdk-" + Path.GetRandomFileName())).FullName;
+        Process server;
+
+        public TmcmSdkTests()
+        {
+            File.WriteAllText(Path.Combine(home, "DataSource.xml"),
+                $"<DataSource><Source ID=\"sa\" Password=\"{new EncryptDecrypt().NewEncryptStr("pw")}\"/></DataSource>");
+            foreach (var key in new[] { Tvcs, @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\AlmeZo\TVCS" })
+            {
+                Registry.SetValue(key, "HomeDirectory", home);
+                Registry.SetValue(key, "DBName", "db_ControlManager");
+                Registry.SetValue(key, "SQLWinAccount", "0");
+                Registry.SetValue(key, "SQLServer", "127.0.0.1,1");
+            }
+            SysConfig(("m_strTMS_InstallPath", home + "/"));
+        }
+
+        public void Dispose() { if (server != null && !server.HasExited) server.Kill(); }
+
+        void SysConfig(params (string name, string value)[] p) =>
+            File.WriteAllText(Path.Combine(home, "SystemConfiguration.xml"), "<Document><MSG>" +
+                string.Concat(p.Select(x => $"<P Name=\"{x.name}\" Value=\"{x.value}\"/>")) + "</MSG></Document>");
+
+        /// <summary>Starts stubs/SqlServer with these procedure answers and points the product's settings at it.</summary>
+        void Database(string procedures)
+        {
+            File.WriteAllText(Path.Combine(home, "data.json"), "{ \"procedures\": {" + procedures + "} }");
+            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
+                { WorkingDirectory = home, UseShellExecute = false, RedirectStandardOutput = true });
+            Registry.SetValue(Tvcs, "SQLServer", "127.0.0.1," + server.StandardOutput.ReadLine().Split(':')[1]);
+        }
+
+        string Log => File.ReadAllText(Path.Combine(home, "log.txt"));
+
+        [Fact]
+        public void ManagedServersComeByProductThenByGuid()
+        {
+            Database(@"""dbo.sp_TMCMSDK_QueryServerGuidListByProductType"": { ""results"": [ { ""columns"": [""ServerID varchar(36)""], ""rows"": [[""S-1""], [""S-2""]] } ] },
+                ""dbo.sp_TMCMSDK_QueryServerInfoByGuidList"": { ""results"": [ { ""columns"": [""ServerID varchar(36)"", ""DisplayName nvarchar(50)"", ""ProductID varchar(8)"",
+                  ""Protocol varchar(8)"", ""Host varchar(50)"", ""Port varchar(8)"", ""SSOInfo int"", ""SSOCookie varchar(50)""],
+                  ""rows"": [[""S-1"", ""Apex One"", ""15"", ""https"", ""10.1.1.5"", ""4343"", 1, ""c""]] } ] }");
+            IServerService servers = CmServiceFactory.CreateServerService();
+
+            Assert.Equal(new[] { "S-1", "S-2" }, servers.GetServerGuidListByProductID("15", "0"));
+            var info = servers.GetServerInfoByGuid(new[] { "S-1" }).Single();
+            Assert.Equal(("Apex One", "15", "10.1.1.5", "4343", 1), (info.DisplayName, info.ProductID, info.Host, info.Port, info.SSO.SSOInfo));
+            Assert.Contains("dbo.sp_TMCMSDK_QueryServerGuidListByProductType @UserGuid=NULL, @ProductID='15', @PluginID='0'", Log);
+            Assert.Contains("@GuidList='S-1', @WithPassword=0, @NeedSSO=1", Log);
+        }
+
+        [Fact]
+        public void WrapperGivesNullWhenTheDatabaseCannotBeReached()
+        {
+            // Nothing listens on the configured port: the SDK throws, the Core wrapper logs and gives the default.
+            Assert.Null(CmServiceFactory.CreateServerService().GetServerGuidListByProductID("15", "0"));
+        }
+
+        [Fact]
+        public void EndpointInfoOfAGuidListIsReadInTheUsersScope()
+        {
+            Database(@"""dbo.sp_TMCMSDK_QueryEndpointInfoByGuidList"": { ""results"": [ { ""columns"": [""ClientGuid varchar(36)"", ""MachineName nvarchar(50)"",
+                ""ProductType int"", ""IsOnline bit""], ""rows"": [[""C-1"", ""pc-1"", 15, true]] } ] }");
+            var user = new TMCM_UserInfo { userGuid = "U-1" };
+
+            var list = CmServiceFactory.CreateEndpointService().GetEndpointInfoByGuidList(
+                new List<EndpointEntity> { new EndpointEntity { Guid = "C-1" } }, 15, 3, user);
+
+            Assert.Equal(("C-1", "pc-1", 15, true), (list[0].ClientGuid, list[0].MachineName, list[0].ProductType, list[0].IsOnline));
+            Assert.Contains("@UserGuid='U-1', @ProductID=15, @PluginID=3, @GuidList=", Log);
+            Assert.Contains("C-1", Log.Split(new[] { "@GuidList=" }, StringSplitOptions.None)[1]);
+        }
+
+        [Fact]
+        public void CommandItemStatusesGoAsXmlByReceiverAndAMissingReceiverFails()
+        {
+            Database("");
+            var items = new List<CommandItemTrackingEntity>
+            {
+                new CommandItemTrackingEntity { EntityID = "E-1", Status = CommandItemTrackingStatus.Failure_Time_Out, ErrorDescription = "late" }
+            };
+
+            Assert.True(CmServiceFactory.CreateCommandTrackingService().UpdateCommendItemTrackingByEntityID("CT-1", items));
+            Assert.Contains("sp_CommandTracking_UpdateCommandItemByReceiverID @CTID='CT-1', @CITListInXml='<CITS><CIT ReceiverID=\"E-1\" Status=\"710\" Description=\"late\" /></CITS>'", Log);
+
+            items.Add(new CommandItemTrackingEntity { EntityID = "" });
+            Assert.False(new CommandTrackingService().UpdateCommendItemTrackingByEntityID("CT-2", items));
+            Assert.DoesNotContain("CT-2", Log);
+        }
+
+        [Fact]
+        public void ImportantLabelsOfAUserAndAnUnknownResourceTypeRefused()
+        {
+            Database(@"""sp_TMCMSDK_Inventory_QueryImportantLabelScope"": { ""results"": [ { ""columns"": [""GUID varchar(36)"", ""ResourceType int""],
+                ""rows"": [[""L-1"", 1], [""L-2"", 2]] } ] }");
+            var labels = new LabelService().GetListOfImportanceObject("U-1", 0);
+
+            Assert.Equal(new[] { "L-1:1", "L-2:2" }, labels.Select(l => l.Guid + ":" + l.ResourceType));
+            Assert.Contains("sp_TMCMSDK_Inventory_QueryImportantLabelScope @userGUID='U-1', @type=0", Log);
+            Assert.Throws<ArgumentException>(() => new LabelService().GetListOfImportanceObject("U-1", 7));
+        }
+
+        [Fact]
+        public void UserByGuidCarriesRolesAndTheSuperUserFlag()
+        {
+            Database(@"""dbo.sp_TMCMSDK_QueryUserByGuid"": { ""results"": [
+                { ""columns"": [""UserName nvarchar(50)"", ""FullName nvarchar(50)"", ""MailAddress varchar(50)"", ""PhoneNumber varchar(9)"", ""MobilePhoneNumber varchar(9)"",
+                  ""DomainName varchar(9)"", ""ADObjectGuid varchar(9)"", ""Category int"", ""IsReadOnly bit""], ""rows"": [[""root"", ""Root"", ""r@x"", null, null, null, null, 0, false]] },
+                { ""columns"": [""RoleName varchar(50)""], ""rows"": [[""_SuperUsers""], [""DLP_Compliance_Officer""]] } ] }");
+            var user = CmServiceFactory.CreateTMCMUserInfoService().GetTMCMUserByGuid("U-9");
+
+            Assert.Equal(("U-9", "root", "r@x", true, 1), (user.userGuid, user.username, user.mailAddress, user.isSuperUser, user.isDLPComplianceOfficer));
+            Assert.Contains("dbo.sp_TMCMSDK_QueryUserByGuid @UserGuid='U-9'", Log);
+        }
+
+        [Fact]
+        public void StringTableAndIdMappingGiveMappedDisplayNames()
+        {
+            var data = Directory.CreateDirectory(Path.Combine(home, "WebUI", "WebApp", "App_Data")).FullName;
+            File.WriteAllText(Path.Combine(data, "IDMapping.xml"), @"<IDMapping><Category Type='SLF_PRODUCT_TVCS'>
+                <IDMappingTable Name='MITRE_Tactics'><MapItem ID='1' Name='TA0001'/><MapItem ID='2' Name='TA0002'/><MapItem ID='3' Name='TA9999'/></IDMappingTable></Category></IDMapping>");
+            File.WriteAllText(Path.Combine(data, "StringTable.xml"), @"<StringTables><Language Type='en_US'><Category Type='MITRE'>
+                <StringTable Name='MITRE_Tactics'><String ID='TA0001' DisplayName='Initial Access'/><String ID='TA0002' DisplayName='Execution'/></StringTable></Category></Language></StringTables>");
+
+            // The SDK's paths end in WebUI\WebApp\App_Data\X.xml: Mono's XML reader takes the backslashes as
+            // folders, the file watcher's FileInfo as one name, so both are there.
+            foreach (var f in new[] { "IDMapping.xml", "StringTable.xml" })
+                File.Copy(Path.Combine(data, f), Path.Combine(home, @"WebUI\WebApp\App_Data\" + f));
+
+            var names = CmServiceFactory.CreateStringTableService().GetIdMappingMappedIdName(IDMappingService.TableName.MITRE_Tactics, StringTableService.TableName.MITRE_Tactics);
+
+            Assert.Equal(new Dictionary<string, string> { ["1"] = "Initial Access", ["2"] = "Execution" }, names);
+        }
+
+        [Fact]
+        public void SettingsAndConsoleInfoComeFromSystemConfiguration()
+        {
+            SysConfig(("m_strTMS_InstallPath", home + "/"), ("m_IGServer", "ig.local"), ("m_EnableSaaSMode", "1"), ("m_strProtocol", "https"),
+                ("m_strWebServer_HostName", "cm.local"), ("m_uiWebServer_Https_Port", "4343"), ("m_uiWebServer_Port", "80"));
+
+            Assert.Equal("ig.local", ConfigService.GetSystemConfigurationSetting(SystemConfigurationProperty.IGServer));
+            var provider = new AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.WebServiceProvider.NET.Service.ConfigService();
+            Assert.Equal("cm.local", provider.GetSystemConfigurationSetting("m_strWebServer_HostName"));
+            Assert.Equal(home + "/", provider.GetInstallPath());
+
+            var cm = TMCMServerService.GetTMCMInfo();
+            Assert.Equal((TMCM_SERVER_RUNNING_MODE.SAAS, "cm.local", 4343, home), (cm.RunningMode, cm.Web.HostName, cm.Web.Port, cm.InstallPath));
+
+            Assert.Equal("F8A2C1D3-4B5E-6F70-8192-A3B4C5D6E7F8", CommonUtilityService.TUIDConvertToGUID(CommonUtilityService.GUIDConvertToTUID("F8A2C1D3-4B5E-6F70-8192-A3B4C5D6E7F8")));
+        }
+
+        [Fact]
+        public void ScheduleJobAddGivesTheNewJobsGuid()
+        {
+            Database(@"""dbo.sp_TMCMSDK_AddScheduleJob"": { ""output"": { ""@JobGUID"": ""J-42"" }, ""return"": 0 }, ""dbo.sp_TMCMSDK_DeleteScheduleJob"": { ""return"": 1 }");
+            var jobs = CmServiceFactory.CreateScheduleJobService();
+            string guid = null;
+
+            Assert.True(jobs.AddScheduleJob(new TMCMScheduleJobEntity { DllName = "Scan.dll", CommandText = "Run", CronExpression = "0 * * * *" }, ref guid));
+            Assert.Equal("J-42", guid);
+            Assert.False(jobs.DeleteScheduleJob("J-42"));
+            Assert.Contains("@DllName='Scan.dll', @CommandText='Run', @CronExpression='0 * * * *'", Log);
+        }
+
+        [Fact]
+        public void ResponsesCarryDataOnSuccessAndTheApiErrorOtherwise()
+        {
+            var ok = new SuccessResponseService(JObject.Parse("{ 'Data': { 'n': 1 }, 'TimeZone': 8 }")).Build().Response;
+            Assert.Equal((1, 0, "Success"), (ok.Meta.Result, ok.Meta.ErrorCode, ok.Meta.ErrorMsg));
+            Assert.Equal(1, (int)((BaseResponse)ok.Data).Data["n"]);
+
+            var failed = new ErrorResponseService(new BaseApiError(CMEFErrorCode.CMEF_E_GENERAL_FAILED, "boom")).Build().Response;
+            Assert.Equal((0, "boom", 400), (failed.Meta.Result, failed.Meta.ErrorMsg, ((BaseResponse)failed.Data).ResponseCode));
+        }
+
+        [Fact]
+        public void ProxyPasswordIsStoredEncryptedAndSystemInfoGivesTheConsoleUrl()
+        {
+            Database(@"""sp_Policy_AddProxy"": { ""return"": 0 },
+                ""sp_Policy_GetSystemInfo"": { ""results"": [ { ""columns"": [""SYS_SystemID varchar(36)"", ""SYS_Protocol varchar(8)"", ""SYS_HostName varchar(20)"", ""SYS_Port varchar(8)""],
+                  ""rows"": [[""SYS-1"", ""https"", ""cm.local"", ""443""]] } ] }");
+            string conn = AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness.Config.ConnectionString;
+
+            Assert.Equal(0, AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility.ProxyList.AddProxy(conn, "p", "http", "proxy.local", 8080, "bob", "s3cret", "U-1"));
+            Assert.DoesNotContain("s3cret", Log);
+            var stored = System.Text.RegularExpressions.Regex.Match(Log, "@UserID='bob', @Password='([^']+)', @CreatedUserID='U-1'").Groups[1].Value;
+            Assert.Equal("s3cret", new EncryptDecrypt().NewDecryptStr(stored));
+
+            var sys = AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility.ServerCommonUtility.GetSystemInfo(conn);
+            Assert.Equal(("SYS-1", "https://cm.local:443/WebApp/Login.aspx"), (sys.Guid, sys.ConsoleURL));
+        }
+
+        [Fact]
+        public void SaasDbConfigAndWebConsoleCheck()
+        {
+            Registry.SetValue(Tvcs, "SQLServer", "127.0.0.1,1433");
+            var db = new System.Data.SqlClient.SqlConnectionStringBuilder(new AlmeZo.CALLEDOR.SaaSUtility.Utilities.DBConfig().GetTMCMDBConnStr());
+            Assert.Equal(("127.0.0.1,1433", "db_ControlManager", "sa", "pw"), (db.DataSource, db.InitialCatalog, db.UserID, db.Password));
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            SysConfig(("m_strProtocol", "http"), ("m_strWebServer_HostName", "127.0.0.1"), ("m_uiWebServer_Port", port.ToString()));
+            string request = null;
+            var console = Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    request = new StreamReader(stream).ReadLine();
+                    var ok = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                    stream.Write(ok, 0, ok.Length);
+                }
+            });
+            var web = new AlmeZo.CALLEDOR.SaaSUtility.Utilities.WebUtility();
+
+            Assert.True(web.IsCALLEDORWebConsoleAlive());
+            console.Wait(5000);
+            listener.Stop();
+            Assert.Equal("GET /WebApp/Login.html HTTP/1.1", request);
+            Assert.False(web.IsCALLEDORWebConsoleAlive());
+        }
+
+        [Fact]
+        public void HttpClientGoesThroughTheConfiguredProxy()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            SysConfig(("m_uiUseProxyToUpdate", "1"), ("m_uiProxyProtocol", "HTTP"), ("m_strProxyServer", "127.0.0.1"),
+                ("m_strProxyPort", ((IPEndPoint)proxy.LocalEndpoint).Port.ToString()), ("m_strProxyUserName", ""), ("m_strProxyPassword", ""));
+            string request = null;
+            var answer = Task.Run(() =>
+            {
+                using (var client = proxy.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    request = new StreamReader(stream).ReadLine();
+                    var ok = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok");
+                    stream.Write(ok, 0, ok.Length);
+                }
+            });
+
+            using (var http = ProxyHttpClientFactory.Create())
+                Assert.Equal("ok", http.GetStringAsync("http://cas.example.invalid/api/v1").Result);
+            answer.Wait(5000);
+            proxy.Stop();
+            Assert.Equal("GET http://cas.example.invalid/api/v1 HTTP/1.1", request);
+        }
+    }
+}
