@@ -274,5 +274,57 @@ namespace Security.Tests
             proxy.Stop();
             Assert.Equal("GET http://cas.example.invalid/api/v1 HTTP/1.1", request);
         }
+
+        [Fact]
+        public void ParameterBagExtendsCopiesAndFallsBackOnDbNull()
+        {
+            var parms = new Core.Common.CommonDefinition.Paramter.ParmDictionary().SetString("Name", "a").SetInt("Count", 1);
+            var copy = new Core.Common.CommonDefinition.Paramter.ParmDictionary(parms);
+            parms.ExtendParmDictionary(new Core.Common.CommonDefinition.Paramter.ParmDictionary().SetInt("Count", 2).SetBool("On", true))
+                 .SetIntOrDefault("Port", DBNull.Value).SetStringOrDefault("Host", DBNull.Value);
+
+            Assert.Equal(("a", 2, true, -1, "N/A"), (parms.GetString("Name"), parms.GetInt("Count"), parms.TryGetBool("On", false), parms.GetInt("Port"), parms.GetString("Host")));
+            Assert.Equal(1, copy.GetInt("Count"));
+            Assert.False(copy.TryGetBool("On", false));
+            Assert.True(CMEFErrorResult.IsFailed(CMEFErrorCode.CMEF_E_SQL_NO_RESULT) && CMEFErrorResult.IsNoResult(CMEFErrorCode.CMEF_E_SQL_NO_RESULT));
+        }
+
+        [Fact]
+        public void ChangeListCheckHitsOnAPositiveReturnAndFailsOnANegativeOne()
+        {
+            Database(@"""sp_Policy_CheckEntityByChangeID"": { ""return"": 2 }");
+            string conn = AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness.Config.ConnectionString;
+            string user = Guid.NewGuid().ToString(), change = Guid.NewGuid().ToString();
+
+            Assert.Equal(1, AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.PolicyChangeList.CheckEntityByChangeID(conn, user, "15", change, 1, "E-1", "").Result);
+            Assert.Contains($"sp_Policy_CheckEntityByChangeID @userID={user}, @productID='15', @changeID={change}, @treeType=1, @entityValue='E-1'\n", Log);
+
+            File.WriteAllText(Path.Combine(home, "data.json"), @"{ ""procedures"": { ""sp_Policy_CheckEntityByChangeID"": { ""return"": -3 } } }");
+            var e = Assert.Throws<AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.PolicyDatabaseWrapperException>(() =>
+                AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.PolicyChangeList.CheckEntityByChangeID(conn, user, "15", change, 1, "E-1", null));
+            Assert.Equal(-3, e.ErrorCode);
+        }
+
+        [Fact]
+        public void SaasCustomisationEditsMenuUpdatesAndNotificationMethods()
+        {
+            Database("");
+            File.WriteAllText(Path.Combine(home, "MenuList.xml"), "<CALLEDOR><Root><Service id='7050' url='old'/><Service id='7051' url='keep'/></Root></CALLEDOR>");
+            File.WriteAllText(Path.Combine(home, "ActiveUpdateInfo.xml"), "<ActiveUpdateInfo><Component Value='0x2DA'/><Component Value='0x001'/></ActiveUpdateInfo>");
+            // The code joins the home folder and a backslash path: on Linux one folder name.
+            var category = Directory.CreateDirectory(Path.Combine(home, @"WebUI\WebApp\App_Data\EventNotification", "Virus")).FullName;
+            File.WriteAllText(Path.Combine(category, "e1.json"), "{ 'NotifySettings': { 'NTEventLog': { 'Enabled': true }, 'SysLog': { 'Enabled': true }, 'Trigger': {}, 'SNMP': {}, 'Email': { 'Enabled': true } } }");
+            var misc = new AlmeZo.CALLEDOR.SaaSUtility.Utilities.MiscUtility();
+
+            misc.UpdateSupportLinkTo(home, "https://support.example/");
+            misc.RemoveUpdateComponents(home);
+            misc.HideNotificationMethods(home, AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness.Config.ConnectionString);
+
+            Assert.Contains("id=\"7050\" url=\"https://support.example/\"", File.ReadAllText(Path.Combine(home, "MenuList.xml")));
+            Assert.DoesNotContain("0x2DA", File.ReadAllText(Path.Combine(home, "ActiveUpdateInfo.xml")));
+            var settings = JObject.Parse(File.ReadAllText(Path.Combine(category, "e1.json")))["NotifySettings"];
+            Assert.Equal((false, true, true), ((bool)settings["NTEventLog"]["Enabled"], (bool)settings["SysLog"]["Hide"], (bool)settings["Email"]["Enabled"]));
+            Assert.Contains("UPDATE dbo.tb_SendSysLogNotification SET EnableNotification=0;", Log);
+        }
     }
 }
