@@ -326,5 +326,48 @@ namespace Security.Tests
             Assert.Equal((false, true, true), ((bool)settings["NTEventLog"]["Enabled"], (bool)settings["SysLog"]["Hide"], (bool)settings["Email"]["Enabled"]));
             Assert.Contains("UPDATE dbo.tb_SendSysLogNotification SET EnableNotification=0;", Log);
         }
+
+        [Fact]
+        public void CloudCallCarriesTheTokenAndRetriesOnceWithAFreshOneAfter401()
+        {
+            Database(@"""dbo.sp_SCO_SyncProductServerStatus"": { ""return"": 0 },
+                ""dbo.sp_AD_QueryADSyncStatus"": { ""results"": [ { ""columns"": [""IsEnabled bit""], ""rows"": [[true]] } ] },
+                ""dbo.sp_SCO_GetCASToken"": { ""results"": [ { ""columns"": [""ServiceUrl varchar(50)"", ""Token varchar(20)"", ""Expired bit"", ""SupportAPIType int""],
+                  ""rows"": [[""CAS_URL"", ""tok-2"", false, 1]] } ] }");
+            var cas = new TcpListener(IPAddress.Loopback, 0);
+            cas.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)cas.LocalEndpoint).Port}/";
+            File.WriteAllText(Path.Combine(home, "data.json"), File.ReadAllText(Path.Combine(home, "data.json")).Replace("CAS_URL", url));
+            SysConfig(("m_EnableADSync", "1"), ("m_CASServiceUrl", url), ("m_CASUserToken", "tok-1"));
+            var cmConnections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
+            cmConnections.Remove("db_CMConnectionString");
+            cmConnections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString",
+                AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness.Config.ConnectionString));
+            var requests = new List<string>();
+            var service = Task.Run(() =>
+            {
+                foreach (var reply in new[] { "401 Unauthorized\r\nContent-Length: 0", "200 OK\r\nContent-Length: 9\r\n\r\n{\"n\":42}\n" })
+                    using (var client = cas.AcceptTcpClient())
+                    {
+                        var stream = client.GetStream();
+                        var reader = new StreamReader(stream);
+                        for (string line; !string.IsNullOrEmpty(line = reader.ReadLine());)
+                            if (line.StartsWith("GET") || line.StartsWith("Authorization")) requests.Add(line);
+                        var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 " + reply.Replace("Content-Length", "Connection: close\r\nContent-Length") + (reply.Contains("\r\n\r\n") ? "" : "\r\n\r\n"));
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
+            });
+            IEndpointMessageDRProvider provider = new EndpointMessageDRProvider(EndpointMessageDRApiType.CAS_SweepForEmailMessage);
+            provider.SetQueryString(new Dictionary<string, string> { ["mailbox"] = "a@b" });
+
+            Assert.Equal(EndpointMessageDRStatus.Success, provider.Status);
+            var response = provider.Execute();
+            service.Wait(5000);
+            cas.Stop();
+
+            Assert.Equal((HttpStatusCode.OK, "{\"n\":42}\n"), (response.HttpStatusCode, response.Body));
+            Assert.Equal(new[] { "GET /v1/sweeping/mails?mailbox=a%40b HTTP/1.1", "Authorization: Bearer tok-1",
+                                 "GET /v1/sweeping/mails?mailbox=a%40b HTTP/1.1", "Authorization: Bearer tok-2" }, requests);
+        }
     }
 }
