@@ -369,5 +369,40 @@ namespace Security.Tests
             Assert.Equal(new[] { "GET /v1/sweeping/mails?mailbox=a%40b HTTP/1.1", "Authorization: Bearer tok-1",
                                  "GET /v1/sweeping/mails?mailbox=a%40b HTTP/1.1", "Authorization: Bearer tok-2" }, requests);
         }
+
+        [Fact]
+        public void HttpClientTunnelsThroughAConfiguredSocks5ProxyWithItsAccount()
+        {
+            var socks = new TcpListener(IPAddress.Loopback, 0);
+            socks.Start();
+            SysConfig(("m_uiUseProxyToUpdate", "1"), ("m_uiProxyProtocol", "SOCKS5"), ("m_strProxyServer", "127.0.0.1"),
+                ("m_strProxyPort", ((IPEndPoint)socks.LocalEndpoint).Port.ToString()), ("m_strProxyUserName", "bob"),
+                ("m_strProxyPassword", new EncryptDecrypt().NewEncryptStr("pw5")));
+            string seen = null;
+            var proxy = Task.Run(() =>
+            {
+                // A SOCKS5 proxy that takes user/password, logs what it was asked and answers the tunnelled request itself.
+                using (var client = socks.AcceptTcpClient())
+                {
+                    var s = client.GetStream();
+                    Func<int, byte[]> read = n => { var b = new byte[n]; for (int got = 0; got < n;) got += s.Read(b, got, n - got); return b; };
+                    read(read(2)[1]);
+                    s.Write(new byte[] { 5, 2 }, 0, 2);
+                    read(1); var user = Encoding.UTF8.GetString(read(read(1)[0])); var pass = Encoding.UTF8.GetString(read(read(1)[0]));
+                    s.Write(new byte[] { 1, 0 }, 0, 2);
+                    var head = read(5); var host = Encoding.ASCII.GetString(read(head[4])); var port = read(2);
+                    s.Write(new byte[] { 5, 0, 0, 1, 0, 0, 0, 0, 0, 0 }, 0, 10);
+                    seen = $"{user}:{pass}@{host}:{port[0] * 256 + port[1]} " + new StreamReader(s).ReadLine();
+                    var ok = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\n\r\nok");
+                    s.Write(ok, 0, ok.Length);
+                }
+            });
+
+            using (var http = ProxyHttpClientFactory.Create())
+                Assert.Equal("ok", http.GetStringAsync("http://cas.example.invalid:8080/api?x=1").Result);
+            proxy.Wait(5000);
+            socks.Stop();
+            Assert.Equal("bob:pw5@cas.example.invalid:8080 GET /api?x=1 HTTP/1.0", seen);
+        }
     }
 }
