@@ -404,5 +404,21 @@ namespace Security.Tests
             socks.Stop();
             Assert.Equal("bob:pw5@cas.example.invalid:8080 GET /api?x=1 HTTP/1.0", seen);
         }
+
+        [Fact]
+        public void AuditEventIsNamedFromItsXmlAndStoredWithItsDescription()
+        {
+            Database(@"""sp_InsertAuditUserEvent"": { ""return"": 77 }");
+            var events = Path.Combine(home, "AuditUserEvent.xml");
+            File.WriteAllText(events, "<TMCM><EVENT EVENT_ID='1001' EVENT_NAME='Logon' Description='User {0} logged on from {1}'/></TMCM>");
+            AlmeZo.CALLEDOR.Utilities.WebUtilities.AuditUtilityModule.InitAuditUtilityModule(events);
+            var user = new TMCM_UserInfo { userGuid = "U-1", username = "bob", adGroupName = "" };
+
+            int id = AuditingService.GetAuditEventIDByName("Logon");
+            Assert.Equal(1001, id);
+            Assert.Equal(77, AuditingService.AuditUserBehavior(id, 1, new[] { "bob", "10.0.0.9" }, user));
+            Assert.Contains("@EventType=1001, @UserGuid='U-1', @UserID='bob', @ImpersonatedADGroupName='', @Result=1, @Description='User bob logged on from 10.0.0.9'", Log);
+            Assert.Throws<ArgumentException>(() => AuditingService.AuditUserBehavior(id, 1, null));
+        }
     }
 }
