@@ -420,5 +420,55 @@ namespace Security.Tests
             Assert.Contains("@EventType=1001, @UserGuid='U-1', @UserID='bob', @ImpersonatedADGroupName='', @Result=1, @Description='User bob logged on from 10.0.0.9'", Log);
             Assert.Throws<ArgumentException>(() => AuditingService.AuditUserBehavior(id, 1, null));
         }
+
+        [Fact]
+        public void ProfileDeviationsCountOnlyManagedSettingsThatDifferUnderTheirPermission()
+        {
+            string child = @"{ 'managed_settings': [ { 'wcomponent_name': 'AV', 'wcomponent_version': '1', 'settings': [
+                { 'name': 'a', 'setting_mode': '1', 'inheritance_permission': '2', 'value': { 'v': 1 }, 'base_value': { 'v': 2 } },
+                { 'name': 'b', 'setting_mode': '1', 'inheritance_permission': '3', 'value': { 'isEmpty': '1', 'v': 1 }, 'base_value': { 'v': 2 } },
+                { 'name': 'c', 'setting_mode': '1', 'inheritance_permission': '3', 'value': { 'isEmpty': '0', 'v': 1 }, 'base_value': { 'v': 2 } },
+                { 'name': 'd', 'setting_mode': '0', 'inheritance_permission': '2', 'value': { 'v': 1 }, 'base_value': { 'v': 2 } } ] },
+              { 'wcomponent_name': 'FW', 'settings': [ { 'name': 'e', 'setting_mode': '1', 'inheritance_permission': '2', 'value': 1, 'base_value': 1 } ] } ] }";
+            int count = 99;
+
+            var result = JObject.Parse(AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.PolicyProfile.GetSettingDeviations(child, ref count));
+
+            Assert.Equal(2, count);
+            Assert.Equal(new[] { "a", "c" }, result["deviations"].Single()["settings"].Select(x => (string)x["name"]));
+            Assert.Equal("{\"deviations\":[]}", AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.PolicyProfile.GetSettingDeviations("not json", ref count));
+            Assert.Equal(0, count);
+        }
+
+        [Fact]
+        public void PolicyCommandResultGoesToTrackingWithTheMessageOnlyForA500()
+        {
+            Database(@"""sp_Policy_UpdateCommandTracking"": { ""return"": 0 }");
+            string conn = AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness.Config.ConnectionString;
+            var result = new AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility.ProductServerResult { errCode = "500", message = "disk full" };
+
+            AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.PolicyCommandTracking.UpdateCommandTracking(conn, "S-1", "AV", result, "C-1", "I-1");
+            result.errCode = "0";
+            AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.PolicyCommandTracking.UpdateCommandTracking(conn, "S-1", "AV", result, "C-1", "I-2");
+
+            Assert.Contains("@cmditemid='I-1', @isSuccess=0, @errCode=500, @errMsg='disk full'", Log);
+            Assert.Contains("@cmditemid='I-2', @isSuccess=1, @errCode=0, @errMsg='No Message'", Log);
+        }
+
+        [Fact]
+        public void CommandTrackingAddWritesItemsAndNeedsAUser()
+        {
+            Database(@"""dbo.sp_TMCMSDK_CreateCommandTracking"": { ""results"": [ { ""columns"": [""CommandTrackingID varchar(36)"", ""UserAccessID varchar(20)"", ""MessageID int"",
+                ""Parameters varchar(20)"", ""ItemID varchar(9)"", ""ReceiverID varchar(9)"", ""Status int"", ""Description varchar(9)""],
+                ""rows"": [[""CT-7"", ""bob"", 5, ""p"", ""I-1"", ""E-1"", 410, """"]] } ] }");
+            var tracking = new CommandTrackingEntity { AccessUser = new TMCM_UserInfo { username = "bob" }, MessageID = 5, Parameters = "p" };
+            tracking.Items.Add(new CommandItemTrackingEntity { ItemID = "I-1", EntityID = "E-1", Status = CommandItemTrackingStatus.In_Progress_Submit });
+
+            var stored = new CommandTrackingService().AddCommandTracking(tracking);
+
+            Assert.Equal(("CT-7", "bob", "E-1", CommandItemTrackingStatus.In_Progress_Submit), (stored.CommandTrackingID, stored.AccessUser.username, stored.Items[0].EntityID, stored.Items[0].Status));
+            Assert.Contains("@UserAccessID='bob', @MessageID=5, @Parameters='p', @CITListInXml='<CITS><CIT ItemID=\"I-1\" ReceiverID=\"E-1\" Status=\"410\" Description=\"\" /></CITS>'", Log);
+            Assert.Throws<ArgumentNullException>(() => new CommandTrackingService().AddCommandTracking(new CommandTrackingEntity { AccessUser = new TMCM_UserInfo() }));
+        }
     }
 }

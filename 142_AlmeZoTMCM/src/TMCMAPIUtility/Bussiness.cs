@@ -166,7 +166,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussine
                 new SqlParameter("@UserAccessID", create ? (object)e.UserAccessID ?? DBNull.Value : DBNull.Value),
                 new SqlParameter("@MessageID", e.MessageID),
                 new SqlParameter("@Parameters", (object)e.Parameters ?? DBNull.Value),
-                new SqlParameter("@CITListInXml", items.ToString())
+                new SqlParameter("@CITListInXml", items.ToString(System.Xml.Linq.SaveOptions.DisableFormatting))
             };
         }
 
