@@ -470,5 +470,20 @@ namespace Security.Tests
             Assert.Contains("@UserAccessID='bob', @MessageID=5, @Parameters='p', @CITListInXml='<CITS><CIT ItemID=\"I-1\" ReceiverID=\"E-1\" Status=\"410\" Description=\"\" /></CITS>'", Log);
             Assert.Throws<ArgumentNullException>(() => new CommandTrackingService().AddCommandTracking(new CommandTrackingEntity { AccessUser = new TMCM_UserInfo() }));
         }
+
+        [Fact]
+        public void SaasCommandRunsThroughCmdWithItsVariablesAndGivesItsExitCode()
+        {
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(ProgramRunner.Root, "stubs", "cmd") + ":" + path);
+            try
+            {
+                var misc = new AlmeZo.CALLEDOR.SaaSUtility.Utilities.MiscUtility();
+                Assert.Equal(0, misc.ExecuteCommand("echo $SAAS_X> out.txt", home, new Dictionary<string, string> { ["SAAS_X"] = "v1" }));
+                Assert.Equal("v1", File.ReadAllText(Path.Combine(home, "out.txt")).Trim());
+                Assert.Equal(3, misc.ExecuteCommand("exit 3", home));
+            }
+            finally { Environment.SetEnvironmentVariable("PATH", path); }
+        }
     }
 }
