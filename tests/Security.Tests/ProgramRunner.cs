@@ -34,7 +34,7 @@ namespace Security.Tests
                 WorkingDirectory = workDir ?? Path.Combine(Root, "bin"),
             };
             psi.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "cmd") + ":" + Environment.GetEnvironmentVariable("PATH");
-            if (ioMap) psi.EnvironmentVariables["MONO_IOMAP"] = "all"; // off where the code makes C:\ paths
+            if (ioMap) psi.EnvironmentVariables["MONO_IOMAP"] = "all"; else psi.EnvironmentVariables.Remove("MONO_IOMAP"); // off where the code makes C:\ paths
             using (var p = Process.Start(psi))
             {
                 var err = p.StandardError.ReadToEndAsync();
