@@ -1,4 +1,5 @@
 using System;
+using CALLEDOR.Utilities.Data.SmallObjectUtils;
 using System.DirectoryServices;
 using System.DirectoryServices.ActiveDirectory;
 using System.Linq;

@@ -1,4 +1,5 @@
 using System;
+using CALLEDOR.Utilities.Data.SmallObjectUtils;
 using System.Collections.Generic;
 using System.DirectoryServices.AccountManagement;
 using System.DirectoryServices;

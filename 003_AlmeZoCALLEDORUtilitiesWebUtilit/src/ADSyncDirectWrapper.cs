@@ -9,16 +9,12 @@ using System.Security.Principal;
 using System;
 using System.Text.RegularExpressions;
 using System.Data.SqlTypes;
-using DSM.ActiveDirectory;
 using log4net;
-using DSM;
 using AlmeZo.CALLEDOR;
-using AlmeZo.CALLEDOR.Security;
 using AlmeZo.CALLEDOR.Utilities;
 using AlmeZo.CALLEDOR.Utilities.DB;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using System.Collections.Generic;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.SharedFunctions;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using System.Net.NetworkInformation;
 

@@ -1,12 +1,11 @@
 using System;
+using CALLEDOR.Utilities.Data.SmallObjectUtils;
 using System.Collections.Generic;
 using System.DirectoryServices;
 
 using log4net;
 
-using AlmeZo.CALLEDOR.Utilities.Misc;
 
-using ADTaskSchedulerMgmt = AlmeZo.CALLEDOR.Utilities.ADObjects.ADTaskSchedulerMgmt;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
 {
@@ -83,7 +82,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
         None = -1,
         Success = 0,
         Fail,
-        Abort
+        Abort,
+        NoFailType = Success,
+        OUTreeSyncFail,
+        Partially
     }
     #endregion
 
@@ -97,7 +99,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
         Unkonw = 0,
         Init,
         Fail,
-        Done
+        Done,
+        Partial,
+        Success
     }
     #endregion
     

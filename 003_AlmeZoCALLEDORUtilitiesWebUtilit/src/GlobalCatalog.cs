@@ -1,4 +1,5 @@
 using System;
+using CALLEDOR.Utilities.Data.SmallObjectUtils;
 using System.Collections.Generic;
 using System.Reflection;
 using System.DirectoryServices;
@@ -136,7 +137,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
             try
             {
                 string[] properites = new string[] { "objectguid", "name", "siteobjectbl" };
-                SearchResultCollection results = QueryADbyFilterObj("(&(objectClass=site))", properites);
+                var results = QueryADbyFilterObj("(&(objectClass=site))", properites);
                 foreach(SearchResult res in results)
                 {
                     string guid = new Guid((byte[])res.Properties["objectguid"][0]).ToString();

@@ -9,10 +9,6 @@ using System.Net.Security;
 using log4net;
 
 using AlmeZo.CALLEDOR.Utilities.DB;
-using AlmeZo.CALLEDOR.Utilities.ADObjects;
-using AlmeZo.CALLEDOR.Utilities.Misc;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.Core;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.AMSPlatform;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
 {

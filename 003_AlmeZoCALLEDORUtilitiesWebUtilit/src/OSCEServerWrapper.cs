@@ -14,10 +14,6 @@ using System.Web;
 using log4net;
 
 using AlmeZo.CALLEDOR.Utilities.DB;
-using AlmeZo.CALLEDOR.Utilities.ADObjects;
-using AlmeZo.CALLEDOR.Utilities.Misc;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.Core;
-using ADTaskSchedulerMgmt = AlmeZo.CALLEDOR.Utilities.ADObjects.ADTaskSchedulerMgmt;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
 {

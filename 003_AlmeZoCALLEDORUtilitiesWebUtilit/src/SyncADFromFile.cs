@@ -1,10 +1,10 @@
 using System;
+using CALLEDOR.Utilities.Data.SmallObjectUtils;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using log4net;
 using Newtonsoft.Json;
-using AlmeZo.CALLEDOR.Utilities.Json;
 using UdsLibrary;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices.Enum;
 

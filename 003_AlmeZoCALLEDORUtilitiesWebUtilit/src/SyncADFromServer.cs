@@ -1,5 +1,6 @@
 using log4net;
 using System;
+using CALLEDOR.Utilities.Data.SmallObjectUtils;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;

@@ -1,21 +1,14 @@
 using System;
+using CALLEDOR.Utilities.Data.SmallObjectUtils;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Linq;
 using System.Reflection;
 using log4net;
 using AlmeZo.CALLEDOR.Utilities.DB;
-using AlmeZo.EncryptDecrypt;
 using Newtonsoft.Json;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices.SqlServices.Mgt;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices.Enum;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.Enum;
 using DsmApi;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices.JsonParser;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.HttpServices;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices.dsms10_0;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.HttpServices.CM_Services.Response;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices.AddressSyncerClients;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
 {
@@ -71,7 +64,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                     catch (Exception ex)
                     {
                         m_log.ErrorFormat("{0}: Sync AD Server (PATH = {1}, Username = {2}). Exception = {3}.", MethodBase.GetCurrentMethod().Name, setting.Server, setting.User, ex.ToString());
-                        setting.Status = Enum.SyncStatus.Fail;
+                        setting.Status = SyncStatus.Fail;
                         failCount++;
 
                         // The first exception stops the loop, so later settings are never tried
@@ -292,7 +285,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                 }
 
                 syncingSucceededCount += adRecordSyncSucceeded ? 1 : 0;
-                adRecord.Status = adRecordSyncSucceeded ? Enum.SyncStatus.Success : Enum.SyncStatus.Fail;
+                adRecord.Status = adRecordSyncSucceeded ? SyncStatus.Success : SyncStatus.Fail;
             }
 
             // Example: 3 settings, 1 skipped, 2 succeeded gives failed = 1, so the method returns

@@ -1,4 +1,5 @@
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership
 {

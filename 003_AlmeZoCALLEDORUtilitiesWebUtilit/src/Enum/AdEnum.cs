@@ -39,7 +39,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices.Enum
         /// <summary>
         /// (0x0006)
         /// </summary>
-        AD_CONNECT_TYPE_GC_SSL = AD_CONNECT_TYPE_GC | AD_CONNECT_TYPE_SSL  
+        AD_CONNECT_TYPE_GC_SSL = AD_CONNECT_TYPE_GC | AD_CONNECT_TYPE_SSL,
+
+        // Other names the code uses for the same values.
+        AD_CONNECT_TYPE_None = None,
+        AD_CONNECT_TYPE_LDAP_SSL = AD_CONNECT_TYPE_LADP_SSL,
+        Plain = None,
+        SSL = AD_CONNECT_TYPE_SSL
     }
 
     enum SyncJournalStatus
@@ -51,6 +57,16 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices.Enum
         syncUser,
         syncGroup,
         syncFailDomain
+    }
+
+    /// <summary>Steps of a sync from domain controllers, in the order they run (ADSyncUtility).</summary>
+    enum SyncStep
+    {
+        CollectDomainName2NetBiosName = 0,
+        SyncADOuAndMachineBySettings,
+        SyncADSiteBySettings,
+        SyncADUserBySettings,
+        SyncADGroupAndMemberBySettings
     }
 
     enum DomainRecordFileNamePrefix

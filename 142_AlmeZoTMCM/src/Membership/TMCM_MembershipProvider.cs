@@ -1,6 +1,5 @@
 // Written from its caller (142 TMCMUserInfoService): the console user as the membership layer gives it.
-// The membership classes of 028/082 (issue 10) are where CALLEDOR_MembershipUser belongs: that work
-// joins this class with it.
+// The user class itself is CALLEDOR_MembershipUser (028); TMCM_MembershipUser is its other name.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -8,29 +7,9 @@ using System.Data.SqlClient;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership
 {
-    public class TMCM_MembershipUser
+    /// <summary>The same user class as CALLEDOR_MembershipUser (028), under the name the TMCM parts use.</summary>
+    public class TMCM_MembershipUser : CALLEDOR_MembershipUser
     {
-        public enum UserCategory
-        {
-            LOCAL_USER = 0,
-            AD_USER = 1,
-            AD_GROUP_USER = 2
-        }
-
-        public string UserGuid { get; set; }
-        public string UserName { get; set; }
-        public string FullName { get; set; }
-        public string MailAddress { get; set; }
-        public string PhoneNumber { get; set; }
-        public string MobilePhoneNumber { get; set; }
-        public string DomainName { get; set; }
-        public string ADObjectGuid { get; set; }
-        public string ADGroupName { get; set; }
-        public bool IsImpersonatedADGroup { get; set; }
-        public int Category { get; set; }
-        public bool IsReadOnly { get; set; }
-        public string MenuID { get; set; }
-        public List<string> RoleNames { get; set; } = new List<string>();
     }
 
     public class TMCM_MembershipProvider
