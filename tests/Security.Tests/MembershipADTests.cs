@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using AlmeZo.CALLEDOR.Utilities.DB;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices;
+using CALLEDOR.Utilities.Data.SmallObjectUtils;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.RoleManager;
 using Microsoft.Win32;
 using Xunit;
@@ -70,19 +72,94 @@ namespace Security.Tests
             Assert.Contains("Invalid Credentials", refused.Message);
         }
 
+        string StartDatabase(string json)
+        {
+            File.WriteAllText(Path.Combine(home, "data.json"), json);
+            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
+                { WorkingDirectory = home, UseShellExecute = false, RedirectStandardOutput = true });
+            return $"Data Source=127.0.0.1,{server.StandardOutput.ReadLine().Split(':')[1]};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false";
+        }
+
+        static string Table(string name, params string[] columns) =>
+            $"\"FROM {name}\": {{ \"results\": [ {{ \"columns\": [{string.Join(",", columns.Select(c => "\"" + c + "\""))}], \"rows\": [] }} ] }}";
+
+        /// <summary>Agent mode: the domains, OUs and users the tool side wrote to the sync folder go into the
+        /// database's B tables (A is in use), by bulk load and by the command builder's INSERTs.</summary>
+        [Fact]
+        public void ADSyncFromTheSyncFolderWritesDomainsOusAndUsersIntoTheDatabase()
+        {
+            string[] users = { "DN nvarchar(512)", "ObjGUID nvarchar(64)", "Domain nvarchar(64)", "SAMAccountName nvarchar(64)", "Type nvarchar(8)", "OuDN nvarchar(512)",
+                "Sid nvarchar(128)", "ManagerDN nvarchar(512)", "DisplayName nvarchar(256)", "RootDomain nvarchar(256)", "AccountControl int" };
+            string[] mails = { "GUID nvarchar(64)", "Type int", "Mail nvarchar(256)", "RootDomain nvarchar(256)" };
+            string[] extra = { "Guid nvarchar(64)", "UEI_Title nvarchar(64)", "UEI_Dept nvarchar(64)", "UEI_Office nvarchar(64)", "UEI_OfficePhoneNO nvarchar(64)", "UEI_HomePhoneNO nvarchar(64)", "RootDomain nvarchar(256)" };
+            string[] ous = { "GUID nvarchar(64)", "ParentGUID nvarchar(64)", "Name nvarchar(64)", "Type nvarchar(8)", "DomainName nvarchar(64)", "DN nvarchar(512)", "LastLogonTime datetime", "RootDomain nvarchar(256)" };
+            string[] tree = { "Guid nvarchar(64)", "LeftIndex int", "RightIndex int", "RootDomain nvarchar(256)" };
+            Func<string[], string> cols = c => "[" + string.Join(",", c.Select(x => "\"" + x + "\"")) + "]";
+            string conn = StartDatabase(@"{ ""procedures"": { ""sp_AD_CleanTables"": {}, ""sp_AD_CheckTableInUse"": { ""output"": { ""@OUT_TABLE_IN_USE"": ""A"" } } },
+                ""statements"": { ""INSERT INTO"": { ""rows_affected"": 1 }, ""UPDATE ["": { ""rows_affected"": 1 },
+                ""FROM tb_AD_BiosNameMap_B"": { ""results"": [ { ""columns"": [""Domain nvarchar(256)"", ""DiosName nvarchar(64)""], ""rows"": [], ""table"": ""tb_AD_BiosNameMap_B"", ""keys"": [""Domain""] } ] },
+                ""FROM tb_ADServiceSetting"": { ""results"": [ { ""columns"": [""ID int"", ""ServerName nvarchar(256)"", ""ServerURL nvarchar(256)"", ""Port int"", ""IsHTTPS int"", ""Username nvarchar(256)"", ""ServerType int"", ""IsEnable int"", ""IntervalInHours int"", ""FailType int"", ""RootDomains nvarchar(256)"", ""LastUpdateTime datetime""],
+                    ""rows"": [[1, ""example.com"", ""example.com"", 0, 1, ""admin"", 1, 1, 24, 0, """", null]], ""table"": ""tb_ADServiceSetting"", ""keys"": [""ID""] } ] }, " +
+                Table("tb_AD_OuComputerRelation_B", ous) + "," + Table("tb_AD_OuTree_B", tree) + "," + Table("tb_AD_AllUserTmp_B", users) + "," +
+                Table("tb_AD_ProxyMail_B", mails) + "," + Table("tb_AD_UserExtraInfo_B", extra) + @" },
+                ""tables"": { ""tb_AD_OuComputerRelation_B"": " + cols(ous) + @", ""tb_AD_OuTree_B"": " + cols(tree) + @", ""tb_AD_AllUserTmp_B"": " + cols(users) +
+                @", ""tb_AD_ProxyMail_B"": " + cols(mails) + @", ""tb_AD_UserExtraInfo_B"": " + cols(extra) + " } }");
+
+            // What the tool side (SyncADFromFile as the target of a sync from the domain controller) leaves in the folder.
+            string folder = Path.Combine(home, "sync");
+            var setting = new ADSetting { seqNo = "1", Server = "example.com", User = "admin" };
+            var tool = new SyncADFromFile(folder);
+            tool.UpdateADDomainRecord(setting, new SmallObjectHeapList<ADDomainRecord> { new ADDomainRecord { Server = "example.com", RootDomain = "example.com", User = "admin" } });
+            tool.UpdateFailDomain(new SmallObjectHeapList<string>(), setting);
+            tool.UpdateADBiosName(setting, new SmallObjectHeapDictionary<string, string> { { "example.com", "EXAMPLE" } });
+            const string root = "00000000-0000-0000-0000-000000000000";
+            tool.UpdateADOuComputer(setting, new SmallObjectHeapDictionary<string, ADOuComputerRecord> {
+                { "1", new ADOuComputerRecord { guid = "a1", parentGuid = root, name = "example.com", type = "1", dn = "DC=example,DC=com", domainName = "NULL" } },
+                { "2", new ADOuComputerRecord { guid = "a2", parentGuid = "a1", name = "Sales", type = "1", dn = "OU=Sales,DC=example,DC=com", domainName = "EXAMPLE" } } });
+            tool.UpdateADOuTree(setting, new SmallObjectHeapDictionary<string, ADOuTreeRecord> {
+                { "a1", new ADOuTreeRecord { guid = "a1", leftIndex = 1, rightIndex = 4 } }, { "a2", new ADOuTreeRecord { guid = "a2", leftIndex = 2, rightIndex = 3 } } });
+            tool.UpdateADUser(setting, new SmallObjectHeapList<ADUserInfo>(new[] { "alice", "bob" }.Select(u => new ADUserInfo {
+                DN = $"CN={u},OU=Sales,DC=example,DC=com", ObjGuid = "guid-" + u, Domain = "EXAMPLE", AccountName = u, Type = "2", OuDN = "OU=Sales,DC=example,DC=com",
+                ManagerDN = "", DisplayName = u, RootDomain = "example.com", AccountControl = 512, ExtraInfo = new ADExtraInfo { GUID = "guid-" + u, RootDomain = "example.com" } })));
+
+            // The sync runs inside a program (its filter file is looked up beside the entry assembly): a domain
+            // whose entry assembly is one of the project's programs hosts it.
+            AppDomain host = AppDomain.CreateDomain("adsync", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                host.ExecuteAssembly(Path.Combine(ProgramRunner.Root, "bin", "JSONMerger.NET.exe"));
+                host.SetData("conn", conn);
+                host.SetData("folder", folder);
+                host.DoCallBack(RunAgentSync);
+                Assert.True((bool)host.GetData("result"));
+            }
+            finally { AppDomain.Unload(host); }
+
+            string log = File.ReadAllText(Path.Combine(home, "log.txt"));
+            Assert.Contains("INSERT INTO [tb_AD_BiosNameMap_B]", log);
+            Assert.Contains("'EXAMPLE'", log);
+            Assert.Contains("BULK tb_AD_OuComputerRelation_B: 2 rows", log);
+            Assert.Contains("BULK tb_AD_OuTree_B: 2 rows", log);
+            Assert.Contains("BULK tb_AD_AllUserTmp_B: 2 rows", log);
+            Assert.Contains("UPDATE [tb_ADServiceSetting]", log);
+        }
+
+        static void RunAgentSync()
+        {
+            AppDomain d = AppDomain.CurrentDomain;
+            var settings = new SmallObjectHeapList<ADSetting> { new ADSetting { seqNo = "1", Server = "example.com", User = "admin" } };
+            d.SetData("result", new ADSyncUtility(new TmConnectionPool(2, 1, (string)d.GetData("conn")), (string)d.GetData("folder")).SyncADDataBySettings(ref settings));
+        }
+
         [Fact]
         public void RoleProviderAnswersAUsersRolesFromTheDatabase()
         {
-            File.WriteAllText(Path.Combine(home, "data.json"), @"{ ""statements"": { ""FROM v_UsersInRoles WHERE Username"": { ""results"": [
+            string conn = StartDatabase(@"{ ""statements"": { ""FROM v_UsersInRoles WHERE Username"": { ""results"": [
                 { ""columns"": [""RoleName nvarchar(64)""], ""rows"": [[""Administrators""], [""Operators""]] } ] } } }");
-            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
-                { WorkingDirectory = home, UseShellExecute = false, RedirectStandardOutput = true });
-            string port = server.StandardOutput.ReadLine().Split(':')[1];
             // ASP.NET hands the provider the web application's connectionStrings; here the test host's.
             var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
             connections.Remove("db_CMConnectionString");
-            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString",
-                $"Data Source=127.0.0.1,{port};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false"));
+            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", conn));
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", home);
             File.WriteAllText(Path.Combine(home, "SystemConfiguration.xml"), $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{home}/\"/></MSG></Document>");
 
