@@ -144,6 +144,13 @@ namespace Security.Tests
             Assert.Contains("UPDATE [tb_ADServiceSetting]", log);
         }
 
+        [Fact]
+        public void LdapFilterAndDnEscapingEscapeTheBackslashOnlyOnce()
+        {
+            Assert.Equal(@"a\2a\28b\29\5c", AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership.LdapHelper.EscapeLdapFilter(@"a*(b)\"));
+            Assert.Equal(@"Sales\, \""East\""\\", AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership.LdapHelper.EscapeLdapDN(@"Sales, ""East""\"));
+        }
+
         static void RunAgentSync()
         {
             AppDomain d = AppDomain.CurrentDomain;
