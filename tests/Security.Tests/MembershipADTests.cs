@@ -151,6 +151,28 @@ namespace Security.Tests
             Assert.Equal(@"Sales\, \""East\""\\", AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership.LdapHelper.EscapeLdapDN(@"Sales, ""East""\"));
         }
 
+        /// <summary>103: the AD sync agent's servers from its config file, keyed by Server: a Server repeated with other values is refused.</summary>
+        [Fact]
+        public void AgentSettingsSectionListsTheServersAndRefusesARepeatedOne()
+        {
+            Func<string, AlmeZo.CALLEDOR.ADSyncAgentTool.ADSettingsSection> read = entries =>
+            {
+                string file = Path.Combine(home, Path.GetRandomFileName() + ".config");
+                File.WriteAllText(file, "<configuration><configSections><section name=\"ADSettings\" type=\"AlmeZo.CALLEDOR.ADSyncAgentTool.ADSettingsSection, Security\"/>" +
+                    "</configSections><ADSettings name=\"agent\"><Entries>" + entries + "</Entries></ADSettings></configuration>");
+                return (AlmeZo.CALLEDOR.ADSyncAgentTool.ADSettingsSection)System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(
+                    new System.Configuration.ExeConfigurationFileMap { ExeConfigFilename = file }, System.Configuration.ConfigurationUserLevel.None).GetSection("ADSettings");
+            };
+            const string dc1 = "<ADSetting Server=\"dc1.example.com\" User=\"admin\" Password=\"pw\" EnableGC=\"0\" EnableSSL=\"1\"/>";
+            var section = read(dc1 + "<ADSetting Server=\"dc2.example.com\" User=\"other\" Password=\"pw\" EnableGC=\"1\" EnableSSL=\"0\"/>");
+
+            Assert.Equal("agent", section.Name);
+            Assert.Equal(2, section.Entries.Count);
+            Assert.Equal("other", section.Entries[1].User);
+            Assert.Equal("1", section.Entries[1].EnableGC);
+            Assert.Throws<System.Configuration.ConfigurationErrorsException>(() => read(dc1 + dc1.Replace("admin", "other")).Entries);
+        }
+
         static void RunAgentSync()
         {
             AppDomain d = AppDomain.CurrentDomain;
