@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 
 using log4net;
 
-using AlmeZo.CALLEDOR.Common;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 

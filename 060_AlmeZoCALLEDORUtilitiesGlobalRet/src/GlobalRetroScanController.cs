@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using log4net;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Utilities.GlobalRetroScanWrapper;
+using AlmeZo.TMCM.Utilities;
 
 namespace AlmeZo.CALLEDOR.Utilities.GlobalRetroScanController
 {

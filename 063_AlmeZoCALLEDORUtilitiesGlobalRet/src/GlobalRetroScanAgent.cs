@@ -9,7 +9,7 @@ using System.Data.SqlClient;
 namespace AlmeZo.CALLEDOR.Utilities.GlobalRetroScanWrapper
 {
 
-    public class GlobalRetroScanAgent 
+    public partial class GlobalRetroScanAgent
     {
         private static readonly log4net.ILog m_logger = log4net.LogManager.GetLogger(typeof(GlobalRetroScanAgent));
         static readonly int RESP_BODY_LEN = 50000;

@@ -1,5 +1,5 @@
-using AlmeZo.TMCM.Utilities.Configuration;
-using AlmeZo.TMCM.Utilities.GlobalRetroScanController;
+using AlmeZo.CALLEDOR.Utilities.Configuration;
+using AlmeZo.CALLEDOR.Utilities.GlobalRetroScanController;
 
 namespace GRSDeleteUser
 {
@@ -7,7 +7,7 @@ namespace GRSDeleteUser
     {
         static void Main(string[] args)
         {
-            AlmeZo.TMCM.Utilities.Configuration.IConnectionString conStr;
+            AlmeZo.CALLEDOR.Utilities.Configuration.IConnectionString conStr;
             // Connection settings are read from the given page path and setting name.
             conStr = new SystemConnectionStrings("/WebApp/Login.aspx","db_CMConnectionString");
 
