@@ -13,7 +13,8 @@
 // Data file (JSON, read anew for each request; a missing section or entry answers an empty DONE):
 // { "procedures": { "<name>": <answer> },        exact procedure name (case and [ ] ignored)
 //   "statements": { "<text>": <answer> },        the first key found in the batch text or in the
-//                                                statement of sp_executesql (case ignored)
+//                                                statement of sp_executesql followed by its parameters
+//                                                as the log writes them, e.g. "@Name='x'" (case ignored)
 //   "tables": { "<name>": ["<column> <type>", ...] } }   columns of a SqlBulkCopy destination table,
 //                                                named as DestinationTableName gives it ([ ] ignored)
 // <answer> = { "results": [ { "columns": ["<name> <type>", ...], "rows": [[v, ...], ...] }, ... ],
@@ -400,8 +401,9 @@ class Connection
             var pn = r.BVar(); var st = r.U8(); var t = Ty.Read(r);
             ps.Add((pn, st, t, t.ReadValue(r)));
         }
-        SqlServer.Log(name + " " + string.Join(", ", ps.Select(p => (p.Name == "" ? "" : p.Name + "=") + SqlServer.Format(p.Value) + ((p.Status & 1) != 0 ? " OUTPUT" : ""))));
-        Reply(w, name == "sp_executesql" ? SqlServer.Find("statements", ps.FirstOrDefault().Value as string, false)
+        string args = string.Join(", ", ps.Select(p => (p.Name == "" ? "" : p.Name + "=") + SqlServer.Format(p.Value) + ((p.Status & 1) != 0 ? " OUTPUT" : "")));
+        SqlServer.Log(name + " " + args);
+        Reply(w, name == "sp_executesql" ? SqlServer.Find("statements", ps.Count == 0 ? null : ps[0].Value + " " + args, false)
             : SqlServer.Find("procedures", name, true), ps);
     }
 
