@@ -8,6 +8,8 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         PR_SUCCESS = 0,
         PR_INVALID_FORMAT = 1,
         PR_AC_EXPIRED = 2,
-        PR_UNKNOWN_ERROR = 3
+        PR_UNKNOWN_ERROR = 3,
+        // The names 014 (LicenseManagementModule) gives the same results.
+        ID_SUCCESS = PR_SUCCESS, ID_INVALID_AC = PR_INVALID_FORMAT, ID_FAIL = PR_UNKNOWN_ERROR
     }
 }

@@ -10,6 +10,9 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         PR_GRACE = 1,
         PR_EXPIRED = 2,
         PR_NONACTIVATED = 3,
-        PR_INVALID_AC = 4
+        PR_INVALID_AC = 4,
+        // The names 014 (LicenseManagementModule, ACInfo) gives the same states.
+        NONE = PR_UNKNOWN, INVALID = PR_INVALID_AC, LF_ACTIVATED = PR_NON_EXPIRED, LF_IN_GRACE = PR_GRACE,
+        LF_EXPIRED = PR_EXPIRED, LF_NOT_ACTIVATED = PR_NONACTIVATED
     }
 }

@@ -6,6 +6,8 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         /// Trial is 0 and full is 1.
         /// </summary>
         AC_TRIAL = 0,
-        AC_FULL = 1
+        AC_FULL = 1,
+        // The names 014 (ACInfo, TMCMACInfo) gives: no key type yet, and the same two types.
+        NONE = -1, TrialVersion = AC_TRIAL, FullVersion = AC_FULL
     }
 }

@@ -9,10 +9,10 @@ using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.SuspiciousObjectsModule;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
+using AlmeZo.TMCM.Utilities.WebUtilities;
 namespace AlmeZo.CALLEDOR.Utilities.DDCloud
 {
     /// <summary>

@@ -571,7 +571,7 @@ namespace AlmeZo.CALLEDOR.Utilities.DDCloud
         #region Properties
         private readonly ILog m_log = LogManager.GetLogger(typeof(DDCloudHttpClient));
         private readonly DDCloudSettings m_DDCloudSettings;
-        private readonly CALLEDORExternalProxySettings m_ProxySettings;
+        private readonly TMCMExternalProxySettings m_ProxySettings;
         private readonly string m_DefaultDDCloudServerURL;
         public string Host { get; set; }
         public string Method { get; set; }

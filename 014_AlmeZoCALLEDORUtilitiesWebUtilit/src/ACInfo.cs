@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using AlmeZo.TMCM.Utilities.WebUtilities;
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 
+using AlmeZo.TMCM.Utilities.WebUtilities;
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule
 {
     /// <summary>

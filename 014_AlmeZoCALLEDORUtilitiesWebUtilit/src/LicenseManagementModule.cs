@@ -10,9 +10,9 @@ using AlmeZo.CALLEDOR.Utilities.DB;
 using AlmeZo.CALLEDOR.Utilities.IPC;
 using AlmeZo.CALLEDOR.Utilities.Web;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
-using WebWrapper;
 using ALMEZO.PR.SERVER;
 
+using AlmeZo.TMCM.Utilities.WebUtilities;
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule
 {
     public class LicenseManagementModule

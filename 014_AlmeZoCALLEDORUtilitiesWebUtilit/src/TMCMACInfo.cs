@@ -1,5 +1,6 @@
 using System;
 
+using AlmeZo.TMCM.Utilities.WebUtilities;
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule
 {
     /// <summary>

@@ -7,7 +7,7 @@ using System.Xml;
 using log4net;
 using System.Xml.Linq;
 using ALMEZO.PR.SERVER;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.EncryptDecrypt;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using static ALMEZO.PR.SERVER.TmPRWrapper;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 

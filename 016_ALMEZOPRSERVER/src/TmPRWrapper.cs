@@ -207,7 +207,12 @@ namespace ALMEZO.PR.SERVER
             PR_STATE_LF_ACT_NON_EXPIRE_AC = (unchecked((int)0x60010121)),
             PR_STATE_LF_CHANGED = (unchecked((int)0x60010122)),
             PR_STATE_LF_UNCHANGED = (unchecked((int)0x60010123)),
-            PR_STATE_AC_VER_TRIAL = (unchecked((int)0x60010021))
+            PR_STATE_AC_VER_TRIAL = (unchecked((int)0x60010021)),
+            // The names 014 (TM_PR_Wrapper) gives the same states.
+            CALLEDOR_PR_STATE_EXPIRED_IN_GRACE_PERIOD = PR_STATE_LF_NON_EXPIRED_GRACE,
+            CALLEDOR_PR_STATE_EXPIRED_OUT_GRACE_PERIOD = PR_STATE_LF_EXPIRED,
+            CALLEDOR_PR_STATE_FULL_AC_EXPIRED = PR_STATE_LF_ACT_EXPIRE_FULL_AC,
+            CALLEDOR_PR_STATE_ONLINE_REFRESH = PR_STATE_LF_CHANGED
         };
 
         /// <summary>

@@ -14,6 +14,17 @@ namespace AlmeZo.CALLEDOR.Utilities
             return new CommonRegistry().GetTmcmInstallPath();
         }
 
+        /// <summary>Version and BuildVersion of the product key (009's DDCloud User-Agent, 069).</summary>
+        public static string GetCalledorVersion()
+        {
+            return (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "Version", null);
+        }
+
+        public static string GetCalledorBuildNumber()
+        {
+            return (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "BuildVersion", null);
+        }
+
         /// <summary>The key the product's processes check on internal IPC: InternalIPCKey under
         /// HKLM\SOFTWARE\AlmeZo\DALVADEX, where the uninstaller (061) reads the key it sends.</summary>
         public static string GetCalledorInternalIPCKey()

@@ -13,8 +13,9 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.SqlClient;
 using AlmeZo.CALLEDOR.Utilities.Web;
-using EncryptDecryptUtility.NET;
 
+using AlmeZo.TMCM.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Utilities.GlobalRetroScanWrapper;
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SuspiciousObjectsModule
 {
     public class McpBlackListUtility

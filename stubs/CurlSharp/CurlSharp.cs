@@ -15,7 +15,7 @@ namespace CurlSharp
     [Flags] public enum CurlInitFlag { Nothing = 0, Ssl = 1, Win32 = 2, All = 3 }
     public enum CurlInfo { ResponseCode = 0x200002 }
     public enum CurlInfoType { Text = 0, HeaderIn, HeaderOut, DataIn, DataOut, SslDataIn, SslDataOut }
-    public enum CurlProxyType { Http = 0, HTTP = 0, Socks4 = 4, Socks5 = 5, Socks = 5, SOCKS = 5 }
+    public enum CurlProxyType { Http = 0, HTTP = 0, Socks4 = 4, SOCKS4 = 4, Socks5 = 5, SOCKS5 = 5, Socks = 5, SOCKS = 5 }
     [Flags] public enum CurlHttpAuth { None = 0, Basic = 1, Digest = 2, Any = -17 }
     public enum CurlFormOption { CopyName = 1, CopyContents = 4, File = 10, ContentType = 14, End = 17 }
     public enum CurlOption

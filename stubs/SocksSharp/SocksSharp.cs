@@ -27,6 +27,7 @@ namespace SocksSharp.Proxy
     public interface IProxy { }
     public class Socks4 : IProxy { }
     public class Socks5 : IProxy { }
+    public class Socks4a : IProxy { } // goes the SOCKS4 way, with the address resolved here (009 DDCloudHttpClient)
 }
 
 namespace SocksSharp

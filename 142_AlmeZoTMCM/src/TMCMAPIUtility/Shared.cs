@@ -25,7 +25,11 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared
         Failure_Time_Out = 710,
         Failure_Cancelled = 720,
         Failure_Not_Available = 730,
-        Failure_Failure = 990
+        Failure_Failure = 990,
+        // The names 009 (DDCloudService) gives: success, failure, and an item handled on another node.
+        Successful = Success_Success,
+        Error = Failure_Failure,
+        ProcessingOtherNode = In_Progress_Tracking
     }
 
     public class LocalAccountEntity
@@ -40,6 +44,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared
         public int MessageID { get; set; }
         public CommandItemTrackingStatus Status { get; set; }
         public string ErrorDescription { get; set; }
+        public string Parameters { get; set; }
     }
 
     public class CommandTrackingEntity

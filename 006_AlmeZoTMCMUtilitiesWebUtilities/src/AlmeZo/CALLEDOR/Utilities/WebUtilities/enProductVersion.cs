@@ -6,6 +6,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
     public enum enProductVersion
     {
         EnterpriseVersion = 0,
-        StandardVersion = 1
+        StandardVersion = 1,
+        // The names 014 (LicenseManagementModule) gives.
+        ENTERPRISE = EnterpriseVersion, STANDARD = StandardVersion
     }
 }

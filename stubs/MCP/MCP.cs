@@ -1,0 +1,76 @@
+// Stands in for the product's MCP library (AlmeZo.CALLEDOR.MCP: the message protocol between the console and
+// its managed products; not in this code): the members 140's McpBlackListUtility and 139's SyncSo_Pull call.
+// A Message is a list of (key, value) pairs, values UInt32, UInt16, string or a nested Message. MCPKernel.SendMessage
+// posts the message as JSON ({"guid", "action", "message": [[key, value], ...]}) to <protocol>://<server>:<port>/
+// and answers ReturnCode 1 (MCP_RET_OK) for a 2xx reply, else 0 (MCP_RET_FAILURE).
+using System;
+using System.Collections.Generic;
+using System.Net;
+using Newtonsoft.Json.Linq;
+
+namespace AlmeZo.CALLEDOR.MCP
+{
+    public enum DataType { UINT = 1, USHORT = 2, STRING = 3, MTUInt32 = 1, MTUInt16 = 2, MTString = 3, MTUI = 1, MTS = 3 }
+    public enum McpActionSet : uint { MSG_Info = 1 }
+    public enum MessageAction { MSG_REQUEST = 1 }
+
+    public enum McpKeySet
+    {
+        MCP_Action = 1, MCP_ProductGUID, MCP_Sender, MCP_DataType, MCP_IsSLFFile, MCP_Message, SOSyncFrom,
+        SLF_SO = 100, SLF_Action, SLF_Type, SLF_Data, SLF_DataMD5, SLF_RiskLevel, SLF_ViolatedDTASPolicy, SLF_ExpireDateTimeStamp,
+        SLF_SourceSHA1, SLF_RootFileSHA1, SLF_FilterCRC, SLF_Detectable, SLF_SubmitTime, SLF_AnalyzeTime, SLF_SubmitterProductName,
+        SLF_Submitter, SLF_SubmitterIPAddress, SLF_OriginalFileName, SLF_TrueFileType, SLF_DetectionName, SLF_ThreatCategory,
+        SLF_SampleIdentity, SLF_ReportID, SLF_Protocol, SLF_Source, SLF_Destination, SLF_ScanAction, SLF_SourceType, SLF_Status
+    }
+
+    public class Message
+    {
+        public List<KeyValuePair<int, object>> Items { get; } = new List<KeyValuePair<int, object>>();
+        public void Add(int key, uint value) { Items.Add(new KeyValuePair<int, object>(key, value)); }
+        public void Add(int key, ushort value) { Items.Add(new KeyValuePair<int, object>(key, value)); }
+        public void Add(int key, string value) { Items.Add(new KeyValuePair<int, object>(key, value)); }
+        public void Add(int key, Message value) { Items.Add(new KeyValuePair<int, object>(key, value)); }
+
+        public JArray ToJson()
+        {
+            var a = new JArray();
+            foreach (var i in Items) a.Add(new JArray(i.Key, i.Value is Message m ? (JToken)m.ToJson() : JToken.FromObject(i.Value)));
+            return a;
+        }
+    }
+
+    public class CALLEDORConnectionInfo
+    {
+        public string Server { get; }
+        public int Port { get; }
+        public string Protocol { get; }
+        public CALLEDORConnectionInfo(string server, int port, string protocol) { Server = server; Port = port; Protocol = protocol; }
+    }
+
+    public class MCPResponse : IDisposable
+    {
+        public int ReturnCode { get; set; }
+        public void Dispose() { }
+    }
+
+    public class MCPKernel : IDisposable
+    {
+        readonly string guid;
+        readonly CALLEDORConnectionInfo server;
+        public MCPKernel(string guid, CALLEDORConnectionInfo server) { this.guid = guid; this.server = server; }
+
+        public MCPResponse SendMessage(MessageAction action, Message message, int timeout)
+        {
+            var req = (HttpWebRequest)WebRequest.Create($"{server.Protocol}://{server.Server}:{server.Port}/");
+            req.Method = "POST";
+            req.Timeout = timeout * 1000;
+            req.ContentType = "application/json";
+            byte[] body = System.Text.Encoding.UTF8.GetBytes(new JObject { ["guid"] = guid, ["action"] = (int)action, ["message"] = message.ToJson() }.ToString(Newtonsoft.Json.Formatting.None));
+            using (var s = req.GetRequestStream()) s.Write(body, 0, body.Length);
+            try { using (var resp = (HttpWebResponse)req.GetResponse()) return new MCPResponse { ReturnCode = 1 }; }
+            catch (WebException e) when (e.Response != null) { return new MCPResponse { ReturnCode = 0 }; }
+        }
+
+        public void Dispose() { }
+    }
+}
