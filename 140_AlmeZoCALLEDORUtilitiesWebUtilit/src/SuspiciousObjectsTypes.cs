@@ -25,5 +25,5 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SuspiciousObjectsModule
         public DateTime? DT_LastUpdateTime { get; set; }
     }
 
-    public enum EnumHubControlManagerRole { none, hub, edge }
+    public enum EnumHubControlManagerRole { none, hub, edge, Edge = edge } // 139 SyncSo_Pull/Push write Edge
 }

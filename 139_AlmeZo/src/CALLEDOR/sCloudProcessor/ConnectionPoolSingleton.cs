@@ -6,6 +6,7 @@ using AlmeZo.CALLEDOR.Utilities;
 using AlmeZo.CALLEDOR.Utilities.DB;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
 
+using CALLEDORRegistry = AlmeZo.TMCM.sCloudProcessor.TMCMRegistry;
 namespace AlmeZo.CALLEDOR.sCloudProcessor
 {
     class ConnectionPoolSingleton

@@ -68,7 +68,7 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor
             
             if ( pInfo.CreatebyFindingValidPort("ID_SCLOUD_PROCESSOR_NET", 21002) )
             {
-                if (pInfo.GetListenPort(ref port))
+                if (pInfo.GetListenPort(out port))
                 {
                     savePortToFile(port);
                     ret = true;

@@ -4,9 +4,7 @@ using System.Reflection;
 using log4net;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.CALLEDOR.Utilities.DB;
-using AlmeZo.CALLEDOR.Utilities.GenericScheduleTask;
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper;
-using DCTMUFEWrapper;
 
 namespace AlmeZo.CALLEDOR.sCloudProcessor
 {

@@ -1,11 +1,11 @@
 using System;
 using log4net;
+using AlmeZo.CALLEDOR.Utilities.GenericScheduleTask;
 using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility;
-using AlmeZo.CALLEDOR.Utilities.GenericScheduleTask;
 
 namespace AlmeZo.CALLEDOR.sCloudProcessor
 {

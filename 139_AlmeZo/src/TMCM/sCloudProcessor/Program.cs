@@ -3,11 +3,12 @@ using System.IO;
 using System.Net;
 using System.Threading;
 using log4net.Config;
-using AlmeZo.TMCM.JobEngine;
-using AlmeZo.TMCM.sCloudProcessor.OfflineBatch;
+using AlmeZo.CALLEDOR.JobEngine;
+using AlmeZo.CALLEDOR.sCloudProcessor;
+using AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch;
 using AlmeZo.TMCM.sCloudProcessor.RetroScanTask;
 using AlmeZo.TMCM.Utilities;
-using AlmeZo.TMCM.Utilities.DB;
+using AlmeZo.CALLEDOR.Utilities.DB;
 
 namespace AlmeZo.TMCM.sCloudProcessor
 {
@@ -65,7 +66,7 @@ namespace AlmeZo.TMCM.sCloudProcessor
             SyncSo_Pull.InitialAndSetConnectionPool(connPool);
 
             // create job engin
-            TMCMJobEngine jobEngine = new TMCMJobEngine(TMCMJobEngine.sCloudScheduleJobSetting, connPool, System.Reflection.Assembly.GetExecutingAssembly(), Logger.Instance);
+            CALLEDORJobEngine jobEngine = new CALLEDORJobEngine(CALLEDORJobEngine.sCloudScheduleJobSetting, connPool, System.Reflection.Assembly.GetExecutingAssembly(), Logger.Instance);
             jobEngine.Start();
 
             //Retro-scan: set the connection string used by the global retro-scan task

@@ -4,7 +4,6 @@ using Reflection = System.Reflection;
 using log4net;
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility;
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper;
-using AlmeZo.CALLEDOR.Utilities.GenericScheduleTask;
 
 
 namespace AlmeZo.CALLEDOR.sCloudProcessor.CommandServerStatus

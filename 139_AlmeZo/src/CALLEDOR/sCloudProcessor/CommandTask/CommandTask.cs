@@ -8,8 +8,6 @@ using System.Messaging;
 
 using log4net;
 
-using AlmeZo.Bravibex.Pattern;
-using AlmeZo.Bravibex.Pattern.Definition;
 using AlmeZo.CALLEDOR.sCloudProcessor.CommandServerStatus;
 using AlmeZo.CALLEDOR.sCloudProcessor.CommandInternalTask;
 
@@ -18,8 +16,6 @@ using AlmeZo.CALLEDOR.Web.Utilities;
 
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
-using Common.NET;
-using AlmeZo.CALLEDOR.Utilities.ConnectionPoolUtility;
 
 namespace AlmeZo.CALLEDOR.sCloudProcessor.CommandTask
 {

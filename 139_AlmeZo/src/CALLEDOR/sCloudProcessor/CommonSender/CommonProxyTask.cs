@@ -14,8 +14,6 @@ using System.Web;
 
 using log4net;
 
-using AlmeZo.Bravibex.Pattern;
-using AlmeZo.Bravibex.Pattern.Definition;
 using AlmeZo.CALLEDOR.sCloudProcessor.CommandServerStatus;
 using AlmeZo.CALLEDOR.sCloudProcessor.CommandInternalTask;
 
@@ -24,8 +22,6 @@ using AlmeZo.CALLEDOR.Web.Utilities;
 
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
-using Common.NET;
-using AlmeZo.CALLEDOR.Utilities.ConnectionPoolUtility;
 
 namespace AlmeZo.CALLEDOR.sCloudProcessor.CommonSender
 {

@@ -11,6 +11,7 @@ using log4net.Config;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using System.Net.Security;
 
+using CALLEDORRegistry = AlmeZo.TMCM.sCloudProcessor.TMCMRegistry;
 namespace AlmeZo.CALLEDOR.sCloudProcessor.InternalTask
 {
     /// <summary>

@@ -15,24 +15,18 @@ using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using log4net;
 using System.Security.Cryptography;
 using AlmeZo.CALLEDOR.Utilities.DB;
-using AlmeZo.CALLEDOR.Utilities.CALLEDORRegistryAccessLib;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.QueuingUtility;
 using AlmeZo.CALLEDOR.MCP;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.MSMQ;
-using AlmeZo.CALLEDOR.Metadata.Objects;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.SuspiciousObjectsModule;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using System.Data.SqlTypes;
-using AlmeZo.CALLEDOR.Log;
 using System.Threading;
 using CurlSharp;
 using System.Runtime.InteropServices;
-using AlmeZo.CALLEDOR.Metadata.Constant;
 using AlmeZo.CALLEDOR.Utilities.DDCloud;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.JSONUtility;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.Conversions;
 
 
+using AlmeZo.TMCM.Utilities.WebUtilities;
+using CALLEDORRegistry = AlmeZo.TMCM.sCloudProcessor.TMCMRegistry;
 namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
 {
     #region Internal Const and Variable

@@ -8,7 +8,7 @@ using log4net;
 
 using Newtonsoft.Json.Linq;
 
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
 
 namespace AlmeZo.TMCM.sCloudProcessor.RetroScanTask

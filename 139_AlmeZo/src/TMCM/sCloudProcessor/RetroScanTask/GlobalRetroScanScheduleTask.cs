@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using log4net;
 
-using AlmeZo.TMCM.Utilities.GlobalRetroScanController;
+using AlmeZo.CALLEDOR.Utilities.GlobalRetroScanController;
 
 
 namespace AlmeZo.TMCM.sCloudProcessor.RetroScanTask

@@ -11,15 +11,14 @@ using System.Data.SqlClient;
 using System.Xml;
 using System.Transactions;
 
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Shared;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.TMCM.Utilities.WebUtilities;
 
 using Newtonsoft.Json; // for using JsonConvert
 using Newtonsoft.Json.Linq; // for using JObject
-using AlmeZo.TMCM.Utilities.DB;
-using JobScheduler;
+using AlmeZo.CALLEDOR.Utilities.DB;
 
 namespace AlmeZo.TMCM.sCloudProcessor.RetroScanTask
 {
