@@ -25,5 +25,6 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SuspiciousObjectsModule
         public DateTime? DT_LastUpdateTime { get; set; }
     }
 
-    public enum EnumHubControlManagerRole { none, hub, edge, Edge = edge } // 139 SyncSo_Pull/Push write Edge
+    // 139 SyncSo_Pull/Push compare the role setting with Edge.ToString(), so Edge keeps its own value (and name).
+    public enum EnumHubControlManagerRole { none, hub, edge, Edge }
 }
