@@ -2,7 +2,7 @@
 // its managed products; not in this code): the members 140's McpBlackListUtility and 139's SyncSo_Pull call.
 // A Message is a list of (key, value) pairs, values UInt32, UInt16, string or a nested Message. MCPKernel.SendMessage
 // posts the message as JSON ({"guid", "action", "message": [[key, value], ...]}) to <protocol>://<server>:<port>/
-// and answers ReturnCode 1 (MCP_RET_OK) for a 2xx reply, else 0 (MCP_RET_FAILURE).
+// and answers ReturnCode 0 for a 2xx reply (success, as 139's SyncSo_Pull and 009's DDCloudService read it), else 1.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -67,8 +67,8 @@ namespace AlmeZo.CALLEDOR.MCP
             req.ContentType = "application/json";
             byte[] body = System.Text.Encoding.UTF8.GetBytes(new JObject { ["guid"] = guid, ["action"] = (int)action, ["message"] = message.ToJson() }.ToString(Newtonsoft.Json.Formatting.None));
             using (var s = req.GetRequestStream()) s.Write(body, 0, body.Length);
-            try { using (var resp = (HttpWebResponse)req.GetResponse()) return new MCPResponse { ReturnCode = 1 }; }
-            catch (WebException e) when (e.Response != null) { return new MCPResponse { ReturnCode = 0 }; }
+            try { using (var resp = (HttpWebResponse)req.GetResponse()) return new MCPResponse { ReturnCode = 0 }; }
+            catch (WebException e) when (e.Response != null) { return new MCPResponse { ReturnCode = 1 }; }
         }
 
         public void Dispose() { }
