@@ -1,30 +1,117 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using AlmeZo.CALLEDOR.Utilities.IPC;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using Microsoft.Win32;
 using Xunit;
 
 namespace Security.Tests
 {
+    /// <summary>One run of sCloudProcessor.NET with short schedules against the SQL Server and cloud (HTTPS)
+    /// stand-ins, ended by an IPC stop once every job has been seen; the tests read what it left.</summary>
+    public class ScloudRun : IDisposable
+    {
+        public string Dir, SqlLog, CloudLog, Output, StopReply;
+        public int ExitCode;
+
+        public ScloudRun()
+        {
+            Dir = CloudProcessorTests.TempDir();
+            foreach (var args in new[] { "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=127.0.0.1",
+                "pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1" })
+                using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardError = true }))
+                    p.WaitForExit();
+            const string so = "<Return><SourceUUID>11111111-2222-3333-4444-555555555555</SourceUUID><MoreReport>0</MoreReport><REPORTS><REPORT><ID>7</ID><Type>1</Type><Data>http://bad.example/</Data><RiskLevel>2</RiskLevel></REPORT></REPORTS></Return>";
+            var cloud = CloudProcessorTests.Start("CloudServer.exe", Dir, "cloud.json", @"{
+                ""GET /pub/retro-scan/api/v2/user/"": { ""body"": { ""aggregated_guid"": [""aaaaaaaa-0000-0000-0000-000000000001""], ""subscribed_guid"": [] } },
+                ""POST /pub/retro-scan/api/v2/on-demand/report"": { ""status"": 201, ""body"": { ""report_id"": ""R1"" } },
+                ""PUT /pub/retro-scan/api/v2/on-demand/report/status"": { ""body"": { ""reports"": [ { ""report_id"": ""R1"", ""current_status"": ""DONE"" } ] } },
+                ""GET /pub/retro-scan/api/v2/on-demand/report/R1/1"": { ""body"": { ""pages"": { ""current"": 1, ""total"": 1 }, ""detail"": [ { ""matched_target"": ""http://evil.example/"",
+                    ""callback_client"": ""10.0.0.5"", ""callback_time"": 1700000000, ""guid"": ""aaaaaaaa-0000-0000-0000-000000000001"" } ] } },
+                ""GET /web_service/sample_upload/get_black_lists_with_full_info"": { ""body"": """ + so + @""" },
+                ""POST /"": { ""body"": """" } }", out string cloudPort, "c.pfx pw");
+            string Val(string v) => $@"{{ ""results"": [ {{ ""columns"": [""Value nvarchar(200)""], ""rows"": [[""{v}""]] }} ] }}";
+            var sql = CloudProcessorTests.Start("SqlServer.exe", Dir, "data.json", @"{ ""statements"": {
+                ""SELECT PI_Name"": { ""results"": [ { ""table"": ""tb_ProcessInfo"", ""keys"": [""PI_Name""], ""columns"": [""PI_Name nvarchar(64)"", ""PI_State int"",
+                    ""PI_FileName nvarchar(260)"", ""PI_ListenPort int"", ""PI_HostName nvarchar(64)""], ""rows"": [] } ] },
+                ""SELECT SYS_SystemID_Guid"": { ""results"": [ { ""columns"": [""g uniqueidentifier""], ""rows"": [[""11111111-2222-3333-4444-555555555555""]] } ] }," +
+                CloudProcessorTests.GrsStatements(cloudPort).Replace("http://127.0.0.1", "https://127.0.0.1") + @",
+                ""@configName='m_GlobalRetroScanProductList'"": " + Val("15") + @",
+                ""FROM tb_ServerList WITH(NOLOCK) WHERE ProductID IN"": { ""results"": [ { ""columns"": [""ServerID nvarchar(50)"", ""DisplayName nvarchar(50)""], ""rows"": [[""aaaaaaaa-0000-0000-0000-000000000001"", ""DDI-1""]] } ] },
+                ""RetroScanContent, ReportID FROM tb_GlobalRetroScanTask"": { ""results"": [ { ""columns"": [""ID int"", ""RetroScanContent nvarchar(200)"", ""ReportID varchar(64)""], ""rows"": [[1, ""http://evil.example/"", null]] } ] },
+                ""SELECT DISTINCT ReportID FROM tb_GlobalRetroScanTask"": { ""results"": [ { ""columns"": [""ReportID varchar(64)""], ""rows"": [[""R1""]] } ] },
+                ""@p_key='m_iCalledorSoDist_edgeLast"": " + Val("01/01/2020 00:00:00") + @",
+                ""@p_key='m_strCalledorSoDist_Interval'"": " + Val("60") + @",
+                ""@p_key='m_strCalledorSoDist_edgeWhitelistSyncState'"": " + Val("unhandled") + @" },
+              ""procedures"": {
+                ""sp_Policy_GetSystemInfo"": { ""results"": [ { ""columns"": [""SYS_SystemID nvarchar(50)"", ""SYS_Protocol nvarchar(10)"", ""SYS_HostName nvarchar(50)"", ""SYS_Port nvarchar(10)""], ""rows"": [[""SYS-GUID"", ""https"", ""127.0.0.1"", ""443""]] } ] },
+                ""sp_GetBlacklistRestJournal"": { ""results"": [ { ""columns"": [""ID int"", ""Type int"", ""Data nvarchar(200)"", ""RiskLevel int""], ""rows"": [[9, 1, ""http://pushed.example/"", 2]] } ] } },
+              ""tables"": { ""dbo.tb_LogGlobalRetroScanDetection_Temp"": [""RetroScanContent nvarchar(200)"", ""ClientIP nvarchar(50)"", ""CallbackTime nvarchar(50)"",
+                ""ServerGUID nvarchar(50)"", ""ReportID varchar(64)"", ""SLF_URLCorrelationKey nvarchar(64)""] } }", out string sqlPort);
+            SqlLog = Path.Combine(Dir, "SqlServer.exe.log");
+            CloudLog = Path.Combine(Dir, "CloudServer.exe.log");
+            try
+            {
+                File.WriteAllText(Path.Combine(Dir, "SystemConfiguration.xml"), "<Document><MSG>" + string.Concat(new[] {
+                    ("m_strLoopBackIP", "127.0.0.1"), ("m_strProtocol", "https"), ("m_uiWebServer_Https_Port", cloudPort), ("m_strCalledorSoDist_Role", "Edge"),
+                    ("m_iCalledorSoDist_edgeRegisterResult", "1"), ("m_strCalledorSoDist_HubCalledorRestfulUri", "127.0.0.1:" + cloudPort),
+                    ("m_strCalledorSoDist_HubCalledorApikey", "hub-key"), ("m_DDCloud_ProductID", "56") }.Select(p => $"<P Name='{p.Item1}' Value='{p.Item2}'/>")) + "</MSG></Document>");
+                File.Copy(Path.Combine(ProgramRunner.Root, "bin", "sCloudProcessor.NET.exe.config"), Path.Combine(Dir, "sCloudProcessor.NET.exe.config"));
+                File.WriteAllText(Path.Combine(Dir, "sCloudScheduleJobSetting.xml"), File.ReadAllText(Path.Combine(ProgramRunner.Root, "bin", "sCloudScheduleJobSetting.xml"))
+                    .Replace("interval=\"600\"", "interval=\"2\"").Replace("interval=\"300\"", "interval=\"2\"").Replace("interval=\"60\"", "interval=\"2\""));
+                Directory.CreateDirectory(Path.Combine(Dir, "TempLogReceived", "Error", "DirectInsert"));
+                CloudProcessorTests.WriteSettings(Dir, sqlPort, cloudPort);
+                var psi = new ProcessStartInfo("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", "sCloudProcessor.NET.exe")}\"")
+                    { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+                psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+                using (var proc = Process.Start(psi))
+                {
+                    var output = proc.StandardOutput.ReadToEndAsync();
+                    proc.StandardError.ReadToEndAsync();
+                    string[] expected = { "GET /pub/retro-scan/api/v2/on-demand/report/R1/1", "POST / |", "push_black_lists", "GET /WebApp/Login.aspx" };
+                    for (int i = 0; i < 600 && !(File.Exists(CloudLog) && expected.All(File.ReadAllText(CloudLog).Contains)
+                        && File.ReadAllText(SqlLog).Contains("sp_UpdateGlobalRetroScanDetection")); i++) Thread.Sleep(100);
+                    // The handler reads the message type from the first body bytes: a peer whose salt fills the 9
+                    // secret bytes of the 13-byte header exactly (8 characters and the terminator) is understood.
+                    int port = int.Parse(File.ReadAllText(Path.Combine(Dir, "sCloudProcessorPort.txt")).Trim());
+                    var reply = new IPCClient("127.0.0.1", port).Send(new StreamBuffer().AddSalt(Helper.Secret.Substring(0, 8)).AddInt16(1));
+                    StopReply = reply == null ? null : BitConverter.ToString(reply);
+                    if (!proc.WaitForExit(30000)) proc.Kill();
+                    proc.WaitForExit();
+                    ExitCode = proc.ExitCode;
+                    Output = output.Result;
+                }
+            }
+            finally { cloud.Kill(); sql.Kill(); }
+        }
+
+        public void Dispose() { }
+    }
+
     /// <summary>sCloudProcessor.NET (139) and GRSDeleteUser (118) against the SQL Server and cloud stand-ins.</summary>
     [Collection("ProductRegistry")]
-    public class CloudProcessorTests
+    public class CloudProcessorTests : IClassFixture<ScloudRun>
     {
-        static string TempDir() =>
+        readonly ScloudRun run;
+        public CloudProcessorTests(ScloudRun run) { this.run = run; }
+
+        internal static string TempDir() =>
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "scloud-" + Path.GetRandomFileName())).FullName;
 
-        static Process Start(string exe, string dir, string file, string json, out string port)
+        internal static Process Start(string exe, string dir, string file, string json, out string port, string extra = "")
         {
             File.WriteAllText(Path.Combine(dir, file), json);
-            var p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", exe)}\" 0 {file} {exe}.log")
+            var p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", exe)}\" 0 {file} {exe}.log {extra}")
                 { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
             port = p.StandardOutput.ReadLine().Split(':')[1];
             return p;
         }
 
         /// <summary>The product's settings: registry and DataSource.xml name the SQL Server stand-in.</summary>
-        static void WriteSettings(string dir, string sqlPort)
+        internal static void WriteSettings(string dir, string sqlPort, string webPort = "80")
         {
             File.WriteAllText(Path.Combine(dir, "DataSource.xml"),
                 $"<DataSource><Source ID=\"sa\" Password=\"{new EncryptDecrypt().NewEncryptStr("pw")}\"/></DataSource>");
@@ -34,6 +121,7 @@ namespace Security.Tests
                 k.SetValue("SQLServer", "127.0.0.1," + sqlPort);
                 k.SetValue("DBName", "db_ControlManager");
                 k.SetValue("SQLWinAccount", "0");
+                k.SetValue("WebPort", webPort);
                 k.Flush(); // the program reads the registry files in its own process
             }
         }
@@ -41,12 +129,58 @@ namespace Security.Tests
         static string Enc(string s) => new EncryptDecrypt().NewEncryptStr(s);
 
         /// <summary>SQL answers for the retro-scan agent: system ID, user ID/key and the IG server settings.</summary>
-        static string GrsStatements(string cloudPort) => $@"
+        internal static string GrsStatements(string cloudPort) => $@"
             ""SELECT SYS_ProductVersion"": {{ ""results"": [ {{ ""columns"": [""v nvarchar(20)"", ""id nvarchar(50)"", ""k nvarchar(200)""], ""rows"": [[""7.0"", ""grs-user-1"", ""{Enc("user-key")}""]] }} ] }},
             ""SELECT TOP 1 SYS_SystemID"": {{ ""results"": [ {{ ""columns"": [""id nvarchar(50)""], ""rows"": [[""SYS-GUID""]] }} ] }},
             ""@Name='m_IGServer'"": {{ ""results"": [ {{ ""columns"": [""Value nvarchar(200)""], ""rows"": [[""http://127.0.0.1:{cloudPort}/""]] }} ] }},
             ""@Name='m_IGAccount'"": {{ ""results"": [ {{ ""columns"": [""Value nvarchar(200)""], ""rows"": [[""{Enc("acct")}""]] }} ] }},
             ""@Name='m_IGPassword'"": {{ ""results"": [ {{ ""columns"": [""Value nvarchar(200)""], ""rows"": [[""{Enc("secret")}""]] }} ] }}";
+
+        [Fact]
+        public void GlobalRetroScanRequestGoesOutAndItsReportIsStored()
+        {
+            var cloud = File.ReadAllText(run.CloudLog);
+            Assert.Contains("POST /pub/retro-scan/api/v2/on-demand/report | X-User-Key: user-key |", cloud);
+            Assert.Contains("\"targets\": [     \"http://evil.example/\"   ]", cloud);
+            var sql = File.ReadAllText(run.SqlLog);
+            Assert.Contains("UPDATE tb_GlobalRetroScanTask SET ProgressState = 2", sql);
+            Assert.Contains("@reportID='R1', @taskIDs='1,', @httpRespCode=201", sql);
+            Assert.Contains("BULK dbo.tb_LogGlobalRetroScanDetection_Temp: 1 rows", sql);
+            Assert.Contains("sp_UpdateGlobalRetroScanDetection @ReportID='R1', @HttpStatusCode=200", sql);
+        }
+
+        [Fact]
+        public void SuspiciousObjectsPulledFromTheHubGoToTheConsole()
+        {
+            var cloud = File.ReadAllText(run.CloudLog);
+            Assert.Contains("GET /web_service/sample_upload/get_black_lists_with_full_info | X-DTAS-ProtocolVersion: 1.3 X-DTAS-ClientUUID: 11111111-2222-3333-4444-555555555555", cloud);
+            Assert.Contains("\"message\":[[1,1],[2,\"11111111-2222-3333-4444-555555555555\"],[3,56],[4,1],[5,0],[6,[[100,[[102,1],[103,\"http://bad.example/\"],[105,2]]]]]]", cloud);
+        }
+
+        [Fact]
+        public void SuspiciousObjectsOfTheJournalArePushedToTheHub()
+        {
+            var push = File.ReadAllLines(run.CloudLog).First(l => l.StartsWith("POST /web_service/sample_upload/push_black_lists"));
+            Assert.Contains("X-DTAS-Checksum: ", push);
+            Assert.Contains("<SourceUUID>11111111-2222-3333-4444-555555555555</SourceUUID><REPORTS><REPORT><ID>9</ID><Type>1</Type><Data>http://pushed.example/</Data>", push);
+        }
+
+        [Fact]
+        public void KeepAliveTasksAreCreatedAndTheWebServerIsCalled()
+        {
+            Assert.Contains("GET /WebApp/Login.aspx |", File.ReadAllText(run.CloudLog));
+            Assert.Contains("sp_GenericScheduleTask_Create @ServerGuid='SYS-GUID', @ServerType='PRODUCT_SERVER_CORE', @ScheduleName='CMD_KEEPALIVE', @ScheduleType=1, @Interval=60",
+                File.ReadAllText(run.SqlLog));
+        }
+
+        [Fact]
+        public void IpcStopEndsTheProgramThatWroteItsSession()
+        {
+            Assert.Equal("02-00", run.StopReply);
+            Assert.True(run.ExitCode == 0, run.Output);
+            Assert.Contains("Scheduled job SyncSoPull killed.", run.Output);
+            Assert.True(Guid.TryParse(File.ReadAllText(Path.Combine(run.Dir, "credential.txt")), out _));
+        }
 
         [Fact]
         public void GRSDeleteUserDeletesTheStoredUserAtTheRetroScanService()
