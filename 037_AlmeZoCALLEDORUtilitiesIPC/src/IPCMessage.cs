@@ -6,8 +6,8 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
   public class IPCMessageHeader
   {
     private byte[]       m_header       = null;
-    private const int    SECRET_LENGTH  = 9;
-    private const int    HEADER_LENGTH  = 13;
+    private static readonly int SECRET_LENGTH = Helper.Secret.Length + 1;
+    private static readonly int HEADER_LENGTH = sizeof(uint) + SECRET_LENGTH;
     private uint         m_body_length  = 0;
 
     public static int HeaderLength

@@ -22,11 +22,7 @@ static class ProcessManager
         var server = new IPCServer(port);
         server.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
         {
-            // The session's header holds the length prefix and the first 9 bytes of the salt; the rest
-            // of the salt (Helper.Secret and its terminator) opens the body.
-            int skip = Helper.Secret.Length + 1 - (IPCMessageHeader.HeaderLength - 4);
-            byte[] body = request.Buffer;
-            var r = new IPCBufferReader(IPCBufferReader.CopyByteArray(ref body, skip, body.Length - skip));
+            var r = request;
             ushort cmd = r.PopUInt16(), timeout = r.PopUInt16();
             string id = r.PopUnicodeStrFromAsciiStr();
             short result = (short)(args.Skip(1).Contains(id) ? 0 : -2);

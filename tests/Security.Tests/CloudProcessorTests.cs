@@ -74,10 +74,9 @@ namespace Security.Tests
                     string[] expected = { "GET /pub/retro-scan/api/v2/on-demand/report/R1/1", "POST / |", "push_black_lists", "GET /WebApp/Login.aspx" };
                     for (int i = 0; i < 600 && !(File.Exists(CloudLog) && expected.All(File.ReadAllText(CloudLog).Contains)
                         && File.ReadAllText(SqlLog).Contains("sp_UpdateGlobalRetroScanDetection")); i++) Thread.Sleep(100);
-                    // The handler reads the message type from the first body bytes: a peer whose salt fills the 9
-                    // secret bytes of the 13-byte header exactly (8 characters and the terminator) is understood.
+                    // IPC stop, sent as the product's IPC clients send it (salted with Helper.Secret).
                     int port = int.Parse(File.ReadAllText(Path.Combine(Dir, "sCloudProcessorPort.txt")).Trim());
-                    var reply = new IPCClient("127.0.0.1", port).Send(new StreamBuffer().AddSalt(Helper.Secret.Substring(0, 8)).AddInt16(1));
+                    var reply = new IPCClient("127.0.0.1", port).Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(1));
                     StopReply = reply == null ? null : BitConverter.ToString(reply);
                     if (!proc.WaitForExit(30000)) proc.Kill();
                     proc.WaitForExit();

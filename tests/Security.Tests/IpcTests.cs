@@ -32,11 +32,8 @@ namespace Security.Tests
             {
                 server.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
                 {
-                    // the 13-byte header holds the length prefix and 9 bytes of the salt: its rest opens the body
-                    byte[] body = request.Buffer;
-                    int skip = Helper.Secret.Length + 1 - 9;
-                    Assert.Equal(Helper.Secret.Substring(9) + "\0", System.Text.Encoding.ASCII.GetString(body, 0, skip));
-                    var r = new IPCBufferReader(IPCBufferReader.CopyByteArray(ref body, skip, body.Length - skip));
+                    // the header holds the length prefix and the whole salt: the body opens with the message id
+                    var r = request;
                     short id = r.PopInt16();
                     bool ok = r.PopAndCheckInternalIPCKey();
                     response.AddInt16((short)(id + 1)).AddUInt32(ok ? 0u : 99u).AddUnicodeStr(ok ? r.PopUnicodeStrFromAsciiStr() : "refused");
