@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Error;
 using Newtonsoft.Json.Linq;
 using log4net;

@@ -9,12 +9,12 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Reflection;
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Entity;
 using CommonDefinition;
 using Core.Common.CommonDefinition;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
-using CommonDefinition.Extensions;
+using Core.Common.CommonDefinition.Extensions;
 
 namespace Core.Utility.Aggregator
 {
@@ -24,7 +24,7 @@ namespace Core.Utility.Aggregator
     public class ResponseAggregator
     {
         #region Declare members
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private const string CONFIG_KEY_AGGREGATORS = "aggregators";
         private const string CONFIG_KEY_DEFAULT_VALUES = "defaultValues";
         private const string CONFIG_KEY_IGNORE_AGGREGATION_PROPERTIES = "ignoreAggregationProperties";

@@ -1,6 +1,4 @@
 using Core.Common.CommonDefinition.Paramter;
-using Core.Common.CommonDefinition.RestfulApi;
-using Core.Common.RestfulApi;
 using Core.Utility.Aggregator.Interface;
 using log4net;
 using Newtonsoft.Json;
@@ -10,7 +8,7 @@ namespace Core.Utility.Aggregator
 {
     public class ResponseAggregatorHelper : IResponseAggregatorHelper
     {
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         /// <summary>
         ///  To get json token by jsonpath
         /// </summary>

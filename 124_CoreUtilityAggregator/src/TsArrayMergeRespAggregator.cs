@@ -1,7 +1,5 @@
 using Core.Common;
 using Core.Common.CommonDefinition.Paramter;
-using Core.Common.CommonDefinition.RestfulApi;
-using Core.Common.RestfulApi;
 using Core.Utility.Aggregator.AggregationValList;
 using Core.Utility.Aggregator.Interface;
 using log4net;

@@ -1,6 +1,4 @@
 using Core.Common.CommonDefinition.Paramter;
-using Core.Common.CommonDefinition.RestfulApi;
-using Core.Common.RestfulApi;
 using Core.Utility.Aggregator.Interface;
 using log4net;
 using Newtonsoft.Json.Linq;
@@ -9,7 +7,7 @@ namespace Core.Utility.Aggregator
 {
     public class TsCmSuccessRespAggregator : IResponseAggregator
     {
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         /// <summary>
         /// Wraps the whole incoming Response as Data under a fixed success envelope; the input

@@ -1,6 +1,4 @@
 using Core.Common.CommonDefinition.Paramter;
-using Core.Common.CommonDefinition.RestfulApi;
-using Core.Common.RestfulApi;
 using Core.Utility.Aggregator.Interface;
 using log4net;
 using Newtonsoft.Json;
@@ -11,7 +9,7 @@ namespace Core.Utility.Aggregator
 {
     public class TsUndefinedRespAggregator : IResponseAggregator
     {
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         public ParmDictionary Aggregate(ParmDictionary parms)
         {

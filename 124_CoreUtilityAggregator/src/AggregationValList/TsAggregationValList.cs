@@ -1,7 +1,5 @@
 using Core.Common;
 using Core.Common.CommonDefinition.Paramter;
-using Core.Common.CommonDefinition.RestfulApi;
-using Core.Common.RestfulApi;
 using Core.Utility.Aggregator.Interface;
 using log4net;
 using Newtonsoft.Json;
@@ -14,7 +12,7 @@ namespace Core.Utility.Aggregator.AggregationValList
 {
     class TsAggregationValList : IAggregationValList
     {
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         public List<Object> AggregationValList { get => m_AggregationValList; set => m_AggregationValList = value; }
 

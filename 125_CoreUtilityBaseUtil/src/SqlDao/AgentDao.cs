@@ -8,8 +8,8 @@ using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using log4net;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
-using CommonDefinition.Entity;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Log;
 
 namespace Core.Utility.BaseUtil.SqlDao
 {

@@ -1,4 +1,3 @@
-using Core.Utility.BaseUtil.BaseUtil;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using System.Data;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Log;
-using static Core.Common.CommonDefinition.Property;
 using System.Data.SqlClient;
 using Core.Common.CommonDefinition.Error;
 using System.Text;

@@ -6,8 +6,8 @@ using System.Linq;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Type;
-using CommonDefinition.Log;
-using BaseUtil.SqlDao.Dao.Interface;
+using Core.Common.CommonDefinition.Log;
+using Core.Utility.BaseUtil.SqlDao.Interface;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 namespace Core.Utility.BaseUtil.SqlDao

@@ -3,13 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 
-using CommonDefinition.Entity;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Log;
 
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 
-using TMCMDataProvider.NET.SQLServer;
 
 namespace Core.Utility.BaseUtil.SqlDao
 {

@@ -8,7 +8,6 @@ using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 
-using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.DsmManager.ConfigParam;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 using Newtonsoft.Json;

@@ -1,6 +1,4 @@
 using Core.Utility.BaseUtil.SqlDao.Interface;
-using BaseUtil.SqlDao.Dao;
-using BaseUtil.SqlDao.Dao.Interface;
 
 namespace Core.Utility.BaseUtil.SqlDao
 {

@@ -34,4 +34,13 @@ namespace Core.Common.CommonDefinition.Error
             return false;
         }
     }
+
+    /// <summary>Written from its callers (125 NotificationDao): CMEFErrorResult.IsSucceed as an extension.</summary>
+    public static class CMEFErrorCodeExtensions
+    {
+        public static bool IsSucceed(this CMEFErrorCode error)
+        {
+            return CMEFErrorResult.IsSucceed(error);
+        }
+    }
 }

@@ -15,7 +15,7 @@ namespace Core.Utility.Decorator.AggregatedResponse
     /// </summary>
     public class AggregatedResponseDecorator : BaseDecorator
     {
-        private readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private string m_namespace;
 
         public AggregatedResponseDecorator ()

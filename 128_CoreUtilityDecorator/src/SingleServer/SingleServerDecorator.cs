@@ -1,14 +1,11 @@
-using Core.Common.CommonDefinition.Const;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
-using Core.Utility.Decorator.Properties;
-using Core.Utility.JSON;
 using log4net;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Reflection;
 using System.Text;
-using static CommonDefinition.Log.LogFactory;
+using static Core.Common.CommonDefinition.Log.LogFactory;
 using TMCM_UserInfo = AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared.TMCM_UserInfo;
 
 namespace Core.Utility.Decorator.SingleServer

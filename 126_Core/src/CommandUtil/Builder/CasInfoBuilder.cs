@@ -6,7 +6,7 @@ namespace CommandUtil.Builder
     using CommandUtil.Builder.CasInfo;
     using CommandUtil.Builder.Json;
     using CommonDefinition;
-    using CommonDefinition.Entity;
+    using Core.Common.CommonDefinition.Entity;
     using CommonDefinition.Interface;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

@@ -29,5 +29,19 @@ namespace Core.Common.CommonDefinition.Extensions
         {
             TryCatchException(() => { action(); return 0; });
         }
+
+        /// <summary>Runs the call; an exception is logged on the given logger and thrown on (124, 132).</summary>
+        public static T TryCatchLogThrow<T>(this ILog log, Func<T> func)
+        {
+            try
+            {
+                return func();
+            }
+            catch (Exception e)
+            {
+                log.Error(e.ToString());
+                throw;
+            }
+        }
     }
 }

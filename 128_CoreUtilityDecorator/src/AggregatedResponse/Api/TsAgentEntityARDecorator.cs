@@ -17,7 +17,7 @@ namespace Core.Utility.Decorator.AggregatedResponse.Api
     /// </summary>
     public class TsAgentEntityARDecorator : IConcretedDecorator
     {
-        private readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly IDecoratorHelper m_helper = DecoratorFactory.CreateDecoratorHelper ();
         private BaseDecorator m_base;
         private string m_path;

@@ -11,7 +11,6 @@ using Core.Utility.Decorator.Interface;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using AlmeZo.CALLEDOR.SDK.CALLEDORDataProvider.NET.Shared;
 namespace Core.Utility.Decorator.AggregatedResponse.Api
 {
     /// <summary>
@@ -20,7 +19,7 @@ namespace Core.Utility.Decorator.AggregatedResponse.Api
     /// </summary>
     public class TsAgentInfoARDecorator : IConcretedDecorator
     {
-        private readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly IDecoratorHelper m_helper = DecoratorFactory.CreateDecoratorHelper ();
         private readonly IAgentUtil m_agentUtil = CommandUtilFactory.CreateAgentUtil ();
         private BaseDecorator m_base;

@@ -4,9 +4,6 @@ using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Utility.Decorator.Interface;
-using Core.Utility.Encryptor;
-using Core.Utility.Generator;
-using Core.Utility.JSON;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -15,7 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
-using static CommonDefinition.Log.LogFactory;
+using static Core.Common.CommonDefinition.Log.LogFactory;
 using static Core.Common.CommonDefinition.CommonModuleDefinition;
 
 namespace Core.Utility.Decorator.AggregatedResponse.Api

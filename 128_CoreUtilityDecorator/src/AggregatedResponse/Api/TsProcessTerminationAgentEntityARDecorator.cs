@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
-using static CommonDefinition.Log.LogFactory;
+using static Core.Common.CommonDefinition.Log.LogFactory;
 
 namespace Core.Utility.Decorator.AggregatedResponse.Api
 {

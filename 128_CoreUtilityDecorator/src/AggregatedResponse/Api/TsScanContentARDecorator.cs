@@ -1,9 +1,6 @@
-using Core.Common.CommonDefinition.Const;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Utility.CommandUtil.Util;
 using Core.Utility.Decorator.Interface;
-using Core.Utility.Generator;
-using Core.Utility.JSON;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -12,7 +9,7 @@ using System.Data;
 using Core.Common.CommonDefinition;
 using static Core.Common.CommonDefinition.CommonModuleDefinition.CONTENT;
 using static Core.Common.CommonDefinition.CommonModuleDefinition;
-using static CommonDefinition.Log.LogFactory;
+using static Core.Common.CommonDefinition.Log.LogFactory;
 using System;
 using AU = Core.Common.CommonDefinition.CommonModuleDefinition.API;
 using DATA = Core.Common.CommonDefinition.CommonModuleDefinition.DATA;

@@ -1,17 +1,14 @@
 using Core.Common.CommonDefinition;
-using Core.Common.CommonDefinition.Const;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Utility.CommandUtil.Util;
 using Core.Utility.Decorator.Interface;
-using Core.Utility.Generator;
-using Core.Utility.JSON;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using static CommonDefinition.Log.LogFactory;
+using static Core.Common.CommonDefinition.Log.LogFactory;
 
 namespace Core.Utility.Decorator.AggregatedResponse.Api
 {

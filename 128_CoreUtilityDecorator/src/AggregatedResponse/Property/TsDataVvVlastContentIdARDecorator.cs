@@ -13,7 +13,7 @@ namespace Core.Utility.Decorator.AggregatedResponse.Property
     /// </summary>
     public class TsDataVvVlastContentIdARDecorator : IConcretedDecorator
     {
-        private readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly DecoratorHelper m_helper = new DecoratorHelper ();
         private BaseDecorator m_base;
         private string m_path;

@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using CommonDefinition.Paramter;
+using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler;
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json.Linq;
-using Core.Utility.Formatter;
 using Newtonsoft.Json;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util;
@@ -30,7 +29,7 @@ namespace Core.Utility.Decorator.Entry.Api
     {
         private BaseDecorator m_base;
         private string m_path;
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private DecoratorHelper m_helper = new DecoratorHelper();
         private ATaskUtil m_taskUtil = CommandUtilFactory.CreateTaskUtil();
         private IAgentUtil agentUtil = CommandUtilFactory.CreateAgentUtil();

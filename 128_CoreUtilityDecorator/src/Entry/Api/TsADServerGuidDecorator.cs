@@ -1,11 +1,10 @@
 using System;
 using System.Linq;
-using CommonDefinition.Paramter;
+using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler;
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json.Linq;
-using Core.Utility.Formatter;
 using Newtonsoft.Json;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util;
@@ -28,7 +27,7 @@ namespace Core.Utility.Decorator.Entry.Api
     {
         private BaseDecorator m_base;
         private string m_path;
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private DecoratorHelper m_helper = new DecoratorHelper();
         private readonly IRequestUtil m_requestUtil = CommandUtilFactory.CreateRequestUtil();
         private readonly IScanSummaryUtil m_scanSummaryUtil = CommandUtilFactory.CreateScanSummaryUtil();

@@ -1,5 +1,5 @@
 using log4net;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Handler.HandlerDefinition.Request.Payload;
 using Core.Common.CommonDefinition.Error;
@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 using System.Linq;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Utility.CommandUtil;
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Entity;
 using System.Collections.Generic;
 
 namespace Core.Utility.Decorator.Entry.Api

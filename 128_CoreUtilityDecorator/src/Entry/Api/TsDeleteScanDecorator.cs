@@ -9,10 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using Core.Handler.HttpPostCmdHandler.Bean.Property;
-using Core.Utility.Util;
-using Core.Utility.Decorator.Util;
-using Core.Utility.CommandUtil.DacUtil;
-using Core.Utility.CommandUtil.CmdObjects;
 
 namespace Core.Utility.Decorator.Entry.Api
 {
@@ -24,7 +20,7 @@ namespace Core.Utility.Decorator.Entry.Api
         //========================================
         // Inner Instances
 
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         protected PostCmdHandlerHelper m_helper = new PostCmdHandlerHelper();
 

@@ -1,5 +1,5 @@
 using log4net;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Utility.Decorator.Interface;
 using Newtonsoft.Json.Linq;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CommonDefinition.Paramter;
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Paramter;
+using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler;
@@ -14,7 +14,6 @@ using log4net;
 using log4net.Core;
 using Newtonsoft.Json.Linq;
 using static Core.Utility.Formatter.InternalFormatter;
-using Core.Utility.Formatter;
 using static AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Common.CommonDefinition.Json;
 using Newtonsoft.Json;
@@ -31,7 +30,7 @@ namespace Core.Utility.Decorator.Entry.Api
     {
         private BaseDecorator m_base;
         private string m_path;
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly IDecoratorHelper m_helper = DecoratorFactory.CreateDecoratorHelper();
         private readonly IAgentUtil m_agentUtil = CommandUtilFactory.CreateAgentUtil();
         private readonly IServerUtil m_serverUtil = CommandUtilFactory.CreateServerUtil();

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using CommonDefinition.Paramter;
+using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util;
@@ -11,7 +11,6 @@ using Core.Handler.HttpPostCmdHandler;
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json.Linq;
-using Core.Utility.Formatter;
 using Core.Common.CommonDefinition.Error;
 using Newtonsoft.Json;
 
@@ -26,7 +25,7 @@ namespace Core.Utility.Decorator.Entry.Api
     {
         private BaseDecorator m_base;
         private string m_path;
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly DecoratorHelper m_helper = new DecoratorHelper();
 
         public TsScanSummaryScanCountEntryDecorator(BaseDecorator baseDecorator)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CommonDefinition.Paramter;
+using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler;
 using Core.Utility.CommandUtil;
@@ -10,7 +10,6 @@ using Core.Utility.CommandUtil.Util.Interface;
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json.Linq;
-using Core.Utility.Formatter;
 using Newtonsoft.Json;
 using Core.Common.CommonDefinition.Error;
 
@@ -23,7 +22,7 @@ namespace Core.Utility.Decorator.Entry.Api
     public class TsSetScanSummaryStatusDecorator
     {
         private BaseDecorator m_base;
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         protected PostCmdHandlerHelper m_helper = new PostCmdHandlerHelper();
         private readonly IScanSummaryUtil m_scanSummaryUtil = CommandUtilFactory.CreateScanSummaryUtil();
 

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CommonDefinition.Paramter;
+using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Utility.Decorator.Interface;
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json.Linq;
 using static Core.Utility.Formatter.InternalFormatter;
-using Core.Utility.Formatter;
 using Newtonsoft.Json;
 using Core.Common.CommonDefinition.Error;
 
@@ -22,7 +21,7 @@ namespace Core.Utility.Decorator.Entry.Api
     {
         private BaseDecorator m_base;
         private string m_path;
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly DecoratorHelper m_helper = new DecoratorHelper();
 
         public TsShowMetaDataAgentCountListEntryDecorator(BaseDecorator baseDecorator)

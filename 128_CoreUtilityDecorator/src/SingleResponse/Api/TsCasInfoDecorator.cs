@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
-using Core.Common.CommonDefinition.Interface;
+using CommonDefinition.Interface;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Utility.Decorator.Interface;
 using Core.Common.CommonDefinition;

@@ -11,10 +11,10 @@ using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Status;
 using Core.Common.CommonDefinition.Type;
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Entity;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util.Interface;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 
 namespace Core.Handler.HandlerDefinition.Request.Payload
 {

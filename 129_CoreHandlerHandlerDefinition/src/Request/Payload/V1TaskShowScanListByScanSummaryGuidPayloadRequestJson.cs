@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Common.CommonDefinition.Log;
-using Core.Common.CommonDefinition.LogFactory;
 using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Type;

@@ -13,7 +13,7 @@ namespace Core.Handler.HandlerDefinition.Response.ResultData
     /// </summary>
     public class V1TaskShowCachedPageNotificationResultDataResponseJson : ResponseJson
     {
-        private static readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private static readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         public List<NotificationInfo> notification { get; set; } = new List<NotificationInfo>();
 

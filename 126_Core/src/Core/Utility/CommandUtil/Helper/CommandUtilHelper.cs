@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 
 namespace Core.Utility.CommandUtil.Helper
 {

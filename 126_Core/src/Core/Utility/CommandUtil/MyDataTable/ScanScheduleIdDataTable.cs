@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-using BaseUtil.Database;
 
 namespace Core.Utility.CommandUtil.MyDataTable
 {

@@ -14,7 +14,7 @@ namespace Core.Utility.CommandUtil.Util
 {
     public class AgentUtil : Interface.IAgentUtil
     {
-        private readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly IEndpointService m_endpointService = CmServiceFactory.CreateEndpointService();
         private readonly Interface.IAccountUtil m_accountUtil = CommandUtilFactory.CreateAccountUtil();
         private readonly ITMCMUserInfoService m_tmcmUserInfoService = CmServiceFactory.CreateTMCMUserInfoService();
@@ -75,14 +75,14 @@ namespace Core.Utility.CommandUtil.Util
             }
         }
 
-        public CommonDefinition.Entity.MyDictionary<string, string> GetAgentGuid2ServerTuidDictByCriteria(int filterType, string filterValue)
+        public Core.Common.CommonDefinition.Entity.MyDictionary<string, string> GetAgentGuid2ServerTuidDictByCriteria(int filterType, string filterValue)
         {
             m_log.Debug($">> [filterType]={filterType};[filterValue]={filterValue}");
 
             using (AgentDao agentDao = new AgentDao())
             {
                 CMEFErrorResult.IsSucceed(
-                    agentDao.GetAgentGuid2ServerTuidListByCriteria(filterType, filterValue, out CommonDefinition.Entity.MyDictionary<string, string> agentGuid2ServerTuidDict)
+                    agentDao.GetAgentGuid2ServerTuidListByCriteria(filterType, filterValue, out Core.Common.CommonDefinition.Entity.MyDictionary<string, string> agentGuid2ServerTuidDict)
                 );
                 return agentGuid2ServerTuidDict;
             }
@@ -94,11 +94,11 @@ namespace Core.Utility.CommandUtil.Util
         /// id. On return it is replaced by the servers that actually received agents, so an empty
         /// input list comes back filled.
         /// </summary>
-        public CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> GroupAgentInfoListByServerTuid(List<EndpointInfo> agentInfoList, ref List<string> serverTuidList)
+        public Core.Common.CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> GroupAgentInfoListByServerTuid(List<EndpointInfo> agentInfoList, ref List<string> serverTuidList)
         {
             m_log.Debug($">>");
 
-            CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> serverTuid2AgentEntityList = new CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>>();
+            Core.Common.CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> serverTuid2AgentEntityList = new Core.Common.CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>>();
 
             bool isFilterWithSeverTuid = (serverTuidList.Count > 0);
             string serverTuid = "";
@@ -131,11 +131,11 @@ namespace Core.Utility.CommandUtil.Util
         /// Runs one criteria query per server over that server's agent ids. Servers left with no
         /// matching agents are omitted from the result, and keys are upper-cased.
         /// </summary>
-        public CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> GetServer2AgentEntityListByCriteria(CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> serverTuid2AgentEntityList, int filterType, string filterValue)
+        public Core.Common.CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> GetServer2AgentEntityListByCriteria(Core.Common.CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> serverTuid2AgentEntityList, int filterType, string filterValue)
         {
             m_log.Debug($">> [filterType]={filterType};[filterValue]={filterValue}");
 
-            var result = new CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>>();
+            var result = new Core.Common.CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>>();
 
             using (AgentDao agentDao = new AgentDao())
             {
@@ -270,7 +270,7 @@ namespace Core.Utility.CommandUtil.Util
         /// "serverGuid" the database returns, not by the input keys. Agent ids are converted to
         /// standard GUID form. Offset and limit of 0 are passed for this unpaged use.
         /// </summary>
-        public CommonDefinition.Entity.MyDictionary<string, List<string>> GetFilteredServerTuid2AgentGuidListDic(CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> serverTuid2EndpointEntityListDic, int agentFilterType, string agentFilterValue)
+        public Core.Common.CommonDefinition.Entity.MyDictionary<string, List<string>> GetFilteredServerTuid2AgentGuidListDic(Core.Common.CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> serverTuid2EndpointEntityListDic, int agentFilterType, string agentFilterValue)
         {
             m_log.Debug($">> [agentFilterType]={agentFilterType} [agentFilterValue]={agentFilterValue}");
 
@@ -292,7 +292,7 @@ namespace Core.Utility.CommandUtil.Util
                     throw new BaseApiError(bulkInsertResult, "Failed to BulkInsertAgentGuidList.");
                 }
 
-                var filteredServerTuid2AgentTuids = new CommonDefinition.Entity.MyDictionary<string, List<string>>();
+                var filteredServerTuid2AgentTuids = new Core.Common.CommonDefinition.Entity.MyDictionary<string, List<string>>();
                 foreach (ParmDictionary agentInfo in agentInfoResultList)
                 {
                     string serverTuid = agentInfo.GetString("serverGuid");

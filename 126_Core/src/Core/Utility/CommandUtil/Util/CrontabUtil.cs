@@ -7,7 +7,7 @@ namespace Core.Utility.CommandUtil.Util
 {
     public class CrontabUtil : ICrontabUtil
     {
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         /// <summary>
         /// The input is checked before the switch so that a bad value fails with a parameter error;

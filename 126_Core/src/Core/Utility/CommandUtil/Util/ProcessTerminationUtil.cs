@@ -1,17 +1,10 @@
 using Core.Common.CommonDefinition;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.CmService;
-using Core.Common.CommonDefinition.Connection;
 using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Status;
-using Core.Utility.BaseUtil.Directory;
-using Core.Utility.BaseUtil.File;
-using Core.Utility.BaseUtil.HTML;
-using Core.Utility.BaseUtil.OsceDB;
 using Core.Utility.BaseUtil.SqlDao;
-using Core.Utility.BaseUtil.Time;
-using Core.Utility.BaseUtil.Web;
 using Core.Utility.CommandUtil.Util;
 using Core.Utility.CommandUtil.Util.Interface;
 using CommandUtil.Ext;
@@ -27,7 +20,6 @@ using System.Diagnostics;
 using System.Web;
 using System.Web.Configuration;
 using System.Xml;
-using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.ManagedServer.CommandTracking;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using ICSharpCode.SharpZipLib.Zip;
 

@@ -7,13 +7,13 @@ using Core.Utility.CommandUtil.Helper;
 using Core.Utility.CommandUtil.Util.Interface;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Entity;
 
 namespace Core.Utility.CommandUtil.Util
 {
     public class RequestUtil : IRequestUtil
     {
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         private CommandUtilHelper m_helper = new CommandUtilHelper();
 

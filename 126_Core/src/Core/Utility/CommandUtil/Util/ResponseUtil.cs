@@ -11,7 +11,7 @@ using Core.Utility.CommandUtil.Helper;
 
 namespace Core.Utility.CommandUtil.Util
 {
-	using CommonDefinition.Log;
+	using Core.Common.CommonDefinition.Log;
 
 	public class ResponseUtil : IResponseUtil
 	{

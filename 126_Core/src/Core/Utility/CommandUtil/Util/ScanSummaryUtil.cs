@@ -7,12 +7,10 @@ using Core.Common.CommonDefinition;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Type;
-using Core.Common.Util;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Utility.BaseUtil.SqlDao;
 using Core.Utility.CommandUtil.MyDataTable;
 using Core.Utility.CommandUtil.Util.Interface;
-using Core.Utility.CommandUtil.MyDataTable.Models.ModelDataTable;
 
 namespace Core.Utility.CommandUtil.Util
 {

@@ -10,15 +10,14 @@ using Core.Utility.CommandUtil.MyDataTable;
 using Core.Utility.CommandUtil.Util.Interface;
 using log4net;
 using CommandUtil.Json;
-using Core.Utility.CommandUtil.Config.Interface;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 namespace Core.Utility.CommandUtil.Util
 {
     using CommonDefinition;
-    using CommonDefinition.Entity;
+    using Core.Common.CommonDefinition.Entity;
     using CommonDefinition.Interface;
-    using CommonDefinition.Log;
+    using Core.Common.CommonDefinition.Log;
 
     /// <summary>
     /// Keeps a per-server cache of reachability and sign-on status in the database, and decides

@@ -5,14 +5,14 @@ using System.Linq;
 using Newtonsoft.Json;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Common.CommonDefinition.CmService;
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Utility.BaseUtil.SqlDao;
 using Core.Utility.BaseUtil.SqlDao.Interface;
 using Core.Utility.CommandUtil.Util.Interface;
 using log4net;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 
 namespace Core.Utility.CommandUtil.Util
 {

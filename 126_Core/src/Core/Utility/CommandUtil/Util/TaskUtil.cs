@@ -1,6 +1,6 @@
 using System;
 using log4net;
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Entity;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Utility.BaseUtil.SqlDao;
 using Core.Common.CommonDefinition.Error;
@@ -12,7 +12,7 @@ namespace Core.Utility.CommandUtil.Util
         /// <summary>
         /// This hides the base class logger, so the base members keep logging through their own.
         /// </summary>
-        private new readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private new readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         override public Guid GenerateTaskGuid()
         {

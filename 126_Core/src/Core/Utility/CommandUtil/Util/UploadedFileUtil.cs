@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
 
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 
 namespace Core.Utility.CommandUtil.Util
 {

@@ -4,8 +4,8 @@ using Newtonsoft.Json;
 
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
-using CommonDefinition.Log;
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.CmService;
 using Core.Utility.CommandUtil.Util.Interface;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Core.Common.CommonDefinition.Error;
 using Core.Utility.BaseUtil.SqlDao;
 using Core.Utility.CommandUtil.Util.Interface;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 
 namespace Core.Utility.CommandUtil.Util
 {

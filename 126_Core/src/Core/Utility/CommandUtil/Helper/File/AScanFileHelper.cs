@@ -1,4 +1,4 @@
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Entity;
 
 namespace Core.Utility.CommandUtil.Helper.File
 {

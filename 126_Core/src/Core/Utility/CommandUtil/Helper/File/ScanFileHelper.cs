@@ -5,8 +5,7 @@ using System.Xml.Xsl;
 
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
-using CommonDefinition.Log;
-using Core.Common.CommonDefinition.CommandSetting;
+using Core.Common.CommonDefinition.Log;
 using Newtonsoft.Json.Linq;
 using Core.Common.CommonDefinition.CmService;
 

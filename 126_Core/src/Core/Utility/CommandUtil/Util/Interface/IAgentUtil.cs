@@ -1,7 +1,7 @@
 namespace Core.Utility.CommandUtil.Util.Interface
 {
     using System.Collections.Generic;
-    using CommonDefinition.Entity;
+    using Core.Common.CommonDefinition.Entity;
     using Core.Common.CommonDefinition.Paramter;
     using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 

@@ -1,4 +1,4 @@
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Entity;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 

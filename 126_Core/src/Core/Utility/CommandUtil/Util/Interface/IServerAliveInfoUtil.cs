@@ -1,4 +1,4 @@
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,4 @@
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Entity;
 using System;
 using System.Collections.Generic;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
