@@ -9,7 +9,7 @@ using log4net;
 
 namespace Core.Utility.BaseUtil.SqlDao.Interface
 {
-    public interface IScanCriteriaDao
+    public interface IScanCriteriaDao : IDisposable
     {
         CMEFErrorCode InsertScanCriteria(string criteriaName, string criteriaHashId, string criteriaContent, out ParmDictionary scanCriteriaDic);
         CMEFErrorCode GetScanCriteriaById(long criteriaId, out ParmDictionary scanCriteriaDic);

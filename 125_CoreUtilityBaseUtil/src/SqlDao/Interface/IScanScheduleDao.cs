@@ -12,7 +12,7 @@ using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 namespace Core.Utility.BaseUtil.SqlDao.Interface
 {
-    public interface IScanScheduleDao
+    public interface IScanScheduleDao : IDisposable
     {
         CMEFErrorCode GetScanScheduleListByUserGuid(string cmAccountGuid, List<ScanType> scanTypeList, int offset, int limit, out List<ParmDictionary> scanSchedules);
         CMEFErrorCode GetScanScheduleListByQueryKVP(string cmAccountGuid, ParmDictionary queryKVP, out List<ParmDictionary> scanScheduleDicList);

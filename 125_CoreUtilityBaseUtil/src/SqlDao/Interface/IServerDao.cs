@@ -14,7 +14,7 @@ using System.Linq;
 
 namespace Core.Utility.BaseUtil.SqlDao.Interface
 {
-    public interface IServerDao
+    public interface IServerDao : IDisposable
     {
         CMEFErrorCode GetServerList(int serverType, out Dictionary<string, ParmDictionary> serverInfos);
         CMEFErrorCode GetTMCMSDKServerInfo(ParmDictionary queryKVP, out List<ParmDictionary> tmcmSDKServerInfoList);

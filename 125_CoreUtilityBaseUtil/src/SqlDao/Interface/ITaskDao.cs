@@ -7,7 +7,7 @@ using log4net;
 
 namespace Core.Utility.BaseUtil.SqlDao.Interface
 {
-    public interface ITaskDao
+    public interface ITaskDao : IDisposable
     {
         CMEFErrorCode GenerateTaskId(ref Guid taskId);
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
+using BaseUtil.Database;
 
 namespace CommandUtil.MyDataTable
 {

@@ -6,6 +6,7 @@ using System.Data;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Response;
+using Core.Common.CommonDefinition.CommandSetting;
 using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.CmService;
 using Core.Utility.CommandUtil.Util.Interface;
@@ -13,6 +14,7 @@ using Core.Utility.CommandUtil.Util.Interface;
 using Newtonsoft.Json.Linq;
 
 
+using BaseUtil.Database;
 namespace Core.Utility.CommandUtil.MyDataTable
 {
     /// <summary>

@@ -7,6 +7,7 @@ using Core.Common.CommonDefinition;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Type;
+using Core.Common.CommonDefinition.Log;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Utility.BaseUtil.SqlDao;
 using Core.Utility.CommandUtil.MyDataTable;

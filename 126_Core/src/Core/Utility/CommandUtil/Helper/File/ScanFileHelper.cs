@@ -6,6 +6,7 @@ using System.Xml.Xsl;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 using Core.Common.CommonDefinition.Log;
+using Core.Common.CommonDefinition.CommandSetting;
 using Newtonsoft.Json.Linq;
 using Core.Common.CommonDefinition.CmService;
 
