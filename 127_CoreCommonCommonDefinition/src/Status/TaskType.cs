@@ -18,5 +18,8 @@ namespace Core.Common.CommonDefinition.Status
         MDR_ATTACK_DISCOVERY = 9,
         OSF_SYS_CALL = 10,
         DDDNA = 11,
+
+        // Name 129 uses: a synchronous request of the console's SDK
+        SdkSync = INTERNAL,
     }
 }

@@ -25,5 +25,20 @@ namespace Core.Common.CommonDefinition.Type
         METHOD = 12,
         FREQUENCY = 13,
         CRITERIA_NAME = 14,
+
+        // Names 129 uses for these filters (the numbers the request carries)
+        AgentFilterNotSpecified = UNKNOWN,
+        AgentFilterByHostname = MACHINE_NAME, HostnameKeyword = MACHINE_NAME, NameOrIp = MACHINE_NAME,
+        AgentFilterByMachineType = MACHINE_TYPE, MachineType = MACHINE_TYPE,
+        AgentFilterByDisplayName = MACHINE_LABEL,
+        AgentFilterByIp = MACHINE_IP,
+        AgentFilterByOsType = MACHINE_OS_TYPE, OSType = MACHINE_OS_TYPE, OsType = MACHINE_OS_TYPE,
+        AgentFilterByIpRange = MACHINE_IP_PARTIAL, IpRange = MACHINE_IP_PARTIAL,
+        AgentFilterByOSVersion = MACHINE_OS_TYPE_PARTIAL,
+        AgentFilterByScanName = TASK_NAME, AgentFilterByScanOwner = CREATOR_NAME, AgentFilterByScanMethodType = METHOD,
+        AgentFilterByScanFrequencyType = FREQUENCY, AgentFilterByScanDescription = CRITERIA_NAME,
+        AgentFilterByMacAddress = 15,
+        AuthKey = 16,
+        Platform = 17,
     }
 }

@@ -6,6 +6,7 @@ namespace Core.Common.CommonDefinition.Type
     public enum AgentMachineType
     {
         DESKTOP = 1, // 'Desktop'
-        SERVER = 2 //'Server'
+        SERVER = 2, //'Server'
+        Desktop = DESKTOP, Server = SERVER, // the names 129 uses
     }
 }

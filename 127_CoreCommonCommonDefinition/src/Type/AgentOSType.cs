@@ -22,4 +22,28 @@ namespace Core.Common.CommonDefinition.Type
         WIN_MOBILE = 15, // 'Win Mobile'
         OTHERS = 0, // 'Others'
     }
+
+    /// <summary>Written from its caller (129 FilterPayloadRequestJson): each OS type's name, as the enum's comments give it.</summary>
+    public static class AgentOSTypeValue
+    {
+        public static readonly System.Collections.Generic.Dictionary<AgentOSType, string> valueTable = new System.Collections.Generic.Dictionary<AgentOSType, string>
+        {
+            { AgentOSType.WIN_XP, "Win XP" },
+            { AgentOSType.WIN_VISTA, "Win Vista" },
+            { AgentOSType.WIN_7, "Win 7" },
+            { AgentOSType.WIN_8, "Win 8" },
+            { AgentOSType.WIN_10, "Win 10" },
+            { AgentOSType.WIN_2000, "Win Server 2000" },
+            { AgentOSType.WIN_2003, "Win Server 2003" },
+            { AgentOSType.WIN_2008, "Win Server 2008" },
+            { AgentOSType.WIN_2012, "Win Server 2012" },
+            { AgentOSType.WIN_2016, "Win Server 2016" },
+            { AgentOSType.IOS, "iOS" },
+            { AgentOSType.MAC_OS, "Mac OS" },
+            { AgentOSType.ANDROID, "Android" },
+            { AgentOSType.SYMBIAN, "Symbian" },
+            { AgentOSType.WIN_MOBILE, "Win Mobile" },
+            { AgentOSType.OTHERS, "Others" },
+        };
+    }
 }

@@ -19,5 +19,12 @@ namespace Core.Common.CommonDefinition.Type
         INSTALL = 8,
         UNINSTALL = 9,
         PIVOT_QUERY = 10,
+
+        // Names 129 uses for these scan types
+        Retro = RETRO, RetrospectiveScan = RETRO,
+        Registry = WINDOWS_REGISTRY, RegistryScan = WINDOWS_REGISTRY,
+        Ioa = YARA, FileContentScan = YARA,
+        Ioc = IOC, SystemFileScan = IOC,
+        Edr = DISKSCAN, ServerFileScan = DISKSCAN,
     }
 }

@@ -11,6 +11,7 @@ using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Status;
 using Core.Common.CommonDefinition.Type;
+using TaskType = Core.Common.CommonDefinition.Status.TaskType;
 using Core.Common.CommonDefinition.Entity;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util.Interface;
