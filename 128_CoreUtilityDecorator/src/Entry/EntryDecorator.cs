@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Utility.Decorator.Interface;
+using Core.Utility.Decorator.Properties;
 using System.Text;
 using System.Linq;
 using System.Reflection;

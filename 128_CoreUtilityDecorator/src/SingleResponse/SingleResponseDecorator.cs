@@ -5,6 +5,7 @@ using System.Reflection;
 using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using System.Text;
+using Core.Utility.Decorator.Properties;
 
 namespace Core.Utility.Decorator.SingleResponse
 {

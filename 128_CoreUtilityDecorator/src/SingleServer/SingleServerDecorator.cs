@@ -1,6 +1,7 @@
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 using log4net;
+using Core.Utility.Decorator.Properties;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Reflection;

@@ -10,6 +10,7 @@ using Core.Utility.Decorator.Interface;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 namespace Core.Utility.Decorator.AggregatedResponse.Api
 {

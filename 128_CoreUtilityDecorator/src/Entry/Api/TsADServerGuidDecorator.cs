@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Core.Common.CommonDefinition.Paramter;
-using Core.Handler.HttpPostCmdHandler;
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json.Linq;
@@ -12,7 +11,6 @@ using Core.Utility.CommandUtil.Util.Interface;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Json;
 using Core.Common.CommonDefinition.Error;
-using static Core.Utility.Formatter.InternalFormatter;
 using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition;
 using Core.Utility.Decorator.Interface;

@@ -7,7 +7,6 @@ using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Utility.Decorator.Interface;
-using Core.Handler.HttpPostCmdHandler;
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json.Linq;

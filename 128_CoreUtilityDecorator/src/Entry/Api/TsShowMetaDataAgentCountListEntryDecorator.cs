@@ -7,7 +7,6 @@ using Core.Utility.Decorator.Interface;
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json.Linq;
-using static Core.Utility.Formatter.InternalFormatter;
 using Newtonsoft.Json;
 using Core.Common.CommonDefinition.Error;
 

@@ -6,7 +6,7 @@ using Core.Common.CommonDefinition.Paramter;
 using CommonDefinition.Interface;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Utility.Decorator.Interface;
-using Core.Common.CommonDefinition;
+using CommonDefinition;
 using Core.Utility.CommandUtil;
 
 namespace Core.Utility.Decorator.SingleResponse.Api
