@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Common.CommonDefinition.Entity;
@@ -11,6 +14,7 @@ using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HandlerDefinition.Request.Payload;
 using Core.Utility.Aggregator;
 using Core.Utility.BaseUtil.SqlDao;
+using Core.Utility.BaseUtil.WebConnector;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util;
 using Core.Utility.Decorator.AggregatedResponse;
@@ -176,6 +180,83 @@ namespace Security.Tests
             int type = 0; string value = null;
             payload.GetAgentFilterByFirstItem(ref type, ref value);
             Assert.Equal("3232235777;3232236030", value);
+        }
+
+        /// <summary>A managed server on 127.0.0.1 answering one request with this status and body; it hands back what it got.</summary>
+        static (string url, Task<(string body, string cookie)> got) ManagedServer(int status, string body)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)l.LocalEndpoint).Port}/WebApp/api/";
+            l.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            return (url, Task.Run(() =>
+            {
+                var ctx = listener.GetContext();
+                var got = (new StreamReader(ctx.Request.InputStream).ReadToEnd(), ctx.Request.Cookies["sid"]?.Value);
+                ctx.Response.StatusCode = status;
+                var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+                ctx.Response.ContentLength64 = bytes.Length;
+                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                ctx.Response.Close();
+                listener.Stop();
+                return got;
+            }));
+        }
+
+        static (ConnectorStatus, JObject) Send(string url)
+        {
+            var status = ConnectorStatus.INIT;
+            JObject reply = null;
+            var connector = WebConnectorFactory.CreateDefaultWebConnector();
+            connector.BuildRequest(new ParmDictionary()
+                .SetTMCMServerEntity("ServerEntity", new TMCMServerEntity { ServerID = "S-1", DisplayName = "Apex One", SSO = new TMCMSingleSignOnInfo { SSOCookie = JObject.Parse(@"{ ""sid"": ""abc"" }") } })
+                .SetString("URL", "V1/Task/CreateScan").SetString("IpAddress", url).SetString("Content", @"{""a"":1}").SetInt("TimeOut", 10)
+                .SetString("ContentType", "application/json").SetString("HttpMethod", "POST"),
+                (ref ConnectorStatus s, string name, string id, ref JObject r) => { status = s; reply = r; },
+                (content, name, tuid, code, msg) => new JObject { ["statusCode"] = (int)code, ["serverName"] = name, ["message"] = content },
+                (error, content, name, tuid, code, msg) => error);
+            connector.SendRequestAsync().Wait();
+            return (status, reply);
+        }
+
+        [Fact]
+        public void WebConnectorPostsToTheManagedServerWithItsSsoCookie()
+        {
+            var server = ManagedServer(200, @"{ ""Code"": 0, ""Data"": {} }");
+            var (status, reply) = Send(server.url);
+
+            Assert.Equal(ConnectorStatus.SUCCESS, status);
+            Assert.Equal(0, (int)reply["Code"]);
+            Assert.Equal(("{\"a\":1}", "abc"), server.got.Result);
+        }
+
+        [Fact]
+        public void AServerErrorIsReportedThroughTheErrorResponseBuilder()
+        {
+            var server = ManagedServer(500, "busy");
+            var (status, reply) = Send(server.url);
+
+            Assert.Equal(ConnectorStatus.FAILED, status);
+            Assert.Equal((500, "Apex One", "busy"), ((int)reply["statusCode"], (string)reply["serverName"], (string)reply["message"]));
+        }
+
+        [Fact]
+        public void AWeeklyScheduleBecomesACronExpression()
+        {
+            var crontab = CommandUtilFactory.CreateCrontabUtil();
+            Assert.Equal("30 08 * * 1", crontab.Convert2CmCronExpression(6, "1:08:30"));
+            Assert.Throws<BaseApiError>(() => crontab.Convert2CmCronExpression(3, "8:300"));
+        }
+
+        [Fact]
+        public void ARequestToAManagedServerIsSerializedWithItsOwnPayload()
+        {
+            var json = JObject.Parse(new V1TaskShowScanSummaryStatusForBatchUpdatePayloadRequestJson(new List<string> { "g1" }).Serialize2String());
+            Assert.Equal(("V1/Task/ShowScanSummaryStatusForBatchUpdate", true), ((string)json["Url"], (bool)json["IsSync"]));
+            Assert.Equal(new[] { "g1" }, json["Payload"]["scanSummaryGuid"].ToObject<string[]>());
         }
     }
 }
