@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 using Core.Utility.BaseUtil;
+using Core.Utility.BaseUtil.WebConnector;
 
 using Core.Common.CommonDefinition;
 using Core.Common.CommonDefinition.Log;
