@@ -258,5 +258,28 @@ namespace Security.Tests
             Assert.Equal(("V1/Task/ShowScanSummaryStatusForBatchUpdate", true), ((string)json["Url"], (bool)json["IsSync"]));
             Assert.Equal(new[] { "g1" }, json["Payload"]["scanSummaryGuid"].ToObject<string[]>());
         }
+
+        [Fact]
+        public void TheAgentsOfARequestAreReadInEachOfTheirThreeForms()
+        {
+            var requests = CommandUtilFactory.CreateRequestUtil();
+            JObject Request(string agentGuid) => JObject.Parse(@"{ ""Payload"": { ""agentGuid"": " + agentGuid + @", ""serverGuid"": [""s-9""] } }");
+
+            var byServer = requests.GetRequestServerTuid2AgentGuidListDict(Request(@"{ ""s-1"": [""g1"", ""g2""], ""s-2"": [] }"), out var servers);
+            Assert.Equal(new[] { "g1", "g2" }, byServer["s-1"]);
+            Assert.Equal(new[] { "S-1", "S-2" }, servers);
+            Assert.Equal(new[] { "g3" }, requests.GetRequestServerTuid2AgentGuidListDict(Request(@"[""g3""]"), out servers)["array"]);
+            Assert.Equal(new[] { "g4" }, requests.GetRequestServerTuid2AgentGuidListDict(Request(@"""g4"""), out servers)["string"]);
+            Assert.Equal(new[] { "S-9" }, servers);
+        }
+
+        [Fact]
+        public void AnUploadedFileIsZippedUnderItsName()
+        {
+            var zip = CommandUtilFactory.CreateUploadedFileUtil().FileCompress(System.Text.Encoding.UTF8.GetBytes("<ioc/>"), "criteria.ioc");
+            using (var file = new ICSharpCode.SharpZipLib.Zip.ZipFile(new MemoryStream(zip)))
+            using (var reader = new StreamReader(file.GetInputStream(file.GetEntry("criteria.ioc"))))
+                Assert.Equal("<ioc/>", reader.ReadToEnd());
+        }
     }
 }
