@@ -15,9 +15,10 @@ namespace Core.Utility.CommandUtil.Util
 {
     public class ScanScheduleUtil : IScanScheduleUtil
     {
-        // The scheduled scan job of the console's job engine: 134's ScheduleTaskJobHandler in Security.dll.
+        // The scheduled scan job of the console's job engine (100 ClassFunctionStep: "Namespace::Class.Method"):
+        // 134's ScheduleTaskJobHandler.Process in Security.dll.
         private const string JOB_DLL_NAME = "Security.dll";
-        private const string JOB_COMMAND_TEXT = "SchedulerHandler.Task.ScheduleTaskJobHandler";
+        private const string JOB_COMMAND_TEXT = "SchedulerHandler.Task::ScheduleTaskJobHandler.Process";
 
         private static IScanScheduleDao Dao() { return SqlDaoFactory.CreateScanScheduleDao(); }
 
