@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
-using CommonDefinition.Paramter;
-using Core.Handler.HttpPostCmdHandler;
+using Core.Common.CommonDefinition.Paramter;
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json.Linq;
-using Core.Utility.Formatter;
 using Newtonsoft.Json;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util;
@@ -13,7 +11,6 @@ using Core.Utility.CommandUtil.Util.Interface;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Json;
 using Core.Common.CommonDefinition.Error;
-using static Core.Utility.Formatter.InternalFormatter;
 using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition;
 using Core.Utility.Decorator.Interface;
@@ -28,7 +25,7 @@ namespace Core.Utility.Decorator.Entry.Api
     {
         private BaseDecorator m_base;
         private string m_path;
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private DecoratorHelper m_helper = new DecoratorHelper();
         private ATaskUtil m_taskUtil = CommandUtilFactory.CreateTaskUtil();
 

@@ -3,10 +3,10 @@ using Newtonsoft.Json.Linq;
 using System;
 using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
-using Core.Common.CommonDefinition.Interface;
+using CommonDefinition.Interface;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Utility.Decorator.Interface;
-using Core.Common.CommonDefinition;
+using CommonDefinition;
 using Core.Utility.CommandUtil;
 
 namespace Core.Utility.Decorator.SingleResponse.Api

@@ -13,8 +13,8 @@ using Core.Utility.CommandUtil.Util.Interface;
 
 using Newtonsoft.Json.Linq;
 
-using BaseUtil.Database;
 
+using BaseUtil.Database;
 namespace Core.Utility.CommandUtil.MyDataTable
 {
     /// <summary>
