@@ -1,8 +1,5 @@
 using System.Data.Common;
 
-using AlmeZo.WebSecurity.Bitwise.MembershipProvider.Cache.Backup;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.Db;
-using AlmeZo.Db.Extend;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 {

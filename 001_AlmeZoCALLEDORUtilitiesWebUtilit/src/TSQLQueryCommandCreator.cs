@@ -329,7 +329,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                 if (selectFieldSet[i].FunctorID != null && selectFieldSet[i].FunctorID != string.Empty)
                 {
                     FunctorInfo functorInfo = new FunctorInfo();
-                    this.m_uiMetaQuery.GetFunctorInfo(selectFieldSet[i].FunctorID, ref functorInfo);
+                    this.m_uiMetaQuery.GetFunctorInfo(selectFieldSet[i].FunctorID, out functorInfo);
                     fieldName = functorInfo.FunctorString.Replace("@FIELD", fieldName);
                 }
                 if (i != 0)
@@ -601,7 +601,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                 //-------------------------------------------------------
                 // 3. parse criteria into string which describe 'op'
                 OperatorInfo opInfo = new OperatorInfo();
-                m_uiMetaQuery.GetOperatorInfo(criteria[i].OperatorID, ref opInfo);
+                m_uiMetaQuery.GetOperatorInfo(criteria[i].OperatorID, out opInfo);
                 string opString = opInfo.OperatorString;
 
                 StringBuilder matchString = new StringBuilder();

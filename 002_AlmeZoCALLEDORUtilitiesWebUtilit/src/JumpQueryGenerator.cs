@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
 using AlmeZo.CALLEDOR.Utilities.DB;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 {

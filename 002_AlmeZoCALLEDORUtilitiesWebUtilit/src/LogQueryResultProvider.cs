@@ -6,12 +6,9 @@ using System.Globalization;
 
 using log4net;
 
-using AlmeZo.CALLEDOR.Interface.License;
 using AlmeZo.CALLEDOR.Utilities;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
-using AlmeZo.CALLEDOR.Utilities.License;
 using Newtonsoft.Json;
-using AlmeZo.CALLEDOR.Utilities.Log;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using AdHocQueryUtility.NET;

@@ -4,10 +4,8 @@ using System.Data.Common;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using log4net;
-using AlmeZo.CALLEDOR.Interface.Log;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
 using AlmeZo.CALLEDOR.Utilities.DB;
-using AlmeZo.CALLEDOR.Utilities.Log;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 {

@@ -11,7 +11,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 
     public enum QueryDoc_ProductScope
     {
-        ProductDirectory, ProductType, InventoryViewGrouping
+        ProductDirectory, ProductType, InventoryViewGrouping, QueryDoc_ProductScope_LineOfBusiness
     }
 	
     public enum QueryResultType
@@ -21,7 +21,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 
     public enum ResultSerializeType
     {
-        XML, CSV, XLS, None, Extend, NoSupport
+        XML, CSV, XLS, None, Extend, NoSupport, DIRECT, EXCEL, XLS_TEMPLATE
     }
 
     public enum FunctionType
@@ -31,7 +31,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 
     public enum ValueSetGeneratedType
     {
-        embedded, SQLQuery
+        embedded, SQLQuery, Static
     }
 
     /// <summary>
@@ -59,7 +59,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 
     public enum FieldType
     {
-        None, Text, List, Date, Ip_Wizard, Machine_Wizard, Date_Wizard, User_Identity
+        None, Text, List, Date, Ip_Wizard, Machine_Wizard, Date_Wizard, User_Identity,
+        User, Condition, string_type, user_type, linkage_type, date_type
     }
 
     public enum SrcKeyType
@@ -69,7 +70,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 
     public enum TargetType
     {
-        All, Server, Client
+        All, Server, Client, ServerOnly
     }
 
     /// <summary>
@@ -78,7 +79,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
     /// </summary>
     public enum FieldSelectType
     {
-        None, Optional, DefaultSelected, Hidden
+        None, Optional, DefaultSelected, Hidden, ForbidSelect
     }
 
     public enum OrderByClauseType
@@ -95,17 +96,17 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
         NONE, 
         OP_EQUAL, OP_NOT_EQUAL, OP_GREAT, OP_GREAT_EQUAL, OP_LESS, OP_LESS_EQUAL, OP_ONE_OF, OP_NOT_ONE_OF, OP_BETWEEN, OP_NOT_BETWEEN, 
         OP_CONTAIN, OP_STR_EQUAL, OP_STR_NOT_EQUAL, OP_STR_GREAT, OP_STR_GREAT_EQUAL, OP_STR_LESS, OP_STR_LESS_EQUAL, OP_STR_ONE_OF, 
-        OP_STR_NOT_ONE_OF, OP_STR_BETWEEN, OP_STR_NOT_BETWEEN, OP_STR_CONTAIN, OP_STR_NOT_CONTAIN, OP_STR_START_WITH, OP_STR_NOT_START_WITH, OP_STR_END_WITH,OP_STR_NOT_END_WITH, OP_STR_FROM_TO
+        OP_STR_NOT_ONE_OF, OP_STR_BETWEEN, OP_STR_NOT_BETWEEN, OP_STR_CONTAIN, OP_STR_NOT_CONTAIN, OP_STR_START_WITH, OP_STR_NOT_START_WITH, OP_STR_END_WITH,OP_STR_NOT_END_WITH, OP_STR_FROM_TO, OP_IPADDRESS_RANGE
     }
 
     public enum ViewType
     {
-        Normalized,InlineTable
+        Normalized,InlineTable, BaseView, View, LogView, ConfigView
     }
 
     public enum CriterionType
     {
-        Custom,System,Parameter
+        Custom,System,Parameter, General, Scope
     }
 
     public enum FieldFilterType

@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 
 using AlmeZo.CALLEDOR;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 {

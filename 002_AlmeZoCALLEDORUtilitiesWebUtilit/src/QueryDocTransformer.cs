@@ -1,4 +1,3 @@
-using AlmeZo.DbAccessWrapper.Util;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 {
@@ -8,8 +7,6 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 
 	using log4net;
 
-	using AlmeZo.CALLEDOR.Utilities.ModelUtilities.AdHocQuery; 
-	using AlmeZo.Utility.Wrapper;
 
     #endregion
     public class QueryDocTransformer

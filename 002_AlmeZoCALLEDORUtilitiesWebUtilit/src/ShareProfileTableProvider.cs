@@ -6,13 +6,8 @@ using System.Text;
 using System.Data;
 using System.Data.SqlClient;
 using AlmeZo.CALLEDOR.Utilities.Web;
-using AlmeZo.CALLEDOR.Interface.Log;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
-using AlmeZo.CALLEDOR.Utilities.Log;
-using AlmeZo.CALLEDOR.Interface.License;
 using AlmeZo.CALLEDOR.Utilities.DB;
-using AlmeZo.CALLEDOR.Utilities.License;
-using AlmeZo.CALLEDOR.Utilities.Web.MSP;
 using AlmeZo.CALLEDOR.Utilities;
 using AdHocQueryUtility.NET;
 

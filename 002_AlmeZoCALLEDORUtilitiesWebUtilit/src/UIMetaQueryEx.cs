@@ -92,7 +92,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                             viewNav.CreateAttribute("", "DisplayName", "", m_translator.GetViewDisplayNameById(viewid));
                             viewNav.CreateAttribute("", "Visible", "", bVisible.ToString());
                             List<string> fieldlist = new List<string>();
-                            bool ret = m_uiMeta.GetLogicFieldIDsByViewID(viewid, out fieldlist);
+                            m_uiMeta.GetLogicFieldIDsByViewID(viewid, out fieldlist);
                             bool bCanEdit = viewNav.CanEdit;
                             for (int i = 0; i < fieldlist.Count; i++)
                             {
@@ -189,7 +189,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                             viewNav.CreateAttribute("", "DisplayName", "", m_translator.GetViewDisplayNameById(viewid));
                             viewNav.CreateAttribute("", "Visible", "", "True");
                             List<string> fieldlist = new List<string>();
-                            bool ret = m_uiMeta.GetLogicFieldIDsByViewID(viewid, out fieldlist);
+                            m_uiMeta.GetLogicFieldIDsByViewID(viewid, out fieldlist);
                             bool bCanEdit = viewNav.CanEdit;
                             for (int i = 0; i < fieldlist.Count; i++)
                             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AlmeZo.CALLEDOR.Utilities.DB;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
-using AlmeZo.CALLEDOR.Utilities.Logging;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 
 using Microsoft.Security.Application;

@@ -7,6 +7,9 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         /// </summary>
         ReportInstance = 1,
         AdHocQueryCustomProfile = 2,
-        ReportCustomProfile = 3
+        ReportCustomProfile = 3,
+        // Public (002 imports a document for everyone) and Report (109 stores report queries): named by their callers.
+        Public = 4,
+        Report = 5
     }
 }

@@ -6,10 +6,10 @@ using log4net;
 using System.Xml.Serialization;
 
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
-using AlmeZo.CALLEDOR.Utilities.Extension.Conversion;
 using AlmeZo.CALLEDOR.Utilities.ObjectPooling;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 {

@@ -1,6 +1,5 @@
 using System;
 using AlmeZo.CALLEDOR.Utilities.ObjectPooling;
-using AlmeZo.CALLEDOR.Utilities.Misc.AdHocQuery;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 {
