@@ -113,7 +113,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 			}
 		}
 
-        [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "defaultValue", DataType = "string")]
+        [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "defaultValue", DataType = "boolean")]
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         public bool __defaultValue;
 
