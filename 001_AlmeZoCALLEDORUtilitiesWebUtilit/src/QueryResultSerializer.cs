@@ -41,8 +41,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
             return m_translator.GetFieldDisplayNameById(reader.GetName(i));
         }
 
+        /// <summary>A missing value is written as the N\A cell, a time in the 24-hour format of the engine's resources.</summary>
         protected string value(DbDataReader reader, int i)
         {
+            if (reader.IsDBNull(i))
+                return AdHocQueryEngine.NET.Resources.ResultSerializer_NA_Cell;
+            if (reader[i] is DateTime)
+                return ((DateTime)reader[i]).ToString(AdHocQueryEngine.NET.Resources.ResultSerializer_DateTimeFormat_24Hour);
             string v = reader[i] is bool ? Convert.ToInt32(reader[i]).ToString() : reader[i].ToString();
             return m_translator.IsTranslatableField(reader.GetName(i)) ? m_translator.GetValueDisplayNameByValue(reader.GetName(i), v) : v;
         }

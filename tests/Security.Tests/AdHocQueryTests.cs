@@ -15,7 +15,7 @@ namespace Security.Tests
     {
         static readonly string AppData = Path.Combine(ProgramRunner.Root, "WebApp", "App_Data");
         static readonly string Meta = Path.Combine(AppData, "UIMeta.xml"), Xsd = Path.Combine(AppData, "AdHocQueryXSD.xsd");
-        const string VirusRows = @"""FROM [tb_VirusLog]"": { ""results"": [ { ""columns"": [""VirusLog_VirusName nvarchar(50)"", ""VirusLog_Action int"", ""Total int""], ""rows"": [[""EICAR, test"", 1, 3], [""Nimda"", 2, 1]] } ] }";
+        const string VirusRows = @"""FROM [tb_VirusLog]"": { ""results"": [ { ""columns"": [""VirusLog_VirusName nvarchar(50)"", ""VirusLog_Action int"", ""Total int""], ""rows"": [[""EICAR, test"", 1, 3], [""Nimda"", null, 1]] } ] }";
 
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "adhoc-" + Path.GetRandomFileName())).FullName;
         Process server;
@@ -103,7 +103,7 @@ namespace Security.Tests
             Assert.True(reader.Succeed, reader.FailReason);
             string file = reader.GetResultByName("viruses").FilePath;
             Assert.Equal(Path.Combine(dir, "out_viruses.csv"), file);
-            Assert.Equal(new[] { "Virus Name,Action,Total", "\"EICAR, test\",Cleaned,3", "Nimda,2,1" }, File.ReadAllLines(file));
+            Assert.Equal(new[] { "Virus Name,Action,Total", "\"EICAR, test\",Cleaned,3", "Nimda,N\\A,1" }, File.ReadAllLines(file));
         }
 
         [Fact]
@@ -225,5 +225,22 @@ namespace Security.Tests
             Assert.Equal(7, AdHocQuery.GetRecordCount(config, doc));
             Assert.Contains("\nSELECT COUNT(*) FROM [tb_VirusLog] [VirusLog]\n", Log);
         }
-    }
+    
+        [Fact]
+        public void ResultGridPageShowsTranslatedCellsAndNaForMissingValues()
+        {
+            var table = new DataTable("VirusLog");
+            table.Columns.Add("VirusLog_VirusName");
+            table.Columns.Add("VirusLog_Action", typeof(int));
+            table.Rows.Add("Nimda", DBNull.Value);
+            table.Rows.Add("EICAR", 1);
+            var translator = new UITranslator(Meta, Path.Combine(AppData, "StringTable.xml"), Path.Combine(AppData, "IDMapping.xml"), "en_US");
+            var page = new QueryResultTableProvider(table, "VirusLog", Meta, Path.Combine(AppData, "StringTable.xml"), "en_US", translator).GetDocument(10, 1, "0", true, new string[0]);
+
+            Assert.Equal("2", page.SelectSingleNode("/Page/PagingControl/TotalRecords").InnerText);
+            Assert.Equal("Virus Name", page.SelectSingleNode("//ColumnHeader/Header/@Value").Value);
+            var cells = page.SelectNodes("//Object/Data/@Value");
+            Assert.Equal(new[] { "EICAR", "Cleaned", "Nimda", "N\\A" }, new[] { cells[0].Value, cells[1].Value, cells[2].Value, cells[3].Value });
+        }
+}
 }
