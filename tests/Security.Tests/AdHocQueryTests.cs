@@ -242,5 +242,67 @@ namespace Security.Tests
             var cells = page.SelectNodes("//Object/Data/@Value");
             Assert.Equal(new[] { "EICAR", "Cleaned", "Nimda", "N\\A" }, new[] { cells[0].Value, cells[1].Value, cells[2].Value, cells[3].Value });
         }
+
+        [Fact]
+        public void JobFileIsWrittenAndReadBack()
+        {
+            Start("");
+            var job = Job(ResultSerializeType.CSV, VirusCount);
+            string file = Path.Combine(dir, "job.xml");
+            Assert.True(job.SerializeTo(file));
+
+            var read = QueryJobWrapper.DeserializeFrom(file);
+            Assert.Equal("job-1", read.JobID);
+            Assert.Equal(ResultSerializeType.CSV, read.ResultSerializerType);
+            Assert.Equal(connStr, read.DBProfile_ConnectionString);
+            QueryDocWrapper doc = read.GetAllQueryDocWrapper()[0];
+            Assert.Equal(ViewType.BaseView, doc.ViewType);
+            Assert.Equal("FN_COUNT", doc.SelectClause[2].FunctorID);
+            Assert.Equal("OP_STR_CONTAIN", doc.WhereClause.CriterionCollection[0].OperatorID);
+            Assert.Null(QueryJobWrapper.DeserializeFrom(Path.Combine(dir, "missing.xml")));
+        }
+
+        [Fact]
+        public void JumpFromAResultCellGivesADocumentOnTheDestinationView()
+        {
+            var parameters = new JumpInfoParameters();
+            parameters.SetConfiguration("Source_View_Id", "VirusLog");
+            parameters.SetConfiguration("Source_Field_Id", "VirusLog_VirusName");
+            parameters.SetConfiguration("Destination_View_Id", "SummarytoExportDLP");
+            parameters.SetConfiguration("Source_Data_Row", new System.Collections.Generic.Dictionary<string, object> { { "VirusLog_VirusName", "PCI" } });
+            parameters.SetConfiguration("UI_Metadata_File", UIMetaQuery.LoadXml(Meta));
+            parameters.SetConfiguration("Last_UI_Query", new QueryDocWrapper { UserGuid = "user-1" });
+            QueryDocWrapper doc = new JumpQueryGenerator(parameters).GetJumpQueryDoc();
+
+            Assert.Equal("SummarytoExportDLP", doc.ViewID);
+            Assert.Equal(ViewType.BaseView, doc.ViewType);
+            Criterion key = doc.WhereClause.CriterionCollection[0], extra = doc.WhereClause.CriterionCollection[1];
+            Assert.Equal(new[] { "SummarytoExportDLP_TemplateName", "OP_STR_EQUAL", "PCI" }, new[] { key.FieldId, key.OperatorID, key.GetValues()[0] });
+            Assert.Equal(new[] { "SummarytoExportDLP_Channel", "OP_EQUAL", "USB" }, new[] { extra.FieldId, extra.OperatorID, extra.GetValues()[0] });
+        }
+
+        [Fact]
+        public void ViewTreeListsSelectableFieldsWithDisplayNames()
+        {
+            var translator = new UITranslator(Meta, Path.Combine(AppData, "StringTable.xml"), Path.Combine(AppData, "IDMapping.xml"), "en_US");
+            var tree = new UIMetaQueryEx(UIMetaQuery.LoadXml(Meta), translator).GetTranslatedSystemViewTreeByName("AdHocQuery");
+
+            Assert.Equal("Virus Log", tree.SelectSingleNode("//View/@DisplayName").Value);
+            var fields = tree.SelectNodes("//View/Field/@DisplayName");
+            Assert.Equal(new[] { "Virus Name", "Action", "VirusLog_LogTime" }, new[] { fields[0].Value, fields[1].Value, fields[2].Value });
+            Assert.Equal(3, fields.Count);
+        }
+
+        [Fact]
+        public void SelectedTreeNodesAreReplacedUnderTheirKeyAndListed()
+        {
+            Start("");
+            File.WriteAllText(Path.Combine(dir, "data.json"), @"{ ""procedures"": { ""sp_getSelectTreeNodeGuidListByReferenceKey"": { ""results"": [ { ""columns"": [""Guid char(36)""], ""rows"": [[""g1""], [""g2""]] } ] } } }");
+            var conn = new ConnStr(connStr);
+            SelectedTreeNodeTable.UpdateByRefKey("g1, g2", "ref-1", conn);
+
+            Assert.Equal("g1,g2", SelectedTreeNodeTable.GetSelectedTreeNodeListByReferenceKey("ref-1", conn));
+            Assert.Contains("sp_DeleteSelectedTreeNodesByRefKey @ReferenceKey='ref-1'\nsp_InsertSelectedTreeNodes @Guid='g1', @ReferenceKey='ref-1'\nsp_InsertSelectedTreeNodes @Guid='g2', @ReferenceKey='ref-1'", Log.Replace("login sa database=db_ControlManager\n", ""));
+        }
 }
 }
