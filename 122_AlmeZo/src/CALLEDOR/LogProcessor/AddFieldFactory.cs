@@ -29,19 +29,19 @@ namespace AlmeZo.CALLEDOR.LogProcessor
             Object value = SpecialValueProvider.GetValue(m_specialName, args);
             switch (m_valueType)
             {
-                case FieldDataType.STRING:
+                case FieldDataType.String:
                     args.MCPMessage.Add(m_slfId, Convert.ToString(value));
                     break;
-                case FieldDataType.INT32:
+                case FieldDataType.Int32:
                     args.MCPMessage.Add(m_slfId, Convert.ToInt32(value));
                     break;
-                case FieldDataType.UINT32:
+                case FieldDataType.UInt32:
                     args.MCPMessage.Add(m_slfId, Convert.ToUInt32(value));
                     break;
-                case FieldDataType.INT16:
+                case FieldDataType.Int16:
                     args.MCPMessage.Add(m_slfId, Convert.ToInt16(value));
                     break;
-                case FieldDataType.UINT16:
+                case FieldDataType.UInt16:
                     args.MCPMessage.Add(m_slfId, Convert.ToUInt16(value));
                     break;
                 default:

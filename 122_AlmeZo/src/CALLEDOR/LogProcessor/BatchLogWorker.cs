@@ -248,12 +248,12 @@ namespace AlmeZo.CALLEDOR.LogProcessor
 
                 if (sqlBulkCopy != null)
                 {
-                    sqlBulkCopy.Dispose();
+                    ((IDisposable)sqlBulkCopy).Dispose();
                 }
 
                 if (sqlBulkCopy2 != null)
                 {
-                    sqlBulkCopy2.Dispose();
+                    ((IDisposable)sqlBulkCopy2).Dispose();
                 }
             }
         }

@@ -6,7 +6,6 @@ using System.Xml.XPath;
 using System.Collections.Generic;
 using AlmeZo.CALLEDOR.Utilities;
 using AlmeZo.CALLEDOR.LogProcessor.InsertAction;
-using AlmeZo.CALLEDOR.Utilities.KillProcess;
 
 
 namespace AlmeZo.CALLEDOR.LogProcessor

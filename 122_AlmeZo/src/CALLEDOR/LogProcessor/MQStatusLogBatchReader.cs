@@ -389,7 +389,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
                                 messageCollection = null;
                                 if (sqlBulkCopy != null)
                                 {
-                                    sqlBulkCopy.Dispose();
+                                    ((IDisposable)sqlBulkCopy).Dispose();
                                 }
                             }
                         }// to free unused collection

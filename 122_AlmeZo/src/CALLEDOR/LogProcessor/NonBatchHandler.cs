@@ -52,7 +52,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
 
             switch (m_byteOrder)
             {
-                case ByteOrder._Network:
+                case ByteOrder.NetworkOrder:
                     return Message.FromNetworkStream(body, 0, body.Length);
 
                 default:

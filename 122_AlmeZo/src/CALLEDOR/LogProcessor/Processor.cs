@@ -13,13 +13,12 @@ using System.Linq;
 
 using AlmeZo.CALLEDOR.Database;
 using AlmeZo.CALLEDOR.MCP;
-using AlmeZo.CALLEDOR.Database.Service;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Utilities;
-using AlmeZo.CALLEDOR.Utilities.Log;
 using AlmeZo.CALLEDOR.Utilities.Cryptography;
 using AlmeZo.CALLEDOR.Utilities.IPC;
+using AlmeZo.TMCM.Utilities;
 using AlmeZo.CALLEDOR.Utilities.CriticalThreatEngine;
 
 namespace AlmeZo.CALLEDOR.LogProcessor
@@ -108,14 +107,14 @@ namespace AlmeZo.CALLEDOR.LogProcessor
                     {
                         // The buffer gets the message serialized in the same byte order it was
                         // decoded with.
-                        if (this.m_byteOrder == ByteOrder.NetworkByteOrder)
+                        if (this.m_byteOrder == ByteOrder.NetworkOrder)
                             SimpleMemoryBuffer.Instance.Push(mcpMsg.ToNetworkStream(), RegCmdType.REG);
                         else
                             SimpleMemoryBuffer.Instance.Push(mcpMsg.ToHostStream(), RegCmdType.REG);
                     }
                     else if (mqMsg.Label.StartsWith("7009,"))
                     {
-                        if (this.m_byteOrder == ByteOrder.NetworkByteOrder)
+                        if (this.m_byteOrder == ByteOrder.NetworkOrder)
                             SimpleMemoryBuffer.Instance.Push(mcpMsg.ToNetworkStream(), RegCmdType.UNREG);
                         else
                             SimpleMemoryBuffer.Instance.Push(mcpMsg.ToHostStream(), RegCmdType.UNREG);
@@ -148,7 +147,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
             // A single Read call is assumed to fill the whole buffer.
             mqMsg.BodyStream.Read(rgbMsgContent, 0, rgbMsgContent.Length);
 
-            if (this.m_byteOrder == ByteOrder.NetworkByteOrder)
+            if (this.m_byteOrder == ByteOrder.NetworkOrder)
                 return AlmeZo.CALLEDOR.MCP.Message.FromNetworkStream(rgbMsgContent, 0, rgbMsgContent.Length);
             else
                 return AlmeZo.CALLEDOR.MCP.Message.FromHostStream(rgbMsgContent, 0, rgbMsgContent.Length);

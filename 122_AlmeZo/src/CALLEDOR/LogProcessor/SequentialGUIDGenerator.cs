@@ -93,7 +93,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
             byte[] originalBytes = NewJumpingSequentialGUID().ToByteArray();
             // After the reverse and the three swaps, the output bytes are original 11, 12, 10, 14,
             // 15, 13, followed by original 9 down to 0.
-            byte[] reverseBytes = originalBytes.Reverse().ToArray();
+            byte[] reverseBytes = Enumerable.Reverse(originalBytes).ToArray();
             SwapElements(reverseBytes, 0, 4);
             SwapElements(reverseBytes, 2, 5);
             SwapElements(reverseBytes, 1, 3);

@@ -1,13 +1,13 @@
 using System.Messaging;
 
-using AlmeZo.TMCM.MCP;
+using AlmeZo.CALLEDOR.MCP;
 
 using System.Data;
 using System.Data.SqlClient;
 
 using System.Security.Cryptography;
 
-namespace AlmeZo.TMCM.LogProcessor
+namespace AlmeZo.CALLEDOR.LogProcessor
 {
 	/// <summary>
 	/// Returns a table by name for callers that build rows for insertion.

@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 
-using AlmeZo.TMCM.MCP;
+using AlmeZo.CALLEDOR.MCP;
 
-namespace AlmeZo.TMCM.LogProcessor
+namespace AlmeZo.CALLEDOR.LogProcessor
 {
 	public interface ICommand
 	{
@@ -45,7 +45,7 @@ namespace AlmeZo.TMCM.LogProcessor
 		/// <summary>
 		/// The parsed log message; ForEachAction passes each group here in turn.
 		/// </summary>
-		AlmeZo.TMCM.MCP.Message MCPMessage { get; set; }
+		AlmeZo.CALLEDOR.MCP.Message MCPMessage { get; set; }
 		/// <summary>
 		/// Commands in this namespace cast State to OneByOneCommandArgs, so any other state type
 		/// fails at the cast.
@@ -55,7 +55,7 @@ namespace AlmeZo.TMCM.LogProcessor
 
 	public interface IFieldCommander
 	{
-		void Execute(AlmeZo.TMCM.MCP.Message mcpMessage, DataRow dataRow);
+		void Execute(AlmeZo.CALLEDOR.MCP.Message mcpMessage, DataRow dataRow);
 	}
 
 	public enum FieldDataType

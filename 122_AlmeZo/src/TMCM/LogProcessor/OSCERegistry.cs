@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Win32;
 
-namespace AlmeZo.TMCM.LogProcessor
+namespace AlmeZo.CALLEDOR.LogProcessor
 {
     internal class OSCERegistry
     {

@@ -1,9 +1,9 @@
 using System;
 using Microsoft.Win32;
 
-namespace AlmeZo.TMCM.LogProcessor
+namespace AlmeZo.CALLEDOR.LogProcessor
 {
-    internal class TMCMRegistry
+    internal class CALLEDORRegistry
     {
         /// <summary>
         /// Null subKey throws at StartsWith, before the try, so callers get the exception instead

@@ -793,7 +793,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                     dType = (CCCA_DEST)dr["SLF_CCCA_DestinationFormat"];
                     // Any format value at or above NOT_SUPPORT is rejected. This assumes supported
                     // formats are numbered below it.
-                    if (dType >= CCCA_DEST.SLF_CCCA_DEST_FORMAT_NOT_SUPPORT)
+                    if (dType >= CCCA_DEST.SLF_CCCA_DEST_INVALID)
                     {
                         m_log.WarnFormat("[TMIARetriver]: unknown type - {0}", (int)dType);
                         dr["SLF_Status"] = (int)CCCA_STATUS.SLF_CCCA_STATUS_ERROR_WRONG_FORMAT;
@@ -909,7 +909,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             string strKey = destination;
             // Unsupported formats return false before any lookup, the same as a destination that
             // is not APT.
-            if (destType >= (int)CCCA_DEST.SLF_CCCA_DEST_FORMAT_NOT_SUPPORT)
+            if (destType >= (int)CCCA_DEST.SLF_CCCA_DEST_INVALID)
             {
                 return false;
             }

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using AlmeZo.TMCM.MCP;
+using AlmeZo.CALLEDOR.MCP;
 
-namespace AlmeZo.TMCM.LogProcessor.InsertAction
+namespace AlmeZo.CALLEDOR.LogProcessor.InsertAction
 {
 	/// <summary>
 	/// Walks one repeated group in the log and runs every nested command once per group element,

@@ -1,9 +1,9 @@
 using System.Messaging;
 using System.Data.SqlClient;
 
-using AlmeZo.TMCM.MCP;
+using AlmeZo.CALLEDOR.MCP;
 
-namespace AlmeZo.TMCM.LogProcessor.InsertAction
+namespace AlmeZo.CALLEDOR.LogProcessor.InsertAction
 {
 	/// <summary>
 	/// Fills one SQL parameter from the command arguments; ParameterName identifies which parameter

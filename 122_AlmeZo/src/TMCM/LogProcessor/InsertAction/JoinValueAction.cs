@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using AlmeZo.TMCM.MCP;
+using AlmeZo.CALLEDOR.MCP;
 using System.Data.SqlClient;
 
-namespace AlmeZo.TMCM.LogProcessor.InsertAction
+namespace AlmeZo.CALLEDOR.LogProcessor.InsertAction
 {
 	/// <summary>
 	/// Appends one field value plus the delimiter to a named local variable, so after three groups

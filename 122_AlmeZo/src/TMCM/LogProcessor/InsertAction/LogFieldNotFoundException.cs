@@ -1,6 +1,6 @@
 using System;
 
-namespace AlmeZo.TMCM.LogProcessor.InsertAction
+namespace AlmeZo.CALLEDOR.LogProcessor.InsertAction
 {
 	
 	/// <summary>

@@ -2,7 +2,7 @@ using System;
 
 using System.Data.SqlClient;
 
-namespace AlmeZo.TMCM.LogProcessor.InsertAction
+namespace AlmeZo.CALLEDOR.LogProcessor.InsertAction
 {
 	/// <summary>
 	/// Per-command state: the SQL connection and the variable context; both are required and fixed

@@ -1,4 +1,4 @@
-namespace AlmeZo.TMCM.LogProcessor.InsertAction
+namespace AlmeZo.CALLEDOR.LogProcessor.InsertAction
 {
 	/// <summary>
 	/// Message bindings without a path get an empty string rather than null.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace AlmeZo.TMCM.LogProcessor.InsertAction
+namespace AlmeZo.CALLEDOR.LogProcessor.InsertAction
 {
 	/// <summary>
 	/// Named type for the variable map; keys are variable names and lookups are case-sensitive.

@@ -10,7 +10,7 @@ using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness;
 using AlmeZo.TMCM.Utilities.DB;
 
-namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
+namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {
     /// <summary>
     /// Keeps the default important saved searches in step with the directory. Every database call

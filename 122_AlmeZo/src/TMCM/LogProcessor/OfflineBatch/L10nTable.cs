@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 using System.Xml.XPath;
 
-namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
+namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {
     public class L10nTable
     {

@@ -3,12 +3,11 @@ using System.Text;
 
 using System.Data.SqlClient;
 
-using AlmeZo.TMCM.MCP;
-using AlmeZo.TMCM.LogProcessor.OfflineBatch;
+using AlmeZo.CALLEDOR.MCP;
+using AlmeZo.CALLEDOR.LogProcessor.OfflineBatch;
 using System.Runtime.InteropServices;
-using Common.NET;
 
-namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
+namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {
 	/// <summary>
 	/// Receives one localized display name for an id in a given language.

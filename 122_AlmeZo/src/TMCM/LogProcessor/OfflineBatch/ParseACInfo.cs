@@ -6,7 +6,7 @@ using System.Text;
 using ALMEZO.PR.SERVER;
 using static ALMEZO.PR.SERVER.TmPRWrapper;
 
-namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
+namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {
   internal class ParseACInfo
   {

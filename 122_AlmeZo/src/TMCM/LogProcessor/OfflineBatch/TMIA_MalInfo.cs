@@ -1,4 +1,4 @@
-namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
+namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {
 
     /// <summary>

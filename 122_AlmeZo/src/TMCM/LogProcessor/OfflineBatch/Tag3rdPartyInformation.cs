@@ -5,7 +5,7 @@ using AlmeZo.TMCM.Utilities.DB;
 using log4net;
 using AlmeZo.DDMOrange.RestfulServiceUtility;
 
-namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
+namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {
     /// <summary>
     /// cehck if a 3rd-party tag function is needed.

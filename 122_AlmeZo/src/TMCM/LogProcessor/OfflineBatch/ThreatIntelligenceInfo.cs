@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 using LumenWorks.Framework.IO.Csv;
 using AlmeZo.TMCM.Utilities.DB;
 
-namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
+namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {
     public class ThreatIntelligenceInfo
     {

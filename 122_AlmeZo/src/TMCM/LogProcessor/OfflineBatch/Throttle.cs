@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 
-namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
+namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {
     class Throttle
     {
@@ -9,14 +9,14 @@ namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
         /// These are static and shared across instances. SetQueues must be called before
         /// IsServerBusy, or enumerating null throws.
         /// </summary>
-        static Collection<TMCMQueue> s_batchQueues = null;
+        static Collection<CALLEDORQueue> s_batchQueues = null;
 
-        static Collection<TMCMQueue> s_nonBatchQueues = null;
+        static Collection<CALLEDORQueue> s_nonBatchQueues = null;
 
         // Can go offline batch processing if amount of messages in non/batch queues are less than this value
         static int s_limit = 10000;
 
-        public static void SetQueues(Collection<TMCMQueue> batchQueues, Collection<TMCMQueue> nonBatchQueues)
+        public static void SetQueues(Collection<CALLEDORQueue> batchQueues, Collection<CALLEDORQueue> nonBatchQueues)
         {
             if (batchQueues == null || nonBatchQueues == null) throw new ArgumentNullException();
 
@@ -52,13 +52,13 @@ namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
         private bool IsServerBusy()
         {
             int iTotalMsgs = 0;
-            foreach (TMCMQueue ipm in s_batchQueues)
+            foreach (CALLEDORQueue ipm in s_batchQueues)
             {
                 // Don't count status 15 queue
                 if (ipm.QueueName != "TMCM_status15Queue")
                     iTotalMsgs += ipm.GetCount();
             }
-            foreach (TMCMQueue ipm in s_nonBatchQueues)
+            foreach (CALLEDORQueue ipm in s_nonBatchQueues)
             {
                 iTotalMsgs += ipm.GetCount();
             }

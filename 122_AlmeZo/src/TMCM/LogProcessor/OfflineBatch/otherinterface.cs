@@ -1,10 +1,9 @@
-using Common.NET;
 
 
-using AlmeZo.TMCM.LogProcessor.InsertAction;
+using AlmeZo.CALLEDOR.LogProcessor.InsertAction;
 
 
-namespace AlmeZo.TMCM.LogProcessor.OfflineBatch
+namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {
 	/// <summary>
 	/// Destination formats; SLF_CCCA_DEST_INVALID is the last value and marks an unusable
