@@ -7,7 +7,7 @@
 // Connection string: Data Source=127.0.0.1,<port>;Initial Catalog=<db>;User ID=sa;Password=x
 //
 // Log: one line per request: the batch text; or the procedure name and its parameters
-// (`usp_X @a=1, @b='x', @c=NULL OUTPUT`); `BULK <table>: <n> rows`; BEGIN/COMMIT/ROLLBACK TRANSACTION.
+// (`usp_X @a=1, @b='x', @c=NULL OUTPUT`); `BULK <table>: <n> rows (v, ...) ...` (the values of each row); BEGIN/COMMIT/ROLLBACK TRANSACTION.
 // Without a log file the lines go to standard output.
 //
 // Data file (JSON, read anew for each request; a missing section or entry answers an empty DONE):
@@ -364,13 +364,13 @@ class Connection
                 break;
             case 3: browse = false; Rpc(r, w); break;
             case 7: // BULK_LOAD: COLMETADATA, ROWs, DONE
-                var cols = new List<Ty>(); int rows = 0;
+                var cols = new List<Ty>(); int rows = 0; var values = new List<string>();
                 for (byte tok; (tok = r.U8()) != Done;)
                     if (tok == 0x81)
                         for (int n = r.U16(), i = 0; i < n && n != 0xFFFF; i++) { r.I32(); r.U16(); cols.Add(Ty.Read(r)); r.BVar(); }
-                    else if (tok == 0xD1) { foreach (var c in cols) c.ReadValue(r); rows++; }
+                    else if (tok == 0xD1) { values.Add(" (" + string.Join(", ", cols.Select(c => SqlServer.Format(c.ReadValue(r)))) + ")"); rows++; }
                     else throw new NotSupportedException("bulk token 0x" + tok.ToString("X2"));
-                SqlServer.Log("BULK " + bulkTable + ": " + rows + " rows");
+                SqlServer.Log("BULK " + bulkTable + ": " + rows + " rows" + string.Concat(values));
                 DoneToken(w, Done, Count, rows);
                 break;
             case 14: // transaction manager request

@@ -62,12 +62,19 @@ namespace AlmeZo.CALLEDOR.MCP
         internal byte[] Value { get { return m_value; } }
         internal bool Network { get { return m_network; } }
 
-        byte[] ordered(int size)
+        // integers of any width (1, 2, 4 or 8 bytes) are read as their data type says and widened
+        long integer()
         {
-            if (m_value.Length != size) throw new InvalidCastException("Element " + ID + " is " + DataType + ", not " + size + " bytes");
             byte[] b = (byte[])m_value.Clone();
             if (m_network == BitConverter.IsLittleEndian) Array.Reverse(b);
-            return b;
+            switch (b.Length)
+            {
+                case 1: return b[0];
+                case 2: return DataType == DataType.DATATYPE_UINT16 ? (long)BitConverter.ToUInt16(b, 0) : BitConverter.ToInt16(b, 0);
+                case 4: return DataType == DataType.DATATYPE_UINT32 ? (long)BitConverter.ToUInt32(b, 0) : BitConverter.ToInt32(b, 0);
+                case 8: return BitConverter.ToInt64(b, 0);
+                default: throw new InvalidCastException("Element " + ID + " (" + DataType + ", " + b.Length + " bytes) is not an integer");
+            }
         }
 
         public string GetString()
@@ -76,11 +83,11 @@ namespace AlmeZo.CALLEDOR.MCP
             if (DataType != DataType.DATATYPE_STR_UNICODE) throw new InvalidCastException("Element " + ID + " is " + DataType + ", not a string");
             return (m_network ? Encoding.BigEndianUnicode : Encoding.Unicode).GetString(m_value).TrimEnd('\0');
         }
-        public short GetInt16() { return BitConverter.ToInt16(ordered(2), 0); }
-        public ushort GetUint16() { return BitConverter.ToUInt16(ordered(2), 0); }
-        public int GetInt32() { return BitConverter.ToInt32(ordered(4), 0); }
-        public uint GetUint32() { return BitConverter.ToUInt32(ordered(4), 0); }
-        public long GetInt64() { return BitConverter.ToInt64(ordered(8), 0); }
+        public short GetInt16() { return (short)integer(); }
+        public ushort GetUint16() { return (ushort)integer(); }
+        public int GetInt32() { return (int)integer(); }
+        public uint GetUint32() { return (uint)integer(); }
+        public long GetInt64() { return integer(); }
         public byte[] GetBytes() { return (byte[])m_value.Clone(); }
 
         public Message GetGroup()

@@ -114,12 +114,14 @@ namespace AlmeZo.CALLEDOR.LogProcessor
                 for (i = 0; i < maxCount; ++i)
                 {
                     
-                    mqc.Add(m_msgQueue.Receive(TimeSpan.FromSeconds(0)));
+                    // Mono's System.Messaging (over RabbitMQ) delivers nothing within a zero timeout
+                    mqc.Add(m_msgQueue.Receive(TimeSpan.FromMilliseconds(100)));
                 }
             }
             catch (MessageQueueException mqe)
             {
-                if (mqe.MessageQueueErrorCode != MessageQueueErrorCode.IOTimeout)
+                // Mono's System.Messaging reports an empty queue as Generic "No Message Available"
+                if (mqe.MessageQueueErrorCode != MessageQueueErrorCode.IOTimeout && mqe.Message != "No Message Available")
                 {
                     throw;                    
                 }

@@ -47,6 +47,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
 
         private Message getMessageBody(System.Messaging.Message mqMsg)
         {
+            mqMsg.BodyStream.Position = 0; // Mono's System.Messaging hands the body stream over read to its end
             byte[] body = new byte[mqMsg.BodyStream.Length];
             mqMsg.BodyStream.Read(body, 0, (int)mqMsg.BodyStream.Length);
 
