@@ -53,7 +53,8 @@ namespace Security.Tests
   ""select top 0 * from [tb_SecurityLog]"": { ""results"": [ { ""columns"": [""SLF_EntityID nvarchar(64)"", ""SLF_VirusName nvarchar(20)"", ""SLF_Action smallint"", ""SLF_Source nvarchar(16)""], ""rows"": [] } ] },
   ""select top 0 * from [tb_StatusLogJournalCommon]"": { ""results"": [ { ""columns"": [""SLF_EntityID nvarchar(64)"", ""SLF_IPAddressList nvarchar(256)""], ""rows"": [] } ] } },
   ""tables"": { ""tb_SecurityLog"": [""SLF_EntityID nvarchar(64)"", ""SLF_VirusName nvarchar(20)"", ""SLF_Action smallint"", ""SLF_Source nvarchar(16)""],
-                ""tb_StatusLogJournalCommon"": [""SLF_EntityID nvarchar(64)"", ""SLF_IPAddressList nvarchar(256)""] } }";
+                ""tb_StatusLogJournalCommon"": [""SLF_EntityID nvarchar(64)"", ""SLF_IPAddressList nvarchar(256)""],
+                ""dbo.tmp_L10NTMCM_"": [""category nvarchar(10)"", ""idmap nvarchar(10)"", ""symbolic nvarchar(256)"", ""displayname nvarchar(2048)"", ""lang nvarchar(10)""] } }";
 
         static LogProcessorTests()
         {
@@ -238,12 +239,17 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void StartUpSyncsWriteSystemConfigurationAndStringTableRows()
+        public void StartUpSyncsWriteSystemConfigurationAndStringTableIdMappingRows()
         {
             using (var env = new Env())
             {
-                File.WriteAllText(Path.Combine(env.Dir, "idmapping.xml"), "<IDMapping><TableMapping><Item ID='7' Name='ID_LOG_TYPE'/></TableMapping></IDMapping>");
-                File.WriteAllText(Path.Combine(env.Dir, "stringtable.xml"), "<StringTables/>");
+                string idmap = Path.Combine(env.Dir, "idmapping.xml"), strings = Path.Combine(env.Dir, "stringtable.xml");
+                File.WriteAllText(idmap, "<IDMapping><TableMapping><Item Category='3' IdMapName='LogType' StrTableName='LogTypeStr'/></TableMapping>" +
+                    "<Category Type='SLF_PRODUCT_TVCS'><IDMappingTable Name='LogType'><MapItem Name='ID_VIRUS' ID='1705'/></IDMappingTable></Category></IDMapping>");
+                File.WriteAllText(strings, "<StringTables><Language Type='en_US'><Category Type='SLF_PRODUCT_TVCS'><StringTable Name='LogTypeStr'>" +
+                    "<String ID='ID_VIRUS' DisplayName='Virus log'/></StringTable></Category></Language></StringTables>");
+                using (IAutoConn conn = env.Pool.GetConnection())
+                    new L10nTable(idmap, strings).RecreateTableData(conn.SqlConn);
                 SystemConfigTable.Init(env.Pool, Path.Combine(env.Dir, "SystemConfiguration.xml"));
                 using (IAutoConn conn = env.Pool.GetConnection())
                     SystemConfigTable.UpdateSystemConfigureToDB(conn.SqlConn);
@@ -251,6 +257,8 @@ namespace Security.Tests
                 Assert.Contains("truncate table tb_SystemConfiguration", log);
                 Assert.Contains("@name='m_iRegLog_Enable', @value='0'", log);
                 Assert.Contains("@name='m_strTMS_Language', @value='en_US'", log);
+                Assert.Contains("BULK dbo.tmp_L10NTMCM_: 1 rows ('3', '1705', 'ID_VIRUS', 'Virus log', 'en_US')", log);
+                Assert.Contains("TRUNCATE TABLE L10NTMCM INSERT INTO L10NTMCM", log);
             }
         }
     }
