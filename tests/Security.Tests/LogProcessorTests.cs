@@ -65,7 +65,6 @@ namespace Security.Tests
                 var psi = new ProcessStartInfo("rabbitmq-server") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
                 psi.EnvironmentVariables["RABBITMQ_NODENAME"] = "rabbit@localhost";
                 Process.Start(psi);
-                Run("rabbitmqctl", "-n rabbit@localhost wait --timeout 60 --pid 0"); // returns at once on old versions
                 for (int i = 0; i < 60 && Run("rabbitmqctl", "-n rabbit@localhost status") != 0; i++) Thread.Sleep(1000);
             }
         }
