@@ -1,6 +1,7 @@
-// Stands in for the product's MCP library (AlmeZo.CALLEDOR.MCP: the message protocol between the console and
-// its managed products; not in this code): the members 140's McpBlackListUtility and 139's SyncSo_Pull call.
-// A Message is a list of (key, value) pairs, values UInt32, UInt16, string or a nested Message. MCPKernel.SendMessage
+// Stands in for the MCP kernel of the product's MCP library (AlmeZo.CALLEDOR.MCP: the message protocol between the
+// console and its managed products; not in this code): the members 140's McpBlackListUtility and 139's SyncSo_Pull call.
+// The Message is the library's (122_AlmeZo/src/MCP: elements as (key, value) pairs); so this file builds into
+// Security.dll (see Security.csproj), not Stubs.dll. MCPKernel.SendMessage
 // posts the message as JSON ({"guid", "action", "message": [[key, value], ...]}) to <protocol>://<server>:<port>/
 // and answers ReturnCode 0 for a 2xx reply (success, as 139's SyncSo_Pull and 009's DDCloudService read it), else 1.
 using System;
@@ -10,7 +11,6 @@ using Newtonsoft.Json.Linq;
 
 namespace AlmeZo.CALLEDOR.MCP
 {
-    public enum DataType { UINT = 1, USHORT = 2, STRING = 3, MTUInt32 = 1, MTUInt16 = 2, MTString = 3, MTUI = 1, MTS = 3 }
     public enum McpActionSet : uint { MSG_Info = 1 }
     public enum MessageAction { MSG_REQUEST = 1 }
 
@@ -21,22 +21,6 @@ namespace AlmeZo.CALLEDOR.MCP
         SLF_SourceSHA1, SLF_RootFileSHA1, SLF_FilterCRC, SLF_Detectable, SLF_SubmitTime, SLF_AnalyzeTime, SLF_SubmitterProductName,
         SLF_Submitter, SLF_SubmitterIPAddress, SLF_OriginalFileName, SLF_TrueFileType, SLF_DetectionName, SLF_ThreatCategory,
         SLF_SampleIdentity, SLF_ReportID, SLF_Protocol, SLF_Source, SLF_Destination, SLF_ScanAction, SLF_SourceType, SLF_Status
-    }
-
-    public class Message
-    {
-        public List<KeyValuePair<int, object>> Items { get; } = new List<KeyValuePair<int, object>>();
-        public void Add(int key, uint value) { Items.Add(new KeyValuePair<int, object>(key, value)); }
-        public void Add(int key, ushort value) { Items.Add(new KeyValuePair<int, object>(key, value)); }
-        public void Add(int key, string value) { Items.Add(new KeyValuePair<int, object>(key, value)); }
-        public void Add(int key, Message value) { Items.Add(new KeyValuePair<int, object>(key, value)); }
-
-        public JArray ToJson()
-        {
-            var a = new JArray();
-            foreach (var i in Items) a.Add(new JArray(i.Key, i.Value is Message m ? (JToken)m.ToJson() : JToken.FromObject(i.Value)));
-            return a;
-        }
     }
 
     public class CALLEDORConnectionInfo

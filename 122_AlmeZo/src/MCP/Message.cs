@@ -7,7 +7,7 @@ using System.Text;
 // The product's message blob library (AlmeZo.CALLEDOR.MCP, also named AlmeZo.TMCM.MCP by its
 // callers; the callers' using lines were joined to this one name). No part holds it: written from
 // its callers (LogProcessor's field commands and actions, 052 BlobParser, 139 SyncSo_Pull) with the
-// members they call. A message is a run of elements: Int32 id, UInt16 data type, UInt32 length,
+// members they call; stubs/MCP (the kernel that sends a message to a product) uses this Message. A message is a run of elements: Int32 id, UInt16 data type, UInt32 length,
 // then the value; numbers (and UTF-16 text) in network (big-endian) or host (little-endian) order.
 // A group holds a message; an array holds a run of group elements.
 namespace AlmeZo.CALLEDOR.MCP
@@ -26,10 +26,10 @@ namespace AlmeZo.CALLEDOR.MCP
         DATATYPE_UINT16_ARRAY = 10,
         DATATYPE_GROUP = 100,
         DATATYPE_ARRAY = 102,
-        // the names 139 uses
-        MTString = DATATYPE_STR_UNICODE,
-        MTUInt16 = DATATYPE_UINT16,
-        MTUInt32 = DATATYPE_UINT32
+        // the names 139 and 140 use
+        MTString = DATATYPE_STR_UNICODE, MTS = DATATYPE_STR_UNICODE, STRING = DATATYPE_STR_UNICODE,
+        MTUInt16 = DATATYPE_UINT16, USHORT = DATATYPE_UINT16,
+        MTUInt32 = DATATYPE_UINT32, MTUI = DATATYPE_UINT32, UINT = DATATYPE_UINT32
     }
 
     public interface IMsgElement
@@ -135,6 +135,40 @@ namespace AlmeZo.CALLEDOR.MCP
         public MessageElementCollection Elements { get { return m_elements; } }
         /// <summary>The outermost message this group belongs to (itself for a whole message).</summary>
         public Message Root { get { return m_root ?? this; } }
+
+        /// <summary>The elements as (id, value) pairs: uint, ushort, string, a nested Message, ... (MCPKernel's JSON).</summary>
+        public List<KeyValuePair<int, object>> Items
+        {
+            get
+            {
+                var items = new List<KeyValuePair<int, object>>();
+                foreach (MsgElement e in m_elements)
+                {
+                    object v;
+                    switch (e.DataType)
+                    {
+                        case DataType.DATATYPE_STR_ANSI: case DataType.DATATYPE_STR_UNICODE: v = e.GetString(); break;
+                        case DataType.DATATYPE_INT16: v = e.GetInt16(); break;
+                        case DataType.DATATYPE_UINT16: v = e.GetUint16(); break;
+                        case DataType.DATATYPE_INT32: v = e.GetInt32(); break;
+                        case DataType.DATATYPE_UINT32: v = e.GetUint32(); break;
+                        case DataType.DATATYPE_INT64: v = e.GetInt64(); break;
+                        case DataType.DATATYPE_GROUP: v = e.GetGroup(); break;
+                        default: v = e.GetBytes(); break;
+                    }
+                    items.Add(new KeyValuePair<int, object>(e.ID, v));
+                }
+                return items;
+            }
+        }
+
+        public Newtonsoft.Json.Linq.JArray ToJson()
+        {
+            var a = new Newtonsoft.Json.Linq.JArray();
+            foreach (var i in Items)
+                a.Add(new Newtonsoft.Json.Linq.JArray(i.Key, i.Value is Message m ? (Newtonsoft.Json.Linq.JToken)m.ToJson() : Newtonsoft.Json.Linq.JToken.FromObject(i.Value)));
+            return a;
+        }
 
         public void Add(int id, string value) { addValue(id, DataType.DATATYPE_STR_UNICODE, Encoding.Unicode.GetBytes(value ?? string.Empty)); }
         public void Add(int id, short value) { addValue(id, DataType.DATATYPE_INT16, BitConverter.GetBytes(value)); }

@@ -1,24 +1,10 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 
 // Helpers that Processor.cs and InsertAction/IPv6Normalizer.cs call and no part declares, written
 // from those calls, in the namespaces their using lines name.
-namespace AlmeZo.CALLEDOR.Utilities.Cryptography
-{
-    public static class CALLEDORHashAlgorithm
-    {
-        /// <summary>Upper-case hex MD5 of the UTF-8 text.</summary>
-        public static string GetMD5Hash(string text)
-        {
-            using (MD5 md5 = MD5.Create())
-                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("X2")));
-        }
-    }
-}
-
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 {
     public static class TMCMIPv6Util

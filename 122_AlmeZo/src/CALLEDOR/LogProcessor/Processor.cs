@@ -16,7 +16,6 @@ using AlmeZo.CALLEDOR.MCP;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Utilities;
-using AlmeZo.CALLEDOR.Utilities.Cryptography;
 using AlmeZo.CALLEDOR.Utilities.IPC;
 using AlmeZo.TMCM.Utilities;
 using AlmeZo.CALLEDOR.Utilities.CriticalThreatEngine;
