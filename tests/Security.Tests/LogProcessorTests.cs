@@ -171,19 +171,17 @@ namespace Security.Tests
             }
         }
 
+        // Main's batch path: MQBatchReader reads the batch queues and BatchInsertDispatcher hands each read to a BatchLogWorker
         static void RunBatch(Env env, CALLEDORQueue queue)
         {
-            var tables = new TmDataTableFactory(env.MetaFile, env.Pool);
-            var worker = new BatchLogWorker(new MQMessageHandlerFactory(env.MetaFile, tables), env.Pool.GetConnection());
-            MQBatchReaderState state = MQBatchReaderState.running;
-            worker.Run(new MessageReceiveHandlerArgs
-            {
-                logMessages = queue.BatchReadMax(100),
-                NeedToRetry = n => false,
-                GetMsmqReaderState = () => state,
-                SetMsmqReaderState = s => state = s,
-                RetryIntervalInSec = 1
-            });
+            var exit = new ManualResetEvent(false);
+            var reader = new MQBatchReader(TimeSpan.FromMilliseconds(300), 100, new Collection<CALLEDORQueue> { queue }, 30, 10, 10) { RetryIntervalInSec = 1 };
+            reader.MessageReceiveHandler += new BatchInsertDispatcher(env.Pool, env.MetaFile, new LogRecorderSetting()).OnMessageReceived;
+            var thread = new Thread(() => reader.StartAndWaitforExit(exit));
+            thread.Start();
+            env.Log("BULK tb_SecurityLog");
+            exit.Set();
+            Assert.True(thread.Join(10000));
         }
 
         [Fact]
@@ -193,7 +191,6 @@ namespace Security.Tests
             {
                 var queue = env.Queue("lp_security_" + Suffix);
                 Send(queue, "1705,1,0", Blob(1001, "AGENT-7", 1100, "TROJ_TEST", 1101, (short)3));
-                Thread.Sleep(500);
                 RunBatch(env, queue);
 
                 string log = env.Log("BULK tb_SecurityLog");
@@ -210,7 +207,6 @@ namespace Security.Tests
                 byte[] good = Blob(1001, "AGENT-8", 1100, "WORM_X", 1101, (short)1);
                 Send(queue, "1705,1,0", new byte[] { 0, 0, 3, 0xE9, 0, 2, 0, 0, 0x7F, 0xFF }); // element 1001 claims 32767 bytes
                 Send(queue, "1705,1,0", good);
-                Thread.Sleep(500);
                 RunBatch(env, queue);
 
                 string log = env.Log("BULK tb_SecurityLog");

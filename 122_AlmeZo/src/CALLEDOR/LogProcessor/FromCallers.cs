@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Xml.XPath;
+using AlmeZo.CALLEDOR.Utilities.DB;
 
 // LogProcessor classes that no part holds (the reader file "MsmqReader.cs" and the bulk-insert
 // commands are missing from the sources), written from their callers with only the members they use.
@@ -180,6 +181,100 @@ namespace AlmeZo.CALLEDOR.LogProcessor
                 case MCP.DataType.DATATYPE_INT64: return e.GetInt64().ToString();
                 default: return e.GetString();
             }
+        }
+    }
+
+    /// <summary>The registration-log recorder settings Main reads from SystemConfiguration.xml.</summary>
+    public class LogRecorderSetting
+    {
+        public uint BlukInsertBatchSizeInMb;
+        public uint MemSizeThresholdInMb;
+        public uint TimeoutInSec;
+        public string DbFolder;
+        public bool Enabled;
+    }
+
+    /// <summary>
+    /// Reads the batch queues (all but CALLEDOR_status15Queue, which MQStatusLogBatchReader reads) every
+    /// interval, up to maxLogs a queue, and hands each non-empty read to MessageReceiveHandler, until the
+    /// exit event is set. While a writer has set the state to stop (SQL errors being retried), it does not read.
+    /// The thread counts are the thread pool's (BatchLogWorker runs there); the reader leaves them as they are.
+    /// </summary>
+    public class MQBatchReader
+    {
+        readonly TimeSpan m_interval;
+        readonly int m_maxLogs;
+        readonly System.Collections.ObjectModel.Collection<CALLEDORQueue> m_queues;
+        Dictionary<int, int> m_sqlServerErrorList;
+        volatile MQBatchReaderState m_state = MQBatchReaderState.running;
+
+        public MQBatchReader(TimeSpan interval, int maxLogs, System.Collections.ObjectModel.Collection<CALLEDORQueue> queues,
+            int maxThreadCount, int minThreadCount, int batchReadThreadLimits)
+        {
+            m_interval = interval; m_maxLogs = maxLogs; m_queues = queues;
+        }
+
+        public event MessageReceiveHandler MessageReceiveHandler;
+        public Dictionary<int, int> sqlServerErrorList { set { m_sqlServerErrorList = value; } }
+        public int RetryIntervalInSec { get; set; }
+        public bool EnableAdvancedDbErrorHandlingWhenInsertingLog { get; set; }
+
+        public void StartAndWaitforExit(System.Threading.ManualResetEvent exitEvent)
+        {
+            Logger.Instance.Info("Batch Log Reader (.Net) started successfully.");
+            while (!exitEvent.WaitOne((int)m_interval.TotalMilliseconds, false))
+            {
+                if (m_state != MQBatchReaderState.running) continue;
+                foreach (CALLEDORQueue queue in m_queues)
+                {
+                    if (queue.QueueName == "CALLEDOR_status15Queue") continue;
+                    try
+                    {
+                        MessageCollection messages = queue.BatchReadMax(m_maxLogs);
+                        if (messages.Count == 0 || MessageReceiveHandler == null) { messages.Dispose(); continue; }
+                        MessageReceiveHandler(this, new MessageReceiveHandlerArgs
+                        {
+                            logMessages = messages,
+                            NeedToRetry = n => m_sqlServerErrorList != null && m_sqlServerErrorList.ContainsKey(n),
+                            GetMsmqReaderState = () => m_state,
+                            SetMsmqReaderState = s => m_state = s,
+                            RetryIntervalInSec = RetryIntervalInSec,
+                            EnableAdvancedDbErrorHandlingWhenInsertingLog = EnableAdvancedDbErrorHandlingWhenInsertingLog
+                        });
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Instance.ErrorFormat("Message receiving error. Queue=[{0}] Message=[{1}]", queue.QueueName, ex);
+                    }
+                }
+            }
+            Logger.Instance.Info("Batch Log Reader (.Net) received stop signal.");
+        }
+    }
+
+    /// <summary>
+    /// Hands each batch a reader read to a BatchLogWorker on the thread pool, with a pooled
+    /// connection and the handlers LogMeta.5.5.xml gives for the batch logs.
+    /// </summary>
+    public class BatchInsertDispatcher
+    {
+        readonly IConnectionPool m_connPool;
+        readonly MQMessageHandlerFactory m_factory;
+        readonly LogRecorderSetting m_recordSetting;
+
+        public BatchInsertDispatcher(IConnectionPool connPool, string logMetaFile, LogRecorderSetting recordSetting)
+        {
+            m_connPool = connPool;
+            m_recordSetting = recordSetting;
+            m_factory = new MQMessageHandlerFactory(logMetaFile, new TmDataTableFactory(logMetaFile, connPool));
+        }
+
+        public int BulkTimeoutSec { get; set; }
+
+        public void OnMessageReceived(object sender, MessageReceiveHandlerArgs args)
+        {
+            BatchLogWorker worker = new BatchLogWorker(m_factory, m_connPool.GetConnection()) { BulkTimeoutSec = BulkTimeoutSec };
+            System.Threading.ThreadPool.QueueUserWorkItem(worker.Run, args);
         }
     }
 }
