@@ -5,7 +5,6 @@ using System.Linq;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using log4net;
-using Common.Contracts;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 {

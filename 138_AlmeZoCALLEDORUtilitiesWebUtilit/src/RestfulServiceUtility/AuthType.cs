@@ -1,5 +1,4 @@
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebHandlerParser.WebApiSessionIDHelper;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility
 {

@@ -3,11 +3,9 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using Newtonsoft.Json;
-using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Core;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Services;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.Common;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility

@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Reflection;
 using System.Security.Cryptography;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebApiSessionIDHelper;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility
 {

@@ -12,7 +12,6 @@ using System.Web.Http;
 using System.Web.Http.Filters;
 using System.Web.Security;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebApiSessionIDHelper;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility
 {

@@ -131,6 +131,13 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussine
             return new DatabaseUtility(m_ConnectionString).ConvertToList<EndpointEntity>(Query("dbo.sp_TMCMSDK_QueryEndpointsByParentGuid",
                 new SqlParameter("@UserGuid", (object)userGuid ?? DBNull.Value), new SqlParameter("@ParentGuid", parentGuid)));
         }
+
+        /// <summary>The add-on module licences and features (047 ModuleService): one row, no row gives all false.</summary>
+        public ModuleSettings GetModuleSettings()
+        {
+            List<ModuleSettings> list = new DatabaseUtility(m_ConnectionString).ConvertToList<ModuleSettings>(Query("dbo.sp_TMCMSDK_QueryModuleSettings"));
+            return list.Count > 0 ? list[0] : new ModuleSettings();
+        }
     }
 
     public class CommandTracking : DbBusiness

@@ -101,4 +101,14 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared
         public string account { get; set; }
         public string password { get; set; }
     }
+
+    public class ModuleSettings
+    {
+        public bool ApexOneHaveiACLicense { get; set; }
+        public bool ApexOneHaveiVPLicense { get; set; }
+        public bool ApexOneHaveiESLicense { get; set; }
+        public bool ApexOneMacHaveiESLicense { get; set; }
+        public bool IsEnableSampleSubmission { get; set; }
+        public bool HaveSaaSApexOneServer { get; set; }
+    }
 }

@@ -5,7 +5,6 @@ using System.Web.Http;
 using log4net;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Services;
-using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Handler;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Services;
 using System.Reflection;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
