@@ -1,0 +1,81 @@
+using System;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>The database answers of the web app's controllers (stubs/SqlServer data file).</summary>
+    public class WebApiFixture : WebAppHost
+    {
+        const string User = @"""FROM v_UserInfo"": { ""results"": [ { ""columns"": [""UserGuid nvarchar(36)"", ""UserName nvarchar(64)"", ""RoleDisplayName nvarchar(64)"",
+            ""DomainName nvarchar(64)"", ""FullName nvarchar(64)"", ""MailAddress nvarchar(64)"", ""PhoneNumber nvarchar(64)"", ""MobilePhoneNumber nvarchar(64)"",
+            ""CreateTime datetime"", ""LastLoginTime datetime"", ""IsActivate int"", ""CreatorGuid nvarchar(36)"", ""CMGuid nvarchar(36)"", ""Category int"",
+            ""CategoryDisplayName nvarchar(64)"", ""ObjectGuid nvarchar(36)"", ""BaseDN nvarchar(64)""],
+            ""rows"": [[""11111111-1111-1111-1111-111111111111"", ""root"", ""Administrator"", """", ""Root"", """", """", """", null, null, 1, """", """", 1, """", """", """"]] } ] }";
+
+        public WebApiFixture() : base(@"{ ""procedures"": {
+            ""sp_QueryMenuPermission"": { ""results"": [ { ""columns"": [""int""], ""rows"": [[255]] } ] },
+            ""dbo.sp_TMCMSDK_QueryModuleSettings"": { ""results"": [ { ""columns"": [""ApexOneHaveiACLicense bit"", ""ApexOneHaveiVPLicense bit"", ""ApexOneHaveiESLicense bit"",
+                ""ApexOneMacHaveiESLicense bit"", ""IsEnableSampleSubmission bit"", ""HaveSaaSApexOneServer bit""], ""rows"": [[true, false, true, false, true, false]] } ] } },
+          ""statements"": { " + User + @",
+            ""FROM tb_XWSConsumer"": { ""results"": [ { ""columns"": [""AppName nvarchar(64)"", ""APIKey nvarchar(64)"", ""IsEnable bit""], ""rows"": [[""SIEM"", ""key-1"", true]] } ] } } }")
+        {
+        }
+    }
+
+    /// <summary>Each controller of the web app called over HTTP through nginx and fastcgi-mono-server4.</summary>
+    public class WebApiTests : IClassFixture<WebApiFixture>
+    {
+        readonly WebApiFixture web;
+
+        public WebApiTests(WebApiFixture web)
+        {
+            this.web = web;
+        }
+
+        static string Jwt(string key, object payload)
+        {
+            Func<byte[], string> b64 = b => Convert.ToBase64String(b).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            string head = b64(Encoding.UTF8.GetBytes("{\"alg\":\"HS256\",\"typ\":\"JWT\"}")) + "." + b64(Encoding.UTF8.GetBytes(JObject.FromObject(payload).ToString()));
+            using (var h = new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(key)))
+                return head + "." + b64(h.ComputeHash(Encoding.ASCII.GetBytes(head)));
+        }
+
+        [Fact]
+        public void ModuleStatus_WithSession_ReturnsTheLicensedModulesFromTheDatabase()
+        {
+            var (status, body) = web.Send("GET", "/api/policy/modulestatus", null, session: true);
+            Assert.Equal(200, status);
+            var r = JObject.Parse(body);
+            Assert.Equal(1, (int)r["Meta"]["Result"]);
+            Assert.Equal("root", (string)r["CtrlObject"]["UserName"]);
+            Assert.True((bool)r["Data"]["ServerStatus"]["ApexOne"]["HaveiACLicense"]);
+            Assert.False((bool)r["Data"]["ServerStatus"]["ApexOne"]["HaveiVPLicense"]);
+            Assert.True((bool)r["Data"]["IsEnableSampleSubmission"]);
+            Assert.Contains("sp_QueryMenuPermission @accguid='11111111-1111-1111-1111-111111111111', @menuid='1010'", web.SqlLog);
+        }
+
+        [Fact]
+        public void NoSession_IsRefusedByTheAuthorizationFilter_ForgedSessionBy401()
+        {
+            var (status, body) = web.Send("GET", "/api/policy/modulestatus", null);
+            Assert.Equal(403, status);
+            Assert.Equal(301, (int)JObject.Parse(body)["Response"]["Meta"]["ErrorCode"]);   // RESTFUL_ERROR_USER_NOT_AUTHENTICATED
+            (status, body) = web.Send("GET", "/api/policy/modulestatus", null, cookie: "CALLEDORWebApiSession=forged");
+            Assert.Equal(401, status);
+            Assert.Equal(301, (int)JObject.Parse(body)["Meta"]["ErrorCode"]);
+        }
+
+        [Fact]
+        public void BearerToken_Malformed_WrongKey_Expired_GiveTheir401Codes()
+        {
+            Assert.Equal((401, 201), Code(web.Send("GET", "/api/policy/modulestatus", null, bearer: "not-a-jwt")));     // Bad_Token
+            Assert.Equal((401, 201), Code(web.Send("GET", "/api/policy/modulestatus", null, bearer: Jwt("other", new { appid = "A1" }))));
+            Assert.Equal((401, 205), Code(web.Send("GET", "/api/policy/modulestatus", null,                            // Expired_Token
+                bearer: Jwt("key-1", new { appid = "A1", exp = DateTimeOffset.UtcNow.AddMinutes(-1).ToUnixTimeSeconds() }))));
+        }
+
+        static (int, int) Code((int Status, string Body) r) => (r.Status, (int)JObject.Parse(r.Body)["Meta"]["ErrorCode"]);
+    }
+}
