@@ -15,6 +15,7 @@ namespace Security.Tests
             ""rows"": [[""11111111-1111-1111-1111-111111111111"", ""root"", ""Administrator"", """", ""Root"", """", """", """", null, null, 1, """", """", 1, """", """", """"]] } ] }";
 
         public WebApiFixture() : base(@"{ ""procedures"": {
+            ""dbo.sp_UDSO_AddUserDefinedSO"": { ""return"": 0 },
             ""sp_QueryMenuPermission"": { ""results"": [ { ""columns"": [""int""], ""rows"": [[255]] } ] },
             ""dbo.sp_TMCMSDK_QueryModuleSettings"": { ""results"": [ { ""columns"": [""ApexOneHaveiACLicense bit"", ""ApexOneHaveiVPLicense bit"", ""ApexOneHaveiESLicense bit"",
                 ""ApexOneMacHaveiESLicense bit"", ""IsEnableSampleSubmission bit"", ""HaveSaaSApexOneServer bit""], ""rows"": [[true, false, true, false, true, false]] } ] } },
@@ -74,6 +75,17 @@ namespace Security.Tests
             Assert.Equal((401, 201), Code(web.Send("GET", "/api/policy/modulestatus", null, bearer: Jwt("other", new { appid = "A1" }))));
             Assert.Equal((401, 205), Code(web.Send("GET", "/api/policy/modulestatus", null,                            // Expired_Token
                 bearer: Jwt("key-1", new { appid = "A1", exp = DateTimeOffset.UtcNow.AddMinutes(-1).ToUnixTimeSeconds() }))));
+        }
+
+        [Fact]
+        public void SuspiciousObjects_AddUserDefinedSO_StoresTheLegacyFormat_RefusesABadSha1()
+        {
+            var (status, body) = web.Send("PUT", "/api/SuspiciousObjects/UserDefinedSO/", "{\"param\":{\"type\":\"url\",\"content\":\"http://bad.example/x\",\"notes\":\"n1\",\"scan_action\":\"block\"}}", session: true);
+            Assert.Equal(200, status);
+            Assert.Equal(1, (int)JObject.Parse(body)["Meta"]["Result"]);
+            Assert.Contains("dbo.sp_UDSO_AddUserDefinedSO @UserGuid='11111111-1111-1111-1111-111111111111', @Type=1, @Content='http://bad.example/x', @Notes='n1', @ScanAction=4", web.SqlLog);
+            (status, body) = web.Send("PUT", "/api/v1/SuspiciousObjects/UserDefinedSO/", "{\"param\":{\"type\":\"file_sha1\",\"content\":\"123\",\"scan_action\":\"quarantine\"}}", session: true);
+            Assert.Equal((200, 0, 501), (status, (int)JObject.Parse(body)["Meta"]["Result"], (int)JObject.Parse(body)["Meta"]["ErrorCode"]));   // MSG_RET_USERID_ERROR
         }
 
         static (int, int) Code((int Status, string Body) r) => (r.Status, (int)JObject.Parse(r.Body)["Meta"]["ErrorCode"]);

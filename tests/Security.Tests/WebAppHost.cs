@@ -108,6 +108,7 @@ http {{ access_log off; client_body_temp_path {Dir}/t1; fastcgi_temp_path {Dir}/
         {
             foreach (var p in new[] { nginx, fastcgi, sql })
                 try { p.Kill(); p.WaitForExit(5000); } catch (InvalidOperationException) { }
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
 }

@@ -5,15 +5,12 @@ using System.Reflection;
 using System.Web.Http;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Services;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.UserRights.Membership;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Services;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Shared;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Shared.WebAPIUserDefinedSOUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
-using MembershipConstant = AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility.Membership.MembershipDef;
-using RestfulConstant = AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility.CALLEDORDef.RestfulServiceConstant;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Controllers
 {

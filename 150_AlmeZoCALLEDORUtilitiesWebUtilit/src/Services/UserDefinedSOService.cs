@@ -4,10 +4,7 @@ using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shar
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Shared.WebAPIUserDefinedSOUtility;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility.Membership;
 
-using MembershipConstant = AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility.Membership.MembershipDef;
-using RestfulConstant = AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility.CALLEDORDef.RestfulServiceConstant;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
 using Newtonsoft.Json.Linq;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
