@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -16,6 +17,9 @@ namespace Security.Tests
 
         public WebApiFixture() : base(@"{ ""procedures"": {
             ""dbo.sp_UDSO_AddUserDefinedSO"": { ""return"": 0 },
+            ""dbo.sp_Inventory_QueryUsableTagByUser"": { ""results"": [ { ""columns"": [""GUID nvarchar(36)"", ""NAME nvarchar(64)""], ""rows"": [[""t1"", ""Zeta""], [""t2"", """"]] } ] },
+            ""dbo.sp_Inventory_QueryUsableAdvSearchByUser"": { ""results"": [ { ""columns"": [""GUID nvarchar(36)"", ""NAME nvarchar(64)""], ""rows"": [[""a1"", ""Alpha""], [""a2"", ""Dyn""]] } ] },
+            ""dbo.sp_Inventory_QueryFilterNoneSourceType"": { ""results"": [ { ""columns"": [""FilterID nvarchar(36)"", ""IsNoneSourceType bit""], ""rows"": [[""a1"", false], [""a2"", true]] } ] },
             ""sp_QueryMenuPermission"": { ""results"": [ { ""columns"": [""int""], ""rows"": [[255]] } ] },
             ""dbo.sp_TMCMSDK_QueryModuleSettings"": { ""results"": [ { ""columns"": [""ApexOneHaveiACLicense bit"", ""ApexOneHaveiVPLicense bit"", ""ApexOneHaveiESLicense bit"",
                 ""ApexOneMacHaveiESLicense bit"", ""IsEnableSampleSubmission bit"", ""HaveSaaSApexOneServer bit""], ""rows"": [[true, false, true, false, true, false]] } ] } },
@@ -86,6 +90,16 @@ namespace Security.Tests
             Assert.Contains("dbo.sp_UDSO_AddUserDefinedSO @UserGuid='11111111-1111-1111-1111-111111111111', @Type=1, @Content='http://bad.example/x', @Notes='n1', @ScanAction=4", web.SqlLog);
             (status, body) = web.Send("PUT", "/api/v1/SuspiciousObjects/UserDefinedSO/", "{\"param\":{\"type\":\"file_sha1\",\"content\":\"123\",\"scan_action\":\"quarantine\"}}", session: true);
             Assert.Equal((200, 0, 501), (status, (int)JObject.Parse(body)["Meta"]["Result"], (int)JObject.Parse(body)["Meta"]["ErrorCode"]));   // MSG_RET_USERID_ERROR
+        }
+
+        [Fact]
+        public void EndpointGrouping_GetMemberList_TagsAndSearchesOfTheUser_SortedWithoutDynamicFilters()
+        {
+            var (status, body) = web.Send("GET", "/api/inventoryview/endpointgrouping/getmemberlist", null, session: true);
+            Assert.Equal(200, status);
+            var list = (JArray)JObject.Parse(body)["Data"]["GroupingMemberList"];
+            Assert.Equal("a1 Alpha 1|Important Important 2|t1 Zeta 0", string.Join("|", list.Select(m => $"{m["ID"]} {m["DisplayName"]} {m["Type"]}")));
+            Assert.Contains("dbo.sp_Inventory_QueryFilterNoneSourceType @FilterIDList='a1,a2'", web.SqlLog);
         }
 
         static (int, int) Code((int Status, string Body) r) => (r.Status, (int)JObject.Parse(r.Body)["Meta"]["ErrorCode"]);
