@@ -20,6 +20,8 @@ namespace Security.Tests
             ""dbo.sp_Inventory_QueryUsableTagByUser"": { ""results"": [ { ""columns"": [""GUID nvarchar(36)"", ""NAME nvarchar(64)""], ""rows"": [[""t1"", ""Zeta""], [""t2"", """"]] } ] },
             ""dbo.sp_Inventory_QueryUsableAdvSearchByUser"": { ""results"": [ { ""columns"": [""GUID nvarchar(36)"", ""NAME nvarchar(64)""], ""rows"": [[""a1"", ""Alpha""], [""a2"", ""Dyn""]] } ] },
             ""dbo.sp_Inventory_QueryFilterNoneSourceType"": { ""results"": [ { ""columns"": [""FilterID nvarchar(36)"", ""IsNoneSourceType bit""], ""rows"": [[""a1"", false], [""a2"", true]] } ] },
+            ""dbo.sp_Notices_QueryNewsContent"": { ""results"": [ { ""columns"": [""ID bigint"", ""Type int"", ""Version bigint"", ""Content nvarchar(max)"", ""IsRead bit""],
+                ""rows"": [[1, 1, 5, ""Maintenance tonight"", false], [2, 2, 7, ""{\""Title\"":\""New feature\""}"", true]] } ] },
             ""sp_QueryMenuPermission"": { ""results"": [ { ""columns"": [""int""], ""rows"": [[255]] } ] },
             ""dbo.sp_TMCMSDK_QueryModuleSettings"": { ""results"": [ { ""columns"": [""ApexOneHaveiACLicense bit"", ""ApexOneHaveiVPLicense bit"", ""ApexOneHaveiESLicense bit"",
                 ""ApexOneMacHaveiESLicense bit"", ""IsEnableSampleSubmission bit"", ""HaveSaaSApexOneServer bit""], ""rows"": [[true, false, true, false, true, false]] } ] } },
@@ -100,6 +102,20 @@ namespace Security.Tests
             var list = (JArray)JObject.Parse(body)["Data"]["GroupingMemberList"];
             Assert.Equal("a1 Alpha 1|Important Important 2|t1 Zeta 0", string.Join("|", list.Select(m => $"{m["ID"]} {m["DisplayName"]} {m["Type"]}")));
             Assert.Contains("dbo.sp_Inventory_QueryFilterNoneSourceType @FilterIDList='a1,a2'", web.SqlLog);
+        }
+
+        [Fact]
+        public void Notices_GetNews_FromTheDatabase_SetAsRead_ForTheGivenUser()
+        {
+            var (status, body) = web.Send("GET", "/api/notices/News", null, session: true);
+            Assert.Equal(200, status);
+            var data = JObject.Parse(body)["Data"];
+            Assert.Equal((5L, 7L), ((long)data["NewsAnnounceContentVersion"], (long)data["NewsContentVersion"]));
+            Assert.Equal("|New feature", string.Join("|", data["News"].Select(n => (string)n["Title"])));
+            Assert.Contains("dbo.sp_Notices_QueryNewsContent @UserGuid='11111111-1111-1111-1111-111111111111'", web.SqlLog);
+            (status, body) = web.Send("POST", "/api/notices/News", "{\"Guid\":\"g-2\"}", session: true);
+            Assert.Equal((200, 1), (status, (int)JObject.Parse(body)["Meta"]["Result"]));
+            Assert.Contains("dbo.sp_Notices_SaveReadRecordByGUID @UserGuid='g-2'", web.SqlLog);
         }
 
         static (int, int) Code((int Status, string Body) r) => (r.Status, (int)JObject.Parse(r.Body)["Meta"]["ErrorCode"]);

@@ -46,7 +46,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data
             m_ConnectionString = connectionString;
         }
 
-        /// <summary>One T per row; each column goes into the property of its name (DBNull stays default).</summary>
+        /// <summary>One T per row; each column goes into the property of its name (DBNull stays default; a number into an enum).</summary>
         public List<T> ConvertToList<T>(DataTable dt) where T : new()
         {
             List<T> list = new List<T>();
@@ -56,8 +56,9 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data
                 foreach (DataColumn col in dt.Columns)
                 {
                     var prop = typeof(T).GetProperty(col.ColumnName);
+                    Type type = prop == null ? null : Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
                     if (prop != null && prop.CanWrite && row[col] != DBNull.Value)
-                        prop.SetValue(item, Convert.ChangeType(row[col], Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType));
+                        prop.SetValue(item, type.IsEnum ? Enum.ToObject(type, row[col]) : Convert.ChangeType(row[col], type));
                 }
                 list.Add(item);
             }

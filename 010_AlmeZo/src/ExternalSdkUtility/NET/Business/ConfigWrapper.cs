@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using AlmeZo.TMCM.Utilities.WebUtilities;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using log4net;
 
 namespace AlmeZo.ExternalSdkUtility.NET.Business
