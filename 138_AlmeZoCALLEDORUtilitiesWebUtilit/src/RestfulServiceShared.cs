@@ -38,6 +38,8 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
 
     public enum CALLEDORRunningMode { GENERAL_MODE = 0 }
 
+    public enum OperationStatus { OK, FAIL }
+
     public class MetaEntity
     {
         public int Result { get; set; }
@@ -87,7 +89,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
         public GeneralError ErrorCode { get; private set; }
         public string ErrorMessage { get; private set; }
 
-        public RestfulInnerExceptionService(GeneralError errorCode, string errorMessage)
+        public RestfulInnerExceptionService(GeneralError errorCode, string errorMessage = "")
         {
             ErrorCode = errorCode;
             ErrorMessage = errorMessage;
@@ -138,7 +140,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
             Response.Data = data;
         }
 
-        public void CreateResponseData(object data, RestfulInnerExceptionService error)
+        public void CreateResponseData(object data, RestfulInnerExceptionService error = null)
         {
             CreateMeta(error);
             CreateData(data);

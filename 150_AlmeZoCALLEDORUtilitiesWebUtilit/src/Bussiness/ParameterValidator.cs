@@ -8,9 +8,10 @@ using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Shared.WebAPIUserDefinedSOU
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
 {
-    public class ParameterValidator
+    // Named UDSOParameterValidator here: 115 has another class ParameterValidator (static, syslog checks) in this namespace.
+    public class UDSOParameterValidator
     {
-        private readonly ILog m_Logger = LogManager.GetLogger(typeof(ParameterValidator));
+        private readonly ILog m_Logger = LogManager.GetLogger(typeof(UDSOParameterValidator));
 
         /// <summary>
         /// The order matters: type is checked first, so content is only matched against a type that

@@ -9,7 +9,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
     public class UDSOConvertor
     {
         private readonly ILog m_Logger = LogManager.GetLogger(typeof(UDSOConvertor));
-        private ParameterValidator pv = new ParameterValidator();
+        private UDSOParameterValidator pv = new UDSOParameterValidator();
         
 
 

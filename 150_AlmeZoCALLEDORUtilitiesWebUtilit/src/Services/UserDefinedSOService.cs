@@ -50,7 +50,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Services
 
             #region user define SO validation
             
-            var pv = new ParameterValidator();
+            var pv = new UDSOParameterValidator();
             // Validation runs before conversion, so the converter only ever sees entities whose
             // content already matches their type.
             if(!pv.UDSOFiledValidate(request))

@@ -4,7 +4,6 @@ namespace LogForwarder.Config
     using System.Collections.Generic;
     using System.IO;
 
-    using LogForwarder.Utility;
     using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Shared.WebAPISyslogForwarderUtility;
 
     /// <summary>

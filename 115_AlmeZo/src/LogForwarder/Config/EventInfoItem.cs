@@ -22,6 +22,9 @@ namespace LogForwarder.Config
         /// </summary>
         private const int EVENT_INFO_TYPE_RO_AUDIT = 5;
 
+        /// <summary>The "type" of an events.ini entry as DataSrcProfile reads it (declared nowhere; numbered in its order there).</summary>
+        public enum InfoTypeEnum { Statistics = 1, EventIDIdentical = 2, EventIDAndParamIdentical = 3 }
+
 
         /// <summary>
         /// attribute, giving whether the event is read-only

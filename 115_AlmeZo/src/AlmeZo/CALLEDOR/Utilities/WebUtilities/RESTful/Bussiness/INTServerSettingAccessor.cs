@@ -1,5 +1,4 @@
 using LogForwarder.Config;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Exception;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Http;

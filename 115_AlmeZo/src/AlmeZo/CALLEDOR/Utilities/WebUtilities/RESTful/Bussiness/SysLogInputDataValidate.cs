@@ -8,7 +8,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
         public ValidateResult ValidateConnectProtocol( SyslogServreConnectProtocol Protocol)
         {
             ValidateResult validResult = new ValidateResult();
-            validResult.ErrorCode = (int)ValidateErrorCode.OK;
+            validResult.ErrorCode = (int)ValidateErrorCode.Valid;
             validResult.ErrorMsg = "Valid.";
 
             SysLogProtocol protocol = new SysLogProtocol();
@@ -19,12 +19,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
 
             if (!isProxyUsable)
             {
-                validResult.ErrorCode = (int)ValidateErrorCode.ProxysettingNotEnable;
+                validResult.ErrorCode = (int)ValidateErrorCode.ProxyIsNotEnable;
                 validResult.ErrorMsg = "Proxy is not enable.";
             }
             else if (!protocol.checkProxySPEC(Protocol, proxyProtocol))
             {
-                validResult.ErrorCode = (int)ValidateErrorCode.Socks4Conflict;
+                validResult.ErrorCode = (int)ValidateErrorCode.Socks4andSocks5ProxyAreNotSetMsg;
                 validResult.ErrorMsg = "Socks4 and Socks5 Proxy are not set.";
             }
 

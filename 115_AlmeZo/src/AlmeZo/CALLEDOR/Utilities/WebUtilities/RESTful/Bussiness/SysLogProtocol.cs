@@ -361,7 +361,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
                 sourceEntity.ProxyUserName = m_sysConfig.GetValueByParameterName("m_strProxyUserName");
                 if (!String.IsNullOrEmpty(m_sysConfig.GetValueByParameterName("m_strProxyPassword")))
                 {
-                    AlmeZo.CALLEDOR.Utilities.WebUtilities.UtilityModule.EncryptDecrypt EDUtilityObj = new AlmeZo.CALLEDOR.Utilities.WebUtilities.UtilityModule.EncryptDecrypt();
+                    AlmeZo.CALLEDOR.Utilities.WebUtilities.EncryptDecrypt EDUtilityObj = new AlmeZo.CALLEDOR.Utilities.WebUtilities.EncryptDecrypt();
                     sourceEntity.ProxyPassword = EDUtilityObj.NewDecryptStr(m_sysConfig.GetValueByParameterName("m_strProxyPassword"));
                 }
 

@@ -307,26 +307,26 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Services
                 OperationStatus opResult;
                 if (uploadSettingsResponse.ErrorCode == GeneralError.Success)
                 {
-                    auditResult = enUserOperationResult.Success;
+                    auditResult = enUserOperationResult.USER_OPERATION_SUCCESS;
                     opResult = OperationStatus.OK;
                 }
                 else
                 {
-                    auditResult = enUserOperationResult.Failed;
+                    auditResult = enUserOperationResult.USER_OPERATION_FAILED;
                     opResult = OperationStatus.FAIL;
                 }
                 // newSettings is null when deserialization failed, so the enable flag is passed as
                 // null.
                 bool? newEnableFlag = newSettings != null ? newSettings.Enable : null;
                 // For example, a successful update that enables the server yields
-                // "CalsaBex_Forwarder_ServerSettingChanged_OK_enabled", and a failed one yields
-                // "CalsaBex_Forwarder_ServerSettingChanged_FAIL".
-                string actionID = GenerateUIStringID(enAuditEventID.CalsaBex_Forwarder_ServerSettingChanged, opResult, newEnableFlag);
+                // "SyslogForwarder_UpdateSyslogServerSetting_OK_enabled", and a failed one yields
+                // "SyslogForwarder_UpdateSyslogServerSetting_FAIL".
+                string actionID = GenerateUIStringID(enAuditEventID.SyslogForwarder_UpdateSyslogServerSetting, opResult, newEnableFlag);
                 string stringProduct = GetL10NString(actionID, "SLF_PRODUCT_TVCS", StringTableName_SyslogUIStrings);
                 string[] parameters = { stringProduct };
 
                 AuditUtilityModule.AuditUserLog(dbConnectionStrs.GetConnectionString(), UserInfo.UserName, UserInfo.ADGroupName, UserInfo.UserGuid,
-                    enAuditEventID.CalsaBex_Forwarder_ServerSettingChanged, auditResult, parameters);
+                    enAuditEventID.SyslogForwarder_UpdateSyslogServerSetting, auditResult, parameters);
             }
 
             m_Logger.DebugFormat("__{0}__: {1}: Leave Function", GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name);
