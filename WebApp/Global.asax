@@ -7,6 +7,7 @@
     void Application_Start(object sender, EventArgs e)
     {
         log4net.Config.XmlConfigurator.Configure();
+        AlmeZo.CALLEDOR.Utilities.WebUtilities.AuditUtilityModule.InitAuditUtilityModule(Server.MapPath("~/App_Data/AuditUserEventLog.xml"));
         GlobalConfiguration.Configure(config =>
         {
             config.MapHttpAttributeRoutes();

@@ -1,11 +1,20 @@
 /* Stand-in for the Windows kernel32.dll profile (ini file) calls used through [DllImport("kernel32")]:
-   GetPrivateProfileString and WritePrivateProfileString do the real work on the ini file here.
-   Strings come as UTF-8 (Mono's ANSI marshalling); sections and keys match without regard to case. */
+   GetPrivateProfileString, WritePrivateProfileString, GetPrivateProfileSectionNames and GetPrivateProfileSection
+   do the real work on the ini file here.
+   Strings come as UTF-8 (Mono's ANSI marshalling); sections and keys match without regard to case.
+   Backslashes in the path are taken as folder separators, as Windows does; a NULL value deletes the key. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
 #include <ctype.h>
+
+static char *unix_path(const char *path)
+{
+    char *p = strdup(path), *c;
+    for (c = p; *c; c++) if (*c == '\\') *c = '/';
+    return p;
+}
 
 static char *slurp(const char *path, long *len)
 {
@@ -67,7 +76,7 @@ static void find(const char *text, const char *section, const char *key, const c
 int GetPrivateProfileString(const char *section, const char *key, const char *def, char *ret, int size, const char *path)
 {
     long len;
-    char *text = slurp(path, &len);
+    char *upath = unix_path(path), *text = slurp(upath, &len);
     const char *secEnd, *line, *end, *vb = def ? def : "", *ve = vb + strlen(vb);
     int n;
     find(text, section, key, &secEnd, &line, &end, &vb, &ve);
@@ -76,21 +85,24 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
     n = (int)(ve - vb) < size - 1 ? (int)(ve - vb) : size - 1;
     if (size > 0) { memcpy(ret, vb, n); ret[n] = 0; } else n = 0;
     free(text);
+    free(upath);
     return n;
 }
 
 int WritePrivateProfileString(const char *section, const char *key, const char *val, const char *path)
 {
     long len;
-    char *text = slurp(path, &len);
+    char *upath = unix_path(path), *text = slurp(upath, &len);
     const char *secEnd, *line, *end, *vb, *ve;
-    FILE *f;
+    FILE *f = NULL;
     find(text, section, key, &secEnd, &line, &end, &vb, &ve);
-    if (!(f = fopen(path, "wb"))) { free(text); return 0; }
-    if (line) {                 /* replace the key's line */
+    if (!(f = fopen(upath, "wb"))) { free(text); free(upath); return 0; }
+    if (line) {                 /* replace (or, for NULL, drop) the key's line */
         fwrite(text, 1, line - text, f);
-        fprintf(f, "%s=%s\n", key, val);
+        if (val) fprintf(f, "%s=%s\n", key, val);
         fputs(end, f);
+    } else if (!val) {
+        fputs(text, f);
     } else if (secEnd) {        /* add the key at the end of its section */
         fwrite(text, 1, secEnd - text, f);
         if (secEnd > text && secEnd[-1] != '\n') fputc('\n', f);
@@ -103,5 +115,53 @@ int WritePrivateProfileString(const char *section, const char *key, const char *
     }
     fclose(f);
     free(text);
+    free(upath);
     return 1;
+}
+
+/* Appends [b,e) and a '\0' to buf while it fits (leaving room for the final '\0'); returns the new length. */
+static int put(char *buf, int size, int n, const char *b, const char *e)
+{
+    if (n + (e - b) + 2 > size) return n;
+    memcpy(buf + n, b, e - b);
+    n += (int)(e - b);
+    buf[n++] = 0;
+    return n;
+}
+
+/* section == NULL: the section names; else the section's "key=value" lines (comments left out).
+   Each ends with '\0', the list with one more; returns the length without the last '\0'. */
+static int list(const char *section, char *buf, int size, const char *path)
+{
+    long len;
+    char *upath = unix_path(path), *text = slurp(upath, &len);
+    const char *p = text;
+    int in = 0, n = 0;
+    while (*p) {
+        const char *nl = strchr(p, '\n'), *end = nl ? nl + 1 : p + strlen(p), *b = p, *e = nl ? nl : end;
+        trim(&b, &e);
+        if (b < e && *b == '[') {
+            const char *cb = b + 1, *ce = memchr(cb, ']', e - cb);
+            if (ce) trim(&cb, &ce);
+            if (!section && ce) n = put(buf, size, n, cb, ce);
+            in = section && ce && same(cb, ce, section);
+        } else if (in && b < e && *b != ';' && memchr(b, '=', e - b)) {
+            n = put(buf, size, n, b, e);
+        }
+        p = end;
+    }
+    if (size > 0) buf[n < size ? n : size - 1] = 0;
+    free(text);
+    free(upath);
+    return n;
+}
+
+int GetPrivateProfileSectionNames(char *buf, int size, const char *path)
+{
+    return list(NULL, buf, size, path);
+}
+
+int GetPrivateProfileSection(const char *section, char *buf, int size, const char *path)
+{
+    return list(section, buf, size, path);
 }

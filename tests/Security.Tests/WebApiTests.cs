@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -22,6 +23,7 @@ namespace Security.Tests
             ""dbo.sp_Inventory_QueryFilterNoneSourceType"": { ""results"": [ { ""columns"": [""FilterID nvarchar(36)"", ""IsNoneSourceType bit""], ""rows"": [[""a1"", false], [""a2"", true]] } ] },
             ""dbo.sp_Notices_QueryNewsContent"": { ""results"": [ { ""columns"": [""ID bigint"", ""Type int"", ""Version bigint"", ""Content nvarchar(max)"", ""IsRead bit""],
                 ""rows"": [[1, 1, 5, ""Maintenance tonight"", false], [2, 2, 7, ""{\""Title\"":\""New feature\""}"", true]] } ] },
+            ""sp_InsertAuditUserEvent"": { ""return"": 1 },
             ""sp_QueryMenuPermission"": { ""results"": [ { ""columns"": [""int""], ""rows"": [[255]] } ] },
             ""dbo.sp_TMCMSDK_QueryModuleSettings"": { ""results"": [ { ""columns"": [""ApexOneHaveiACLicense bit"", ""ApexOneHaveiVPLicense bit"", ""ApexOneHaveiESLicense bit"",
                 ""ApexOneMacHaveiESLicense bit"", ""IsEnableSampleSubmission bit"", ""HaveSaaSApexOneServer bit""], ""rows"": [[true, false, true, false, true, false]] } ] } },
@@ -116,6 +118,44 @@ namespace Security.Tests
             (status, body) = web.Send("POST", "/api/notices/News", "{\"Guid\":\"g-2\"}", session: true);
             Assert.Equal((200, 1), (status, (int)JObject.Parse(body)["Meta"]["Result"]));
             Assert.Contains("dbo.sp_Notices_SaveReadRecordByGUID @UserGuid='g-2'", web.SqlLog);
+        }
+
+        [Fact]
+        public void SyslogServer_Settings_ReadAndUpdatedInTheLogForwarderIni()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(web.App, "App_Data", "LogForwarder")).FullName;
+            File.WriteAllText(Path.Combine(dir, "config.ini"), "[Server]\nEnable=0\nip=10.1.1.1\nport=514\nProtocol=0\nByPassRemoteCert=0\nenableProxy=0\n"
+                + "ProtocolType=CALLEDOR\nhours=0\nminutes=10\nLastSuccessTime=\n");
+            var (status, body) = web.Send("GET", "/api/syslogbackend/syslogserver/settings", null, session: true);
+            Assert.Equal(200, status);
+            var server = JObject.Parse(body)["Data"]["SyslogServerSettings"][0];
+            Assert.Equal(("1", "10.1.1.1", 514), ((string)server["ServerID"], (string)server["Address"], (int)server["Port"]));
+            (status, body) = web.Send("POST", "/api/syslogbackend/syslogserver/settings/1",
+                "{\"param\":{\"Enable\":true,\"Address\":\"127.0.0.1\",\"Port\":1514,\"ConnectProtocol\":1,\"ByPassRemoteCert\":false,\"EnableProxy\":false,"
+                + "\"SyslogOutputFormat\":1,\"Frequency\":{\"Hour\":1,\"Minute\":30},\"Group\":[],\"Event\":[]}}", session: true);
+            Assert.Equal(200, status);
+            Assert.Contains("ip=127.0.0.1", File.ReadAllText(Path.Combine(dir, "config.ini")));
+            Assert.Contains("sp_InsertAuditUserEvent", web.SqlLog);
+            server = JObject.Parse(web.Send("GET", "/api/syslogbackend/syslogserver/settings", null, session: true).Body)["Data"]["SyslogServerSettings"][0];
+            Assert.Equal((true, 1514, 1, 1), ((bool)server["Enable"], (int)server["Port"], (int)server["ConnectProtocol"], (int)server["SyslogOutputFormat"]));
+        }
+
+        [Fact]
+        public void SyslogServer_TestConnection_ReachesATcpServer_InputDataValidation_RefusesABadCertificate()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var accepted = listener.AcceptTcpClientAsync();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            var (status, body) = web.Send("POST", "/api/syslogbackend/syslogserver/testconnection/",
+                "{\"param\":{\"ServerID\":\"1\",\"Address\":\"127.0.0.1\",\"Port\":" + port + ",\"ConnectProtocol\":1,\"EnableProxy\":false}}", session: true);
+            Assert.Equal((200, 1), (status, (int)JObject.Parse(body)["Meta"]["Result"]));
+            Assert.True(accepted.Wait(5000));
+            listener.Stop();
+            (status, body) = web.Send("POST", "/api/syslogbackend/syslogserver/settings/1/InputDataValidation",
+                "{\"param\":{\"ValidateObjects\":[{\"ValidateObject\":\"Certificate\",\"ValidateValue\":{\"CertificateContent\":\"not base64!\"}}]}}", session: true);
+            var result = JObject.Parse(body)["Data"]["ValidateObjects"][0];
+            Assert.Equal(("Certificate", 4), ((string)result["ValidateObject"], (int)result["ValidateResult"]["ErrorCode"]));   // NotBase64String
         }
 
         static (int, int) Code((int Status, string Body) r) => (r.Status, (int)JObject.Parse(r.Body)["Meta"]["ErrorCode"]);

@@ -59,7 +59,7 @@ namespace Security.Tests
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "reg");
             fastcgi = Process.Start(psi);
             Port = FreePort();
-            File.WriteAllText(Path.Combine(Dir, "nginx.conf"), $@"daemon off; pid {Dir}/nginx.pid; error_log {Dir}/nginx.log;
+            File.WriteAllText(Path.Combine(Dir, "nginx.conf"), $@"daemon off; master_process off; pid {Dir}/nginx.pid; error_log {Dir}/nginx.log;
 events {{}}
 http {{ access_log off; client_body_temp_path {Dir}/t1; fastcgi_temp_path {Dir}/t2; proxy_temp_path {Dir}/t3; uwsgi_temp_path {Dir}/t4; scgi_temp_path {Dir}/t5;
   server {{ listen 127.0.0.1:{Port}; root {App};
