@@ -185,3 +185,39 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
         }
     }
 }
+
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
+{
+    /// <summary>A REST resource that the SaaS mode controls (RestfulServiceBaseController).</summary>
+    public class SaaSFeatureControlResource
+    {
+        public string Path { get; set; }
+        public string Method { get; set; }
+        public string Action { get; set; }
+    }
+
+    /// <summary>
+    /// App_Data/SaaSFeatureControl.xml: &lt;calledor&gt;&lt;RestfulResources&gt;&lt;resource Path="controller"
+    /// Method="GET" Action="action"/&gt;... (names in any case; Method may list several verbs).
+    /// </summary>
+    public class SaaSFeatureControlXmlWrapper
+    {
+        private readonly System.Xml.XmlDocument m_doc = new System.Xml.XmlDocument { XmlResolver = null };
+
+        public SaaSFeatureControlXmlWrapper(string file)
+        {
+            m_doc.Load(file);
+        }
+
+        /// <summary>The resource of that controller, method and action, or null; product is not used.</summary>
+        public SaaSFeatureControlResource GetControlObjByRestfulResource(string product, string controller, string method, string action)
+        {
+            foreach (System.Xml.XmlElement e in m_doc.SelectNodes("/calledor/RestfulResources/resource"))
+                if (string.Equals(e.GetAttribute("Path"), controller, System.StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(e.GetAttribute("Action"), action, System.StringComparison.OrdinalIgnoreCase)
+                    && e.GetAttribute("Method").ToUpper().Contains(method.ToUpper()))
+                    return new SaaSFeatureControlResource { Path = e.GetAttribute("Path"), Method = e.GetAttribute("Method"), Action = e.GetAttribute("Action") };
+            return null;
+        }
+    }
+}
