@@ -8,7 +8,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>The database answers of the web app's controllers (stubs/SqlServer data file).</summary>
-    public class WebApiFixture : WebAppHost
+    public class WebApiFixture : WebAppHost, IDisposable
     {
         const string User = @"""FROM v_UserInfo"": { ""results"": [ { ""columns"": [""UserGuid nvarchar(36)"", ""UserName nvarchar(64)"", ""RoleDisplayName nvarchar(64)"",
             ""DomainName nvarchar(64)"", ""FullName nvarchar(64)"", ""MailAddress nvarchar(64)"", ""PhoneNumber nvarchar(64)"", ""MobilePhoneNumber nvarchar(64)"",
@@ -16,10 +16,38 @@ namespace Security.Tests
             ""CategoryDisplayName nvarchar(64)"", ""ObjectGuid nvarchar(36)"", ""BaseDN nvarchar(64)""],
             ""rows"": [[""11111111-1111-1111-1111-111111111111"", ""root"", ""Administrator"", """", ""Root"", """", """", """", null, null, 1, """", """", 1, """", """", """"]] } ] }";
 
+        /// <summary>The EPAS stand-in (stubs/EpasServer) on HTTPS with a certificate that the web app's Mono trusts.</summary>
+        public static readonly string Epas = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "epas-" + Path.GetRandomFileName())).FullName;
+        static System.Diagnostics.Process feed;
+
+        static string StartEpas()
+        {
+            Func<string, string> run = a => { var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("openssl", a)
+                { WorkingDirectory = Epas, UseShellExecute = false, RedirectStandardOutput = true }); string o = p.StandardOutput.ReadToEnd(); p.WaitForExit(); return o.Trim(); };
+            run("req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 2 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1");
+            var trust = Directory.CreateDirectory(Path.Combine(Epas, ".config/.mono/new-certs/Trust")).FullName;
+            File.Copy(Path.Combine(Epas, "cert.pem"), Path.Combine(trust, run("x509 -in cert.pem -noout -subject_hash") + ".0"));
+            File.WriteAllText(Path.Combine(Epas, "feed.json"), @"{ ""NewsAnnounceContentVersion"": 6, ""NewsContentVersion"": 8, ""News"": [ { ""Type"": 1, ""Content"": ""Upgrade tonight"" },
+                { ""Type"": 2, ""Title"": ""F2"", ""Content"": ""{\""Title\"":\""F2\""}"" }, { ""Type"": 4, ""Content"": ""2026-12-01"" } ] }");
+            feed = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("python3",
+                $"\"{Path.Combine(ProgramRunner.Root, "stubs", "EpasServer", "epas_server.py")}\" cert.pem key.pem feed.json epas.log")
+                { WorkingDirectory = Epas, UseShellExecute = false, RedirectStandardOutput = true });
+            return $@"<P Name=""m_EPASRESTfulFQDN"" Value=""127.0.0.1:{feed.StandardOutput.ReadLine()}""/><P Name=""m_EPASRESTfulDocumentID"" Value=""doc-1""/>
+                <P Name=""m_EPASRESTfulExpCrontab"" Value=""*/10 * * * *""/>";
+        }
+
+        public new void Dispose()
+        {
+            base.Dispose();
+            feed.Kill();
+            Directory.Delete(Epas, true);
+        }
+
         public WebApiFixture() : base(@"{ ""procedures"": {
             ""dbo.sp_UDSO_AddUserDefinedSO"": { ""return"": 0 },
             ""dbo.sp_Inventory_QueryUsableTagByUser"": { ""results"": [ { ""columns"": [""GUID nvarchar(36)"", ""NAME nvarchar(64)""], ""rows"": [[""t1"", ""Zeta""], [""t2"", """"]] } ] },
             ""dbo.sp_Inventory_QueryUsableAdvSearchByUser"": { ""results"": [ { ""columns"": [""GUID nvarchar(36)"", ""NAME nvarchar(64)""], ""rows"": [[""a1"", ""Alpha""], [""a2"", ""Dyn""]] } ] },
+            ""dbo.sp_Notices_SaveNewsContent"": { },
             ""dbo.sp_Inventory_QueryFilterNoneSourceType"": { ""results"": [ { ""columns"": [""FilterID nvarchar(36)"", ""IsNoneSourceType bit""], ""rows"": [[""a1"", false], [""a2"", true]] } ] },
             ""dbo.sp_Notices_QueryNewsContent"": { ""results"": [ { ""columns"": [""ID bigint"", ""Type int"", ""Version bigint"", ""Content nvarchar(max)"", ""IsRead bit""],
                 ""rows"": [[1, 1, 5, ""Maintenance tonight"", false], [2, 2, 7, ""{\""Title\"":\""New feature\""}"", true]] } ] },
@@ -28,7 +56,7 @@ namespace Security.Tests
             ""dbo.sp_TMCMSDK_QueryModuleSettings"": { ""results"": [ { ""columns"": [""ApexOneHaveiACLicense bit"", ""ApexOneHaveiVPLicense bit"", ""ApexOneHaveiESLicense bit"",
                 ""ApexOneMacHaveiESLicense bit"", ""IsEnableSampleSubmission bit"", ""HaveSaaSApexOneServer bit""], ""rows"": [[true, false, true, false, true, false]] } ] } },
           ""statements"": { " + User + @",
-            ""FROM tb_XWSConsumer"": { ""results"": [ { ""columns"": [""AppName nvarchar(64)"", ""APIKey nvarchar(64)"", ""IsEnable bit""], ""rows"": [[""SIEM"", ""key-1"", true]] } ] } } }")
+            ""FROM tb_XWSConsumer"": { ""results"": [ { ""columns"": [""AppName nvarchar(64)"", ""APIKey nvarchar(64)"", ""IsEnable bit""], ""rows"": [[""SIEM"", ""key-1"", true]] } ] } } }", StartEpas(), Epas)
         {
         }
     }
@@ -107,9 +135,12 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void Notices_GetNews_FromTheDatabase_SetAsRead_ForTheGivenUser()
+        public void Notices_GetNews_MergesTheEpasFeedIntoTheDatabase_SetAsRead_ForTheGivenUser()
         {
             var (status, body) = web.Send("GET", "/api/notices/News", null, session: true);
+            Assert.StartsWith("/sets/doc-1/upgrades Bearer ey", File.ReadAllText(Path.Combine(WebApiFixture.Epas, "epas.log")));
+            Assert.Contains("dbo.sp_Notices_SaveNewsContent @News='[{\"Type\":1,\"Version\":6,\"Content\":\"Upgrade tonight\"},{\"Type\":2,\"Version\":8,", web.SqlLog);
+            Assert.Contains("{\"Type\":4,\"Version\":8,\"Content\":\"2026-12-01\"}]', @DeleteIDs='1,2'", web.SqlLog);
             Assert.Equal(200, status);
             var data = JObject.Parse(body)["Data"];
             Assert.Equal((5L, 7L), ((long)data["NewsAnnounceContentVersion"], (long)data["NewsContentVersion"]));

@@ -31,7 +31,7 @@ namespace Security.Tests
             return port;
         }
 
-        public WebAppHost(string dataJson, string systemConfiguration = "")
+        public WebAppHost(string dataJson, string systemConfiguration = "", string home = null)
         {
             string web = Path.Combine(ProgramRunner.Root, "WebApp");
             Directory.CreateDirectory(Path.Combine(App, "App_Data"));
@@ -57,6 +57,8 @@ namespace Security.Tests
             var psi = new ProcessStartInfo("fastcgi-mono-server4", $"--applications=/:{App} --socket=tcp:127.0.0.1:{fcgiPort}") { UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "reg");
+            if (home != null)
+                psi.EnvironmentVariables["HOME"] = home;   // Mono's user certificate store (.config/.mono/new-certs/Trust)
             fastcgi = Process.Start(psi);
             Port = FreePort();
             File.WriteAllText(Path.Combine(Dir, "nginx.conf"), $@"daemon off; master_process off; pid {Dir}/nginx.pid; error_log {Dir}/nginx.log;
