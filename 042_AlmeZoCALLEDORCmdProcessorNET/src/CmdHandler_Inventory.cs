@@ -13,6 +13,7 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
     using System.Xml;
     using CmdHandler.Inventory;
     using CmdHandler.Inventory.DataModels;
+    using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
 
     /// <summary>
     /// Handles one inventory advanced-search job. CreateJob must run first, since it sets the job

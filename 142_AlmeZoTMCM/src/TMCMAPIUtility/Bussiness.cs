@@ -35,6 +35,13 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussine
         {
             return new SystemConfigurationXmlWrapper(true).GetValueByParameterName(s_names[property]);
         }
+
+        /// <summary>Pool settings for one process's connection string (005: "CmdProcessor"): MaxPoolSize,
+        /// MinPoolSize, ConnectRetryCount, ConnectRetryInterval (seconds); the SqlClient defaults with 3 retries.</summary>
+        public static Tuple<int, int, int, int> GetConnectionPoolSettings(string processName)
+        {
+            return Tuple.Create(100, 0, 3, 10);
+        }
     }
 
     /// <summary>Runs one stored procedure of the console database.</summary>

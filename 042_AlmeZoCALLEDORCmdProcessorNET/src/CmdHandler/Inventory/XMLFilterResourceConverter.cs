@@ -5,8 +5,6 @@ using System.Xml;
 using System.Reflection;
 using log4net;
 using AlmeZo.CALLEDOR.CmdProcessor.NET.CmdHandler.Inventory;
-using AlmeZo.RestFulServiceUtility.NET;
-using AlmeZo.CALLEDOR.XmlUtility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

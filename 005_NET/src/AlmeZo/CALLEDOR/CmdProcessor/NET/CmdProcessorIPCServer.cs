@@ -37,7 +37,7 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
 
             // The search for a free port starts at 21003.
             if (true == ipc.CreatebyFindingValidPort("ID_CMD_PROCESSOR_NET", 21003) &&
-                ipc.GetListenPort(ref port))
+                ipc.GetListenPort(out port))
             {
                 savePortToFile(port);
                 ret = true;
