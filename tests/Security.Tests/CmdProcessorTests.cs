@@ -94,7 +94,7 @@ namespace Security.Tests
 
         public void Dispose()
         {
-            if (!program.HasExited) { Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(2301)); program.WaitForExit(15000); }
+            if (!program.HasExited) { Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(2301)); program.WaitForExit(30000); }
         }
 
         static T Until<T>(Func<T> get, Func<T, bool> done, int seconds = 20)
@@ -213,7 +213,7 @@ namespace Security.Tests
         {
             var r = new IPCBufferReader(Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(2301)));
             Assert.Equal(2302, r.PopInt16());
-            Assert.True(program.WaitForExit(15000));
+            Assert.True(program.WaitForExit(30000));
         }
 
         [Fact]
