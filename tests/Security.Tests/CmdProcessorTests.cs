@@ -73,8 +73,8 @@ namespace Security.Tests
     public class CmdProcessorTests : IClassFixture<CmdProcessorHost>, IDisposable
     {
         readonly CmdProcessorHost host;
-        readonly Process program;
-        readonly int port;
+        Process program;
+        int port;
         static readonly string Bin = Path.Combine(ProgramRunner.Root, "bin");
         static readonly string Search = new JObject { ["criteria"] = "{\"AdvSearchResource\":{\"AdvE_EndpointName\":[[\"pc\"]]}}",
             ["ResourceType"] = "EndpointResource", ["sort"] = "{\"column\":\"endpoint\",\"sortAsc\":true}", ["time_range"] = 1, ["view"] = "grid" }.ToString();
@@ -87,8 +87,11 @@ namespace Security.Tests
             var psi = new ProcessStartInfo("xvfb-run", "-a mono CmdProcessor.NET.exe") { WorkingDirectory = Bin, UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(host.Dir, "reg");
-            program = Process.Start(psi);
-            port = Until(() => File.Exists(portFile) ? int.Parse(File.ReadAllText(portFile).Trim()) : 0, p => p > 0);
+            for (int i = 0; i < 3 && port == 0; i++) // xvfb-run -a can lose the race for a display when many start at once
+            {
+                program = Process.Start(psi);
+                port = Until(() => File.Exists(portFile) && int.TryParse(File.ReadAllText(portFile), out int p) ? p : 0, p => p > 0 || program.HasExited, 60);
+            }
             Until(() => { try { return Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(2303)); } catch (SocketException) { return null; } }, r => r != null);
         }
 
