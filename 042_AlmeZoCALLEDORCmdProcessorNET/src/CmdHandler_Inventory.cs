@@ -13,7 +13,7 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
     using System.Xml;
     using CmdHandler.Inventory;
     using CmdHandler.Inventory.DataModels;
-    using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
+    using JSON = AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility.JSON;
 
     /// <summary>
     /// Handles one inventory advanced-search job. CreateJob must run first, since it sets the job

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using log4net;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
+using JSON = AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility.JSON;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
