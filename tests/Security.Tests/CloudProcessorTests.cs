@@ -78,7 +78,8 @@ namespace Security.Tests
                     int port = int.Parse(File.ReadAllText(Path.Combine(Dir, "sCloudProcessorPort.txt")).Trim());
                     var reply = new IPCClient("127.0.0.1", port).Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(1));
                     StopReply = reply == null ? null : BitConverter.ToString(reply);
-                    if (!proc.WaitForExit(30000)) proc.Kill();
+                    // xvfb-run's children (mono, Xvfb) go with it, or they would keep the output pipes open.
+                    if (!proc.WaitForExit(30000)) { Process.Start("pkill", "-KILL -P " + proc.Id).WaitForExit(); proc.Kill(); }
                     proc.WaitForExit();
                     ExitCode = proc.ExitCode;
                     Output = output.Result;
