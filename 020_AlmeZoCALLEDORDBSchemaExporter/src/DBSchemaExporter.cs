@@ -1,4 +1,3 @@
-using AlmeZo.CALLEDOR.Utilities.Impersonation;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,6 +9,7 @@ using System.Xml;
 using System.Xml.XPath;
 using Microsoft.Win32;
 using log4net;
+using Logger = AlmeZo.CALLEDOR.SPSTool.Logger;
 using DBSchemaExporter.Properties;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 

@@ -3,7 +3,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Xml;
 using System.Xml.XPath;
-using AlmeZo.TMCM.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 
 namespace InsertMergedTables
 {

@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
 using AlmeZo.CALLEDOR.Utilities.DB;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Account;
 
 namespace AccountManagement
 {

@@ -5,6 +5,7 @@ using AlmeZo.CALLEDOR.Utilities.Configuration;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using log4net;
 using AlmeZo.CALLEDOR.Utilities;
+using AlmeZo.TMCM.Utilities;
 using System.Data.Common;
 
 namespace AlmeZo.CALLEDOR.BlackListMigrationTool
