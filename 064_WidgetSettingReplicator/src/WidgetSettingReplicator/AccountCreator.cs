@@ -14,7 +14,8 @@ using System.Reflection;
 using System.Web.Security;
 using System.Security.Cryptography;
 using AlmeZo.TMCM.Utilities.WebUtilities;
-using AlmeZo.TMCM.Utilities.WebUtilities.Confirguration.Membership;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using System.Configuration.Provider;
 
 namespace WidgetSettingReplicator
