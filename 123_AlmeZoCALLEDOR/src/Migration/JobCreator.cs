@@ -1,6 +1,5 @@
 using System;
 
-using AlmeZo.CALLEDOR.Utilities.SQLUtil;
 using System.Data.SqlClient;
 using System.Security.Principal;
 

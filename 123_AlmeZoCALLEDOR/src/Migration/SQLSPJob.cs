@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using AlmeZo.CALLEDOR.Utilities.SQLUtil;
 using System.Data.SqlClient;
 using System.Data;
 using System.Security.Principal;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 
 using System.IO;
-using AlmeZo.CALLEDOR.Utilities.SQLUtil;
 using System.Data.SqlClient;
 using System.Security.Principal;
 

@@ -5,12 +5,10 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using log4net;
-using MigrationJobExecutor.Utils;
+using AlmeZo.CALLEDOR.MigrationJobExecutor.Utils;
 
 
 using AlmeZo.CALLEDOR.Migration;
-using AlmeZo.CALLEDOR.Migration.Enum;
-using AlmeZo.CALLEDOR.Migration.Entity;
 using AlmeZo.CALLEDOR.Utilities;
 
 namespace AlmeZo.CALLEDOR.Migration70SP1

@@ -5,6 +5,9 @@ using System.Data.SqlClient;
 using System.Reflection;
 
 using log4net;
+using AlmeZo.CALLEDOR.Migration70;
+using Migration = AlmeZo.CALLEDOR.Migration;
+using MigrationJobExecutor = AlmeZo.CALLEDOR.MigrationJobExecutor;
 
 
 namespace AlmeZo.TMCM.Migration70
