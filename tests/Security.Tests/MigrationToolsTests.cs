@@ -34,13 +34,24 @@ namespace Security.Tests
             return server;
         }
 
-        static (int, string, string) RunOnDb(string json, string exe, Func<string, string> args, string workDir = null)
+        /// <summary>Runs exe on a fresh stand-in database; with <paramref name="config"/> a copy of the exe in its own folder gets its own .exe.config.</summary>
+        static (int, string, string) RunOnDb(string json, string exe, Func<string, string> args, string workDir = null, Action<string> config = null)
         {
             using (var server = StartDb(json, out string home))
                 try
                 {
-                    var (code, output) = ProgramRunner.Run(exe, args(home), workDir: workDir ?? home);
-                    return (code, output, File.ReadAllText(Path.Combine(home, "log.txt")) + "\n#HOME " + home);
+                    string run = exe;
+                    if (config != null)
+                    {
+                        var exeDir = TempDir();
+                        foreach (var f in Directory.GetFiles(Path.Combine(ProgramRunner.Root, "bin")))
+                            if (f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f) == exe) File.Copy(f, Path.Combine(exeDir, Path.GetFileName(f)));
+                        config(exeDir);
+                        run = Path.Combine(exeDir, exe);
+                    }
+                    var (code, output) = ProgramRunner.Run(run, args(home), workDir: workDir ?? home);
+                    string log = Path.Combine(home, "log.txt");
+                    return (code, output, (File.Exists(log) ? File.ReadAllText(log) : "") + "\n#HOME " + home);
                 }
                 finally { server.Kill(); }
         }
@@ -120,6 +131,105 @@ namespace Security.Tests
             Assert.Equal(0, code);
             Assert.Contains("UPDATE tb_BlacklistInfo SET SLF_URLCorrelationKey = @SLF_URLCorrelationKey WHERE ID = @ID'", log);
             Assert.Contains("DELETE tb_BlacklistInfo", log);
+        }
+            [Fact]
+        public void MigrationJobExecutorRunsStatementProcedureAndClassJobsOfTheJobXml()
+        {
+            var (code, _, log) = RunOnDb("{}", "MigrationJobExecutor.NET.exe", h =>
+            {
+                File.WriteAllText(Path.Combine(h, "SystemConfiguration.xml"), "<Document><MSG><P Name=\"m_strAutoAddADSetting\" Value=\"0\"/></MSG></Document>");
+                File.WriteAllText(Path.Combine(h, "stmt.sql"), "UPDATE tb_TreeNode SET Name = 'x' WHERE ID = 1");
+                File.WriteAllText(Path.Combine(h, "job.xml"), "<Migration><Env run_on_version=\"7.0\"/><JobStatus><CurrentJobID>0</CurrentJobID></JobStatus><JobInfo>" +
+                    "<Job id=\"1\" type=\"2\">stmt.sql</Job><Job id=\"2\" type=\"3\">sp_aclRecountTree</Job>" +
+                    "<Job id=\"3\" type=\"1\">AlmeZo.CALLEDOR.Migration::MigrateSysConfig.TurnOnAutoAddADsetting</Job>" +
+                    "<Job id=\"4\" type=\"3\" run_on_version=\"6.0\">sp_OlderOnly</Job></JobInfo></Migration>");
+                return $"-f=job.xml -d={h}";
+            });
+            string home = Home(log);
+            Assert.Equal(0, code);
+            Assert.Contains("UPDATE tb_TreeNode SET Name = 'x' WHERE ID = 1\nlogin", log);
+            Assert.Contains("sp_aclRecountTree", log);
+            Assert.DoesNotContain("sp_OlderOnly", log);
+            Assert.Contains("UPDATE dbo.tb_UserInfo SET LoginView = NULL", log);
+            Assert.Contains("Name=\"m_strAutoAddADSetting\" Value=\"1\"", File.ReadAllText(Path.Combine(home, "SystemConfiguration.xml")));
+            Assert.Contains("<CurrentJobID>-1</CurrentJobID>", File.ReadAllText(Path.Combine(home, "job.xml")));
+            Assert.True(File.Exists(Path.Combine(home, "CALLEDOR_MigrationJobExecutor.log")));
+        }
+
+        [Fact]
+        public void MigrationJobExecutorSetsRunOnVersionOnlyAndPrintsHelpWithoutArguments()
+        {
+            var dir = TempDir();
+            File.WriteAllText(Path.Combine(dir, "job.xml"), "<Migration><Env run_on_version=\"6.0\"/><JobStatus><CurrentJobID>0</CurrentJobID></JobStatus><JobInfo/></Migration>");
+            Assert.Equal(0, ProgramRunner.Run("MigrationJobExecutor.NET.exe", "-f=job.xml -set_run_on_version=7.5", workDir: dir).ExitCode);
+            Assert.Contains("run_on_version=\"7.5\"", File.ReadAllText(Path.Combine(dir, "job.xml")));
+            var (code, output) = ProgramRunner.Run("MigrationJobExecutor.NET.exe", "", workDir: dir);
+            Assert.Equal(1, code);
+            Assert.Contains("The syntax of this command is:", output);
+        }
+
+        [Fact]
+        public void SPSToolStoresTheComponentsEachServerReports()
+        {
+            var http = new System.Net.HttpListener();
+            int port = FreePort();
+            http.Prefixes.Add($"http://127.0.0.1:{port}/");
+            http.Start();
+            http.BeginGetContext(ar =>
+            {
+                var ctx = http.EndGetContext(ar);
+                var body = System.Text.Encoding.UTF8.GetBytes(ctx.Request.Url.PathAndQuery == "/tmcss/?CompInfo=0"
+                    ? "<CompInfo><Comp><Name>Pattern</Name><Version>1.2.3</Version><LastUpdateTime>2026-01-02 03:04:05</LastUpdateTime></Comp></CompInfo>" : "");
+                ctx.Response.OutputStream.Write(body, 0, body.Length);
+                ctx.Response.Close();
+            }, null);
+            try
+            {
+                var (_, _, log) = RunOnDb("{}", "SPSTool.exe", h => "", null, exeDir =>
+                    File.WriteAllText(Path.Combine(exeDir, "SPSTool.exe.config"),
+                        $"<configuration><appSettings><add key=\"ServerList\" value=\"http://127.0.0.1:{port}\"/></appSettings></configuration>"));
+                Assert.Contains("CREATE TABLE [dbo].[tb_SPSInformation]", log);
+                Assert.Contains($"sp_SPSCompInfo @hostName='http://127.0.0.1:{port}', @Name='Pattern', @Version='1.2.3', @LUT='2026-01-02 03:04:05'", log);
+            }
+            finally { http.Stop(); }
+        }
+
+        [Fact]
+        public void InsertMergedTablesRegistersProductNamesAndCategories()
+        {
+            var (code, output, log) = RunOnDb("{}", "InsertMergedTables.exe", h =>
+            {
+                Registry.SetValue(Tvcs, "Language", "en_US");
+                using (var k = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\AlmeZo\TVCS", true)) k.Flush();
+                File.WriteAllText(Path.Combine(h, "StringTable.xml"), "<StringTables><Language Type=\"en_US\"><Category Type=\"SLF_PRODUCT_TVCS\"><StringTable Name=\"ProductID\">" +
+                    "<String ID=\"NewProduct\" DisplayName=\"New Product\"/></StringTable></Category></Language></StringTables>");
+                File.WriteAllText(Path.Combine(h, "IDMapping.xml"), "<IDMapping><Category Type=\"SLF_PRODUCT_TVCS\">" +
+                    "<IDMappingTable Name=\"ProductTypeCategory\"><MapItem Name=\"NewProduct\" ID=\"84\" AliasName=\"Servers\"/></IDMappingTable>" +
+                    "<IDMappingTable Name=\"ProductCategory\"><MapItem Name=\"Servers\" ID=\"3\"/></IDMappingTable></Category></IDMapping>");
+                File.WriteAllText(Path.Combine(h, "ProductInfos.xml"), "<ProductInfos/>");
+                return "";
+            });
+            Assert.True(code == 0, output);
+            Assert.Contains("sp_InsertProductTypeIntoTMCML10N", log);
+            Assert.Contains("New Product", log);
+            Assert.Contains("@productType=84, @productCategory=3", log);
+        }
+
+        [Fact]
+        public void InsertMergedTablesWithoutStringTableReturnsMinus500()
+        {
+            var (code, output, _) = RunOnDb("{}", "InsertMergedTables.exe", _ => "");
+            Assert.Equal(ProgramRunner.Code(-500), code);
+            Assert.Contains("StringTable.xml doesn't exist", output);
+        }
+
+        static int FreePort()
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
         }
     }
 }
