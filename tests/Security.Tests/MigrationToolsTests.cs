@@ -223,6 +223,28 @@ namespace Security.Tests
             Assert.Contains("StringTable.xml doesn't exist", output);
         }
 
+        [Fact]
+        public void PolicyMigrationToolWritesManagedSettingsForTheNamedPolicy()
+        {
+            const string settings = "{\"data\":[{\"wcomponent_name\":\"wcu1\"}]}";
+            var (_, output, log) = RunOnDb(@"{ ""statements"": { ""FROM tb_sCloudPolicy AS p"": { ""results"": [ { ""columns"": [""DisplayName nvarchar(64)"", ""PolicyID uniqueidentifier"", ""ProfileID uniqueidentifier"", ""UserID nvarchar(64)"", ""PolicyVersion int"", ""ProductID nvarchar(16)"", ""ActivatedSettings nvarchar(max)"", ""Settings nvarchar(max)""],
+                ""rows"": [[""P1"", ""11111111-1111-1111-1111-111111111111"", ""22222222-2222-2222-2222-222222222222"", ""root"", 1, ""15"", " + Newtonsoft.Json.JsonConvert.ToString(settings) + ", " + Newtonsoft.Json.JsonConvert.ToString(settings) + @"]] } ] } } }",
+                "PolicyMigrationTool.exe", h =>
+                {
+                    Directory.CreateDirectory(Path.Combine(h, "PHP"));
+                    File.WriteAllText(Path.Combine(h, "PHP", "php.exe"), "#!/bin/sh\nprintf wp=wp1\n");  // the PHP run that names the widget pool
+                    Process.Start("chmod", "+x \"" + Path.Combine(h, "PHP", "php.exe") + "\"").WaitForExit();
+                    var wcu = Directory.CreateDirectory(Path.Combine(h, "WebUI", "WebApp", "widget", "repository", "widgetPool", "wp1", "widgetComponent", "wcu1")).FullName;
+                    File.WriteAllText(Path.Combine(wcu, "component.xml"), "<wcomponent><categories><category><category_product_id>15</category_product_id></category></categories></wcomponent>");
+                    File.WriteAllText(Path.Combine(wcu, "policy_schema.js"), "{\"policy_schema\":{\"wcomponent_name\":\"wcu1\",\"wcomponent_version\":\"1.0\",\"settings\":[{\"name\":\"s1\",\"default_inheritance_permission\":1,\"value\":5}]}}");
+                    return "P1";
+                });
+            Assert.Contains("@PolicyName='P1'", log);
+            Assert.Contains("@policyID=11111111-1111-1111-1111-111111111111, @isInherited=0, @deviations=-1, @policyVersion=2", log);
+            Assert.Contains("managed_settings", log);
+            Assert.Contains("\"wcomponent_name\":\"wcu1\",\"wcomponent_version\":\"1.0\",\"settings\":[{\"name\":\"s1\",\"setting_mode\":1,\"inheritance_permission\":1,\"value\":5,\"base_value\":5}]", log.Replace("\\\"", "\""));
+        }
+
         static int FreePort()
         {
             var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
