@@ -245,6 +245,29 @@ namespace Security.Tests
             Assert.Contains("\"wcomponent_name\":\"wcu1\",\"wcomponent_version\":\"1.0\",\"settings\":[{\"name\":\"s1\",\"setting_mode\":1,\"inheritance_permission\":1,\"value\":5,\"base_value\":5}]", log.Replace("\\\"", "\""));
         }
 
+        [Fact]
+        public void DBSchemaExporterExportsTheLiveSchemaAndJudgesItCompatible()
+        {
+            var (code, output, log) = RunOnDb(@"{ ""statements"": {
+ ""A.name AS TABLE_NAME"": { ""results"": [ { ""columns"": [""TABLE_NAME nvarchar(128)""], ""rows"": [[""tb_A""]] } ] },
+ ""TableName = O.name"": { ""results"": [ { ""columns"": [""TableName nvarchar(128)"", ""Column_Name nvarchar(128)"", ""Type nvarchar(128)"", ""Length int"", ""DefaultTypeLength int"", ""Increment nvarchar(40)"", ""isNullable int"", ""isIdentity int"", ""Default_Value nvarchar(100)""],
+    ""rows"": [[""tb_A"", ""ID"", ""int"", 4, 4, ""0"", 0, 0, """"], [""tb_A"", ""Name"", ""nvarchar"", 64, 8000, ""0"", 1, 0, """"]] } ] },
+ ""c.name as PK_name"": { ""results"": [ { ""columns"": [""TableName nvarchar(128)"", ""PK_name nvarchar(128)""], ""rows"": [[""tb_A"", ""ID""]] } ] },
+ ""SI.name AS IndexName"": { ""results"": [ { ""columns"": [""TableName nvarchar(128)"", ""IndexName nvarchar(128)"", ""IndexKeyColumn nvarchar(128)"", ""ClusterType nvarchar(16)"", ""IsUnique nvarchar(16)"", ""IsInculdedColumn bit""], ""rows"": [] } ] } } }", "DBSchemaExporter.exe", h =>
+            {
+                File.WriteAllText(Path.Combine(h, "schema.xml"), "<DBSchema Name=\"dbo\"><Database><SchemaTable><SchemaGroup><Table Name=\"tb_A\">" +
+                    "<Attribute Name=\"ID\" DataType=\"integer\" DataLength=\"default\" Nullable=\"false\" KeyType=\"primary\"/>" +
+                    "<Attribute Name=\"Name\" DataType=\"unicode_string\" DataLength=\"64\" Nullable=\"true\" KeyType=\"none\"/></Table><Table Name=\"tb_Gone\"/></SchemaGroup></SchemaTable></Database></DBSchema>");
+                return "-of schema.xml -nf new.xml -ef export.xml";
+            });
+            Assert.Equal(0, code);
+            Assert.Contains("Database schema is compatible? Yes", output);
+            Assert.Contains("WHERE S.name=@SchemaName', '@SchemaName nvarchar(128)', @SchemaName='dbo'", log);
+            var export = File.ReadAllText(Path.Combine(Home(log), "export.xml"));
+            Assert.Contains("<Attribute Name=\"Name\" DataType=\"unicode_string\" DataLength=\"64\" Nullable=\"true\" KeyType=\"none\" />", export);
+            Assert.DoesNotContain("tb_Gone", File.ReadAllText(Path.Combine(Home(log), "new.xml")));
+        }
+
         static int FreePort()
         {
             var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
