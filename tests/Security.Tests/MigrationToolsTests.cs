@@ -268,6 +268,64 @@ namespace Security.Tests
             Assert.DoesNotContain("tb_Gone", File.ReadAllText(Path.Combine(Home(log), "new.xml")));
         }
 
+        /// <summary>The widget framework files PolicyMigrator reads: tmwf.db (one product 15.4), widgetPool config.php, en_US names.</summary>
+        static void WriteWidgetPool(string home)
+        {
+            string repo = Path.Combine(home, "WebUI", "WebApp", "widget", "repository");
+            Directory.CreateDirectory(Path.Combine(repo, "db", "sqlite"));
+            using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(repo, "db", "sqlite", "tmwf.db")))
+            {
+                db.Open();
+                new System.Data.SQLite.SQLiteCommand("CREATE TABLE WIDGET_COMPONENT_CATEGORY(category_product_id TEXT); INSERT INTO WIDGET_COMPONENT_CATEGORY VALUES('15.4');", db).ExecuteNonQuery();
+            }
+            var lang = Directory.CreateDirectory(Path.Combine(repo, "widgetPool", "wp1", "widgetBase", "modProduct", "lang")).FullName;
+            File.WriteAllText(Path.Combine(repo, "widgetPool", "config.php"), "<?php define(\"WP_WEBROOT_NO_SLASH\", '/widget/repository/widgetPool/wp1'); ?>");
+            File.WriteAllText(Path.Combine(lang, "en_US.xml"), "<translations><string id=\"product_15.4\">Apex Agent</string></translations>");
+            Registry.SetValue(Tvcs, "Language", "en_US");
+            using (var k = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\AlmeZo\TVCS", true)) k.Flush();
+        }
+
+        [Fact]
+        public void PolicyMigratorExportsThePoliciesOfTheProductTypeItSets()
+        {
+            var (_, output, log) = RunOnDb(@"{ ""statements"": { ""FROM tb_sCloudPolicyProfile CPP"": { ""results"": [ { ""columns"": [""Settings nvarchar(max)"", ""ActivatedSettings nvarchar(max)"", ""DisplayName nvarchar(256)""],
+                ""rows"": [[""{\""data\"":[1]}"", ""{\""data\"":[2]}"", ""Office &amp; Lab""]] } ] } } }", "PolicyMigrator.exe", h => { WriteWidgetPool(h); return "--export --settype=15.4"; });
+            string home = Home(log);
+            Assert.Contains("The policies exported successfully.", output);
+            Assert.Contains("@productType='15.4'", log);
+            Assert.Contains("ProductType=15.4", File.ReadAllText(Path.Combine(home, "config.ini")));
+            Assert.Equal("{\"data\":[1]}\n{\"data\":[2]}", File.ReadAllText(Path.Combine(home, "Apex Agent", "Office & Lab.json")).Replace("\r", "").TrimEnd());
+            Assert.Contains("ProductType=15.4", File.ReadAllText(Path.Combine(home, "Apex Agent", "ImportPolicyConf.ini")));
+        }
+
+        [Fact]
+        public void PolicyMigratorImportsAFolderOfPolicies()
+        {
+            var (_, output, log) = RunOnDb(@"{ ""statements"": { ""FROM v_UserInfo WHERE RoleName"": { ""results"": [ { ""columns"": [""UserGuid char(36)""], ""rows"": [[""33333333-3333-3333-3333-333333333333""]] } ] } },
+                ""procedures"": { ""sp_Policy_CreateProfile"": { ""results"": [ { ""columns"": [""ProfileID uniqueidentifier""], ""rows"": [[""22222222-2222-2222-2222-222222222222""]] } ], ""return"": 0 },
+                ""sp_Policy_CreatePolicy"": { ""results"": [ { ""columns"": [""PolicyID uniqueidentifier""], ""rows"": [[""11111111-1111-1111-1111-111111111111""]] } ], ""return"": 0 } } }",
+                "PolicyMigrator.exe", h =>
+                {
+                    WriteWidgetPool(h);
+                    var folder = Directory.CreateDirectory(Path.Combine(h, "in")).FullName;
+                    File.WriteAllText(Path.Combine(folder, "Lab.json"), "{\"data\":[1]}\n{\"data\":[1]}\n");
+                    File.WriteAllText(Path.Combine(folder, "ImportPolicyConf.ini"), "[Settings]\nProductType=15.4\n");
+                    return $"\"--import={folder}\"";
+                });
+            Assert.Contains("The policies imported successfully.", output);
+            Assert.Contains("sp_Policy_CreateProfile @DisplayName='Lab', @Settings='{\"data\":[1]}', @ActivatedSettings='{\"data\":[1]}', @ProductID='15.4', @UserID='33333333-3333-3333-3333-333333333333'", log);
+            Assert.Contains("sp_Policy_CreatePolicy @DisplayName='Lab', @ProfileID=22222222-2222-2222-2222-222222222222", log);
+        }
+
+        [Fact]
+        public void PolicyMigratorListsProductsInItsHelpAndRefusesUnknownOptions()
+        {
+            var (_, output, _) = RunOnDb("{}", "PolicyMigrator.exe", h => { WriteWidgetPool(h); return "--help"; });
+            Assert.Contains("15.4 > Apex Agent", output);
+            var (_, bad, _) = RunOnDb("{}", "PolicyMigrator.exe", h => { WriteWidgetPool(h); return "--bogus"; });
+            Assert.Contains("The specified command is not valid.", bad);
+        }
+
         static int FreePort()
         {
             var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
