@@ -157,6 +157,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void MigrationJobExecutorAppliesOnPremiseSettings()
+        {
+            var (code, _, log) = RunOnDb("{}", "MigrationJobExecutor.NET.exe", h =>
+            {
+                File.WriteAllText(Path.Combine(h, "SystemConfiguration.xml"), "<Document><MSG><P Name=\"m_EnableSaaSMode\" Value=\"0\"/></MSG></Document>");
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(h, "SaaS")).FullName, "x.txt"), "x");
+                return "-ApplyEnvSettings";
+            });
+            Assert.Equal(0, code);
+            Assert.Contains("Name=\"m_SupportProductList\" Value=\"all\"", File.ReadAllText(Path.Combine(Home(log), "SystemConfiguration.xml")));
+            Assert.False(Directory.Exists(Path.Combine(Home(log), "SaaS")));
+        }
+
+        [Fact]
         public void MigrationJobExecutorSetsRunOnVersionOnlyAndPrintsHelpWithoutArguments()
         {
             var dir = TempDir();
