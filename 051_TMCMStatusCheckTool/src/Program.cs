@@ -2,8 +2,8 @@ using System;
 using System.Net;
 using System.Net.NetworkInformation;
 using Microsoft.Win32;
-using AlmeZo.TMCM.SaaSUtility;
-using AlmeZo.TMCM.SaaSUtility.Utilities;
+using ReturnCode = AlmeZo.CALLEDOR.SaaSUtility.ReturnCode;
+using AlmeZo.CALLEDOR.SaaSUtility.Utilities;
 using log4net;
 using log4net.Core;
 
