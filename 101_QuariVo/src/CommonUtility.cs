@@ -10,8 +10,8 @@ using Microsoft.Win32;
 using System.Net;
 using System.Text;
 using System.Web;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Data;
-using AlmeZo.TMCM.Web.Utilities;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data;
+using AlmeZo.CALLEDOR.Web.Utilities;
 
 namespace QuariVo
 {

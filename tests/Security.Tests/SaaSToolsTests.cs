@@ -1,11 +1,67 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>The SaaS setup and status tools (051, 076, 087, 088, 101), each started as its README says.</summary>
-    public class SaaSToolsTests
+    /// <summary>The SaaS setup and status tools (051, 076, 087, 088, 101), each started as its README says;
+    /// the product's settings in Mono's registry, the database in stubs/SqlServer, the console's
+    /// sCloudService in stubs/sCloudService.</summary>
+    [Collection("ProductRegistry")]
+    public class SaaSToolsTests : IDisposable
     {
+        readonly string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "saas-" + Path.GetRandomFileName())).FullName;
+        Process sql, soap;
+
+        public SaaSToolsTests()
+        {
+            File.WriteAllText(Path.Combine(home, "DataSource.xml"),
+                $"<DataSource><Source ID=\"sa\" Password=\"{new EncryptDecrypt().NewEncryptStr("pw")}\"/></DataSource>");
+            Settings("HomeDirectory", home, "DBName", "db_ControlManager", "SQLWinAccount", "0", "SQLServer", "127.0.0.1,1");
+        }
+
+        /// <summary>Name/value pairs into HKLM\SOFTWARE\AlmeZo\TVCS and its 32-bit view (101 reads that), flushed:
+        /// the programs read the registry files in their own process.</summary>
+        static void Settings(params string[] nv)
+        {
+            foreach (var path in new[] { @"SOFTWARE\AlmeZo\TVCS", @"SOFTWARE\Wow6432Node\AlmeZo\TVCS" })
+                using (var key = Registry.LocalMachine.CreateSubKey(path))
+                {
+                    for (int i = 0; i < nv.Length; i += 2) key.SetValue(nv[i], nv[i + 1]);
+                    key.Flush();
+                }
+        }
+
+        public void Dispose()
+        {
+            foreach (var p in new[] { sql, soap })
+                if (p != null && !p.HasExited) p.Kill();
+        }
+
+        /// <summary>Starts a stand-in of bin/ in the home folder and gives the port it printed.</summary>
+        string Start(string exe, string file, string json, string log, out Process p)
+        {
+            File.WriteAllText(Path.Combine(home, file), json);
+            p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", exe)}\" 0 {file} {log}")
+                { WorkingDirectory = home, UseShellExecute = false, RedirectStandardOutput = true });
+            var line = p.StandardOutput.ReadLine();
+            return line.Substring(line.LastIndexOf(':') + 1);
+        }
+
+        void Database(string statements) =>
+            Settings("SQLServer", "127.0.0.1," + Start("SqlServer.exe", "data.json", "{ \"statements\": {" + statements + "} }", "sql.log", out sql));
+
+        /// <summary>The console's sCloudService stand-in, named in SystemConfiguration.xml.</summary>
+        void Console(string answers) =>
+            File.WriteAllText(Path.Combine(home, "SystemConfiguration.xml"), "<Document><MSG><P Name=\"m_strProtocol\" Value=\"http\"/>" +
+                $"<P Name=\"m_uiWebServer_Port\" Value=\"{Start("sCloudService.exe", "answers.json", answers, "soap.log", out soap)}\"/>" +
+                "<P Name=\"m_strWebServer_HostName\" Value=\"127.0.0.1\"/></MSG></Document>");
+
+        string Log(string name) => File.ReadAllText(Path.Combine(home, name));
+
         [Fact]
         public void StatusCheckGivesGeneralCodeWhereServicesCannotBeQueried()
         {
@@ -13,6 +69,35 @@ namespace Security.Tests
             var (code, output) = ProgramRunner.Run("TMCMStatusCheckTool.exe", "");
             Assert.Equal(ProgramRunner.Code(-99), code);
             Assert.Contains("Return code = -99", output);
+        }
+
+        [Fact]
+        public void GarsaLorRegistersProductThroughConsoleService()
+        {
+            Console("{ \"AddServerSetting\": { \"Result\": 0, \"Data\": { \"server_guid\": \"G-9\" } } }");
+            var (code, o) = ProgramRunner.Run("GarsaLor.exe", "\"{\\\"wsiproducts\\\":[{\\\"product_name\\\":\\\"WSI\\\",\\\"product_FQDN\\\":\\\"wsi.local\\\"," +
+                "\\\"product_account\\\":\\\"admin\\\",\\\"product_password\\\":\\\"p&w\\\",\\\"product_type\\\":\\\"15\\\"}]}\"");
+            Assert.True(code == 0, o);
+            Assert.Contains("AddServerSetting serverFQDN=wsi.local&displayName=WSI&productID=15&userName=admin&password=p%26w", Log("soap.log"));
+        }
+
+        [Fact]
+        public void GarsaLorUnregistersEveryServerOfTheProductAndFailsOnARefusal()
+        {
+            Database("\"FROM tb_ServerList\": { \"results\": [ { \"columns\": [\"ServerID varchar(36)\"], \"rows\": [[\"G-1\"], [\"G-2\"]] } ] }");
+            Console("{ }");  // DeleteServerSetting not served: Result 1
+            var (code, _) = ProgramRunner.Run("GarsaLor.exe", "\"{\\\"wsiproducts\\\":[{\\\"product_name\\\":null,\\\"product_FQDN\\\":null," +
+                "\\\"product_account\\\":null,\\\"product_password\\\":null,\\\"product_type\\\":\\\"15\\\",\\\"action\\\":\\\"u\\\"}]}\"");
+            Assert.Equal(ProgramRunner.Code(-99), code);
+            Assert.Contains("DeleteServerSetting serverID=G-1&force=1&\nDeleteServerSetting serverID=G-2&force=1&", Log("soap.log"));
+            Assert.Contains("@ProductID='15'", Log("sql.log"));
+        }
+
+        [Fact]
+        public void MalformedJsonGivesInvalidParameterCode()
+        {
+            foreach (var exe in new[] { "GarsaLor.exe" })
+                Assert.Equal(ProgramRunner.Code(-1), ProgramRunner.Run(exe, "\"{not json\"").ExitCode);
         }
     }
 }
