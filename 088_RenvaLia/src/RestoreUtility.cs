@@ -10,13 +10,13 @@ namespace RenvaLia
     using System.IO.Compression;
     using System.Net;
     using System.Text.RegularExpressions;
-    using AlmeZo.TMCM.SaaSUtility.Utilities;
+    using AlmeZo.CALLEDOR.SaaSUtility.Utilities;
 
     public class RestoreUtility
     {
         private ILog m_log = LogManager.GetLogger(typeof(RestoreUtility));
         private RestoreSettings m_Settings;
-        private TMCMRegistry m_Reg;
+        private CALLEDORRegistry m_Reg;
         private string m_strTrendPath;
         private string m_strTMCMInstallPath;
 
@@ -30,9 +30,9 @@ namespace RenvaLia
                 throw new Exception("Fail to parse restore settings.");
             }
 
-            m_Reg = new TMCMRegistry();
+            m_Reg = new CALLEDORRegistry();
 
-            m_strTMCMInstallPath = m_Reg.GetTMCMInstallPath();
+            m_strTMCMInstallPath = m_Reg.GetCALLEDORInstallPath();
 
             m_strTrendPath = Path.GetFullPath(Path.Combine(m_strTMCMInstallPath, ".."));
         }
@@ -361,7 +361,7 @@ namespace RenvaLia
             {
                 MiscUtility aMisc = new MiscUtility();
 
-                string strFileName = Path.Combine(m_Settings.BackupTempDir, "TMCM.reg");
+                string strFileName = Path.Combine(m_Settings.BackupTempDir, "CALLEDOR.reg");
                 string strCmdLine = string.Format("regedit.exe /S \"{0}\"", strFileName);
                 string strDirectory = AppContext.BaseDirectory;
                 if (aMisc.ExecuteCommand(strCmdLine, strDirectory) != 0)
@@ -369,9 +369,9 @@ namespace RenvaLia
                     bRetVal = false;
                 }
 
-                if (File.Exists(Path.Combine(m_strTrendPath, "TMCM.reg")))
+                if (File.Exists(Path.Combine(m_strTrendPath, "CALLEDOR.reg")))
                 {
-                    File.Delete(Path.Combine(m_strTrendPath, "TMCM.reg"));
+                    File.Delete(Path.Combine(m_strTrendPath, "CALLEDOR.reg"));
                 }
             }
             catch (Exception e)

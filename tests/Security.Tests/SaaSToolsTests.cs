@@ -1,6 +1,11 @@
 using System;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using Microsoft.Win32;
 using Xunit;
@@ -93,10 +98,86 @@ namespace Security.Tests
             Assert.Contains("@ProductID='15'", Log("sql.log"));
         }
 
+        /// <summary>The install folder "Control Manager" under the home folder, with the database settings.</summary>
+        string Install()
+        {
+            var inst = Directory.CreateDirectory(Path.Combine(home, "Control Manager")).FullName;
+            File.Copy(Path.Combine(home, "DataSource.xml"), Path.Combine(inst, "DataSource.xml"));
+            Settings("HomeDirectory", inst);
+            return inst;
+        }
+
+        [Fact]
+        public void RenvaLiaBacksUpListedFilesRegistryAndWebConfigWithoutConnectionStrings()
+        {
+            var inst = Install();
+            Directory.CreateDirectory(Path.Combine(inst, "WebUI", "WebApp"));
+            Directory.CreateDirectory(Path.Combine(inst, "Logs"));
+            File.WriteAllText(Path.Combine(inst, "WebUI", "WebApp", "Web.config"), "<configuration><connectionStrings><add name=\"db\" " +
+                "connectionString=\"Password=secret\"/></connectionStrings><system.web><identity impersonate=\"true\"/></system.web></configuration>");
+            File.WriteAllText(Path.Combine(inst, "Logs", "a.log"), "a");
+            File.WriteAllText(Path.Combine(inst, "Logs", "b.txt"), "b");
+            File.WriteAllText(Path.Combine(home, "list.txt"), "DataSource.xml\r\nWebUI\\WebApp\r\nLogs\\*.log\r\n");
+            var zip = Path.Combine(home, "backup.zip");
+            // There is no Azure here: an account name that makes no host name, so the upload fails at once and the zip stays.
+            var (code, _) = ProgramRunner.Run("RenvaLia.exe", "\"{\\\"mode\\\":\\\"backup\\\",\\\"settings\\\":{\\\"sa_name\\\":\\\"no account\\\"," +
+                $"\\\"sa_key\\\":\\\"a2V5\\\",\\\"setting_container\\\":\\\"settings\\\",\\\"setting_zipname\\\":\\\"{zip}\\\"," +
+                $"\\\"backup_list_file\\\":\\\"{home}/list.txt\\\",\\\"backup_temp_dir\\\":\\\"{home}/temp\\\"}}}}\"");
+
+            Assert.Equal(ProgramRunner.Code(-99), code);
+            using (var archive = ZipFile.OpenRead(zip))
+            {
+                Assert.Equal(new[] { "CALLEDOR.reg", "Control Manager/DataSource.xml", "Control Manager/Logs/a.log", "Control Manager/WebUI/WebApp/Web.config" },
+                    archive.Entries.Select(e => e.FullName).OrderBy(n => n));
+                Assert.Contains("\"HomeDirectory\"=\"" + inst.Replace("\\", "\\\\") + "\"", new StreamReader(archive.GetEntry("CALLEDOR.reg").Open()).ReadToEnd());
+                var webConfig = new StreamReader(archive.GetEntry("Control Manager/WebUI/WebApp/Web.config").Open()).ReadToEnd();
+                Assert.DoesNotContain("secret", webConfig);
+                Assert.Contains("impersonate=\"true\"", webConfig);
+            }
+        }
+
+        [Fact]
+        public void RenvaLiaRestoresDownloadedFilesRegistryAndDatabase()
+        {
+            var inst = Install();
+            Database("\"TRUNCATE TABLE dbo.tb_SystemPatternList\": { }");
+            Directory.CreateDirectory(Path.Combine(inst, "DBConfig"));
+            Directory.CreateDirectory(Path.Combine(inst, "WebUI", "WebApp"));
+            File.WriteAllText(Path.Combine(inst, "WebUI", "WebApp", "Web.config"), "<configuration/>");
+            File.WriteAllText(Path.Combine(inst, "a.log"), "now");
+            var zip = Path.Combine(home, "served.zip");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            {
+                using (var w = new StreamWriter(archive.CreateEntry("Control Manager/a.log").Open())) w.Write("backed up");
+                using (var w = new StreamWriter(archive.CreateEntry("CALLEDOR.reg").Open()))
+                    w.Write("Windows Registry Editor Version 5.00\r\n\r\n[HKEY_LOCAL_MACHINE\\SOFTWARE\\AlmeZo\\TVCS]\r\n\"Version\"=\"9.9\"\r\n");
+            }
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start(); var port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
+            var http = new HttpListener();
+            http.Prefixes.Add($"http://127.0.0.1:{port}/");
+            http.Start();
+            Task.Run(() => { var c = http.GetContext(); var b = File.ReadAllBytes(zip); c.Response.OutputStream.Write(b, 0, b.Length); c.Response.Close(); });
+            try
+            {
+                var (code, output) = ProgramRunner.Run("RenvaLia.exe", $"\"{{\\\"mode\\\":\\\"restore\\\",\\\"settings\\\":{{\\\"settingfile_url\\\":\\\"http://127.0.0.1:{port}/backup.zip\\\"," +
+                    $"\\\"backup_zip_file\\\":\\\"{home}/dl.zip\\\",\\\"backup_temp_dir\\\":\\\"{home}/temp\\\"}}}}\"");
+                Assert.True(code == 0, output);
+                Assert.Contains("DBConfig.exe stand-in: -DBName=db_ControlManager -DBAccount=sa -DBPassword=*** -Mode=SQL", output);
+            }
+            finally { http.Close(); }
+            Assert.Equal("backed up", File.ReadAllText(Path.Combine(inst, "a.log")));
+            // The import was made by another process: read the key's file (this process keeps its own copy of the key).
+            Assert.Contains("type=\"string\">9.9</value>", File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") ?? "/etc/mono/registry",
+                "LocalMachine/software/almezo/tvcs/values.xml")));
+            Assert.Contains("TRUNCATE TABLE dbo.tb_SystemPatternList", Log("sql.log"));
+            Assert.False(Directory.Exists(Path.Combine(home, "temp")));
+        }
+
         [Fact]
         public void MalformedJsonGivesInvalidParameterCode()
         {
-            foreach (var exe in new[] { "GarsaLor.exe" })
+            foreach (var exe in new[] { "GarsaLor.exe", "RenvaLia.exe" })
                 Assert.Equal(ProgramRunner.Code(-1), ProgramRunner.Run(exe, "\"{not json\"").ExitCode);
         }
     }
