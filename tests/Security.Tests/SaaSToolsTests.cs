@@ -1,0 +1,184 @@
+using System;
+using System.Linq;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>The SaaS setup and status tools (051, 076, 087, 088, 101), each started as its README says;
+    /// the product's settings in Mono's registry, the database in stubs/SqlServer, the console's
+    /// sCloudService in stubs/sCloudService.</summary>
+    [Collection("ProductRegistry")]
+    public class SaaSToolsTests : IDisposable
+    {
+        readonly string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "saas-" + Path.GetRandomFileName())).FullName;
+        Process sql, soap;
+
+        public SaaSToolsTests()
+        {
+            File.WriteAllText(Path.Combine(home, "DataSource.xml"),
+                $"<DataSource><Source ID=\"sa\" Password=\"{new EncryptDecrypt().NewEncryptStr("pw")}\"/></DataSource>");
+            Settings("HomeDirectory", home, "DBName", "db_ControlManager", "SQLWinAccount", "0", "SQLServer", "127.0.0.1,1");
+        }
+
+        /// <summary>Name/value pairs into HKLM\SOFTWARE\AlmeZo\TVCS and its 32-bit view (101 reads that), flushed:
+        /// the programs read the registry files in their own process.</summary>
+        static void Settings(params string[] nv)
+        {
+            foreach (var path in new[] { @"SOFTWARE\AlmeZo\TVCS", @"SOFTWARE\Wow6432Node\AlmeZo\TVCS" })
+                using (var key = Registry.LocalMachine.CreateSubKey(path))
+                {
+                    for (int i = 0; i < nv.Length; i += 2) key.SetValue(nv[i], nv[i + 1]);
+                    key.Flush();
+                }
+        }
+
+        public void Dispose()
+        {
+            foreach (var p in new[] { sql, soap })
+                if (p != null && !p.HasExited) p.Kill();
+        }
+
+        /// <summary>Starts a stand-in of bin/ in the home folder and gives the port it printed.</summary>
+        string Start(string exe, string file, string json, string log, out Process p)
+        {
+            File.WriteAllText(Path.Combine(home, file), json);
+            p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", exe)}\" 0 {file} {log}")
+                { WorkingDirectory = home, UseShellExecute = false, RedirectStandardOutput = true });
+            var line = p.StandardOutput.ReadLine();
+            return line.Substring(line.LastIndexOf(':') + 1);
+        }
+
+        void Database(string statements) =>
+            Settings("SQLServer", "127.0.0.1," + Start("SqlServer.exe", "data.json", "{ \"statements\": {" + statements + "} }", "sql.log", out sql));
+
+        /// <summary>The console's sCloudService stand-in, named in SystemConfiguration.xml.</summary>
+        void Console(string answers) =>
+            File.WriteAllText(Path.Combine(home, "SystemConfiguration.xml"), "<Document><MSG><P Name=\"m_strProtocol\" Value=\"http\"/>" +
+                $"<P Name=\"m_uiWebServer_Port\" Value=\"{Start("sCloudService.exe", "answers.json", answers, "soap.log", out soap)}\"/>" +
+                "<P Name=\"m_strWebServer_HostName\" Value=\"127.0.0.1\"/></MSG></Document>");
+
+        string Log(string name) => File.ReadAllText(Path.Combine(home, name));
+
+        [Fact]
+        public void StatusCheckGivesGeneralCodeWhereServicesCannotBeQueried()
+        {
+            // Mono has no Windows services: ServiceController throws, Main's catch gives General (-99).
+            var (code, output) = ProgramRunner.Run("TMCMStatusCheckTool.exe", "");
+            Assert.Equal(ProgramRunner.Code(-99), code);
+            Assert.Contains("Return code = -99", output);
+        }
+
+        [Fact]
+        public void GarsaLorRegistersProductThroughConsoleService()
+        {
+            Console("{ \"AddServerSetting\": { \"Result\": 0, \"Data\": { \"server_guid\": \"G-9\" } } }");
+            var (code, o) = ProgramRunner.Run("GarsaLor.exe", "\"{\\\"wsiproducts\\\":[{\\\"product_name\\\":\\\"WSI\\\",\\\"product_FQDN\\\":\\\"wsi.local\\\"," +
+                "\\\"product_account\\\":\\\"admin\\\",\\\"product_password\\\":\\\"p&w\\\",\\\"product_type\\\":\\\"15\\\"}]}\"");
+            Assert.True(code == 0, o);
+            Assert.Contains("AddServerSetting serverFQDN=wsi.local&displayName=WSI&productID=15&userName=admin&password=p%26w", Log("soap.log"));
+        }
+
+        [Fact]
+        public void GarsaLorUnregistersEveryServerOfTheProductAndFailsOnARefusal()
+        {
+            Database("\"FROM tb_ServerList\": { \"results\": [ { \"columns\": [\"ServerID varchar(36)\"], \"rows\": [[\"G-1\"], [\"G-2\"]] } ] }");
+            Console("{ }");  // DeleteServerSetting not served: Result 1
+            var (code, _) = ProgramRunner.Run("GarsaLor.exe", "\"{\\\"wsiproducts\\\":[{\\\"product_name\\\":null,\\\"product_FQDN\\\":null," +
+                "\\\"product_account\\\":null,\\\"product_password\\\":null,\\\"product_type\\\":\\\"15\\\",\\\"action\\\":\\\"u\\\"}]}\"");
+            Assert.Equal(ProgramRunner.Code(-99), code);
+            Assert.Contains("DeleteServerSetting serverID=G-1&force=1&\nDeleteServerSetting serverID=G-2&force=1&", Log("soap.log"));
+            Assert.Contains("@ProductID='15'", Log("sql.log"));
+        }
+
+        /// <summary>The install folder "Control Manager" under the home folder, with the database settings.</summary>
+        string Install()
+        {
+            var inst = Directory.CreateDirectory(Path.Combine(home, "Control Manager")).FullName;
+            File.Copy(Path.Combine(home, "DataSource.xml"), Path.Combine(inst, "DataSource.xml"));
+            Settings("HomeDirectory", inst);
+            return inst;
+        }
+
+        [Fact]
+        public void RenvaLiaBacksUpListedFilesRegistryAndWebConfigWithoutConnectionStrings()
+        {
+            var inst = Install();
+            Directory.CreateDirectory(Path.Combine(inst, "WebUI", "WebApp"));
+            Directory.CreateDirectory(Path.Combine(inst, "Logs"));
+            File.WriteAllText(Path.Combine(inst, "WebUI", "WebApp", "Web.config"), "<configuration><connectionStrings><add name=\"db\" " +
+                "connectionString=\"Password=secret\"/></connectionStrings><system.web><identity impersonate=\"true\"/></system.web></configuration>");
+            File.WriteAllText(Path.Combine(inst, "Logs", "a.log"), "a");
+            File.WriteAllText(Path.Combine(inst, "Logs", "b.txt"), "b");
+            File.WriteAllText(Path.Combine(home, "list.txt"), "DataSource.xml\r\nWebUI\\WebApp\r\nLogs\\*.log\r\n");
+            var zip = Path.Combine(home, "backup.zip");
+            // There is no Azure here: an account name that makes no host name, so the upload fails at once and the zip stays.
+            var (code, _) = ProgramRunner.Run("RenvaLia.exe", "\"{\\\"mode\\\":\\\"backup\\\",\\\"settings\\\":{\\\"sa_name\\\":\\\"no account\\\"," +
+                $"\\\"sa_key\\\":\\\"a2V5\\\",\\\"setting_container\\\":\\\"settings\\\",\\\"setting_zipname\\\":\\\"{zip}\\\"," +
+                $"\\\"backup_list_file\\\":\\\"{home}/list.txt\\\",\\\"backup_temp_dir\\\":\\\"{home}/temp\\\"}}}}\"");
+
+            Assert.Equal(ProgramRunner.Code(-99), code);
+            using (var archive = ZipFile.OpenRead(zip))
+            {
+                Assert.Equal(new[] { "CALLEDOR.reg", "Control Manager/DataSource.xml", "Control Manager/Logs/a.log", "Control Manager/WebUI/WebApp/Web.config" },
+                    archive.Entries.Select(e => e.FullName).OrderBy(n => n));
+                Assert.Contains("\"HomeDirectory\"=\"" + inst.Replace("\\", "\\\\") + "\"", new StreamReader(archive.GetEntry("CALLEDOR.reg").Open()).ReadToEnd());
+                var webConfig = new StreamReader(archive.GetEntry("Control Manager/WebUI/WebApp/Web.config").Open()).ReadToEnd();
+                Assert.DoesNotContain("secret", webConfig);
+                Assert.Contains("impersonate=\"true\"", webConfig);
+            }
+        }
+
+        [Fact]
+        public void RenvaLiaRestoresDownloadedFilesRegistryAndDatabase()
+        {
+            var inst = Install();
+            Database("\"TRUNCATE TABLE dbo.tb_SystemPatternList\": { }");
+            Directory.CreateDirectory(Path.Combine(inst, "DBConfig"));
+            Directory.CreateDirectory(Path.Combine(inst, "WebUI", "WebApp"));
+            File.WriteAllText(Path.Combine(inst, "WebUI", "WebApp", "Web.config"), "<configuration/>");
+            File.WriteAllText(Path.Combine(inst, "a.log"), "now");
+            var zip = Path.Combine(home, "served.zip");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            {
+                using (var w = new StreamWriter(archive.CreateEntry("Control Manager/a.log").Open())) w.Write("backed up");
+                using (var w = new StreamWriter(archive.CreateEntry("CALLEDOR.reg").Open()))
+                    w.Write("Windows Registry Editor Version 5.00\r\n\r\n[HKEY_LOCAL_MACHINE\\SOFTWARE\\AlmeZo\\TVCS]\r\n\"Version\"=\"9.9\"\r\n");
+            }
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start(); var port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
+            var http = new HttpListener();
+            http.Prefixes.Add($"http://127.0.0.1:{port}/");
+            http.Start();
+            Task.Run(() => { var c = http.GetContext(); var b = File.ReadAllBytes(zip); c.Response.OutputStream.Write(b, 0, b.Length); c.Response.Close(); });
+            try
+            {
+                var (code, output) = ProgramRunner.Run("RenvaLia.exe", $"\"{{\\\"mode\\\":\\\"restore\\\",\\\"settings\\\":{{\\\"settingfile_url\\\":\\\"http://127.0.0.1:{port}/backup.zip\\\"," +
+                    $"\\\"backup_zip_file\\\":\\\"{home}/dl.zip\\\",\\\"backup_temp_dir\\\":\\\"{home}/temp\\\"}}}}\"");
+                Assert.True(code == 0, output);
+                Assert.Contains("DBConfig.exe stand-in: -DBName=db_ControlManager -DBAccount=sa -DBPassword=*** -Mode=SQL", output);
+            }
+            finally { http.Close(); }
+            Assert.Equal("backed up", File.ReadAllText(Path.Combine(inst, "a.log")));
+            // The import was made by another process: read the key's file (this process keeps its own copy of the key).
+            Assert.Contains("type=\"string\">9.9</value>", File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") ?? "/etc/mono/registry",
+                "LocalMachine/software/almezo/tvcs/values.xml")));
+            Assert.Contains("TRUNCATE TABLE dbo.tb_SystemPatternList", Log("sql.log"));
+            Assert.False(Directory.Exists(Path.Combine(home, "temp")));
+        }
+
+        [Fact]
+        public void MalformedJsonGivesInvalidParameterCode()
+        {
+            foreach (var exe in new[] { "GarsaLor.exe", "RenvaLia.exe" })
+                Assert.Equal(ProgramRunner.Code(-1), ProgramRunner.Run(exe, "\"{not json\"").ExitCode);
+        }
+    }
+}
