@@ -1,4 +1,3 @@
-using Core.Common.CommonDefinition.Const;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;

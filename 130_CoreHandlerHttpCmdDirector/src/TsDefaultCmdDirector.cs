@@ -29,7 +29,7 @@ namespace Core.Handler.HttpCmdDirector
     /// </summary>
     public class TsDefaultCmdDirector : IHttpCommandDirector
     {
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger(CommonInfo.CmeSrvLogInstanceName.OSCE_iES);
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger(CommonInfo.CmeSrvLogInstanceName.OSCE_iES);
         private readonly EntryDecorator m_entryDecorator = new EntryDecorator();
         private readonly IServerMsgSender m_sender = ServerMsgSenderFactory.CreateDefaultMsgSender();
         private readonly IServerUtil m_serverUtil = CommandUtilFactory.CreateServerUtil();

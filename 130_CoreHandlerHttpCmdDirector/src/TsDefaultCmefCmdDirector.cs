@@ -1,4 +1,3 @@
-using Core.Common.CommonDefinition.Const;
 using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Log;

@@ -1,4 +1,3 @@
-using Core.Common.CommonDefinition.Const;
 using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;

@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Response;

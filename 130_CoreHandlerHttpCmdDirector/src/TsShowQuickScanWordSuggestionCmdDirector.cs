@@ -1,4 +1,3 @@
-using Core.Common.CommonDefinition.Const;
 using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Log;
@@ -18,7 +17,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using Core.Common.CommonDefinition.Utility;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 namespace Core.Handler.HttpCmdDirector

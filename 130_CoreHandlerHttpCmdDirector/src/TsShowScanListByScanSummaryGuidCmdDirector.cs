@@ -29,7 +29,7 @@ namespace Core.Handler.HttpCmdDirector
     /// </summary>
     public class TsShowScanListByScanSummaryGuidCmdDirector : IHttpCommandDirector
     {
-        readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger(CommonInfo.CmeSrvLogInstanceName.OSCE_iES);
+        readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger(CommonInfo.CmeSrvLogInstanceName.OSCE_iES);
         readonly HttpCmdDirectorHelper m_helper = new HttpCmdDirectorHelper();
         readonly EntryDecorator m_entryDecorator = new EntryDecorator();
         readonly AServerMsgSender m_sender = new DefaultMsgSender();
@@ -54,7 +54,7 @@ namespace Core.Handler.HttpCmdDirector
             int limit = 0;
             int offset = 0;
             int serverCount = 0;
-            CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> targetAgentEndpointEntityList;
+            Core.Common.CommonDefinition.Entity.MyDictionary<string, List<EndpointEntity>> targetAgentEndpointEntityList;
             bool hasCriteria;
             bool isStreamingQuery = false;
             bool willSkipEmptyResponse = false;

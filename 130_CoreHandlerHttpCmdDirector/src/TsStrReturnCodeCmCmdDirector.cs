@@ -18,7 +18,7 @@ namespace Core.Handler.HttpCmdDirector
     /// </summary>
     public class TsStrReturnCodeCmCmdDirector : IHttpCommandDirector
     {
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger(CommonInfo.CmeSrvLogInstanceName.OSCE_iES);
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger(CommonInfo.CmeSrvLogInstanceName.OSCE_iES);
 
         private readonly AServerMsgSender m_sender = new StrReturnCodeCmMsgSender();
         private readonly ResponseAggregator m_aggregator = new ResponseAggregator();

@@ -16,7 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using log4net;
 using System.IO;
 

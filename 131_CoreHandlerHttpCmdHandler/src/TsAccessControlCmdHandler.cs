@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
-using CommonDefinition.Entity;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Log;
 
 using log4net;
 

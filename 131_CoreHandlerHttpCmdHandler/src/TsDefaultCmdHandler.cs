@@ -4,7 +4,7 @@ using Core.Handler.HandlerDefinition.Response.ResultData;
 using Core.Handler.HttpCmdDirector;
 using Core.Handler.HttpCmdDirector.Interface;
 using Core.Handler.HttpCmdHandler.Interface;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using log4net;
 
 namespace Core.Handler.HttpCmdHandler

@@ -1,3 +1,4 @@
+using Core.Handler.HandlerDefinition.Request;
 using log4net;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Log;

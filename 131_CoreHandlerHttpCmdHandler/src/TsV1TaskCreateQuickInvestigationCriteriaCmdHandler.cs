@@ -1,7 +1,7 @@
 using System;
 
-using CommonDefinition.Entity;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Log;
 
 using log4net;
 
@@ -13,7 +13,6 @@ using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HandlerDefinition.Response;
 using Core.Handler.HandlerDefinition.Response.ResultData;
-using Core.Handler.HttpCmdHandler.Common;
 using Core.Handler.HttpCmdHandler.Interface;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util;

@@ -1,5 +1,5 @@
-using CommonDefinition.Entity;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Log;
 
 using log4net;
 
@@ -11,7 +11,6 @@ using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HandlerDefinition.Response;
 using Core.Handler.HandlerDefinition.Response.ResultData;
-using Core.Handler.HttpCmdHandler.Common;
 using Core.Handler.HttpCmdHandler.Interface;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util;

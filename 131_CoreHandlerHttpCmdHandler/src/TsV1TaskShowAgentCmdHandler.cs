@@ -2,7 +2,7 @@ using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util.Interface;
 using log4net;
 using System.Collections.Generic;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpCmdHandler.Interface;
 using Core.Handler.HandlerDefinition.Response.ResultData;

@@ -1,4 +1,4 @@
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HandlerDefinition.Request.Payload;

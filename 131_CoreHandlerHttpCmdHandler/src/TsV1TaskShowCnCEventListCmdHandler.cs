@@ -6,7 +6,6 @@ using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util.Interface;
 
 using Core.Handler.HandlerDefinition.Request.Payload;
-using Core.Handler.HandlerDefinition.Request.PostCondition;
 using Core.Handler.HttpCmdHandler.Interface;
 using Core.Handler.HttpPostCmdHandler.Interface;
 

@@ -1,3 +1,4 @@
+using Core.Handler.HandlerDefinition.Request;
 using System.Collections.Generic;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Log;

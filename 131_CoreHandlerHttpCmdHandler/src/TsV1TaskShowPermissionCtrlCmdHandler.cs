@@ -1,4 +1,4 @@
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition;
 using Core.Common.CommonDefinition.CmService;
 using Core.Common.CommonDefinition.Error;
@@ -57,7 +57,7 @@ namespace Core.Handler.HttpCmdHandler
             {
                 // Any server at all in the combined Mac and Windows list counts as managed; the
                 // optional status details are switched off because only the count matters.
-                if (m_serverUtil.GetServerListOfMacNWin(parms, includeActionIsolationAvailableServer: false, includeProfileImportStatus: false, includeAgentConnectionStatus: false, includeAgentNotAuthorized: false).Count > 0)
+                if (m_serverUtil.GetServerListOfMacNWin(parms).Count > 0)
                 {
                     isTMCM = true;
                 }

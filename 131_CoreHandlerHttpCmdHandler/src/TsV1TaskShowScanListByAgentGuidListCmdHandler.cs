@@ -1,5 +1,5 @@
-using CommonDefinition.Log;
-using CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HandlerDefinition.Request.Payload;
 using Core.Handler.HttpCmdDirector;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using CommonDefinition.Entity;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Log;
 
 using log4net;
 
@@ -14,7 +14,6 @@ using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HandlerDefinition.Request.Payload;
 using Core.Handler.HttpCmdDirector;
-using Core.Handler.HttpCmdHandler.Common;
 using Core.Handler.HttpCmdHandler.Interface;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util.Interface;

@@ -3,7 +3,6 @@ using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HandlerDefinition.Request.Payload;
-using Core.Handler.HandlerDefinition.Request.PostCondition;
 using Core.Handler.HandlerDefinition.Response;
 using Core.Handler.HandlerDefinition.Response.ResultData;
 using Core.Handler.HttpCmdHandler.Interface;

@@ -5,7 +5,7 @@ using Core.Handler.HandlerDefinition.Request.Payload;
 using Core.Handler.HandlerDefinition.Response.ResultData;
 using Core.Handler.HttpCmdHandler.Interface;
 using Core.Utility.CommandUtil.Util;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using log4net;
 using Newtonsoft.Json;
 using System.Collections.Generic;

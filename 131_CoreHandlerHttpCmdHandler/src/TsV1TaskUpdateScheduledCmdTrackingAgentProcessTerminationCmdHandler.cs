@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using CommonDefinition.Entity;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Log;
 using Newtonsoft.Json.Linq;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Log;

@@ -1,4 +1,3 @@
-using Core.Common.CommonDefinition.Define;
 using Core.Common.CommonDefinition.Error;
 using log4net;
 using Newtonsoft.Json.Linq;
@@ -14,7 +13,7 @@ namespace Core.Handler.RequestHandler
     /// </summary>
     public class RequestFormDataParser : RequestParser
     {
-        readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         //Add Parameter Definition
         Dictionary<string, Type> m_RequestFromDataParms = new Dictionary<string, Type>

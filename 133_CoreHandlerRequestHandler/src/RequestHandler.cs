@@ -1,7 +1,6 @@
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 
-using Core.Common.CommonDefinition.Define;
 using Core.Handler.HttpCmdHandler;
 using System.Web;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services;
@@ -20,9 +19,9 @@ namespace Core.Handler.RequestHandler
 {
     public class RequestHandler
     {
-        readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
-        HttpCmdHandler m_cmdHander;
+        HttpCmdHandler.HttpCmdHandler m_cmdHander;
         TMCM_UserInfo m_userInfo;
         readonly RequestHandlerHelper m_helper = new RequestHandlerHelper();
 
@@ -36,7 +35,7 @@ namespace Core.Handler.RequestHandler
         public RequestHandler(TMCM_UserInfo user)
         {
             m_userInfo = user;
-            m_cmdHander = new HttpCmdHandler(m_userInfo);
+            m_cmdHander = new HttpCmdHandler.HttpCmdHandler(m_userInfo);
 
             CommandUtilFactory.CreateConfigUtil().LoadDefaultConfigs();
         }

@@ -4,7 +4,6 @@ using Core.Common.CommonDefinition.Error;
 using Newtonsoft.Json;
 using System.Web;
 using Core.Common.CommonDefinition.Response;
-using Core.Common.CommonDefinition.Define;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpCmdHandler;
 using Core.Utility.CommandUtil;
@@ -16,7 +15,7 @@ namespace Core.Handler.RequestHandler
 {
     public class RequestHandlerHelper
     {
-        readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         public bool GetJsonToken(string path, JObject jsonObj, out JToken jsonToken)
         {

@@ -1,4 +1,3 @@
-using Core.Common.CommonDefinition.Define;
 using Core.Common.CommonDefinition.Error;
 using log4net;
 using Newtonsoft.Json.Linq;
@@ -15,7 +14,7 @@ namespace Core.Handler.RequestHandler
     /// </summary>
     public class RequestJsonParser : RequestParser
     {
-        readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         //Add Parameter Definition
         List<string> m_RequestParms = new List<string> { "ContentId", "IsStreaming", "IsSync", "Payload", "TaskId", "TopN", "Url", "TaskType" };

@@ -1,4 +1,3 @@
-using Core.Common.CommonDefinition.Define;
 using Core.Common.CommonDefinition.Error;
 using Core.Handler.RequestHandler.Interface;
 using log4net;
@@ -14,7 +13,7 @@ namespace Core.Handler.RequestHandler
     /// </summary>
     public class RequestParser : IRequestParser
     {
-        readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         readonly List<string> nonReadonlyAPI4ReadonlyUserList = new List<string>{
             "V1/Task/UpdateScanSummaryStatus".ToUpper()
         };

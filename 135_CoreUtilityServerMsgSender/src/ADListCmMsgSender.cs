@@ -1,3 +1,4 @@
+using Core.Common.CommonDefinition.CommandSetting;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,12 +21,8 @@ using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Utility.ServerMsgSender.Interface;
 using System.Threading.Tasks;
-using CommonDefinition.Extensions;
-using CommonDefinition.Log;
-using CommonDefinition.Constant;
-using Core.Common.CommonDefinition.ServerWebConnector;
-using Core.Utility.ServerMsgSender.ApiMapping.Interface;
-using Core.Utility.ServerMsgSender.ApiMapping;
+using Core.Common.CommonDefinition.Extensions;
+using Core.Common.CommonDefinition.Log;
 
 namespace Core.Utility.ServerMsgSender
 {

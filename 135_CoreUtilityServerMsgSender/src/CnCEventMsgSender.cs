@@ -13,7 +13,7 @@ using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Error;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 namespace Core.Utility.ServerMsgSender

@@ -1,6 +1,6 @@
 #region
 
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Utility.BaseUtil.WebConnector;
@@ -16,7 +16,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using CommonDefinition.Extensions;
+using Core.Common.CommonDefinition.Extensions;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 #endregion

@@ -1,7 +1,7 @@
 #region
 
-using CommonDefinition.Entity;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;

@@ -4,12 +4,11 @@ using log4net;
 using Core.Utility.BaseUtil.WebConnector;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Error;
-using CommonDefinition.Entity;
-using CommonDefinition.Extensions;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Entity;
+using Core.Common.CommonDefinition.Extensions;
+using Core.Common.CommonDefinition.Log;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using CommonDefinition.Json;
 using Core.Common.CommonDefinition.Response;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 

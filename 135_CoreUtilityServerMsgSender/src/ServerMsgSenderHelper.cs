@@ -46,7 +46,7 @@ namespace Core.Utility.ServerMsgSender {
 
     private const string JOBJECT_SERVER_ID_PATH = "Payload.serverGuid";
 
-    private readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+    private readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
     private IServerUtil m_serverUtil = new ServerUtil();
     private IServerAliveInfoUtil m_serverAliveInfoUtil = new ServerAliveInfoUtil();
     private AWebConnector m_webConnector = WebConnectorFactory.CreateDefaultWebConnector();

@@ -1,3 +1,4 @@
+using Core.Common.CommonDefinition.CommandSetting;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -11,9 +12,8 @@ using Core.Utility.CommandUtil.Util.Interface;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Response;
-using CommonDefinition.Json;
-using CommonDefinition.Extensions;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Extensions;
+using Core.Common.CommonDefinition.Log;
 using System.Web;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 

@@ -1,5 +1,5 @@
 using Core.Common.CommonDefinition.Error;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Response;
 using Core.Utility.BaseUtil.WebConnector;
@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 using System.Web;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using System.Diagnostics.CodeAnalysis;
-using CommonDefinition.Extensions;
+using Core.Common.CommonDefinition.Extensions;
 
 namespace Core.Utility.ServerMsgSender
 {

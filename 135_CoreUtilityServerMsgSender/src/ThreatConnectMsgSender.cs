@@ -11,7 +11,6 @@ using Newtonsoft.Json.Linq;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Response;
-using Core.Common.CommonDefinition.Const;
 using Core.Common.CommonDefinition.Log;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util.Interface;
@@ -29,7 +28,7 @@ namespace Core.Utility.ServerMsgSender
     /// </summary>
     public class ThreatConnectMsgSender : AServerMsgSender
     {
-        private static readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private static readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         public override ParmDictionary Send(ParmDictionary parms)
         {

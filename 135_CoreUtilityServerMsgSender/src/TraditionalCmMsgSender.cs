@@ -1,3 +1,4 @@
+using Core.Common.CommonDefinition.CommandSetting;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +11,7 @@ using Newtonsoft.Json.Linq;
 using log4net;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
-using CommonDefinition.Extensions;
+using Core.Common.CommonDefinition.Extensions;
 using Core.Common.CommonDefinition;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Log;
@@ -29,7 +30,7 @@ namespace Core.Utility.ServerMsgSender
     /// </summary>
     public class TraditionalCmMsgSender : AServerMsgSender
     {
-        private static readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private static readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         private readonly ICookieUtil m_cookieUtil = CommandUtilFactory.CreateCookieUtil();
 

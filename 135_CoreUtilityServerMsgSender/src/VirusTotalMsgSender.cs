@@ -1,3 +1,5 @@
+using Core.Common.CommonDefinition.Response;
+using Core.Common.CommonDefinition.CommandSetting;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
 using Core.Common.CommonDefinition;
-using Core.Common.CommonDefinition.Const;
 using Core.Common.CommonDefinition.Error;
 using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
@@ -27,7 +28,7 @@ namespace Core.Utility.ServerMsgSender
     /// </summary>
     public class VirusTotalMsgSender : AServerMsgSender
     {
-        private static readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private static readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         public override ParmDictionary Send(ParmDictionary parms)
         {

@@ -13,5 +13,8 @@ namespace Core.Common.CommonDefinition.Auditing
         SUCCESS = 1,
 
         BLOCK = 2,
+        // Names the Core parts (130-135) use
+        SUCCEEDED = SUCCESS, Success = SUCCESS, Succeed = SUCCESS, Failure = FAILED, Failed = FAILED,
+
     }
 }

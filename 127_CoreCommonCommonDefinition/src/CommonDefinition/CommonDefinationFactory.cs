@@ -12,6 +12,8 @@ namespace CommonDefinition
         public static IJsonHelper CreateJsonHelper() { return new JsonHelper(); }
 
         public static IDatetimeHelper CreateDatetimeHelper() { return new DatetimeHelper(); }
+
+        public static L10n.IL10nHelper CreateL10nHelper() { return new L10nHelper(); }
     }
 
     public class DatetimeHelper : IDatetimeHelper
@@ -72,6 +74,16 @@ namespace CommonDefinition
         public bool TryParseJArray(string json, ref JArray jsonArrayObj)
         {
             try { jsonArrayObj = JArray.Parse(json); return true; } catch (Exception) { return false; }
+        }
+    }
+
+    /// <summary>Written from its caller (132 TsCreateProcessTerminationPostCmdHandler): no string table is
+    /// shipped, so the key is the template and the dynamic values fill its {0}, {1}, ...</summary>
+    public class L10nHelper : L10n.IL10nHelper
+    {
+        public string GetString(string l10nKey, string[] dynamicValues = null)
+        {
+            return dynamicValues == null ? l10nKey : string.Format(l10nKey, dynamicValues);
         }
     }
 }

@@ -141,5 +141,8 @@ namespace Core.Common.CommonDefinition.Error
         // Agent
         ES_E_AGENT_GUID_NOT_EXIST = -2300,
         ES_E_AGENT_ID_NOT_EXIST = -2301,
+        // Names the Core parts (130-135) use
+        GATEWAY_UNKNOWN = -1000000, C01001001_CMS_CONNECTION_FAILED = -1001001, C01001002_CMS_INVALID_RESPONSE = -1001002, C01001008_NO_TARGETED_SERVERS = -1001008,
+
     }
 }

@@ -9,5 +9,8 @@ namespace Core.Common.CommonDefinition.Type
         Schedule = 1,
         ScanSummary = 2,
         ScanSummaryAgent = 3,
+        // Names the Core parts (130-135) use
+        SCAN_SCHEDULE = Schedule, SCAN_SUMMARY = ScanSummary, SCAN_SUMMARY_AGENT = ScanSummaryAgent,
+
     }
 }

@@ -15,5 +15,8 @@ namespace Core.Common.CommonDefinition.Type
         /// 99 stands apart from the other numbers and does not match any ScanType value.
         /// </summary>
         IOC_QUICKINV = 99,
+        // Names the Core parts (130-135) use
+        JSON = 4, STIX_11 = 5, V2_IOC = 7,
+
     }
 }

@@ -7,6 +7,9 @@ namespace Core.Common.CommonDefinition.Type
     {
         NONE = 0,
         VIRUSTOTAL_API = 1,
-        VIRUSTOTAL_SEARCH = 2
+        VIRUSTOTAL_SEARCH = 2,
+        // Names the Core parts (130-135) use
+        VirusTotalAPI = VIRUSTOTAL_API, VirusTotalSearch = VIRUSTOTAL_SEARCH,
+
     }
 }

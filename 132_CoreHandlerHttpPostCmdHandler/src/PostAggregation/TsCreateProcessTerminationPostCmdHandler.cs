@@ -9,7 +9,7 @@ using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util.Interface;
 using CommandUtil.Ext;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Newtonsoft.Json.Linq;
 using CommonDefinition.Interface;
 using CommonDefinition;
@@ -23,7 +23,7 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation
     /// </summary>
     public class TsCreateProcessTerminationPostCmdHandler : IPostCmdHandler
     {
-        private readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly PostCmdHandlerHelper m_helper = new PostCmdHandlerHelper();
         private readonly IProcessTerminationUtil m_processTerminationUtil = CommandUtilFactory.CreateProcessTerminationUtil();
         private readonly IRequestUtil m_requestUtil = CommandUtilFactory.CreateRequestUtil();

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using log4net;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler.Interface;
@@ -22,7 +22,7 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation
     /// </summary>
     public class TsFilteredContentPostCmdHandler : IPostCmdHandler
     {
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private PostCmdHandlerHelper m_helper = new PostCmdHandlerHelper();
         private JObject requestObj;
 

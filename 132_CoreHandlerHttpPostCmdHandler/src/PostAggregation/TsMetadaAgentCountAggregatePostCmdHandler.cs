@@ -5,7 +5,7 @@ using Core.Common.CommonDefinition;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler.Interface;
 using Newtonsoft.Json.Linq;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 
 namespace Core.Handler.HttpPostCmdHandler.PostAggregation
 {
@@ -15,7 +15,7 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation
     /// </summary>
     public class TsMetadaAgentCountAggregatePostCmdHandler : IPostCmdHandler
     {
-        private readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private PostCmdHandlerHelper m_helper = new PostCmdHandlerHelper();
         public ParmDictionary Process(ParmDictionary parms)
         {

@@ -5,7 +5,7 @@ using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler.Interface;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Handler.HandlerDefinition.Response.ResultData;
@@ -20,7 +20,7 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation
     public class TsScanSummaryEntityStatusPostCmdHandler : IPostCmdHandler
     {
         private readonly IScanSummaryUtil m_scanSummaryUtil = CommandUtilFactory.CreateScanSummaryUtil();
-        private readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private PostCmdHandlerHelper m_helper = new PostCmdHandlerHelper();
 
         public ParmDictionary Process(ParmDictionary parms)

@@ -7,7 +7,7 @@ using Core.Utility.CommandUtil.Util.Interface;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 
 namespace Core.Handler.HttpPostCmdHandler.PostAggregation
 {
@@ -17,7 +17,7 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation
     /// </summary>
     public class TsScanSummaryPurgedStatusPostCmdHandler : IPostCmdHandler
     {
-        private readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private PostCmdHandlerHelper m_helper = new PostCmdHandlerHelper();
         private IScanSummaryUtil m_scanSummaryUtil = CommandUtilFactory.CreateScanSummaryUtil();
         public ParmDictionary Process(ParmDictionary parms)

@@ -1,20 +1,18 @@
+using CommonDefinition;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Core.Utility.CommandUtil.Util;
 using Core.Common.CommonDefinition.Paramter;
-using Core.Common.CommonDefinition.Socket;
-using Core.Common.CommonDefinition.SqlConn;
 
 using Newtonsoft.Json.Linq;
 using Core.Utility.CommandUtil.Util.Interface;
 using log4net;
 using Core.Common.CommonDefinition.Log;
 using Core.Utility.CommandUtil;
-using Core.Common.CommonDefinition.Interface;
+using CommonDefinition.Interface;
 using Core.Common.CommonDefinition;
 using Core.Common.CommonDefinition.Entity;
-using Core.Common.CommonDefinition.Filter;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Handler.HandlerDefinition.Request;
 using Core.Handler.HandlerDefinition.Request.Payload;

@@ -8,12 +8,10 @@ using System.Collections.Generic;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Core.Common.CommonDefinition.Filter;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Common.CommonDefinition;
-using Core.Common.CommonDefinition.Interface;
+using CommonDefinition.Interface;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
-using Core.Common.CommonDefinition.QueryType;
 
 namespace Core.Handler.HttpPostCmdHandler.PostAggregation
 {

@@ -1,6 +1,7 @@
 using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler.Aggregation.CmdHandler;
+using Core.Handler.HttpPostCmdHandler.Interface;
 using Core.Handler.HttpPostCmdHandler.Aggregation.CmdHandler.Interface;
 using Core.Utility.CommandUtil.Util;
 using log4net;

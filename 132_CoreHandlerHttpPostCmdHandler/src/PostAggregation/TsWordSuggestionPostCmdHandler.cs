@@ -3,7 +3,7 @@ using System.Linq;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler.Aggregation.CmdHandler;
 using Core.Handler.HttpPostCmdHandler.Interface;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using log4net;
 using Newtonsoft.Json.Linq;
 using Core.Common.CommonDefinition;
@@ -16,7 +16,7 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation
     /// </summary>
     public class TsWordSuggestionPostCmdHandler : APostCmdHandler, IPostCmdHandler
     {
-        private readonly ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private readonly ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
         public ParmDictionary Process(ParmDictionary parms)
         {

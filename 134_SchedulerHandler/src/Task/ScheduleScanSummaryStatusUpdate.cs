@@ -12,7 +12,7 @@ using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Core.Handler.HandlerDefinition.Request.Payload;
 using Core.Handler.HandlerDefinition.Request;
 using CommonDefinition;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Newtonsoft.Json.Linq;
 using System.Diagnostics;
 using Core.Handler.HttpCmdHandler;

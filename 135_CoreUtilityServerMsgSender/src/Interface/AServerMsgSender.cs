@@ -1,3 +1,4 @@
+using Core.Common.CommonDefinition.CommandSetting;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -10,13 +11,11 @@ using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Response;
 using Core.Utility.BaseUtil.WebConnector;
 using Core.Utility.CommandUtil;
-using Core.Utility.CommandUtil.CommandUtilTypeDef.Error;
 using Core.Utility.CommandUtil.Util;
 using Core.Utility.CommandUtil.Util.Interface;
 using Core.Utility.Decorator.Interface;
 using Core.Utility.Decorator.SingleResponse;
 using Core.Utility.Decorator.SingleServer;
-using OSCE_iES_CommandUtil.CommandUtil.CommandUtilTypeDef.Error;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 using Newtonsoft.Json;
@@ -27,7 +26,7 @@ namespace Core.Utility.ServerMsgSender.Interface {
   /// Define abstract <see cref="IServerMsgSender"/>
   /// </summary>
   public abstract class AServerMsgSender : IServerMsgSender {
-    private static readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+    private static readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
 
     /// <summary>
     /// Built when each sender is constructed, so a helper set on the factory later does not reach

@@ -43,5 +43,11 @@ namespace Core.Common.CommonDefinition.Extensions
                 throw;
             }
         }
+
+        /// <summary>The same for a call without a result (132 TsAuditingPostCmdHandler).</summary>
+        public static void TryCatchLogThrow(this ILog log, Action action)
+        {
+            TryCatchLogThrow(log, () => { action(); return 0; });
+        }
     }
 }

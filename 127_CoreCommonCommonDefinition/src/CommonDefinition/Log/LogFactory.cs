@@ -6,6 +6,9 @@ namespace Core.Common.CommonDefinition.Log
 {
     public static class LogFactory
     {
+        /// <summary>Logger names (131 handlers).</summary>
+        public static class Level1 { public const string OSCEiES = "OSCE_iES"; }
+
         /// <summary>The log4net logger of that name (the Core parts log as "OSCE_iES").</summary>
         public static ILog CreateLogger(string name)
         {

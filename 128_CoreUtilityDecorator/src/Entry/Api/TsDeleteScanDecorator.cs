@@ -8,7 +8,6 @@ using Core.Utility;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Core.Handler.HttpPostCmdHandler.Bean.Property;
 
 namespace Core.Utility.Decorator.Entry.Api
 {

@@ -10,7 +10,7 @@ namespace Core.Handler.HandlerDefinition.Request.Payload
         public class RequestPayload
         {
             [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
-            public int pageId { get; set; }
+            public int? pageId { get; set; }
         }
 
         public RequestPayload Payload { get; set; }

@@ -1,4 +1,4 @@
-using Core.Common.CommonDefinition.Interface;
+using CommonDefinition.Interface;
 using Core.Common.CommonDefinition.Paramter;
 using Newtonsoft.Json.Linq;
 using System;
@@ -23,7 +23,7 @@ namespace Core.Handler.HttpPostCmdHandler.Aggregation.CmdHandler
         private readonly ILog m_log = CommonDefinitionLog.LogFactory.CreateLogger("OSCE_iES");
         protected PostCmdHandlerHelper m_helper = new PostCmdHandlerHelper();
 
-        public abstract string GetPathRequestScanSummaryId();
+        public virtual string GetPathRequestScanSummaryId() { return null; }
 
         /// <summary>
         /// Rewrites the response in place so Data holds successTargetList and failedTargetList. The

@@ -1,5 +1,5 @@
 using Core.Common.CommonDefinition.Error;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler.PostAggregation.Audit.Interface;
 using Core.Utility.CommandUtil;

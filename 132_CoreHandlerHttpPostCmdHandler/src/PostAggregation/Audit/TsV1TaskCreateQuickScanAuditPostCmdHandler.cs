@@ -1,5 +1,5 @@
 using Core.Common.CommonDefinition.Auditing;
-using Core.Common.CommonDefinition.Interface;
+using CommonDefinition.Interface;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler.PostAggregation.Audit.Interface;
 using Core.Utility.CommandUtil;
@@ -9,7 +9,6 @@ using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 using Core.Common.CommonDefinition.Log;
 
-using CommonDefinition = Core.Common.CommonDefinition;
 using LogFactory = Core.Common.CommonDefinition.Log.LogFactory;
 
 using log4net;

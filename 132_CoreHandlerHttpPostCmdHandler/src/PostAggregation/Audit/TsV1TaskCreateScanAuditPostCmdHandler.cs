@@ -1,5 +1,5 @@
 using Core.Common.CommonDefinition.Error;
-using CommonDefinition.Log;
+using Core.Common.CommonDefinition.Log;
 using Core.Common.CommonDefinition.Auditing;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Common.CommonDefinition.Type;

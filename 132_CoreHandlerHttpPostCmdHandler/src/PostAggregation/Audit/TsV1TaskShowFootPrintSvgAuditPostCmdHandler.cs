@@ -1,5 +1,5 @@
 using Core.Common.CommonDefinition.Auditing;
-using Core.Common.CommonDefinition.Interface;
+using CommonDefinition.Interface;
 using Core.Common.CommonDefinition.Paramter;
 using Core.Handler.HttpPostCmdHandler.PostAggregation.Audit.Interface;
 using Core.Utility.CommandUtil;

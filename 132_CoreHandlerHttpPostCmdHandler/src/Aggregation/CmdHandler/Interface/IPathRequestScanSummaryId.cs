@@ -1,4 +1,4 @@
-using Core.Common.CommonDefinition.Interface;
+using CommonDefinition.Interface;
 using Core.Common.CommonDefinition.Paramter;
 using Newtonsoft.Json.Linq;
 using CommonDefinition = Core.Common.CommonDefinition;

@@ -88,6 +88,13 @@ namespace Core.Utility.CommandUtil.Util
             return serverEntityList;
         }
 
+        /// <summary>The form 131's handlers call (written from them): the Windows servers with status, under RBAC and SSO;
+        /// the two flags name kinds of server the list holds anyway.</summary>
+        public List<TMCMServerEntity> GetWinServerEntityListWithStatusChecking(List<string> specifiedServerTuidList, ParmDictionary parms, bool includeOnlySupportServer, bool includeHasExceptionServer = false)
+        {
+            return GetWinServerEntityListWithStatusChecking(specifiedServerTuidList, parms, true, true, null);
+        }
+
         public List<TMCMServerEntity> GetWinServerEntityListWithStatusChecking(List<string> specifiedServerTuidList, ParmDictionary parms, bool withRBAC = true, bool bNeedSSO = true, TMCM_UserInfo userInfo = null)
         {
             m_log.Debug(string.Format(">> [withRBAC]={0}, [bNeedSSO]={1}, [specifiedServerTuidList.Count]={2}", withRBAC, bNeedSSO, specifiedServerTuidList.Count));

@@ -14,6 +14,9 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared
         Failure_Time_Out = 710,
         Failure_Cancelled = 720,
         Failure_Not_Available = 730,
-        Failure_Failure = 990
+        Failure_Failure = 990,
+        // Names the Core parts (130-135) use
+        ProcessTerminationing = In_Progress_Submit,
+
     }
 }

@@ -9,6 +9,9 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared
         IGServer = 1,
         IGAccount = 2,
         IGPassword = 3,
-        ThreatConnection = 4
+        ThreatConnection = 4,
+        // Names the Core parts (130-135) use
+        ThreatConnectFullyQualifiedDomainName = ThreatConnection,
+
     }
 }

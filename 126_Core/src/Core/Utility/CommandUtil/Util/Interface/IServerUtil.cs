@@ -22,6 +22,7 @@ namespace Core.Utility.CommandUtil.Util.Interface
         /// Windows servers only, restricted to specifiedServerTuidList.
         /// </summary>
         List<TMCMServerEntity> GetWinServerEntityListWithStatusChecking(List<string> specifiedServerTuidList, ParmDictionary parms, bool withRBAC = true, bool bNeedSSO = true, TMCM_UserInfo userInfo = null);
+        List<TMCMServerEntity> GetWinServerEntityListWithStatusChecking(List<string> specifiedServerTuidList, ParmDictionary parms, bool includeOnlySupportServer, bool includeHasExceptionServer = false);
         /// <summary>
         /// When isOnlyGetWinServerEntityList is true, the Mac entries are left out of the result.
         /// </summary>
