@@ -1,5 +1,6 @@
-// Written from its caller (128 BaseDecorator.GetDecorators): the classes of one namespace of an
-// assembly by simple name (key and value: BaseDecorator matches the key and puts the namespace before the value).
+// Written from its callers (128 BaseDecorator.GetDecorators, 131 HttpCmdHandler, 132 PostConnCmdHandler/TsAuditingPostCmdHandler):
+// the classes of one namespace of an assembly, keyed by the upper-cased simple name the callers look up (BaseDecorator
+// matches keys case-insensitively), valued by the simple name the callers put the namespace before.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -12,7 +13,7 @@ namespace Core.Utility.CommandUtil.Util
         {
             return assembly.GetTypes()
                 .Where(t => t.IsClass && t.Namespace == nameSpace && !t.IsNested)
-                .ToDictionary(t => t.Name, t => t.Name);
+                .ToDictionary(t => t.Name.ToUpper(), t => t.Name);
         }
     }
 }
