@@ -1,11 +1,13 @@
 // The web start of RequestHandler.ApiEntry (written for issue 12; the host handler is not in the code): the signed-in
-// user comes from the web API session cookie (WebApiSessionIDHelper, as the web app's filters take it) and the
-// console user of that account (TMCMUserInfoService); the RequestHandler's response is written as JSON.
+// user is the console user the session holds under "TMCMRestfulServiceUser" (where the SDK services read it); a session
+// without one signs in by the web API session cookie (WebApiSessionIDHelper, as the web app's filters take it) and keeps
+// that account's console user (TMCMUserInfoService). The RequestHandler's response is written as JSON.
 using System.Web;
 using System.Web.SessionState;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using AlmeZo.CALLEDOR.Web.Utilities;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 using Newtonsoft.Json;
 
 namespace Core.Handler.RequestHandler
@@ -16,15 +18,20 @@ namespace Core.Handler.RequestHandler
 
         public void ProcessRequest(HttpContext context)
         {
-            CALLEDOR_MembershipUser member = null;
-            var cookie = context.Request.Cookies[WebApiSessionIDHelper.CookieName];
-            if (cookie == null || !new WebApiSessionIDHelper().IsValidSessionID(cookie.Value, ref member, context))
+            var user = context.Session["TMCMRestfulServiceUser"] as TMCM_UserInfo;
+            if (user == null)
             {
-                context.Response.StatusCode = 401;
-                return;
+                CALLEDOR_MembershipUser member = null;
+                var cookie = context.Request.Cookies[WebApiSessionIDHelper.CookieName];
+                if (cookie == null || !new WebApiSessionIDHelper().IsValidSessionID(cookie.Value, ref member, context))
+                {
+                    context.Response.StatusCode = 401;
+                    return;
+                }
+                context.Session["TMCMRestfulServiceUser"] = user = new TMCMUserInfoService().GetTMCMUserByGuid(member.UserGuid);
             }
             TMCMRestfulResponseHelperService response = null;
-            new RequestHandler(new TMCMUserInfoService().GetTMCMUserByGuid(member.UserGuid)).ApiEntry(context, ref response);
+            new RequestHandler(user).ApiEntry(context, ref response);
             context.Response.ContentType = "application/json";
             context.Response.Write(JsonConvert.SerializeObject(response.Response));
         }

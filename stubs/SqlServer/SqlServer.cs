@@ -16,7 +16,8 @@
 //                                                statement of sp_executesql followed by its parameters
 //                                                as the log writes them, e.g. "@Name='x'" (case ignored)
 //   "tables": { "<name>": ["<column> <type>", ...] } }   columns of a SqlBulkCopy destination table,
-//                                                named as DestinationTableName gives it ([ ] ignored)
+//                                                named as DestinationTableName gives it ([ ] ignored; a name
+//                                                ending in * stands for the names it starts, e.g. "#Tmp_*")
 // <answer> = { "results": [ { "columns": ["<name> <type>", ...], "rows": [[v, ...], ...] }, ... ],
 //              "output": { "@name": v }, "return": n, "rows_affected": n, "error": "message" }
 // all members optional (output names with or without @); "error" answers a SQL error (number 50000) instead. A column with no name is
@@ -75,6 +76,7 @@ static class SqlServer
         var sec = JObject.Parse(File.ReadAllText(dataFile))[section] as JObject;
         foreach (var p in sec?.Properties() ?? Enumerable.Empty<JProperty>())
             if (exact ? string.Equals(Unbracket(p.Name), Unbracket(key), StringComparison.OrdinalIgnoreCase)
+                        || p.Name.EndsWith("*") && Unbracket(key).StartsWith(p.Name.TrimEnd('*'), StringComparison.OrdinalIgnoreCase)
                       : key.IndexOf(p.Name, StringComparison.OrdinalIgnoreCase) >= 0)
                 return p.Value;
         return null;

@@ -23,11 +23,16 @@ namespace Security.Tests
         {
             File.WriteAllText(Path.Combine(Managed, "answers.json"), @"{
                 ""POST /officescan_iesconsole/V1/Task/ShowAgentList"": { ""body"": { ""Code"": 0, ""Message"": ""OK"", ""Data"": { ""hasMore"": false, ""totalCount"": 1,
-                    ""content"": [ { ""content"": { ""agentEntity"": [ { ""agentGuid"": ""a-1"", ""serverGuid"": ""S-1"", ""hostName"": ""pc-1"" } ] } } ] } } } }");
+                    ""content"": [ { ""content"": { ""agentEntity"": [ { ""agentGuid"": ""A9E00000-0000-4000-8000-0000000000A1"", ""serverGuid"": ""5E1A0000-0000-4000-8000-000000000051"", ""hostName"": ""pc-1"" } ] } } ] } } } }");
             managed = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "CloudServer.exe")}\" 0 answers.json managed.log")
                 { WorkingDirectory = Managed, UseShellExecute = false, RedirectStandardOutput = true });
             return managed.StandardOutput.ReadLine().Split(':')[1];
         }
+
+        public const string Server = "5E1A0000-0000-4000-8000-000000000051", Agent = "A9E00000-0000-4000-8000-0000000000A1";
+        /// <summary>The console's id of the managed server (the request names it by GUID).</summary>
+        public static readonly string Tuid = AlmeZo.CALLEDOR.Utilities.WebUtilities.GuidTuidUtil.GUIDConvertToTUID(Server),
+            AgentTuid = AlmeZo.CALLEDOR.Utilities.WebUtilities.GuidTuidUtil.GUIDConvertToTUID(Agent);
 
         public static string ManagedLog => File.Exists(Path.Combine(Managed, "managed.log")) ? File.ReadAllText(Path.Combine(Managed, "managed.log")) : "";
 
@@ -35,10 +40,19 @@ namespace Security.Tests
             ""dbo.sp_TMCMSDK_QueryUserByGuid"": { ""results"": [ { ""columns"": [""UserName nvarchar(50)"", ""FullName nvarchar(50)"", ""MailAddress varchar(50)"", ""PhoneNumber varchar(9)"",
                 ""MobilePhoneNumber varchar(9)"", ""DomainName varchar(9)"", ""ADObjectGuid varchar(9)"", ""Category int"", ""IsReadOnly bit""], ""rows"": [[""root"", ""Root"", """", null, null, null, null, 0, false]] },
                 { ""columns"": [""RoleName varchar(50)""], ""rows"": [[""_SuperUsers""]] } ] },
-            ""dbo.sp_TMCMSDK_QueryServerGuidListByProductType"": { ""results"": [ { ""columns"": [""ServerID varchar(36)""], ""rows"": [[""S-1""]] } ] },
+            ""dbo.sp_TMCMSDK_QueryServerGuidListByProductType"": { ""results"": [ { ""columns"": [""ServerID varchar(36)""], ""rows"": [["""  + Tuid + @"""]] } ] },
+            ""dbo.sp_TMCMSDK_QueryEndpointsByParentGuid"": { ""results"": [ { ""columns"": [""Guid varchar(36)""], ""rows"": [["""  + AgentTuid + @"""]] } ] },
+            ""OSCE_iES.sp_Agent_GetFilteredEnableAgentByAgentGuidList"": { ""results"": [ { ""columns"": [""EntityID varchar(36)""], ""rows"": [["""  + AgentTuid + @"""]] } ] },
+            ""dbo.sp_TMCMSDK_QueryEndpointInfoByGuidList"": { ""results"": [ { ""columns"": [""ClientGuid varchar(36)"", ""MachineName nvarchar(50)"", ""IPAddressList varchar(50)"",
+                ""ServerGuid varchar(36)"", ""IsOnline bit"", ""IsEnable bit"", ""IsolateStatus int""], ""rows"": [["""  + AgentTuid + @""", ""pc-1"", ""10.0.0.7"", """ + Tuid + @""", true, true, 0]] } ] },
             ""dbo.sp_TMCMSDK_QueryServerInfoByGuidList"": { ""results"": [ { ""columns"": [""ServerID varchar(36)"", ""DisplayName nvarchar(50)"", ""ProductID varchar(8)"",
                 ""Protocol varchar(8)"", ""Host varchar(50)"", ""Port varchar(8)"", ""SSOInfo int"", ""SSOCookie varchar(50)""],
-                ""rows"": [[""S-1"", ""Apex One"", ""15"", ""http"", ""127.0.0.1"", """ + StartManagedServer() + @""", 1, ""{}""]] } ] } },
+                ""rows"": [["""  + Tuid + @""", ""Apex One"", ""15"", ""http"", ""127.0.0.1"", """ + StartManagedServer() + @""", 1, ""{}""]] } ] },
+            ""OSCE_iES.sp_Agent_GetFilteredAgentInfoListCount"": { ""results"": [ { ""columns"": [""int""], ""rows"": [[1]] } ] },
+            ""OSCE_iES.sp_Agent_GetFilteredAgentInfoList"": { ""results"": [ { ""columns"": [""EntityID varchar(36)"", ""ServerID varchar(36)"", ""IPAddressList varchar(50)"",
+                ""MachineName nvarchar(50)"", ""MachineGuid varchar(36)"", ""OSTypeUIString nvarchar(50)"", ""PlatformTypeUIString nvarchar(50)"", ""UserName nvarchar(50)"", ""UserGuid varchar(36)""],
+                ""rows"": [["""  + AgentTuid + @""", """ + Tuid + @""", ""10.0.0.7"", ""pc-1"", ""m-1"", ""Windows 10"", ""Desktop"", ""ann"", ""u-1""]] } ] } },
+            ""tables"": { ""#Tmp_*"": [""guid char(36)""] },
             ""statements"": { " + User + @" } }") { }
 
         public new void Dispose()
@@ -63,9 +77,21 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void TheAgentListIsAPageOfTheConsolesAgents()
+        {
+            var r = Post(@"{ ""Url"": ""V1/Task/ShowAgentList"", ""TaskType"": 4, ""Payload"": { ""serverGuid"": [], ""pagination"": { ""offset"": 0, ""limit"": 10 } } }", "PUT");
+            Assert.True(r["Data"]["Data"] is JObject, r.ToString());
+            var content = r["Data"]["Data"]["content"][0]["content"];
+            Assert.Equal(1, (int)r["Meta"]["result"]);
+            Assert.Equal((CoreApiFixture.Agent.ToLower(), "pc-1", "10.0.0.7"), ((string)content["agentEntity"][0]["agentGuid"], (string)content["agentEntity"][0]["machineName"], (string)content["agentEntity"][0]["ip"]));
+            Assert.Equal((0, 10, 1), ((int)content["pagination"]["offset"], (int)content["pagination"]["limit"], (int)content["pagination"]["total"]));
+        }
+
+        [Fact]
         public void Probe()
         {
-            Assert.True(false, Post(@"{ ""Url"": ""V1/Task/ShowAgentList"", ""TaskType"": 4, ""Payload"": { ""serverGuid"": [], ""pagination"": { ""offset"": 0, ""limit"": 10 } } }", "PUT") + "\n" + CoreApiFixture.ManagedLog + "\n" + web.SqlLog + File.ReadAllText(Path.Combine(web.App, "App_Data", "WebApp.log")));
+            Assert.True(false, Post(@"{ ""Url"": ""V1/Task/CreateProcessTermination"", ""TaskType"": 4, ""Payload"": { ""serverGuid"": [""5E1A0000-0000-4000-8000-000000000051""], ""agentGuid"": { ""5E1A0000-0000-4000-8000-000000000051"": [""A9E00000-0000-4000-8000-0000000000A1""] },
+                ""suspiciousObjectName"": ""bad.exe"", ""terminationInfoList"": [ { ""name"": 1, ""value"": ""0123456789abcdef0123456789abcdef01234567"" } ] } }") + "\n" + CoreApiFixture.ManagedLog + "\n" + web.SqlLog + File.ReadAllText(Path.Combine(web.App, "App_Data", "WebApp.log")));
         }
 
         [Fact]
