@@ -22,8 +22,8 @@ namespace Security.Tests
         static string StartManagedServer()
         {
             File.WriteAllText(Path.Combine(Managed, "answers.json"), @"{
-                ""POST /officescan_iesconsole/V1/Task/ShowAgentList"": { ""body"": { ""Code"": 0, ""Message"": ""OK"", ""Data"": { ""hasMore"": false, ""totalCount"": 1,
-                    ""content"": [ { ""content"": { ""agentEntity"": [ { ""agentGuid"": ""A9E00000-0000-4000-8000-0000000000A1"", ""serverGuid"": ""5E1A0000-0000-4000-8000-000000000051"", ""hostName"": ""pc-1"" } ] } } ] } } } }");
+                ""POST /officescan_iesconsole/V1/Task/CreateProcessTermination"": { ""body"": { ""Code"": 0, ""Message"": ""OK"", ""Data"": {
+                    ""content"": [ { ""statusCode"": 0, ""content"": { ""processTerminationSummaryGuid"": ""7E3D0000-0000-4000-8000-000000000001"" } } ] } } } }");
             managed = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "CloudServer.exe")}\" 0 answers.json managed.log")
                 { WorkingDirectory = Managed, UseShellExecute = false, RedirectStandardOutput = true });
             return managed.StandardOutput.ReadLine().Split(':')[1];
@@ -47,11 +47,17 @@ namespace Security.Tests
                 ""ServerGuid varchar(36)"", ""IsOnline bit"", ""IsEnable bit"", ""IsolateStatus int""], ""rows"": [["""  + AgentTuid + @""", ""pc-1"", ""10.0.0.7"", """ + Tuid + @""", true, true, 0]] } ] },
             ""dbo.sp_TMCMSDK_QueryServerInfoByGuidList"": { ""results"": [ { ""columns"": [""ServerID varchar(36)"", ""DisplayName nvarchar(50)"", ""ProductID varchar(8)"",
                 ""Protocol varchar(8)"", ""Host varchar(50)"", ""Port varchar(8)"", ""SSOInfo int"", ""SSOCookie varchar(50)""],
-                ""rows"": [["""  + Tuid + @""", ""Apex One"", ""15"", ""http"", ""127.0.0.1"", """ + StartManagedServer() + @""", 1, ""{}""]] } ] },
+                ""rows"": [["""  + Tuid + @""", ""Apex One"", ""15"", ""http"", ""127.0.0.1"", """ + StartManagedServer() + @""", 1, ""{\""sid\"":\""abc\""}""]] } ] },
             ""OSCE_iES.sp_Agent_GetFilteredAgentInfoListCount"": { ""results"": [ { ""columns"": [""int""], ""rows"": [[1]] } ] },
             ""OSCE_iES.sp_Agent_GetFilteredAgentInfoList"": { ""results"": [ { ""columns"": [""EntityID varchar(36)"", ""ServerID varchar(36)"", ""IPAddressList varchar(50)"",
                 ""MachineName nvarchar(50)"", ""MachineGuid varchar(36)"", ""OSTypeUIString nvarchar(50)"", ""PlatformTypeUIString nvarchar(50)"", ""UserName nvarchar(50)"", ""UserGuid varchar(36)""],
-                ""rows"": [["""  + AgentTuid + @""", """ + Tuid + @""", ""10.0.0.7"", ""pc-1"", ""m-1"", ""Windows 10"", ""Desktop"", ""ann"", ""u-1""]] } ] } },
+                ""rows"": [["""  + AgentTuid + @""", """ + Tuid + @""", ""10.0.0.7"", ""pc-1"", ""m-1"", ""Windows 10"", ""Desktop"", ""ann"", ""u-1""]] } ] },
+            ""dbo.sp_TMCMSDK_CreateCommandTracking"": { ""results"": [ { ""columns"": [""CommandTrackingID varchar(36)"", ""UserAccessID nvarchar(50)"", ""MessageID int"", ""Parameters nvarchar(50)""],
+                ""rows"": [[""C7000000-0000-4000-8000-000000000001"", ""root"", 130001, """"]] } ] },
+            ""OSCE_iES.sp_ProcessTerminationCmdTrackingRetriever_CreateRow"": { ""results"": [ { ""columns"": [""Id bigint"", ""ServerGuid varchar(36)"", ""CmdTrackingGuid varchar(36)"",
+                ""ProcessTerminationSummaryGuid varchar(36)"", ""SuspiciousObjectName nvarchar(50)"", ""RetrieveStatus int"", ""ProcessTerminationSummaryStatus int"", ""CreatedTime int"",
+                ""UpdatedTime int"", ""CMAccountGuid varchar(36)"", ""CMAccountName nvarchar(50)""], ""rows"": [[1, """ + Tuid + @""", ""C7000000-0000-4000-8000-000000000001"",
+                ""7E3D0000-0000-4000-8000-000000000001"", ""bad.exe"", 0, 0, 0, 0, ""11111111-1111-1111-1111-111111111111"", ""root""]] } ] } },
             ""tables"": { ""#Tmp_*"": [""guid char(36)""] },
             ""statements"": { " + User + @" } }") { }
 
@@ -88,10 +94,20 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void Probe()
+        public void AProcessTerminationGoesToTheManagedServerAndIsTrackedInTheConsole()
         {
-            Assert.True(false, Post(@"{ ""Url"": ""V1/Task/CreateProcessTermination"", ""TaskType"": 4, ""Payload"": { ""serverGuid"": [""5E1A0000-0000-4000-8000-000000000051""], ""agentGuid"": { ""5E1A0000-0000-4000-8000-000000000051"": [""A9E00000-0000-4000-8000-0000000000A1""] },
-                ""suspiciousObjectName"": ""bad.exe"", ""terminationInfoList"": [ { ""name"": 1, ""value"": ""0123456789abcdef0123456789abcdef01234567"" } ] } }") + "\n" + CoreApiFixture.ManagedLog + "\n" + web.SqlLog + File.ReadAllText(Path.Combine(web.App, "App_Data", "WebApp.log")));
+            var r = Post(@"{ ""Url"": ""V1/Task/CreateProcessTermination"", ""TaskType"": 4, ""Payload"": { ""serverGuid"": [""" + CoreApiFixture.Server + @"""],
+                ""agentGuid"": { """ + CoreApiFixture.Server + @""": [""" + CoreApiFixture.Agent + @"""] },
+                ""suspiciousObjectName"": ""bad.exe"", ""terminationInfoList"": [ { ""name"": 1, ""value"": ""0123456789abcdef0123456789abcdef01234567"" } ] } }");
+            Assert.True((int)r["Meta"]["result"] == 1, r.ToString());
+            Assert.Equal("7E3D0000-0000-4000-8000-000000000001", (string)r["Data"]["Data"]["content"][0]["content"]["processTerminationSummaryGuid"]);
+            var got = CoreApiFixture.ManagedLog;
+            Assert.Contains("POST /officescan_iesconsole/V1/Task/CreateProcessTermination", got);
+            Assert.Contains("\"suspiciousObjectName\": \"bad.exe\"", got);
+            var sql = web.SqlLog;
+            Assert.Contains("dbo.sp_TMCMSDK_CreateCommandTracking", sql);
+            Assert.Contains("ReceiverID=\"" + CoreApiFixture.AgentTuid.ToLower() + "\" Status=\"410\"", sql);
+            Assert.Contains("OSCE_iES.sp_ProcessTerminationCmdTrackingRetriever_CreateRow", sql);
         }
 
         [Fact]

@@ -9,9 +9,12 @@ using Newtonsoft.Json.Linq;
 
 namespace Core.Utility.BaseUtil.WebConnector
 {
+    /// <summary>SUCCESS: the server answered (WebConnector); the senders of 135 name that state FINISHED, DONE,
+    /// CONNECTOR_RESPONSED, Response, Completed and CompletedSuccess and then judge the answer's content.</summary>
     public enum ConnectorStatus
     {
-        INIT, RUNNING, SUCCESS, FAILED, DONE, FINISHED, CONNECTOR_RESPONSED, Response, Completed, CompletedSuccess
+        INIT, RUNNING, SUCCESS, FAILED,
+        DONE = SUCCESS, FINISHED = SUCCESS, CONNECTOR_RESPONSED = SUCCESS, Response = SUCCESS, Completed = SUCCESS, CompletedSuccess = SUCCESS
     }
 
     public delegate void WebCallback(ref ConnectorStatus status, string serverName, string serverId, ref JObject response);

@@ -110,8 +110,10 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussine
                     ServerID = Str(row, "ServerID"), ServerName = Str(row, "ServerName"), DisplayName = Str(row, "DisplayName"),
                     ProductID = Str(row, "ProductID"), Protocol = Str(row, "Protocol"), Host = Str(row, "Host"), Port = Str(row, "Port")
                 };
+                // The cookie column holds the server's cookies as a JSON object (125's WebConnector reads them so).
                 if (bNeedSSO && Str(row, "SSOInfo") != null)
-                    se.SSO = new SingleSignOnInfo { SSOInfo = Convert.ToInt32(row["SSOInfo"]), SSOCookie = Str(row, "SSOCookie") };
+                    se.SSO = new SingleSignOnInfo { SSOInfo = Convert.ToInt32(row["SSOInfo"]),
+                        SSOCookie = Str(row, "SSOCookie") is string c && c.TrimStart().StartsWith("{") ? (object)Newtonsoft.Json.Linq.JObject.Parse(c) : Str(row, "SSOCookie") };
                 list.Add(se);
             }
             return list;
