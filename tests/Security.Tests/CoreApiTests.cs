@@ -57,8 +57,18 @@ namespace Security.Tests
             ""OSCE_iES.sp_ProcessTerminationCmdTrackingRetriever_CreateRow"": { ""results"": [ { ""columns"": [""Id bigint"", ""ServerGuid varchar(36)"", ""CmdTrackingGuid varchar(36)"",
                 ""ProcessTerminationSummaryGuid varchar(36)"", ""SuspiciousObjectName nvarchar(50)"", ""RetrieveStatus int"", ""ProcessTerminationSummaryStatus int"", ""CreatedTime int"",
                 ""UpdatedTime int"", ""CMAccountGuid varchar(36)"", ""CMAccountName nvarchar(50)""], ""rows"": [[1, """ + Tuid + @""", ""C7000000-0000-4000-8000-000000000001"",
-                ""7E3D0000-0000-4000-8000-000000000001"", ""bad.exe"", 0, 0, 0, 0, ""11111111-1111-1111-1111-111111111111"", ""root""]] } ] } },
-            ""tables"": { ""#Tmp_*"": [""guid char(36)""] },
+                ""7E3D0000-0000-4000-8000-000000000001"", ""bad.exe"", 0, 0, 0, 0, ""11111111-1111-1111-1111-111111111111"", ""root""]] } ] },
+            ""dbo.sp_TMCMSDK_AddScheduleJob"": { ""output"": { ""@JobGUID"": ""10B00000-0000-4000-8000-000000000001"" } },
+            ""OSCE_iES.sp_ScanCriteria_InsertScanCriteria"": { ""results"": [ { ""columns"": [""CriteriaId bigint"", ""CriteriaName nvarchar(50)"", ""CriteriaHashId char(40)"",
+                ""CriteriaContent nvarchar(max)""], ""rows"": [[7, ""retro"", ""h"", ""{}""]] } ] },
+            ""OSCE_iES.sp_ScanSchedule_CreateRow"": { ""results"": [ { ""columns"": [""ScanScheduleId bigint"", ""ScanScheduleGuid uniqueidentifier"", ""CmJobGuid varchar(36)"",
+                ""CmCronExpression varchar(50)"", ""CriteriaId bigint"", ""Name nvarchar(50)"", ""UserTimezone smallint"", ""Status smallint"", ""RepeatType smallint"", ""RepeatValue varchar(20)"",
+                ""EndpointType smallint"", ""StartDate int"", ""EndDate int"", ""ScanType smallint""], ""rows"": [[42, ""5C500000-0000-4000-8000-000000000001"", ""10B00000-0000-4000-8000-000000000001"",
+                ""30 08 * * 1"", 7, ""weekly retro"", 0, 1, 6, ""1:08:30"", 0, 1797206400, 1799884800, 0]] } ] },
+            ""OSCE_iES.sp_Server_GetRows"": { ""results"": [ { ""columns"": [""ServerID varchar(36)"", ""ServerName nvarchar(50)"", ""ServerDisplayName nvarchar(50)"", ""ID int"",
+                ""HOST varchar(50)"", ""Protocol varchar(8)"", ""PORT int""], ""rows"": [["""  + Tuid + @""", ""apex"", ""Apex One"", 3, ""127.0.0.1"", ""http"", 80]] } ] } },
+            ""tables"": { ""#Tmp_*"": [""guid char(36)""], ""OSCE_iES.tb_AgentGuidScanSchedule"": [""ScanScheduleId bigint"", ""ServerListId int"", ""AgentGuid varchar(36)""],
+                ""OSCE_iES.tb_ServerGuidScanSchedule"": [""ScanScheduleId bigint"", ""ServerGuid varchar(36)""] },
             ""statements"": { " + User + @" } }") { }
 
         public new void Dispose()
@@ -116,6 +126,29 @@ namespace Security.Tests
             var r = Post("");
             Assert.Equal((0, 400, -100002), ((int)r["Meta"]["result"], (int)r["Data"]["ResponseCode"], (int)r["Data"]["Code"]));
             Assert.Equal("Payload cannot be empty (content length of the request is 0)", (string)r["Data"]["Message"]);
+        }
+
+        [Fact]
+        public void AWeeklyScanScheduleBecomesAConsoleJobAndItsRows()
+        {
+            var r = Post(@"{ ""Url"": ""V1/Task/CreateScanSchedule"", ""TaskType"": 4, ""Payload"": { ""name"": ""weekly retro"", ""userTimezone"": 0, ""scanType"": 0,
+                ""serverGuid"": [""" + CoreApiFixture.Server + @"""], ""agentGuid"": { """ + CoreApiFixture.Server + @""": [""" + CoreApiFixture.Agent + @"""] },
+                ""timeRange"": { ""rangeType"": ""all"" }, ""retroCriteria"": { ""keyword"": ""bad.exe"" }, ""scheduleCriteria"": { ""startDate"": ""2026-12-14"", ""endDate"": ""2027-01-14"", ""repeatType"": 6, ""repeatValue"": ""1:08:30"" }, ""timeout"": 60 } }");
+            var content = r["Data"]["Data"]["content"][0]["content"];
+            Assert.True((int)r["Meta"]["result"] == 1, r.ToString());
+            Assert.Equal((42, "weekly retro"), ((int)content["scanScheduleId"], (string)content["name"]));
+            var sql = web.SqlLog;
+            Assert.Contains("@CommandText='SchedulerHandler.Task::ScheduleTaskJobHandler.Process', @CronExpression='30 08 * * 1'", sql);
+            Assert.Contains("@CMJobGuid='10B00000-0000-4000-8000-000000000001', @CMCronExpression='30 08 * * 1', @CriteriaId=7, @Name='weekly retro'", sql);
+            Assert.Contains("BULK OSCE_iES.tb_AgentGuidScanSchedule: 1 rows (42, 3, '" + CoreApiFixture.Agent.ToLower() + "')", sql);
+        }
+
+        [Fact]
+        public void WithoutLicenceRecordsThePermissionViewShowsNoLicence()
+        {
+            var content = Post(@"{ ""Url"": ""V1/Task/ShowPermissionCtrl"", ""TaskType"": 4, ""Payload"": {} }", "PUT")["Data"]["Data"]["content"][0]["content"];
+            Assert.Equal((-1, 0), ((int)content["licenseMode"], (int)content["licensePeriodInDay"]));
+            Assert.Contains("OSCE_iES.sp_ACInfo_GetRows", web.SqlLog);
         }
     }
 }
