@@ -67,7 +67,7 @@ http {{ access_log off; client_body_temp_path {Dir}/t1; fastcgi_temp_path {Dir}/
   server {{ listen 127.0.0.1:{Port}; root {App};
     location / {{ include /etc/nginx/fastcgi_params; fastcgi_param PATH_INFO """"; fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name; fastcgi_pass 127.0.0.1:{fcgiPort}; }} }} }}");
             nginx = Process.Start(new ProcessStartInfo("nginx", $"-c {Dir}/nginx.conf") { UseShellExecute = false });
-            for (int i = 0; i < 100 && Send("GET", "/", null).Status == 0; i++)
+            for (int i = 0; i < 100 && Send("GET", "/", null).Status is 0 or 502; i++)   // 502: nginx is up, the application not yet
                 Thread.Sleep(300);
         }
 
