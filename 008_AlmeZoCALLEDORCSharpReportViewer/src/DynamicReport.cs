@@ -1576,7 +1576,8 @@ namespace AlmeZo.CALLEDOR.CSharpReportViewer
             
             if (pm != null)
             {
-                this.CurrentPath = Path.GetDirectoryName(pm.FileName);
+                // Under Mono MainModule is the runtime (mono-sgen); the program's folder is the application base.
+                this.CurrentPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
             }
             else
             {

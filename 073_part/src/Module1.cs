@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using log4net;
 using log4net.Config;
 using AlmeZo.CALLEDOR.CSharpReportViewer;
+using AlmeZo.CALLEDOR.MSReportCmd;
 
 internal class Module1
 {

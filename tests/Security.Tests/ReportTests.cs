@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>The MS report command (050) over DynamicReport (008), the report bridges (007, 073).</summary>
+    [Collection("ProductRegistry")]
+    public class ReportTests : IDisposable
+    {
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "report-" + Path.GetRandomFileName())).FullName;
+        readonly string dsn = "rpt_" + Path.GetRandomFileName().Replace(".", "");
+        Process server;
+
+        public void Dispose()
+        {
+            if (server != null && !server.HasExited) server.Kill();
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\ODBC\ODBC.INI\" + dsn, false);
+        }
+
+        /// The program folder (DynamicReport reads Resource\<lang>\ReportTemplateProfile.xml beside the exe): links to bin/.
+        string App()
+        {
+            var app = Directory.CreateDirectory(Path.Combine(dir, "app", "Resource", "en_US")).Parent.Parent.FullName;
+            foreach (var f in Directory.GetFiles(Path.Combine(ProgramRunner.Root, "bin")))
+                if (f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".config"))
+                    Process.Start("ln", $"-s \"{f}\" \"{app}\"").WaitForExit();
+            File.WriteAllText(Path.Combine(app, "Resource", "en_US", "ReportTemplateProfile.xml"),
+                "<Document><MSG><Group><ReportName>AVSummary</ReportName><SQL>sp_RPT_AVSummary</SQL><DataSource>dsAV</DataSource>" +
+                "<SQLParameter Name=\"@DateFrom\" Type=\"SqlDbType.DateTime\">DateFrom</SQLParameter>" +
+                "<SQLParameter Name=\"@Title\" Type=\"SqlDbType.NVarChar\" Size=\"64\">ID_REPORT_TITLE</SQLParameter></Group></MSG></Document>");
+            return app;
+        }
+
+        void StartSql()
+        {
+            File.WriteAllText(Path.Combine(dir, "data.json"), "{\"procedures\":{\"sp_RPT_AVSummary\":{\"results\":[{\"columns\":[\"Virus nvarchar(20)\",\"Count int\"],\"rows\":[[\"EICAR\",3]]}]}}}");
+            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+            using (var k = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\ODBC\ODBC.INI\" + dsn))
+            {
+                k.SetValue("Server", "127.0.0.1," + server.StandardOutput.ReadLine().Split(':')[1]);
+                k.Flush();
+            }
+            Directory.CreateDirectory(Path.Combine(dir, "Reports"));
+            File.WriteAllText(Path.Combine(dir, "Reports", "AVSummary.rdlc"),
+                "<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2010/01/reportdefinition\"><DataSets><DataSet Name=\"d\"/></DataSets>" +
+                "<ReportParameters><ReportParameter Name=\"ID_REPORT_TITLE\"/><ReportParameter Name=\"DateFrom\"/></ReportParameters>" +
+                "<ReportSections><ReportSection><Body><ReportItems><Tablix Name=\"x\"><DataSetName>d</DataSetName></Tablix></ReportItems></Body></ReportSection></ReportSections></Report>");
+        }
+
+        [Fact]
+        public void MSReportCmdRendersReportFromStoredProcedure()
+        {
+            var app = App();
+            StartSql();
+            var job = Path.Combine(dir, "job.xml");
+            string P(string n, string v) => $"<P Name=\"{n}\" Value=\"{v}\"/>";
+            File.WriteAllText(job, "<Document><MSG>" + P("RPTFilePathName", dir + "\\Reports\\AVSummary.rdlc") + P("ID_FilePathName", dir + "/out.pdf") +
+                P("ID_ExportFormatType", "31") + P("ID_RPT_IsUsingCalendarDay", "0") + P("DateFrom", "2026-12-01 00:00:00") + P("DateTo", "2026-12-02 00:00:00") +
+                P("ID_RPT_IssueUser", "root") + P("ID_RPT_IssueUserGUID", "g") + P("ID_RPT_IssueDateInX", "x") + P("ID_REPORT_TITLE", "Weekly") +
+                P("ID_REPORT_DESCRIPTION", "d") + P("ID_Account", "sa") + P("ID_DBName", "db_ControlManager") + P("ID_DSN", dsn) + P("ID_Password", "") + "</MSG></Document>");
+
+            var (code, output) = ProgramRunner.Run(Path.Combine(app, "MSReportCmd.exe"), $"-config={job} -lang=en_US -sqltimeout=30", workDir: dir);
+
+            Assert.True(code == 0, code + output);
+            var report = File.ReadAllText(Path.Combine(dir, "out.pdf"));
+            Assert.Contains("ID_REPORT_TITLE = Weekly", report);
+            Assert.Contains("dsAV: EICAR | 3", report);
+            Assert.Contains("sp_RPT_AVSummary @DateFrom=2026-12-01 00:00:00.000, @Title='Weekly'", File.ReadAllText(Path.Combine(dir, "log.txt")));
+        }
+
+        [Fact]
+        public void MSReportCmdWithoutConfigFails()
+        {
+            var (code, output) = ProgramRunner.Run("MSReportCmd.exe", "-lang=en_US", workDir: dir);
+            Assert.NotEqual(0, code);
+            Assert.Contains("The URL cannot be empty", output);
+        }
+    }
+}
