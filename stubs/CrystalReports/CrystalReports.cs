@@ -48,7 +48,7 @@ namespace CrystalDecisions.CrystalReports.Engine
     {
         public string SubreportName, FileName;
         public SubreportObject() { Kind = ReportObjectKind.SubreportObject; }
-        public ReportDocument OpenSubreport(string name) { var d = new ReportDocument(); d.Load(FileName); d.Name = name; return d; }
+        public ReportDocument OpenSubreport(string name) { var d = new ReportDocument(); d.Load(FileName, name); return d; }
     }
     public class ReportObjects : List<ReportObject> { }
     public class Section { public ReportObjects ReportObjects = new ReportObjects(); public SectionFormat SectionFormat = new SectionFormat(); }
@@ -77,11 +77,13 @@ namespace CrystalDecisions.CrystalReports.Engine
         public Ras.ClientDoc.ISCDReportClientDocument ReportClientDocument;
         public ReportDocument() { ReportClientDocument = new Ras.ClientDoc.ISCDReportClientDocument(this); }
 
-        public void Load(string file)
+        public void Load(string file) { Load(file, ""); }
+        internal void Load(string file, string name)
         {
             FileName = file;
+            Name = name;
             foreach (Match m in Regex.Matches(File.ReadAllText(file), @"\{\?(\w+)\}"))
-                ParameterFields.Add(new ParameterField { ParameterFieldName = m.Groups[1].Value, ReportName = Name });
+                ParameterFields.Add(new ParameterField { ParameterFieldName = m.Groups[1].Value, ReportName = name });
             Database.Tables.Add(new Table());
         }
         public ReportDocument OpenSubreport(string name)
@@ -146,17 +148,22 @@ namespace CrystalDecisions.ReportAppServer.ClientDoc
     }
     public class SubreportController
     {
+        readonly Engine.ReportDocument doc;
+        public SubreportController(Engine.ReportDocument d) { doc = d; }
         public void ImportSubreport(string name, string file, Section section)
         {
-            section.Engine.ReportObjects.Add(new Engine.SubreportObject { Name = name, SubreportName = name, FileName = file });
+            var sub = new Engine.SubreportObject { Name = name, SubreportName = name, FileName = file };
+            section.Engine.ReportObjects.Add(sub);
+            doc.ParameterFields.AddRange(sub.OpenSubreport(name).ParameterFields);
         }
     }
     public class ISCDReportClientDocument
     {
         public ReportDefController ReportDefController;
-        public SubreportController SubreportController = new SubreportController();
+        public SubreportController SubreportController;
         public ISCDReportClientDocument(Engine.ReportDocument doc)
         {
+            SubreportController = new SubreportController(doc);
             ReportDefController = new ReportDefController
             {
                 ReportDefinition = new ReportDefinition { DetailArea = new Area { Engine = doc.ReportDefinition.Areas[2] } },
