@@ -20,15 +20,16 @@ namespace Security.Tests
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\ODBC\ODBC.INI\" + dsn, false);
         }
 
-        /// The program folder (DynamicReport reads Resource\<lang>\ReportTemplateProfile.xml beside the exe): links to bin/.
+        /// The program folder (links to bin/) with the report profile.
         string App()
         {
             var app = Directory.CreateDirectory(Path.Combine(dir, "app", "Resource", "en_US")).Parent.Parent.FullName;
             foreach (var f in Directory.GetFiles(Path.Combine(ProgramRunner.Root, "bin")))
                 if (f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".config"))
                     Process.Start("ln", $"-s \"{f}\" \"{app}\"").WaitForExit();
-            File.WriteAllText(Path.Combine(app, "Resource", "en_US", "ReportTemplateProfile.xml"),
-                "<Document><MSG><Group><ReportName>AVSummary</ReportName><SQL>sp_RPT_AVSummary</SQL><DataSource>dsAV</DataSource>" +
+            // beside the exe for DynamicReport, and in the parent of the report folder for MSReportCmd's compound reports
+            foreach (var profile in new[] { Path.Combine(app, "Resource", "en_US", "ReportTemplateProfile.xml"), Path.Combine(dir, "ReportTemplateProfile.xml") })
+                File.WriteAllText(profile, "<Document><UISET><GROUP ID=\"none\" FORMAT=\"PDF\"/></UISET><MSG><Group><ReportName>MainReport</ReportName><DataSource>dsMain</DataSource></Group><Group><ReportName>AVSummary</ReportName><SQL>sp_RPT_AVSummary</SQL><DataSource>dsAV</DataSource>" +
                 "<SQLParameter Name=\"@DateFrom\" Type=\"SqlDbType.DateTime\">DateFrom</SQLParameter>" +
                 "<SQLParameter Name=\"@Title\" Type=\"SqlDbType.NVarChar\" Size=\"64\">ID_REPORT_TITLE</SQLParameter></Group></MSG></Document>");
             return app;
@@ -51,25 +52,47 @@ namespace Security.Tests
                 "<ReportSections><ReportSection><Body><ReportItems><Tablix Name=\"x\"><DataSetName>d</DataSetName></Tablix></ReportItems></Body></ReportSection></ReportSections></Report>");
         }
 
+        string Job(string report, string groups = "")
+        {
+            var job = Path.Combine(dir, "job.xml");
+            string P(string n, string v) => $"<P Name=\"{n}\" Value=\"{v}\"/>";
+            File.WriteAllText(job, "<Document><MSG>" + P("RPTFilePathName", dir + "\\Reports\\" + report) + P("ID_FilePathName", dir + "/out.pdf") +
+                P("ID_ExportFormatType", "31") + P("ID_RPT_IsUsingCalendarDay", "0") + P("DateFrom", "2026-12-01 00:00:00") + P("DateTo", "2026-12-02 00:00:00") +
+                P("ID_RPT_IssueUser", "root") + P("ID_RPT_IssueUserGUID", "g") + P("ID_RPT_IssueDateInX", "x") + P("ID_REPORT_TITLE", "Weekly") +
+                P("ID_REPORT_DESCRIPTION", "d") + P("ID_Account", "sa") + P("ID_DBName", "db_ControlManager") + P("ID_DSN", dsn) + P("ID_Password", "") +
+                groups.Replace("'", "\"") + "</MSG></Document>");
+            return job;
+        }
+
+        string RunJob(string job)
+        {
+            var (code, output) = ProgramRunner.Run(Path.Combine(App(), "MSReportCmd.exe"), $"-config={job} -lang=en_US -sqltimeout=30", workDir: dir);
+            Assert.True(code == 0, code + output);
+            return File.ReadAllText(Path.Combine(dir, "out.pdf"));
+        }
+
         [Fact]
         public void MSReportCmdRendersReportFromStoredProcedure()
         {
-            var app = App();
             StartSql();
-            var job = Path.Combine(dir, "job.xml");
-            string P(string n, string v) => $"<P Name=\"{n}\" Value=\"{v}\"/>";
-            File.WriteAllText(job, "<Document><MSG>" + P("RPTFilePathName", dir + "\\Reports\\AVSummary.rdlc") + P("ID_FilePathName", dir + "/out.pdf") +
-                P("ID_ExportFormatType", "31") + P("ID_RPT_IsUsingCalendarDay", "0") + P("DateFrom", "2026-12-01 00:00:00") + P("DateTo", "2026-12-02 00:00:00") +
-                P("ID_RPT_IssueUser", "root") + P("ID_RPT_IssueUserGUID", "g") + P("ID_RPT_IssueDateInX", "x") + P("ID_REPORT_TITLE", "Weekly") +
-                P("ID_REPORT_DESCRIPTION", "d") + P("ID_Account", "sa") + P("ID_DBName", "db_ControlManager") + P("ID_DSN", dsn) + P("ID_Password", "") + "</MSG></Document>");
-
-            var (code, output) = ProgramRunner.Run(Path.Combine(app, "MSReportCmd.exe"), $"-config={job} -lang=en_US -sqltimeout=30", workDir: dir);
-
-            Assert.True(code == 0, code + output);
-            var report = File.ReadAllText(Path.Combine(dir, "out.pdf"));
+            var report = RunJob(Job("AVSummary.rdlc"));
             Assert.Contains("ID_REPORT_TITLE = Weekly", report);
             Assert.Contains("dsAV: EICAR | 3", report);
             Assert.Contains("sp_RPT_AVSummary @DateFrom=2026-12-01 00:00:00.000, @Title='Weekly'", File.ReadAllText(Path.Combine(dir, "log.txt")));
+        }
+
+        [Fact]
+        public void CompoundReportTakesEachSubreportsDataWithItsGroupsParameters()
+        {
+            StartSql();
+            File.WriteAllText(Path.Combine(dir, "Reports", "MainReport.rdlc"),
+                "<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2010/01/reportdefinition\"><DataSets><DataSet Name=\"d\"/></DataSets>" +
+                "<ReportParameters><ReportParameter Name=\"ID_INDEX_1\"/></ReportParameters><ReportSections><ReportSection><Body/></ReportSection></ReportSections></Report>");
+            var report = RunJob(Job("MainReport.rdlc", $"<Group Type='1'><P Name='RPTFilePathName' Value='{dir}\\Reports\\AVSummary.rdlc'/>" +
+                "<P Name='TypeID' Value='av'/><P Name='SubReportTitle' Value='Virus summary'/><P Name='DateFrom' Value='2026-11-01 00:00:00'/><P Name='ID_REPORT_TITLE' Value='Sub'/></Group>"));
+            Assert.Contains("ID_INDEX_1 = Virus summary", report);
+            Assert.Contains("[AVSummary]\ndsAV: EICAR | 3", report);
+            Assert.Contains("sp_RPT_AVSummary @DateFrom=2026-11-01 00:00:00.000, @Title='Sub'", File.ReadAllText(Path.Combine(dir, "log.txt")));
         }
 
         [Fact]
