@@ -45,6 +45,13 @@ namespace Security.Tests
                 k.SetValue("Server", "127.0.0.1," + server.StandardOutput.ReadLine().Split(':')[1]);
                 k.Flush();
             }
+            // the export reads m_IsABCpdfEnable from SystemConfiguration.xml in the product folder
+            File.WriteAllText(Path.Combine(dir, "SystemConfiguration.xml"), "<Document><MSG><P Name=\"m_IsABCpdfEnable\" Value=\"false\"/></MSG></Document>");
+            using (var k = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\AlmeZo\TVCS"))
+            {
+                k.SetValue("HomeDirectory", dir);
+                k.Flush();
+            }
             Directory.CreateDirectory(Path.Combine(dir, "Reports"));
             File.WriteAllText(Path.Combine(dir, "Reports", "AVSummary.rdlc"),
                 "<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2010/01/reportdefinition\"><DataSets><DataSet Name=\"d\"/></DataSets>" +
