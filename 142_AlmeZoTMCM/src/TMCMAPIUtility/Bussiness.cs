@@ -79,7 +79,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussine
         public LocalAccountEntity GetLocalSystemAccount()
         {
             DataTable dt = Query("dbo.sp_TMCMSDK_QueryLocalSystemAccount");
-            return dt.Rows.Count == 0 ? null : new LocalAccountEntity { UserName = Str(dt.Rows[0], "UserName") };
+            return dt.Rows.Count == 0 ? null : new LocalAccountEntity { UserName = Str(dt.Rows[0], "UserName"), Guid = Str(dt.Rows[0], "Guid") };
         }
 
         public List<ADObjectEntity> GetADObjectsByName(string name, string dn)

@@ -35,6 +35,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared
     public class LocalAccountEntity
     {
         public string UserName { get; set; }
+        public string Guid { get; set; }
     }
 
     public class CommandItemTrackingEntity

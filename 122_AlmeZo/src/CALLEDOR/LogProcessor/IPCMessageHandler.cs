@@ -7,7 +7,6 @@ using AlmeZo.CALLEDOR.Utilities.DB;
 using AlmeZo.CALLEDOR.Utilities.IPC;
 using AlmeZo.CALLEDOR.LogProcessor.OfflineBatch;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.SuspiciousObjectsModule;
-using AlmeZo.CALLEDOR.Utilities.KillProcess;
 
 
 namespace AlmeZo.CALLEDOR.LogProcessor
@@ -208,7 +207,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
             // 21001 is where the search for a free port starts.
             if (ipcProcessInfo.CreatebyFindingValidPort("ID_LOG_PROCESSOR_NET", 21001))
             {
-                if (ipcProcessInfo.GetListenPort(ref port))
+                if (ipcProcessInfo.GetListenPort(out port))
                 {
                     savePortToFile(port);
                     isSucceed = true;

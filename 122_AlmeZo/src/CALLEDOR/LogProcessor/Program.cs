@@ -14,6 +14,7 @@ using System.Xml;
 using AlmeZo.CALLEDOR.Utilities;
 using AlmeZo.CALLEDOR.Utilities.CriticalThreatEngine;
 using AlmeZo.CALLEDOR.Utilities.DB;
+using AlmeZo.TMCM.Utilities;
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.CALLEDOR.LogProcessor.OfflineBatch;
@@ -187,15 +188,15 @@ namespace AlmeZo.CALLEDOR.LogProcessor
 		/// </summary>
 		public static void CTE_DebugLog(LogLevel level, string content)
 		{
-			if (level == LogLevel.FATAL_LEVEL)
+			if (level == LogLevel.FATAL)
 				Logger.Instance.Fatal(content);
-			else if (level == LogLevel.ERROR_LEVEL)
+			else if (level == LogLevel.ERROR)
 				Logger.Instance.Error(content);
-			else if (level == LogLevel.WARN_LEVEL)
+			else if (level == LogLevel.WARN)
 				Logger.Instance.Warn(content);
-			else if (level == LogLevel.INFO_LEVEL)
+			else if (level == LogLevel.INFO)
 				Logger.Instance.Info(content);
-			else if (level == LogLevel.DEBUG_LEVEL)
+			else if (level == LogLevel.DEBUG)
 				Logger.Instance.Debug(content);
 		}
 		#endregion
@@ -343,7 +344,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
 
 				// True exactly when the engine started successfully. The value is stored as the
 				// success flag of the tracking record.
-				bool bLPNeedRestart = (cte_EC == CriticalThreatEngine.CTE_ErrorCode.CTE_SUCCESS);
+				bool bLPNeedRestart = (cte_EC == CriticalThreatEngine.CTE_ErrorCode.SUCCESS);
 
 				if (bLPNeedRestart)
 					Logger.Instance.InfoFormat("Initiate Critical Threat Engine: {0} ", cte_EC.ToString());
@@ -358,7 +359,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
 				CALLEDORJobEngine jobEngine = new CALLEDORJobEngine(
 					CALLEDORJobEngine.ScheduleJobSetting,
 					connPool,
-					Assembly.GetExecutingAssembly(),
+					typeof(Throttle).Assembly, // the job classes (OfflineBatch) are in Security.dll in this build
 					Logger.Instance);
 
 				// The engine must be started before CreateBIFScheduleTask adds jobs to it, and it
@@ -722,11 +723,11 @@ namespace AlmeZo.CALLEDOR.LogProcessor
 						cmd.Parameters.Add("@CIT_MessageID", System.Data.SqlDbType.Int).Value = messageID;
 						if (success)
 						{
-							cmd.Parameters.Add("@CIT_Status", System.Data.SqlDbType.Int).Value = (int)CommandTrackingStatus.CTS_Success;
+							cmd.Parameters.Add("@CIT_Status", System.Data.SqlDbType.Int).Value = int.Parse(CommandTrackingStatus.CTS_Success);
 						}
 						else
 						{
-							cmd.Parameters.Add("@CIT_Status", System.Data.SqlDbType.Int).Value = (int)CommandTrackingStatus.CTS_Failure;
+							cmd.Parameters.Add("@CIT_Status", System.Data.SqlDbType.Int).Value = int.Parse(CommandTrackingStatus.CTS_Failure);
 						}
 						cmd.Parameters.Add("@CIT_ErrorDescription", System.Data.SqlDbType.NVarChar, -1).Value = description;
 						cmd.Parameters.Add("@CIT_Location", System.Data.SqlDbType.NVarChar, 254).Value = System.DBNull.Value;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Xml.XPath;
-using AlmeZo.CALLEDOR.Utilities.DB.CALLEDORSchema.Table.Updater._4._0._0._1138;
 
 namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {

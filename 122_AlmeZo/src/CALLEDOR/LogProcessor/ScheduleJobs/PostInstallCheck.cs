@@ -6,13 +6,9 @@ using log4net.Repository.Hierarchy;
 using log4net.Core;
 
 using AlmeZo.CALLEDOR.Utilities;
-using AlmeZo.CALLEDOR.Utilities.Log;
-using AlmeZo.CALLEDOR.Utilities.CLI;
 using AlmeZo.CALLEDOR.Utilities.DB;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
-using AlmeZo.CALLEDOR.Utilities.XmlService;
-using AlmeZo.CALLEDOR.Utilities.IMSAClient;
 
 namespace AlmeZo.CALLEDOR.LogProcessor.ScheduleJobs
 {

@@ -6,9 +6,9 @@ using System.Data.SqlClient;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness;
-using AlmeZo.TMCM.Utilities.DB;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
+using AlmeZo.CALLEDOR.Utilities.DB;
 
 namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {

@@ -109,7 +109,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
        {
            try
            {
-               using (AlmeZo.TMCM.Utilities.DB.IAutoConn pr_AutoConn = ConnectionPoolSingleton.Instance().ConnPool.GetConnection())
+               using (AlmeZo.CALLEDOR.Utilities.DB.IAutoConn pr_AutoConn = ConnectionPoolSingleton.Instance().ConnPool.GetConnection())
                {
                    // Picks codes not yet in tb_ACInfo, or with no stored profile. A missing state
                    // is read back as -1.
@@ -162,7 +162,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                        try
                        {
                            PRDecompose.DecomposeAC(strProfile);
-                           AlmeZo.TMCM.Utilities.DB.IAutoConn pr_AutoConnIntDb = pr_AutoConn;
+                           AlmeZo.CALLEDOR.Utilities.DB.IAutoConn pr_AutoConnIntDb = pr_AutoConn;
 
                            SqlCommand cmdSp = pr_AutoConnIntDb.SqlConn.CreateCommand();
                            cmdSp.CommandType = System.Data.CommandType.StoredProcedure;

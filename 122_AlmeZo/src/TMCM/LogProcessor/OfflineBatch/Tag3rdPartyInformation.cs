@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using AlmeZo.TMCM.Utilities.DB;
+using AlmeZo.CALLEDOR.Utilities.DB;
 using log4net;
 using AlmeZo.DDMOrange.RestfulServiceUtility;
 
@@ -105,7 +105,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             bool flag = false;
             try
             {
-                AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper xmlWrapper = new Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper();
+                AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper xmlWrapper = new Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper();
                 xmlWrapper.LoadFromFile("");
                 flag = ((int)xmlWrapper.GetUInt32ByParameterName("m_PlugInMenuListEnabled") == 1);
             }
@@ -129,7 +129,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             bool flag = false;
             try
             {
-                AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper xmlWrapper = new Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper();
+                AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper xmlWrapper = new Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper();
                 xmlWrapper.LoadFromFile("");
                 // Only the exact string "1" enables the service. Any other value, including " 1"
                 // or "true", counts as disabled.
@@ -156,7 +156,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             int maxduration = 2;
             try
             {
-                AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper xmlWrapper = new Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper();
+                AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper xmlWrapper = new Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper();
                 xmlWrapper.LoadFromFile("");
                 maxduration = (int)xmlWrapper.GetUInt32ByParameterName("m_strTaggingServicesMaxDurationInMins");
                 m_log.InfoFormat("m_strTaggingServicesMaxDurationInMins({0})",maxduration.ToString());
@@ -180,7 +180,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             string taggingServices = String.Empty;
             try
             {
-                AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper xmlWrapper = new Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper();
+                AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper xmlWrapper = new Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper();
                 xmlWrapper.LoadFromFile("");
                 taggingServices = xmlWrapper.GetValueByParameterName("m_strTaggingServices").Trim();
                 m_log.InfoFormat("taggingServices({0})", taggingServices);

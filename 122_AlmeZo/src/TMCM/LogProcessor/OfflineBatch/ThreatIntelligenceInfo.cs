@@ -4,7 +4,7 @@ using System.IO;
 using System.Data;
 using System.Data.SqlClient;
 using LumenWorks.Framework.IO.Csv;
-using AlmeZo.TMCM.Utilities.DB;
+using AlmeZo.CALLEDOR.Utilities.DB;
 
 namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 {

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.Reflection;
 using log4net;
-using AlmeZo.TMCM.Utilities.IPC;
+using AlmeZo.CALLEDOR.Utilities.IPC;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 {
@@ -39,7 +39,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 		private const string TABLE_ACTIVEUPDATECOMPONENT = "tb_ActiveUpdateComponent";
 		
 		private Table m_productInfoTable = new ProductInfoXml();
-		private TMCMActiveUpdateInfo m_activeUpdate = new TMCMActiveUpdateInfo();
+		private CALLEDORActiveUpdateInfo m_activeUpdate = new CALLEDORActiveUpdateInfo();
 
 		private string m_strResourcePath = string.Empty;
 
