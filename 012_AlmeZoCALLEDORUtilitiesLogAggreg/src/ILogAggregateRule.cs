@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using AlmeZo.CALLEDOR.Utilities.Common;
 
 namespace AlmeZo.CALLEDOR.Utilities.LogAggregateModule
 {

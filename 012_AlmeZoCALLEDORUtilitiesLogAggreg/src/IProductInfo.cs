@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using AlmeZo.CALLEDOR.Utilities.Common;
 
 namespace AlmeZo.CALLEDOR.Utilities.LogAggregateModule
 {

@@ -236,10 +236,17 @@ namespace AlmeZo.CALLEDOR.LogProcessor
         {
             // http://msdn.microsoft.com/en-us/library/windows/desktop/bb242503%28v=vs.85%29.aspx
             // http://technet.microsoft.com/en-us/library/aa382271.aspx
-            IdentityReference account = new SecurityIdentifier(
-                wellKnownSid, null).Translate(typeof(NTAccount));
+            try
+            {
+                IdentityReference account = new SecurityIdentifier(
+                    wellKnownSid, null).Translate(typeof(NTAccount));
 
-            mq.SetPermissions(account.Value, rights);
+                mq.SetPermissions(account.Value, rights);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono's System.Messaging has no queue permissions (SetPermissions is not implemented)
+            }
         }
 
         private static void SetPermission(MessageQueue mq,

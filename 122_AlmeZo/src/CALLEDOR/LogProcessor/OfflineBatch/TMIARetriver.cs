@@ -31,6 +31,12 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
         private const string m_strEngineFileName = "TMIA.dll";
         private const string m_strEngineFolder = @"ProductData\TMIA";
 
+        // 113's copy adds this (its tool roots the engine at the current directory).
+        internal static void SetCALLEDORRootFolder(string strCALLEDORRootFolder)
+        {
+            m_strCALLEDORRootFolder = strCALLEDORRootFolder;
+        }
+
         /// <summary>
         /// TMIA function callbacks
         /// </summary>
@@ -505,7 +511,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
         /// <summary>
         /// Creates TMIA engine object if it is not created
         /// </summary>
-        private static void CreateTMIAEngineObjIfNeed()
+        internal static void CreateTMIAEngineObjIfNeed()
         {
             m_log.Info("[TMIARetriver]: Create TMIA object");
 
@@ -537,7 +543,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
         /// Initials TMIA engine before using
         /// </summary>
         /// <returns>bool</returns>
-        private static bool InitialBeforeExecuting()
+        internal static bool InitialBeforeExecuting()
         {
             bool bRet = false;
 
@@ -695,7 +701,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
         /// Creates DB folder if it is not created yet
         /// </summary>
         /// <returns></returns>
-        private static bool CreatePtnDBFolderIfNeed()
+        internal static bool CreatePtnDBFolderIfNeed()
         {
             // This must be the same path that GetDBpath hands to the engine.
             string strTmiaPtnDBFolder = Directory.GetCurrentDirectory() + @"\ProductData\TMIA\DB";
