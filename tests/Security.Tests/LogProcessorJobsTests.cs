@@ -24,7 +24,8 @@ namespace Security.Tests
   ""INSERT INTO [tb_ProcessInfo]"": { ""rows_affected"": 1 },
   ""FROM tb_SecurityLog WHERE"": { ""results"": [ { ""columns"": [""ID int"", ""CnCDestination nvarchar(256)"", ""SLF_CCCA_DetectedPart int"", ""CE_FilterID int""], ""rows"": [[1, ""cnc.example.test"", 0, 0]] } ] },
   ""select top 0 * from [tb_SecurityLog]"": { ""results"": [ { ""columns"": [""SLF_EntityID nvarchar(64)"", ""SLF_VirusName nvarchar(20)"", ""SLF_Action smallint""], ""rows"": [] } ] } },
-  ""tables"": { ""tb_SecurityLog"": [""SLF_EntityID nvarchar(64)"", ""SLF_VirusName nvarchar(20)"", ""SLF_Action smallint""] } }";
+  ""tables"": { ""tb_SecurityLog"": [""SLF_EntityID nvarchar(64)"", ""SLF_VirusName nvarchar(20)"", ""SLF_Action smallint""],
+    ""tb_ThreatIntelligenceInfoTmp"": [""DetectionName nvarchar(128)"", ""OverallRiskRating nvarchar(16)"", ""Type smallint"", ""DataSource int""] } }";
 
         sealed class Home : IDisposable
         {
@@ -76,7 +77,13 @@ namespace Security.Tests
                     File.ReadAllText(Path.Combine(ProgramRunner.Root, "bin", "LogMeta.5.5.xml")).Replace("CALLEDOR_securityQueue", queue).Replace("CALLEDOR_status12Queue", queue + "s"));
                 File.WriteAllText(Path.Combine(home.Dir, "ScheduleJobSetting.xml"), "<ScheduleJobSetting><Job name='RegLogArchive' start='1'>" +
                     "<JobStep type='1' id='1' name='a' on_success_action='2' on_fail_action='3'>AlmeZo.CALLEDOR.LogProcessor.OfflineBatch::RegLogMgr.Archive</JobStep>" +
+                    "<Schedule interval='2'/></Job><Job name='TI' start='1'>" +
+                    "<JobStep type='1' id='1' name='i' on_success_action='2' on_fail_action='3'>AlmeZo.CALLEDOR.LogProcessor.OfflineBatch::ThreatIntelligenceInfo.Import</JobStep>" +
                     "<Schedule interval='2'/></Job></ScheduleJobSetting>");
+                string ti = Directory.CreateDirectory(Path.Combine(home.Dir, "ProductData", "TI")).FullName;
+                Directory.CreateDirectory(Path.Combine(ti, "Archive"));
+                Directory.CreateDirectory(Path.Combine(ti, "Backup"));
+                File.WriteAllText(Path.Combine(ti, "2020_01.csv"), "THREAT NAME,OVERALL RISK RATING\nTROJ_RUN,High\n");
                 string regLog = Directory.CreateDirectory(Path.Combine(home.Dir, "DebugLog", "RegLog")).FullName;
                 File.WriteAllText(Path.Combine(regLog, "RegLog-2020-01.db"), "old month");
 
@@ -101,6 +108,10 @@ namespace Security.Tests
                     string zip = Path.Combine(regLog, "RegLog-2020-01.db.zip");
                     for (int i = 0; i < 100 && File.Exists(Path.Combine(regLog, "RegLog-2020-01.db")); i++) Thread.Sleep(200);
                     Assert.True(File.Exists(zip));
+
+                    // ThreatIntelligenceInfo.Import bulk-inserts the rating CSV (headers mapped) and backs the file up
+                    Assert.Contains("BULK tb_ThreatIntelligenceInfoTmp: 1 rows ('TROJ_RUN', 'High', 1, 0)", home.Sql("BULK tb_ThreatIntelligenceInfoTmp"));
+                    Assert.True(File.Exists(Path.Combine(ti, "Backup", "2020_01.csv")));
 
                     var reply = new IPCBufferReader(new IPCClient("127.0.0.1", int.Parse(File.ReadAllText(portFile).Trim()))
                         .Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(1)));
