@@ -6,7 +6,10 @@ namespace AlmeZo.CALLEDOR.Utilities.Luwak
     public enum eRegisterStatus
     {
         Unregistered,
-        Registered
+        Registered,
+        // the names 093's MDRStatus and MDRCmdHandler read the same states by
+        UNREGISTERED = Unregistered, REGISTERED = Registered,
+        Register_Unliked = Unregistered, Register_Liked = Registered
     }
 
     public class MDRSettings

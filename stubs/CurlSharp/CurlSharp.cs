@@ -9,7 +9,7 @@ using System.Text;
 
 namespace CurlSharp
 {
-    public enum CurlCode { Ok = 0, UnsupportedProtocol = 1, FailedInit = 2, UrlMalformat = 3, CouldntResolveProxy = 5, CouldntResolveHost = 6, CouldntConnect = 7, OperationTimeout = 28, OperationTimedOut = 28, SslConnectError = 35, BadFunctionArgument = 43 }
+    public enum CurlCode { Ok = 0, UnsupportedProtocol = 1, LoginDenied = 67, FailedInit = 2, UrlMalformat = 3, CouldntResolveProxy = 5, CouldntResolveHost = 6, CouldntConnect = 7, OperationTimeout = 28, OperationTimedOut = 28, SslConnectError = 35, BadFunctionArgument = 43 }
     [Flags] public enum CurlInitFlag { Nothing = 0, Ssl = 1, Win32 = 2, All = 3 }
     public enum CurlInfoType { Text = 0, HeaderIn, HeaderOut, DataIn, DataOut, SslDataIn, SslDataOut }
     public enum CurlInfo { ResponseCode = 0x200002 }

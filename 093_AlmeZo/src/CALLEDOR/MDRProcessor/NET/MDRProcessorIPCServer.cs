@@ -36,7 +36,7 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET
             // The search for a free port starts from 21004.
             if (ipcProcess.CreatebyFindingValidPort("ID_MDR_PROCESSOR_NET"
                 , 21004) 
-                && ipcProcess.GetListenPort(ref port))
+                && ipcProcess.GetListenPort(out port))
             {
                 savePortToFile(port);
                 bResult = true;

@@ -1,7 +1,7 @@
-namespace AlmeZo.TMCM.MDRProcessor.NET
+namespace AlmeZo.CALLEDOR.MDRProcessor.NET
 {
-    using AlmeZo.TMCM.Utilities.Configuration;
-    using AlmeZo.TMCM.Utilities.DB;
+    using AlmeZo.CALLEDOR.Utilities.Configuration;
+    using AlmeZo.CALLEDOR.Utilities.DB;
 
     /// <summary>
     /// SqlConnection pooling with one instance (singleton pattern)
@@ -22,11 +22,11 @@ namespace AlmeZo.TMCM.MDRProcessor.NET
         {
             // Pool sizes come from the registry under the LogProcessor key, with 200 and 10 used
             // when the values are absent; the cast assumes the stored value is an integer.
-            int maxPoolSize = (int)TMCMRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMax", 200);
-            int minPoolSize = (int)TMCMRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMin", 10);
+            int maxPoolSize = (int)CALLEDORRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMax", 200);
+            int minPoolSize = (int)CALLEDORRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMin", 10);
             // This reads the same DbPoolMax value as the maximum size, so the 50 default applies
             // only when that value is absent.
-            int maxPoolIdleCount = (int)TMCMRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMax", 50);
+            int maxPoolIdleCount = (int)CALLEDORRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMax", 50);
 
             Logger.Instance.Debug(string.Format("WEB_APP_VIRTUAL_PATH : [{0}], SYSTEM_DATABASE_CONNECTION_STRING : [{1}]", "/WebApp", "db_CMConnectionString"));
             // The connection string is resolved by web application path and setting name rather

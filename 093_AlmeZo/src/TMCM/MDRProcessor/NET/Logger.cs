@@ -1,4 +1,4 @@
-namespace AlmeZo.TMCM.MDRProcessor.NET
+namespace AlmeZo.CALLEDOR.MDRProcessor.NET
 {
     /// <summary>
     /// Helper class to get the logger

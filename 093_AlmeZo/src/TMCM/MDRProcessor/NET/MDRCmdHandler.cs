@@ -1,18 +1,19 @@
-namespace AlmeZo.TMCM.MDRProcessor.NET
+namespace AlmeZo.CALLEDOR.MDRProcessor.NET
 {
     using System;
     using System.Collections.Generic;
     using System.IO;
     using Newtonsoft.Json;
-    using AlmeZo.TMCM.MDRProcessor.NET.Luwak.DataModels;
-    using AlmeZo.TMCM.MDRProcessor.NET.Luwak;
-    using AlmeZo.TMCM.MDRProcessor.NET.ScheduleJobs;
-    using AlmeZo.TMCM.Utilities.DB;
-    using AlmeZo.TMCM.Utilities.IPC;
-    using AlmeZo.TMCM.Utilities.Luwak;
-    using AlmeZo.TMCM.Utilities.TMCMUtilities.RestfulServiceUtility.NET.Shared;
+    using AlmeZo.CALLEDOR.MDRProcessor.NET.Luwak.DataModels;
+    using AlmeZo.CALLEDOR.MDRProcessor.NET.Luwak;
+    using AlmeZo.CALLEDOR.MDRProcessor.NET.ScheduleJobs;
+    using AlmeZo.CALLEDOR.Utilities.DB;
+    using AlmeZo.CALLEDOR.Utilities.IPC;
+    using AlmeZo.CALLEDOR.Utilities.Luwak;
+    using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
+    using TMCMGlobal = AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
     using AlmeZo.TMCM.Utilities.WebUtilities;
-    using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+    using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
     internal class MDRCmdHandler
     {
@@ -55,7 +56,7 @@ namespace AlmeZo.TMCM.MDRProcessor.NET
         }
         private static string decryptString(string str)
         {
-            return new AlmeZo.TMCM.Utilities.WebUtilities.EncryptDecrypt().NewDecryptStr(str);
+            return new AlmeZo.CALLEDOR.Utilities.WebUtilities.EncryptDecrypt().NewDecryptStr(str);
         }
         /// <summary>
         /// The timeout is 60 when the setting is missing, cannot be parsed, or the read throws.
@@ -130,10 +131,10 @@ namespace AlmeZo.TMCM.MDRProcessor.NET
             try
             {
                 strProductName = "Control Manager";
-                strHostname = TMCMMachineInfo.HostName;
-                strIPAddressList = TMCMMachineInfo.IPAddressList;
+                strHostname = CALLEDORMachineInfo.HostName;
+                strIPAddressList = CALLEDORMachineInfo.IPAddressList;
 
-                var mdrDBUtility = new AlmeZo.TMCM.Utilities.Luwak.MDRDBUtility(m_dbConnPool);
+                var mdrDBUtility = new AlmeZo.CALLEDOR.Utilities.Luwak.MDRDBUtility(m_dbConnPool);
                 mdrDBUtility.GetProductVersion(ref strProductVersion);
 
             }
@@ -307,7 +308,7 @@ namespace AlmeZo.TMCM.MDRProcessor.NET
                 // here.
                 CertificateUtility.SaveCertificate(register_cert, strPrivateKey);
                 /* Write to Database */
-                var mdrDBUtility = new AlmeZo.TMCM.Utilities.Luwak.MDRDBUtility(m_dbConnPool);
+                var mdrDBUtility = new AlmeZo.CALLEDOR.Utilities.Luwak.MDRDBUtility(m_dbConnPool);
                 var registerSettings = new RegisterSettings();
                 registerSettings.AutoApprove = reqParam.AutoApprove;
                 registerSettings.ServerAddr = reqParam.ServerAddr;
@@ -399,7 +400,7 @@ namespace AlmeZo.TMCM.MDRProcessor.NET
                 }
 
                 /* Delete from database */
-                var mdrDBUtility = new AlmeZo.TMCM.Utilities.Luwak.MDRDBUtility(m_dbConnPool);
+                var mdrDBUtility = new AlmeZo.CALLEDOR.Utilities.Luwak.MDRDBUtility(m_dbConnPool);
                 nResult = mdrDBUtility.DeleteSettings();
 
                 // A failed delete is only logged; the certificate is removed and the agent
@@ -554,7 +555,7 @@ namespace AlmeZo.TMCM.MDRProcessor.NET
             // or a first line that is not a number falls back to 21005.
             int port = 21005; // default port number
 
-            string portFilePath = Path.Combine((string)TMCMRegistry.GetValue(@"\", @"HomeDirectory", @"C:\Program Files (x86)\AlmeZo\Control Manager"), "TicAgent4MDRPort.txt");
+            string portFilePath = Path.Combine((string)CALLEDORRegistry.GetValue(@"\", @"HomeDirectory", @"C:\Program Files (x86)\AlmeZo\Control Manager"), "TicAgent4MDRPort.txt");
             try
             {
                 using (StreamReader sr = new StreamReader(portFilePath))
@@ -592,7 +593,7 @@ namespace AlmeZo.TMCM.MDRProcessor.NET
                     sb.AddUInt16((ushort)IPCHandler.OPCodes.IPC_REPORT_MDR_STATUS);
 
                     // IPC Key
-                    string strIPCKey = AlmeZo.TMCM.Utilities.CommonRegistry.GetTmcmInternalIPCKey();
+                    string strIPCKey = AlmeZo.CALLEDOR.Utilities.CommonRegistry.GetCalledorInternalIPCKey();
                     sb.AddUnicodeStr(strIPCKey);
 
                     // Command Type

@@ -1,4 +1,4 @@
-namespace AlmeZo.TMCM.MDRProcessor.NET
+namespace AlmeZo.CALLEDOR.MDRProcessor.NET
 {
     using System;
     using AlmeZo.TMCM.Utilities.WebUtilities;

@@ -1,4 +1,4 @@
-namespace AlmeZo.TMCM.MDRProcessor.NET
+namespace AlmeZo.CALLEDOR.MDRProcessor.NET
 {
     /// <summary>
     /// This is the JSON body of a register request; the property names must match the incoming keys

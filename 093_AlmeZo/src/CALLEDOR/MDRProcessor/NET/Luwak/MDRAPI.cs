@@ -10,6 +10,7 @@ using AlmeZo.CALLEDOR.MDRProcessor.NET.Luwak.DataModels;
 using AlmeZo.CALLEDOR.Utilities.Luwak;
 using System.Text;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
 namespace AlmeZo.CALLEDOR.MDRProcessor.NET.Luwak
 {
