@@ -51,8 +51,9 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET
 
     public static class MDRCurlClient
     {
-        /// <summary>libcurl's codes (CURLE_*).</summary>
-        public enum MdrErrorCodes { CURLE_OK = 0, CURL_COULDNT_RESOLVE_PROXY = 5, CURLE_COULD_NOT_RESOLVE_HOST = 6, CURL_SSL_CANT_GET_PROXY = 7 }
+        /// <summary>What Register reads back in underlyingErrCode: the register status of the MDR service
+        /// (7811000 its success, as RegisterToLuwak_Curl checks) or libcurl's code.</summary>
+        public enum MdrErrorCodes { CURLE_OK = 7811000, CURL_COULDNT_RESOLVE_PROXY = 5, CURLE_COULD_NOT_RESOLVE_HOST = 6, CURL_SSL_CANT_GET_PROXY = 7 }
     }
 
     /// <summary>Scheduled task handling against the MDR service: only the pool its callers hand it.</summary>
