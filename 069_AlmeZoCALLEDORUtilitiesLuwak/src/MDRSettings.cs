@@ -7,8 +7,8 @@ namespace AlmeZo.CALLEDOR.Utilities.Luwak
     {
         Unregistered,
         Registered,
-        // the names 093's MDRStatus and MDRCmdHandler read the same states by
-        UNREGISTERED = Unregistered, REGISTERED = Registered,
+        // the names 093's MDRStatus and MDRCmdHandler and 061's MDRStatus (Absent) read the same states by
+        UNREGISTERED = Unregistered, REGISTERED = Registered, Absent = Unregistered,
         Register_Unliked = Unregistered, Register_Liked = Registered
     }
 
