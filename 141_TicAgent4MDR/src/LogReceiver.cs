@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
-using AlmeZo.TMCM.Utilities.IPC;
+using AlmeZo.CALLEDOR.Utilities.IPC;
 using log4net;
 
 namespace TicAgent4MDR
@@ -61,7 +61,7 @@ namespace TicAgent4MDR
                     // The port is taken from IPC discovery, starting from 21006. If discovery
                     // fails, socketPort keeps the configured plug-in port.
                     if (ipc.CreatebyFindingValidPort("ID_TIC_AGENT_FOR_MDR_LOG", 21006)
-                        && ipc.GetListenPort(ref socketPort))
+                        && ipc.GetListenPort(out socketPort))
                     {
                         plugInConfig.PluginPort = (ushort)socketPort;
                     }

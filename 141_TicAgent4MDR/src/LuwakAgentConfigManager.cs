@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
-using AlmeZo.Tic.Utility;
 using log4net;
 
 namespace TicAgent4MDR

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 using System.Text;
 using System.Web.Script.Serialization;
 
-using AlmeZo.TMCM.Utilities.Luwak;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Shared;
+using AlmeZo.CALLEDOR.Utilities.Luwak;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared;
 using log4net ;
 
 namespace TicAgent4MDR

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using log4net;
 using System.Threading;
-using AlmeZo.Tic.Utility;
 
 namespace TicAgent4MDR
 {
@@ -37,7 +36,7 @@ namespace TicAgent4MDR
                 if (luwakServerConfig.ServiceStatus == eMDRServiceStatus.enable)
                 {
                     LuwakConfig tmp_config = luwakServerConfig.Config;
-                    LuwakInstance tmp_luwak = new LuwakInstance(tmp_config, luwakServerConfig.AgentGuid, AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Data.ConfigUtility.GetTMCMExternalProxySettings(), luwakType);
+                    LuwakInstance tmp_luwak = new LuwakInstance(tmp_config, luwakServerConfig.AgentGuid, AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data.ConfigUtility.GetTMCMExternalProxySettings(), luwakType);
                     ValidateMsgType status = tmp_luwak.ValidateAgentGuid();
                     // A failed GUID check only logs a warning; the endpoint is still registered
                     // and used.

@@ -1,10 +1,9 @@
 using System;
 using System.Net.Sockets;
 using System.Xml.Serialization;
-using AlmeZo.Tic.Utility;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Shared;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Data;
-using AlmeZo.TMCM.Utilities.Luwak;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data;
+using AlmeZo.CALLEDOR.Utilities.Luwak;
 
 namespace TicAgent4MDR
 {

@@ -1,7 +1,7 @@
 using log4net;
 using System;
 using System.Threading;
-using AlmeZo.TMCM.Utilities.DB;
+using AlmeZo.CALLEDOR.Utilities.DB;
 
 namespace TicAgent4MDR
 {

@@ -1,8 +1,6 @@
 using System.Xml.Serialization;
 
-using LuwakUtility;
 
-using ConnectionPool;
 
 namespace TicAgent4MDR
 {    

@@ -10,8 +10,8 @@ using System.Windows.Forms;
 using CurlSharp;
 using log4net;
 using Microsoft.Win32;
-using AlmeZo.TMCM.Utilities.DB;
-using AlmeZo.TMCM.Utilities.IPC;
+using AlmeZo.CALLEDOR.Utilities.DB;
+using AlmeZo.CALLEDOR.Utilities.IPC;
 
 namespace TicAgent4MDR
 {
@@ -86,7 +86,7 @@ namespace TicAgent4MDR
 
         static string getDbConnectionString()
         {
-            AlmeZo.TMCM.Utilities.Configuration.IConnectionString connetionString = new AlmeZo.TMCM.Utilities.Configuration.SystemConnectionStrings("/WebApp", "db_CMConnectionString");
+            AlmeZo.CALLEDOR.Utilities.Configuration.IConnectionString connetionString = new AlmeZo.CALLEDOR.Utilities.Configuration.SystemConnectionStrings("/WebApp", "db_CMConnectionString");
             return connetionString.GetConnectionString();
         }
 

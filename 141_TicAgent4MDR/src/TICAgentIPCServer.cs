@@ -1,6 +1,6 @@
 using log4net;
 using System.IO;
-using AlmeZo.TMCM.Utilities.IPC;
+using AlmeZo.CALLEDOR.Utilities.IPC;
 
 namespace TicAgent4MDR
 {
@@ -29,7 +29,7 @@ namespace TicAgent4MDR
 
             if (ipcInfo.CreatebyFindingValidPort("ID_TIC_AGENT_FOR_MDR", 21005))
             {
-                if (ipcInfo.GetListenPort(ref port))
+                if (ipcInfo.GetListenPort(out port))
                 {
                     savePortToFile(port);
                     bResult = true;

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Win32;
 using log4net;
-using LuwakUtility;
 
 using System.Runtime.InteropServices;
 

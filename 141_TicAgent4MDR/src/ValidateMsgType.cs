@@ -8,6 +8,7 @@ namespace TicAgent4MDR
         Success = 0,
         NotRegistry,
         NetworkError,
-        UnknownError
+        UnknownError,
+        LUWAK_MSG_SUCCESS = Success // the name LogSender reads Success by
     }
 }
