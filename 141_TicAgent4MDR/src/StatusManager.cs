@@ -232,7 +232,7 @@ namespace TicAgent4MDR
 
                 using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(registryPath, true))
                 {
-                    registryKey.SetValue(KeyNamePluginStatus, pluginStatus, RegistryValueKind.String);
+                    registryKey.SetValue(KeyNamePluginStatus, pluginStatus.ToString(), RegistryValueKind.String); // Mono converts no enum to a String value (.NET writes its name)
                     registryKey.SetValue(KeyNameLogReceiveDateTime, logReceiveDateTime, RegistryValueKind.String);
                 }
 
