@@ -1,0 +1,208 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using AlmeZo.CALLEDOR.Utilities.IPC;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>MDRProcessor.NET (093), TicAgent4MDR (141) and UninstUtil (061) against the MDR service
+    /// stand-in (stubs/MdrServer) and stubs/SqlServer.</summary>
+    [Collection("ProductRegistry")]
+    public class MdrTests : IDisposable
+    {
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mdr-" + Path.GetRandomFileName())).FullName;
+        readonly Process sql, mdr;
+        readonly string mdrPort;
+
+        public MdrTests()
+        {
+            mdr = Server("MdrServer.exe", "0 mdr.log", out mdrPort);
+            File.WriteAllText(Path.Combine(dir, "data.json"), (@"{ ""statements"": {
+                ""FROM tb_SystemInfo"": { ""results"": [ { ""columns"": [""MDR_SenderGUID nvarchar(64)""], ""rows"": [[""SENDER-1""]] } ] },
+                ""FROM tb_MDRSettings"": { ""results"": [ { ""columns"": [""ServerAddress nvarchar(256)"", ""Enabled bit"", ""AutoApproval bit""], ""rows"": [[""MDRADDR"", 1, 0]] } ] },
+                ""FROM tb_MDR_ManagedProductList"": { ""results"": [ { ""columns"": [""GUID nvarchar(64)"", ""Registered bit"", ""Enabled bit""], ""rows"": [[""PROD-1"", 1, 1]] } ] },
+                ""SELECT PI_Name"": { ""results"": [ { ""table"": ""tb_ProcessInfo"", ""keys"": [""PI_Name""],
+                    ""columns"": [""PI_Name nvarchar(64)"", ""PI_State int"", ""PI_FileName nvarchar(260)"", ""PI_ListenPort int"", ""PI_HostName nvarchar(64)""], ""rows"": [] } ] },
+                ""INSERT INTO [tb_ProcessInfo]"": { ""rows_affected"": 1 } },
+              ""procedures"": { ""sp_Policy_GetConnectionInfo"": { ""results"": [ { ""columns"": [""sCloudProtocol varchar(8)"", ""sCloudServer varchar(64)"", ""sCloudPort varchar(8)""],
+                    ""rows"": [[""http"", ""127.0.0.1"", ""MDRPORT""]] } ] } } }").Replace("MDRADDR", "http://127.0.0.1:" + mdrPort).Replace("MDRPORT", mdrPort));
+            sql = Server("SqlServer.exe", "0 data.json sql.log", out string sqlPort);
+            Directory.CreateDirectory(Path.Combine(dir, "Certificate"));
+            File.WriteAllText(Path.Combine(dir, "Certificate", "MDR.pem"), "");
+            File.WriteAllText(Path.Combine(dir, "DataSource.xml"), $"<DataSource><Source ID=\"sa\" Password=\"{new EncryptDecrypt().NewEncryptStr("pw")}\"/></DataSource>");
+            File.WriteAllText(Path.Combine(dir, "SystemConfiguration.xml"), $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{dir}\"/>" +
+                "<P Name=\"m_MDR_bBypassRemoteCertValidation\" Value=\"1\"/><P Name=\"m_MDR_bBypassClientCert\" Value=\"1\"/><P Name=\"m_MDR_ConnectTICTimeout\" Value=\"10\"/></MSG></Document>");
+            this.sqlPort = sqlPort;
+        }
+
+        readonly string sqlPort;
+
+        /// <summary>The product's registry values (Mono's machine registry, shared): written just before each start.</summary>
+        void WriteRegistry()
+        {
+            const string tvcs = @"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS";
+            Registry.SetValue(tvcs, "HomeDirectory", dir);
+            Registry.SetValue(tvcs, "SQLServer", "127.0.0.1," + sqlPort);
+            Registry.SetValue(tvcs, "DBName", "db_ControlManager");
+            Registry.SetValue(tvcs, "SQLWinAccount", "0");
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\DALVADEX", "InternalIPCKey", "mdr-key");
+        }
+
+        readonly System.Collections.Generic.List<Process> programs = new System.Collections.Generic.List<Process>();
+
+        public void Dispose()
+        {
+            foreach (var p in programs.Where(p => !p.HasExited)) Process.Start("pkill", "-P " + p.Id).WaitForExit();
+            foreach (var p in new[] { sql, mdr }) { p.Kill(); p.WaitForExit(); }
+        }
+
+        Process Server(string exe, string args, out string port)
+        {
+            var p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", exe)}\" {args}")
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+            port = p.StandardOutput.ReadLine().Split(':').Last();
+            return p;
+        }
+
+        /// <summary>Starts a program as its README says, in its own working folder holding its shipped XML files,
+        /// and waits for the port file it writes. Other test runs on this machine rewrite the shared registry:
+        /// a start that died on another run's values is started again.</summary>
+        Process Start(string exe, string portFile, params string[] files)
+        {
+            foreach (var f in files) File.Copy(Path.Combine(ProgramRunner.Root, "bin", f), Path.Combine(dir, f), true);
+            for (int attempt = 0; ; attempt++)
+            {
+                var psi = new ProcessStartInfo("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", exe)}\"")
+                    { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+                psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+                WriteRegistry();
+                var p = Process.Start(psi);
+                p.OutputDataReceived += (_, e) => { lock (programs) File.AppendAllText(Path.Combine(dir, "program.out"), e.Data + "\n"); };
+                p.ErrorDataReceived += (_, e) => { lock (programs) File.AppendAllText(Path.Combine(dir, "program.out"), e.Data + "\n"); };
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
+                programs.Add(p);
+                if (WaitFor(() => p.HasExited || File.Exists(Path.Combine(dir, portFile)) && File.ReadAllText(Path.Combine(dir, portFile)).Trim().Length > 0, 60000)
+                    && !p.HasExited || attempt == 2)
+                    return p;
+            }
+        }
+
+        static bool WaitFor(Func<bool> done, int ms = 30000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done() && clock.ElapsedMilliseconds < ms) Thread.Sleep(200);
+            return done();
+        }
+
+        string Log(string name) => File.Exists(Path.Combine(dir, name)) ? File.ReadAllText(Path.Combine(dir, name)) : "";
+
+        int Port(string file)
+        {
+            Assert.True(WaitFor(() => File.Exists(Path.Combine(dir, file)) && File.ReadAllText(Path.Combine(dir, file)).Trim().Length > 0), Log("program.out"));
+            return int.Parse(File.ReadAllText(Path.Combine(dir, file)).Trim());
+        }
+
+        static IPCBufferReader Send(int port, short id, params string[] strings)
+        {
+            var sb = new StreamBuffer().AddSalt(Helper.Secret).AddInt16(id);
+            foreach (var s in strings) sb.AddUnicodeStr(s);
+            return new IPCBufferReader(new IPCClient("127.0.0.1", port).Send(sb));
+        }
+
+        static void Stop(Process p, int port)
+        {
+            Assert.Equal(2302, Send(port, 2301).PopInt16());
+            Assert.True(p.WaitForExit(30000));
+        }
+
+        [Fact]
+        public void MdrProcessorRegistersWithTheMdrServiceOverIpcWritesTheSettingsAndStopsOnExit()
+        {
+            // tb_MDRSettings answers a row, yet registration needs the unlinked state: answer none
+            File.WriteAllText(Path.Combine(dir, "data.json"), File.ReadAllText(Path.Combine(dir, "data.json")).Replace("\"FROM tb_MDRSettings\"", "\"FROM tb_MDRSettingsX\""));
+            var p = Start("MDRProcessor.NET.exe", "MDRProcessorNETPort.txt", "MDRScheduleJobSetting.xml");
+            int port = Port("MDRProcessorNETPort.txt");
+
+            var reply = Send(port, 1001, "register", "{\"ServerAddr\":\"http://127.0.0.1:" + mdrPort + "\",\"ServiceToken\":\"tok-1\",\"AutoApprove\":true," +
+                "\"Recipients\":{\"SelectedUserAccountList\":\"admin\",\"SelectedContactGroupList\":\"\"}}");
+
+            Assert.Equal(0u, reply.PopUInt32());
+            Assert.Contains("POST /mdr_mgr/v1/cert\n", Log("mdr.log"));
+            Assert.Contains("\"token\": \"tok-1\"", Log("mdr.log"));
+            Assert.Contains("X-TIC-SenderGUID: SENDER-1", Log("mdr.log"));
+            Assert.Contains($"INSERT INTO tb_MDRSettings", Log("sql.log"));
+            Assert.Contains($"@serverAddr='http://127.0.0.1:{mdrPort}', @autoApproval=1, @users='admin'", Log("sql.log"));
+            Assert.Contains("BEGIN CERTIFICATE REQUEST", File.ReadAllText(Path.Combine(dir, "Certificate", "MDR.pem")));
+            Assert.Equal(0, Send(port, 2303).PopInt16() - 2304);
+            Stop(p, port);
+        }
+
+        [Fact]
+        public void UninstUtilWithTheKeyUnregistersThroughMdrProcessorAndSendsUnregisterToTheManagedProducts()
+        {
+            var p = Start("MDRProcessor.NET.exe", "MDRProcessorNETPort.txt", "MDRScheduleJobSetting.xml");
+            int port = Port("MDRProcessorNETPort.txt");
+
+            WriteRegistry();
+            var (code, output) = ProgramRunner.Run("UninstUtil.exe", "mdr-key", workDir: dir);
+
+            Assert.Equal(0, code);
+            Assert.Contains("Success to unregister MDR service", output);
+            Assert.Contains("DELETE /mdr_mgr/v1/cert\n", Log("mdr.log"));
+            Assert.Contains("TRUNCATE TABLE tb_MDRSettings", Log("sql.log"));
+            Assert.Contains("ServerID=PROD-1&act=command&commandtype=cmd_mdr_action", Log("mdr.log"));
+            Assert.Contains("%22operation%22%3a%22unregister%22", Log("mdr.log"));
+            Assert.Contains("UPDATE tb_MDR_ManagedProductList SET Registered=0, Enabled=0", Log("sql.log"));
+            Assert.Contains("@GUID='PROD-1'", Log("sql.log"));
+            Stop(p, port);
+        }
+
+        [Fact]
+        public void UninstUtilWithAWrongKeyRefuses()
+        {
+            WriteRegistry();
+            var (code, output) = ProgramRunner.Run("UninstUtil.exe", "not-the-key", workDir: dir);
+
+            Assert.Equal(0, code);
+            Assert.Contains("Authentication Fail", output);
+            Assert.DoesNotContain("mdr_mgr", Log("mdr.log"));
+        }
+
+        [Fact]
+        public void TicAgentForwardsALogItReceivesToTheMdrServiceAndAnswersIpc()
+        {
+            File.WriteAllText(Path.Combine(dir, "TIC_agent_MDR.xml"),
+                "<luwak_agent_config><agent_setting><log_send_force_sec>1</log_send_force_sec></agent_setting></luwak_agent_config>");
+            var p = Start("TicAgent4MDR.exe", "TicAgent4MDRPort.txt", "TICPlugInConfigForMDR.xml");
+            int port = Port("TicAgent4MDRPort.txt");
+            Assert.True(WaitFor(() => Log("sql.log").Contains("'ID_TIC_AGENT_FOR_MDR_LOG'")));
+            int logPort = int.Parse(System.Text.RegularExpressions.Regex.Match(Log("sql.log"), @"'ID_TIC_AGENT_FOR_MDR_LOG', @p2=0, @p3='[^']*', @p4=(\d+)").Groups[1].Value);
+
+            TcpClient c = null;
+            Assert.True(WaitFor(() => { try { c = new TcpClient("127.0.0.1", logPort); return true; } catch (SocketException) { return false; } }));
+            using (c)
+            {
+                byte[] body = Encoding.UTF8.GetBytes("{\"event\":\"virus found\"}");
+                byte[] head = Enumerable.Reverse(BitConverter.GetBytes(7)).Concat(Enumerable.Reverse(BitConverter.GetBytes(body.Length))).ToArray();
+                c.GetStream().Write(head.Concat(body).ToArray(), 0, 8 + body.Length);
+                Assert.Equal(0, new BinaryReader(c.GetStream()).ReadInt32());
+            }
+
+            Assert.True(WaitFor(() => Log("mdr.log").Contains("POST /tmcm\n")), Log("mdr.log"));
+            Assert.Contains("POST /guid/validate\n", Log("mdr.log"));
+            Assert.Contains("{\"log_type\":7,\"log\":\"{\\\"event\\\":\\\"virus found\\\"}\"}", Log("mdr.log"));
+            var reply = Send(port, 1001, "bad-key", "check_service_status", "");
+            Assert.Equal(99u, reply.PopUInt32());
+            Stop(p, port);
+        }
+    }
+}
