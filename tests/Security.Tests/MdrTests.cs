@@ -8,14 +8,12 @@ using System.Text;
 using System.Threading;
 using AlmeZo.CALLEDOR.Utilities.IPC;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Security.Tests
 {
     /// <summary>MDRProcessor.NET (093), TicAgent4MDR (141) and UninstUtil (061) against the MDR service
     /// stand-in (stubs/MdrServer) and stubs/SqlServer.</summary>
-    [Collection("ProductRegistry")]
     public class MdrTests : IDisposable
     {
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mdr-" + Path.GetRandomFileName())).FullName;
@@ -41,22 +39,40 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(dir, "SystemConfiguration.xml"), $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{dir}\"/>" +
                 "<P Name=\"m_MDR_bBypassRemoteCertValidation\" Value=\"1\"/><P Name=\"m_MDR_bBypassClientCert\" Value=\"1\"/><P Name=\"m_MDR_ConnectTICTimeout\" Value=\"10\"/></MSG></Document>");
             this.sqlPort = sqlPort;
+            WriteRegistry();
         }
 
         readonly string sqlPort;
 
-        /// <summary>The product's registry values (Mono's machine registry, shared): written just before each start.</summary>
+        /// <summary>The product's registry values, in a Mono registry of the test's own (MONO_REGISTRY_PATH of the
+        /// programs it starts), so that other test runs on this machine do not change them under the programs.</summary>
         void WriteRegistry()
         {
-            const string tvcs = @"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS";
-            Registry.SetValue(tvcs, "HomeDirectory", dir);
-            Registry.SetValue(tvcs, "SQLServer", "127.0.0.1," + sqlPort);
-            Registry.SetValue(tvcs, "DBName", "db_ControlManager");
-            Registry.SetValue(tvcs, "SQLWinAccount", "0");
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\DALVADEX", "InternalIPCKey", "mdr-key");
+            void Key(string path, params (string Name, string Value)[] values)
+            {
+                var d = Directory.CreateDirectory(Path.Combine(dir, "registry", "LocalMachine", path)).FullName;
+                File.WriteAllText(Path.Combine(d, "values.xml"), "<values>" + string.Concat(values.Select(v =>
+                    $"<value name=\"{v.Name}\" type=\"string\">{System.Security.SecurityElement.Escape(v.Value)}</value>")) + "</values>");
+            }
+            Key("software/almezo/tvcs", ("HomeDirectory", dir), ("SQLServer", "127.0.0.1," + sqlPort), ("DBName", "db_ControlManager"), ("SQLWinAccount", "0"));
+            Key("software/almezo/dalvadex", ("InternalIPCKey", "mdr-key"));
         }
 
         readonly System.Collections.Generic.List<Process> programs = new System.Collections.Generic.List<Process>();
+
+        Process Launch(string file, string args)
+        {
+            var psi = new ProcessStartInfo(file, args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "registry");
+            var p = Process.Start(psi);
+            p.OutputDataReceived += (_, e) => { lock (programs) File.AppendAllText(Path.Combine(dir, "program.out"), e.Data + "\n"); };
+            p.ErrorDataReceived += (_, e) => { lock (programs) File.AppendAllText(Path.Combine(dir, "program.out"), e.Data + "\n"); };
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
+            programs.Add(p);
+            return p;
+        }
 
         public void Dispose()
         {
@@ -72,28 +88,19 @@ namespace Security.Tests
             return p;
         }
 
-        /// <summary>Starts a program as its README says, in its own working folder holding its shipped XML files,
-        /// and waits for the port file it writes. Other test runs on this machine rewrite the shared registry:
-        /// a start that died on another run's values is started again.</summary>
-        Process Start(string exe, string portFile, params string[] files)
+        /// <summary>Starts a program as its README says, in its own working folder holding its shipped XML files.</summary>
+        Process Start(string exe, params string[] files)
         {
             foreach (var f in files) File.Copy(Path.Combine(ProgramRunner.Root, "bin", f), Path.Combine(dir, f), true);
-            for (int attempt = 0; ; attempt++)
-            {
-                var psi = new ProcessStartInfo("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", exe)}\"")
-                    { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-                psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-                WriteRegistry();
-                var p = Process.Start(psi);
-                p.OutputDataReceived += (_, e) => { lock (programs) File.AppendAllText(Path.Combine(dir, "program.out"), e.Data + "\n"); };
-                p.ErrorDataReceived += (_, e) => { lock (programs) File.AppendAllText(Path.Combine(dir, "program.out"), e.Data + "\n"); };
-                p.BeginOutputReadLine();
-                p.BeginErrorReadLine();
-                programs.Add(p);
-                if (WaitFor(() => p.HasExited || File.Exists(Path.Combine(dir, portFile)) && File.ReadAllText(Path.Combine(dir, portFile)).Trim().Length > 0, 60000)
-                    && !p.HasExited || attempt == 2)
-                    return p;
-            }
+            return Launch("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", exe)}\"");
+        }
+
+        (int, string) UninstUtil(string key)
+        {
+            var p = Launch("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "UninstUtil.exe")}\" {key}");
+            Assert.True(p.WaitForExit(60000));
+            p.WaitForExit();
+            return (p.ExitCode, Log("program.out"));
         }
 
         static bool WaitFor(Func<bool> done, int ms = 30000)
@@ -118,10 +125,10 @@ namespace Security.Tests
             return new IPCBufferReader(new IPCClient("127.0.0.1", port).Send(sb));
         }
 
-        static void Stop(Process p, int port)
+        static void Stop(Process p, int port, bool exits = true)
         {
             Assert.Equal(2302, Send(port, 2301).PopInt16());
-            Assert.True(p.WaitForExit(30000));
+            Assert.True(p.WaitForExit(30000) || !exits);
         }
 
         [Fact]
@@ -129,7 +136,7 @@ namespace Security.Tests
         {
             // tb_MDRSettings answers a row, yet registration needs the unlinked state: answer none
             File.WriteAllText(Path.Combine(dir, "data.json"), File.ReadAllText(Path.Combine(dir, "data.json")).Replace("\"FROM tb_MDRSettings\"", "\"FROM tb_MDRSettingsX\""));
-            var p = Start("MDRProcessor.NET.exe", "MDRProcessorNETPort.txt", "MDRScheduleJobSetting.xml");
+            var p = Start("MDRProcessor.NET.exe", "MDRScheduleJobSetting.xml");
             int port = Port("MDRProcessorNETPort.txt");
 
             var reply = Send(port, 1001, "register", "{\"ServerAddr\":\"http://127.0.0.1:" + mdrPort + "\",\"ServiceToken\":\"tok-1\",\"AutoApprove\":true," +
@@ -149,11 +156,10 @@ namespace Security.Tests
         [Fact]
         public void UninstUtilWithTheKeyUnregistersThroughMdrProcessorAndSendsUnregisterToTheManagedProducts()
         {
-            var p = Start("MDRProcessor.NET.exe", "MDRProcessorNETPort.txt", "MDRScheduleJobSetting.xml");
+            var p = Start("MDRProcessor.NET.exe", "MDRScheduleJobSetting.xml");
             int port = Port("MDRProcessorNETPort.txt");
 
-            WriteRegistry();
-            var (code, output) = ProgramRunner.Run("UninstUtil.exe", "mdr-key", workDir: dir);
+            var (code, output) = UninstUtil("mdr-key");
 
             Assert.Equal(0, code);
             Assert.Contains("Success to unregister MDR service", output);
@@ -169,8 +175,7 @@ namespace Security.Tests
         [Fact]
         public void UninstUtilWithAWrongKeyRefuses()
         {
-            WriteRegistry();
-            var (code, output) = ProgramRunner.Run("UninstUtil.exe", "not-the-key", workDir: dir);
+            var (code, output) = UninstUtil("not-the-key");
 
             Assert.Equal(0, code);
             Assert.Contains("Authentication Fail", output);
@@ -182,15 +187,16 @@ namespace Security.Tests
         {
             File.WriteAllText(Path.Combine(dir, "TIC_agent_MDR.xml"),
                 "<luwak_agent_config><agent_setting><log_send_force_sec>1</log_send_force_sec></agent_setting></luwak_agent_config>");
-            var p = Start("TicAgent4MDR.exe", "TicAgent4MDRPort.txt", "TICPlugInConfigForMDR.xml");
+            var p = Start("TicAgent4MDR.exe", "TICPlugInConfigForMDR.xml");
             int port = Port("TicAgent4MDRPort.txt");
             Assert.True(WaitFor(() => Log("sql.log").Contains("'ID_TIC_AGENT_FOR_MDR_LOG'")));
             int logPort = int.Parse(System.Text.RegularExpressions.Regex.Match(Log("sql.log"), @"'ID_TIC_AGENT_FOR_MDR_LOG', @p2=0, @p3='[^']*', @p4=(\d+)").Groups[1].Value);
 
             TcpClient c = null;
-            Assert.True(WaitFor(() => { try { c = new TcpClient("127.0.0.1", logPort); return true; } catch (SocketException) { return false; } }));
+            Assert.True(WaitFor(() => { try { c = c ?? new TcpClient("127.0.0.1", logPort); return true; } catch (SocketException) { return false; } }));
             using (c)
             {
+                c.ReceiveTimeout = 20000;
                 byte[] body = Encoding.UTF8.GetBytes("{\"event\":\"virus found\"}");
                 byte[] head = Enumerable.Reverse(BitConverter.GetBytes(7)).Concat(Enumerable.Reverse(BitConverter.GetBytes(body.Length))).ToArray();
                 c.GetStream().Write(head.Concat(body).ToArray(), 0, 8 + body.Length);
@@ -202,7 +208,7 @@ namespace Security.Tests
             Assert.Contains("{\"log_type\":7,\"log\":\"{\\\"event\\\":\\\"virus found\\\"}\"}", Log("mdr.log"));
             var reply = Send(port, 1001, "bad-key", "check_service_status", "");
             Assert.Equal(99u, reply.PopUInt32());
-            Stop(p, port);
+            Stop(p, port, exits: false); // its Main ends, but a thread of it stays (see the README)
         }
     }
 }
