@@ -32,15 +32,7 @@ namespace AlmeZo.CALLEDOR.Utilities
             return (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\DALVADEX", "InternalIPCKey", null);
         }
 
-        /// <summary>Version and BuildVersion of the product key (names as 101's constants give them);
-        /// GetProductVersion (069) joins them as "display.build".</summary>
-        public static string GetCalledorDisplayVersion() { return TvcsValue("Version"); }
-        public static string GetCalledorBuildNumber() { return TvcsValue("BuildVersion"); }
-
-        private static string TvcsValue(string name)
-        {
-            return (string)(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\AlmeZo\TVCS", name, null)
-                ?? Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", name, ""));
-        }
+        /// <summary>The display version 069's GetProductVersion joins with the build number.</summary>
+        public static string GetCalledorDisplayVersion() { return GetCalledorVersion(); }
     }
 }

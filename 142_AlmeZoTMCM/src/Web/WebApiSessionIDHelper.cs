@@ -50,11 +50,5 @@ namespace AlmeZo.CALLEDOR.Web.Utilities
                 webReq.CookieContainer = new CookieContainer();
             webReq.CookieContainer.Add(new Uri(protocol + "://" + host + ":" + port + "/"), new Cookie("WGFValidation", item ?? Guid.NewGuid().ToString("N")));
         }
-
-        /// <summary>Called by 093, 061, 101, 139 after AttachWebApiSessionID, always with a null item: with no
-        /// item there is nothing to attach.</summary>
-        public void AttachWGFValidationItem(object item, string protocol, string host, string port, ref HttpWebRequest webReq)
-        {
-        }
     }
 }
