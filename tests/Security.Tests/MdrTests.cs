@@ -77,7 +77,7 @@ namespace Security.Tests
         public void Dispose()
         {
             foreach (var p in programs.Where(p => !p.HasExited)) Process.Start("pkill", "-P " + p.Id).WaitForExit();
-            foreach (var p in new[] { sql, mdr }) { p.Kill(); p.WaitForExit(); }
+            foreach (var p in new[] { sql, mdr }.Where(p => !p.HasExited)) { p.Kill(); p.WaitForExit(); }
         }
 
         Process Server(string exe, string args, out string port)
