@@ -31,5 +31,8 @@ namespace AlmeZo.CALLEDOR.Utilities
         {
             return (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\DALVADEX", "InternalIPCKey", null);
         }
+
+        /// <summary>The display version 069's GetProductVersion joins with the build number.</summary>
+        public static string GetCalledorDisplayVersion() { return GetCalledorVersion(); }
     }
 }

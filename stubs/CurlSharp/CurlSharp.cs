@@ -1,7 +1,8 @@
 // Stands in for CurlSharp (the .NET wrapper of libcurl; no NuGet package serves it): the members that 063's
 // GlobalRetroScanAgent and 139's SyncSo_Pull / SyncSo_Push call. Perform hands the transfer to HttpWebRequest:
 // URL, method (GET, POST, CustomRequest), header lines, body, Digest/Basic user:password, HTTP proxy, timeouts,
-// peer check on or off; the reply body goes to WriteFunction, its status to GetInfo(ResponseCode).
+// peer check on or off; the reply body goes to WriteFunction, its status to GetInfo(ResponseCode). An upload
+// body is read through ReadFunction; a multipart form (CurlHttpMultiPartForm) is sent as multipart/form-data.
 // A SOCKS proxy is not handed on (Perform answers CouldntResolveProxy).
 using System;
 using System.Collections.Generic;
@@ -11,7 +12,7 @@ using System.Text;
 
 namespace CurlSharp
 {
-    public enum CurlCode { Ok = 0, UnsupportedProtocol = 1, CouldntResolveProxy = 5, CouldntConnect = 7, OperationTimedOut = 28, LoginDenied = 67 }
+    public enum CurlCode { Ok = 0, UnsupportedProtocol = 1, CouldntResolveProxy = 5, CouldntConnect = 7, OperationTimedOut = 28, OperationTimeout = 28, LoginDenied = 67 }
     [Flags] public enum CurlInitFlag { Nothing = 0, Ssl = 1, Win32 = 2, All = 3 }
     public enum CurlInfo { ResponseCode = 0x200002 }
     public enum CurlInfoType { Text = 0, HeaderIn, HeaderOut, DataIn, DataOut, SslDataIn, SslDataOut }
@@ -22,10 +23,12 @@ namespace CurlSharp
     {
         Url, Proxy, ProxyPort, ProxyType, ProxyUserPwd, ProxyUserPassword, UserPwd, HttpAuth, HttpGet, HttpPost,
         PostFields, PostFieldSize, CustomRequest, HttpHeader, SslVerifyPeer, SslVerifyHost, CaInfo, SslCert,
-        Timeout, ConnectTimeout, Verbose
+        Timeout, ConnectTimeout, Verbose, Post, CAInfo = CaInfo
     }
 
     public delegate int CurlWriteCallback(byte[] buf, int size, int nmemb, object extraData);
+    public delegate int CurlHeaderCallback(byte[] buf, int size, int nmemb, object extraData);
+    public delegate int CurlReadCallback(byte[] buf, int size, int nmemb, object extraData);
     public delegate void CurlDebugCallback(CurlInfoType infoType, string message, int size, object extraData);
 
     public static class Curl
@@ -49,6 +52,14 @@ namespace CurlSharp
         public CurlWriteCallback WriteFunction { get; set; }
         public object WriteData { get; set; }
         public CurlDebugCallback DebugFunction { get; set; }
+        public CurlHeaderCallback HeaderFunction { get; set; }
+        public object HeaderData { get; set; }
+        public CurlReadCallback ReadFunction { get; set; }
+        public object ReadData { get; set; }
+        public int InfileSize { get; set; }
+        public bool Upload { get; set; }
+        public string UserAgent { get; set; }
+        public CurlHttpMultiPartForm HttpPost { get; set; }
 
         public CurlCode SetOpt(CurlOption option, object value)
         {
@@ -64,7 +75,18 @@ namespace CurlSharp
         {
             var req = (HttpWebRequest)WebRequest.Create(Opt(CurlOption.Url));
             string body = Opt(CurlOption.PostFields);
-            req.Method = Opt(CurlOption.CustomRequest) ?? (Opt(CurlOption.HttpPost) == "1" || (body != null && Opt(CurlOption.HttpGet) != "1") ? "POST" : "GET");
+            byte[] data = body != null ? Encoding.UTF8.GetBytes(body) : null;
+            if (Upload && ReadFunction != null)
+            {
+                var up = new MemoryStream();
+                byte[] chunk = new byte[16384];
+                for (int n; (n = ReadFunction(chunk, 1, chunk.Length, ReadData)) > 0; ) up.Write(chunk, 0, n);
+                data = up.ToArray();
+            }
+            string boundary = "------------------------" + Guid.NewGuid().ToString("N");
+            if (HttpPost != null) data = HttpPost.Body(boundary);
+            req.Method = Opt(CurlOption.CustomRequest) ?? (Opt(CurlOption.HttpPost) == "1" || Opt(CurlOption.Post) == "1" || (data != null && Opt(CurlOption.HttpGet) != "1") ? "POST" : "GET");
+            if (UserAgent != null) req.UserAgent = UserAgent;
             if (Opt(CurlOption.Timeout) != null) req.Timeout = req.ReadWriteTimeout = Convert.ToInt32(Opt(CurlOption.Timeout)) * 1000;
             if (Opt(CurlOption.SslVerifyPeer) == "0") req.ServerCertificateValidationCallback = delegate { return true; };
             string userPwd = Opt(CurlOption.UserPwd);
@@ -88,15 +110,14 @@ namespace CurlSharp
             {
                 int i = line.IndexOf(':');
                 string name = line.Substring(0, i).Trim(), value = line.Substring(i + 1).Trim();
-                if (name.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) req.ContentType = value;
+                if (name.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) req.ContentType = HttpPost != null ? value + "; boundary=" + boundary : value;
                 else if (name.Equals("Accept", StringComparison.OrdinalIgnoreCase)) req.Accept = value;
                 else req.Headers[name] = value;
             }
             try
             {
-                if (body != null && req.Method != "GET")
+                if (data != null && req.Method != "GET")
                 {
-                    byte[] data = Encoding.UTF8.GetBytes(body);
                     using (var s = req.GetRequestStream()) s.Write(data, 0, data.Length);
                 }
                 HttpWebResponse resp;
@@ -117,6 +138,42 @@ namespace CurlSharp
                 if (DebugFunction != null) DebugFunction(CurlInfoType.Text, e.Message, e.Message.Length, null);
                 return e.Status == WebExceptionStatus.Timeout ? CurlCode.OperationTimedOut : CurlCode.CouldntConnect;
             }
+        }
+
+        public void Dispose() { }
+    }
+
+    public class CurlHttpMultiPartForm : IDisposable
+    {
+        readonly List<object[]> sections = new List<object[]>();
+        public CurlCode AddSection(params object[] args) { sections.Add(args); return CurlCode.Ok; }
+
+        internal byte[] Body(string boundary)
+        {
+            var ms = new MemoryStream();
+            Action<string> w = t => { byte[] b = Encoding.UTF8.GetBytes(t); ms.Write(b, 0, b.Length); };
+            foreach (object[] sec in sections)
+            {
+                string name = null, contents = null, file = null, type = null;
+                for (int i = 0; i + 1 < sec.Length; i += 2)
+                {
+                    string v = Convert.ToString(sec[i + 1]);
+                    switch ((CurlFormOption)sec[i])
+                    {
+                        case CurlFormOption.CopyName: name = v; break;
+                        case CurlFormOption.CopyContents: contents = v; break;
+                        case CurlFormOption.File: file = v; break;
+                        case CurlFormOption.ContentType: type = v; break;
+                    }
+                }
+                w("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + name + "\"" + (file != null ? "; filename=\"" + Path.GetFileName(file) + "\"" : "") + "\r\n");
+                if (type != null) w("Content-Type: " + type + "\r\n");
+                w("\r\n");
+                if (file != null) { byte[] f = File.ReadAllBytes(file); ms.Write(f, 0, f.Length); } else w(contents);
+                w("\r\n");
+            }
+            w("--" + boundary + "--\r\n");
+            return ms.ToArray();
         }
 
         public void Dispose() { }
