@@ -32,8 +32,9 @@ public class TimeZoneMonitor
 
     public void Start()
     {
-        // Foreground thread: it keeps the process alive until Stop ends the loop.
-        Thread t = new System.Threading.Thread(RunMessagePump);
+        // Background thread: Main waits for the exit event itself, and Stop's Application.Exit, called from
+        // another thread, does not always end this loop under Mono, which would keep the process alive.
+        Thread t = new System.Threading.Thread(RunMessagePump) { IsBackground = true };
         t.Start();   
     }
 
