@@ -9,6 +9,8 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         Server = 2,
         Domain = 3,
         Client = 4,
-        Cluster = 5
+        Cluster = 5,
+        // The UI types 045 (ACLProvider.MappingTypeFromUIToDM) maps.
+        Folder = Folders, Global = 6, OfficeScan = 7, CoreDomain = 8
     }
 }

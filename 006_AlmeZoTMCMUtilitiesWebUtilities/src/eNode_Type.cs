@@ -16,5 +16,7 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         Folder_Node = 8,
         BRAVIBEX_Node = 9,
         Temp_View_Node = 10,
+        // The data-model types 045 (ACLProvider.MappingTypeFromUIToDM) returns.
+        Product_Sort = 11, Domain = Domain_Entity_Node, Global = 12, TreeDomain_OSCE = 13, TreeDomain_System = 14, Product_Root = 15,
     }
 }

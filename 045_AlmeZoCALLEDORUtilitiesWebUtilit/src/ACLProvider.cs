@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using log4net;
 using log4net.Config;
 using AlmeZo.CALLEDOR.Utilities.Performance;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 {
