@@ -10,11 +10,8 @@ using System.Security.Policy;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.MembershipProvider;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICommonDataUtility.DataModels;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICommonDataUtility.Database_Operations;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICommonDataUtility.Model;
 using System.Reflection;
 
 #endregion
