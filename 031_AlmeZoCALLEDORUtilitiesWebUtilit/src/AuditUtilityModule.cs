@@ -244,6 +244,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 
         //syslog
         SyslogForwarder_UpdateSyslogServerSetting = 13001,
+
+        // AD widget settings (145 ADWidgetSettingDatabaseUtility)
+        Site_Custom_List_Add = 14001,
+        Site_Custom_List_Delete = 14002,
+        Report_Line_Custom_List_Add = 14003,
+        Report_Line_Custom_List_Delete = 14004,
+        Report_Line_Layer_Set = 14005,
     }
 
 	/// <summary>
@@ -264,6 +271,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 		USER_OPERATION_FAILED = 0,
 		USER_OPERATION_SUCCESS = 1,
 		USER_OPERATION_BLOCK = 2,
+		// The name 145 (ADWidgetSettingDatabaseUtility) uses for a success.
+		Succeed = USER_OPERATION_SUCCESS,
 	}
 
 	/// <summary>
@@ -447,7 +456,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
                                       string strUserAccountID, string strADGroupName, string strUserGuid,
                                       enAuditEventID enEventID,
                                       enUserOperationResult enOperationResult, 
-                                      string[] strParameters)
+                                      params string[] strParameters)
         {
 			m_log.Debug("Before ex Audit User Log.");
 			return AuditUserLog(strConn,strUserAccountID,strADGroupName,strUserGuid,(int)enEventID,enOperationResult,strParameters);
