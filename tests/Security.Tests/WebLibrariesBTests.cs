@@ -1,0 +1,161 @@
+using System;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Web.Utilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIADWidgetSettingUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICommonDataUtility;
+using AlmeZo.TMCM.Utilities.WebUtilities;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>Issue 15: web back-end libraries (045 ACLProvider, 066, 077, 078, 097, 145, 146) through their own classes.</summary>
+    public class WebLibrariesBTests : IDisposable
+    {
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "weblibb-" + Path.GetRandomFileName())).FullName;
+        Process server;
+
+        string StartDatabase(string json)
+        {
+            File.WriteAllText(Path.Combine(dir, "data.json"), json);
+            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+            return $"Data Source=127.0.0.1,{server.StandardOutput.ReadLine().Split(':')[1]};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false";
+        }
+
+        string Log => File.ReadAllText(Path.Combine(dir, "log.txt"));
+
+        public void Dispose() { if (server != null && !server.HasExited) server.Kill(); }
+
+        /// <summary>045: which folders a user may see, the user's permission flags, and a tree edit.</summary>
+        [Fact]
+        public void AclProviderAnswersGuidsAndPermissionsAndEditsTheTree()
+        {
+            var acl = new ACLProvider(ACLProvider.ACLProviderType.DATABASE);
+            acl.Initial(StartDatabase(@"{ ""procedures"": {
+                ""sp_aclQueryAccessGuidListbyUserGuid"": { ""results"": [ { ""columns"": [""Guid char(36)""], ""rows"": [[""G1""], [""G2""]] } ] },
+                ""sp_ACL_DM_InsertTreeNode"": {} },
+                ""statements"": { ""FROM tb_AccountResourceRelation"": { ""results"": [ { ""columns"": [""Permission int""], ""rows"": [[5]] } ] } } }"));
+
+            Assert.Equal(new[] { "G1", "G2" }, acl.GetGuidListByUserGuidPermission("U1", ResourcePermission.View));
+            // 5 = the first and third bit: Generate and View, in that order.
+            Assert.Equal(new[] { ResourcePermission.Generate, ResourcePermission.View }, acl.GetPermissionsByUserGuid("U1"));
+            acl.InsertTreeNode("N1", TreeEntityType.Folder, "Sales", "P1", "folder.gif");
+            Assert.Contains("sp_ACL_DM_InsertTreeNode @Guid='N1'", Log);
+            Assert.Equal(eNode_Type.Product_Sort, ACLProvider.MappingTypeFromUIToDM(TreeEntityType.Folder));
+            Assert.Equal(eNode_Type.Product_Root, ACLProvider.MappingTypeFromUIToDM(TreeEntityType.Server));
+        }
+
+        /// <summary>145: the AD site list and the compliance exception labels from the database.</summary>
+        [Fact]
+        public void AdWidgetSettingsReadSitesAndExceptionLabels()
+        {
+            string conn = StartDatabase(@"{ ""procedures"": {
+                ""sp_AD_QuerySiteList"": { ""results"": [ { ""columns"": [""SiteID nvarchar(36)"", ""SiteName nvarchar(64)""], ""rows"": [[""S1"", ""Taipei""]] } ] },
+                ""sp_ADWidgetSetting_QueryExceptions"": { ""results"": [ { ""columns"": [""Label nvarchar(64)"", ""Note nvarchar(64)""], ""rows"": [[""L1"", null]] } ] } } }");
+            var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
+            connections.Remove("db_CMConnectionString");
+            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", conn));
+            var db = new ADWidgetSettingDatabaseUtility(new CALLEDOR_MembershipUser { UserGuid = "U1", UserName = "admin" });
+
+            Assert.Equal("Taipei", db.QuerySiteList().Rows[0]["SiteName"]);
+            var labels = db.QueryExceptionLabel((Indicator)3, IsGlobalException.Yes);
+            Assert.Equal("L1", (string)labels[0]["Label"]);
+            Assert.Equal("", (string)labels[0]["Note"]);
+            Assert.Contains("@Inticator=3, @IsGlobal=1", Log);
+        }
+
+        /// <summary>078: a table configured for log maintenance, and a visible log item by type.</summary>
+        [Fact]
+        public void LogMaintenanceConfigAnswersTablesAndVisibleItems()
+        {
+            string file = Path.Combine(dir, "LogMaintainence.xml");
+            File.WriteAllText(file, "<LogMaintainence><LogItem type='1' name='Virus' tablename='tb_VirusLog' visible='true' purgecheckrowcounttable='tb_VirusLog'/>" +
+                "<LogItem type='2' name='Hidden' tablename='tb_Hidden' visible='false' purgecheckrowcounttable=''/></LogMaintainence>");
+            var cfg = new LogMaintainenceCfgWrapper(file);
+
+            Assert.True(cfg.IsValidTable("tb_VirusLog"));
+            Assert.False(cfg.IsValidTable("tb_Other"));
+            cfg.GetLogItemByType(1, out LogItem item);
+            Assert.Equal("Virus", item.m_name);
+            Assert.Equal("tb_VirusLog", item.m_tables);
+            cfg.GetLogItemByType(2, out item);
+            Assert.Null(item);
+        }
+
+        /// <summary>077: widget criteria and data range parsing, and the JSON reply of a result table.</summary>
+        [Fact]
+        public void WidgetRequestIsParsedAndResultFormatted()
+        {
+            var parser = new WidgetRequestParser();
+            Assert.True(parser.ReadCriteria("{\"timerange\":{\"start\":\"100\",\"end\":\"200\"},\"filtertype\":\"host\",\"filter\":[\"a\"]}"));
+            Assert.Equal("200", parser.EndUTC);
+            Assert.Equal("a", parser.Filter[0]);
+            Assert.False(parser.ReadCriteria("[1]"));
+            Assert.Null(parser.StartUTC);
+            Assert.True(parser.ReadDataRange("{\"top\":1,\"bottom\":10}"));
+            Assert.Equal(10, parser.DataRangeBottom);
+
+            var table = new DataTable();
+            table.Columns.Add("User");
+            table.Rows.Add("alice");
+            var json = Newtonsoft.Json.Linq.JObject.Parse(ResponseFormatter.ResultToJson(table, 5));
+            Assert.Equal(5, (int)json["totalRecords"]);
+            Assert.Equal("alice", (string)json["data"][0]["User"]);
+        }
+
+        /// <summary>097: a popup function is registered once per page type and name; an alert is JS-encoded.</summary>
+        [Fact]
+        public void ClientScriptsAreRegisteredOnce()
+        {
+            var page = new System.Web.UI.Page();
+            int built = 0;
+            ClientScriptUtility.BuildScriptCode build = (url, name, modal, style) => { built++; return $"function {name}(){{open('{url}')}}"; };
+            ClientScriptUtility.RegisterPopupWindow(page, "pop", "a.aspx", build);
+            ClientScriptUtility.RegisterPopupWindow(page, "pop", "b.aspx", build);
+            Assert.Equal(2, built);
+            Assert.True(page.ClientScript.IsClientScriptBlockRegistered(page.GetType(), "pop"));
+            ClientScriptUtility.AlertMessage(page, "it's", "k");
+            Assert.True(page.ClientScript.IsStartupScriptRegistered("k"));
+        }
+
+        /// <summary>146: the reply meta of a common-data call: only Success is a success; the code goes out as its number.</summary>
+        [Fact]
+        public void CommonDataMetaCarriesTheCode()
+        {
+            var meta = CommonDataReturnCodeUtility.CreateMeta(CommonDataGenericError.Success);
+            Assert.Equal("1", meta.Result);
+            var failed = CommonDataReturnCodeUtility.CreateMeta((CommonDataGenericError)10);
+            Assert.Equal("0", failed.Result);
+            Assert.Equal("10", failed.ErrorCode);
+        }
+    }
+
+    /// <summary>066 writes the machine registry (the product's HomeDirectory).</summary>
+    [Collection("ProductRegistry")]
+    public class AgentlessUtilityTests
+    {
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "agentless-" + Path.GetRandomFileName())).FullName;
+
+        /// <summary>066: agentless products are those listed in IDMapping.xml under the install path of SystemConfiguration.xml.</summary>
+        [Fact]
+        public void AgentlessProductsComeFromIdMapping()
+        {
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", dir);
+            File.WriteAllText(Path.Combine(dir, "SystemConfiguration.xml"), $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{dir}/\"/></MSG></Document>");
+            // The code joins the install path with "WebUI\WebApp\App_Data\"; the XML reader takes it as a URI, where \ is /.
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "WebUI", "WebApp", "App_Data")).FullName, "IDMapping.xml"),
+                "<IDMapping><Category Type='SLF_PRODUCT_TVCS'><IDMappingTable Name='AgentlessProductID'><MapItem Name='SLF_PRODUCT_X' ID='77'/></IDMappingTable></Category></IDMapping>");
+
+            Assert.True(AgentlessUtility.IsAgentlessProduct(77));
+            Assert.False(AgentlessUtility.IsAgentlessProduct(78));
+            Assert.False(AgentlessUtility.IsAgentlessEndpointProduct(77));
+        }
+
+    }
+}
