@@ -121,7 +121,7 @@ namespace Security.Tests
             Assert.Equal(2, built);
             Assert.True(page.ClientScript.IsClientScriptBlockRegistered(page.GetType(), "pop"));
             ClientScriptUtility.AlertMessage(page, "it's", "k");
-            Assert.True(page.ClientScript.IsStartupScriptRegistered("k"));
+            Assert.True(page.ClientScript.IsStartupScriptRegistered(page.GetType(), "k"));
         }
 
         /// <summary>146: the reply meta of a common-data call: only Success is a success; the code goes out as its number.</summary>
@@ -148,9 +148,12 @@ namespace Security.Tests
         {
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", dir);
             File.WriteAllText(Path.Combine(dir, "SystemConfiguration.xml"), $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{dir}/\"/></MSG></Document>");
-            // The code joins the install path with "WebUI\WebApp\App_Data\"; the XML reader takes it as a URI, where \ is /.
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "WebUI", "WebApp", "App_Data")).FullName, "IDMapping.xml"),
+            // The path ends in WebUI\WebApp\App_Data\IDMapping.xml: Mono's XML reader takes the backslashes as
+            // folders, the file watcher's FileInfo as one name, so both are there.
+            string data = Directory.CreateDirectory(Path.Combine(dir, "WebUI", "WebApp", "App_Data")).FullName;
+            File.WriteAllText(Path.Combine(data, "IDMapping.xml"),
                 "<IDMapping><Category Type='SLF_PRODUCT_TVCS'><IDMappingTable Name='AgentlessProductID'><MapItem Name='SLF_PRODUCT_X' ID='77'/></IDMappingTable></Category></IDMapping>");
+            File.Copy(Path.Combine(data, "IDMapping.xml"), Path.Combine(dir, @"WebUI\WebApp\App_Data\IDMapping.xml"));
 
             Assert.True(AgentlessUtility.IsAgentlessProduct(77));
             Assert.False(AgentlessUtility.IsAgentlessProduct(78));
