@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using AlmeZo.TMCM.Utilities.WebUtilities;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
 namespace LogForwarder
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using LogForwarder.Config;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
-using AlmeZo.CALLEDOR.Utilities.Common;
 
 namespace LogForwarder
 {

@@ -1,10 +1,6 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
-using Macro;
-using TMCM.Common.FileSystem;
-using Common;
-using IPC;
 using System.Net;
 
 namespace LogForwarder

@@ -17,6 +17,8 @@ namespace LogForwarder.Config
 
     internal class EventInfoItem : EventBase 
     {
+        // From DataSrcProfile.AddNewSettings: the query types that keep an id, a time, or an id and a time.
+        public enum EventInfoType { FilterById = 3, FilterByCycle = 4, FilterByOccurrenceTime = 5 }
         public EventInfoItem(string sectionName) : base(sectionName) { }
         ~EventInfoItem() { }
         public int InfoType { get { return GetIntCFG("type"); } }

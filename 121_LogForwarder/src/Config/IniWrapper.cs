@@ -6,7 +6,7 @@ namespace LogForwarder.Config
     using System.Reflection;
     using System.Security;
     using LogForwarder.Utilities;
-    using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+    using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
     class IniWrapper
     {
         #region Properties

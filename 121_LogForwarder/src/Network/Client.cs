@@ -6,9 +6,9 @@ using System.Reflection;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Authentication;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
-using AlmeZo.TMCM.Utilities.WebUtilities;
-using AlmeZo.TMCM.Utilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Utilities;
 using log4net;
 
 // +++ Mentalis.org Proxy Socket Library +++
@@ -94,7 +94,7 @@ namespace LogForwarder.Network
         TcpClientEx tcpClient = null;
         SslStream sslStream = null;
         bool isSecure = false;
-        SystemConfigurationXmlWrapper m_sysConfig = new AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper(true);
+        SystemConfigurationXmlWrapper m_sysConfig = new AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper(true);
 
         #endregion
 

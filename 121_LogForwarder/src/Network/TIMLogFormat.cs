@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Text.RegularExpressions;
 using System.Net.Sockets;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
-using AlmeZo.TMCM.Utilities.WebUtilities;
-using AlmeZo.TMCM.Utilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Utilities;
 using System.Globalization;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -93,7 +93,7 @@ namespace LogForwarder.Network
                 Version = "0";
                 Device_Vendor = "AlmeZo";
                 Device_Product = "Apex Central";
-                Device_Version = CommonRegistry.GetTmcmDisplayVersion();
+                Device_Version = CommonRegistry.GetCalledorVersion();
                 Logger.Instance.DebugFormat("Device_Version:{0}", Device_Version);
             }
 

@@ -3,7 +3,7 @@ using System.Net.Sockets;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Authentication;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.TMCM.Utilities;
 
 // +++ Mentalis.org Proxy Socket Library +++

@@ -8,12 +8,11 @@ using LogForwarder.Config;
 
 using log4net;
 
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Shared;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Shared.OlrScheduleManager;
-using AlmeZo.TMCM.Utilities.WebUtilities;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
 
 
@@ -255,7 +254,7 @@ namespace LogForwarder.Task
                 var statusCode = bSuccess ? "110" : "990";
                 CommandItemTrackingEntity commandItemTime = new CommandItemTrackingEntity();
                 commandItemTime.MessageID = 11017;
-                commandItemTime.ReceiverID = TMCMMachineInfo.GetSystemIDGuid(connectStr);
+                commandItemTime.ReceiverID = CALLEDORMachineInfo.GetSystemIDGuid(connectStr);
                 commandItemTime.Status = ((CommandItemTrackingStatus)Convert.ToInt32(statusCode));
                 commandItemTime.Parameters = string.Empty;
                 // Message text is the localized success or failure line, then the localized start

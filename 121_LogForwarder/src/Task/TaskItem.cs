@@ -3,7 +3,7 @@ using LogForwarder.Utilities;
 using LogForwarder.Config;
 using LogForwarder.Network;
 using LogForwarder.DataProvider;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
 namespace LogForwarder.Task
 {

@@ -4,7 +4,7 @@ namespace LogForwarder.Utilities
     /// Lazily creates one shared T per closed generic type. Locking on typeof(T) shares that lock
     /// with any other code that locks the same Type object.
     /// </summary>
-    internal class GenericSingleton<T> where T : class, new()
+    public class GenericSingleton<T> where T : class, new()
     {
         private static T instance;
 

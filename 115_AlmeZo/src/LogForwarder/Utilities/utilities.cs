@@ -9,7 +9,7 @@ namespace LogForwarder.Utilities
     /// A thin wrapper over the Win32 private profile API for a single INI file path. The path is
     /// passed on each call, so the file is never held open.
     /// </summary>
-    internal class IniFile
+    public class IniFile
     {
         string strIniPath;
 
@@ -182,7 +182,7 @@ namespace LogForwarder.Utilities
         }
     }
 
-    internal class Utilities
+    public class Utilities
     {
         /// <summary>
         /// check file whether exist, wrapper function
