@@ -500,6 +500,11 @@ namespace LogForwarder
             dbInfo.Type = DataProvider.dbType.Odbc;
             dbInfo.SetConnstring(m_strDbconn);
 
+            // The local address config.ini names (its "bind_ip", which the guardian watches); the send paths parse it.
+            string bind_ip = string.Empty;
+            config_ini.GetValue("destination", "bind_ip", ref bind_ip);
+            srv_info.StrBindIp = bind_ip;
+
             Logger.Instance.DebugFormat("server info - CM Local IP: {0}", srv_info.StrBindIp);
 
             Network.ConnectionType nType = Network.ConnectionType.TCP;
