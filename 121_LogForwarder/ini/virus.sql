@@ -1,0 +1,1 @@
+SELECT VLF_ComputerName, VLF_VirusName FROM tb_VirusLog
