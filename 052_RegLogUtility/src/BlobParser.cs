@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
-using AlmeZo.TMCM.MCP;
+using AlmeZo.CALLEDOR.MCP;
 
 namespace RegLogUtility
 {

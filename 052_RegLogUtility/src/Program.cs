@@ -8,8 +8,8 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Collections.Generic;
 using Microsoft.Win32;
-using AlmeZo.TMCM.MCP;
-using AlmeZo.TMCM.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.MCP;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 
 namespace RegLogUtility
 {
