@@ -85,6 +85,7 @@ namespace Security.Tests
         public void Dispose() { try { sql.Kill(); } catch { } }
     }
 
+    [Collection("ProductRegistry")] // one at a time with the other IPC programs: each takes the first free IPC port it finds
     public class LogForwarderTests : IClassFixture<LogForwarderRun>
     {
         readonly LogForwarderRun run;
