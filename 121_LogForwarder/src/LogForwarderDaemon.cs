@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using AlmeZo.TMCM.Utilities.WebUtilities;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
 namespace LogForwarder
 {
@@ -499,6 +499,11 @@ namespace LogForwarder
 
             dbInfo.Type = DataProvider.dbType.Odbc;
             dbInfo.SetConnstring(m_strDbconn);
+
+            // The local address config.ini names (its "bind_ip", which the guardian watches); the send paths parse it.
+            string bind_ip = string.Empty;
+            config_ini.GetValue("destination", "bind_ip", ref bind_ip);
+            srv_info.StrBindIp = bind_ip;
 
             Logger.Instance.DebugFormat("server info - CM Local IP: {0}", srv_info.StrBindIp);
 
