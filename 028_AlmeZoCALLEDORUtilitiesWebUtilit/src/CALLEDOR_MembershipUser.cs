@@ -27,6 +27,15 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership
 
         public CALLEDOR_MembershipUser() { }
 
+        // 054, 099 and 107 read the user name through a cast to System.Web.Security.MembershipUser.
+        public static explicit operator System.Web.Security.MembershipUser(CALLEDOR_MembershipUser u) => new AsMembershipUser(u.UserName);
+        private sealed class AsMembershipUser : System.Web.Security.MembershipUser
+        {
+            private readonly string m_name;
+            public AsMembershipUser(string name) { m_name = name; }
+            public override string UserName => m_name;
+        }
+
         public CALLEDOR_MembershipUser(string strContentGuid, string strUserGuid, string strUserName, string strRoleDisplayName,
             string strDomainName, string strFullName, string strUserMail, string strPhoneNumber, string strMobilePhone,
             DateTime CreateDate, DateTime LastLoginDate, bool blAdminCheck, string strCreatorGuid, string strSysTreeRootGuid,

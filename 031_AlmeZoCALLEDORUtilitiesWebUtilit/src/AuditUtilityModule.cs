@@ -235,6 +235,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
         MDR_UpdateAllTaskAndCommand_Approved = 11007,
         MDR_UpdateTaskAndCommand_Rejected = 11008,
         MDR_UpdateAllTaskAndCommand_Rejected = 11009,
+        // names 062 and 095 use for the same events
+        EVENT_2FA_ENABLE = TwoFactorAuth_Enable, EVENT_2FA_DISABLE = TwoFactorAuth_Disable,
+        AuditEventID_MDR_ApprovePendingTaskAndCommand = MDR_UpdateTaskAndCommand_Approved, AuditEventID_MDR_ExcudePendingTaskAndCommand = MDR_UpdateTaskAndCommand_Rejected,
+        AuditEventID_MDR_ApproveAllPendingTaskAndCommand = MDR_UpdateAllTaskAndCommand_Approved, AuditEventID_MDR_ExcudeAllPendingTaskAndCommand = MDR_UpdateAllTaskAndCommand_Rejected,
 
 		//IOCs
 		IOCs_UploadFiles = 12001,
@@ -273,6 +277,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 		USER_OPERATION_BLOCK = 2,
 		// The name 145 (ADWidgetSettingDatabaseUtility) uses for a success.
 		Succeed = USER_OPERATION_SUCCESS,
+		// names 095 uses
+		OPERATION_RESULT_SUCCESS = USER_OPERATION_SUCCESS, OPERATION_RESULT_FAIL = USER_OPERATION_FAILED,
 	}
 
 	/// <summary>

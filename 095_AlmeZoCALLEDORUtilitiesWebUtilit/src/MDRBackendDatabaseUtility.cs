@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
 using AlmeZo.CALLEDOR.Utilities.Web;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.DataUtilities.DatabaseUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIMDRBackendUtility.DataModels;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIContactGroupsUtility;
 

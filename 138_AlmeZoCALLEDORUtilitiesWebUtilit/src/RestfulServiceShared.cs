@@ -29,6 +29,8 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
         Invalid = 400, Database, Generic, Internal, InnerError, InternalServerError, DatabaseOperationException,
         MSG_RET_SYSTEM_ERROR = 500, MSG_RET_USERID_ERROR, MSG_RET_INVALID_EXPIRY_TIME, MSG_RETURN_USER_DEFINE_IMA,
         SA_INVALID_INPUT = 600, SA_INTERNAL_SERVER_ERROR, WCUARD_ERR_PARM_INVALID,
+        // 095 (MDR back end)
+        EverythingWasFine = 0, m_GE_SUCCESS = 0, m_GE_UNKNOWN_ERROR = 700, m_GE_DATABASE_EXECUTE_FAILED, WrongPendingTaskAction,
     }
 
     /// <summary>Scope an action of PermissionControl.xml may be called from (its InvokePermission attribute).</summary>
