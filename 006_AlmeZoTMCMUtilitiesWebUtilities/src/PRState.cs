@@ -13,6 +13,8 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         PR_INVALID_AC = 4,
         // The names 014 (LicenseManagementModule, ACInfo) gives the same states.
         NONE = PR_UNKNOWN, INVALID = PR_INVALID_AC, LF_ACTIVATED = PR_NON_EXPIRED, LF_IN_GRACE = PR_GRACE,
-        LF_EXPIRED = PR_EXPIRED, LF_NOT_ACTIVATED = PR_NONACTIVATED
+        LF_EXPIRED = PR_EXPIRED, LF_NOT_ACTIVATED = PR_NONACTIVATED,
+        // The names 033 (LicenseResource) gives: grace is its Standard state.
+        Unknown = PR_UNKNOWN, Activated = PR_NON_EXPIRED, Standard = PR_GRACE, Expired = PR_EXPIRED, NonActivated = PR_NONACTIVATED
     }
 }

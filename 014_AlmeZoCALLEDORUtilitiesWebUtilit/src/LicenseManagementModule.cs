@@ -45,7 +45,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule
             ID_OPS = 1,
             ID_DCS = 2,
             ID_VAS = 3,
-            ID_DDCLOUD = 4
+            ID_DDCLOUD = 4,
+            // the names 033 (LicenseResource) gives
+            TMCM = ID_CM, DDCloud = ID_DDCLOUD
         }
 
 		private static readonly ILog m_log = log4net.LogManager.GetLogger(typeof(ACRelativeProductInfo));

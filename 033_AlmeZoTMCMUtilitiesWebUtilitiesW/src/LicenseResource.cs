@@ -2,14 +2,14 @@ using log4net;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
-using AlmeZo.TMCM.Utilities.DDCloud;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.RestfulServiceUtility.NET.Shared;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness;
-using AlmeZo.TMCM.Utilities.WebUtilities.Confirguration.Membership;
-using AlmeZo.TMCM.Utilities.WebUtilities.LicenseManagemetModule;
+using AlmeZo.CALLEDOR.Utilities.DDCloud;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule;
 using AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility.DataModels;
 using static AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility.DataModels.LicenseDataModels;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 namespace AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility
 {
     /// <summary>
@@ -57,7 +57,7 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility
             {
                 LicenseManagementModule objLicenseManagementModule = new LicenseManagementModule();
                 TMCMACInfo objInfo = new TMCMACInfo();
-                objLicenseManagementModule.GetTmcmACInfo(ref objInfo);
+                objLicenseManagementModule.GetCalledorACInfo(ref objInfo);
 
                 //Data Model variable
                 LicenseInfo objTMCMLicenseInfo = new LicenseInfo();
@@ -283,7 +283,7 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility
                         try
                         {
                             TMCMACInfo objInfo = new TMCMACInfo();
-                            objLicenseManagementModule.GetTmcmACInfo(ref objInfo);
+                            objLicenseManagementModule.GetCalledorACInfo(ref objInfo);
 
                             //If DDCloud was activated, send account update API to DDCloud
                             if (objInfo.DDCloud.IsActivated)
@@ -360,7 +360,7 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility
             try
             {
                 TMCMACInfo objInfo = new TMCMACInfo();
-                objLicenseManagementModule.GetTmcmACInfo(ref objInfo);
+                objLicenseManagementModule.GetCalledorACInfo(ref objInfo);
 
                 int iUpdateTMCM = 0;
                 int iUpdateDDCloud = 0;
@@ -368,7 +368,7 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility
                 // TMCM update license info
                 if (objInfo.ACType != enACKeyType.Unknown)
                 {
-                    iUpdateTMCM = objLicenseManagementModule.UpdateTmcmACInfo(LicenseManagementModule.enACAppType.TMCM);
+                    iUpdateTMCM = objLicenseManagementModule.UpdateCalledorACInfo(LicenseManagementModule.enACAppType.TMCM);
                     if (iUpdateTMCM != 0)
                     {
                         m_log.ErrorFormat("UpdateLicenseInformation: Fail to update TMCM AC information from PR server.");
@@ -378,7 +378,7 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility
                 // DDCloud update license info
                 if (objInfo.DDCloud.IsActivated && objInfo.DDCloud.ACType != enACKeyType.Unknown)
                 {
-                    iUpdateDDCloud = objLicenseManagementModule.UpdateTmcmACInfo(LicenseManagementModule.enACAppType.DDCloud);
+                    iUpdateDDCloud = objLicenseManagementModule.UpdateCalledorACInfo(LicenseManagementModule.enACAppType.DDCloud);
                     if (iUpdateDDCloud != 0)
                     {
                         m_log.ErrorFormat("UpdateLicenseInformation: Fail to update DDCloud AC information from PR server.");

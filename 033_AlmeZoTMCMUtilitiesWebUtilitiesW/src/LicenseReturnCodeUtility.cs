@@ -1,8 +1,8 @@
 using log4net;
 using log4net.Layout;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.RestfulServiceUtility.NET.Shared;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
 using AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility.DataModels;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
 namespace AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility
 {

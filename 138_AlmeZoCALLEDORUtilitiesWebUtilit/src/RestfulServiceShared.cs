@@ -31,6 +31,8 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
         SA_INVALID_INPUT = 600, SA_INTERNAL_SERVER_ERROR, WCUARD_ERR_PARM_INVALID,
         // 095 (MDR back end)
         EverythingWasFine = 0, m_GE_SUCCESS = 0, m_GE_UNKNOWN_ERROR = 700, m_GE_DATABASE_EXECUTE_FAILED, WrongPendingTaskAction,
+        // 033 (licence back end)
+        Exception, InvalidRequest,
     }
 
     /// <summary>Scope an action of PermissionControl.xml may be called from (its InvokePermission attribute).</summary>
