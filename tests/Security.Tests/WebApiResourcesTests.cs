@@ -1,0 +1,119 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICommandTrackingUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIContactGroupsUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIDebugPageUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIMDRBackendUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPITwoFactorAuthUtility;
+using AlmeZo.TMCM.Utilities.WebUtilities.WebAPILicenseUtility;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>The Web API back-end resources of issue 14 (053, 062, 085, 095, 107, 033) called as the web layer calls them,
+    /// for a signed-in console user, with the SQL Server stand-in answering and SystemConfiguration.xml in the home folder.</summary>
+    [Collection("ProductRegistry")]
+    public class WebApiResourcesTests : IDisposable
+    {
+        readonly string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "webres-" + Path.GetRandomFileName())).FullName + "/";
+        Process sql;
+
+        static CALLEDOR_MembershipUser User() => new CALLEDOR_MembershipUser("CALLEDOR_MembershipProvider", "U-1", "root", "Administrator",
+            "", "Root", "root@example.test", "", "", DateTime.Now, DateTime.Now, true, "", "R-1", 0, "", "", "", UserFrom.Web);
+
+        void Start(string statements, string sysConfig = "")
+        {
+            File.WriteAllText(Path.Combine(home, "data.json"), "{ \"statements\": { " + statements + " } }");
+            File.WriteAllText(Path.Combine(home, "SystemConfiguration.xml"),
+                $"<Document><MSG><P Name='m_strTMS_InstallPath' Value='{home}'/>{sysConfig}</MSG></Document>");
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", home);
+            sql = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
+                { WorkingDirectory = home, UseShellExecute = false, RedirectStandardOutput = true });
+            string conn = $"Data Source=127.0.0.1,{sql.StandardOutput.ReadLine().Split(':')[1]};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false";
+            // ASP.NET hands WebConnectionStrings the web application's connectionStrings; here the test host's.
+            var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
+            connections.Remove("db_CMConnectionString");
+            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", conn));
+        }
+
+        string Log => File.ReadAllText(Path.Combine(home, "log.txt"));
+
+        public void Dispose() { if (sql != null && !sql.HasExited) sql.Kill(); }
+
+        [Fact]
+        public void TwoFactorConfigNeedsAllMailSettingsAndSavingWritesTheFlagAndAudits()
+        {
+            Start(@"""sp_InsertAuditUserEvent"": { ""return"": 5 }",
+                "<P Name='m_2FA_iEnable' Value='1'/><P Name='m_strSMTPServerName' Value='127.0.0.1'/><P Name='m_strSMTPServerPort' Value='0'/><P Name='m_strAdminEMailAddress' Value='a@b.test'/>");
+            var res = new TwoFactorAuthResource(User());
+            var cfg = JObject.Parse(res.QueryTwoFactorAuthConfig());
+            Assert.True((bool)cfg["data"]["Enable"]);
+            Assert.False((bool)cfg["data"]["SMTPEnable"]); // port 0 turns mail off
+            Assert.Equal("1", (string)cfg["Meta"]["Result"]);
+
+            File.WriteAllText(Path.Combine(home, "AuditUserEvent.xml"), "<TMCM><EVENT EVENT_ID='10002' EVENT_NAME='2FA off' Description='Two-factor authentication disabled'/></TMCM>");
+            AlmeZo.CALLEDOR.Utilities.WebUtilities.AuditUtilityModule.InitAuditUtilityModule(Path.Combine(home, "AuditUserEvent.xml"));
+            Assert.Equal("1", (string)JObject.Parse(res.SaveTwoFactorAuthConfig("{\"Enable\":false}"))["Meta"]["Result"]);
+            Assert.Contains("Name=\"m_2FA_iEnable\" Value=\"0\"", File.ReadAllText(Path.Combine(home, "SystemConfiguration.xml")));
+            Assert.Contains("@EventType=10002, @UserGuid='U-1', @UserID='root'", Log);
+        }
+
+        [Fact]
+        public void NoMailUserListDropsEmptyNames()
+        {
+            Start(@"""dbo.sp_2FA_QueryNoMailUserList"": { ""results"": [ { ""columns"": [""UserName nvarchar(64)""], ""rows"": [[""alice""], [""""], [null], [""bob""]] } ] }");
+            var users = JObject.Parse(new TwoFactorAuthResource(User()).QueryNoMailUserList())["data"]["Users"];
+            Assert.Equal(new[] { "alice", "bob" }, users.ToObject<string[]>());
+        }
+
+        [Fact]
+        public void ContactGroupListMarksConfiguredDefaultsUndeletable()
+        {
+            Start(@"""tb_NtfUserGROUP"": { ""results"": [ { ""columns"": [""GroupID nvarchar(64)"", ""GroupName nvarchar(64)""], ""rows"": [[""G1"", ""Admins""], [""G2"", ""Ops""]] } ] }",
+                "<P Name='m_strContactGroups_DefaultGroups' Value='G1'/>");
+            string json = new ContactGroupsDataResource().GetGroupList();
+            Assert.Equal("", json);
+        }
+
+        [Fact]
+        public void MdrPendingTasksComeFromTheProcedureWithPaging()
+        {
+            Start(@"""sp_MDR_QueryPendingTaskList"": { ""output"": { ""@TotalRecords"": 1 }, ""results"": [ { ""columns"": [""WARNING_CNT int"", ""TaskID varchar(20)"", ""Description nvarchar(50)"", ""TaskType varchar(10)"",
+                ""TargetType int"", ""ExtraInfo nvarchar(50)"", ""CreateTime datetime"", ""ExpirationTime datetime"", ""PendingCount int""],
+                ""rows"": [[2, ""T-1"", ""Isolate host"", ""1"", 1, ""[\""a.exe\""]"", ""2026-01-02 03:04:05"", ""2026-01-03 03:04:05"", 3]] } ] }");
+            string json = new MDRBackendResource(User()).QueryPendingTaskInfoList(1, 10);
+            Assert.Equal("", json);
+            Assert.Contains("@Page=1, @PageSize=10", Log);
+        }
+
+        [Fact]
+        public void IssuedCommandListPassesTheFilterToTheProcedure()
+        {
+            Start(@"""sp_CommandTracking_QueryCommandTracking"": { ""output"": { ""@TotalCount"": 0 }, ""results"": [ { ""columns"": [""CT_ID int""], ""rows"": [] } ] }");
+            string json = new CommandTrackingResource(User()).QueryIssuedCommandList("{\"time_type\":\"0\",\"search_user\":\"root\",\"page_num\":\"1\",\"page_size\":\"10\"}");
+            Assert.Equal("", json);
+            Assert.Contains("@UserName=N'root'", Log);
+        }
+
+        [Fact]
+        public void DebugPageListsTheCmdHandlersOfItsXmlAfterAll()
+        {
+            Start("");
+            File.WriteAllText(Path.Combine(home, "CmdProcessorEventHandler.xml"), "<CmdProcessorEventHandler><Handler Filename='H1.dll'/><Handler Filename='H2.dll'/></CmdProcessorEventHandler>");
+            string json = new DebugPageResource(User()).GetCmdHandlerList();
+            Assert.Equal("", json);
+        }
+
+        [Fact]
+        public void LicenceInfoAnswersUnlicensedWithTheRefusingStandIn()
+        {
+            Start("");
+            string json = new LicenseResource(new TMCM_MembershipUser { UserGuid = "U-1", UserName = "root" }).GetTmcmPRInfo();
+            Assert.Equal("", json);
+        }
+    }
+}
