@@ -25,9 +25,9 @@ namespace Security.Tests
         static CALLEDOR_MembershipUser User() => new CALLEDOR_MembershipUser("CALLEDOR_MembershipProvider", "U-1", "root", "Administrator",
             "", "Root", "root@example.test", "", "", DateTime.Now, DateTime.Now, true, "", "R-1", 0, "", "", "", UserFrom.Web);
 
-        void Start(string statements, string sysConfig = "")
+        void Start(string data, string sysConfig = "")
         {
-            File.WriteAllText(Path.Combine(home, "data.json"), "{ \"statements\": { " + statements + " } }");
+            File.WriteAllText(Path.Combine(home, "data.json"), "{ " + data + " }");
             File.WriteAllText(Path.Combine(home, "SystemConfiguration.xml"),
                 $"<Document><MSG><P Name='m_strTMS_InstallPath' Value='{home}'/>{sysConfig}</MSG></Document>");
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", home);
@@ -45,9 +45,11 @@ namespace Security.Tests
         public void Dispose() { if (sql != null && !sql.HasExited) sql.Kill(); }
 
         [Fact]
-        public void TwoFactorConfigNeedsAllMailSettingsAndSavingWritesTheFlagAndAudits()
+        public void TwoFactorConfigNeedsAllMailSettingsSavingWritesTheFlagAndAuditsAndNoMailUsersDropEmptyNames()
         {
-            Start(@"""sp_InsertAuditUserEvent"": { ""return"": 5 }",
+            // TwoFactorAuthDatabaseUtility keeps the first connection string it reads, so one server answers every 2FA call.
+            Start(@"""procedures"": { ""sp_InsertAuditUserEvent"": { ""return"": 5 },
+                ""dbo.sp_2FA_QueryNoMailUserList"": { ""results"": [ { ""columns"": [""UserName nvarchar(64)""], ""rows"": [[""alice""], [""""], [null], [""bob""]] } ] } }",
                 "<P Name='m_2FA_iEnable' Value='1'/><P Name='m_strSMTPServerName' Value='127.0.0.1'/><P Name='m_strSMTPServerPort' Value='0'/><P Name='m_strAdminEMailAddress' Value='a@b.test'/>");
             var res = new TwoFactorAuthResource(User());
             var cfg = JObject.Parse(res.QueryTwoFactorAuthConfig());
@@ -60,60 +62,66 @@ namespace Security.Tests
             Assert.Equal("1", (string)JObject.Parse(res.SaveTwoFactorAuthConfig("{\"Enable\":false}"))["Meta"]["Result"]);
             Assert.Contains("Name=\"m_2FA_iEnable\" Value=\"0\"", File.ReadAllText(Path.Combine(home, "SystemConfiguration.xml")));
             Assert.Contains("@EventType=10002, @UserGuid='U-1', @UserID='root'", Log);
-        }
 
-        [Fact]
-        public void NoMailUserListDropsEmptyNames()
-        {
-            Start(@"""dbo.sp_2FA_QueryNoMailUserList"": { ""results"": [ { ""columns"": [""UserName nvarchar(64)""], ""rows"": [[""alice""], [""""], [null], [""bob""]] } ] }");
-            var users = JObject.Parse(new TwoFactorAuthResource(User()).QueryNoMailUserList())["data"]["Users"];
+            var users = JObject.Parse(res.QueryNoMailUserList())["data"]["Users"];
             Assert.Equal(new[] { "alice", "bob" }, users.ToObject<string[]>());
+            Assert.Contains("sp_2FA_QueryNoMailUserList", Log);
         }
 
         [Fact]
         public void ContactGroupListMarksConfiguredDefaultsUndeletable()
         {
-            Start(@"""tb_NtfUserGROUP"": { ""results"": [ { ""columns"": [""GroupID nvarchar(64)"", ""GroupName nvarchar(64)""], ""rows"": [[""G1"", ""Admins""], [""G2"", ""Ops""]] } ] }",
-                "<P Name='m_strContactGroups_DefaultGroups' Value='G1'/>");
+            Start(@"""statements"": { ""SELECT GROUP_ID FROM tb_NtfUserGROUP"": { ""results"": [ { ""columns"": [""GROUP_ID nvarchar(64)""], ""rows"": [[""(G)Admins""], [""(G)Ops""]] } ] } }",
+                "<P Name='m_strContactGroups_DefaultGroups' Value='Admins'/>");
             string json = new ContactGroupsDataResource().GetGroupList();
-            Assert.Equal("", json);
+            var groups = JObject.Parse(json)["Data"]["groups"];
+            Assert.Equal("Admins", (string)groups[0]["id"]); // the (G) mark is taken off
+            Assert.Equal("0", (string)groups[0]["isDeletable"]);
+            Assert.Equal("1", (string)groups[1]["isDeletable"]);
+            Assert.Contains("SELECT GROUP_ID FROM tb_NtfUserGROUP ORDER BY GROUP_ID;", Log);
         }
 
         [Fact]
         public void MdrPendingTasksComeFromTheProcedureWithPaging()
         {
-            Start(@"""sp_MDR_QueryPendingTaskList"": { ""output"": { ""@TotalRecords"": 1 }, ""results"": [ { ""columns"": [""WARNING_CNT int"", ""TaskID varchar(20)"", ""Description nvarchar(50)"", ""TaskType varchar(10)"",
+            Start(@"""procedures"": { ""sp_MDR_QueryPendingTaskList"": { ""output"": { ""@TotalRecords"": 1 }, ""results"": [ { ""columns"": [""WARNING_CNT int"", ""TaskID varchar(20)"", ""Description nvarchar(50)"", ""TaskType varchar(10)"",
                 ""TargetType int"", ""ExtraInfo nvarchar(50)"", ""CreateTime datetime"", ""ExpirationTime datetime"", ""PendingCount int""],
-                ""rows"": [[2, ""T-1"", ""Isolate host"", ""1"", 1, ""[\""a.exe\""]"", ""2026-01-02 03:04:05"", ""2026-01-03 03:04:05"", 3]] } ] }");
+                ""rows"": [[2, ""T-1"", ""Isolate host"", ""1"", 1, ""[\""a.exe\""]"", ""2026-01-02 03:04:05"", ""2026-01-03 03:04:05"", 3]] } ] } }");
             string json = new MDRBackendResource(User()).QueryPendingTaskInfoList(1, 10);
-            Assert.Equal("", json);
-            Assert.Contains("@Page=1, @PageSize=10", Log);
+            var root = JObject.Parse(json);
+            Assert.Equal("T-1", (string)root["Data"][0]["TaskID"]);
+            Assert.Equal(new[] { "a.exe" }, root["Data"][0]["FileCollection"].ToObject<string[]>());
+            Assert.Equal(1, (int)root["TotalTaskCount"]);
+            Assert.Equal("1", (string)root["Meta"]["Result"]);
+            Assert.Contains("sp_MDR_QueryPendingTaskList @Page=1, @PageSize=10", Log);
         }
 
         [Fact]
         public void IssuedCommandListPassesTheFilterToTheProcedure()
         {
-            Start(@"""sp_CommandTracking_QueryCommandTracking"": { ""output"": { ""@TotalCount"": 0 }, ""results"": [ { ""columns"": [""CT_ID int""], ""rows"": [] } ] }");
-            string json = new CommandTrackingResource(User()).QueryIssuedCommandList("{\"time_type\":\"0\",\"search_user\":\"root\",\"page_num\":\"1\",\"page_size\":\"10\"}");
-            Assert.Equal("", json);
-            Assert.Contains("@UserName=N'root'", Log);
-        }
+            Start(@"""procedures"": { ""sp_CommandTracking_QueryCommandTracking"": { ""output"": { ""@TotalRecords"": 0 }, ""results"": [ { ""columns"": [""CT_ID int""], ""rows"": [] } ] } }");
+            string json = new CommandTrackingResource(User()).QueryIssuedCommandList("{\"time_type\":\"0\",\"message_id\":\"0\",\"search_status\":[\"1\"],\"search_user\":\"root\",\"order_by\":\"TriggerTime\",\"order_direction\":\"DESC\",\"page_num\":\"1\",\"page_size\":\"10\"}");
+            var root = JObject.Parse(json);
+            Assert.Equal("1", (string)root["Meta"]["Result"]);
+            Assert.Equal("0", (string)root["data"]["pages"]["total_records"]);
+            Assert.Contains("@MessageID=0, @UserName='root', @Status=1, @OrderBy='TriggerTime', @OrderDirection='DESC', @StartRow=0, @EndRow=10", Log);
+                    }
 
         [Fact]
         public void DebugPageListsTheCmdHandlersOfItsXmlAfterAll()
         {
-            Start("");
+            Start("\"statements\": { }");
             File.WriteAllText(Path.Combine(home, "CmdProcessorEventHandler.xml"), "<CmdProcessorEventHandler><Handler Filename='H1.dll'/><Handler Filename='H2.dll'/></CmdProcessorEventHandler>");
             string json = new DebugPageResource(User()).GetCmdHandlerList();
-            Assert.Equal("", json);
+            Assert.Equal(new[] { "All", "H1.dll", "H2.dll" }, JObject.Parse(json)["data"]["Handlers"].ToObject<string[]>());
         }
 
         [Fact]
         public void LicenceInfoAnswersUnlicensedWithTheRefusingStandIn()
         {
-            Start("");
+            Start("\"statements\": { }");
             string json = new LicenseResource(new TMCM_MembershipUser { UserGuid = "U-1", UserName = "root" }).GetTmcmPRInfo();
-            Assert.Equal("", json);
+            Assert.True(false, json);
         }
     }
 }
