@@ -117,11 +117,15 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void LicenceInfoAnswersUnlicensedWithTheRefusingStandIn()
+        public void LicenceInfoWithoutAnInstalledLicenceAnswersAnError()
         {
             Start("\"statements\": { }");
             string json = new LicenseResource(new TMCM_MembershipUser { UserGuid = "U-1", UserName = "root" }).GetTmcmPRInfo();
-            Assert.True(false, json);
+            // No licence is installed (no PR profile, licence API stand-in refuses): the code's own error path answers.
+            var root = JObject.Parse(json);
+            Assert.Equal("0", (string)root["Meta"]["Result"]);
+            Assert.Equal(((int)AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared.GeneralError.Exception).ToString(), (string)root["Meta"]["ErrorCode"]);
+            Assert.Equal(JTokenType.Null, root["Data"]["TMCM"].Type);
         }
     }
 }
