@@ -30,7 +30,7 @@ namespace AlmeZo.CALLEDOR.CMEFScheduler.NET
             var ipcInfo = new IPCProcessInfo();
             // Searches for a free port starting from 21007 under this process ID, then reads back
             // the port that was chosen.
-            if (ipcInfo.CreatebyFindingValidPort("ID_CMEF_SCHEDULER_NET", 21007) && ipcInfo.GetListenPort(ref port))
+            if (ipcInfo.CreatebyFindingValidPort("ID_CMEF_SCHEDULER_NET", 21007) && ipcInfo.GetListenPort(out port))
             {               
                 // Other processes find this scheduler by reading the port from this file in the
                 // working directory.

@@ -139,7 +139,7 @@ namespace AlmeZo.CALLEDOR.CMEFScheduler.NET
 
 					// A row with an invalid cron expression is still accepted into the table, so
 					// it is not retried until it is removed and added again.
-					if (CrontabSchedule.TryParse(cronExpression).IsError)
+					if (CrontabSchedule.TryParse(cronExpression) == null)
 					{
 						Logger.ErrorFormat("Job:{0} -> Invalid cron expression: {1}", jobGuid, cronExpression);
 					}
