@@ -56,6 +56,9 @@ namespace Core.Common.CommonDefinition.Error
         CMEF_E_JOB_UNSUPPORTED_SCAN_TYPE = -104004,
         CMEF_E_JOB_SERVER_LIST_EMPTY = -104005,
         CMEF_E_JOB_AGENT_LIST_EMPTY = -104006,
+        // Names 134 uses
+        Failed = CMEF_E_GENERAL_FAILED, Failed_InvalidTimePeriod = CMEF_E_JOB_SKIP_4_TIME_PERIOD_BEFORE,
+        Failed_EmptyServerListExists = CMEF_E_JOB_SERVER_LIST_EMPTY, Failed_EmptyAgentListExists = CMEF_E_JOB_AGENT_LIST_EMPTY,
 
         // Termination
         CMEF_E_PROCESS_TERMINATION_CMD_TRACKING_UPDATE_FAILED = -105000,

@@ -6,6 +6,7 @@ namespace Core.Common.CommonDefinition.Type
     public enum TaskType
     {
         V1 = Status.TaskType.CEF,
+        ScanNow = V1, // name 134 uses for the create-scan request
     }
 
     public enum TaskProcessStatus

@@ -26,7 +26,7 @@ namespace SchedulerHandler.Task
         private const string KEY_BATCH_QUERY_SIZE = "BatchQuerySize";
         private const string KEY_SLEEP_MS = "SleepMs";
         private const int SCAN_STATUS_UTILITY_ERROR = 5;
-        private static readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private static readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly IScanScheduleUtil m_scanScheduleUtil = CommandUtilFactory.CreateScanScheduleUtil();
         private readonly IScanSummaryUtil m_scanSummaryUtil = CommandUtilFactory.CreateScanSummaryUtil();
         private readonly IServerUtil m_serverUtil = CommandUtilFactory.CreateServerUtil();

@@ -20,7 +20,7 @@ using Core.Handler.HttpCmdDirector;
 using Core.Utility.CommandUtil;
 using Core.Utility.CommandUtil.Util;
 using Core.Utility.CommandUtil.Util.Interface;
-using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared.SystemConfigSettings;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
 
 namespace SchedulerHandler.Task
 {

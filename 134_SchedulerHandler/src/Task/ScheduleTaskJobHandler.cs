@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SchedulerHandler.Interface;
 using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
+using TaskType = Core.Common.CommonDefinition.Type.TaskType;
 
 namespace SchedulerHandler.Task
 {
@@ -20,7 +21,7 @@ namespace SchedulerHandler.Task
     /// </summary>
     public class ScheduleTaskJobHandler : JobHandler, IDynamicJob
     {
-        private static readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private static readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly IScanScheduleUtil m_scanScheduleUtil = CommandUtilFactory.CreateScanScheduleUtil();
         private readonly IScanCriteriaUtil m_scanCriteriaUtil = CommandUtilFactory.CreateScanCriteriaUtil();
         private readonly IScheduleJobService m_scheduleJobService = CmServiceFactory.CreateScheduleJobService();

@@ -15,7 +15,7 @@ namespace SchedulerHandler.Task
     /// </summary>
     public class ScheduleUpdateCmdTrackingAgentProcessTermination : JobHandler, IStaticJob
     {
-        private static readonly log4net.ILog m_log = CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
+        private static readonly log4net.ILog m_log = Core.Common.CommonDefinition.Log.LogFactory.CreateLogger("OSCE_iES");
         private readonly IScanSummaryUtil m_scanSummaryUtil = CommandUtilFactory.CreateScanSummaryUtil();
         private readonly IServerUtil m_serverUtil = CommandUtilFactory.CreateServerUtil();
 

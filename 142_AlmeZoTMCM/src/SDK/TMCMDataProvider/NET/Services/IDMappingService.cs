@@ -14,7 +14,9 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
         public enum TableName
         {
             MITRE_Tactics,
-            MITRE_Techniques
+            MITRE_Techniques,
+            // Names 134 uses
+            TACTIC = MITRE_Tactics, TECHNIQUE = MITRE_Techniques
         }
 
         public IDMappingService()

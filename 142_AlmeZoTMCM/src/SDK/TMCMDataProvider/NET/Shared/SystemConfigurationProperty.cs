@@ -12,6 +12,8 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared
         ThreatConnection = 4,
         // Names the Core parts (130-135) use
         ThreatConnectFullyQualifiedDomainName = ThreatConnection,
+        // Name 134 uses: the size limit of a mail attachment
+        NotificationAttachmentFileSizeLimitation = MaxSMTPReportKBSize,
 
     }
 }
