@@ -35,8 +35,9 @@ namespace AlmeZo.CALLEDOR.CMEFScheduler.NET
             else
             {
                 m_SchedulerMQ = MessageQueue.Create(m_strSchedulerMQPath);
-                m_SchedulerMQ.SetPermissions("Everyone", MessageQueueAccessRights.FullControl, 
-                    AccessControlEntryType.Allow);
+                // Mono's System.Messaging (over RabbitMQ) has no queue ACLs: SetPermissions throws NotImplementedException there.
+                try { m_SchedulerMQ.SetPermissions("Everyone", MessageQueueAccessRights.FullControl, 
+                    AccessControlEntryType.Allow); } catch (NotImplementedException) { }
             }
 
             // Message bodies are read back as strings, so senders must post a string body for
