@@ -19,6 +19,7 @@ namespace Security.Tests
         static readonly string Bin = Path.Combine(ProgramRunner.Root, "bin");
         readonly Process sql, program;
         readonly int port;
+        readonly DateTime next = DateTime.Now.AddMinutes(1);
 
         static string Rows(params string[] rows) => @"{ ""statements"": { ""tb_CMEFScheduleJob"": { ""results"": [ { ""columns"": [""ID bigint"", ""JobGUID nvarchar(64)"",
             ""CronExpression nvarchar(64)"", ""DllName nvarchar(64)"", ""CommandText nvarchar(128)"", ""JobDescription nvarchar(64)"", ""Creator nvarchar(64)""], ""rows"": ["
@@ -31,7 +32,7 @@ namespace Security.Tests
         public CMEFSchedulerTests()
         {
             Environment.SetEnvironmentVariable("MONO_MESSAGING_PROVIDER", "Mono.Messaging.RabbitMQ.RabbitMQMessagingProvider,Mono.Messaging.RabbitMQ");
-            File.WriteAllText(Path.Combine(dir, "data.json"), Rows(Row(1, "* * * * *"), Row(2, "0 0 1 1 *")));
+            File.WriteAllText(Path.Combine(dir, "data.json"), Rows(Row(1, "* * * * *"), Row(2, $"{next.Minute} {next.Hour} * * *"), Row(3, "0 0 1 1 *")));
             sql = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "SqlServer.exe")}\" 0 data.json sql.log")
                 { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
             string sqlPort = sql.StandardOutput.ReadLine().Split(':')[1];
@@ -84,6 +85,16 @@ namespace Security.Tests
             Assert.Contains("CMEFScheduler.NET.exe", File.ReadAllText($"/proc/{pid}/cmdline"));
             Assert.Equal(2302, new IPCBufferReader(Send(2301)).PopInt16());
             Assert.True(program.WaitForExit(30000));
+        }
+    
+        [Fact]
+        public void RowsCronJobsRunScheduleTaskJobHandlerAtTheirMinute()
+        {
+            string log = Until(() => SqlLog, l => l.Contains("sp_TMCMSDK_DeleteScheduleJob @JobGUID='job-2'") && l.Contains("sp_TMCMSDK_DeleteScheduleJob @JobGUID='job-1'"), 90);
+            Assert.True(DateTime.Now.Minute == next.Minute || DateTime.Now.AddSeconds(-5).Minute == next.Minute, "ran before its minute");
+            Assert.Contains("sp_ScanSchedule_GetRowByCmJobGuid @CmJobGuid='job-1', @CMAccountGuid='user-1'", log);
+            Assert.Contains("sp_TMCMSDK_DeleteScheduleJob @JobGUID='job-2'", log); // no scan schedule left for the job: the handler deletes it
+            Assert.DoesNotContain("job-3", log);
         }
     }
 }
