@@ -109,8 +109,8 @@ namespace SchedulerHandler.Task
                 ParmDictionary condition = new ParmDictionary();
                 condition.SetInt("offset", lastmaxID);
 
-                tacticMapping = m_stringTableService.GetIdMappingMappedIdName(IDMappingService.TableName.TACTIC, StringTableService.TableName.TACTIC);
-                techniqueMapping = m_stringTableService.GetIdMappingMappedIdName(IDMappingService.TableName.TECHNIQUE, StringTableService.TableName.TECHNIQUE);
+                tacticMapping = m_stringTableService.GetIdMappingMappedIdName(IDMappingService.TableName.MITRE_Tactics, StringTableService.TableName.MITRE_Tactics);
+                techniqueMapping = m_stringTableService.GetIdMappingMappedIdName(IDMappingService.TableName.MITRE_Techniques, StringTableService.TableName.MITRE_Techniques);
 
                 // 檢查ADE的detection log資料中，是否有最新Log
                 m_adeDetectionUtil.GetDetectionLog(out List<ParmDictionary> searchForMaxIdResult, condition);

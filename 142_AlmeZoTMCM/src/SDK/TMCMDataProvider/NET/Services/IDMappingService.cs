@@ -14,9 +14,7 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
         public enum TableName
         {
             MITRE_Tactics,
-            MITRE_Techniques,
-            // Names 134 uses
-            TACTIC = MITRE_Tactics, TECHNIQUE = MITRE_Techniques
+            MITRE_Techniques
         }
 
         public IDMappingService()

@@ -19,8 +19,6 @@ namespace AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services
             MITRE_Tactics = 0,
 
             MITRE_Techniques = 1,
-            // Names 134 uses
-            TACTIC = MITRE_Tactics, TECHNIQUE = MITRE_Techniques,
         }
 
         private readonly AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.StringTableXmlWrapper stringTableXmlWrapper;
