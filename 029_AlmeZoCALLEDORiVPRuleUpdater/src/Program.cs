@@ -13,7 +13,7 @@ using log4net;
 using AlmeZo.CALLEDOR.iVP.CommonUtil;
 using AlmeZo.CALLEDOR.iVP.Database;
 using AlmeZo.CALLEDOR.iVP.RuleUpdater.DSRuleUpdateXMLModel;
-using AlmeZo.CALLEDOR.SDK.CALLEDORDatabaseAccess.NET;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services;
 
 namespace AlmeZo.CALLEDOR.iVP.RuleUpdater
 {
@@ -117,7 +117,7 @@ namespace AlmeZo.CALLEDOR.iVP.RuleUpdater
 
             // Update database
             log.Info("--Begin Apply DSRU.");
-            DatabaseInstance.initInstance(DatabaseAccess.GetConnectionString());
+            DatabaseInstance.initInstance(ConnectionStringService.GetConnectionString());
             Dictionary<String, ConnectionType> tmVPConnectionTypes = new Dictionary<String, ConnectionType>();
             Dictionary<String, PayloadFilter2> tmVPPayloadFilter2s = new Dictionary<String, PayloadFilter2>();
             Dictionary<String, PayloadFilter2Metadata> tmVPPayloadFilter2Metadatas = new Dictionary<String, PayloadFilter2Metadata>();

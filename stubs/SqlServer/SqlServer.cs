@@ -13,7 +13,8 @@
 // Data file (JSON, read anew for each request; a missing section or entry answers an empty DONE):
 // { "procedures": { "<name>": <answer> },        exact procedure name (case and [ ] ignored)
 //   "statements": { "<text>": <answer> },        the first key found in the batch text or in the
-//                                                statement of sp_executesql followed by its parameters
+//                                                statement of sp_executesql (or sp_prepexec, procid 13, as a
+//                                                prepared SqlCommand sends it) followed by its parameters
 //                                                as the log writes them, e.g. "@Name='x'" (case ignored)
 //   "tables": { "<name>": ["<column> <type>", ...] } }   columns of a SqlBulkCopy destination table,
 //                                                named as DestinationTableName gives it ([ ] ignored; a name
@@ -405,7 +406,7 @@ class Connection
         }
         string args = string.Join(", ", ps.Select(p => (p.Name == "" ? "" : p.Name + "=") + SqlServer.Format(p.Value) + ((p.Status & 1) != 0 ? " OUTPUT" : "")));
         SqlServer.Log(name + " " + args);
-        Reply(w, name == "sp_executesql" ? SqlServer.Find("statements", ps.Count == 0 ? null : ps[0].Value + " " + args, false)
+        Reply(w, name == "sp_executesql" || procId == 13 ? SqlServer.Find("statements", ps.Count == 0 ? null : ps[0].Value + " " + args, false)
             : SqlServer.Find("procedures", name, true), ps);
     }
 
