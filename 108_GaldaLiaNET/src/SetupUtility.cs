@@ -63,5 +63,10 @@ namespace GaldaLia.NET
                                           StringBuilder pszStatusCode,
                                           StringBuilder pszStatusMsg,
                                           int nDBSize);
+
+        /// <summary>Creates the contact-group relation of a new account (144's AccountManagement); 0 on success.</summary>
+        [DllImport("SetupUtility.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi)]
+        public static extern int initRelation(string pszSuperUserID, string pszDsn, string pszUser, string pszPassword,
+                                              StringBuilder pszStatusCode, StringBuilder pszStatusMsg);
     }
 }

@@ -7,7 +7,8 @@
    CREATE TABLE [owner].[name] per Table of the schema XML (DBSchema/.../Table/Attribute with Name,
    DataType, DataLength, Nullable, KeyType: the types DBSchemaExporter writes, turned back into SQL types).
    Failures as the DLL gives them (ACTION_FAILED = 1): 08001 unreachable server, IM002 no DSN,
-   42000 with the server's message when it answers an error. */
+   42000 with the server's message when it answers an error.
+   initRelation (a new account's contact-group relation) succeeds without doing anything. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -171,4 +172,10 @@ int DBSchema(const char *type, const char *db, const char *owner, const char *ds
     close(s);
     if (!rc) { strcpy(code, "00000"); *msg = 0; }
     return rc;
+}
+
+int initRelation(const char *user, const char *dsn, const char *uid, const char *pwd, char *code, char *msg)
+{
+    *code = *msg = 0;
+    return 0;
 }

@@ -175,9 +175,23 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AccountUpdaterCreatesClpAccountAndLinksLogonAccounts()
+        {
+            Database("\"FROM tb_TreeNode\": { \"results\": [ { \"columns\": [\"GUID varchar(36)\"], \"rows\": [[\"01234567-89ab-cdef-0123-456789abcdef\"]] } ] }");
+            var (code, o) = ProgramRunner.Run("AccountUpdater.exe", "\"{\\\"Operation\\\":\\\"add\\\",\\\"AccountInfo\\\":{\\\"Account\\\":\\\"clp\\\"," +
+                "\\\"Type\\\":\\\"clp\\\",\\\"Password\\\":\\\"pw\\\",\\\"Mail\\\":\\\"a@b.c\\\"}}\"");
+            Assert.True(code == 0, o);
+            var log = Log("sql.log");
+            Assert.Contains("SELECT * FROM dbo.tb_Account WITH(NOLOCK) WHERE Category=99 AND Type=1", log);
+            Assert.Contains("sp_InsertNewUser @ID='clp', @Type=1, @Category=99, @DisplayName='clp'", log);
+            Assert.Contains("sp_InsertUserInRole @UserName='clp', @RoleName='Administrators'", log);
+            Assert.Contains("@CLPAccount='clp'", log.Substring(log.IndexOf("UPDATE dbo.tb_SingleSignOnUserInfo")));
+        }
+
+        [Fact]
         public void MalformedJsonGivesInvalidParameterCode()
         {
-            foreach (var exe in new[] { "GarsaLor.exe", "RenvaLia.exe" })
+            foreach (var exe in new[] { "GarsaLor.exe", "RenvaLia.exe", "AccountUpdater.exe" })
                 Assert.Equal(ProgramRunner.Code(-1), ProgramRunner.Run(exe, "\"{not json\"").ExitCode);
         }
     }

@@ -4,11 +4,9 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Resources;
 using AlmeZo.CALLEDOR.Utilities;
-using AlmeZo.CALLEDOR.Utilities.DBQuery;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using AlmeZo.CALLEDOR.Utilities.IPC;
-using AlmeZo.CALLEDOR.Utilities.EnDecrypt;
 using AlmeZo.CALLEDOR.SaaSUtility.ReturnCode;
 
 
