@@ -10,6 +10,8 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         PR_AC_EXPIRED = 2,
         PR_UNKNOWN_ERROR = 3,
         // The names 014 (LicenseManagementModule) gives the same results.
-        ID_SUCCESS = PR_SUCCESS, ID_INVALID_AC = PR_INVALID_FORMAT, ID_FAIL = PR_UNKNOWN_ERROR
+        ID_SUCCESS = PR_SUCCESS, ID_INVALID_AC = PR_INVALID_FORMAT, ID_FAIL = PR_UNKNOWN_ERROR,
+        // The names 101 (ProductLicenseUtility) gives.
+        SUCCESS = PR_SUCCESS, FAIL_UNKNOWN = PR_UNKNOWN_ERROR
     }
 }

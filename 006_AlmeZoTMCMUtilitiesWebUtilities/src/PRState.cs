@@ -15,6 +15,8 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         NONE = PR_UNKNOWN, INVALID = PR_INVALID_AC, LF_ACTIVATED = PR_NON_EXPIRED, LF_IN_GRACE = PR_GRACE,
         LF_EXPIRED = PR_EXPIRED, LF_NOT_ACTIVATED = PR_NONACTIVATED,
         // The names 033 (LicenseResource) gives: grace is its Standard state.
-        Unknown = PR_UNKNOWN, Activated = PR_NON_EXPIRED, Standard = PR_GRACE, Expired = PR_EXPIRED, NonActivated = PR_NONACTIVATED
+        Unknown = PR_UNKNOWN, Activated = PR_NON_EXPIRED, Standard = PR_GRACE, Expired = PR_EXPIRED, NonActivated = PR_NONACTIVATED,
+        // The names 101 (ProductLicenseUtility) gives.
+        PR_Activated = PR_NON_EXPIRED, PR_Expired = PR_EXPIRED, PR_Not_Activated = PR_NONACTIVATED, PR_Fail_to_query_status = PR_UNKNOWN
     }
 }

@@ -114,6 +114,7 @@ namespace ALMEZO.PR.SERVER
         {
             // Common Section API
             PR_SUCCESS = 0,
+            SUCCESS = PR_SUCCESS, // 101's name
             PR_ERROR = (unchecked((int)0xE0010000)),   /* Common error code */
             PR_ERROR_INVALID_PARAMETER = (unchecked((int)0xE0010001)),     /* Input argument is NULL */
             PR_ERROR_RK_INVALID = (unchecked((int)0xE0010010)),     /* RK validation fail */
@@ -202,6 +203,8 @@ namespace ALMEZO.PR.SERVER
             PR_STATE_LF_NON_EXPIRED = (unchecked((int)0x60010106)),         // 0110
             PR_STATE_LF_NON_EXPIRED_GRACE = (unchecked((int)0x60010107)),         // 0111
             PR_STATE_AC_INVALID = (unchecked((int)0x60010022)),
+            // The names 101 (ProductLicenseUtility) gives.
+            PR_STATE_LF_ACTIVATED = PR_STATE_LF_NON_EXPIRED, PR_STATE_LF_INACTIVATED = PR_STATE_LF_NON_ACTIVATED, PR_STATE_LF_INVALID = PR_STATE_AC_INVALID,
 
             PR_STATE_LF_ACT_EXPIRE_FULL_AC = (unchecked((int)0x60010120)),
             PR_STATE_LF_ACT_NON_EXPIRE_AC = (unchecked((int)0x60010121)),

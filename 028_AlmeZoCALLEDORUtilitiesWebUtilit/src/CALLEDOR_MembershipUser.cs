@@ -80,5 +80,24 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership
         public string GetModifiedPwd() { return m_modifiedPwd; }
         public void SetOldPassword(string pwd) { m_oldPwd = pwd; }
         public string GetOldPassword() { return m_oldPwd; }
+
+        // Written from their callers (144 UpdateUtility, 025, 149): the node a console command targets, and the
+        // page AP info (the user, the login token and that node) sent with it.
+        public void GenerateNodeInfo(ref string strNodeInfo, AlmeZo.TMCM.Utilities.WebUtilities.eNode_Type eType, string strParentGuid, string strGuid,
+            int iCommandID, string strProductID, string strEntityID, string strMenuVersion, int iTreeView)
+        {
+            strNodeInfo = new System.Xml.Linq.XElement("NodeInfo", new System.Xml.Linq.XAttribute("Type", (int)eType),
+                new System.Xml.Linq.XAttribute("ParentGUID", strParentGuid ?? ""), new System.Xml.Linq.XAttribute("GUID", strGuid ?? ""),
+                new System.Xml.Linq.XAttribute("CommandID", iCommandID), new System.Xml.Linq.XAttribute("ProductID", strProductID ?? ""),
+                new System.Xml.Linq.XAttribute("EntityID", strEntityID ?? ""), new System.Xml.Linq.XAttribute("MenuVersion", strMenuVersion ?? ""),
+                new System.Xml.Linq.XAttribute("TreeView", iTreeView)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+        }
+
+        public void GetPageApInfo(ref string strApInfo, ref string strLoginToken, ref string strNodeInfo)
+        {
+            if (string.IsNullOrEmpty(strLoginToken)) strLoginToken = LoginToken ?? "";
+            strApInfo = new System.Xml.Linq.XElement("ApInfo", new System.Xml.Linq.XAttribute("UserName", UserName ?? ""),
+                new System.Xml.Linq.XAttribute("LoginToken", strLoginToken), strNodeInfo ?? "").ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+        }
     }
 }

@@ -35,7 +35,9 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
       TM_SPAM_RULE                = 8,
       TM_MMP                      = 0x10, // Mobile Malware Pattern(MMP)
       TM_DAMAGE_CLEANUP_TEMPLATE  = 0x20, // TDC pattern
-      TM_DAMAGE_CLEANUP_ENGINE    = 0x40  // TDC engine
+      TM_DAMAGE_CLEANUP_ENGINE    = 0x40, // TDC engine
+      // 144's UpdateUtility names for the same types
+      UNKNOWN = NO_COMPONENT, PATTERN = TM_VIRUS_PATTERN, ENGINE = TM_SCAN_ENGINE, PROGRAM = TM_PROGRAM, ANTI_SPAM_RULE = TM_SPAM_RULE
     }
 
     public enum eDEPLOY_RESULT
@@ -45,7 +47,9 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
       DEPLOY_OK = 1,
       DEPLOY_NO_FILE_TO_DEPLOY = 0,
       DEPLOY_NO_FILE_NEEDED_TO_DEPLOY = -1,
-      DEPLOY_SYNC_OSCE_CLIENT_INFO = 1024
+      DEPLOY_SYNC_OSCE_CLIENT_INFO = 1024,
+      // 144's UpdateUtility names: SUCCESS is DEPLOY_OK; SAME_COMPONENT_IS_RUNNING (no part gives its value) written from that caller
+      SUCCESS = DEPLOY_OK, SAME_COMPONENT_IS_RUNNING = 2
     }
 
     private const string m_ServerAddress = "127.0.0.1";

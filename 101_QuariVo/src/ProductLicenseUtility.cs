@@ -15,6 +15,7 @@ using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
 using AlmeZo.CALLEDOR.Utilities.IPC;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data;
 using AlmeZo.CALLEDOR.SaaSUtility.ReturnCode;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
 namespace QuariVo
 {

@@ -3,20 +3,19 @@ using System.Collections.Generic;
 using System.Threading;
 using log4net;
 
-using TM_PR_API.NET;
 using ALMEZO.PR.SERVER;
-using AlmeZo.TMCM.Utilities.WebUtilities.LicenseManagemetModule;
-using AlmeZo.TMCM.DDCloudUtility;
-using AlmeZo.TMCM.SaaSUtility;
-using AlmeZo.TMCM.SaaSUtility.Utilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule;
+using AlmeZo.CALLEDOR.Utilities.DDCloud;
+using AlmeZo.CALLEDOR.SaaSUtility;
+using AlmeZo.CALLEDOR.SaaSUtility.Utilities;
 using System.Data.SqlClient;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Data;
-using AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using System.Xml;
 using System.Data;
 using Newtonsoft.Json;
 using System.Linq;
-using SAAS_ERROR_CODE = AlmeZo.TMCM.SaaSUtility.ReturnCode.SAAS_ERROR_CODE;
+using SAAS_ERROR_CODE = AlmeZo.CALLEDOR.SaaSUtility.ReturnCode.SAAS_ERROR_CODE;
 
 namespace QuariVo
 {
@@ -83,8 +82,8 @@ namespace QuariVo
                     m_LicenseProfiles = new List<LicenseProfile>();
                 }
 
-                IDMappingWrapper idMappingWrapper = XmlResourceManager.GetIDMappingResource(System.IO.Path.Combine(AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility.CommonUtility.GetTMCMInstallPath(), "IDMapping.xml"));
-                string strProfileInfo = System.IO.Path.Combine(AlmeZo.TMCM.Utilities.WebUtilities.XmlUtility.CommonUtility.GetTMCMInstallPath(), "ProductInfos.xml");
+                IDMappingWrapper idMappingWrapper = XmlResourceManager.GetIDMappingResource(System.IO.Path.Combine(CommonUtility.GetTMCMInstallPath(), "IDMapping.xml"));
+                string strProfileInfo = System.IO.Path.Combine(CommonUtility.GetTMCMInstallPath(), "ProductInfos.xml");
                 m_log.DebugFormat("InitProductProfileInfo: File Path={0}", strProfileInfo);
                 System.Text.StringBuilder strPrdBuilder = new System.Text.StringBuilder("");
                 strPrdBuilder.Append(System.IO.File.ReadAllText(strProfileInfo));

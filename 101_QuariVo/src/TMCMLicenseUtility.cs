@@ -8,7 +8,7 @@ using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Net;
 
-using AlmeZo.TMCM.Utilities.WebUtilities.LicenseManagemetModule;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule;
 using Microsoft.Win32;
 
 using ALMEZO.PR.SERVER;
@@ -94,7 +94,7 @@ namespace QuariVo
 					return iRtn;
 				}
 
-				AlmeZo.TMCM.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper prWrapper = new AlmeZo.TMCM.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper();
+				AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper prWrapper = new AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper();
 				prWrapper.m_strCMRootFolder = CommonUtility.GetTMCMInstallPath();
 
                 string strVersion = string.Empty;
@@ -131,7 +131,7 @@ namespace QuariVo
 
 			try
 			{
-				AlmeZo.TMCM.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper prWrapper = new AlmeZo.TMCM.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper();
+				AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper prWrapper = new AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper();
 				prWrapper.m_strCMRootFolder = CommonUtility.GetTMCMInstallPath();
 				
 				string strVersion = string.Empty;
@@ -166,7 +166,7 @@ namespace QuariVo
 			try
 			{
 				PRInfoSet setInfo = new PRInfoSet();
-				AlmeZo.TMCM.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper prWrapper = new AlmeZo.TMCM.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper();
+				AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper prWrapper = new AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule.TM_PR_Wrapper();
 				
 				string strProductCode = "TM";
 				// Cloud keys are handled as a separate product with their own stored key.
@@ -252,14 +252,14 @@ namespace QuariVo
 				{			
 					try
 					{
-						AlmeZo.TMCM.Utilities.DDCloud.DDCloudSettings ddSettings = (new AlmeZo.TMCM.Utilities.DDCloud.DDCloudSettingsManager( AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness.Config.ConnectionString )).GetSettings();
+						AlmeZo.CALLEDOR.Utilities.DDCloud.DDCloudSettings ddSettings = (new AlmeZo.CALLEDOR.Utilities.DDCloud.DDCloudSettingsManager( AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness.Config.ConnectionString )).GetSettings();
 
 						if( false == string.IsNullOrEmpty(ddSettings.DDCloudAC) )
 						{
 							// This handler is added to a process-wide list on every call that gets
 							// here, so repeated calls stack identical handlers.
 							ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
-							AlmeZo.TMCM.Utilities.DDCloud.DDCloudService ddCloudService = new AlmeZo.TMCM.Utilities.DDCloud.DDCloudService( AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness.Config.ConnectionString );
+							AlmeZo.CALLEDOR.Utilities.DDCloud.DDCloudService ddCloudService = new AlmeZo.CALLEDOR.Utilities.DDCloud.DDCloudService( AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness.Config.ConnectionString );
 
 							// Only a main-product key is copied into the settings; a cloud key is
 							// sent with the settings as stored.

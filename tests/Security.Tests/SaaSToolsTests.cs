@@ -189,9 +189,21 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void QuariVoRefusesActivationCodeTheLicenceLibraryCannotRead()
+        {
+            var inst = Install();
+            File.WriteAllText(Path.Combine(inst, "IDMapping.xml"), "<IDMapping/>");
+            File.WriteAllText(Path.Combine(inst, "ProductInfos.xml"), "<ProductInfos/>");
+            // The licence API stand-in refuses every call: decomposing the key fails, the key is not deployed.
+            var (code, o) = ProgramRunner.Run("QuariVo.exe", "\"{\\\"ac_keys\\\":[\\\"AB-CD12-EFGH3-IJKL4-MNOP5-QRST6-UVWX7\\\"]}\"");
+            Assert.Equal(ProgramRunner.Code(-99), code);
+            Assert.True(o.Contains("Fail to decompose AC"), o);
+        }
+
+        [Fact]
         public void MalformedJsonGivesInvalidParameterCode()
         {
-            foreach (var exe in new[] { "GarsaLor.exe", "RenvaLia.exe", "AccountUpdater.exe" })
+            foreach (var exe in new[] { "GarsaLor.exe", "RenvaLia.exe", "AccountUpdater.exe", "QuariVo.exe" })
                 Assert.Equal(ProgramRunner.Code(-1), ProgramRunner.Run(exe, "\"{not json\"").ExitCode);
         }
     }

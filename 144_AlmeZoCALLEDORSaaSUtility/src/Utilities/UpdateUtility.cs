@@ -8,6 +8,7 @@ using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using AlmeZo.CALLEDOR.Utilities.IPC;
 using AlmeZo.CALLEDOR.SaaSUtility.ReturnCode;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
 
 namespace AlmeZo.CALLEDOR.SaaSUtility.Utilities 
@@ -32,6 +33,8 @@ namespace AlmeZo.CALLEDOR.SaaSUtility.Utilities
             ENGINE      = 1103,
             PROGRAM     = 1105,
             SPAM_RULE   = 1107,
+            // Used by 101's QuariVo; no part gives their values: written from that caller, after the ones above.
+            DOWNLOAD_COMPONENT_NOW = 1109, DOWNLOAD_COMPONENT_EX_NOW = 1111, NOTIIFY_AGENT_TO_UPDATE = 1113, DEPLOY_COMPONENT_FILE_TO_AGENT = 1115,
 
         }
 
