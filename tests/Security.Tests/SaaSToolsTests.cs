@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>The SaaS setup and status tools (051, 076, 087, 088, 101), each started as its README says;
+    /// <summary>The SaaS setup and status tools (051, 076, 087, 088, 101) and the setup helpers (035, 110), each started as its README says;
     /// the product's settings in Mono's registry, the database in stubs/SqlServer, the console's
     /// sCloudService in stubs/sCloudService.</summary>
     [Collection("ProductRegistry")]
@@ -198,6 +198,53 @@ namespace Security.Tests
             var (code, o) = ProgramRunner.Run("QuariVo.exe", "\"{\\\"ac_keys\\\":[\\\"AB-CD12-EFGH3-IJKL4-MNOP5-QRST6-UVWX7\\\"]}\"");
             Assert.Equal(ProgramRunner.Code(-99), code);
             Assert.True(o.Contains("Fail to decompose AC"), o);
+        }
+
+        [Fact]
+        public void RestfulServiceSetupUtilityEditsWebConfig()
+        {
+            var config = Path.Combine(home, "web.config");
+            File.WriteAllText(config, "<configuration><system.web><httpHandlers/></system.web><system.webServer><handlers/></system.webServer>" +
+                "<location path=\"XWS\"><system.webServer><httpErrors/></system.webServer></location></configuration>");
+            foreach (var args in new[] { "AddScript {0} Rest RestfulService/Upload My.Handler 7", "AddScript {0} Old RestfulService/Old My.Old 6",
+                "AddRemoveScript {0} WebDAV", "SetISS7PlusHTTPErrorsPerLocation {0} XWS existingResponse PassThrough 7",
+                "AddCommonHeader {0} X-Frame-Options SAMEORIGIN", "AddCommonHeader {0} X-A 1", "RemoveCommonHeader {0} X-A" })
+                Assert.Equal(0, ProgramRunner.Run("RestfulServiceSetupUtility.NET.exe", string.Format(args, config)).ExitCode);
+            var xml = System.Xml.Linq.XDocument.Load(config).Root;
+            Assert.Equal("My.Handler", xml.Element("system.webServer").Element("handlers").Element("add").Attribute("type").Value);
+            Assert.Equal("WebDAV", xml.Element("system.webServer").Element("handlers").Element("remove").Attribute("name").Value);
+            Assert.Equal("RestfulService/Old/*", xml.Element("system.web").Element("httpHandlers").Element("add").Attribute("path").Value);
+            Assert.Equal("PassThrough", xml.Element("location").Element("system.webServer").Element("httpErrors").Attribute("existingResponse").Value);
+            Assert.Equal(new[] { "X-Frame-Options=SAMEORIGIN" }, xml.Element("system.webServer").Element("httpProtocol").Element("customHeaders")
+                .Elements("add").Select(a => a.Attribute("name").Value + "=" + a.Attribute("value").Value));
+            // The IIS 6 metabase (IIS://) is not there: the code's error code.
+            Assert.Equal(ProgramRunner.Code(-500), ProgramRunner.Run("RestfulServiceSetupUtility.NET.exe", "ConfigIIS6").ExitCode);
+        }
+
+        [Fact]
+        public void RestfulServiceSetupUtilityEncryptsRootPasswordWithAes()
+        {
+            Database("\"FROM tb_TreeNode\": { \"results\": [ { \"columns\": [\"GUID varchar(36)\"], \"rows\": [[\"01234567-89ab-cdef-0123-456789abcdef\"]] } ] }," +
+                "\"SELECT Password FROM v_UserInfo\": { \"results\": [ { \"columns\": [\"Password nvarchar(256)\"], \"rows\": [[\"md5pw\"]] } ] }");
+            var (code, o) = ProgramRunner.Run("RestfulServiceSetupUtility.NET.exe", "EncryptPasswordWithAES");
+            Assert.True(code == 0, o);
+            Assert.Contains("UPDATE tb_UserInfo SET Password = @Password", Log("sql.log"));
+            Assert.Contains("@Password='tESPYlp723OPtXcHQdDF6g=='", Log("sql.log"));
+        }
+
+        [Fact]
+        public void EntityFolderPathGeneratorRewritesEntityPaths()
+        {
+            Database("\"FROM tb_TreeNode\": { \"results\": [ { \"columns\": [\"Guid varchar(36)\", \"ParentGuid varchar(36)\", \"DisplayName nvarchar(64)\"], " +
+                "\"rows\": [[\"R\", null, \"All\"], [\"S\", \"R\", \"Site\"], [\"A\", \"S\", \"pc1\"]] } ] }," +
+                "\"FROM tb_EntityPathInfo\": { \"results\": [ { \"columns\": [\"EPI_EntityID varchar(36)\", \"EPI_FolderPath nvarchar(512)\"], " +
+                "\"rows\": [[\"a\", \"\\\\old\"], [\"gone\", \"\\\\x\"]] } ] } }, \"tables\": { \"tb_EntityPathInfo\": [\"EPI_EntityID varchar(36)\", \"EPI_FolderPath nvarchar(512)\"]");
+            var (_, o) = ProgramRunner.Run("EntityFolderPathGenerator.NET.exe", "");
+            Assert.DoesNotContain("Exception occurs", o);
+            var log = Log("sql.log");
+            Assert.Contains("TRUNCATE TABLE tb_EntityPathInfo", log);
+            // The stored id "a" gets A's path (ids compared upper- or lower-cased), "gone" none; the tree's other nodes are added.
+            Assert.Contains(@"BULK tb_EntityPathInfo: 4 rows ('a', '\All\Site\pc1') ('gone', NULL) ('R', '\All') ('S', '\All\Site')", log);
         }
 
         [Fact]
