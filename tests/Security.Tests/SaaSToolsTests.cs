@@ -189,6 +189,24 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void OperatorAccountIsRenamedAndItsPasswordStoredAesEncrypted()
+        {
+            Database("\"FROM tb_TreeNode\": { \"results\": [ { \"columns\": [\"GUID varchar(36)\"], \"rows\": [[\"01234567-89ab-cdef-0123-456789abcdef\"]] } ] }," +
+                "\"FROM v_UserInfo\": { \"results\": [ { \"columns\": [\"UserGuid char(36)\"], \"rows\": [[\"U-1\"]] } ] } }, \"procedures\": { " +
+                "\"dbo.sp_TMCMSDK_QueryUserByGuid\": { \"results\": [ { \"columns\": [\"UserName nvarchar(64)\", \"FullName nvarchar(64)\", \"MailAddress nvarchar(64)\", " +
+                "\"PhoneNumber nvarchar(9)\", \"MobilePhoneNumber nvarchar(9)\", \"DomainName nvarchar(9)\", \"ADObjectGuid nvarchar(9)\", \"Category int\", \"IsReadOnly bit\"], " +
+                "\"rows\": [[\"opt\", \"Opt\", \"o@x.y\", \"\", \"\", \"\", \"\", 1, 0]] } ] }");
+            Assert.Equal(AlmeZo.CALLEDOR.SaaSUtility.ReturnCode.SAAS_ERROR_CODE.SUCCESS,
+                AlmeZo.CALLEDOR.SaaSUtility.Utilities.AccountManagement.UpdateOptAccount("opt", "pw"));
+            var log = Log("sql.log");
+            Assert.Contains("@ID='opt', @Category=99", log);
+            Assert.Contains("UPDATE dbo.tb_Account SET ID=@OPTAccount WHERE Category=1 AND Type=1", log);
+            // The MD5 of "pw" (5bd2...), AES-256 with the key from the root node's GUID.
+            Assert.Contains("@MailAddress='o@x.y', @UserGuid='U-1', @Password='" + CALLEDORHashAlgorithm.EncryptAES256(CALLEDORHashAlgorithm.GetMD5Hash("pw"),
+                "0123456789abcdef0123456789abcdef", "0123456789abcdef") + "'", log);
+        }
+
+        [Fact]
         public void QuariVoRefusesActivationCodeTheLicenceLibraryCannotRead()
         {
             var inst = Install();
