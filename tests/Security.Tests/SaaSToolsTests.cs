@@ -207,6 +207,35 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void DeployNowCommandGoesToCommandProcessorForTheSuperUser()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start(); var port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
+            Database($"\"FROM tb_ProcessInfo\": {{ \"results\": [ {{ \"columns\": [\"PI_ListenPort int\"], \"rows\": [[{port}]] }} ] }}," +
+                "\"RoleName='_SuperUsers'\": { \"results\": [ { \"columns\": [\"UserGuid char(36)\", \"UserName nvarchar(9)\", \"RoleDisplayName nvarchar(9)\", " +
+                "\"DomainName nvarchar(9)\", \"FullName nvarchar(9)\", \"MailAddress nvarchar(9)\", \"PhoneNumber nvarchar(9)\", \"MobilePhoneNumber nvarchar(9)\", " +
+                "\"CreateTime datetime\", \"LastLoginTime datetime\", \"IsActivate int\", \"CreatorGuid nvarchar(9)\", \"CMGuid nvarchar(9)\", \"Category int\", " +
+                "\"CategoryDisplayName nvarchar(9)\", \"ObjectGuid nvarchar(9)\", \"BaseDN nvarchar(9)\"], " +
+                "\"rows\": [[\"U-1\", \"root\", \"\", \"\", \"\", \"\", \"\", \"\", null, null, 1, \"\", \"\", 1, \"\", \"\", \"\"]] } ] } }, \"procedures\": { " +
+                "\"sp_GetSSOInfo\": { \"results\": [ { \"columns\": [\"NodeType int\", \"ProductID nvarchar(9)\", \"EntityID nvarchar(9)\", \"MenuVersion nvarchar(9)\", " +
+                "\"TreeView int\"], \"rows\": [[1, \"OSCE\", \"E-1\", \"10\", 1]] } ] }");
+            string request = null;
+            using (var server = new AlmeZo.CALLEDOR.Utilities.IPC.IPCServer(port))
+            {
+                server.IPCResponseHandler += (AlmeZo.CALLEDOR.Utilities.IPC.IPCBufferReader r, ref AlmeZo.CALLEDOR.Utilities.IPC.StreamBuffer response) =>
+                {
+                    request = $"{r.PopUInt16()} {r.PopInt32()} {r.PopInt32()} {r.PopUnicodeStrFromAsciiStr()}";
+                    response.AddUInt16(1966).AddInt32(1).AddAnsiStr("T-1");   // DEPLOY_OK
+                };
+                Assert.True(new AlmeZo.CALLEDOR.SaaSUtility.Utilities.UpdateUtility().SendDeployNowCommand("S-1",
+                    AlmeZo.CALLEDOR.SaaSUtility.Utilities.UpdateUtility.COMPONENT_DEPLOY_COMMAND_ID.PATTERN));
+            }
+            // SC_DEPLOY_NOW_REST_REQUEST, virus pattern, every target, the server's node with the pattern command
+            Assert.StartsWith("1965 1 -1 <NodeInfo Type=\"1\" ParentGUID=\"\" GUID=\"S-1\" CommandID=\"1101\" ProductID=\"OSCE\" EntityID=\"E-1\"", request);
+            Assert.Contains("sp_GetSSOInfo @strGUID='S-1", Log("sql.log"));
+        }
+
+        [Fact]
         public void QuariVoRefusesActivationCodeTheLicenceLibraryCannotRead()
         {
             var inst = Install();
