@@ -19,7 +19,7 @@ namespace Security.Tests
     public class SaaSToolsTests : IDisposable
     {
         readonly string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "saas-" + Path.GetRandomFileName())).FullName;
-        Process sql, soap;
+        Process sql, soap, azurite;
 
         public SaaSToolsTests()
         {
@@ -42,7 +42,7 @@ namespace Security.Tests
 
         public void Dispose()
         {
-            foreach (var p in new[] { sql, soap })
+            foreach (var p in new[] { sql, soap, azurite })
                 if (p != null && !p.HasExited) p.Kill();
         }
 
@@ -118,13 +118,23 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(inst, "Logs", "a.log"), "a");
             File.WriteAllText(Path.Combine(inst, "Logs", "b.txt"), "b");
             File.WriteAllText(Path.Combine(home, "list.txt"), "DataSource.xml\r\nWebUI\\WebApp\r\nLogs\\*.log\r\n");
+            // The storage account is azurite's, its blob endpoint named by the console's storage setting.
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start(); var port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
+            azurite = Process.Start(new ProcessStartInfo("azurite-blob", $"--blobHost 127.0.0.1 --blobPort {port} --location \"{home}/azurite\" --silent") { UseShellExecute = false });
+            const string key = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
+            var storage = $"DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey={key};BlobEndpoint=http://127.0.0.1:{port}/devstoreaccount1;";
+            File.WriteAllText(Path.Combine(inst, "SystemConfiguration.xml"), $"<Document><MSG><P Name=\"m_strAzureStorageConnectionString\" Value=\"{storage}\"/></MSG></Document>");
+            for (int i = 0; i < 50 && !Connects(port); i++) System.Threading.Thread.Sleep(200);
             var zip = Path.Combine(home, "backup.zip");
-            // There is no Azure here: an account name that makes no host name, so the upload fails at once and the zip stays.
-            var (code, _) = ProgramRunner.Run("RenvaLia.exe", "\"{\\\"mode\\\":\\\"backup\\\",\\\"settings\\\":{\\\"sa_name\\\":\\\"no account\\\"," +
-                $"\\\"sa_key\\\":\\\"a2V5\\\",\\\"setting_container\\\":\\\"settings\\\",\\\"setting_zipname\\\":\\\"{zip}\\\"," +
+            var (code, o) = ProgramRunner.Run("RenvaLia.exe", "\"{\\\"mode\\\":\\\"backup\\\",\\\"settings\\\":{\\\"sa_name\\\":\\\"devstoreaccount1\\\"," +
+                $"\\\"sa_key\\\":\\\"{key}\\\",\\\"setting_container\\\":\\\"settings\\\",\\\"setting_zipname\\\":\\\"{zip}\\\"," +
                 $"\\\"backup_list_file\\\":\\\"{home}/list.txt\\\",\\\"backup_temp_dir\\\":\\\"{home}/temp\\\"}}}}\"");
 
-            Assert.Equal(ProgramRunner.Code(-99), code);
+            Assert.True(code == 0, o);
+            Assert.False(File.Exists(zip));   // removed once uploaded
+            Microsoft.WindowsAzure.Storage.CloudStorageAccount.Parse(storage).CreateCloudBlobClient().GetContainerReference("settings")
+                .GetBlockBlobReference("backup.zip").DownloadToFile(zip, FileMode.Create);
             using (var archive = ZipFile.OpenRead(zip))
             {
                 Assert.Equal(new[] { "CALLEDOR.reg", "Control Manager/DataSource.xml", "Control Manager/Logs/a.log", "Control Manager/WebUI/WebApp/Web.config" },
@@ -134,6 +144,11 @@ namespace Security.Tests
                 Assert.DoesNotContain("secret", webConfig);
                 Assert.Contains("impersonate=\"true\"", webConfig);
             }
+        }
+
+        static bool Connects(int port)
+        {
+            try { using (new TcpClient("127.0.0.1", port)) return true; } catch (SocketException) { return false; }
         }
 
         [Fact]

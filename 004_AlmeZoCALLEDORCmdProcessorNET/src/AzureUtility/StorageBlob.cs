@@ -1,6 +1,7 @@
 // Declared in no part: AlmeZo.CALLEDOR.Utilities.AzureUtility.StorageBlob, written from its callers
 // (004 CmdHandler_CDT, 088 BackupUtility) over the NuGet package WindowsAzure.Storage. The parameterless
-// form takes the storage account from SystemConfiguration.xml (m_strAzureStorageConnectionString).
+// form takes the storage account from SystemConfiguration.xml (m_strAzureStorageConnectionString); the
+// account form takes its blob endpoint from there where that setting names one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,9 +23,16 @@ namespace AlmeZo.CALLEDOR.Utilities.AzureUtility
             m_client = CloudStorageAccount.Parse(sysXml.GetValueByParameterName("m_strAzureStorageConnectionString")).CreateCloudBlobClient();
         }
 
+        /// <summary>The account at Azure's endpoint, or at the BlobEndpoint that the console's storage setting
+        /// (m_strAzureStorageConnectionString of SystemConfiguration.xml) names, e.g. an emulator's.</summary>
         public StorageBlob(string containerName, string account, string key)
         {
-            m_client = new CloudStorageAccount(new StorageCredentials(account, key), true).CreateCloudBlobClient();
+            var setting = new System.Data.Common.DbConnectionStringBuilder
+                { ConnectionString = new SystemConfigurationXmlWrapper(true).GetValueByParameterName("m_strAzureStorageConnectionString") };
+            object endpoint;
+            m_client = setting.TryGetValue("BlobEndpoint", out endpoint)
+                ? new CloudBlobClient(new Uri((string)endpoint), new StorageCredentials(account, key))
+                : new CloudStorageAccount(new StorageCredentials(account, key), true).CreateCloudBlobClient();
             m_container = containerName;
         }
 
