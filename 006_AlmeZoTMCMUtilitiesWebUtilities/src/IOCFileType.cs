@@ -7,6 +7,8 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
 		/// </summary>
 		OpenIOC = 1,
 		STIX,
-		YARA
+		YARA,
+		// the name 099's STIXDataService uses
+		STIXV1 = STIX
 	}
 }

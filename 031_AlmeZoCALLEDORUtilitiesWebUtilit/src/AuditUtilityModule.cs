@@ -243,6 +243,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 		//IOCs
 		IOCs_UploadFiles = 12001,
 		IOCs_DeleteFiles = 12003,
+		// the names 099's OpenIOC, YARA and STIX data services use
+		IOC_File_uploaded = IOCs_UploadFiles, IOC_FileUploadedEvent = IOCs_UploadFiles, STIX_Added = IOCs_UploadFiles,
+		IOC_File_deleted = IOCs_DeleteFiles, IOC_FileDeletedEvent = IOCs_DeleteFiles, STIX_Deleted = IOCs_DeleteFiles,
 		IOCs_STIX_UpdateExtractionStatus = 12106,
 		IOCs_OpenIOC_UpdateExtractionStatus = 12206,
 

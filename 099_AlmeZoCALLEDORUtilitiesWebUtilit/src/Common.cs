@@ -2,14 +2,16 @@ using System.Security.Cryptography;
 
 using log4net;
 
-using AlmeZo.CALLEDOR.Utilities.Common;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
 {
 	public enum RequestFrom : int
 	{
 		API = 1,
-		Manual = 2
+		Manual = 2,
+		// the names the OpenIOC, YARA and STIX data services use: from the console UI, or through the API
+		UniformAccount = Manual, UI_IOCs_FilingCabinet = Manual, WebUI = Manual,
+		RestfulAPI = API, CLI_IOCs_FilingCabinet = API
 	}
 
 	/// <summary>

@@ -4,13 +4,11 @@ using System.ComponentModel;
 using System.Linq;
 using log4net;
 using Newtonsoft.Json;
-using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.AuditUtilityModule;
-using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.MemberShipProvider;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility;
-using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness;
 using AlmeZo.CALLEDOR.Utilities.Web;
-using AlmeZo.CALLEDOR.IOCs.BussinessLogic;
+using IOCFileType = AlmeZo.TMCM.Utilities.WebUtilities.IOCFileType;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using System.Text;
@@ -395,11 +393,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
         /// <returns>bool TRUE : YES, the JSON string could be parsed, and string pass validation.<br/></br>
         /// bool FALSE: NO, the JSON string couldn't be parsed.
         /// </returns>
-        public bool TryValidateFileDeletedParam(String param, ref FileHashIDListParam fileHashIDList)
+        public bool TryValidateFileDeletedParam(String param, out FileHashIDListParam fileHashIDList)
         {
             bool result = true;
             ModelComponent modelComponent = new ModelComponent();
-            if (!modelComponent.TryValidate<FileHashIDListParam>(param, ref fileHashIDList))
+            if (!modelComponent.TryValidate<FileHashIDListParam>(param, out fileHashIDList))
             {
                 result = false;
                 m_Logger.DebugFormat("__{0}__: {1}: Parse parameter failed or validate parameter failed.", GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name);
@@ -431,11 +429,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
         /// <returns>bool TRUE : YES, the JSON string could be parsed, and string pass validation.<br/></br>
         /// bool FALSE: NO, the JSON string couldn't be parsed.
         /// </returns>
-        public bool TryValidateFileUploadedParam(String param, ref List<FileParam> fileUploadedList)
+        public bool TryValidateFileUploadedParam(String param, out List<FileParam> fileUploadedList)
         {
             bool result = true;
             ModelComponent modelComponent = new ModelComponent();
-            if (!modelComponent.TryValidate<List<FileParam>>(param, ref fileUploadedList))
+            if (!modelComponent.TryValidate<List<FileParam>>(param, out fileUploadedList))
             {
                 m_Logger.DebugFormat("__{0}__: {1}: Parse parameter failed or validate parameter failed.", GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name);
                 // The request is rejected only when nothing parsed or every entry failed. A
@@ -500,14 +498,14 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
             return GetL10NString(error.ToString(), "SLF_PRODUCT_TVCS", "APIErrorMessage");
         }
 
-        public RestfulResponseHelperService CreateResponseDataWithAuditingLog(OperationStatus actionResult, enAuditEventID auditingEventID, String[] auditingDescriptionParameters, Object payload = null, GenericExceptionHandlerService exceptionHandler = null)
+        public RestfulResponseHelperService CreateResponseDataWithAuditingLog(OperationStatus actionResult, enAuditEventID auditingEventID, String[] auditingDescriptionParameters, Object info = null, RestfulInnerExceptionService serviceErrorInfo = null)
         {
             RestfulResponseHelperService result = new RestfulResponseHelperService(null, null);
             WebConnectionStrings connectionStrings = new WebConnectionStrings("db_CMConnectionString");
             // The response is built before the audit entry is written, so the returned payload
             // does not depend on the audit outcome.
-            result.CreateResponseData(payload, exceptionHandler);
-            if (exceptionHandler != null)
+            result.CreateResponseData(info, serviceErrorInfo);
+            if (serviceErrorInfo != null)
             {
                 // Array.Resize makes a new array and points only this local parameter at it. The
                 // caller's array keeps its original length.
@@ -515,7 +513,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
                 // The error code is cast to GeneralError by its numeric value, and its localized
                 // text becomes the last audit parameter. Any string table entry used with an
                 // exception handler must expect one extra parameter at the end.
-                auditingDescriptionParameters[auditingDescriptionParameters.Length - 1] = GetGenericErrorAuditingDescription((GeneralError)Enum.ToObject(typeof(GeneralError), exceptionHandler.GetErrorCode()));
+                auditingDescriptionParameters[auditingDescriptionParameters.Length - 1] = GetGenericErrorAuditingDescription((GeneralError)Enum.ToObject(typeof(GeneralError), serviceErrorInfo.GetErrorCode()));
             }
             AuditUtilityModule.AuditUserLog(connectionStrings.GetConnectionString(), m_User.UserName, m_User.ADGroupName, m_User.UserGuid,
                 auditingEventID, (enUserOperationResult)Enum.ToObject(typeof(enUserOperationResult), actionResult), auditingDescriptionParameters);

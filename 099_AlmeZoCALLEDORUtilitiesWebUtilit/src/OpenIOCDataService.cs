@@ -8,7 +8,8 @@ using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Serv
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.CommandSharedComponent;
-using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.DBHelper;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness;
+using IOCFileType = AlmeZo.TMCM.Utilities.WebUtilities.IOCFileType;
 using AlmeZo.CALLEDOR.Utilities.Web;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 
@@ -105,7 +106,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
 
                     // If the lookup returns null, the property reads below throw. That exception
                     // is reported as InternalError, not as a database error.
-                    OpenIOCList openIOCfileInfo = openiocFileModuleAccessor.GetFile(fileDownloadedParam.FileHashID);
+                    IOCFile openIOCfileInfo = openiocFileModuleAccessor.GetFile(fileDownloadedParam.FileHashID);
                     FileDownloadedReponse fileinfo = new FileDownloadedReponse();
                     fileinfo.FileName = openIOCfileInfo.FileName;
                     fileinfo.FileContent_BASE64 = openIOCfileInfo.FileContent;

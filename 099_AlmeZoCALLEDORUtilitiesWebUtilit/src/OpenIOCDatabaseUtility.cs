@@ -15,7 +15,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
     /// Data access for OpenIOC indicator files. Unlike the other two utilities, add sets explicit
     /// parameter sizes and a trimmed ShortDesc.
     /// </summary>
-    public class OpenIOCDatabaseUtility : Framework.Data.DatabaseUtility
+    public class OpenIOCDatabaseUtility : DatabaseUtility
     {
         private readonly ILog m_Logger = LogManager.GetLogger(typeof(OpenIOCDatabaseUtility));
 

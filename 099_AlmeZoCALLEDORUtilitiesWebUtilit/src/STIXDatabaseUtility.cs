@@ -15,7 +15,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
     /// Data access for STIX indicator files. It mirrors the YARA utility and also passes a Title on
     /// add and can query extraction info.
     /// </summary>
-    public class STIXDatabaseUtility : Framework.Data.DatabaseUtility
+    public class STIXDatabaseUtility : DatabaseUtility
     {
         private readonly ILog m_Logger = LogManager.GetLogger(typeof(STIXDatabaseUtility));
 

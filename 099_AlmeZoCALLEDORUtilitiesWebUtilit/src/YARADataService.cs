@@ -5,7 +5,8 @@ using System.Net;
 using System.Reflection;
 using log4net;
 using Newtonsoft.Json;
-
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness;
+using IOCFileType = AlmeZo.TMCM.Utilities.WebUtilities.IOCFileType;
 using AlmeZo.CALLEDOR.Utilities.Web;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
@@ -47,7 +48,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
             // invalid request returns InvalidParameter without opening a database connection.
             if (parameterModelToValidate.TryValidate<FilingCabinetParam>(httpRequestParam, out filingCabinetParam))
             {
-                WebConnectionStrings calledorWebConnectionStrings = new WebConnectionStrings();
+                WebConnectionStrings calledorWebConnectionStrings = new WebConnectionStrings("db_CMConnectionString");
                 YARAFile iocdb = new YARAFile(calledorWebConnectionStrings.GetConnectionString());
 
                 try
@@ -87,7 +88,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
             ModelComponent parameterModelToValidate = new ModelComponent();
             if (parameterModelToValidate.TryValidate<FileDownloadedParam>(httpRequestParam, out fileDownloadedParam))
             {
-                WebConnectionStrings calledorWebConnectionStrings = new WebConnectionStrings();
+                WebConnectionStrings calledorWebConnectionStrings = new WebConnectionStrings("db_CMConnectionString");
                 YARAFile iocdb = new YARAFile(calledorWebConnectionStrings.GetConnectionString());
 
                 try
@@ -139,7 +140,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
                 if (TryValidateFileUploadedParam(httpRequestParam, out updateFiles))
                 {
                     FileUploadedListParam fileUploadedListParam = new FileUploadedListParam();
-                    WebConnectionStrings calledorWebConnectionStrings = new WebConnectionStrings();
+                    WebConnectionStrings calledorWebConnectionStrings = new WebConnectionStrings("db_CMConnectionString");
                     YARAFile iocdb = new YARAFile(calledorWebConnectionStrings.GetConnectionString());
                     fileUploadedListParam.FileUploadedList = updateFiles;
                     // Uploader identity comes from the authenticated member and not from the
@@ -221,7 +222,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
             // as an InvalidParameter failure.
             if (TryValidateFileDeletedParam(httpRequestParam, out fileHashIDListParam))
             {
-                WebConnectionStrings calledorWebConnectionStrings = new WebConnectionStrings();
+                WebConnectionStrings calledorWebConnectionStrings = new WebConnectionStrings("db_CMConnectionString");
                 YARAFile iocdb = new YARAFile(calledorWebConnectionStrings.GetConnectionString());
 
                 try

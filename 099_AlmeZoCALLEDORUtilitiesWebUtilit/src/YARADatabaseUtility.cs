@@ -17,7 +17,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
     /// connection is opened in the constructor, and each method leaves the shared parameter list
     /// empty for the next call.
     /// </summary>
-    public class YARADatabaseUtility : Framework.Data.DatabaseUtility
+    public class YARADatabaseUtility : DatabaseUtility
     {
         private readonly ILog m_Logger = LogManager.GetLogger(typeof(YARADatabaseUtility));
 

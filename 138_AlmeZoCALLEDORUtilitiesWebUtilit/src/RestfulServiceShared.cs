@@ -33,6 +33,9 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
         EverythingWasFine = 0, m_GE_SUCCESS = 0, m_GE_UNKNOWN_ERROR = 700, m_GE_DATABASE_EXECUTE_FAILED, WrongPendingTaskAction,
         // 033 (licence back end)
         Exception, InvalidRequest,
+        // 099 (IOC data services)
+        DBError = 800, InternalError, RequireFormatCorrect, NoFilesAdded, SqlException_Fail, UnknownInternalError,
+        WrongParameterError, FilesAreUploadedFail, FailedtoAccessDatabase, InvalidParameter, ConnectSiteIOCsNoFilesAdded,
     }
 
     /// <summary>Scope an action of PermissionControl.xml may be called from (its InvokePermission attribute).</summary>
@@ -42,7 +45,12 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
 
     public enum CALLEDORRunningMode { GENERAL_MODE = 0 }
 
-    public enum OperationStatus { OK, FAIL }
+    /// <summary>099 casts it to enUserOperationResult (0 failed, 1 succeeded); its partial result only names a message.</summary>
+    public enum OperationStatus
+    {
+        FAIL = 0, OK = 1,
+        Unsuccessful = 0, Fail = 0, Failure = 0, Successful = 1, Success = 1, PartiallySuccessful = 2, Partial = 2, SecondTierHandled = 2
+    }
 
     public class MetaEntity
     {
@@ -99,6 +107,11 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
             ErrorMessage = errorMessage;
         }
 
+        public int GetErrorCode()
+        {
+            return (int)ErrorCode;
+        }
+
         public HttpStatusCode HttpStatus
         {
             get
@@ -108,6 +121,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
                     case GeneralError.Success: return HttpStatusCode.OK;
                     case GeneralError.Invalid: case GeneralError.RESTFUL_ERROR_BAD_REQUEST: case GeneralError.SA_INVALID_INPUT:
                     case GeneralError.WCUARD_ERR_PARM_INVALID: case GeneralError.MSG_RET_INVALID_EXPIRY_TIME: case GeneralError.MSG_RET_USERID_ERROR:
+                    case GeneralError.RequireFormatCorrect: case GeneralError.WrongParameterError: case GeneralError.InvalidParameter:
                         return HttpStatusCode.BadRequest;
                     case GeneralError.RESTFUL_ERROR_USER_NOT_AUTHENTICATED: return HttpStatusCode.Unauthorized;
                     case GeneralError.RESTFUL_ERROR_USER_NOT_PERMITTED: return HttpStatusCode.Forbidden;
@@ -144,10 +158,10 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.
             Response.Data = data;
         }
 
-        public void CreateResponseData(object data, RestfulInnerExceptionService error = null)
+        public void CreateResponseData(object info, RestfulInnerExceptionService serviceErrorInfo = null)
         {
-            CreateMeta(error);
-            CreateData(data);
+            CreateMeta(serviceErrorInfo);
+            CreateData(info);
         }
 
         public void CreateCtrlObject(CALLEDOR_MembershipUser user, string controller, string action, string method)

@@ -1,8 +1,9 @@
-// Written from its callers (142's SDK services, 101, 141): the data-access helpers of the TMCM API
-// utility layer.
+// Written from its callers (142's SDK services, 101, 141; 099's OpenIOC/STIX/YARA database utilities
+// derive from DatabaseUtility): the data-access helpers of the TMCM API utility layer.
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
@@ -40,13 +41,79 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data
     public class DatabaseUtility : IDisposable
     {
         protected readonly string m_ConnectionString;
+        private SqlConnection m_Connection;
+        private readonly List<SqlParameter> m_Parameters = new List<SqlParameter>();
+
+        /// <summary>The command of the open connection; output parameters are read from it after a call.</summary>
+        protected SqlCommand SQLCommand { get; private set; } = new SqlCommand();
+
+        protected void OpenConnection()
+        {
+            m_Connection = new SqlConnection(m_ConnectionString);
+            m_Connection.Open();
+            SQLCommand.Connection = m_Connection;
+        }
+
+        /// <summary>An input parameter "@name"; size -1 is (max).</summary>
+        protected void AddSqlParameter(string name, SqlDbType type, object value, int size = 0)
+        {
+            SqlParameter p = new SqlParameter("@" + name, type) { Value = value ?? DBNull.Value };
+            if (size != 0)
+                p.Size = size;
+            m_Parameters.Add(p);
+        }
+
+        protected void AddSQLParameter(SqlParameter parameter)
+        {
+            m_Parameters.Add(parameter);
+        }
+
+        protected void ClearSQLParameters()
+        {
+            m_Parameters.Clear();
+        }
+
+        private void Prepare(string command, CommandType type)
+        {
+            SQLCommand.CommandText = command;
+            SQLCommand.CommandType = type;
+            SQLCommand.Parameters.Clear();
+            SQLCommand.Parameters.AddRange(m_Parameters.ToArray());
+        }
+
+        /// <summary>One T per row (see ConvertToList); clearParameters drops the parameters afterwards.</summary>
+        protected List<T> ExecuteSqlReaderWithObject<T>(string command, CommandType type, bool clearParameters) where T : new()
+        {
+            Prepare(command, type);
+            DataTable dt = new DataTable();
+            using (SqlDataReader reader = SQLCommand.ExecuteReader())
+                dt.Load(reader);
+            if (clearParameters)
+            {
+                ClearSQLParameters();
+                SQLCommand.Parameters.Clear();
+            }
+            return ConvertToList<T>(dt);
+        }
+
+        protected int ExecuteSqlCommandNonQuery(string command, CommandType type, bool clearParameters)
+        {
+            Prepare(command, type);
+            int rows = SQLCommand.ExecuteNonQuery();
+            if (clearParameters)
+            {
+                ClearSQLParameters();
+                SQLCommand.Parameters.Clear();
+            }
+            return rows;
+        }
 
         public DatabaseUtility(string connectionString)
         {
             m_ConnectionString = connectionString;
         }
 
-        /// <summary>One T per row; each column goes into the property of its name (DBNull stays default; a number into an enum).</summary>
+        /// <summary>One T per row; each column goes into the property of its name or DisplayName (DBNull stays default; a number into an enum).</summary>
         public List<T> ConvertToList<T>(DataTable dt) where T : new()
         {
             List<T> list = new List<T>();
@@ -55,7 +122,9 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data
                 T item = new T();
                 foreach (DataColumn col in dt.Columns)
                 {
-                    var prop = typeof(T).GetProperty(col.ColumnName);
+                    var prop = typeof(T).GetProperty(col.ColumnName) ?? Array.Find(typeof(T).GetProperties(), p =>
+                        p.GetCustomAttributes(typeof(System.ComponentModel.DisplayNameAttribute), true) is System.ComponentModel.DisplayNameAttribute[] a
+                        && a.Length > 0 && a[0].DisplayName == col.ColumnName);
                     Type type = prop == null ? null : Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
                     if (prop != null && prop.CanWrite && row[col] != DBNull.Value)
                         prop.SetValue(item, type.IsEnum ? Enum.ToObject(type, row[col]) : Convert.ChangeType(row[col], type));
@@ -67,6 +136,14 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Data
 
         public void Dispose()
         {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing && m_Connection != null)
+                m_Connection.Dispose();
         }
     }
 }

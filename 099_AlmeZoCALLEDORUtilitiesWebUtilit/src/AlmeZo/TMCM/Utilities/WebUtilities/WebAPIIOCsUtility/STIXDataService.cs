@@ -7,15 +7,15 @@ using System.Web.Security;
 
 using log4net;
 
-using AlmeZo.TMCM.Utilities.TMCMUtilities.Collections.Generic;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.Json;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.RestfulServiceUtility.NET.Services;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.RestfulServiceUtility.NET.Shared;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.TMCMAPIUtility.NET.Bussiness;
-using AlmeZo.TMCM.Utilities.Web;
-using AlmeZo.TMCM.Utilities.WebUtilities.Confirguration.Membership;
+using IOCFileType = AlmeZo.TMCM.Utilities.WebUtilities.IOCFileType;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Services;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness;
+using AlmeZo.CALLEDOR.Utilities.Web;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 
-namespace AlmeZo.TMCM.Utilities.WebUtilities.WebAPIIOCsUtility
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
 {
     /// <summary>
     /// Endpoints for STIX v1 indicator files. Every upload and delete attempt writes an audit

@@ -1,0 +1,150 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>099: the OpenIOC / STIX / YARA data services called as the web layer calls them (signed-in user, raw request
+    /// JSON), the SQL Server stand-in answering, the string and ID tables under the install path of SystemConfiguration.xml.</summary>
+    [Collection("ProductRegistry")]
+    public class IocDataServicesTests : IDisposable
+    {
+        readonly string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ioc-" + Path.GetRandomFileName())).FullName + "/";
+        Process sql;
+        static readonly string A = new string('A', 40), B = new string('B', 40);
+        static readonly System.Reflection.FieldInfo AuditEvents = typeof(AuditUtilityModule).GetField("m_auditUserEventWrapper",
+            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+
+        static CALLEDOR_MembershipUser User() => new CALLEDOR_MembershipUser("CALLEDOR_MembershipProvider", "U-1", "root", "Administrator",
+            "", "Root", "root@example.test", "", "", DateTime.Now, DateTime.Now, true, "", "R-1", 0, "", "", "", UserFrom.Web);
+
+        void Start(string data)
+        {
+            File.WriteAllText(home + "data.json", "{ \"procedures\": { \"sp_InsertAuditUserEvent\": { \"return\": 5 }, " + data + " } }");
+            File.WriteAllText(home + "SystemConfiguration.xml", $"<Document><MSG><P Name='m_strTMS_InstallPath' Value='{home}'/>"
+                + "<P Name='m_maxOpenIOC_SingleFileSizeKB' Value='1'/><P Name='m_maxIOC_FileCount' Value='10'/></MSG></Document>");
+            // The code's paths end in WebUI\WebApp\App_Data\X: Mono's XML reader takes the backslashes as folders, the
+            // file watcher and Directory.GetFiles as one name, so both are there.
+            string appData = Directory.CreateDirectory(home + "WebUI/WebApp/App_Data").FullName + "/";
+            File.WriteAllText(appData + "IDMapping.xml", "<IDMapping><Category Type='SLF_PRODUCT_TVCS'><IDMappingTable Name='IOCFileType'>"
+                + "<MapItem Name='T_OpenIOC' ID='1'/><MapItem Name='T_STIX' ID='2'/><MapItem Name='T_YARA' ID='3'/></IDMappingTable><IDMappingTable Name='IOCUploadedResult'>"
+                + "<MapItem Name='R_OK' ID='1'/><MapItem Name='R_Schema' ID='-4'/></IDMappingTable></Category></IDMapping>");
+            File.WriteAllText(appData + "StringTable.xml", "<StringTables><Language Type='en-US'><Category Type='SLF_PRODUCT_TVCS'>"
+                + "<StringTable Name='IOCFileType'><String ID='T_OpenIOC' DisplayName='OpenIOC'/><String ID='T_STIX' DisplayName='STIX'/><String ID='T_YARA' DisplayName='YARA'/></StringTable>"
+                + "<StringTable Name='IOCUploadedResult'><String ID='R_OK' DisplayName='{token_count} {token_file_type} file(s) added'/><String ID='R_Schema' DisplayName='{token_count} not valid'/></StringTable>"
+                + "<StringTable Name='IOCUIString'><String ID='IOCs_UploadFiles_errortoast_prefix' DisplayName='Failed:'/></StringTable></Category></Language></StringTables>");
+            foreach (string f in new[] { "IDMapping.xml", "StringTable.xml" })
+                File.Copy(appData + f, home + @"WebUI\WebApp\App_Data\" + f);
+            File.WriteAllText(home + "AuditUserEvent.xml", "<TMCM><EVENT EVENT_ID='12001' EVENT_NAME='up' Description='Upload: {0} {1}'/>"
+                + "<EVENT EVENT_ID='12003' EVENT_NAME='del' Description='Delete: {0} {1}'/></TMCM>");
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", home);
+            sql = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
+                { WorkingDirectory = home, UseShellExecute = false, RedirectStandardOutput = true });
+            string conn = $"Data Source=127.0.0.1,{sql.StandardOutput.ReadLine().Split(':')[1]};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false";
+            var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
+            connections.Remove("db_CMConnectionString");
+            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", conn));
+            // The audit module keeps the first event file it is given (process-wide): this test's, and none left behind.
+            AuditEvents.SetValue(null, null);
+            AuditUtilityModule.InitAuditUtilityModule(home + "AuditUserEvent.xml");
+        }
+
+        string Log => File.ReadAllText(home + "log.txt");
+
+        public void Dispose()
+        {
+            AuditEvents.SetValue(null, null);
+            if (sql != null && !sql.HasExited) sql.Kill();
+        }
+
+        const string FileColumns = @"""columns"": [""FileHashID varchar(40)"", ""FileName nvarchar(256)"", ""FileContent_BASE64 varchar(max)"", ""UploadedTime datetime"",
+            ""UploadedFrom int"", ""UploadedBy nvarchar(64)"", ""ExtractingStatus int"", ""Title nvarchar(64)"", ""ShortDesc nvarchar(64)""]";
+
+        [Fact]
+        public void FilingCabinetListsThePageAndTheTotalFromTheProcedure()
+        {
+            Start(@"""sp_IOCs_QueryYARAFile"": { ""output"": { ""@DataTotalCountWithoutPagination"": 7 }, ""results"": [ { " + FileColumns + @",
+                ""rows"": [[""" + A + @""", ""a.yar"", ""cnVsZQ=="", ""2026-01-02 03:04:05"", 2, ""root"", null, null, null]] } ] }");
+            var root = JObject.FromObject(new YARADataService(User()).GetFilingCabinet("{\"FileHashIDList\":[\"" + A + "\"],\"PageSize\":5}"));
+            Assert.Equal(1, (int)root["Meta"]["Result"]);
+            Assert.Equal("a.yar", (string)root["Data"]["FilingCabinet"][0]["FileName"]);
+            Assert.Equal("2026-01-02 03:04:05", (string)root["Data"]["FilingCabinet"][0]["FileAddedDatetime"]);
+            Assert.Null(root["Data"]["FilingCabinet"][0]["FileContent"]); // a listing carries no content
+            Assert.Equal(7, (int)root["Data"]["TotalIOCCount"]);
+            Assert.Contains($"sp_IOCs_QueryYARAFile @FileHashIDs='{A}', @FuzzyMatchString=NULL, @PageNumber=1, @PageSize=5", Log);
+        }
+
+        [Fact]
+        public void DownloadHandsBackTheStoredContent()
+        {
+            Start(@"""sp_IOCs_QuerySTIXFile"": { ""output"": { ""@DataTotalCountWithoutPagination"": 1 }, ""results"": [ { " + FileColumns + @",
+                ""rows"": [[""" + B + @""", ""b.xml"", ""PHN0aXgvPg=="", ""2026-01-02 03:04:05"", 1, ""root"", 1, null, ""s""]] } ] }");
+            var root = JObject.FromObject(new STIXDataService(new TMCM_MembershipUser { UserGuid = "U-1", UserName = "root" }).DownloadFile("{\"FileHashID\":\"" + B + "\"}"));
+            Assert.Equal("b.xml", (string)root["Data"]["FileName"]);
+            Assert.Equal("PHN0aXgvPg==", (string)root["Data"]["FileContentBase64"]);
+            Assert.Contains($"sp_IOCs_QuerySTIXFile @FileHashIDs='{B}'", Log);
+        }
+
+        [Fact]
+        public void UploadStoresTheSchemaValidFileAndAnswersPartialContentForTheOther()
+        {
+            Start(@"""sp_IOCs_AddOpenIOCFile"": { ""output"": { ""@Result"": 1 } }");
+            // the folder is listed under its one-name path, the files are read under the path of folders
+            Directory.CreateDirectory(home + @"WebUI\WebApp\App_Data\IOCsSchema/OpenIOC");
+            File.WriteAllText(home + @"WebUI\WebApp\App_Data\IOCsSchema/OpenIOC/ioc.xsd", "");
+            File.WriteAllText(Directory.CreateDirectory(home + "WebUI/WebApp/App_Data/IOCsSchema/OpenIOC").FullName + "/ioc.xsd", "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' targetNamespace='http://schemas.mandiant.com/2010/ioc' "
+                + "xmlns='http://schemas.mandiant.com/2010/ioc' elementFormDefault='qualified'><xs:element name='ioc'><xs:complexType><xs:sequence>"
+                + "<xs:element name='short_description' type='xs:string'/></xs:sequence></xs:complexType></xs:element></xs:schema>");
+            string good = Convert.ToBase64String(Encoding.UTF8.GetBytes("<ioc xmlns='http://schemas.mandiant.com/2010/ioc'><short_description>Evil</short_description></ioc>"));
+            string bad = Convert.ToBase64String(Encoding.UTF8.GetBytes("<ioc xmlns='http://schemas.mandiant.com/2010/ioc'><other/></ioc>"));
+            var res = new OpenIOCDataService(User()).UploadFiles("[{\"FileName\":\"good.ioc\",\"FileContentBase64\":\"" + good + "\"},{\"FileName\":\"bad.ioc\",\"FileContentBase64\":\"" + bad + "\"}]");
+            Assert.Equal(System.Net.HttpStatusCode.PartialContent, res.HttpStatus);
+            var messages = JObject.FromObject(res)["Data"]["UploadedResultMessageList"];
+            Assert.Equal("1 OpenIOC file(s) added", (string)messages[0]["Message"]);
+            Assert.Equal("Failed: 1 not valid", (string)messages[1]["Message"]);
+            string stored = Assert.Single(Log.Split('\n'), l => l.Contains("sp_IOCs_AddOpenIOCFile")); // the other is not stored
+            Assert.Contains("@FileName='good.ioc'", stored);
+            Assert.Contains("@UploadedBy='root', @ShortDesc='Evil'", stored);
+            // audited as unsuccessful (result 0), errors first, naming both files
+            Assert.Contains("@EventType=12001", Log);
+            Assert.Contains("@Result=0", Log);
+            Assert.Contains("1 not valid (\"bad.ioc\"); 1 OpenIOC file(s) added (\"good.ioc\"); ", Log);
+        }
+
+        [Fact]
+        public void DeleteAuditsTheNamesOfTheDeletedFiles()
+        {
+            Start(@"""sp_IOCs_DeleteYARAFile"": { ""output"": { ""@Result"": 1, ""@FileName"": ""a.yar"" } }");
+            var root = JObject.FromObject(new YARADataService(User()).DeleteFiles("{\"FileHashIDList\":[\"" + A + "\"]}"));
+            Assert.Equal(1, (int)root["Meta"]["Result"]);
+            Assert.Equal(A, (string)root["Data"][0]["FileHashID"]);
+            Assert.Equal((int)DeletedFileResult.Success, (int)root["Data"][0]["DeletedStatus"]);
+            Assert.Contains($"sp_IOCs_DeleteYARAFile @FileHashID='{A}'", Log);
+            Assert.Contains("@EventType=12003", Log);
+            Assert.Contains("\"a.yar\"; ", Log);
+        }
+
+        [Fact]
+        public void ExtractionInfoGivesEveryRequestedFileItsRulesAndRefusesABadHash()
+        {
+            Start(@"""sp_IOCs_QueryIOCFileExtractingInfo"": { ""results"": [ { ""columns"": [""FileHashID varchar(40)"", ""UDSOID varchar(10)""],
+                ""rows"": [[""" + A + @""", ""u1""], [""" + A + @""", ""u2""]] } ] }");
+            var service = new OpenIOCDataService(User());
+            var root = JObject.FromObject(service.GetFileExtractingInfos("{\"FileHashIDList\":[\"" + A + "\",\"" + B + "\"]}"));
+            Assert.Equal(new[] { "u1", "u2" }, root["Data"][0]["UDSOIDs"].ToObject<string[]>());
+            Assert.Empty(root["Data"][1]["UDSOIDs"]);
+            Assert.Contains($"sp_IOCs_QueryIOCFileExtractingInfo @FileHashIDs='{A},{B}', @FileType=1", Log);
+
+            var refused = service.GetFileExtractingInfos("{\"FileHashIDList\":[\"short\"]}");
+            Assert.Equal(System.Net.HttpStatusCode.BadRequest, refused.HttpStatus);
+            Assert.Equal((int)AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Shared.GeneralError.RequireFormatCorrect, refused.Meta.ErrorCode);
+        }
+    }
+}
