@@ -22,6 +22,9 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         /// </summary>
         Min = (OSCEClient | Client),
 
-        WebService = (Abnormal | Client)
+        WebService = (Abnormal | Client),
+
+        // The name 064 (WidgetSettingReplicator) filters the source account's folder (group) nodes by.
+        GROUP_RESOURCE = Domain
     }
 }

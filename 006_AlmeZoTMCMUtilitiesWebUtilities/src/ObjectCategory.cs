@@ -6,7 +6,9 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         /// Implicit ordinals: ADUser is 0 and ADGroup is 1.
         /// </summary>
         ADUser,
-        ADGroup
+        ADGroup,
+        // The name 064 (WidgetSettingReplicator) passes when it creates AD accounts.
+        Group = ADGroup
     }
 
 }

@@ -13,6 +13,8 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
 		all = 255,
 		count = 5,
 		// The names 045 (ACLProvider) tests, one for each of the five single bits, in its order.
-		Generate = execute, Edit = configure, View = view, Enable = write, Delete = read
+		Generate = execute, Edit = configure, View = view, Enable = write, Delete = read,
+		// The name 064 (WidgetSettingReplicator) reads with.
+		READ = read
 	}
 }

@@ -17,7 +17,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 
         public enum ACLProviderType
         {
-            DATABASE
+            DATABASE,
+            // The name 064 (WidgetSettingReplicator) asks for: the same system database provider.
+            SystemDB = DATABASE
         }
 
 

@@ -17,6 +17,7 @@ using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using AlmeZo.TMCM.Utilities.WebUtilities;
 using AlmeZo.TMCM.Utilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using System.Data.SQLite;
 using System.Web.Security;

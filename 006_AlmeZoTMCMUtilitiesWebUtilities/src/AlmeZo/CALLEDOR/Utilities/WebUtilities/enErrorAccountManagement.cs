@@ -17,5 +17,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
         DeleteSystemAccountType = 1008,
         CanNotFindADAccountByUserNameAndDomainName = 1009,
         AccountTypeIsNotExist = 1010,
+        // The names 064 (WidgetSettingReplicator) returns.
+        NO_ERROR = AccountOperationSuccessfully,
+        FILL_IN_USERACCOUNT_FAIL = AddAccountUnsuccessfully,
     }
 }
