@@ -161,4 +161,37 @@ namespace Security.Tests
         }
 
     }
+
+    /// <summary>039 reads the install path through SystemConfiguration.xml in the product's HomeDirectory (machine registry).</summary>
+    [Collection("ProductRegistry")]
+    public class DigitalSignatureTests
+    {
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sign-" + Path.GetRandomFileName())).FullName;
+
+        /// <summary>039: a hash signed with the SSO private key verifies with the public key; another hash does not.</summary>
+        [Fact]
+        public void SignedHashVerifiesWithThePublicKey()
+        {
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", dir);
+            File.WriteAllText(Path.Combine(dir, "SystemConfiguration.xml"), $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{dir}/\"/></MSG></Document>");
+            var keys = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
+            keys.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 1024));
+            var pair = keys.GenerateKeyPair();
+            // The code joins the path with backslashes; without MONO_IOMAP that is one file name in dir.
+            foreach (var (name, key) in new[] { (@"\Certificate\SSO_PKI_PrivateKey.pem", (object)pair), (@"\WebUI\download\SSO_PKI_PublicKey.pem", pair.Public) })
+                using (var w = new StreamWriter(Path.Combine(dir, name)))
+                    new Org.BouncyCastle.OpenSsl.PemWriter(w).WriteObject(key);
+            string hash = "0123456789abcdef0123456789abcdef01234567";
+            var provider = new AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICryptographyUtility.DigitalSignatureDataProvider();
+
+            var signed = Newtonsoft.Json.Linq.JObject.Parse(provider.Sign("{\"originalData\":\"" + hash + "\"}"));
+            Assert.Equal("1", (string)signed["Meta"]["Result"]);
+            string signature = (string)signed["Data"]["SignedData"];
+            Assert.Equal(256, signature.Length);
+            var ok = Newtonsoft.Json.Linq.JObject.Parse(provider.Verify($"{{\"originalData\":\"{hash}\",\"signedData\":\"{signature}\"}}"));
+            Assert.Equal("1", (string)ok["Data"]["AreEqual"]);
+            var other = Newtonsoft.Json.Linq.JObject.Parse(provider.Verify($"{{\"originalData\":\"{hash.Replace('0', '9')}\",\"signedData\":\"{signature}\"}}"));
+            Assert.Equal("0", (string)other["Data"]["AreEqual"]);
+        }
+    }
 }
