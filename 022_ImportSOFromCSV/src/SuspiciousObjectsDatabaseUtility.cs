@@ -6,8 +6,7 @@ using System.IO;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility
 {
-    public enum InventoryDBError { NO_ERROR = 0, DB_ERROR = 1 }
-    public enum InventoryGenericError { NO_ERROR = 0, CSV_HEADER = 1, CSV_FORMAT = 2 }
+    // InventoryDBError and InventoryGenericError are in the library (138 RestfulServiceUtility/InventoryError.cs), which 146 uses too.
 
     public class SuspiciousObjectsDatabaseUtility
     {

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Web.Utilities;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
@@ -122,6 +123,67 @@ namespace Security.Tests
             Assert.True(page.ClientScript.IsClientScriptBlockRegistered(page.GetType(), "pop"));
             ClientScriptUtility.AlertMessage(page, "it's", "k");
             Assert.True(page.ClientScript.IsStartupScriptRegistered(page.GetType(), "k"));
+        }
+
+        /// <summary>Runs code inside an ASP.NET application domain (the code reads HttpContext.Current and the web
+        /// application's connection strings), the app folder's bin being the test's own bin.</summary>
+        public class AspNetDomain : MarshalByRefObject
+        {
+            public static AspNetDomain Create(string appDir)
+            {
+                Process.Start("ln", $"-s \"{AppDomain.CurrentDomain.BaseDirectory}\" \"{Path.Combine(appDir, "bin")}\"").WaitForExit();
+                return (AspNetDomain)System.Web.Hosting.ApplicationHost.CreateApplicationHost(typeof(AspNetDomain), "/", appDir);
+            }
+
+            public string[] Run(string connection, Func<string[]> job)
+            {
+                var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
+                connections.Remove("db_CMConnectionString");
+                connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", connection));
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("api", "", TextWriter.Null));
+                return job();
+            }
+        }
+
+        /// <summary>146: AD users and groups matching a search key; a request without one answers IncorrectParameter.</summary>
+        [Fact]
+        public void CommonDataFindsAdUsersAndGroups()
+        {
+            string conn = StartDatabase(@"{ ""procedures"": {
+                ""sp_AD_QueryUserAndGroupList"": { ""results"": [ { ""columns"": [""GUID nvarchar(36)"", ""Name nvarchar(64)"", ""Domain nvarchar(64)"", ""Type int""],
+                    ""rows"": [[""A1"", ""alice"", ""EXAMPLE"", 1]] } ] } } }");
+            Directory.CreateDirectory(Path.Combine(dir, "App_Data"));
+            var answers = AspNetDomain.Create(dir).Run(conn, () =>
+            {
+                var res = new CommonDataResource();
+                return new[] { res.QueryADUserAndGroupList("{\"SearchKey\":\"ali\"}"), res.QueryADUserAndGroupList("{}") };
+            });
+            var found = Newtonsoft.Json.Linq.JObject.Parse(answers[0]);
+            Assert.Equal("alice", (string)found["SearchResult"][0]["NAME"]);
+            Assert.Equal("1", (string)found["SearchResult"][0]["TYPE"]);
+            Assert.Contains("sp_AD_QueryUserAndGroupList @SearchKey='ali'", Log);
+            Assert.Equal("0", (string)Newtonsoft.Json.Linq.JObject.Parse(answers[1])["Meta"]["Result"]);
+        }
+
+        /// <summary>146: the servers a user may install endpoint agents from: only those of the user's accessible nodes.</summary>
+        [Fact]
+        public void EndpointAgentInstallationListsTheUsersServers()
+        {
+            string conn = StartDatabase(@"{ ""statements"": {
+                ""fn_ACL_GetAccessibleNodesServerOnly"": { ""results"": [ { ""columns"": [""Guid nvarchar(36)""], ""rows"": [[""S1""]] } ] },
+                ""FROM tb_ServerList"": { ""results"": [ { ""columns"": [""ServerID nvarchar(36)"", ""DisplayName nvarchar(64)"", ""ProductVersion nvarchar(16)"", ""IsSaaSMode int""],
+                    ""rows"": [[""S1"", ""OSCE-1"", ""14.0"", 0], [""S2"", ""OSCE-2"", ""14.0"", 0]] } ] } } }");
+            Directory.CreateDirectory(Path.Combine(dir, "App_Data"));
+            File.WriteAllText(Path.Combine(dir, "App_Data", "IDMapping.xml"), "<IDMapping><Category Type='SLF_PRODUCT_TVCS'><IDMappingTable Name='ProductType'>" +
+                "<MapItem ID='15' Name='PT_15'/></IDMappingTable></Category></IDMapping>");
+            File.WriteAllText(Path.Combine(dir, "App_Data", "StringTable.xml"), "<StringTables><Language Type='en-US'><Category Type='SLF_PRODUCT_TVCS'>" +
+                "<StringTable Name='ProductID'><String ID='PT_15' DisplayName='Endpoint Suite'/></StringTable></Category></Language></StringTables>");
+            var answer = Newtonsoft.Json.Linq.JObject.Parse(AspNetDomain.Create(dir).Run(conn, () => new[] { new CommonDataResource().QueryEndpointAgentInstallationInfo("U1") })[0]);
+            var servers = answer["Data"]["ServerList"];
+            Assert.Equal(new[] { "S1", "S1" }, servers.Select(x => (string)x["ServerID"]));
+            Assert.Equal(new[] { "15", "31001" }, servers.Select(x => (string)x["ProductID"]));
+            Assert.Equal("Endpoint Suite", (string)servers[0]["ProductName"]);
+            Assert.Contains("@ProductID=15", Log);
         }
 
         /// <summary>146: the reply meta of a common-data call: only Success is a success; the code goes out as its number.</summary>
