@@ -18,5 +18,7 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities
         Temp_View_Node = 10,
         // The data-model types 045 (ACLProvider.MappingTypeFromUIToDM) returns.
         Product_Sort = 11, Domain = Domain_Entity_Node, Global = 12, TreeDomain_OSCE = 13, TreeDomain_System = 14, Product_Root = 15,
+        // The name 025 (SingleSignOnUtility) gives a managed product's entity.
+        eNode_EntityInst = Product_Entity_Node,
     }
 }

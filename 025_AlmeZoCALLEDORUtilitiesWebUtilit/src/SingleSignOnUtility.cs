@@ -20,6 +20,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility
     using AlmeZo.CALLEDOR.Utilities.Web;
     using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
     using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
+    using AlmeZo.TMCM.Utilities.WebUtilities;
 
     /// <summary>
     /// Pairs a web request with the session it belongs to, so both can be passed together as one

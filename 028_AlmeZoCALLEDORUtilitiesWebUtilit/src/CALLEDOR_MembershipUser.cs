@@ -80,5 +80,31 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership
         public string GetModifiedPwd() { return m_modifiedPwd; }
         public void SetOldPassword(string pwd) { m_oldPwd = pwd; }
         public string GetOldPassword() { return m_oldPwd; }
+
+        // GenerateNodeInfo and GetPageApInfo: written from their callers (025 single sign-on, 144 deploy, 149 deploy):
+        // the node a console page acts on, and the "page ap info" XML (144) that carries it with the user's login token
+        // to a managed product.
+
+        /// <summary>The node as one XML element of the values given.</summary>
+        public void GenerateNodeInfo(ref string nodeInfo, AlmeZo.TMCM.Utilities.WebUtilities.eNode_Type nodeType, string nodeName, string nodeGuid,
+            int commandID, string productID, string entityID, string menuVersion, int treeView)
+        {
+            nodeInfo = new System.Xml.Linq.XElement("NodeInfo", new System.Xml.Linq.XAttribute("Type", (int)nodeType), new System.Xml.Linq.XAttribute("Name", nodeName ?? ""),
+                new System.Xml.Linq.XAttribute("Guid", nodeGuid ?? ""), new System.Xml.Linq.XAttribute("CommandID", commandID), new System.Xml.Linq.XAttribute("ProductID", productID ?? ""),
+                new System.Xml.Linq.XAttribute("EntityID", entityID ?? ""), new System.Xml.Linq.XAttribute("MenuVersion", menuVersion ?? ""),
+                new System.Xml.Linq.XAttribute("TreeView", treeView)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+        }
+
+        /// <summary>The user, the login token and the node info in one ApInfo element; an empty node info gives an empty ApInfo.</summary>
+        public void GetPageApInfo(ref string apInfo, ref string loginToken, ref string nodeInfo)
+        {
+            if (string.IsNullOrEmpty(nodeInfo))
+            {
+                apInfo = string.Empty;
+                return;
+            }
+            apInfo = new System.Xml.Linq.XElement("ApInfo", new System.Xml.Linq.XAttribute("UserName", UserName ?? ""), new System.Xml.Linq.XAttribute("UserGuid", UserGuid ?? ""),
+                new System.Xml.Linq.XAttribute("LoginToken", loginToken ?? ""), System.Xml.Linq.XElement.Parse(nodeInfo)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+        }
     }
 }

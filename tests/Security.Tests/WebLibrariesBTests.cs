@@ -186,6 +186,67 @@ namespace Security.Tests
             Assert.Contains("@ProductID=15", Log);
         }
 
+        /// <summary>The local managed server's web console on 127.0.0.1: answers each request with the given headers and body,
+        /// and gives back the request's Cookie header and form body.</summary>
+        static (string Url, System.Threading.Tasks.Task<string[]> Request) OneAnswer(string body, params string[] setCookies)
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var http = new System.Net.HttpListener();
+            http.Prefixes.Add($"http://127.0.0.1:{port}/");
+            http.Start();
+            var request = System.Threading.Tasks.Task.Run(() =>
+            {
+                var ctx = http.GetContext();
+                string form = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                foreach (string c in setCookies) ctx.Response.AppendHeader("Set-Cookie", c);
+                byte[] b = System.Text.Encoding.UTF8.GetBytes(body);
+                ctx.Response.ContentLength64 = b.Length;
+                ctx.Response.OutputStream.Write(b, 0, b.Length);
+                ctx.Response.Close();
+                http.Stop();
+                return new[] { ctx.Request.Headers["Cookie"], form };
+            });
+            return ($"http://127.0.0.1:{port}", request);
+        }
+
+        /// <summary>025: single sign-on into the local managed console gives its cookies (for its own path), and its feature
+        /// cookie turns the console's AV and DLP menus on.</summary>
+        [Fact]
+        public void SingleSignOnTakesTheConsoleCookiesAndFeatureSet()
+        {
+            var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
+            connections.Remove("db_CMConnectionString");
+            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", StartDatabase(@"{ ""procedures"": { ""sp_UpdateMenuItemWithFeatureKey"": {} } }")));
+            var (url, request) = OneAnswer("ok", "session=s1; path=/", "FeatureEnableState=enableSpy@1|enableDLP@1; path=/");
+
+            var cookies = AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility.SingleSignOnUtility.GetOSCEAuthCookies("http", "127.0.0.1", new Uri(url).Port, "AP-1");
+
+            Assert.Equal("s1", cookies["session"].Value);
+            Assert.Equal("/officescan", cookies["session"].Path);
+            Assert.Contains("CALLEDOR_ApInfo=AP-1", request.Result[0]);
+            Assert.Contains("sp_UpdateMenuItemWithFeatureKey @FeatureKeyList='AV;DLP;'", Log);
+        }
+
+        /// <summary>025: a settings request posted to the managed console with its cookies; the feedback reply is read back.</summary>
+        [Fact]
+        public void FeedbackSettingsArePostedAndRead()
+        {
+            var (url, request) = OneAnswer("{\"SPN_FEEDBACK_SETTING\":{\"ENABLE_FEEDBACK\":1,\"FREQ_MIN_SINCE_LAST\":30}}");
+            var cookies = new System.Net.CookieCollection { new System.Net.Cookie("session", "s1", "/officescan") };
+
+            Assert.True(AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility.SingleSignOnUtility.PostDataToOSCE(url + "/officescan/console/cgi", cookies,
+                AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility.OSCEDataWrapper.GetOSCEPostDataForRetrieveFeedback(), out object output));
+
+            var feedback = ((AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility.FeedbackSettingObject)output).Setting;
+            Assert.Equal(1, feedback.EnableFeedback);
+            Assert.Equal(30, feedback.FeedbackInterval);
+            Assert.Equal("id=2602", request.Result[1]);
+            Assert.Contains("session=s1", request.Result[0]);
+        }
+
         /// <summary>146: the reply meta of a common-data call: only Success is a success; the code goes out as its number.</summary>
         [Fact]
         public void CommonDataMetaCarriesTheCode()
