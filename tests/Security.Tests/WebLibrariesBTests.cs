@@ -247,6 +247,35 @@ namespace Security.Tests
             Assert.Contains("session=s1", request.Result[0]);
         }
 
+        /// <summary>021: a flat product-tree table becomes the tree control's nodes: each node under its parent, a managed
+        /// product with its status icon and tooltip, and a disabled node not selectable.</summary>
+        [Fact]
+        public void FlatTreeTableBecomesTreeNodes()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "App_Data"));
+            string html = AspNetDomain.Create(dir).Run("", () =>
+            {
+                var table = new DataTable("tb_TreeNode");
+                foreach (var c in new[] { "Guid", "Type", "DisplayName", "ParentGuid", "IconName", "Status" }) table.Columns.Add(c);
+                table.Rows.Add("R", "1", "Root", "", "folder.gif", null);
+                table.Rows.Add("F", "1", "Sales & HR", "R", "folder.gif", null);
+                table.Rows.Add("P", "2", "pc-1", "F", "missing.gif", "1");
+                table.Rows.Add("D", "1", "Old", "R", "folder.gif", null);
+                var tree = new obout_ASPTreeView_2_NET.Tree();
+                var disabled = new System.Collections.Specialized.StringCollection { "NodeD" };
+                var discard = new System.Collections.Specialized.StringCollection();
+                new FlatTreeXmlTohierarchicalTreeXml(table).ConvertToOboutTree(ref tree, "R", false, null, null, null, "", false, ref disabled,
+                    false, true, false, false, false, FlatTreeXmlTohierarchicalTreeXml.CheckType.CT_checkbox, ref discard);
+                return new[] { tree.ToString() };
+            })[0];
+
+            Assert.StartsWith("<li id=\"root\" class=\"expanded\">folder.gif\" onclick=\"onselectednode('NodeR') ", html);
+            Assert.Contains("<li id=\"NodeF\">", html);
+            Assert.Contains("Sales &amp; HR</NOBR></span><ul><li id=\"NodeP\">product_entity.gif", html);
+            Assert.Contains("<img src=\"../images/ent_active.gif\" align=\"absmiddle\" alt=\"Online\" /><span onclick=\"onselectednode('NodeP')\" title=\"Product: &#13;&#10;Host name: ", html);
+            Assert.Contains("<li id=\"NodeD\">folder.gif<NOBR>Old</NOBR></li>", html);
+        }
+
         /// <summary>146: the reply meta of a common-data call: only Success is a success; the code goes out as its number.</summary>
         [Fact]
         public void CommonDataMetaCarriesTheCode()
