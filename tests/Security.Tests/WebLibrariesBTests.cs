@@ -9,6 +9,7 @@ using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIADWidgetSettingUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICommonDataUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.TMCM.Utilities.WebUtilities;
 using Microsoft.Win32;
 using Xunit;
@@ -344,6 +345,37 @@ namespace Security.Tests
             Assert.Equal("1", (string)ok["Data"]["AreEqual"]);
             var other = Newtonsoft.Json.Linq.JObject.Parse(provider.Verify($"{{\"originalData\":\"{hash.Replace('0', '9')}\",\"signedData\":\"{signature}\"}}"));
             Assert.Equal("0", (string)other["Data"]["AreEqual"]);
+        }
+    }
+
+    /// <summary>151's product profile reads the console language from SystemConfiguration.xml (machine registry).</summary>
+    [Collection("ProductRegistry")]
+    public class ProductProfileTests
+    {
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "profile-" + Path.GetRandomFileName())).FullName;
+
+        /// <summary>151: the product profile file gives the product types and a product version's settings list; the
+        /// console's own commands are not a product type.</summary>
+        [Fact]
+        public void ProductProfileGivesTypesAndSettings()
+        {
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", dir);
+            File.WriteAllText(Path.Combine(dir, "SystemConfiguration.xml"), "<Document><MSG><P Name='m_strTMS_Language' Value='en'/></MSG></Document>");
+            string file = Path.Combine(dir, "ProductProfile.xml");
+            File.WriteAllText(file, "<ProductInfos><!-- profile -->" +
+                "<ProductInfo Type='SLF_PRODUCT_TVCS' Category='ANTI-VIRUS'><ProductVersionInfo Language='en' MenuVersion='1' TargetVersion='1'>" +
+                "<CommandInfo><CommandItem Command='CMD_A' Category='view' UIModule='ASP.NET'/></CommandInfo></ProductVersionInfo></ProductInfo>" +
+                "<ProductInfo Type='SLF_PRODUCT_X' Category='ANTI-VIRUS'><ProductVersionInfo Language='en' MenuVersion='2.00' TargetVersion='1.50'>" +
+                "<CommandInfo><CommandItem Command='CMD_A' Category='view'/></CommandInfo>" +
+                "<ConfigurationInfo><SettingItem DataID='7' StrID='S7' Version='2'/></ConfigurationInfo></ProductVersionInfo></ProductInfo></ProductInfos>");
+            var profile = new ProductProfileXmlWrapper();
+
+            Assert.True(profile.LoadFromFile(file));
+            Assert.Equal(new[] { "SLF_PRODUCT_TVCS", "SLF_PRODUCT_X" }, profile.GetAllProductTypes());
+            var settings = profile.GetConfigurationInfoXmlDocumentByProduct(new ProductProfileXmlWrapper.ProductProfile("SLF_PRODUCT_X", "ANTI-VIRUS", "en", "2.0", "1.5"));
+            var item = (System.Xml.XmlElement)settings.SelectSingleNode("/ConfigurationInfo/SettingItem");
+            Assert.Equal("7", item.GetAttribute("DataID"));
+            Assert.Equal("S7", item.GetAttribute("StrID"));
         }
     }
 }
