@@ -189,7 +189,7 @@ namespace Security.Tests
 
         /// <summary>The local managed server's web console on 127.0.0.1: answers each request with the given headers and body,
         /// and gives back the request's Cookie header and form body.</summary>
-        static (string Url, System.Threading.Tasks.Task<string[]> Request) OneAnswer(string body, params string[] setCookies)
+        static (string Url, System.Threading.Tasks.Task<string[]> Request, System.Net.HttpListener Listener) OneAnswer(string body, params string[] setCookies)
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();
@@ -207,10 +207,9 @@ namespace Security.Tests
                 ctx.Response.ContentLength64 = b.Length;
                 ctx.Response.OutputStream.Write(b, 0, b.Length);
                 ctx.Response.Close();
-                http.Stop();
                 return new[] { ctx.Request.Headers["Cookie"], form };
             });
-            return ($"http://127.0.0.1:{port}", request);
+            return ($"http://127.0.0.1:{port}", request, http);
         }
 
         /// <summary>025: single sign-on into the local managed console gives its cookies (for its own path), and its feature
@@ -221,7 +220,7 @@ namespace Security.Tests
             var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
             connections.Remove("db_CMConnectionString");
             connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", StartDatabase(@"{ ""procedures"": { ""sp_UpdateMenuItemWithFeatureKey"": {} } }")));
-            var (url, request) = OneAnswer("ok", "session=s1; path=/", "FeatureEnableState=enableSpy@1|enableDLP@1; path=/");
+            var (url, request, http) = OneAnswer("ok", "session=s1; path=/", "FeatureEnableState=enableSpy@1|enableDLP@1; path=/");
 
             var cookies = AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility.SingleSignOnUtility.GetOSCEAuthCookies("http", "127.0.0.1", new Uri(url).Port, "AP-1");
 
@@ -229,13 +228,14 @@ namespace Security.Tests
             Assert.Equal("/officescan", cookies["session"].Path);
             Assert.Contains("CALLEDOR_ApInfo=AP-1", request.Result[0]);
             Assert.Contains("sp_UpdateMenuItemWithFeatureKey @FeatureKeyList='AV;DLP;'", Log);
+            http.Close();
         }
 
         /// <summary>025: a settings request posted to the managed console with its cookies; the feedback reply is read back.</summary>
         [Fact]
         public void FeedbackSettingsArePostedAndRead()
         {
-            var (url, request) = OneAnswer("{\"SPN_FEEDBACK_SETTING\":{\"ENABLE_FEEDBACK\":1,\"FREQ_MIN_SINCE_LAST\":30}}");
+            var (url, request, http) = OneAnswer("{\"SPN_FEEDBACK_SETTING\":{\"ENABLE_FEEDBACK\":1,\"FREQ_MIN_SINCE_LAST\":30}}");
             var cookies = new System.Net.CookieCollection { new System.Net.Cookie("session", "s1", "/officescan") };
 
             Assert.True(AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility.SingleSignOnUtility.PostDataToOSCE(url + "/officescan/console/cgi", cookies,
@@ -246,6 +246,7 @@ namespace Security.Tests
             Assert.Equal(30, feedback.FeedbackInterval);
             Assert.Equal("id=2602", request.Result[1]);
             Assert.Contains("session=s1", request.Result[0]);
+            http.Close();
         }
 
         /// <summary>021: a flat product-tree table becomes the tree control's nodes: each node under its parent, a managed
