@@ -27,7 +27,7 @@ namespace Security.Tests
   ""tables"": { ""tb_SecurityLog"": [""SLF_EntityID nvarchar(64)"", ""SLF_VirusName nvarchar(20)"", ""SLF_Action smallint""],
     ""tb_ThreatIntelligenceInfoTmp"": [""DetectionName nvarchar(128)"", ""OverallRiskRating nvarchar(16)"", ""Type smallint"", ""DataSource int""] } }";
 
-        sealed class Home : IDisposable
+        internal sealed class Home : IDisposable
         {
             public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lpjobs-" + Path.GetRandomFileName())).FullName;
             readonly Process sql;
@@ -164,6 +164,208 @@ namespace Security.Tests
                 // no C&C engine (TMIA.dll) here: nothing is re-tagged, so no UPDATE goes out
                 Assert.DoesNotContain("UPDATE", sql);
             }
+        }
+    }
+
+    /// <summary>
+    /// LogProcessor's offline-batch jobs (122), each run by the running program's job engine from a
+    /// ScheduleJobSetting.xml with a 3 s schedule, and its start-up one-time jobs, against the SQL, web
+    /// console/TippingPoint and SMTP stand-ins. One run serves every test of the class.
+    /// </summary>
+    public class LogProcessorOfflineBatchTests : IClassFixture<LogProcessorOfflineBatchTests.Run>
+    {
+        static readonly string[] Jobs = { "DLPNotification.ScheduleTask", "DDINotification.HighRiskDetectionNotification",
+            "DeploySuspiciousObject.execute", "DefaultImportantFilterLabels.ScheduleDataSync", "ADCircleFinder.FindCircles",
+            "PurgeHelper.PurgeSODataCSVFiles", "ParseACInfo.Process", "TMIARetriver.ScheduleTask" };
+
+        const string Data = @"{ ""statements"": {
+  ""select SYS_SystemID from tb_SystemInfo"": { ""results"": [ { ""columns"": [""SYS_SystemID nvarchar(36)""], ""rows"": [[""6F1C2B3A-0000-4000-8000-00000000C0DE""]] } ] },
+  ""SELECT PI_Name"": { ""results"": [ { ""table"": ""tb_ProcessInfo"", ""keys"": [""PI_Name""], ""columns"": [""PI_Name nvarchar(64)"", ""PI_State int"", ""PI_FileName nvarchar(260)"", ""PI_ListenPort int"", ""PI_HostName nvarchar(64)""], ""rows"": [] } ] },
+  ""INSERT INTO [tb_ProcessInfo]"": { ""rows_affected"": 1 },
+  ""fn_DLP_GetLogExportingList"": { ""results"": [ { ""columns"": [""UserGuid nvarchar(36)"", ""JobID2 varchar(36)"", ""DomainAccount nvarchar(64)"", ""IsComplianceOfficer int"", ""IsIncidentReviewer int""], ""rows"": [[""U-1"", ""DLPJOB-1"", ""corp\\officer"", 1, 0]] } ] },
+  ""FROM v_AD_AllUserTmp"": { ""results"": [ { ""columns"": [""SAMAccountName nvarchar(64)"", ""DN nvarchar(64)"", ""ManagerDN nvarchar(64)""], ""rows"": [[""alice"", ""CN=alice"", ""CN=bob""], [""bob"", ""CN=bob"", ""CN=alice""], [""carol"", ""CN=carol"", ""CN=alice""]] } ] },
+  ""FROM tb_LogPurgePolicy"": { ""results"": [ { ""columns"": [""LPP_EnabledAutoPurge bit"", ""LPP_DaysToKeepLogs int""], ""rows"": [[true, 0]] } ] },
+  ""FROM tb_EntityPRInfo"": { ""results"": [ { ""columns"": [""EI_AC nvarchar(40)"", ""EI_PRProfile nvarchar(64)"", ""int""], ""rows"": [[""AC-TEST-0001"", """", 1]] } ] } },
+ ""procedures"": {
+  ""sp_Inventory_Cleanup"": { ""return"": 1 },
+  ""sp_DLP_ScheduledIncidentNotification"": { ""results"": [ { ""columns"": [""TriggerAttachmentProcess int"", ""DurationStart nvarchar(32)"", ""DurationEnd nvarchar(32)"", ""DLPUserScope nvarchar(16)""], ""rows"": [[1, ""2020-01-01"", ""2020-01-08"", ""all""]] } ] },
+  ""sp_DDI_HighRiskDetectionNotification"": { ""results"": [ { ""columns"": [""JobID2 varchar(36)"", ""Recipients nvarchar(64)""], ""rows"": [[""DDIJOB-7"", ""soc@example.test""]] } ] },
+  ""sp_QueryAllEnabledTippingPointSetting"": { ""results"": [ { ""columns"": [""ID bigint"", ""Servername nvarchar(64)"", ""ServerAddress nvarchar(128)"", ""Username nvarchar(64)"", ""Password nvarchar(128)"", ""IsEnable bit"", ""RiskRating smallint"", ""Watermark bigint"", ""BatchSize int"", ""LastUpdateTime datetime"", ""IsSuccess bit""],
+    ""rows"": [[3, ""sms"", ""http://127.0.0.1:WEBPORT"", ""smsadmin"", ""PASSWORD"", true, 2, 40, 10, null, null]] } ] },
+  ""sp_QueryEnabledTippingPointTag"": { ""results"": [ { ""columns"": [""AppendColumn nvarchar(32)"", ""TagName nvarchar(32)""], ""rows"": [[""SLF_RiskLevel"", ""Risk""]] } ] },
+  ""sp_QueryBlacklistJournalByBatch"": { ""results"": [ { ""columns"": [""ID bigint"", ""SLF_Action smallint"", ""SLF_Type int"", ""SLF_Data nvarchar(128)"", ""SLF_RiskLevel nvarchar(8)""], ""rows"": [[41, 1, 0, ""10.9.8.7"", ""3""]] } ] },
+  ""sp_GetMailsInGroup"": { ""results"": [ { ""columns"": [""Name nvarchar(64)"", ""Mail nvarchar(64)"", ""Category nvarchar(4)""], ""rows"": [[""root"", ""root@example.test"", ""1""]] } ] },
+  ""dbo.sp_TMCMSDK_QueryLocalSystemAccount"": { ""results"": [ { ""columns"": [""UserName nvarchar(64)"", ""Guid nvarchar(36)""], ""rows"": [[""root"", ""ROOT-GUID""]] } ] },
+  ""sp_Inventory_GetADGroupDomainAdmins"": { ""results"": [ { ""columns"": [""GroupGuid nvarchar(36)""], ""rows"": [[""G-ADMINS""]] } ] },
+  ""sp_Inventory_AddAdvSearchFilter"": { ""output"": { ""@strNewID"": ""ADV-9"" } } } }";
+
+        public sealed class Run : IDisposable
+        {
+            internal readonly LogProcessorJobsTests.Home Home = new LogProcessorJobsTests.Home();
+            public readonly string Output;
+            readonly List<Process> servers = new List<Process>();
+
+            public Run()
+            {
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LogProcessorTests).TypeHandle); // the broker
+                string dir = Home.Dir, web = Server("WebConsole.exe", "web.txt"), smtp = FreePort().ToString();
+                Server("SmtpServer.exe", smtp + " mail");
+                File.WriteAllText(Path.Combine(dir, "data.json"), Data.Replace("WEBPORT", web)
+                    .Replace("PASSWORD", new AlmeZo.CALLEDOR.Utilities.WebUtilities.EncryptDecrypt().NewEncryptStr("pw")));
+                string reg = Path.Combine(dir, "registry", "LocalMachine", "software", "almezo");
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(reg, "dalvadex")).FullName, "values.xml"),
+                    "<values><value name=\"WebAddress\" type=\"string\">127.0.0.1</value></values>");
+                string queue = "lpob_" + Path.GetFileName(dir).Substring(7).Replace(".", "");
+                File.Copy(Path.Combine(ProgramRunner.Root, "bin", "LogProcessor.exe.config"), Path.Combine(dir, "LogProcessor.exe.config"));
+                File.WriteAllText(Path.Combine(dir, "LogMeta.5.5.xml"), File.ReadAllText(Path.Combine(ProgramRunner.Root, "bin", "LogMeta.5.5.xml"))
+                    .Replace("CALLEDOR_securityQueue", queue).Replace("CALLEDOR_status12Queue", queue + "s").Replace("CALLEDOR_status15Queue", queue + "t"));
+                File.WriteAllText(Path.Combine(dir, "SystemConfiguration.xml"), "<Document><MSG Type='TVCS_SYSTEM_CONFIGURATION'><P Name='m_strTMS_Language' Value='en_US'/>" +
+                    $"<P Name='m_strTMS_InstallPath' Value='{dir}/'/><P Name='m_strProtocol' Value='http'/><P Name='m_uiWebServer_Port' Value='{web}'/>" +
+                    $"<P Name='m_strSMTPServerName' Value='127.0.0.1'/><P Name='m_strSMTPServerPort' Value='{smtp}'/><P Name='m_strAdminEMailAddress' Value='cm@example.test'/></MSG></Document>");
+                foreach (string f in new[] { "StringTable.xml", "stringtable.xml" })
+                    File.WriteAllText(Path.Combine(dir, f), "<StringTables><Language Type='en_US'><Category Type='SLF_PRODUCT_TVCS'><StringTable Name='UserCentralCriteriaInfo'>" +
+                        "<String ID='User_Default_Important' DisplayName='Important users'/><String ID='Endpoint_Default_Important' DisplayName='Important endpoints'/></StringTable></Category></Language></StringTables>");
+                File.WriteAllText(Path.Combine(dir, "PostInstallation.xml"), "<Migration><Env run_on_version='7.0'/><JobStatus><CurrentJobID>0</CurrentJobID></JobStatus>" +
+                    "<JobInfo><Job id='1' type='3'>sp_PostInstallStep</Job></JobInfo></Migration>");
+                string jobs = "";
+                foreach (string j in Jobs)
+                    jobs += $"<Job name='{j.Split('.')[0]}' start='1'><JobStep type='1' id='1' name='s' on_success_action='2' on_fail_action='3'>" +
+                        $"AlmeZo.CALLEDOR.LogProcessor.OfflineBatch::{j}</JobStep><Schedule interval='3'/></Job>";
+                File.WriteAllText(Path.Combine(dir, "ScheduleJobSetting.xml"), "<ScheduleJobSetting>" + jobs + "</ScheduleJobSetting>");
+                foreach (string d in new[] { @"WebUI/WebApp/App_Data/temp/ImportSO", "WebUI/exports/OutputReports/new", "WebUI/exports/OutputReports/old", "ProductData/TMIA" })
+                    Directory.CreateDirectory(Path.Combine(dir, d));
+                File.WriteAllText(Path.Combine(dir, "WebUI/WebApp/App_Data/temp/ImportSO/so.csv"), "x");
+                Directory.SetLastWriteTime(Path.Combine(dir, "WebUI/exports/OutputReports/old"), DateTime.Now.AddDays(-10));
+                File.WriteAllText(Path.Combine(dir, "ProductData/TMIA/TMIA.dll"), "v1");
+                File.WriteAllText(Path.Combine(dir, "ProductData/TMIA/TMIA.dll_NEW"), "v2");
+
+                var output = new System.Text.StringBuilder();
+                using (var lp = Process.Start(Home.Start("LogProcessor.exe")))
+                {
+                    lp.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                    lp.BeginOutputReadLine();
+                    lp.BeginErrorReadLine();
+                    string log = "";
+                    for (int i = 0; i < 600 && !(Array.TrueForAll(Jobs, j => log.Contains($"Scheduled job {j.Split('.')[0]} is run")) && log.Contains("[PostInstallation] Exit")); i++, Thread.Sleep(200))
+                        lock (output) log = output.ToString();
+                    Output = log;
+                    foreach (var mono in Process.GetProcesses()) // this run's LogProcessor (its registry names its folder)
+                        try { if (mono.ProcessName.StartsWith("mono") && File.ReadAllText($"/proc/{mono.Id}/environ").Contains(dir + "/registry")) mono.Kill(); } catch (Exception) { }
+                    lp.WaitForExit(10000);
+                }
+            }
+
+            string Server(string exe, string args)
+            {
+                var p = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", exe)}\" {args}")
+                    { WorkingDirectory = Home.Dir, UseShellExecute = false, RedirectStandardOutput = true });
+                servers.Add(p);
+                return p.StandardOutput.ReadLine().Split(':')[1];
+            }
+
+            static int FreePort()
+            {
+                var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                l.Start();
+                int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                return port;
+            }
+
+            public string Sql => File.ReadAllText(Path.Combine(Home.Dir, "sql.txt"));
+            public string Web => File.ReadAllText(Path.Combine(Home.Dir, "web.txt"));
+            public string File_(string name) => File.ReadAllText(Path.Combine(Home.Dir, name));
+
+            public void Dispose()
+            {
+                foreach (var p in servers) try { p.Kill(); } catch (InvalidOperationException) { }
+                Home.Dispose();
+            }
+        }
+
+        readonly Run run;
+        public LogProcessorOfflineBatchTests(Run run) { this.run = run; }
+
+        [Fact]
+        public void DlpNotificationExportsTheSummaryThroughTheWebConsoleAndRecordsTheFile()
+        {
+            Assert.Contains("AdHocQuery_Processor.aspx?Action=SummarytoExportDLP&UserGuid=U-1&From=2020-01-01&To=2020-01-08&DomainAccount=corp\\officer&IsCompOfficer=1&Format=csv", run.Web);
+            Assert.Contains("sp_DLP_UpdateNotificationStatus @JobID2='DLPJOB-1', @FileName='SummarytoExportDLP.csv', @Status=1", run.Sql);
+        }
+
+        [Fact]
+        public void DdiNotificationSendsTheEventRowAsJsonAndRecordsTheFile()
+        {
+            Assert.Contains("Action=SummaryToExportDDI&EventID=HIGH_RISK_DETECTION&data={\"JobID2\":\"DDIJOB-7\",\"Recipients\":\"soc@example.test\"}", run.Web);
+            Assert.Contains("sp_DDI_UpdateNotificationStatus @JobID2='DDIJOB-7', @FileName='SummaryToExportDDI.csv', @Status=1, @EventID='HIGH_RISK_DETECTION'", run.Sql);
+        }
+
+        [Fact]
+        public void DeploySuspiciousObjectAddsTheJournalEntryToTippingPointAndMovesTheWatermark()
+        {
+            Assert.Contains("/repEntries/query?smsuser=smsadmin&smspass=pw&ip=127.0.0.1", run.Web);
+            Assert.Contains("/repEntries/add?smsuser=smsadmin&smspass=pw&ip=10.9.8.7&TagData=Risk,High", run.Web);
+            Assert.Contains("sp_UpdateTippingPointRelatedStatus @ID=3, @Watermark=41", run.Sql);
+        }
+
+        [Fact]
+        public void DefaultImportantFilterLabelsCreatesTheMissingUserFilterAndItsLabel()
+        {
+            string sql = run.Sql;
+            Assert.Contains("sp_Inventory_AddAdvSearchFilter @triggerBy=1, @strUserGUID='ROOT-GUID', @strName='Important users', @strResourceType='UserResource'", sql);
+            Assert.Contains("(v_AD_GroupMember.GroupGuid = 'G-ADMINS')", sql);
+            Assert.Contains("INSERT INTO tb_Inventory_LabelList", sql);
+            Assert.DoesNotContain("@strName='Important endpoints'", sql); // no domain controllers: no endpoint filter
+        }
+
+        [Fact]
+        public void AdCircleFinderLogsAndMailsTheManagerCircle()
+        {
+            Assert.Contains("@msg='AD Circle is found, accounts in Circle: bob; alice'", run.Sql);
+            string mail = File.ReadAllText(Path.Combine(run.Home.Dir, "mail", "1.eml"));
+            Assert.Contains("RCPT TO:<root@example.test>", mail);
+            string[] lines = mail.Trim().Split('\n');
+            Assert.Contains("bob; alice", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(lines[lines.Length - 1].Trim())));
+        }
+
+        [Fact]
+        public void PurgeHelperDeletesImportedCsvFilesAndWeekOldReportFolders()
+        {
+            Assert.False(File.Exists(Path.Combine(run.Home.Dir, "WebUI/WebApp/App_Data/temp/ImportSO/so.csv")));
+            Assert.False(Directory.Exists(Path.Combine(run.Home.Dir, "WebUI/exports/OutputReports/old")));
+            Assert.True(Directory.Exists(Path.Combine(run.Home.Dir, "WebUI/exports/OutputReports/new")));
+        }
+
+        [Fact]
+        public void ParseAcInfoWritesNoLicenceInfoWhileTheLicenceApiRefuses()
+        {
+            Assert.Contains("FROM tb_EntityPRInfo", run.Sql);
+            Assert.Contains("Failed to PR_getLicenseInfo", run.Output);
+            Assert.DoesNotContain("sp_UpdateACInfo", run.Sql);
+        }
+
+        [Fact]
+        public void EngineVerControllerInstallsTheNewTmiaEngineAndRollsItBackWhenItDoesNotLoad()
+        {
+            Assert.Contains("[TMIARetriver]: bRollResult = True", run.Output);
+            Assert.Equal("v1", run.File_("ProductData/TMIA/TMIA.dll"));
+            Assert.False(File.Exists(Path.Combine(run.Home.Dir, "ProductData/TMIA/TMIA.dll_NEW")));
+            Assert.False(File.Exists(Path.Combine(run.Home.Dir, "ProductData/TMIA/TMIA.dll_OLD")));
+        }
+
+        [Fact]
+        public void InventoryViewOneTimeJobCleansAtStartAndLogsAFailedReturn()
+        {
+            Assert.Contains("sp_Inventory_Cleanup", run.Sql);
+            Assert.Contains("CleanInventoryViewSetting: Try to clean inventory's setting from tb_systemconfiguration fail.", run.Output);
+        }
+
+        [Fact]
+        public void PostInstallationRunsTheMigrationJobExecutorOnItsJobFile()
+        {
+            Assert.Contains("MigrationJobExecutor.NET.exe -f=PostInstallation.xml", run.Output);
+            Assert.Contains("sp_PostInstallStep", run.Sql);
+            Assert.Contains("<CurrentJobID>-1</CurrentJobID>", run.File_("PostInstallation.xml"));
         }
     }
 }
