@@ -206,6 +206,9 @@ namespace TicAgent4MDR
             } while (!_exitEvent.WaitOne(500));
 
             _processor.Stop();
+            // The dropped agent's finalizer stops its log receiver, whose foreground thread would keep the process.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
 
             TimeZoneMonitor.Instance.Stop();
 

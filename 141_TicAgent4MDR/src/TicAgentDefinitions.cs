@@ -85,20 +85,83 @@ namespace TicAgent4MDR
         }
     }
 
-    /// <summary>The db_logs collection of TIC_agent_MDR.xml. Its queries are not in this code: it collects nothing.</summary>
+    /// <summary>
+    /// The db_logs collection of TIC_agent_MDR.xml: every db_check_interval_sec each enabled item whose period_mins
+    /// has passed runs its sql on the console database; the rows (JSON) go to a data file of each Luwak server
+    /// (GetDataFilePath: "name.dat" when overwrite, else "name.ticks.dat").
+    /// </summary>
     class DbCollectManager
     {
         public static readonly DbCollectManager Instance = new DbCollectManager();
-        public void LoadConfig(XMLLuwakAgentConfig conf) { }
-        public void Start() { }
-        public void Stop() { }
+        private static readonly log4net.ILog LOGGER = log4net.LogManager.GetLogger(typeof(DbCollectManager));
+        private XMLDBLog[] m_items = new XMLDBLog[0];
+        private readonly Dictionary<string, DateTime> m_lastRun = new Dictionary<string, DateTime>();
+        private System.Threading.Timer m_timer;
+
+        public void LoadConfig(XMLLuwakAgentConfig conf) { m_items = (conf == null ? null : conf.db_logs) ?? new XMLDBLog[0]; }
+        public void Start() { m_timer = new System.Threading.Timer(_ => Collect(), null, 0, LuwakAgentConfigManager.Instance.DB_CHECK_INTERVAL_SEC * 1000); }
+        public void Stop() { m_timer?.Dispose(); m_timer = null; }
+
+        private void Collect()
+        {
+            lock (m_lastRun)
+                foreach (XMLDBLog item in m_items)
+                {
+                    if (!item.enable || (m_lastRun.TryGetValue(item.name, out DateTime last) && (DateTime.Now - last).TotalMinutes < item.period_mins))
+                        continue;
+                    try
+                    {
+                        var rows = new List<Dictionary<string, object>>();
+                        using (IAutoConn conn = ConnectionPoolSingleton.Instance().ConnPool.GetConnection())
+                        using (var cmd = new System.Data.SqlClient.SqlCommand(item.sql, conn.SqlConn) { CommandTimeout = LuwakAgentConfigManager.Instance.DB_COMMAND_TIMEOUT_SEC })
+                        using (var reader = cmd.ExecuteReader())
+                            while (reader.Read())
+                            {
+                                var row = new Dictionary<string, object>();
+                                for (int i = 0; i < reader.FieldCount; i++) row[reader.GetName(i)] = reader.IsDBNull(i) ? null : reader.GetValue(i);
+                                rows.Add(row);
+                            }
+                        string json = new JavaScriptSerializer().Serialize(rows);
+                        foreach (KeyValuePair<string, LuwakInstance> luwak in LuwakManager.Instance.Luwaks)
+                            System.IO.File.WriteAllText(LuwakAgentConfigManager.Instance.GetDataFilePath(luwak.Value.Name, item.name, item.overwrite), json);
+                        m_lastRun[item.name] = DateTime.Now;
+                        LOGGER.InfoFormat("Collected {0}: {1} row(s)", item.name, rows.Count);
+                    }
+                    catch (Exception e) { LOGGER.ErrorFormat("Collect {0} failed: {1}", item.name, e.Message); }
+                }
+        }
     }
 
-    /// <summary>Sends what DbCollectManager collected: with nothing collected there is nothing to send.</summary>
+    /// <summary>
+    /// Sends what DbCollectManager collected: every db_sender_interval_sec each data file of each Luwak server goes as
+    /// a multipart upload (SendDataMultiPart) and is deleted once sent; a file older than db_file_max_day is dropped.
+    /// </summary>
     class DbDataSender
     {
-        public void Start() { }
-        public void Stop() { }
+        private static readonly log4net.ILog LOGGER = log4net.LogManager.GetLogger(typeof(DbDataSender));
+        private System.Threading.Timer m_timer;
+        private readonly object m_lock = new object();
+
+        public void Start() { m_timer = new System.Threading.Timer(_ => Send(), null, 0, LuwakAgentConfigManager.Instance.DB_SENDER_INTERVAL_SEC * 1000); }
+        public void Stop() { m_timer?.Dispose(); m_timer = null; }
+
+        private void Send()
+        {
+            lock (m_lock)
+                foreach (KeyValuePair<string, LuwakInstance> pair in LuwakManager.Instance.Luwaks)
+                    foreach (System.IO.FileInfo f in FileUtility.GetFileList(LuwakAgentConfigManager.Instance.GetDataPath(pair.Value.Name), "*" + LuwakAgentConfigManager.EXT_NAME_DATA))
+                    {
+                        if (f.LastWriteTime < DateTime.Now.AddDays(-LuwakAgentConfigManager.Instance.DB_FILE_MAX_DAY))
+                            f.Delete();
+                        else if (!pair.Value.SendDataMultiPart(f.FullName, null, pair.Value.URL).Result)
+                        {
+                            LOGGER.ErrorFormat("Stop sending data to Luwak {0} at {1}", pair.Value.Name, f.Name);
+                            break;
+                        }
+                        else
+                            f.Delete();
+                    }
+        }
     }
 
     /// <summary>Whether the MDR service is on: registered and enabled in the console's MDR settings (tb_MDRSettings).</summary>

@@ -208,7 +208,25 @@ namespace Security.Tests
             Assert.Contains("{\"log_type\":7,\"log\":\"{\\\"event\\\":\\\"virus found\\\"}\"}", Log("mdr.log"));
             var reply = Send(port, 1001, "bad-key", "check_service_status", "");
             Assert.Equal(99u, reply.PopUInt32());
-            Stop(p, port, exits: false); // its Main ends, but a thread of it stays (see the README)
+            Stop(p, port);
+        }
+
+        [Fact]
+        public void TicAgentCollectsItsEnabledDbLogsAndUploadsThemToTheMdrService()
+        {
+            File.WriteAllText(Path.Combine(dir, "data.json"), File.ReadAllText(Path.Combine(dir, "data.json")).Replace(@"""statements"": {",
+                @"""statements"": { ""FROM v_Inventory"": { ""results"": [ { ""columns"": [""EntityID nvarchar(36)"", ""HostName nvarchar(64)""], ""rows"": [[""E-1"", ""pc-one""]] } ] },"));
+            File.WriteAllText(Path.Combine(dir, "TIC_agent_MDR.xml"), "<luwak_agent_config><agent_setting><db_check_interval_sec>1</db_check_interval_sec>" +
+                "<db_sender_interval_sec>1</db_sender_interval_sec></agent_setting><db_logs>" +
+                "<db_log_item name='inventory' overwrite='true' period_mins='60' enable='true'><sql>SELECT EntityID, HostName FROM v_Inventory</sql></db_log_item>" +
+                "<db_log_item name='off' overwrite='true' period_mins='60' enable='false'><sql>SELECT 2 FROM tb_Off</sql></db_log_item></db_logs></luwak_agent_config>");
+            var p = Start("TicAgent4MDR.exe", "TICPlugInConfigForMDR.xml");
+            int port = Port("TicAgent4MDRPort.txt");
+            Assert.True(WaitFor(() => Log("mdr.log").Contains("filename=\"inventory.dat\"")), Log("mdr.log"));
+            Assert.Contains("[{\"EntityID\":\"E-1\",\"HostName\":\"pc-one\"}]", Log("mdr.log"));
+            Assert.DoesNotContain("tb_Off", Log("sql.log"));
+            Assert.True(WaitFor(() => !Directory.GetFiles(Path.Combine(dir, "TicAgentForMDR", "StaticData"), "*.dat", SearchOption.AllDirectories).Any()));
+            Stop(p, port);
         }
     }
 }
