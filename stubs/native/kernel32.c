@@ -165,3 +165,17 @@ int GetPrivateProfileSection(const char *section, char *buf, int size, const cha
 {
     return list(section, buf, size, path);
 }
+
+/* LoadLibrary/GetProcAddress/FreeLibrary (TMIAEngineWrapper loads the C&C engine by its path): dlopen/dlsym
+   of that file, its backslashes read as slashes. */
+#include <dlfcn.h>
+void *LoadLibrary(const char *name)
+{
+    char path[4096];
+    size_t i;
+    for (i = 0; name[i] && i < sizeof path - 1; i++) path[i] = name[i] == '\\' ? '/' : name[i];
+    path[i] = 0;
+    return dlopen(path, RTLD_NOW | RTLD_LOCAL);
+}
+void *GetProcAddress(void *module, const char *name) { return dlsym(module, name); }
+int FreeLibrary(void *module) { return dlclose(module) == 0; }

@@ -16,6 +16,7 @@ namespace Security.Tests
     /// the critical-threat engine (116); CriticalThreatMigrationTool (113). Each run has its own folder,
     /// its own registry (MONO_REGISTRY_PATH) and its own SQL stand-in.
     /// </summary>
+    [Collection("LogProcessorProgram")] // one LogProcessor at a time: each takes the first free IPC port from 21001
     public class LogProcessorJobsTests
     {
         const string Data = @"{ ""statements"": {
@@ -172,6 +173,7 @@ namespace Security.Tests
     /// ScheduleJobSetting.xml with a 3 s schedule, and its start-up one-time jobs, against the SQL, web
     /// console/TippingPoint and SMTP stand-ins. One run serves every test of the class.
     /// </summary>
+    [Collection("LogProcessorProgram")]
     public class LogProcessorOfflineBatchTests : IClassFixture<LogProcessorOfflineBatchTests.Run>
     {
         static readonly string[] Jobs = { "DLPNotification.ScheduleTask", "DDINotification.HighRiskDetectionNotification",
@@ -197,7 +199,9 @@ namespace Security.Tests
   ""sp_GetMailsInGroup"": { ""results"": [ { ""columns"": [""Name nvarchar(64)"", ""Mail nvarchar(64)"", ""Category nvarchar(4)""], ""rows"": [[""root"", ""root@example.test"", ""1""]] } ] },
   ""dbo.sp_TMCMSDK_QueryLocalSystemAccount"": { ""results"": [ { ""columns"": [""UserName nvarchar(64)"", ""Guid nvarchar(36)""], ""rows"": [[""root"", ""ROOT-GUID""]] } ] },
   ""sp_Inventory_GetADGroupDomainAdmins"": { ""results"": [ { ""columns"": [""GroupGuid nvarchar(36)""], ""rows"": [[""G-ADMINS""]] } ] },
-  ""sp_Inventory_AddAdvSearchFilter"": { ""output"": { ""@strNewID"": ""ADV-9"" } } } }";
+  ""sp_Inventory_AddAdvSearchFilter"": { ""output"": { ""@strNewID"": ""ADV-9"" } },
+  ""sp_CnC_GetUnProcessedCnCDecetionLog"": { ""results"": [ { ""columns"": [""ID int"", ""CnCDestination nvarchar(256)"", ""SLF_CCCA_DestinationFormat int"", ""SLF_Status int"", ""SLF_LastSeen datetime"",
+    ""SLF_FirstSeen datetime"", ""CnCGroups varchar(64)"", ""SLF_CnCServer_Country varchar(64)"", ""SLF_CnCServer_City varchar(64)"", ""MalwareFamilies varchar(64)""], ""rows"": [[7, ""cnc.example.test"", 1, 0, null, null, null, null, null, null]] } ] } } }";
 
         public sealed class Run : IDisposable
         {
@@ -237,7 +241,7 @@ namespace Security.Tests
                 File.WriteAllText(Path.Combine(dir, "WebUI/WebApp/App_Data/temp/ImportSO/so.csv"), "x");
                 Directory.SetLastWriteTime(Path.Combine(dir, "WebUI/exports/OutputReports/old"), DateTime.Now.AddDays(-10));
                 File.WriteAllText(Path.Combine(dir, "ProductData/TMIA/TMIA.dll"), "v1");
-                File.WriteAllText(Path.Combine(dir, "ProductData/TMIA/TMIA.dll_NEW"), "v2");
+                File.Copy(Path.Combine(ProgramRunner.Root, "bin", "libTMIA.so"), Path.Combine(dir, "ProductData/TMIA/TMIA.dll_NEW"));
 
                 var output = new System.Text.StringBuilder();
                 using (var lp = Process.Start(Home.Start("LogProcessor.exe")))
@@ -345,12 +349,19 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void EngineVerControllerInstallsTheNewTmiaEngineAndRollsItBackWhenItDoesNotLoad()
+        public void EngineVerControllerInstallsTheNewTmiaEngineAndKeepsTheOldOne()
         {
-            Assert.Contains("[TMIARetriver]: bRollResult = True", run.Output);
-            Assert.Equal("v1", run.File_("ProductData/TMIA/TMIA.dll"));
+            Assert.Contains("[TMIARetriver]: Load TMIA engine successfully", run.Output);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(ProgramRunner.Root, "bin", "libTMIA.so")), File.ReadAllBytes(Path.Combine(run.Home.Dir, "ProductData/TMIA/TMIA.dll")));
+            Assert.Equal("v1", run.File_("ProductData/TMIA/TMIA.dll_OLD"));
             Assert.False(File.Exists(Path.Combine(run.Home.Dir, "ProductData/TMIA/TMIA.dll_NEW")));
-            Assert.False(File.Exists(Path.Combine(run.Home.Dir, "ProductData/TMIA/TMIA.dll_OLD")));
+        }
+
+        [Fact]
+        public void TmiaRetriverMarksADestinationTheEngineDoesNotKnowAsNotAnalysedAndMovesTheWatermark()
+        {
+            Assert.Contains("@p_SLF_Status=2, @p_PK_ID=7", run.Sql);
+            Assert.Contains("UPDATE tb_journalcheckpoint SET watermark=7", run.Sql);
         }
 
         [Fact]
