@@ -63,7 +63,12 @@ namespace Security.Tests
                 return log;
             }
 
-            public void Dispose() { try { sql.Kill(); } catch (InvalidOperationException) { } }
+            public void Dispose()
+            {
+                try { sql.Kill(); } catch (InvalidOperationException) { }
+                foreach (var mono in Process.GetProcesses()) // a program of this run left running (its registry names this folder)
+                    try { if (mono.ProcessName.StartsWith("mono") && File.ReadAllText($"/proc/{mono.Id}/environ").Contains(Dir + "/registry")) mono.Kill(); } catch (Exception) { }
+            }
         }
 
         [Fact]
@@ -75,7 +80,7 @@ namespace Security.Tests
                 foreach (var f in new[] { "LogProcessor.exe.config", "SystemConfiguration.xml", "StringTable.xml", "stringtable.xml", "idmapping.xml" })
                     File.Copy(Path.Combine(ProgramRunner.Root, "bin", f), Path.Combine(home.Dir, f));
                 File.WriteAllText(Path.Combine(home.Dir, "LogMeta.5.5.xml"),
-                    File.ReadAllText(Path.Combine(ProgramRunner.Root, "bin", "LogMeta.5.5.xml")).Replace("CALLEDOR_securityQueue", queue).Replace("CALLEDOR_status12Queue", queue + "s"));
+                    File.ReadAllText(Path.Combine(ProgramRunner.Root, "bin", "LogMeta.5.5.xml")).Replace("CALLEDOR_securityQueue", queue).Replace("CALLEDOR_status12Queue", queue + "s").Replace("CALLEDOR_status15Queue", queue + "t"));
                 File.WriteAllText(Path.Combine(home.Dir, "ScheduleJobSetting.xml"), "<ScheduleJobSetting><Job name='RegLogArchive' start='1'>" +
                     "<JobStep type='1' id='1' name='a' on_success_action='2' on_fail_action='3'>AlmeZo.CALLEDOR.LogProcessor.OfflineBatch::RegLogMgr.Archive</JobStep>" +
                     "<Schedule interval='2'/></Job><Job name='TI' start='1'>" +
@@ -125,8 +130,7 @@ namespace Security.Tests
                     Assert.Contains("Batch Log Reader (.Net) received stop signal.", log);
                     Assert.Contains("Scheduled job RegLogArchive killed.", log);
                     Assert.Contains("[thOneTimeJob]:thPostInstall thread is ended normally", log);
-                    foreach (var mono in Process.GetProcesses()) // this run's LogProcessor (its registry names its folder)
-                        try { if (mono.ProcessName.StartsWith("mono") && File.ReadAllText($"/proc/{mono.Id}/environ").Contains(home.Dir)) mono.Kill(); } catch (Exception) { }
+                    home.Dispose(); // this run's LogProcessor
                     lp.WaitForExit(10000);
                 }
             }
@@ -253,8 +257,7 @@ namespace Security.Tests
                     for (int i = 0; i < 600 && !(Array.TrueForAll(Jobs, j => log.Contains($"Scheduled job {j.Split('.')[0]} is run")) && log.Contains("[PostInstallation] Exit")); i++, Thread.Sleep(200))
                         lock (output) log = output.ToString();
                     Output = log;
-                    foreach (var mono in Process.GetProcesses()) // this run's LogProcessor (its registry names its folder)
-                        try { if (mono.ProcessName.StartsWith("mono") && File.ReadAllText($"/proc/{mono.Id}/environ").Contains(dir + "/registry")) mono.Kill(); } catch (Exception) { }
+                    Home.Dispose(); // this run's LogProcessor
                     lp.WaitForExit(10000);
                 }
             }
