@@ -31,6 +31,9 @@ namespace AlmeZo.iAC.CsslTree.Nodes
             => Vendors.Select(vendor => new KeyValuePair<string, long>(vendor.Name ?? "", vendor.UsageScore("global")))
                 .OrderByDescending(it => it.Value);
 
+        /// <summary>Vendors are read lazily from the category's selector source.</summary>
+        public Category() { Children = new NodeCollection<Vendor>(this.SelectVendors); }
+
         public KeyValuePair<long, Selector> SourceSelector { get; set; }
         public StackedEnumerator<KeyValuePair<long, Selector>> Source { get; set; }
         public CsslTree ParentTree { get; internal set; }

@@ -17,6 +17,9 @@ namespace AlmeZo.iAC.CsslTree.Nodes
         [DataMember(Name = "categories", Order = 4)]
         public NodeCollection<ICategory> Categories => Children;
 
+        /// <summary>Sub-categories are read lazily from the category's selector source.</summary>
+        public ParentCategory() { Children = new NodeCollection<ICategory>(this.SelectCategories); }
+
         public KeyValuePair<long, Selector> SourceSelector { get; private set; }
         public StackedEnumerator<KeyValuePair<long, Selector>> Source { get; set; }
 
