@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using AlmeZo.TMCM.SDK.TMCMDatabaseAccess.NET;
+using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services;
 using log4net;
 
 namespace AlmeZo.iAC.IacTMCSSUpdateHandler {
@@ -22,7 +22,7 @@ namespace AlmeZo.iAC.IacTMCSSUpdateHandler {
         }
 
         private SqlConnection GetConnection() {
-            string sqlConnectionString = DatabaseAccess.GetConnectionString();
+            string sqlConnectionString = ConnectionStringService.GetConnectionString();
             return new SqlConnection(sqlConnectionString);
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Diagnostics;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.iAC.CsslTree;
 using Xunit;
 
@@ -49,6 +51,53 @@ namespace Security.Tests
                 Assert.Equal(new[] { "Acme" }, dev.GetTopVendors());
                 Assert.Equal(tree.ETag, tree.ETag);
                 Assert.Contains("extracted selectors", string.Join("\n", context.LogLines));
+            }
+        }
+    
+
+        /// <summary>The SQL Server stand-in with <paramref name="json"/>, and the product's settings (a registry of
+        /// the test's own, DataSource.xml) pointing at it; gives the environment a program run needs.</summary>
+        internal static Process StartSql(string dir, string json, ProcessStartInfo psi)
+        {
+            File.WriteAllText(Path.Combine(dir, "data.json"), json);
+            var sql = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json sql.log")
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+            string port = sql.StandardOutput.ReadLine().Split(':')[1];
+            File.WriteAllText(Path.Combine(dir, "DataSource.xml"), $"<DataSource><Source ID=\"sa\" Password=\"{new EncryptDecrypt().NewEncryptStr("x")}\"/></DataSource>");
+            var tvcs = Directory.CreateDirectory(Path.Combine(dir, "reg/LocalMachine/software/almezo/tvcs")).FullName;
+            File.WriteAllText(Path.Combine(tvcs, "values.xml"), "<values>" + string.Concat(new[] { ("HomeDirectory", dir + "/"),
+                ("SQLServer", "127.0.0.1," + port), ("DBName", "db_ControlManager"), ("SQLWinAccount", "0") }
+                .Select(v => $"<value name=\"{v.Item1}\" type=\"string\">{v.Item2}</value>")) + "</values>");
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return sql;
+        }
+
+        const string Columns = "\"Selector nvarchar(max)\", \"Name nvarchar(256)\", \"NodeType int\", \"AirScore int\", \"GlobalUsage int\", \"ApacUsage int\", \"EmeaUsage int\", \"JpnUsage int\", \"LarUsage int\", \"NabuUsage int\", \"ParentSelector nvarchar(max)\", \"CreatedTime datetime\"";
+
+        [Fact]
+        public void UpdateHandlerImportsPatternZipIntoIdleTablesAndSwitchesThem()
+        {
+            using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(dir, "tmcss.zip"), System.IO.Compression.ZipArchiveMode.Create))
+                System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, WritePattern(dir), "tmcss.ptn");
+            File.WriteAllText(Path.Combine(dir, "server.ini"), "[Pattern]\nP.48040215=tmcss.zip,100\n");
+            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "IacTMCSSUpdateHandler.exe")}\" \"{dir}/server.ini\"")
+                { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var sql = StartSql(dir, @"{ ""statements"": { ""FROM OSCE_iAC.tb_TMCSSPattern_Setting"": { ""results"": [ { ""columns"": [""Activated nvarchar(1)"", ""Idle nvarchar(1)""], ""rows"": [[""A"", ""B""]] } ] } },
+                ""procedures"": { ""OSCE_iAC.sp_DeleteDefaultRule"": { ""results"": [ { ""columns"": [""DefaultRuleCount int""], ""rows"": [[0]] } ] } },
+                ""tables"": { ""OSCE_iAC.tb_TMCSSPattern_B"": [" + Columns + @", ""MajorVersion int"", ""MinorVersion int"", ""Ordering int""],
+                    ""OSCE_iAC.tb_TMCSSGRAYSW_B"": [" + Columns + @", ""Vendor nvarchar(256)""] } }", psi))
+            {
+                string output;
+                using (var p = Process.Start(psi)) { output = p.StandardOutput.ReadToEnd(); p.WaitForExit(); Assert.Equal(0, p.ExitCode); }
+                sql.Kill();
+                var log = File.ReadAllText(Path.Combine(dir, "sql.log"));
+                Assert.Contains("Processing Result: Success!", output);
+                Assert.Contains("TRUNCATE TABLE OSCE_iAC.tb_TMCSSPattern_B", log);
+                Assert.Matches(@"BULK OSCE_iAC.tb_TMCSSPattern_B: 9 rows", log);
+                Assert.Matches(@"BULK OSCE_iAC.tb_TMCSSGRAYSW_B: 2 rows .*Spy Inc", log);
+                Assert.Contains("UPDATE OSCE_iAC.tb_TMCSSPattern_Setting SET Activated=@IdleTable", log);
+                Assert.Contains("OSCE_iAC.sp_DeleteDefaultRule", log);
             }
         }
     }
