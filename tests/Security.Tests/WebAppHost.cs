@@ -36,8 +36,8 @@ namespace Security.Tests
             string web = Path.Combine(ProgramRunner.Root, "WebApp");
             Directory.CreateDirectory(Path.Combine(App, "App_Data"));
             File.Copy(Path.Combine(web, "Global.asax"), Path.Combine(App, "Global.asax"));
-            foreach (var f in Directory.GetFiles(Path.Combine(web, "App_Data")))
-                File.Copy(f, Path.Combine(App, "App_Data", Path.GetFileName(f)));
+            foreach (var f in Directory.GetFiles(Path.Combine(web, "App_Data"), "*", SearchOption.AllDirectories))
+                File.Copy(f, Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(App, f.Substring(web.Length + 1)))).FullName + "/" + Path.GetFileName(f));
             Process.Start("ln", $"-s \"{Path.Combine(ProgramRunner.Root, "bin")}\" \"{Path.Combine(App, "bin")}\"").WaitForExit();
 
             File.WriteAllText(Path.Combine(Dir, "data.json"), dataJson);

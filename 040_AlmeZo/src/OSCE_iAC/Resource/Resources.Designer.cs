@@ -43,29 +43,29 @@ namespace OSCE_iAC.Resource {
         }
     }
 }
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC
+namespace AlmeZo.TMCM.SDK.OSCE_iAC
 {
     using log4net;
-    using AlmeZo.CALLEDOR.SDK.CALLEDORDataProvider.NET.Services;
+    using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services;
     using System;
     using System.IO;
     using System.Linq;
     using System.Reflection;
     using System.Text;
     using System.Web;
-    using AlmeZo.CALLEDOR.SDK.CALLEDORDataProvider.NET.Shared;
-    using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule;
-    using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Scheduler;
-    using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Error;
+    using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared;
+    using AlmeZo.TMCM.SDK.OSCE_iAC.Rule;
+    using AlmeZo.TMCM.SDK.OSCE_iAC.Scheduler;
+    using AlmeZo.TMCM.SDK.OSCE_iAC.Error;
 
     public class CategoryRouting : IDisposable
     {
         private readonly ILog _log = LogManager.GetLogger(LOG_NAME_OSCE_iAC);
 
-        public static CALLEDOR_UserInfo _UserInfo;
+        public static TMCM_UserInfo _UserInfo;
         public static string LOG_NAME_OSCE_iAC = "OSCE_iAC";
 
-        public CategoryRouting(CALLEDOR_UserInfo user)
+        public CategoryRouting(TMCM_UserInfo user)
         {
             _UserInfo = user;
         }
@@ -82,13 +82,13 @@ namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC
                 var jobjectMessage = new Newtonsoft.Json.Linq.JObject();
                 jobjectMessage.Add("data", new Newtonsoft.Json.Linq.JObject());
                 jobjectMessage.Add("error", errorModel.ToErrorJObject());
-                resultData = new CALLEDORRestfulResponseHelperService(jobjectMessage,
-                    new CALLEDORRestfulInnerExceptionService(CALLEDORGenericError.Ok, "Execute OK"));
+                resultData = new TMCMRestfulResponseHelperService(jobjectMessage,
+                    new TMCMRestfulInnerExceptionService(TMCMGenericError.Success, "Execute OK"));
             }
             _log.DebugFormat("iAC => __{0}__: {1}: Leave Function.", this.GetType().Name, MethodBase.GetCurrentMethod().Name);
         }
 
-        public void ApiEntry(out CALLEDORRestfulResponseHelperService responseService, HttpContext context)
+        public void ApiEntry(out TMCMRestfulResponseHelperService responseService, HttpContext context)
         {
             _log.DebugFormat("iAC => __{0}__: {1}: Enter Function.", this.GetType().Name, MethodBase.GetCurrentMethod().Name);
             IacErrorModel errorModel = null;
@@ -111,10 +111,10 @@ namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC
             }
 
             responseService = errorModel.IsSuccess()
-                ? new CALLEDORRestfulResponseHelperService(resultData,
-                    new CALLEDORRestfulInnerExceptionService(CALLEDORGenericError.Ok, "Execute OK"))
-                : new CALLEDORRestfulResponseHelperService(resultData,
-                    new CALLEDORRestfulInnerExceptionService(CALLEDORGenericError.Exception, "Execute Fail"));
+                ? new TMCMRestfulResponseHelperService(resultData,
+                    new TMCMRestfulInnerExceptionService(TMCMGenericError.Success, "Execute OK"))
+                : new TMCMRestfulResponseHelperService(resultData,
+                    new TMCMRestfulInnerExceptionService(TMCMGenericError.SystemInternalException, "Execute Fail"));
             _log.DebugFormat("iAC => __{0}__: {1}: Leave Function.", this.GetType().Name, MethodBase.GetCurrentMethod().Name);
         }
 
@@ -428,14 +428,14 @@ namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC
     }
 }
 
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC
+namespace AlmeZo.TMCM.SDK.OSCE_iAC
 {
     using System;
     using System.Data;
     using System.Collections;
     using System.Collections.Generic;
     using System.Data.SqlClient;
-    using AlmeZo.CALLEDOR.SDK.CALLEDORDataProvider.NET.Services;
+    using AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services;
 
     public class SqlUtility
     {

@@ -5,12 +5,12 @@ using System.Text;
 
 using Newtonsoft.Json.Linq;
 
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Error;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.DataModels;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.Dao;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Validators;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Error;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Rule.DataModels;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Rule.Dao;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Validators;
 
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule
+namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule
 {
     /// <summary>
     /// Converts a rule body into the agent-side rule format. Each public entry point reports the

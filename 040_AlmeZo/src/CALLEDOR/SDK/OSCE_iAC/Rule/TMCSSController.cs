@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Constants;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Error;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.DataModels;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.Dao;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Constants;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Error;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Rule.DataModels;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Rule.Dao;
 
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule
+namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule
 {
     /// <summary>
     /// This controller reads the software catalogue tree through TMCSSDao and shapes the nodes as

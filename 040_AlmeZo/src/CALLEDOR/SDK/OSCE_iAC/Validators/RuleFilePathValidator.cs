@@ -4,9 +4,9 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using log4net;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Constants;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Constants;
 
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC.Validators
+namespace AlmeZo.TMCM.SDK.OSCE_iAC.Validators
 {
     /// <summary>
     /// Holds one rule's store type, match type and path. IsValid may change StoreType and Path, so

@@ -84,6 +84,11 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Error
         /// Can not import the rule; Import file size over accepted size
         /// </summary>
         CONTENT_INVALID_RULE_IMPORT_OVER_MAX_SIZE = -210,
+        /// <summary>
+        /// Source selector items failed their content check (hash; file path). Values written from their callers.
+        /// </summary>
+        SOURCE_ITEM_VERIFY_FAIL = -211,
+        SOURCE_ITEM_FILE_PATH_VERIFY_FAIL = -212,
 
         //SQL Error
         /// <summary>
@@ -110,6 +115,11 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Error
         /// get unexpected data result in query step.
         /// </summary>
         SQL_DATA_CORRUPTION = -305,
+        /// <summary>
+        /// The query gave no rows; the rule asked for is not there (written from their callers).
+        /// </summary>
+        SQL_NO_RESULT = -306,
+        RULE_NOT_FOUND_ERROR = -307,
 
         //warning error
         /*default ruls use-case*/
@@ -125,5 +135,9 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Error
         /// Export operation warning; Include rule type is default rule.
         /// </summary>
         WARNING_EXPORT_DEFAULT_RULE = -403,
+        /// <summary>
+        /// Export found only allow-list (default) rules (written from its caller, RuleDao.Export).
+        /// </summary>
+        NOT_FOUND_EXPORT_ALLOWLIST = -404,
     }
 }

@@ -12,7 +12,6 @@ using System.Text.RegularExpressions;
 using System.Text;
 using AlmeZo.TMCM.SDK.OSCE_iAC.Error;
 using AlmeZo.TMCM.SDK.OSCE_iAC.Rule.Dao;
-using AlmeZo.TMCM.SDK.OSCE_iAC.Rule.Handler;
 using AlmeZo.TMCM.SDK.OSCE_iAC.Constants;
 
 

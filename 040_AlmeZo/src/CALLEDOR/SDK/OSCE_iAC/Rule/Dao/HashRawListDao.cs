@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Error;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Error;
 
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.Dao
+namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule.Dao
 {
     public class HashRawListDao
     {

@@ -9,11 +9,10 @@ using System.Data.SqlClient;
 using System.Reflection;
 using System.Text;
 
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Constants;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Error;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Utility;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Constants;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Error;
 
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.Dao
+namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule.Dao
 {
     /// <summary>
     /// Reads the application tree and grayware list from stored procedures; selectors are stored as

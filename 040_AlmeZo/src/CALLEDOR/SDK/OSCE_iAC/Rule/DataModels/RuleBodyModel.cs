@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.DataModels
+namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule.DataModels
 {
     /// <summary>
     /// Lower-case property names are the JSON keys seen by JObject.FromObject and the rule request

@@ -1,4 +1,4 @@
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.DataModels
+namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule.DataModels
 {
     /// <summary>
     /// Minimal pair identifying a rule by GUID and display name.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.DataModels
+namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule.DataModels
 {
     /// <summary>
     /// Keeps models in insertion order; duplicates and null entries are accepted, and both arrays

@@ -8,13 +8,13 @@ using Newtonsoft.Json.Linq;
 
 using log4net;
 
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Error;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.DataModels;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Error;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Rule.DataModels;
 using System.Web;
 using System.IO;
-using AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.Dao;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Rule.Dao;
 
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.DefaultRules
+namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule.DefaultRules
 {
     /// <summary>
     /// Creates the report-only grayware block rule on Setup and rebuilds its selector list on

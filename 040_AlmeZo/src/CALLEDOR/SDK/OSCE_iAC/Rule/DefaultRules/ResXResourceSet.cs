@@ -1,4 +1,4 @@
-namespace AlmeZo.CALLEDOR.SDK.OSCE_iAC.Rule.DefaultRules
+namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule.DefaultRules
 {
     /// <summary>
     /// Holds only a file name and has no members for reading values.

@@ -1,0 +1,110 @@
+using System;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>The web app with the OSCE_iAC procedures the rule and tree requests call (stubs/SqlServer).</summary>
+    public class IacWebFixture : WebAppHost
+    {
+        static string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
+        const string Tree = @"""StatusCode int"", ""Selector nvarchar(max)"", ""Name nvarchar(50)"", ""NodeType int"", ""AirScore int"", ""GlobalUsage int"", ""ApacUsage int"", ""EmeaUsage int"",
+            ""JpnUsage int"", ""LarUsage int"", ""NabuUsage int"", ""MajorVersion int"", ""MinorVersion int"", ""Ordering int"", ""SiblingCount int"", ""ChildCount int"", ""ParentSelector nvarchar(max)""";
+
+        public IacWebFixture() : base(@"{ ""procedures"": {
+            ""dbo.sp_TMCMSDK_QueryUserByGuid"": { ""results"": [ { ""columns"": [""UserName nvarchar(50)"", ""FullName nvarchar(50)"", ""MailAddress varchar(50)"", ""PhoneNumber varchar(9)"",
+                ""MobilePhoneNumber varchar(9)"", ""DomainName varchar(9)"", ""ADObjectGuid varchar(9)"", ""Category int"", ""IsReadOnly bit""], ""rows"": [[""root"", ""Root"", """", null, null, null, null, 0, false]] },
+                { ""columns"": [""RoleName varchar(50)""], ""rows"": [[""_SuperUsers""]] } ] },
+            ""OSCE_iAC.sp_GetRuleList"": { ""results"": [ { ""columns"": [""RuleGuid varchar(36)"", ""RuleName nvarchar(50)"", ""RuleType int"", ""LastModifiedTime datetime"", ""TotalRuleCount int""],
+                ""rows"": [[""r-1"", ""Block editors"", 2, ""2026-01-01T00:00:00"", 1]] } ] },
+            ""OSCE_iAC.sp_GetRulePolicy"": { ""results"": [ { ""columns"": [""ResourceId varchar(36)"", ""PolicyId varchar(36)"", ""DisplayName nvarchar(50)"", ""isInherited smallint"", ""PolicyVersion int""],
+                ""rows"": [[""r-1"", ""p-1"", ""Office"", 0, 3]] } ] },
+            ""OSCE_iAC.sp_InsertRule"": { ""results"": [ { ""columns"": [""RuleGuid varchar(36)"", ""StatusCode int""], ""rows"": [[""R-2"", 0]] } ] },
+            ""OSCE_iAC.sp_UpdateRule"": { ""results"": [ { ""columns"": [""StatusCode int""], ""rows"": [[-402]] } ] },
+            ""OSCE_iAC.sp_DeleteRule"": { ""results"": [ { ""columns"": [""RuleName nvarchar(50)"", ""ReturnValue int""], ""rows"": [[""Block editors"", 0]] } ] },
+            ""OSCE_iAC.sp_GetTreeNode"": { ""results"": [ { ""columns"": [" + Tree + @"], ""rows"": [[0, """ + B64("[{\"id\":[\"dev\",\"acme\"]}]") + @""", ""Acme"", 2, -1, 100, -1, -1, -1, -1, -1, -1, -1, 1, 1, 1, """ + B64("[{\"id\":[\"dev\"]}]") + @"""]] } ] },
+            ""OSCE_iAC.sp_GetParentTreeNode"": { ""results"": [ { ""columns"": [""Name nvarchar(50)"", ""Selector nvarchar(max)"", ""ChildCount int""], ""rows"": [[""Development"", """ + B64("[{\"id\":[\"dev\"]}]") + @""", 1]] } ] } },
+          ""statements"": { ""FROM v_UserInfo"": { ""results"": [ { ""columns"": [""UserGuid nvarchar(36)"", ""UserName nvarchar(64)"", ""RoleDisplayName nvarchar(64)"",
+            ""DomainName nvarchar(64)"", ""FullName nvarchar(64)"", ""MailAddress nvarchar(64)"", ""PhoneNumber nvarchar(64)"", ""MobilePhoneNumber nvarchar(64)"",
+            ""CreateTime datetime"", ""LastLoginTime datetime"", ""IsActivate int"", ""CreatorGuid nvarchar(36)"", ""CMGuid nvarchar(36)"", ""Category int"",
+            ""CategoryDisplayName nvarchar(64)"", ""ObjectGuid nvarchar(36)"", ""BaseDN nvarchar(64)""],
+            ""rows"": [[""11111111-1111-1111-1111-111111111111"", ""root"", ""Administrator"", """", ""Root"", """", """", """", null, null, 1, """", """", 1, """", """", """"]] } ] } } }") { }
+    }
+
+    /// <summary>iAC requests through IacApi.ashx (CategoryRouting.ApiEntry): {"param":{category, function, parameter, body}}.</summary>
+    public class IacWebTests : IClassFixture<IacWebFixture>
+    {
+        readonly IacWebFixture web;
+        public IacWebTests(IacWebFixture web) { this.web = web; }
+
+        const string Rule = @"{ ""ruleName"": ""Block editors"", ""ruleMethod"": ""css"", ""ruleType"": ""block"", ""isReportOnly"": false, ""trustedLevel"": ""none"", ""ruleContent"": {},
+            ""sourceSelectors"": [ { ""selector"": { ""composite"": [ { ""id"": [""dev"", ""acme""] } ] }, ""parentSelectors"": [] } ] }";
+
+        /// <summary>The request's answer: Data {data, error} and Meta.</summary>
+        JObject Call(string category, string function, string parameter, string body = "{}", string method = "POST")
+        {
+            var (status, text) = web.Send(method, "/IacApi.ashx", $@"{{ ""param"": {{ ""category"": ""{category}"", ""function"": ""{function}"", ""parameter"": {parameter}, ""body"": {body} }} }}", session: true);
+            Assert.True(status == 200, status + " " + text);
+            return JObject.Parse(text);
+        }
+
+        [Fact]
+        public void RuleListGivesRulesWithTheirTargetPolicies()
+        {
+            var r = Call("rule", "getList", @"{ ""pageSize"": 5 }");
+            var rule = r["Data"]["data"]["ruleList"][0];
+            Assert.Equal(new JValue("block"), rule["ruleType"]);
+            Assert.True((bool)rule["isReportOnly"]);
+            Assert.Equal("Office", (string)rule["targetPolicies"][0]["DisplayName"]);
+            Assert.Equal(1, (int)r["Data"]["data"]["ruleTotalCount"]);
+            Assert.Contains("OSCE_iAC.sp_GetRuleList @DefaultRuleStatus=-1, @OrderBy='LastModifiedTime', @OrderDirection='0', @PageNum='1', @PageSize='5'", web.SqlLog);
+        }
+
+        [Fact]
+        public void CreateStoresTheRuleAndItsAgentFormat()
+        {
+            var r = Call("rule", "create", @"{ ""ruleMethod"": ""css"" }", Rule);
+            Assert.Equal(0, (int)r["Data"]["error"]["errorCode"]);
+            Assert.Equal("R-2", (string)r["Data"]["data"]["ruleGuid"]);
+            Assert.Matches(@"OSCE_iAC.sp_InsertRule @RuleGuid='00000000-0000-0000-0000-000000000000', @RuleType=1, @RuleName='Block editors', @RuleMethod=0, @RuleContent='\{.*""ruleName"":""Block editors"".*', @ClientRuleContent='\{.*tmcss", web.SqlLog);
+        }
+
+        [Fact]
+        public void ARuleFailingTheSchemaIsRefused()
+        {
+            var r = Call("rule", "create", @"{ ""ruleMethod"": ""css"" }", Rule.Replace(@"""block""", @"""deny"""));
+            Assert.Equal(-103, (int)r["Data"]["error"]["errorCode"]);
+            Assert.Equal(0, (int)r["Meta"]["result"]);
+            Assert.DoesNotContain("deny", web.SqlLog);
+        }
+
+        [Fact]
+        public void UpdateOfTheDefaultRuleAnswersTheDatabasesWarning()
+        {
+            var r = Call("rule", "update", @"{ ""ruleMethod"": ""css"", ""ruleGuid"": ""r-1"" }", Rule.Replace("Block editors", "Block editors 2"), "PUT");
+            Assert.Equal(-402, (int)r["Data"]["error"]["errorCode"]);
+            Assert.Contains("OSCE_iAC.sp_UpdateRule @RuleGuid='R-1', @RuleType=1, @RuleName='Block editors 2'", web.SqlLog);
+        }
+
+        [Fact]
+        public void DeleteNamesTheDeletedRules()
+        {
+            var r = Call("rule", "delete", @"{ ""ruleGuidList"": [""r-1""] }", method: "DELETE");
+            Assert.Equal(0, (int)r["Data"]["error"]["errorCode"]);
+            Assert.Equal(1, (int)r["Data"]["data"]["affectedRow"]);
+            Assert.Contains("OSCE_iAC.sp_DeleteRule @RuleGuid='r-1'", web.SqlLog);
+        }
+
+        [Fact]
+        public void TheTmcssTreeGivesChildNodesWithTheirParents()
+        {
+            var r = Call("rule", "getCssTreeNode", @"{ ""selector"": ""[{\""id\"":[\""dev\""]}]"" }");
+            var node = r["Data"]["data"]["cssTreeNodeList"][0];
+            Assert.Equal("Acme", (string)node["name"]);
+            Assert.Equal("acme", (string)node["selector"][0]["id"][1]);
+            Assert.Equal("Development", (string)node["parentSelectors"][0]["name"]);
+            Assert.Contains("OSCE_iAC.sp_GetTreeNode @Selector='W3siaWQiOlsiZGV2Il19XQ=='", web.SqlLog);
+        }
+    }
+}
