@@ -73,10 +73,10 @@ namespace Security.Tests
         [Fact]
         public void ARuleFailingTheSchemaIsRefused()
         {
-            var r = Call("rule", "create", @"{ ""ruleMethod"": ""css"" }", Rule.Replace(@"""block""", @"""deny"""));
+            var r = Call("rule", "create", @"{ ""ruleMethod"": ""css"" }", Rule.Replace(@"""block""", @"""forbid"""));
             Assert.Equal(-103, (int)r["Data"]["error"]["errorCode"]);
             Assert.Equal(0, (int)r["Meta"]["result"]);
-            Assert.DoesNotContain("deny", web.SqlLog);
+            Assert.DoesNotContain("forbid", web.SqlLog);
         }
 
         [Fact]
