@@ -4,11 +4,14 @@ using System.Linq;
 using System.Diagnostics;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.iAC.CsslTree;
+using AlmeZo.TMCM.SDK.OSCE_iAC.Scheduler;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Security.Tests
 {
     /// <summary>The iAC parts: 044 (CSSL pattern tree), 011 (IacTMCSSUpdateHandler), 040 (web back end).</summary>
+    [Collection("ProductRegistry")]
     public class IacTests
     {
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "iac-" + Path.GetRandomFileName())).FullName;
@@ -57,12 +60,12 @@ namespace Security.Tests
 
         /// <summary>The SQL Server stand-in with <paramref name="json"/>, and the product's settings (a registry of
         /// the test's own, DataSource.xml) pointing at it; gives the environment a program run needs.</summary>
-        internal static Process StartSql(string dir, string json, ProcessStartInfo psi)
+        internal static Process StartSql(string dir, string json, ProcessStartInfo psi, out string port)
         {
             File.WriteAllText(Path.Combine(dir, "data.json"), json);
             var sql = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json sql.log")
                 { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
-            string port = sql.StandardOutput.ReadLine().Split(':')[1];
+            port = sql.StandardOutput.ReadLine().Split(':')[1];
             File.WriteAllText(Path.Combine(dir, "DataSource.xml"), $"<DataSource><Source ID=\"sa\" Password=\"{new EncryptDecrypt().NewEncryptStr("x")}\"/></DataSource>");
             var tvcs = Directory.CreateDirectory(Path.Combine(dir, "reg/LocalMachine/software/almezo/tvcs")).FullName;
             File.WriteAllText(Path.Combine(tvcs, "values.xml"), "<values>" + string.Concat(new[] { ("HomeDirectory", dir + "/"),
@@ -86,7 +89,7 @@ namespace Security.Tests
             using (var sql = StartSql(dir, @"{ ""statements"": { ""FROM OSCE_iAC.tb_TMCSSPattern_Setting"": { ""results"": [ { ""columns"": [""Activated nvarchar(1)"", ""Idle nvarchar(1)""], ""rows"": [[""A"", ""B""]] } ] } },
                 ""procedures"": { ""OSCE_iAC.sp_DeleteDefaultRule"": { ""results"": [ { ""columns"": [""DefaultRuleCount int""], ""rows"": [[0]] } ] } },
                 ""tables"": { ""OSCE_iAC.tb_TMCSSPattern_B"": [" + Columns + @", ""MajorVersion int"", ""MinorVersion int"", ""Ordering int""],
-                    ""OSCE_iAC.tb_TMCSSGRAYSW_B"": [" + Columns + @", ""Vendor nvarchar(256)""] } }", psi))
+                    ""OSCE_iAC.tb_TMCSSGRAYSW_B"": [" + Columns + @", ""Vendor nvarchar(256)""] } }", psi, out _))
             {
                 string output;
                 using (var p = Process.Start(psi)) { output = p.StandardOutput.ReadToEnd(); p.WaitForExit(); Assert.Equal(0, p.ExitCode); }
@@ -98,6 +101,43 @@ namespace Security.Tests
                 Assert.Matches(@"BULK OSCE_iAC.tb_TMCSSGRAYSW_B: 2 rows .*Spy Inc", log);
                 Assert.Contains("UPDATE OSCE_iAC.tb_TMCSSPattern_Setting SET Activated=@IdleTable", log);
                 Assert.Contains("OSCE_iAC.sp_DeleteDefaultRule", log);
+            }
+        }
+    
+        [Fact]
+        public void PolicyPushSendsQueuedSessionsToTheManagedServer()
+        {
+            File.WriteAllText(Path.Combine(dir, "answers.json"), @"{ ""POST /officescan_iac/console/rule/deploy"": { ""body"": { ""result"": 0 } } }");
+            var managed = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "CloudServer.exe")}\" 0 answers.json managed.log")
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+            string url = $"http://127.0.0.1:{managed.StandardOutput.ReadLine().Split(':')[1]}/officescan_iac/console/rule/deploy", tuid = CoreApiFixture.Tuid;
+            var psi = new ProcessStartInfo();
+            using (var sql = StartSql(dir, @"{ ""procedures"": {
+                ""OSCE_iAC.sp_QueryServerIdList"": { ""results"": [ { ""columns"": [""ServerId int"", ""ServerGuid varchar(36)""], ""rows"": [] } ] },
+                ""dbo.sp_TMCMSDK_QueryServerGuidListByProductType"": { ""results"": [ { ""columns"": [""ServerID varchar(36)""], ""rows"": [["""  + tuid + @"""]] } ] },
+                ""dbo.sp_TMCMSDK_QueryServerInfoByGuidList"": { ""results"": [ { ""columns"": [""ServerID varchar(36)"", ""DisplayName nvarchar(50)"", ""ProductID varchar(8)"",
+                    ""Protocol varchar(8)"", ""Host varchar(50)"", ""Port varchar(8)"", ""SSOInfo int"", ""SSOCookie varchar(50)"", ""ServerName varchar(50)""], ""rows"": [["""  + tuid + @""", ""Apex One"", ""15"", ""http"", ""127.0.0.1"", ""80"", 1, ""{\""sid\"":\""abc\""}"", ""http://127.0.0.1/officescan""]] } ] },
+                ""OSCE_iAC.sp_QuerySendingServerList"": { ""results"": [ { ""columns"": [""ServerId int"", ""ServerGuid varchar(36)"", ""ServerInfo varchar(200)"", ""TargetSession int"", ""FailCounter int""],
+                    ""rows"": [[3, """ + CoreApiFixture.Server + @""", """ + url + @""", 4, 0]] } ] },
+                ""OSCE_iAC.sp_QuerySessionNumbers"": { ""results"": [ { ""columns"": [""SessionNumber int""], ""rows"": [[5]] } ] },
+                ""OSCE_iAC.sp_QuerySendingContent"": { ""results"": [ { ""columns"": [""SessionNumber int"", ""ActionType int"", ""DataGuid varchar(36)"", ""DataContent nvarchar(max)"", ""CreatedTime datetime""],
+                    ""rows"": [[5, 1, ""p-1"", ""{\""rules\"":[]}"", ""2026-01-01T00:00:00""]] } ] } } }", psi, out string port))
+            {
+                try
+                {
+                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", dir + "/");
+                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "SQLServer", "127.0.0.1," + port);
+                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "DBName", "db_ControlManager");
+                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "SQLWinAccount", "0");
+                    Assert.True(new PreparingController().Start());
+                    var log = File.ReadAllText(Path.Combine(dir, "sql.log"));
+                    Assert.Contains("OSCE_iAC.sp_InsertServerInfo @ServerGuid='" + tuid + "', @ServerInfo='http://127.0.0.1/officescan_iac/console/rule/deploy'", log);
+                    Assert.Contains("OSCE_iAC.sp_UpdateServerInfo @ServerId=3, @ServerInfo='" + url + "', @TargetSession=5, @FailCounter=0", log);
+                    var sent = File.ReadAllText(Path.Combine(dir, "managed.log"));
+                    Assert.Contains("X-TMAC-Content-Compression: 0", sent);
+                    Assert.Contains("\"sessionNumber\":5", sent);
+                }
+                finally { sql.Kill(); managed.Kill(); }
             }
         }
     }

@@ -24,6 +24,8 @@ namespace Security.Tests
             ""OSCE_iAC.sp_UpdateRule"": { ""results"": [ { ""columns"": [""StatusCode int""], ""rows"": [[-402]] } ] },
             ""OSCE_iAC.sp_DeleteRule"": { ""results"": [ { ""columns"": [""RuleName nvarchar(50)"", ""ReturnValue int""], ""rows"": [[""Block editors"", 0]] } ] },
             ""OSCE_iAC.sp_GetTreeNode"": { ""results"": [ { ""columns"": [" + Tree + @"], ""rows"": [[0, """ + B64("[{\"id\":[\"dev\",\"acme\"]}]") + @""", ""Acme"", 2, -1, 100, -1, -1, -1, -1, -1, -1, -1, 1, 1, 1, """ + B64("[{\"id\":[\"dev\"]}]") + @"""]] } ] },
+            ""OSCE_iAC.sp_QueryPolicySettings"": { ""results"": [ { ""columns"": [""PolicyID uniqueidentifier"", ""Settings nvarchar(max)""],
+                ""rows"": [[""0A000000-0000-4000-8000-000000000001"", ""{\""data\"":[{\""settings\"":{\""ruleMappings\"":{\""R-1\"":{},\""R-2\"":{}}}}]}""]] } ] },
             ""OSCE_iAC.sp_GetParentTreeNode"": { ""results"": [ { ""columns"": [""Name nvarchar(50)"", ""Selector nvarchar(max)"", ""ChildCount int""], ""rows"": [[""Development"", """ + B64("[{\"id\":[\"dev\"]}]") + @""", 1]] } ] } },
           ""statements"": { ""FROM v_UserInfo"": { ""results"": [ { ""columns"": [""UserGuid nvarchar(36)"", ""UserName nvarchar(64)"", ""RoleDisplayName nvarchar(64)"",
             ""DomainName nvarchar(64)"", ""FullName nvarchar(64)"", ""MailAddress nvarchar(64)"", ""PhoneNumber nvarchar(64)"", ""MobilePhoneNumber nvarchar(64)"",
@@ -105,6 +107,16 @@ namespace Security.Tests
             Assert.Equal("acme", (string)node["selector"][0]["id"][1]);
             Assert.Equal("Development", (string)node["parentSelectors"][0]["name"]);
             Assert.Contains("OSCE_iAC.sp_GetTreeNode @Selector='W3siaWQiOlsiZGV2Il19XQ=='", web.SqlLog);
+        }
+    
+        [Fact]
+        public void APolicyFlagQueuesThePolicyAndLinksItsRules()
+        {
+            var r = Call("scheduler", "policyFlag", @"{ ""policyGuid"": ""0a000000-0000-4000-8000-000000000001"", ""taskGuid"": ""t-1"" }");
+            Assert.Equal(1, (int)r["Meta"]["result"]);
+            Assert.Contains("OSCE_iAC.sp_InsertContentHistory @ActionType=", web.SqlLog);
+            Assert.Contains("OSCE_iAC.sp_QueryPolicySettings @PolicyTaskID='t-1'", web.SqlLog);
+            Assert.Contains("OSCE_iAC.sp_InsertPolicyRule @PolicyGuid='0a000000-0000-4000-8000-000000000001', @RuleGuidList='R-1,R-2'", web.SqlLog);
         }
     }
 }
