@@ -118,5 +118,22 @@ namespace Security.Tests
             Assert.Contains("OSCE_iAC.sp_QueryPolicySettings @PolicyTaskID='t-1'", web.SqlLog);
             Assert.Contains("OSCE_iAC.sp_InsertPolicyRule @PolicyGuid='0a000000-0000-4000-8000-000000000001', @RuleGuidList='R-1,R-2'", web.SqlLog);
         }
+    
+        [Fact]
+        public void ARuleImportFileCannotBeDecryptedWithoutTheProductsKey()
+        {
+            var req = (System.Net.HttpWebRequest)System.Net.WebRequest.Create($"http://127.0.0.1:{web.Port}/IacApi.ashx");
+            req.Method = "POST";
+            new AlmeZo.CALLEDOR.Web.Utilities.WebApiSessionIDHelper().AttachWebApiSessionID("http", "127.0.0.1", web.Port.ToString(), ref req);
+            req.Headers["X-FilePost-Type"] = "RuleImportMain";
+            req.ContentType = "multipart/form-data; boundary=b0";
+            using (var w = new System.IO.StreamWriter(req.GetRequestStream()))
+                w.Write("--b0\r\nContent-Disposition: form-data; name=\"file\"; filename=\"criteria_set.acexport\"\r\n\r\nU2FsdGVk\r\n--b0--\r\n");
+            using (var resp = req.GetResponse())
+            {
+                var r = JObject.Parse(new System.IO.StreamReader(resp.GetResponseStream()).ReadToEnd());
+                Assert.Equal(-207, (int)r["Data"]["error"]["errorCode"]);
+            }
+        }
     }
 }
