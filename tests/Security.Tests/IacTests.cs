@@ -12,9 +12,11 @@ namespace Security.Tests
 {
     /// <summary>The iAC parts: 044 (CSSL pattern tree), 011 (IacTMCSSUpdateHandler), 040 (web back end).</summary>
     [Collection("ProductRegistry")]
-    public class IacTests
+    public class IacTests : IDisposable
     {
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "iac-" + Path.GetRandomFileName())).FullName;
+
+        public void Dispose() { try { Directory.Delete(dir, true); } catch (IOException) { } }
 
         /// <summary>A pattern as the extractor stand-in reads it: one selector a line (a parent category with a
         /// gray subcategory, a plain category; a vendor, an application, two 1.2 versions and one 2.0).</summary>
