@@ -26,6 +26,7 @@ namespace Security.Tests
             ""OSCE_iAC.sp_GetTreeNode"": { ""results"": [ { ""columns"": [" + Tree + @"], ""rows"": [[0, """ + B64("[{\"id\":[\"dev\",\"acme\"]}]") + @""", ""Acme"", 2, -1, 100, -1, -1, -1, -1, -1, -1, -1, 1, 1, 1, """ + B64("[{\"id\":[\"dev\"]}]") + @"""]] } ] },
             ""OSCE_iAC.sp_QueryPolicySettings"": { ""results"": [ { ""columns"": [""PolicyID uniqueidentifier"", ""Settings nvarchar(max)""],
                 ""rows"": [[""0A000000-0000-4000-8000-000000000001"", ""{\""data\"":[{\""settings\"":{\""ruleMappings\"":{\""R-1\"":{},\""R-2\"":{}}}}]}""]] } ] },
+            ""OSCE_iAC.sp_InsertRaw"": { ""results"": [ { ""columns"": [""RawGuid varchar(36)"", ""CreatedTime datetime"", ""RawStatus varchar(8)""], ""rows"": [[""H-1"", ""2026-01-01T00:00:00"", ""0""]] } ] },
             ""OSCE_iAC.sp_GetParentTreeNode"": { ""results"": [ { ""columns"": [""Name nvarchar(50)"", ""Selector nvarchar(max)"", ""ChildCount int""], ""rows"": [[""Development"", """ + B64("[{\"id\":[\"dev\"]}]") + @""", 1]] } ] } },
           ""statements"": { ""FROM v_UserInfo"": { ""results"": [ { ""columns"": [""UserGuid nvarchar(36)"", ""UserName nvarchar(64)"", ""RoleDisplayName nvarchar(64)"",
             ""DomainName nvarchar(64)"", ""FullName nvarchar(64)"", ""MailAddress nvarchar(64)"", ""PhoneNumber nvarchar(64)"", ""MobilePhoneNumber nvarchar(64)"",
@@ -119,21 +120,44 @@ namespace Security.Tests
             Assert.Contains("OSCE_iAC.sp_InsertPolicyRule @PolicyGuid='0a000000-0000-4000-8000-000000000001', @RuleGuidList='R-1,R-2'", web.SqlLog);
         }
     
-        [Fact]
-        public void ARuleImportFileCannotBeDecryptedWithoutTheProductsKey()
+        /// <summary>A file upload (multipart) of the given kind (X-FilePost-Type).</summary>
+        JObject Upload(string type, string fileName, byte[] content)
         {
             var req = (System.Net.HttpWebRequest)System.Net.WebRequest.Create($"http://127.0.0.1:{web.Port}/IacApi.ashx");
             req.Method = "POST";
             new AlmeZo.CALLEDOR.Web.Utilities.WebApiSessionIDHelper().AttachWebApiSessionID("http", "127.0.0.1", web.Port.ToString(), ref req);
-            req.Headers["X-FilePost-Type"] = "RuleImportMain";
+            req.Headers["X-FilePost-Type"] = type;
             req.ContentType = "multipart/form-data; boundary=b0";
-            using (var w = new System.IO.StreamWriter(req.GetRequestStream()))
-                w.Write("--b0\r\nContent-Disposition: form-data; name=\"file\"; filename=\"criteria_set.acexport\"\r\n\r\nU2FsdGVk\r\n--b0--\r\n");
-            using (var resp = req.GetResponse())
+            using (var w = req.GetRequestStream())
             {
-                var r = JObject.Parse(new System.IO.StreamReader(resp.GetResponseStream()).ReadToEnd());
-                Assert.Equal(-207, (int)r["Data"]["error"]["errorCode"]);
+                var head = Encoding.ASCII.GetBytes($"--b0\r\nContent-Disposition: form-data; name=\"file\"; filename=\"{fileName}\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+                var tail = Encoding.ASCII.GetBytes("\r\n--b0--\r\n");
+                w.Write(head, 0, head.Length); w.Write(content, 0, content.Length); w.Write(tail, 0, tail.Length);
             }
+            using (var resp = req.GetResponse())
+                return JObject.Parse(new System.IO.StreamReader(resp.GetResponseStream()).ReadToEnd());
+        }
+
+        [Fact]
+        public void ARuleImportFileCannotBeDecryptedWithoutTheProductsKey()
+        {
+            var r = Upload("RuleImportMain", "criteria_set.acexport", Encoding.ASCII.GetBytes("U2FsdGVk"));
+            Assert.Equal(-207, (int)r["Data"]["error"]["errorCode"]);
+        }
+
+        [Fact]
+        public void AnUploadedHashListZipIsDeduplicatedAndStored()
+        {
+            string h1 = new string('a', 40), h2 = new string('b', 40);
+            var zip = new System.IO.MemoryStream();
+            using (var a = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
+            using (var w = new System.IO.StreamWriter(a.CreateEntry("hashes.csv").Open()))
+                w.Write($"\"File Hash,File Path\"\n{h1},c:\\a.exe\n{h2},c:\\b.exe\n{h1},c:\\c.exe\n");
+            var r = Upload("HashUpload", "hashes.zip", zip.ToArray());
+            Assert.Equal(0, (int)r["Data"]["error"]["errorCode"]);
+            Assert.Equal(2, (int)r["Data"]["data"]["hashTotalCount"]);
+            Assert.Equal(1, (int)r["Data"]["data"]["hashDuplicatedCount"]);
+            Assert.Contains($"OSCE_iAC.sp_InsertRaw @RawGuid='00000000-0000-0000-0000-000000000000', @DuplicateCount='1', @RecordCount='2', @RawData='{h1},c:\\a.exe,,{h2},c:\\b.exe,,'", web.SqlLog);
         }
     }
 }
