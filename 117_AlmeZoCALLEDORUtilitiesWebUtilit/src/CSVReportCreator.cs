@@ -29,7 +29,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
       m_iConnStr = connStr;
       InstanceWrapper iw = new InstanceWrapper(m_iConnStr);
-      iw.GetTemplateInfoByInstanceID(this.m_InstID, ref m_TempIDList, ref m_TempNameList);
+      iw.GetTemplateInfoByInstanceID(this.m_InstID, out m_TempIDList, out m_TempNameList);
 
     }
 
@@ -151,7 +151,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                   unit.ViewID,
                   this.m_Instance.DateFrom.ToString(),
                   this.m_Instance.DateTo.ToString(),
-                  unit.GetProperties(FieldType.General).TopN);
+                  unit.GetProperties(FieldType.Data).TopN);
 
                 // Dates are formatted with a fixed en-US culture and an ISO-like pattern, so the
                 // follow-up export gets the same text whatever the server culture is.
@@ -159,7 +159,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                   this.m_InstID, this.m_Instance.ReportID, this.m_issuerGuid,
                   this.m_Instance.DateFrom.ToString("yyyy-MM-ddTHH:mm:ss", new CultureInfo("en-US", true)),
                   this.m_Instance.DateTo.ToString("yyyy-MM-ddTHH:mm:ss", new CultureInfo("en-US", true)),
-                  unit.GetProperties(FieldType.General).TopN);
+                  unit.GetProperties(FieldType.Data).TopN);
               }
             }
           }
@@ -192,14 +192,14 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
       int head = 1;
       switch (unit.MyType)
       {
-        case ContentType.LabelPrompt:
+        case ContentType.StaticText:
           sWriter.WriteLine(priority + m_StrToken +
             unit.Title + m_StrToken +
             unit.Message + m_StrToken);
           return;
-        case ContentType.Pie:
-        case ContentType.Bar:
-        case ContentType.StackedBar:
+        case ContentType.PieChart:
+        case ContentType.BarChart:
+        case ContentType.LineChart:
           ChartData chartData = (ChartData)data;
           sWriter.WriteLine(priority + m_StrToken + unit.Title);
           if (!chartData.HasData)
@@ -239,7 +239,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             strBuilder.Clear();
           }
           break;
-        case ContentType.Table:
+        case ContentType.DynamicTable:
           sWriter.WriteLine(priority + m_StrToken + unit.Title);
           TableData tblData = (TableData)data;
           if (!tblData.HasData)
@@ -494,7 +494,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
       // Add  MCP account tree root
       AlmeZo.CALLEDOR.Utilities.WebUtilities.ACLProvider Provider = new
-        AlmeZo.CALLEDOR.Utilities.WebUtilities.ACLProvider(AlmeZo.CALLEDOR.Utilities.WebUtilities.ACLProvider.ACLProviderType.AzureSql);
+        AlmeZo.CALLEDOR.Utilities.WebUtilities.ACLProvider(AlmeZo.CALLEDOR.Utilities.WebUtilities.ACLProvider.ACLProviderType.DATABASE);
       Provider.Initial(m_iConnStr.GetConnectionString());
 
       ACLProvider.tb_TreeNodeEntry productTreeRoot = Provider.GetProductTreeRootNode();

@@ -57,14 +57,14 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             // null.
             switch (this.m_aUnit.MyType)
             {
-                case ContentType.TEXT:
+                case ContentType.StaticText:
                     m_logger.Debug(string.Format("ReadResult,  Trigger ReadTextData()"));
                     this.m_ContentData = this.ReadTextData();
                     break;
-                case ContentType.PIE:
-                case ContentType.BAR:
-                case ContentType.LINE:
-                case ContentType.RADAR:
+                case ContentType.PieChart:
+                case ContentType.BarChart:
+                case ContentType.LineChart:
+                case ContentType.GroupPieChart:
                     m_logger.Debug(string.Format("ReadResult,  Trigger ReadChartData()"));
                     ChartData reChart = this.ReadChartData();
                     // Axis titles come from the unit and are set after reading, so they are filled
@@ -74,7 +74,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     reChart.ValueTitle = this.m_aUnit.ValueTitle;
                     this.m_ContentData = reChart;
                     break;
-                case ContentType.TABLE:
+                case ContentType.DynamicTable:
                     m_logger.Debug(string.Format("ReadResult,  Trigger ReadTableData()"));
                     TableData reTable = this.ReadTableData();
                     reTable.CategoryTitle = this.m_aUnit.CategoryTitle;
@@ -83,7 +83,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     reTable.DataTitle = this.m_aUnit.ValueTitle;
                     this.m_ContentData = reTable;
                     break;
-                case ContentType.GRID:
+                case ContentType.GridTable:
                     m_logger.Debug(string.Format("ReadResult,  Trigger ReadGridData()"));
                     GridData reGrid = this.ReadGridData();
                     this.m_ContentData = reGrid;
@@ -111,7 +111,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         {
             return new TextData()
             {
-                Type = ContentType.TEXT,
+                Type = ContentType.StaticText,
                 Title = m_aUnit.Title,
                 Message = m_aUnit.Message,
                 Style = m_aUnit.StyleDoc,
@@ -483,7 +483,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             DataTable resultTable = new DataTable();
             // For pie charts a second table, when present, is read instead of table 0; it can
             // carry a trailing Color column.
-            if (aResultAnalyizer.Count > 1 && reChartData.Type == ContentType.PIE)
+            if (aResultAnalyizer.Count > 1 && reChartData.Type == ContentType.PieChart)
             {
                 resultTable = aResultAnalyizer.GetTableAt(1);
             }

@@ -5,7 +5,7 @@ using System.Xml;
 using System.IO;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery;
 using log4net;
-using ReportUtility = AlmeZo.CALLEDOR.Utilities.ReportUtility;
+using ReportUtility = AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard.ReportUtility;
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 {
     #region Sort
@@ -32,10 +32,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             OrderType o = m_OrderType;
             switch (o)
             {
-                case OrderType.Descending://因為要拿ASC的第一個，因此Order by 都是ASC
+                case OrderType.DESC://因為要拿ASC的第一個，因此Order by 都是ASC
                     // Descending reverses the comparison, so the largest value sorts first.
                     return bItem.RowData.CompareTo(aItem.RowData);
-                case OrderType.Ascending:
+                case OrderType.ASC:
                     return aItem.RowData.CompareTo(bItem.RowData);
                 default:
                     // An unknown order sorts descending.
@@ -65,11 +65,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             if (bItem.RowData.Length == 0) bItem.RowData = float.MinValue.ToString();
             switch (this.m_OrderType)
             {
-                case OrderType.Descending://因為要拿ASC的第一個，因此Order by 都是ASC
+                case OrderType.DESC://因為要拿ASC的第一個，因此Order by 都是ASC
                     // This is reversed from the string and date comparers: Descending puts the
                     // smaller value first here, and Ascending puts the larger value first.
                     return float.Parse(aItem.RowData).CompareTo(float.Parse(bItem.RowData));
-                case OrderType.Ascending:
+                case OrderType.ASC:
                     return float.Parse(bItem.RowData).CompareTo(float.Parse(aItem.RowData));
                 default:
                     // float.Parse uses the current culture, so a value that is not numeric throws
@@ -100,9 +100,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             if (bItem.RowData.Length == 0) bItem.RowData = DateTime.MinValue.ToString();
             switch (this.m_OrderType)
             {
-                case OrderType.Descending://因為要拿ASC的第一個，因此Order by 都是ASC
+                case OrderType.DESC://因為要拿ASC的第一個，因此Order by 都是ASC
                     return DateTime.Parse(bItem.RowData).CompareTo(DateTime.Parse(aItem.RowData));
-                case OrderType.Ascending:
+                case OrderType.ASC:
                     return DateTime.Parse(aItem.RowData).CompareTo(DateTime.Parse(bItem.RowData));
                 default:
                     return DateTime.Parse(bItem.RowData).CompareTo(DateTime.Parse(aItem.RowData));

@@ -10,8 +10,6 @@ using System.Globalization;
 using log4net;
 
 using AlmeZo.CALLEDOR.Utilities.Configuration;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.Database;
-using AlmeZo.CALLEDOR.Utilities.Software;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
@@ -83,7 +81,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             config.SetConfiguration("XML_Schema_File_Path", xsdpath);
             config.SetConfiguration("Log4Net_Config_File_Path", log4netconfigpath);
             config.SetConfiguration("Connection_String_Reader", m_iConnStr);
-            m_AdHocQuery = new AdHocQuery.AdHocQuery(config, PoolType.Report);
+            m_AdHocQuery = new AdHocQuery.AdHocQuery(config, PoolType.ReportService);
         }
 
         private void CalculateDataRange(DateTime from, DateTime to, bool isusecalendar)
@@ -176,10 +174,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     {
                         case ContentType.PieChart:
                         case ContentType.BarChart:
-                        case ContentType.LineCart:
-                        case ContentType.AreaChart:
+                        case ContentType.LineChart:
+                        case ContentType.GroupPieChart:
                         case ContentType.GridTable:
-                        case ContentType.ListChart:
+                        case ContentType.DynamicTable:
                             m_logger.Info(string.Format("[InstanceID = {0}] Start to compose query document. query document name= {1}", m_InstId, queryDocName));
                             DateTime currentTime = DateTime.Now;
                             ComposeQueryDocs(ref aUnit, queryDocName);
@@ -200,14 +198,14 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             m_logger.Info(string.Format("[InstanceID = {0}] Execute queryjob: query all, not set time priod ", m_InstId));
             m_AdHocQuery.EnableScopeSubscription(m_Instance.ReportID);
             m_AdHocQuery.DisableDateSubscription();
-            qReader = m_AdHocQuery.ExecuteJob(qJob, PoolType.Report);
+            qReader = m_AdHocQuery.ExecuteJob(qJob, PoolType.ReportService);
         }
         private void ExecutJob(out QueryResultReader qReader, ref QueryJobWrapper qJob, string datefrom, string dateto)
         {
             m_logger.Info(string.Format("[InstanceID = {0}] Execute queryjob: data period from {1} to {2} ", m_InstId, datefrom, dateto));
             m_AdHocQuery.EnableScopeSubscription(m_Instance.ReportID);
             m_AdHocQuery.EnableDateSubscription(datefrom, dateto);
-            qReader = m_AdHocQuery.ExecuteJob(qJob, PoolType.Report);
+            qReader = m_AdHocQuery.ExecuteJob(qJob, PoolType.ReportService);
         }
 
         private QueryDocWrapper InitQueryDocWrapper(string queryDocName, ContentUnit aUnit)
@@ -228,13 +226,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                         doc.UserGuid = m_IssuerGuid;
                         // Product scope types other than these two leave the document's scope
                         // unchanged.
-                        if (m_Instance.ProductScopeType == ProductScopeType.CALLEDOR)
+                        if (m_Instance.ProductScopeType == ProductScopeType.ProductDirectory)
                         {
-                            doc.QueryProductScope = QueryDoc_ProductScope.NativeProductsOnly;
+                            doc.QueryProductScope = QueryDoc_ProductScope.ProductDirectory;
                         }
-                        else if (m_Instance.ProductScopeType == ProductScopeType.CALLEDOR_CSM)
+                        else if (m_Instance.ProductScopeType == ProductScopeType.InventoryViewGrouping)
                         {
-                            doc.QueryProductScope = QueryDoc_ProductScope.AllProducts;
+                            doc.QueryProductScope = QueryDoc_ProductScope.InventoryViewGrouping;
                         }
                     }
                     else
@@ -256,13 +254,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 doc.Name = queryDocName;
                 doc.UserGuid = m_IssuerGuid;
 
-                if (m_Instance.ProductScopeType == ProductScopeType.CALLEDOR)
+                if (m_Instance.ProductScopeType == ProductScopeType.ProductDirectory)
                 {
-                    doc.QueryProductScope = QueryDoc_ProductScope.NativeProductsOnly;
+                    doc.QueryProductScope = QueryDoc_ProductScope.ProductDirectory;
                 }
-                else if (m_Instance.ProductScopeType == ProductScopeType.CALLEDOR_CSM)
+                else if (m_Instance.ProductScopeType == ProductScopeType.InventoryViewGrouping)
                 {
-                    doc.QueryProductScope = QueryDoc_ProductScope.AllProducts;
+                    doc.QueryProductScope = QueryDoc_ProductScope.InventoryViewGrouping;
                 }
             }
             m_logger.Info(string.Format("[InstanceID = {0}] Finish InitQueryDocWrapper(), doc.QueryProductScope={1}", m_InstId, doc.QueryProductScope.ToString()));
@@ -417,7 +415,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             TranslateResultResultTable(ref qTable);
 
             #region 3: Start to Export result view
-            if (aUnit.MyType == ContentType.ListChart)
+            if (aUnit.MyType == ContentType.DynamicTable)
             {
                 // Color is always the last column, so the first pass removes it. No later pass
                 // finds a Color column, so only Color is dropped.
@@ -434,7 +432,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 m_logger.Info(string.Format("[InstanceID = {0}] Result is Empty. Count of Row is 0", m_InstId));
                 m_logger.Info(string.Format("[InstanceID = {0}] FINISH ComposeQueryDocs() ", m_InstId));
                 //Output csv file if the output format is csv
-                if (m_Instance.Format == OutputFormat.CSV && aUnit.MyType == ContentType.ListChart)
+                if (m_Instance.Format == OutputFormat.CSV && aUnit.MyType == ContentType.DynamicTable)
                 {
                     // The file name is cut at the first '.' in the whole path. No dot may appear
                     // in the directories before it.
@@ -448,7 +446,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             List<DataTable> refView = new List<DataTable>();
             DateTime nowtime = DateTime.Now;
             #region 3.1: if Grid Table: have different behavior....
-            if (aUnit.MyType == ContentType.ListChart)
+            if (aUnit.MyType == ContentType.DynamicTable)
             {
                 #region Grid Type
                 //add additional reference view
@@ -534,7 +532,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     int rcount = resultTable.Rows.Count;
                     // Only grid tables are cut to TopN. A TopN of zero or less, or one at or above
                     // the row count, keeps every row.
-                    if (aUnit.MyType == ContentType.ListChart)
+                    if (aUnit.MyType == ContentType.DynamicTable)
                     {
                         int topN = aUnit.GetProperties(FieldType.Data).TopN;
                         if (topN > 0 && topN < rcount)
@@ -555,7 +553,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                             // Only time-grouped columns are cast to DateTime below. Those cells
                             // must hold DateTime values, or the cast throws and the method returns
                             // false.
-                            if (type == GroupType.None || type == GroupType.Undefined)//date, numeric value
+                            if (type == GroupType.None || type == GroupType.Unknown)//date, numeric value
                             {
                                 if (row[column] == null || row[column].ToString() == string.Empty)
                                 {
@@ -697,7 +695,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             // no data fields either, the sort string stays empty.
             if (sortstr == string.Empty && aUnit.DataField.Count > 0)
             {
-                sortstr = string.Format("{0} {1} ", aUnit.DataField[0].Name, OrderType.Descending);
+                sortstr = string.Format("{0} {1} ", aUnit.DataField[0].Name, OrderType.DESC);
             }
             else
             {
@@ -791,11 +789,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     criteria.FieldType = this.m_UMeta.GetFieldTypeByFieldId(criteria.FieldId);
                     criteria.MatchCondition = "AND";
                     List<string> valueKeys = new List<string>();
-                    m_UMeta.GetParameterNames(criteria.FieldId, aUnit.ViewID, ref valueKeys);
+                    m_UMeta.GetParameterNames(criteria.FieldId, aUnit.ViewID, out valueKeys);
                     criteria.CriterionType = CriterionType.Parameter.ToString();
                     qDoc.AddCriterion(criteria);
                 }
-                if (aUnit.MyType == ContentType.ListChart)
+                if (aUnit.MyType == ContentType.DynamicTable)
                 {//Grid Table
                     for (int ds = 0; ds < aUnit.DataCount; ds++)
                     {
@@ -862,7 +860,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 if (m_AdhocQueryReader != null && m_AdhocQueryReader.FailReason == string.Empty)
                 {
                     filePath = m_AdhocQueryReader.GetResultByName(docName).FilePath;
-                    if (aUnit.MyType == ContentType.ListChart)
+                    if (aUnit.MyType == ContentType.DynamicTable)
                     {
                         ReadRegularResultToTable(ref aUnit, filePath, selectFieldIDs.ToArray(), ref qTable);
                     }
@@ -1454,7 +1452,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             string ProviderName;
             job.DBProfile_ConnectionString = m_iConnStr.GetConnectionString(m_iConnStr.ConnStrKey, out ProviderName);
             job.DBProfile_ProviderName = ProviderName;
-            job.ResultSerializerType = ResultSerializeType.XML_NoHeader_UnPivoted_UnGrouped;
+            job.ResultSerializerType = ResultSerializeType.XML;
             if (hasTranslator)
             {
                 job.ITranslator = m_UTranslator;
@@ -1474,7 +1472,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             // The result file is named by job ID. Units of one template share the same job file
             // path.
             job.ResultSerializerFilePath = m_strQueryResultExportDir + jobID + ".xml";
-            job.ResultSerializerType = ResultSerializeType.XML_NoHeader_UnPivoted_UnGrouped;
+            job.ResultSerializerType = ResultSerializeType.XML;
             if (hasTranslator)
             {
                 job.ITranslator = m_UTranslator;
@@ -1615,7 +1613,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             string sortString = string.Empty;
             // Table columns are laid out as categories, then series, then the data value at index
             // fieldCount. Sort indexes depend on that order.
-            if (propertyCat.SortedFieldType != FieldType.None && aUnit.CategoryCount > 0)
+            if (propertyCat.SortedFieldType != FieldType.Unknown && aUnit.CategoryCount > 0)
             {
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < aUnit.CategoryCount; i++)
@@ -1628,7 +1626,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     }
                     else
                     {
-                        if (propertyCat.TypeOfSortedOn == SortedOn.Data)
+                        if (propertyCat.TypeOfSortedOn == SortedOn.Value)
                         {
                             sb.Append(string.Format(" [{0}] {1},", aTable.Columns[fieldCount].ColumnName, propertyCat.OrderBy.ToString()));
                         }
@@ -1643,7 +1641,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
 
             Property propertySeries = aUnit.GetProperties(FieldType.Series);
-            if (propertySeries.SortedFieldType != FieldType.None && aUnit.SeriesCount > 0)
+            if (propertySeries.SortedFieldType != FieldType.Unknown && aUnit.SeriesCount > 0)
             {
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < aUnit.SeriesCount; i++)
@@ -1654,11 +1652,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     }
                     else
                     {
-                        if (propertySeries.TypeOfSortedOn == SortedOn.Data)
+                        if (propertySeries.TypeOfSortedOn == SortedOn.Value)
                         {
                             // This avoids adding the data column twice when the category sort
                             // already uses it.
-                            if (propertyCat.TypeOfSortedOn != SortedOn.Data)
+                            if (propertyCat.TypeOfSortedOn != SortedOn.Value)
                             {
                                 sb.Append(string.Format(" [{0}] {1},", aTable.Columns[fieldCount].ColumnName, propertySeries.OrderBy.ToString()));
                             }

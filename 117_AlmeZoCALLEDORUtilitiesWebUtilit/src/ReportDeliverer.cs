@@ -8,12 +8,9 @@ using System.Data.SqlClient;
 
 using log4net;
 using log4net.Config;
-using AdHocQuery.NET;
 
-using AlmeZo.DCOM;
 using AlmeZo.CALLEDOR.Utilities;
 using AlmeZo.CALLEDOR.Utilities.DB;
-using AlmeZo.CALLEDOR.Utilities.Log;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
@@ -607,8 +604,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     iReportVersion = Int32.Parse(dr["RPT_Version"].ToString());
                     iOutputFormat = Int32.Parse(dr["RPT_OutputFormat"].ToString());
                     strInstanceID = dr["RPT_InstanceID"].ToString();
-                    if ((iReportVersion != (Int32)TemplateVersion.Regular) &&
-                        (iOutputFormat == (Int32)OldOutputFormat.DOCX))
+                    if ((iReportVersion != (Int32)TemplateVersion.CM50) &&
+                        (iOutputFormat == (Int32)OldOutputFormat.DOC))
                     {
                         strReportFilePath = Path.Combine(strOldFolder, strInstanceID + ".docx");
                         m_logger.DebugFormat("IsNeedWordSplitTool: strReportFilePath = {0}", strReportFilePath);
@@ -701,7 +698,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                             // only finished reports get download links.
                             if (iReportStatus == 110)
                             {
-                                if (iReportVersion != (Int32)TemplateVersion.Regular)
+                                if (iReportVersion != (Int32)TemplateVersion.CM50)
                                 {
                                     strFormat = ((OldOutputFormat)iOutputFormat).ToString();
                                     strInstanceID = dr["RPT_InstanceID"].ToString();
@@ -780,7 +777,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                 {
                                     //RPT.InstanceID, RPT.OutputFormat, RPT.Status
                                     String pathList = string.Empty;
-                                    if (reader.GetInt32(3) == (Int32)TemplateVersion.Regular)//store in different folder with different format
+                                    if (reader.GetInt32(3) == (Int32)TemplateVersion.CM50)//store in different folder with different format
                                     {
                                         pathList = AddNewReports(id, reader.GetInt32(1), reader.GetString(4), ref dictResultList);
                                         m_logger.Debug(String.Format(" New report format : file Name = {0}", pathList));
@@ -871,13 +868,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     mainFileShortname += rptExtension;
                     m_logger.DebugFormat("__{0}__: {1}: mainFileShortPath = {2}", this.GetType().Name, MethodBase.GetCurrentMethod().Name, mainFileShortname);
                     break;
-                case (Int32)OldOutputFormat.DOCX:
+                case (Int32)OldOutputFormat.DOC:
                     mainFilename += wordExtension;
                     m_logger.DebugFormat("__{0}__: {1}: mainFilePath = {2}", this.GetType().Name, MethodBase.GetCurrentMethod().Name, mainFilename);
                     mainFileShortname += wordExtension;
                     m_logger.DebugFormat("__{0}__: {1}: mainFileShortPath = {2}", this.GetType().Name, MethodBase.GetCurrentMethod().Name, mainFileShortname);
                     break;
-                case (Int32)OldOutputFormat.XLSX:
+                case (Int32)OldOutputFormat.XLS:
                     mainFilename += xlsExtension;
                     m_logger.DebugFormat("__{0}__: {1}: mainFilePath = {2}", this.GetType().Name, MethodBase.GetCurrentMethod().Name, mainFilename);
                     mainFileShortname += xlsExtension;
@@ -1177,7 +1174,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         {
             String strResult = string.Empty;
             strResult += FactoryResource.MailBody_Regular;
-            strResult += GetReportInfoBodyByID(m_InstIDs[0], m_ReportName, m_From, m_To, TemplateVersion.Regular );
+            strResult += GetReportInfoBodyByID(m_InstIDs[0], m_ReportName, m_From, m_To, TemplateVersion.CM50 );
 
             return strResult;
         }
@@ -1192,7 +1189,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
             DateTime from, to;
             string name, id;
-            TemplateVersion version = TemplateVersion.Regular;
+            TemplateVersion version = TemplateVersion.CM50;
             StringBuilder builder = new StringBuilder();
             for (int i = 0; i < m_InstIDs.Count; i++)
             {

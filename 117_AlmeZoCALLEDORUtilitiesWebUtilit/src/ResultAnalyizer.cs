@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery;
 using log4net;
-using ReportUtility = AlmeZo.CALLEDOR.Utilities.ReportUtility;
+using ReportUtility = AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard.ReportUtility;
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 {
     /// <summary>
@@ -235,7 +235,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     // table uses the same sort and top-N settings.
                     Property category = aUnit.GetProperties(FieldType.Category);
                     //如果沒有進行相關Sorted設定進行過濾處理的話....
-                    if (category.SortedFieldType != FieldType.NONE)
+                    if (category.SortedFieldType != FieldType.Unknown)
                     {
                         m_logger.Debug(string.Format("Category/Row Property = {0}", category.OuterXml));
                         //KeepTopN Rows, 但是TopN為空時直接吻掉，不進行過濾
@@ -263,7 +263,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     m_logger.Debug(string.Format("Field = {0} is not Time Field", aUnit.SeriesField[i]));
                     int TopN = 0;
                     Property series = aUnit.GetProperties(FieldType.Series);
-                    if (series.SortedFieldType != FieldType.NONE)
+                    if (series.SortedFieldType != FieldType.Unknown)
                     {
                         m_logger.Debug(string.Format("Series/Column Property = {0}", series.OuterXml));
                         //KeepTopN Rows
@@ -288,7 +288,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         /// 已知在AdHocQuery Result的時間區間如何編組
         /// Generate a List of time group of specific time range.
         /// </summary>
-        /// <param name="type">GroupType: Minute,Hour,Week or Month</param>
+        /// <param name="type">GroupType: Hour, Day, Week or Month</param>
         /// <param name="from">Start time</param>
         /// <param name="to">End time</param>
         /// <returns></returns>
@@ -302,8 +302,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             switch (type)
             {
                 // Only the minutes are removed, seconds stay. Example: 08:47:15 becomes 08:00:15.
-                case GroupType.Minute: checkPoint = checkPoint.AddMinutes(-checkPoint.Minute); break;
-                case GroupType.Hour: checkPoint = checkPoint.Date; break;
+                case GroupType.Hour: checkPoint = checkPoint.AddMinutes(-checkPoint.Minute); break;
+                case GroupType.Day: checkPoint = checkPoint.Date; break;
                 case GroupType.Week: checkPoint = checkPoint.AddDays(-(int)checkPoint.DayOfWeek).Date; break;
                 case GroupType.Month: checkPoint = new DateTime(checkPoint.Year, checkPoint.Month, 1); break;
             }
@@ -346,7 +346,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         /// <returns></returns>
         private string GetTimeLabel(GroupType gType, TimeRange pair)
         {
-            if (gType == GroupType.Minute) return pair.StartTime;
+            if (gType == GroupType.Hour) return pair.StartTime;
             return pair.StartDay;
         }
     }

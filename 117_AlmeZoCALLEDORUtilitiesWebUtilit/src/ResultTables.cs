@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery;
-using ReportUtility = AlmeZo.CALLEDOR.Utilities.ReportUtility;
+using ReportUtility = AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard.ReportUtility;
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 {
     /// <summary>
@@ -258,7 +258,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         /// <summary>
         /// Generate a List of time group of specific time range.
         /// </summary>
-        /// <param name="type">GroupType: Minute,Hour,Week or Month</param>
+        /// <param name="type">GroupType: Hour, Day, Week or Month</param>
         /// <param name="from">Start time</param>
         /// <param name="to">End time</param>
         /// <returns></returns>
@@ -271,8 +271,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             switch (type)
             {
                 // This drops only the minutes; seconds stay. Example: 10:25:30 becomes 10:00:30.
-                case GroupType.Minute: checkPoint = checkPoint.AddMinutes(-checkPoint.Minute); break;
-                case GroupType.Hour: checkPoint = checkPoint.Date; break;
+                case GroupType.Hour: checkPoint = checkPoint.AddMinutes(-checkPoint.Minute); break;
+                case GroupType.Day: checkPoint = checkPoint.Date; break;
                 // Weeks start on Sunday. Example: a Wednesday steps back 3 days to Sunday at
                 // midnight.
                 case GroupType.Week: checkPoint = checkPoint.AddDays(-(int)checkPoint.DayOfWeek).Date; break;
@@ -317,9 +317,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         /// <returns></returns>
         private string GetTimeLabel(GroupType gType, TimeRange pair)
         {
-            // Minute buckets use the start time as the label; all other types use the start day,
-            // so Hour buckets in one day share a label.
-            if (gType == GroupType.Minute) return pair.StartTime;
+            // Hour buckets use the start time as the label; all other types use the start day,
+            // so Day buckets show the date alone.
+            if (gType == GroupType.Hour) return pair.StartTime;
             return pair.StartDay;
         }
     }

@@ -9,7 +9,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
         public TextData()
         {
-            m_CType = ContentType.Text;
+            m_CType = ContentType.StaticText;
         }
         public string Message
         {

@@ -61,16 +61,16 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 			{
 				switch (this.m_Instance.Format)
 				{
-					case OutputFormat.OutputPDF:
+					case OutputFormat.PDF:
 						outFileSuffix = ".pdf";
 						break;
-					case OutputFormat.OutputHTML:
+					case OutputFormat.HTML:
 						outFileSuffix = ".html";
 						break;
-					case OutputFormat.OutputXML:
+					case OutputFormat.XML:
 						outFileSuffix = ".xml";
 						break;
-					case OutputFormat.OutputCSV:
+					case OutputFormat.CSV:
 						outFileSuffix = ".csv";
 						break;
 					default:

@@ -9,7 +9,6 @@ using log4net.Config;
 
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.UserInterface;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 {
@@ -22,7 +21,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         public GridData(string title)
         {
             m_Title = title;
-            m_CType = ContentType.GridData;
+            m_CType = ContentType.GridTable;
             m_ResultTables = new List<GridTable>();
         }
 
@@ -144,7 +143,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
         public TableData()
         {
-            m_CType = ContentType.TableData;
+            m_CType = ContentType.DynamicTable;
             m_ColumnNames = new string[0];
             m_ValueSet = new Dictionary<string, double>();
             m_CategoryMapping = new Dictionary<string, List<string>>();

@@ -44,7 +44,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             InstanceWrapper wrap = new InstanceWrapper(m_iConnStr);
             // Fills the template ID and name lists in matching order. CreateReport walks the IDs
             // in that order and WriteReportInfo lists the names in that order.
-            wrap.GetTemplateInfoByInstanceID(this.m_InstID, ref this.m_TempIDList, ref this.m_TempNameList);
+            wrap.GetTemplateInfoByInstanceID(this.m_InstID, out this.m_TempIDList, out this.m_TempNameList);
 
         }
 
@@ -201,7 +201,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                         , unit.ViewID
                                         , m_Instance.DateFrom.ToString()
                                         , m_Instance.DateTo.ToString()
-                                        , unit.GetProperties(FieldType.CATEGORY).TopN
+                                        , unit.GetProperties(FieldType.Category).TopN
                                         );
                                     // The dates are formatted with a fixed pattern under en-US so
                                     // the exported values do not depend on the server's current
@@ -211,7 +211,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                         this.m_Instance.ReportID, m_issuerGuid,
                                         this.m_Instance.DateFrom.ToString("yyyy-MM-ddTHH:mm:ss", new System.Globalization.CultureInfo("en-US", true)),
                                         this.m_Instance.DateTo.ToString("yyyy-MM-ddTHH:mm:ss", new System.Globalization.CultureInfo("en-US", true)
-                                        ), unit.GetProperties(FieldType.CATEGORY).TopN);
+                                        ), unit.GetProperties(FieldType.Category).TopN);
                                 }
                             }
                         }
@@ -252,7 +252,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 // never reach this method, since CreateReport writes them inline.
                 default:
                     break;
-                case ContentType.Text:
+                case ContentType.StaticText:
                     {
                         xWriter.WriteStartElement("Content");
                         xWriter.WriteAttributeString("Priority", priority.ToString());
@@ -265,9 +265,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                         xWriter.WriteEndElement();
                         break;
                     }
-                case ContentType.Bar:
-                case ContentType.Pie:
-                case ContentType.StackedBar:
+                case ContentType.BarChart:
+                case ContentType.PieChart:
+                case ContentType.LineChart:
                     {
                         xWriter.WriteStartElement("Content");
                         xWriter.WriteAttributeString("Priority", priority.ToString());
@@ -315,7 +315,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                         }
                         break;
                     }
-                case ContentType.Glist:
+                case ContentType.GridTable:
                     {
                         xWriter.WriteStartElement("Content");
                         xWriter.WriteAttributeString("Priority", priority.ToString());
@@ -683,7 +683,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
             // The product tree root's display name supplies GeneratedBy and fills the note
             // template. When there is no root, both use an empty name.
-            ACLProvider aclProvider = new ACLProvider(AlmeZo.CALLEDOR.Utilities.WebUtilities.ACLProvider.ACLProviderType.ASP_NET);
+            ACLProvider aclProvider = new ACLProvider(AlmeZo.CALLEDOR.Utilities.WebUtilities.ACLProvider.ACLProviderType.DATABASE);
             aclProvider.Initial(this.m_iConnStr.GetConnectionString());
 
             var productNode = aclProvider.GetProductTreeRootNode();
@@ -751,7 +751,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         }
     }
 
-    public class ReportFactoryException : global::UtilityException
+    public class ReportFactoryException : UtilityException
     {
         public ReportFactoryException(String message)
             :

@@ -167,7 +167,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
                // Static units open the static text editor and all other types open the views
                // editor; both links carry the type and the position.
-               if (cu.MyType == ContentType.Static)
+               if (cu.MyType == ContentType.StaticText)
                {
                     // Only the title is sanitized because it is free text; the ampersand in the
                     // link is written as &amp; to keep the XML well formed.

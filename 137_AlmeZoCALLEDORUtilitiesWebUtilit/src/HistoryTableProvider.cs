@@ -86,7 +86,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         /// Unknown version strings fall back to 5.0, so m_Version always holds one of the three
         /// known versions.
         /// </summary>
-        private int m_Version = (int)ReportVersion.V5_0;
+        private int m_Version = (int)TemplateVersion.CM50;
 
         public string Version
         {
@@ -98,13 +98,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             {
                 switch (value)
                 {
-                    case "2.5": m_Version = (int)ReportVersion.V2_5;
+                    case "2.5": m_Version = (int)TemplateVersion.CM25;
                         break;
-                    case "3.0": m_Version = (int)ReportVersion.V3_0;
+                    case "3.0": m_Version = (int)TemplateVersion.CM30;
                         break;
-                    case "5.0": m_Version = (int)ReportVersion.V5_0;
+                    case "5.0": m_Version = (int)TemplateVersion.CM50;
                         break;
-                    default: m_Version = (int)ReportVersion.V5_0;
+                    default: m_Version = (int)TemplateVersion.CM50;
                         break;
                 }
             }
@@ -508,8 +508,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                         DateTime tmp_end = (DateTime)dr[4];
                         // Versions 2.5 and 3.0 show the period as dates only; 5.0 shows it with
                         // the configured time format.
-                        if (m_Version == (int)ReportVersion.V3_0 ||
-                            m_Version == (int)ReportVersion.V2_5)
+                        if (m_Version == (int)TemplateVersion.CM30 ||
+                            m_Version == (int)TemplateVersion.CM25)
                         {
                             drResult[3] = string.Format(TableResource.TableHeader_DatePeriod, tmp_start.ToString(TableResource.TableDatePattern), tmp_end.ToString(TableResource.TableDatePattern));
                         }

@@ -17,11 +17,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             string tmp = string.Empty;
             switch (version)
             {
-                case (int)ReportVersion.V2_5: tmp = "2.5"; 
+                case (int)TemplateVersion.CM25: tmp = "2.5"; 
                     break;  
-                case (int)ReportVersion.V3_0: tmp = "3.0"; 
+                case (int)TemplateVersion.CM30: tmp = "3.0"; 
                     break;
-                case (int)ReportVersion.V5_0: tmp = "5.0";
+                case (int)TemplateVersion.CM50: tmp = "5.0";
                     break;
                 default: tmp = TableResource.TableHeader_Unknown; 
                     break;
@@ -35,8 +35,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         /// </summary>
         public static string GetOutputFormatKey(int version, int format)
         {
-            if (version != (int)ReportVersion.V3_0 &&
-                version != (int)ReportVersion.V2_5)
+            if (version != (int)TemplateVersion.CM30 &&
+                version != (int)TemplateVersion.CM25)
             {
                 return Enum.GetName(typeof(OutputFormat), format);
             }
@@ -51,8 +51,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         {
             string strResult = string.Empty;
 
-            if (version != (int)ReportVersion.V3_0 &&
-                version != (int)ReportVersion.V2_5)
+            if (version != (int)TemplateVersion.CM30 &&
+                version != (int)TemplateVersion.CM25)
             {
                 switch (format)
                 {
@@ -114,7 +114,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 // label.
                 case (int)InstanceStatus.Complete: output = TableResource.TableHeader_View;
                     break;
-                case (int)InstanceStatus.UnSuccess: output = TableResource.TableHeader_Unsuccess;
+                case (int)InstanceStatus.Failure: output = TableResource.TableHeader_Unsuccess;
                     break;
                 default: output = TableResource.TableHeader_NA;
                     break;

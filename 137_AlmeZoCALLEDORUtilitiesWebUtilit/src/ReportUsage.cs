@@ -189,12 +189,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                 string creator = row["RPT_Creator"].ToString();
                                 string modifyUser = row["RPT_ModifiedUser"].ToString();
                                 string canDelete = row["CanDelete"].ToString();
-                                TemplateType type = TemplateType.CUSTOM_ADD;
+                                TemplateType type = TemplateType.Custom;
                                 // Templates stored under a location containing "BuiltIn" are
                                 // marked as built-in. That marking feeds the checkbox ID.
                                 if (row["RPT_TemplateLocation"].ToString().Contains("BuiltIn"))
                                 {
-                                    type = TemplateType.BUILD_IN;
+                                    type = TemplateType.BuiltIn;
                                 }
 
                                 if (modifyUser == string.Empty)

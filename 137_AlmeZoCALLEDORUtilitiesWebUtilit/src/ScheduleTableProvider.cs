@@ -484,10 +484,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             String result = String.Empty;
             switch (freq)
             {
-                case (int)(SubscriptionFrequency.Daily):
+                case (int)(ScheduleType.Daily):
                     result = String.Format(TableResource.TableHeader_FrequencyStringFormat, String.Format("{0} {1} {2}", TableResource.TableHeader_OnceDays1, freqX, TableResource.TableHeader_OnceDays2), date);
                     break;
-                case (int)(SubscriptionFrequency.Weekly):
+                case (int)(ScheduleType.Weekly):
                     // A freqX of 1 means every week. Any other value is shown as bi-weekly.
                     if (freqX == 1)
                     {
@@ -498,7 +498,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                         result = String.Format(TableResource.TableHeader_FrequencyStringFormat, TableResource.TableHeader_BiWeekly, String.Format(TableResource.TableHeader_FrequencyTime, GetDay(freqOpt), date));
                     }
                     break;
-                case (int)(SubscriptionFrequency.Monthly):
+                case (int)(ScheduleType.Monthly):
                     result = String.Format(TableResource.TableHeader_FrequencyStringFormat, TableResource.TableHeader_Monthly, String.Format(TableResource.TableHeader_FrequencyTime, GetMonthlyDate(freqOpt), date));
                     break;
                 default:

@@ -3,7 +3,6 @@ using System.Text;
 using System.Data;
 using System.Data.SqlClient;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
-using AlmeZo.CALLEDOR.Utilities.WebConfigSetting;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard

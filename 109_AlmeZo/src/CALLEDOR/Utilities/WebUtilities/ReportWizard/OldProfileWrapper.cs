@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SqlClient;
 
 using AlmeZo.CALLEDOR.Utilities.Configuration;
-using DbAccessWrapper;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard.Shared;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
@@ -798,7 +797,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         /// </summary>
         public override bool SwitchStatus(ReportProfile report, ProfileStatus status)
         {
-            if (status == ProfileStatus.start)
+            if (status == ProfileStatus.Enable)
             {
                 // The stored profile is reloaded because the caller's copy may hold a stale
                 // NextSubmitTime.
@@ -817,7 +816,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         /// </summary>
         public void SwitchAllCM25ReportStatus(ProfileStatus status)
         {
-            if (status == ProfileStatus.start)
+            if (status == ProfileStatus.Enable)
             {
                 // The IDs are loaded first and the connection is closed before the loop, because
                 // each GetReportSubscription call reopens the same shared connection.

@@ -2,15 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Web;
-using IPC;
 using log4net;
-using DbAccessWrapper;
-using AlmeZo.CALLEDOR.Utilities.Common;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard.Shared;
-using AlmeZo.CALLEDOR.WebClient.MembershipProvider;
 using System.Data.SqlClient;
-using AdHocQueryUtility.v3;
-using AlmeZo.CALLEDOR.Log;
 using System.Linq;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard

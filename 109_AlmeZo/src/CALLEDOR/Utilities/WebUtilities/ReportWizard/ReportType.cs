@@ -1,9 +1,6 @@
 using System;
 using System.Resources;
 using System.ComponentModel;
-using AdHocQueryUtility;
-using AdHocQueryUtility.Definition;
-using AlmeZo.CALLEDOR.Utilities.Common;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard.Shared;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
@@ -97,6 +94,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         /// Crystal Reports
         /// </summary>
         RPT = 99,
+        // Named by 137's report table; no part gives their numbers.
+        HTML = 24, XPT = 25, Worry_Free_9_Advanced = 26, Outbreak_Prevention_Services = 27,
 
         /// <summary>
         ///  Unknown (990)
@@ -145,6 +144,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
         /// CSV in compressed format
         /// </summary>
         ZIP_CSV = 7,
+        // Named by 117/137 (report delivery, report tables); no part gives their numbers.
+        XLS = 8, DOC = 9, Email_PDF = 10, Email_CSV = 11, ASFF = 12, ASFF_SINGLE = 13, DOCX = 14,
+        CSVU = 15, XMLU = 16, HTML5 = 17, MEMORY = 18,
 
         /// <summary>
         ///  Unknown (990)
@@ -385,6 +387,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
     public enum TemplateVersion
     {
         CM25 = 0, CM30 = 1, CM50 = 2,
+        // ASFF reports, named by 117's report delivery.
+        ASFF = 3, ASFF_SINGLE = 4,
         Unknown = 99,
     }
 

@@ -9,19 +9,15 @@ using System.IO;
 
 using log4net;
 
-using AlmeZo.WebObjects.Schema;
-using AlmeZo.WebObjects.WebEnum;
 
-using AlmeZo.WebObjects;
 
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.ACLTree;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.CALLEDOR.Utilities.Web;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
 using AlmeZo.CALLEDOR.Utilities.IPC;
 using AlmeZo.CALLEDOR.Utilities.DB;
-using AlmeZo.Eframework.Common;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 {
@@ -366,7 +362,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                         conn.Open();
                         cmd.Connection = conn;
                         cmd.CommandText = "Delete From tb_SelectedTreeNodes Where STN_ReferenceKey=@STN_ReferenceKey1 and STN_ReferenceKey=@STN_ReferenceKey2";
-                        cmd.Parameters.Add("@STN_ReferenceKey1", System.Data.SqlDbType.VarChar).Value = ((int)(ACLTreeCustomerType.Report)).ToString("D");
+                        cmd.Parameters.Add("@STN_ReferenceKey1", System.Data.SqlDbType.VarChar).Value = ((int)(ResourceACLType.Report)).ToString("D");
                         cmd.Parameters.Add("@STN_ReferenceKey2", System.Data.SqlDbType.VarChar).Value = instanceID;
                         cmd.ExecuteNonQuery();
                         conn.Close();
@@ -410,7 +406,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                             // is reused for every GUID.
                             cmd.Parameters.Clear();
                             cmd.Parameters.Add("@Guid", System.Data.SqlDbType.VarChar).Value = guids[i].Trim();
-                            cmd.Parameters.Add("@Type", System.Data.SqlDbType.VarChar).Value = ((int)(ACLTreeCustomerType.Report)).ToString("D");
+                            cmd.Parameters.Add("@Type", System.Data.SqlDbType.VarChar).Value = ((int)(ResourceACLType.Report)).ToString("D");
                             cmd.Parameters.Add("@InstanceID", System.Data.SqlDbType.VarChar).Value = instanceID;
                             cmd.ExecuteNonQuery();
                         }

@@ -5,15 +5,8 @@ using System.Text;
 using System.Collections.Generic;
 using System.Web.Security.AntiXss;
 using log4net;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.WebConfigWrapper;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.DBAccess;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulService.Service.CALLEDOR;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulService.Service.CALLEDOR.CALLEDORCustom;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQueryUtility;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.Common;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard.CM25;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 {
@@ -310,7 +303,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 }
                 Set30TemplateList(seletionList);
             }
-            else if (ver == TemplateVersion.Version25)
+            else if (ver == TemplateVersion.CM25)
             {
                 // Remembers the current ID before it is replaced, so the comparison below can tell
                 // whether the template changed.
@@ -588,7 +581,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             Shared.QueryCriteriaTimeRange qctime;
             // Scheduled reports take their range from the trigger frequency and period. Immediate
             // reports take it from the one-time option.
-            if(frequency!=ScheduleType.IMMEDIATE)
+            if(frequency!=ScheduleType.Onetime)
             {
                 // Daily periods One to Six map to one to six days; any other period falls back to
                 // CustomRange.

@@ -191,16 +191,16 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             //Get the next submit time for report instance
             switch (aReport.Frequency)
             {
-                case (int)OccurenceType.Daily:
+                case (int)ScheduleType.Daily:
                     // Example: dateTo 10:00 on the 3rd with FrequencyEveryX 2 gives 10:00 on the
                     // 5th.
                     nextSubmitTime = dateTo.AddDays(aReport.FrequencyEveryX);
                     break;
-                case (int)OccurenceType.Weekly:
+                case (int)ScheduleType.Weekly:
                     // Example: FrequencyEveryX 2 gives 14 days after dateTo.
                     nextSubmitTime = dateTo.AddDays(7*aReport.FrequencyEveryX);
                     break;
-                case (int)OccurenceType.Monthly:
+                case (int)ScheduleType.Monthly:
                     nextSubmitTime = dateTo.AddMonths(1);
                     break;
                 default:
@@ -268,7 +268,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 m_scmd.Parameters.Add("@submitedtiime", SqlDbType.DateTime).Value = instance.SubmittedTime;
                 // New instances always start in the ready state regardless of the instance's own
                 // fields.
-                m_scmd.Parameters.Add("@status", SqlDbType.Int).Value = (int)InstanceStatus.ReportStatusReady;
+                m_scmd.Parameters.Add("@status", SqlDbType.Int).Value = (int)InstanceStatus.Submitted;
                 // The connection and command are shared by every method of this wrapper, so calls
                 // on one instance must not overlap.
                 m_conn.Open();

@@ -1,4 +1,4 @@
-namespace AlmeZo.TMCM.Utilities.WebUtilities.ReportWizard
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 {
 	#region Shared definition
 	/// <summary>
@@ -14,6 +14,8 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.ReportWizard
 		DynamicTable,
 		GridTable,
 		GroupPieChart,
+		// the world-map top-N unit that 117's data collector names
+		TopN,
 		Unknown = 99
 	}
 

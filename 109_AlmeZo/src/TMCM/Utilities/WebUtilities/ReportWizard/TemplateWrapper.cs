@@ -6,13 +6,14 @@ using System.Text;
 using System.Xml.Schema;
 using System.IO;
 using log4net;
-using AlmeZo.TMCM.Utilities.Configuration;
-using AlmeZo.TMCM.Utilities.WebUtilities.Confirguration.Membership;
-using AlmeZo.TMCM.Utilities.TMCMUtilities.RestfulServiceUtility.NET.Services;
+using AlmeZo.CALLEDOR.Utilities.Configuration;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
+using AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.RestfulServiceUtility.NET.Services;
 using System.Collections.Generic;
 using Microsoft.Win32;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
-namespace AlmeZo.TMCM.Utilities.WebUtilities.ReportWizard
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 {
     #region Custom template manage window
     /// <summary>
@@ -337,7 +338,7 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.ReportWizard
                             savedQuery.ViewID = nCustomElement.GetAttribute("CV_BasedViewID");
                             savedQuery.Name = nCustomElement.GetAttribute("CV_Name");
                             savedQuery.ViewType = (AdHocQuery.ViewType)Enum.Parse(typeof(AdHocQuery.ViewType), nCustomElement.GetAttribute("CV_ViewType"));
-                            savedQuery.OnlyTMCMSelected = Convert.ToBoolean(nCustomElement.GetAttribute("CV_TMCMOnly"));
+                            savedQuery.OnlyCALLEDORSelected = Convert.ToBoolean(nCustomElement.GetAttribute("CV_TMCMOnly"));
                             // An empty guid makes CreateSavedQueryDoc make a new saved query owned
                             // by the importing user instead of reusing the exported ID.
                             savedQuery.Guid = string.Empty;
@@ -458,7 +459,7 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.ReportWizard
                                     cusViewEle.SetAttribute("CV_BasedViewID", aQuery.ViewID);
                                     cusViewEle.SetAttribute("CV_Name", aQuery.Name);
                                     cusViewEle.SetAttribute("CV_ViewType", aQuery.ViewType.ToString());
-                                    cusViewEle.SetAttribute("CV_TMCMOnly", aQuery.OnlyTMCMSelected.ToString());
+                                    cusViewEle.SetAttribute("CV_TMCMOnly", aQuery.OnlyCALLEDORSelected.ToString());
                                     xUnit.AppendChild(cusViewEle);
 
                                     foreach (AdHocQuery.Criterion aCriterion in aQuery.WhereClause)

@@ -1,4 +1,4 @@
-namespace AlmeZo.TMCM.Utilities.WebUtilities.ReportWizard {
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace AlmeZo.TMCM.Utilities.WebUtilities.ReportWizard.Shared
+namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard.Shared
 {
     /// <summary>
     /// Has no members; only the empty constructor is defined.
