@@ -1,0 +1,94 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using AlmeZo.CALLEDOR.Utilities.Configuration;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>The Report Wizard (109 templates, 117 report generation and delivery, 137 report tables) against the SQL Server stand-in.
+    /// ReportUtility keeps the install folder for the process, so all tests share one product folder.</summary>
+    [Collection("ProductRegistry")]
+    public class ReportWizardTests : IDisposable
+    {
+        static readonly string Home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wizard-" + Path.GetRandomFileName())).FullName + "/";
+        static readonly string AppData = Path.Combine(ProgramRunner.Root, "WebApp", "App_Data");
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wizard-sql-" + Path.GetRandomFileName())).FullName;
+        readonly Process server;
+        readonly ConnStr conn;
+
+        class ConnStr : IConnectionString
+        {
+            readonly string s;
+            public ConnStr(string s) { this.s = s; }
+            public string ConnStrKey { get; set; }
+            public string GetConnectionString() => s;
+            public string GetConnectionString(string key) => s;
+            public string GetConnectionString(string key, out string provider) { provider = "System.Data.SqlClient"; return s; }
+            public string GetConnectionString(out string provider) { provider = "System.Data.SqlClient"; return s; }
+        }
+
+        public ReportWizardTests()
+        {
+            // The code joins the install folder and backslash paths; in-process they are file names in Home.
+            File.WriteAllText(Home + "SystemConfiguration.xml", $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{Home}\"/></MSG></Document>");
+            foreach (var f in new[] { "UIMeta.xml", "AdHocQueryXSD.xsd", "StringTable.xml", "IDMapping.xml" })
+                File.Copy(Path.Combine(AppData, f), Home + @"WebUI\WebApp\App_Data\" + f, true);
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", Home);
+            Data("{}");
+            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+            conn = new ConnStr($"Data Source=127.0.0.1,{server.StandardOutput.ReadLine().Split(':')[1]};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false");
+        }
+
+        public void Dispose() { if (!server.HasExited) server.Kill(); }
+
+        void Data(string json) => File.WriteAllText(Path.Combine(dir, "data.json"), json);
+        string Log => File.ReadAllText(Path.Combine(dir, "log.txt"));
+
+        /// A template of two units: a static text and a pie chart of virus counts by name.
+        static Template VirusTemplate()
+        {
+            var tpl = new Template { Title = "Viruses", Description = "Weekly viruses" };
+            tpl.AddUnit(new ContentUnit { Priority = 1, Title = "About", MyType = ContentType.StaticText, Message = "Viruses found this week" });
+            var pie = new ContentUnit { Priority = 2, Title = "Top viruses", MyType = ContentType.PieChart, ViewID = "VirusLog", CustomViewID = "", CreatorGuid = "",
+                CategoryTitle = "Virus", ValueTitle = "Count" };
+            pie.CategoryField.Add(new ReportField(FieldType.Category, "VirusLog_VirusName"));
+            pie.DataField.Add(new ReportField(FieldType.Data, "VirusLog_LogTime", 0));
+            tpl.AddUnit(pie);
+            return tpl;
+        }
+
+        string SaveTemplate(Template tpl)
+        {
+            Data("{\"statements\":{\"sp_RPT_InsertCustomTemplate\":{\"rows_affected\":1}}}");
+            Assert.True(new TemplateWrapper(conn).SaveNewTemplate(ref tpl, "root", "root"));
+            // The file is written under the backslash name; the XML readers take the path as a URI (slashes): move it there.
+            var file = Directory.GetFiles(Home, @"WebUI\exports\Templates\Custom\*.xml").Single();
+            string id = Path.GetFileName(file).Substring(@"WebUI\exports\Templates\Custom\".Length, 36);
+            File.Move(file, Directory.CreateDirectory(Home + "WebUI/exports/Templates/Custom").FullName + "/" + id + ".xml");
+            return id;
+        }
+
+        [Fact]
+        public void TemplateOfTwoUnitsIsSavedAndReadBack()
+        {
+            string id = SaveTemplate(VirusTemplate());
+            Assert.Contains($"sp_RPT_InsertCustomTemplate @tmpId, @name , @description, @location, @creator, @modifier", Log);
+            Assert.Contains($"@location='Custom\\{id}.xml'", Log);
+            Data("{\"statements\":{\"FROM tb_ReportCustomTemplate\":{\"results\":[{\"columns\":[\"RPT_TemplateID varchar(36)\",\"Name nvarchar(50)\",\"Descr nvarchar(50)\",\"Location nvarchar(256)\",\"Creator nvarchar(50)\"]," +
+                $"\"rows\":[[\"{id}\",\"Viruses\",\"d\",\"Custom\\\\{id}.xml\",\"root\"]]}}]}}}}}}");
+            var tpl = new TemplateWrapper(conn).GetTemplate(id);
+            Assert.Equal("Viruses", tpl.Title);
+            Assert.Equal(2, tpl.UnitCount);
+            Assert.Equal("Viruses found this week", tpl.GetUnitAt(1).Message);
+            var pie = tpl.GetUnitAt(2);
+            Assert.Equal(ContentType.PieChart, pie.MyType);
+            Assert.Equal("VirusLog_VirusName", pie.GetCategoryFieldAt(0).Name);
+            Assert.Equal("root", tpl.Creator);
+        }
+    }
+}
