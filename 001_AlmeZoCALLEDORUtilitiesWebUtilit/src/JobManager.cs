@@ -79,6 +79,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                     }
                     break;
                 case ResultSerializeType.CSV:
+                case ResultSerializeType.XML:
                 case ResultSerializeType.EXCEL:
                     {
                         reader = serializeQueryJobHandler(jobWrapper);

@@ -33,6 +33,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
             }
             if (type == ResultSerializeType.CSV)
                 return new CsvResultSerializer(filePath, viewId, translator);
+            if (type == ResultSerializeType.XML)
+                return new XmlResultSerializer(filePath, viewId, translator);
             return new XlsResultSerializer(filePath, viewId, translator);
         }
 
@@ -96,6 +98,33 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
             }
             using (FileStream fs = new FileStream(m_filePath, FileMode.Create))
                 book.Write(fs);
+        }
+    }
+
+    /// <summary>The report wizard's result file (117 ReportDataCollector reads it): VIEW[@DisplayName] of ITEMs of FIELDs, one ITEM a
+    /// row, no header row, raw values (no translation).</summary>
+    public class XmlResultSerializer : QueryResultSerializer
+    {
+        public XmlResultSerializer(string filePath, string viewId, IResultTranslator translator) : base(filePath, viewId, translator) { }
+
+        public override void Serialize(DbDataReader reader)
+        {
+            using (System.Xml.XmlTextWriter w = new System.Xml.XmlTextWriter(new FileStream(m_filePath, FileMode.Create), Encoding.UTF8))
+            {
+                w.WriteStartElement("RESULT");
+                w.WriteStartElement("VIEW");
+                w.WriteAttributeString("DisplayName", m_viewId);
+                w.WriteAttributeString("IsRef", "false");
+                while (reader.Read())
+                {
+                    w.WriteStartElement("ITEM");
+                    for (int i = 0; i < reader.FieldCount; i++)
+                        w.WriteElementString("FIELD", reader.IsDBNull(i) ? string.Empty : reader[i] is DateTime ? ((DateTime)reader[i]).ToString("yyyy-MM-dd HH:mm:ss") : reader[i].ToString());
+                    w.WriteEndElement();
+                }
+                w.WriteEndElement();
+                w.WriteEndElement();
+            }
         }
     }
 }

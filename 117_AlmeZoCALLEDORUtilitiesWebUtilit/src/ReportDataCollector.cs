@@ -250,7 +250,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             {
                 m_logger.Debug(string.Format("[InstanceID = {0}] CustomViewID is empty. Create new query document instance.", m_InstId));
                 doc = new QueryDocWrapper();
-                doc.ViewID = aUnit.CustomViewID;
+                doc.ViewID = aUnit.ViewID;
+                // the engine needs the view type, which the UI metadata gives for the unit's view
+                doc.ViewType = (ViewType)Enum.Parse(typeof(ViewType), m_UMeta.GetViewType(aUnit.ViewID));
                 doc.Name = queryDocName;
                 doc.UserGuid = m_IssuerGuid;
 

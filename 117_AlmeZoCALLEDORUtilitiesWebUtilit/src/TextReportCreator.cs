@@ -43,9 +43,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 		protected void GetStortedFolder()
 		{
 			m_strExDir = ReportUtility.GetReportExportDirectory();
-			// The instance ID is still empty at construction, so this path is the export directory
-			// plus a space and a backslash.
-			m_strResultExDir = m_strExDir + m_InstID + " \\";
+			// The instance's folder, where ReportDataCollector writes its query results.
+			m_strResultExDir = m_strExDir + m_InstID + "\\";
 		}
 		//
 		// Summary:

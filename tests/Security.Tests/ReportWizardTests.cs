@@ -33,10 +33,18 @@ namespace Security.Tests
 
         public ReportWizardTests()
         {
-            // The code joins the install folder and backslash paths; in-process they are file names in Home.
             File.WriteAllText(Home + "SystemConfiguration.xml", $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{Home}\"/></MSG></Document>");
-            foreach (var f in new[] { "UIMeta.xml", "AdHocQueryXSD.xsd", "StringTable.xml", "IDMapping.xml" })
-                File.Copy(Path.Combine(AppData, f), Home + @"WebUI\WebApp\App_Data\" + f, true);
+            // The code joins the install folder and backslash paths: file APIs take them as file names, XML readers (URIs) as folders; both are given.
+            Directory.CreateDirectory(Home + "WebUI/WebApp/App_Data");
+            foreach (var to in new[] { @"WebUI\WebApp\App_Data\", "WebUI/WebApp/App_Data/" })
+            {
+                foreach (var f in new[] { "AdHocQueryXSD.xsd", "StringTable.xml", "IDMapping.xml" })
+                    File.Copy(Path.Combine(AppData, f), Home + to + f, true);
+                // the wizard counts a data field with the FT_COUNT functor
+                File.WriteAllText(Home + to + "UIMeta.xml", File.ReadAllText(Path.Combine(AppData, "UIMeta.xml"))
+                    .Replace("<FieldFunctors>", "<FieldFunctors><Functor id=\"FT_COUNT\" ParameterNum=\"1\" value=\"COUNT(@FIELD)\" />"));
+            }
+            File.WriteAllText(Home + @"WebUI\WebApp\Web.Config", "<configuration><log4net><appender name=\"f\" type=\"log4net.Appender.FileAppender\"><file value=\"/tmp/wiz/l4n.txt\"/><layout type=\"log4net.Layout.SimpleLayout\"/></appender><root><level value=\"DEBUG\"/><appender-ref ref=\"f\"/></root></log4net></configuration>");
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", Home);
             Data("{}");
             server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
@@ -89,6 +97,26 @@ namespace Security.Tests
             Assert.Equal(ContentType.PieChart, pie.MyType);
             Assert.Equal("VirusLog_VirusName", pie.GetCategoryFieldAt(0).Name);
             Assert.Equal("root", tpl.Creator);
+        }
+
+        string TemplateRow(string id) => "\"FROM tb_ReportCustomTemplate\":{\"results\":[{\"columns\":[\"RPT_TemplateID varchar(36)\",\"Name nvarchar(50)\",\"Descr nvarchar(50)\",\"Location nvarchar(256)\",\"Creator nvarchar(50)\"]," +
+            $"\"rows\":[[\"{id}\",\"Viruses\",\"d\",\"Custom\\\\{id}.xml\",\"root\"]]}}]}}";
+
+        [Fact]
+        public void ReportIsGeneratedFromTemplateAndQueryResults()
+        {
+            string id = SaveTemplate(VirusTemplate());
+            Data("{\"statements\":{" + TemplateRow(id) + ",\"sp_RPT_QueryTemplateInfos\":{\"results\":[{\"columns\":[\"ID varchar(36)\",\"Name nvarchar(50)\"],\"rows\":[[\"" + id + "\",\"Viruses\"]]}]}," +
+                "\"FROM [tb_VirusLog]\":{\"results\":[{\"columns\":[\"VirusLog_VirusName nvarchar(50)\",\"VirusLog_LogTime int\"],\"rows\":[[\"EICAR\",3],[\"Nimda\",1]]}]}}}");
+            var instance = new ReportInstance { ID = Guid.NewGuid().ToString(), Name = "Weekly", Format = OutputFormat.XML, DateFrom = new DateTime(2026, 12, 1), DateTo = new DateTime(2026, 12, 8),
+                ReportID = Guid.NewGuid().ToString(), SubmittedTime = new DateTime(2026, 12, 8, 1, 2, 3), EntityInfos = new string[0] };
+            var creator = new XMLReportCreator(instance, "issuer-guid", conn);
+            creator.SetQueryConfigurationInfo(Home + @"WebUI\WebApp\App_Data\UIMeta.xml", Home + @"WebUI\WebApp\App_Data\AdHocQueryXSD.xsd", Home + "log4net.config", "en_US");
+            Assert.True(creator.CreateReport(), Log);
+            string report = File.ReadAllText(Home + @"WebUI\exports\OutputReports\Weekly_2026-12-08_01-02-03.000.xml");
+            Assert.Contains("Viruses found this week", report);
+            Assert.Contains("<Title>Top viruses</Title><Result><Series DisplayName=\"Total\"><Category DisplayName=\"Nimda\">1</Category><Category DisplayName=\"EICAR\">3</Category>", report);
+            Assert.Contains("SELECT [VLF_VirusName] AS [VirusLog_VirusName], COUNT([VLF_LogGenerationTime]) AS [TotalCount] FROM [tb_VirusLog] [VirusLog] Group By [VLF_VirusName]", Log);
         }
     }
 }
