@@ -118,5 +118,34 @@ namespace Security.Tests
             Assert.Contains("<Title>Top viruses</Title><Result><Series DisplayName=\"Total\"><Category DisplayName=\"Nimda\">1</Category><Category DisplayName=\"EICAR\">3</Category>", report);
             Assert.Contains("SELECT [VLF_VirusName] AS [VirusLog_VirusName], COUNT([VLF_LogGenerationTime]) AS [TotalCount] FROM [tb_VirusLog] [VirusLog] Group By [VLF_VirusName]", Log);
         }
+
+        [Fact]
+        public void InstanceIsRecordedAndDeletedWithItsReportFile()
+        {
+            var wrapper = new InstanceWrapper(conn);
+            var instance = new ReportInstance { ReportID = "6A1E5A1E-0000-4000-8000-000000000001", Name = "Weekly", Format = OutputFormat.XML,
+                DateFrom = new DateTime(2026, 12, 1), DateTo = new DateTime(2026, 12, 8), SubmittedTime = new DateTime(2026, 12, 8) };
+            Assert.True(wrapper.InsertInstance(instance, ReportType.Schedule));
+            Assert.Contains($"@instid='{instance.ID}', @subid='6A1E5A1E-0000-4000-8000-000000000001', @name='Weekly', @isSchedule=1, @format=2", Log);
+            Assert.Contains("@status=410", Log);
+
+            File.WriteAllText(Home + @"WebUI\exports\OutputReports\Weekly.xml", "<CALLEDORReport/>");
+            Data("{\"statements\":{\"sp_RPT_DeletetInstance\":{\"results\":[{\"columns\":[\"Name nvarchar(50)\",\"Format int\",\"Location nvarchar(256)\"],\"rows\":[[\"Weekly\",2,\"Weekly.xml\"]]}]}}}");
+            Assert.True(wrapper.DeleteReportInstance(instance.ID, TemplateVersion.CM50, out string name));
+            Assert.Equal("Weekly", name);
+            Assert.False(File.Exists(Home + @"WebUI\exports\OutputReports\Weekly.xml"));
+            Assert.Contains($"sp_ACL_DeleteResource", Log);
+        }
+
+        [Fact]
+        public void ContentTableListsTheTemplatesUnits()
+        {
+            string id = SaveTemplate(VirusTemplate());
+            Data("{\"statements\":{" + TemplateRow(id) + "}}");
+            var rows = new ContentTableProvider(conn, "U-1", id).GetDocument(10, 1, "", true, new string[0]).SelectNodes("/Page/Table/Object");
+            Assert.Equal(2, rows.Count);
+            Assert.Contains("Value=\"About\" HREF=\"Edit_StaticText.aspx?type=StaticText&amp;p=1\"", rows[0].OuterXml);
+            Assert.Contains("Value=\"Top viruses\" HREF=\"Edit_Views.aspx?type=PieChart&amp;p=2\"", rows[1].OuterXml);
+        }
     }
 }
