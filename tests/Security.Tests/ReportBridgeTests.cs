@@ -1,10 +1,14 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Security.Tests
 {
     /// <summary>The managed halves of the native report bridges, called as the native code calls them (ANSI and wide C strings).</summary>
+    [Collection("ProductRegistry")]
     public unsafe class ReportBridgeTests
     {
         static sbyte[] A(string s) => (sbyte[])(object)Encoding.Default.GetBytes(s + "\0");
@@ -38,6 +42,51 @@ namespace Security.Tests
             Assert.Contains(".ID_REPORT_TITLE = Weekly", report);
             Assert.Contains("Virus.rpt.DateFrom = 2026-12-01", report);
             Assert.Contains("logon dsn/db_ControlManager as sa", report);
+        }
+
+        /// The report-viewer bridge (073) over DynamicReport: its profile is read from Resource/&lt;lang&gt; under the application folder.
+        [Fact]
+        public void ReportViewerBridgeExportsReportFromStoredProcedure()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "clrviewer-" + Path.GetRandomFileName())).FullName;
+            string dsn = "rpt_" + Path.GetRandomFileName().Replace(".", "");
+            var profile = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resource", "en_US")).FullName;
+            File.WriteAllText(Path.Combine(profile, "ReportTemplateProfile.xml"), "<Document><MSG><Group><ReportName>AVSummary</ReportName><SQL>sp_RPT_AVSummary</SQL><DataSource>dsAV</DataSource>" +
+                "<SQLParameter Name=\"@Title\" Type=\"SqlDbType.NVarChar\" Size=\"64\">ID_REPORT_TITLE</SQLParameter></Group></MSG></Document>");
+            File.WriteAllText(Path.Combine(dir, "AVSummary.rdlc"), "<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2010/01/reportdefinition\"><DataSets><DataSet Name=\"d\"/></DataSets>" +
+                "<ReportParameters><ReportParameter Name=\"ID_REPORT_TITLE\"/></ReportParameters><ReportSections><ReportSection><Body/></ReportSection></ReportSections></Report>");
+            File.WriteAllText(Path.Combine(dir, "data.json"), "{\"procedures\":{\"sp_RPT_AVSummary\":{\"results\":[{\"columns\":[\"Virus nvarchar(20)\",\"Count int\"],\"rows\":[[\"EICAR\",3]]}]}}}");
+            using (var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }))
+            try
+            {
+                Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ODBC\ODBC.INI\" + dsn, "Server", "127.0.0.1," + server.StandardOutput.ReadLine().Split(':')[1]);
+                var output = Path.Combine(dir, "out.pdf");
+                fixed (sbyte* msg = A("start"), name = A("AVSummary"), lang = A("en_US"), rdlc = A(Path.Combine(dir, "AVSummary.rdlc")), dsnA = A(dsn), db = A("db_ControlManager"),
+                       user = A("sa"), pw = A(""), title = A("ID_REPORT_TITLE"), file = A(output))
+                fixed (char* weekly = "Weekly")
+                {
+                    Module1.mgMSLog(0, msg);
+                    Assert.Equal(1, Module1.mgMSInitial(name));
+                    Assert.True(Module1.mgMSSetLang(lang));
+                    Assert.True(Module1.mgMSOpenReport(rdlc));
+                    Module1.mgMSSetDatabaseName(dsnA, db, user, pw);
+                    Assert.Equal(1, Module1.mgMSGetAllParameterFieldData());
+                    Assert.True(Module1.mgMSAddParameterField(title, weekly, 0));
+                    Assert.True(Module1.mgMSSetExportFormatType(0));
+                    Assert.True(Module1.mgMSSetExportDiskFileName(file));
+                    Assert.True(Module1.mgMSReadRecords(name));
+                    Assert.True(Module1.mgMSExportReport());
+                }
+                var report = File.ReadAllText(output);
+                Assert.Contains("ID_REPORT_TITLE = Weekly", report);
+                Assert.Contains("dsAV: EICAR | 3", report);
+            }
+            finally
+            {
+                server.Kill();
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\ODBC\ODBC.INI\" + dsn, false);
+            }
         }
     }
 }
