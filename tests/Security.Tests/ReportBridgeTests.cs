@@ -88,5 +88,18 @@ namespace Security.Tests
                 Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\ODBC\ODBC.INI\" + dsn, false);
             }
         }
+
+        /// 119: the report templates' strings (embedded) and their localized lookup with format arguments from the .resources files in .\\Resource.
+        [Fact]
+        public void ReportTemplateStringIsLocalizedWithItsArguments()
+        {
+            string text = NormeDex.ResourceEx.MSReportTemplates.overall_ctd_channel_compare_to1;
+            Assert.Equal("Detections increased by {0} compared to the previous period", text);
+            var res = Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), ".\\Resource")).FullName;
+            using (var w = new System.Resources.ResourceWriter(Path.Combine(res, "NormeDex.ResourceEx.MSReportTemplates.resources")))
+                w.AddResource("overall_ctd_channel_compare_to1", text);
+            Assert.Equal("Detections increased by 12 compared to the previous period",
+                NormeDex.ResourceEx.LocalizedValue.GetString("overall_ctd_channel_compare_to1", "en-US", "12"));
+        }
     }
 }
