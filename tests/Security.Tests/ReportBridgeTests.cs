@@ -85,6 +85,8 @@ namespace Security.Tests
             finally
             {
                 server.Kill();
+                // DynamicReport's scratch copy of the definition, under its backslash name beside bin/
+                File.Delete(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "\\Resource\\en_US\\all.rdlc");
                 Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\ODBC\ODBC.INI\" + dsn, false);
             }
         }
