@@ -2,7 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using AlmeZo.CALLEDOR.Utilities.Configuration;
+using AlmeZo.CALLEDOR.Utilities.IPC;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard;
 using Microsoft.Win32;
 using Xunit;
@@ -146,6 +150,36 @@ namespace Security.Tests
             Assert.Equal(2, rows.Count);
             Assert.Contains("Value=\"About\" HREF=\"Edit_StaticText.aspx?type=StaticText&amp;p=1\"", rows[0].OuterXml);
             Assert.Contains("Value=\"Top viruses\" HREF=\"Edit_Views.aspx?type=PieChart&amp;p=2\"", rows[1].OuterXml);
+        }
+
+        [Fact]
+        public void CascadingDeletionIsQueuedAndTheCascadingProcessorIsAskedAndNotified()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            Data("{\"statements\":{\"insert into tb_ReportDelQueue\":{\"rows_affected\":1},\"SELECT PI_Name\":{\"results\":[{\"table\":\"tb_ProcessInfo\",\"keys\":[\"PI_Name\"],\"columns\":[\"PI_Name nvarchar(64)\",\"PI_State int\",\"PI_FileName nvarchar(260)\",\"PI_ListenPort int\",\"PI_HostName nvarchar(64)\"]," +
+                $"\"rows\":[[\"ID_CAS_PROCESSOR\",1,\"CasProcessor.exe\",{port},\"localhost\"]]}}]}}}}}}");
+            conn.ConnStrKey = "wizard-" + Guid.NewGuid();
+            var requests = new List<ushort>();
+            using (var cas = new IPCServer(port))
+            {
+                cas.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
+                {
+                    var r = request;
+                    ushort id = r.PopUInt16();
+                    requests.Add(id);
+                    response.AddUInt16((ushort)(id + 1)).AddInt32(1);
+                };
+                var util = new CasReportUtility(conn);
+                util.InsertDeleteQueue("INST-1", 2);
+                Assert.True(util.IsCascading());
+                util.NotifyCasServerToUploadDelList();
+            }
+            Assert.Contains("@id='INST-1'", Log);
+            Assert.Contains("@type=2", Log);
+            Assert.Equal(new ushort[] { 5039, (ushort)CALLEDORReportServerIPC.enReportServerIPCMessage.SC_RPT_DELETE_REPORT_REQUEST }, requests);
         }
     }
 }
