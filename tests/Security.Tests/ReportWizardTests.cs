@@ -48,7 +48,6 @@ namespace Security.Tests
                 File.WriteAllText(Home + to + "UIMeta.xml", File.ReadAllText(Path.Combine(AppData, "UIMeta.xml"))
                     .Replace("<FieldFunctors>", "<FieldFunctors><Functor id=\"FT_COUNT\" ParameterNum=\"1\" value=\"COUNT(@FIELD)\" />"));
             }
-            File.WriteAllText(Home + @"WebUI\WebApp\Web.Config", "<configuration><log4net><appender name=\"f\" type=\"log4net.Appender.FileAppender\"><file value=\"/tmp/wiz/l4n.txt\"/><layout type=\"log4net.Layout.SimpleLayout\"/></appender><root><level value=\"DEBUG\"/><appender-ref ref=\"f\"/></root></log4net></configuration>");
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", Home);
             Data("{}");
             server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
