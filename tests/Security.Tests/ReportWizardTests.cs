@@ -105,21 +105,39 @@ namespace Security.Tests
         string TemplateRow(string id) => "\"FROM tb_ReportCustomTemplate\":{\"results\":[{\"columns\":[\"RPT_TemplateID varchar(36)\",\"Name nvarchar(50)\",\"Descr nvarchar(50)\",\"Location nvarchar(256)\",\"Creator nvarchar(50)\"]," +
             $"\"rows\":[[\"{id}\",\"Viruses\",\"d\",\"Custom\\\\{id}.xml\",\"root\"]]}}]}}";
 
-        [Fact]
-        public void ReportIsGeneratedFromTemplateAndQueryResults()
+        /// The template saved, its report instance and the virus rows in the database; returns the instance.
+        ReportInstance Generate(OutputFormat format)
         {
             string id = SaveTemplate(VirusTemplate());
             Data("{\"statements\":{" + TemplateRow(id) + ",\"sp_RPT_QueryTemplateInfos\":{\"results\":[{\"columns\":[\"ID varchar(36)\",\"Name nvarchar(50)\"],\"rows\":[[\"" + id + "\",\"Viruses\"]]}]}," +
                 "\"FROM [tb_VirusLog]\":{\"results\":[{\"columns\":[\"VirusLog_VirusName nvarchar(50)\",\"VirusLog_LogTime int\"],\"rows\":[[\"EICAR\",3],[\"Nimda\",1]]}]}}}");
-            var instance = new ReportInstance { ID = Guid.NewGuid().ToString(), Name = "Weekly", Format = OutputFormat.XML, DateFrom = new DateTime(2026, 12, 1), DateTo = new DateTime(2026, 12, 8),
+            return new ReportInstance { ID = Guid.NewGuid().ToString(), Name = "Weekly", Format = format, DateFrom = new DateTime(2026, 12, 1), DateTo = new DateTime(2026, 12, 8),
                 ReportID = Guid.NewGuid().ToString(), SubmittedTime = new DateTime(2026, 12, 8, 1, 2, 3), EntityInfos = new string[0] };
-            var creator = new XMLReportCreator(instance, "issuer-guid", conn);
-            creator.SetQueryConfigurationInfo(Home + @"WebUI\WebApp\App_Data\UIMeta.xml", Home + @"WebUI\WebApp\App_Data\AdHocQueryXSD.xsd", Home + "log4net.config", "en_US");
+        }
+
+        const string AppDataDir = @"WebUI\WebApp\App_Data\";
+
+        [Fact]
+        public void XmlReportIsGeneratedFromTemplateAndQueryResults()
+        {
+            var creator = new XMLReportCreator(Generate(OutputFormat.XML), "issuer-guid", conn);
+            creator.SetQueryConfigurationInfo(Home + AppDataDir + "UIMeta.xml", Home + AppDataDir + "AdHocQueryXSD.xsd", Home + "log4net.config", "en_US");
             Assert.True(creator.CreateReport(), Log);
             string report = File.ReadAllText(Home + @"WebUI\exports\OutputReports\Weekly_2026-12-08_01-02-03.000.xml");
-            Assert.Contains("Viruses found this week", report);
+            Assert.Contains("<Content Priority=\"1\"><Title>About</Title><Message>Viruses found this week</Message></Content>", report);
             Assert.Contains("<Title>Top viruses</Title><Result><Series DisplayName=\"Total\"><Category DisplayName=\"Nimda\">1</Category><Category DisplayName=\"EICAR\">3</Category>", report);
             Assert.Contains("SELECT [VLF_VirusName] AS [VirusLog_VirusName], COUNT([VLF_LogGenerationTime]) AS [TotalCount] FROM [tb_VirusLog] [VirusLog] Group By [VLF_VirusName]", Log);
+        }
+
+        [Fact]
+        public void CsvReportIsGeneratedFromTemplateAndQueryResults()
+        {
+            var creator = new CSVReportCreator(Generate(OutputFormat.CSV), "issuer-guid", conn);
+            creator.SetQueryConfigurationInfo(Home + AppDataDir + "UIMeta.xml", Home + AppDataDir + "AdHocQueryXSD.xsd", Home + "log4net.config", "en_US");
+            Assert.True(creator.CreateReport(), Log);
+            string report = File.ReadAllText(Home + @"WebUI\exports\OutputReports\Weekly_2026-12-08_01-02-03.000.csv");
+            Assert.Contains("Viruses found this week", report);
+            Assert.Contains("EICAR", report);
         }
 
         [Fact]
