@@ -41,13 +41,8 @@ namespace Security.Tests
             // The code joins the install folder and backslash paths: file APIs take them as file names, XML readers (URIs) as folders; both are given.
             Directory.CreateDirectory(Home + "WebUI/WebApp/App_Data");
             foreach (var to in new[] { @"WebUI\WebApp\App_Data\", "WebUI/WebApp/App_Data/" })
-            {
-                foreach (var f in new[] { "AdHocQueryXSD.xsd", "StringTable.xml", "IDMapping.xml" })
+                foreach (var f in new[] { "UIMeta.xml", "AdHocQueryXSD.xsd", "StringTable.xml", "IDMapping.xml" })
                     File.Copy(Path.Combine(AppData, f), Home + to + f, true);
-                // the wizard counts a data field with the FT_COUNT functor
-                File.WriteAllText(Home + to + "UIMeta.xml", File.ReadAllText(Path.Combine(AppData, "UIMeta.xml"))
-                    .Replace("<FieldFunctors>", "<FieldFunctors><Functor id=\"FT_COUNT\" ParameterNum=\"1\" value=\"COUNT(@FIELD)\" />"));
-            }
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", Home);
             Data("{}");
             server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
