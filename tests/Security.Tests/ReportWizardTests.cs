@@ -167,12 +167,8 @@ namespace Security.Tests
         [Fact]
         public void CascadingDeletionIsQueuedAndTheCascadingProcessorIsAskedAndNotified()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            Data("{\"statements\":{\"insert into tb_ReportDelQueue\":{\"rows_affected\":1},\"SELECT PI_Name\":{\"results\":[{\"table\":\"tb_ProcessInfo\",\"keys\":[\"PI_Name\"],\"columns\":[\"PI_Name nvarchar(64)\",\"PI_State int\",\"PI_FileName nvarchar(260)\",\"PI_ListenPort int\",\"PI_HostName nvarchar(64)\"]," +
-                $"\"rows\":[[\"ID_CAS_PROCESSOR\",1,\"CasProcessor.exe\",{port},\"localhost\"]]}}]}}}}}}");
+            int port = FreePort();
+            Data("{\"statements\":{\"insert into tb_ReportDelQueue\":{\"rows_affected\":1}," + ProcessRow("ID_CAS_PROCESSOR", port) + "}}");
             conn.ConnStrKey = "wizard-" + Guid.NewGuid();
             var requests = new List<ushort>();
             using (var cas = new IPCServer(port))
@@ -192,6 +188,48 @@ namespace Security.Tests
             Assert.Contains("@id='INST-1'", Log);
             Assert.Contains("@type=2", Log);
             Assert.Equal(new ushort[] { 5039, (ushort)CALLEDORReportServerIPC.enReportServerIPCMessage.SC_RPT_DELETE_REPORT_REQUEST }, requests);
+        }
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        static string ProcessRow(string name, int port) => "\"SELECT PI_Name\":{\"results\":[{\"table\":\"tb_ProcessInfo\",\"keys\":[\"PI_Name\"],\"columns\":[\"PI_Name nvarchar(64)\",\"PI_State int\",\"PI_FileName nvarchar(260)\",\"PI_ListenPort int\",\"PI_HostName nvarchar(64)\"]," +
+            $"\"rows\":[[\"{name}\",1,\"x.exe\",{port},\"localhost\"]]}}]}}";
+
+        [Fact]
+        public void ScheduledSubscriptionIsStoredMappedToItsTemplateAndTheScheduleReloaded()
+        {
+            int port = FreePort();
+            Data("{\"statements\":{\"sp_RPT_InsertSubscription\":{\"rows_affected\":1},\"sp_RPT_DeleteMappingBySub\":{\"rows_affected\":0},\"sp_RPT_InsertSubTmpMapping\":{\"rows_affected\":1}," + ProcessRow("ID_CMD_PROCESSOR", port) + "}}");
+            // ASP.NET hands WebConnectionStrings the web application's connection strings; here the test host's.
+            var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
+            connections.Remove("db_CMConnectionString");
+            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", conn.GetConnectionString(), "System.Data.SqlClient"));
+            var web = new AlmeZo.CALLEDOR.Utilities.Web.WebConnectionStrings("db_CMConnectionString");
+            AlmeZo.CALLEDOR.Utilities.DB.ProcessInfoTable.GetProcessInfoTable(web).Reload(web);
+            var requests = new List<ushort>();
+            var report = new ReportProfile { Name = "Weekly viruses", Version = TemplateVersion.CM50, MyType = ReportType.Schedule, Templates = "T-1,T-2",
+                Target = "", Frequency = (int)ScheduleType.Weekly, FrequencyEveryX = 1, Issuer = "root", IssuerGUID = "U-1", MailSubject = "", MailBody = "" };
+            using (var server = new IPCServer(port))
+            {
+                server.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
+                {
+                    var r = request;
+                    ushort id = r.PopUInt16();
+                    requests.Add(id);
+                    response.AddUInt16((ushort)(id + 1)).AddInt32(0);
+                };
+                Assert.True(new CustomProfileWrapper(conn).InsertSubscription(report));
+            }
+            Assert.Contains($"@subid='{report.ID}', @name='Weekly viruses', @desc=", Log);
+            Assert.Contains($"sp_RPT_InsertSubTmpMapping @subid, @tmpid', '@subid char(36),@tmpid char(36)', @subid='{report.ID}', @tmpid='T-2", Log);
+            Assert.Equal(new[] { (ushort)CALLEDORReportServerIPC.enReportServerIPCMessage.SC_RPT_RELOAD_NEW_SCHEDULE_REQUEST }, requests);
         }
     }
 }
