@@ -231,5 +231,42 @@ namespace Security.Tests
             Assert.Contains($"sp_RPT_InsertSubTmpMapping @subid, @tmpid', '@subid char(36),@tmpid char(36)', @subid='{report.ID}', @tmpid='T-2", Log);
             Assert.Equal(new[] { (ushort)CALLEDORReportServerIPC.enReportServerIPCMessage.SC_RPT_RELOAD_NEW_SCHEDULE_REQUEST }, requests);
         }
+
+        [Fact]
+        public void FinishedReportIsMailedToTheGroupsUsersAndItsExtraAddresses()
+        {
+            int smtpPort = FreePort(), ipcPort = FreePort();
+            var mails = Directory.CreateDirectory(Path.Combine(dir, "mails")).FullName;
+            File.WriteAllText(Home + "SystemConfiguration.xml", $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{Home}\"/><P Name=\"m_strSMTPServerName\" Value=\"127.0.0.1\"/>" +
+                $"<P Name=\"m_strSMTPServerPort\" Value=\"{smtpPort}\"/><P Name=\"m_strAdminEMailAddress\" Value=\"admin@example.test\"/><P Name=\"m_iSMTPEnable\" Value=\"0\"/></MSG></Document>");
+            Data("{\"statements\":{\"FROM dbo.tb_GroupAndUserRelation\":{\"results\":[{\"columns\":[\"USER_ID nvarchar(64)\"],\"rows\":[[\"U-1\"]]}]}," +
+                "\"FROM dbo.tb_NtfUserGROUP\":{\"results\":[{\"columns\":[\"Add_EMailAddress nvarchar(64)\"],\"rows\":[[\"ops@example.test\"]]}]}," + ProcessRow("ID_CMD_PROCESSOR", ipcPort) + "}}");
+            var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
+            connections.Remove("db_CMConnectionString");
+            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", conn.GetConnectionString(), "System.Data.SqlClient"));
+            var web = new AlmeZo.CALLEDOR.Utilities.Web.WebConnectionStrings("db_CMConnectionString");
+            AlmeZo.CALLEDOR.Utilities.DB.ProcessInfoTable.GetProcessInfoTable(web).Reload(web);
+            using (var smtp = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SmtpServer.exe")}\" {smtpPort} {mails}") { UseShellExecute = false, RedirectStandardOutput = true }))
+            using (var ipc = new IPCServer(ipcPort))
+            try
+            {
+                smtp.StandardOutput.ReadLine();
+                ipc.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
+                {
+                    var r = request;
+                    ushort id = r.PopUInt16();
+                    response.AddUInt16((ushort)(id + 1)).AddUnicodeStr("<UserInfos><User Id=\"U-1\" Name=\"root\" Mail=\"root@example.test\"/></UserInfos>");
+                };
+                var deliverer = new ReportDeliverer(new ReportInstance { ID = "I-1", Name = "Weekly", Recipients = "(G)G-1", Format = OutputFormat.XML,
+                    DateFrom = new DateTime(2026, 12, 1), DateTo = new DateTime(2026, 12, 8), NotifictionSubject = "", NotifictionBody = "" });
+                Assert.Equal(new[] { "U-1" }, deliverer.Recipients);
+                Assert.True(deliverer.SendMail(), deliverer.FailReason);
+            }
+            finally { smtp.Kill(); }
+            string mail = File.ReadAllText(Directory.GetFiles(mails).Single());
+            Assert.Contains("RCPT TO:<root@example.test>", mail);
+            Assert.Contains("RCPT TO:<ops@example.test>", mail);
+            Assert.Contains("Subject: Report: Weekly", mail);
+        }
     }
 }
