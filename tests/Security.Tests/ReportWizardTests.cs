@@ -202,17 +202,25 @@ namespace Security.Tests
         static string ProcessRow(string name, int port) => "\"SELECT PI_Name\":{\"results\":[{\"table\":\"tb_ProcessInfo\",\"keys\":[\"PI_Name\"],\"columns\":[\"PI_Name nvarchar(64)\",\"PI_State int\",\"PI_FileName nvarchar(260)\",\"PI_ListenPort int\",\"PI_HostName nvarchar(64)\"]," +
             $"\"rows\":[[\"{name}\",1,\"x.exe\",{port},\"localhost\"]]}}]}}";
 
+        /// ASP.NET hands WebConnectionStrings the web application's connection strings; here the test host's. The process table
+        /// it names is kept for the process (and Fill adds rows), so it is read afresh.
+        void UseWebConnection()
+        {
+            var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
+            connections.Remove("db_CMConnectionString");
+            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", conn.GetConnectionString(), "System.Data.SqlClient"));
+            var web = new AlmeZo.CALLEDOR.Utilities.Web.WebConnectionStrings("db_CMConnectionString");
+            var processes = AlmeZo.CALLEDOR.Utilities.DB.ProcessInfoTable.GetProcessInfoTable(web);
+            processes.ProcessesInfoTable.Clear();
+            processes.Reload(web);
+        }
+
         [Fact]
         public void ScheduledSubscriptionIsStoredMappedToItsTemplateAndTheScheduleReloaded()
         {
             int port = FreePort();
             Data("{\"statements\":{\"sp_RPT_InsertSubscription\":{\"rows_affected\":1},\"sp_RPT_DeleteMappingBySub\":{\"rows_affected\":0},\"sp_RPT_InsertSubTmpMapping\":{\"rows_affected\":1}," + ProcessRow("ID_CMD_PROCESSOR", port) + "}}");
-            // ASP.NET hands WebConnectionStrings the web application's connection strings; here the test host's.
-            var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
-            connections.Remove("db_CMConnectionString");
-            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", conn.GetConnectionString(), "System.Data.SqlClient"));
-            var web = new AlmeZo.CALLEDOR.Utilities.Web.WebConnectionStrings("db_CMConnectionString");
-            AlmeZo.CALLEDOR.Utilities.DB.ProcessInfoTable.GetProcessInfoTable(web).Reload(web);
+            UseWebConnection();
             var requests = new List<ushort>();
             var report = new ReportProfile { Name = "Weekly viruses", Version = TemplateVersion.CM50, MyType = ReportType.Schedule, Templates = "T-1,T-2",
                 Target = "", Frequency = (int)ScheduleType.Weekly, FrequencyEveryX = 1, Issuer = "root", IssuerGUID = "U-1", MailSubject = "", MailBody = "" };
@@ -241,11 +249,7 @@ namespace Security.Tests
                 $"<P Name=\"m_strSMTPServerPort\" Value=\"{smtpPort}\"/><P Name=\"m_strAdminEMailAddress\" Value=\"admin@example.test\"/><P Name=\"m_iSMTPEnable\" Value=\"0\"/></MSG></Document>");
             Data("{\"statements\":{\"FROM dbo.tb_GroupAndUserRelation\":{\"results\":[{\"columns\":[\"USER_ID nvarchar(64)\"],\"rows\":[[\"U-1\"]]}]}," +
                 "\"FROM dbo.tb_NtfUserGROUP\":{\"results\":[{\"columns\":[\"Add_EMailAddress nvarchar(64)\"],\"rows\":[[\"ops@example.test\"]]}]}," + ProcessRow("ID_CMD_PROCESSOR", ipcPort) + "}}");
-            var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
-            connections.Remove("db_CMConnectionString");
-            connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", conn.GetConnectionString(), "System.Data.SqlClient"));
-            var web = new AlmeZo.CALLEDOR.Utilities.Web.WebConnectionStrings("db_CMConnectionString");
-            AlmeZo.CALLEDOR.Utilities.DB.ProcessInfoTable.GetProcessInfoTable(web).Reload(web);
+            UseWebConnection();
             using (var smtp = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SmtpServer.exe")}\" {smtpPort} {mails}") { UseShellExecute = false, RedirectStandardOutput = true }))
             using (var ipc = new IPCServer(ipcPort))
             try
