@@ -24,5 +24,14 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
         {
             return LogonUser(userName, domainName, password, 2, 0, out token) ? 0 : Marshal.GetLastWin32Error();
         }
+
+        /// <summary>The logon token of a "domain\\user" (or "user") account (072 DataBaseFactory).</summary>
+        public static SafeTokenHandle GetImpersonatedHandle(string account, string password)
+        {
+            var parts = account.Split('\\');
+            SafeTokenHandle token;
+            CreateWinAuthToken(parts[parts.Length - 1], parts.Length > 1 ? parts[0] : ".", password, out token);
+            return token;
+        }
     }
 }

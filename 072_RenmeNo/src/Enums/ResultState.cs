@@ -13,6 +13,8 @@ namespace RenmeNo.Enums
         /// StringEnumConverter writes these to JSON as "Fail" and "Success", not as 0 and 1.
         /// </summary>
         Fail = 0,
-        Success = 1
+        Success = 1,
+        /// <summary>The name ExecCommandRepository gives Success.</summary>
+        Pass = Success
     }
 }

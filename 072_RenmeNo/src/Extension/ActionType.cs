@@ -6,6 +6,8 @@ namespace RenmeNo.Extension
         /// 全部Action
         /// </summary>
         All,
+        /// <summary>The name BaseClassProxy gives All.</summary>
+        None = All,
         /// <summary>
         /// 发生在Action之前
         /// </summary>

@@ -50,7 +50,7 @@ namespace RenmeNo.Extension
         {
             // This overload passes obj as a Type to the overload above, so obj must be a Type
             // whose instances implement T.
-            return DynamicProxyExtension.Proxy<T>(obj, new IBaseInterceptor[]
+            return DynamicProxyExtension.Proxy<T>((Type)(object)obj, new IBaseInterceptor[]
             {
                 new Extension.BaseClassProxy()
             });

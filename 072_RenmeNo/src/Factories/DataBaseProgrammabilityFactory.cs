@@ -4,6 +4,7 @@ using System.IO;
 using System.Security.Principal;
 
 using RenmeNo.Commons;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using RenmeNo.Configs;
 using RenmeNo.Enums;
 using RenmeNo.Extension;

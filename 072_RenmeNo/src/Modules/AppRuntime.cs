@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Tools.WindowsInstallerXml;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using RenmeNo.Enums;
+using ActionState = RenmeNo.Enums.ActionState;
 
 namespace RenmeNo.Modules
 {
@@ -20,7 +21,7 @@ namespace RenmeNo.Modules
             // nothing is null before the bootstrapper fills them in.
             Session = new Dictionary<string, string>();
             Action = LaunchAction.Unknown;
-            State = ActionState.None;
+            State = (int)ActionState.None;
         }
 
         /// <summary>
@@ -36,6 +37,6 @@ namespace RenmeNo.Modules
         /// <summary>
         /// 狀態
         /// </summary>
-        public ActionState State { get; set; }
+        public int State { get; set; }
     }
 }
