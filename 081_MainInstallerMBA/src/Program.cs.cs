@@ -17,7 +17,7 @@ using RenmeNo.Extension;
 using RenmeNo.Enums;
 using System.Data.SqlClient;
 using System.Web.Configuration;
-using AlmeZo.TMCM.Utilities.WebUtilities;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using Microsoft.Web.Administration;
 using RenmeNo.Modules;
 using System.Text;

@@ -1,5 +1,4 @@
 using MainInstallerMBA.CustomDialogs;
-using Microsoft.Web.Administration;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -193,7 +192,7 @@ namespace MainInstallerMBA
                 , MessageBoxButtons.YesNo
                 , MessageBoxIcon.Warning) == DialogResult.Yes)
             {
-                currentView.Runtime.State = ActionState.Cancel;
+                currentView.Runtime.State = (int)ActionState.Cancelled;
                 currentView.SetBurnVariable("ACTIONSTATE", currentView.Runtime.State.ToString());
                 // -1 ends the loop once the current dialog closes.
                 CurrentDialogIndex = -1;

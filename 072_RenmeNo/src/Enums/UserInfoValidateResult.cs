@@ -15,6 +15,14 @@ namespace RenmeNo.Enums
         IncosistentPassword = -3,
         InvalidPassword = -4,
         InvalidMailAddress = -5,
-        MissingField =-6
+        MissingField =-6,
+        /// <summary>The names the user dialog (081) gives the results above.</summary>
+        SUCCESS = OK,
+        MissingFields = MissingField,
+        InvalidRootID = InvalidUserID,
+        InvalidRootName = InvalidUserFullName,
+        InvalidRootPwdCombination = IncosistentPassword,
+        InvalidRootPwd = InvalidPassword,
+        InvalidRootEmail = InvalidMailAddress
     }
 }

@@ -11,6 +11,9 @@ namespace RenmeNo.Enums
         OK = 0,
         InvalidPort = -1,
         CollisionPort = -2,
-        InvalidWebSite = -3
+        InvalidWebSite = -3,
+        /// <summary>The names the web info dialog (081) gives OK and CollisionPort.</summary>
+        Valid = OK,
+        PortCollision = CollisionPort
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Tools.WindowsInstallerXml;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using RenmeNo.Enums;
-using ActionState = RenmeNo.Enums.ActionState;
+using ActionState = MainInstallerMBA.ActionState;
 
 namespace RenmeNo.Modules
 {

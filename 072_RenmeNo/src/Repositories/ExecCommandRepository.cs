@@ -33,7 +33,8 @@ namespace RenmeNo.Repositories
         public enum EncodeArgType
         {
             Executor,
-            Batch
+            Batch,
+            NotNeedEncode
         }
         Adapter IExecBaseCommand.Exec
         {

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
-using AlmeZo.TMCM.Utilities.WebUtilities.LicenseManagemetModule;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.LicenseManagemetModule;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using RenmeNo.Configs;
 using System.Text.RegularExpressions;
@@ -243,7 +243,7 @@ namespace MainInstallerMBA.CustomDialogs
                 if (Regex.IsMatch(acKey, @"^[a-zA-Z0-9]{2}-[a-zA-Z0-9]{4}-([a-zA-Z0-9]{5}-){4}[a-zA-Z0-9]{5}$"))
                 {
                     // Next verify the activation code using LicenseManagement dll.
-                    return lic.isTmcmMainServiceAcCode(acKey, false) && lic.ActivateProduct(acKey, Runtime.Session[AppConfig.Bootstrapper.Version], Runtime.Session[AppConfig.Bootstrapper.Build_Number], Runtime.Session[AppConfig.Bootstrapper.Languages], true) == 0;
+                    return lic.isCalledorMainServiceAcCode(acKey, false) && lic.ActivateProduct(acKey, Runtime.Session[AppConfig.Bootstrapper.Version], Runtime.Session[AppConfig.Bootstrapper.Build_Number], Runtime.Session[AppConfig.Bootstrapper.Languages], true) == 0;
                 }
                 else
                 {

@@ -52,7 +52,7 @@ namespace MainInstallerMBA.CustomDialogs
                 }
                 else
                 {
-                    Runtime.State = State.INIT_FAILED;
+                    Runtime.State = (int)ActionState.EnvCheckFail;
                     Exit();
                 }
 

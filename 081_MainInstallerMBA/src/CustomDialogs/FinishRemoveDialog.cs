@@ -1,4 +1,3 @@
-using MainInstallerMBA.Common.Configs;
 using System;
 using System.Windows.Forms;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using RenmeNo.Configs;
-using RenmeNo.Utils;
 
 namespace MainInstallerMBA.CustomDialogs
 {

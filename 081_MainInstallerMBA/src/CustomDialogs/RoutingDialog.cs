@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using RenmeNo.Configs;
-using RenmeNo.Utils;
 
 namespace MainInstallerMBA.CustomDialogs
 {

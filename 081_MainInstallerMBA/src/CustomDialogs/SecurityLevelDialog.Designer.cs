@@ -9,7 +9,6 @@ namespace MainInstallerMBA.CustomDialogs
     using MainInstallerMBA.Common;
     using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
     using RenmeNo.Configs;
-    using RenmeNo.Configs.BundleConfig;
 
     /// <summary>
     /// Enter Security Level dialog for Apex Central

@@ -79,7 +79,7 @@ namespace MainInstallerMBA.CustomDialogs
                         strMessage = Resources.GetString("ErrMsg_WebInfo_InvalidWebSite_Text");
                     }
                     BootstrapperApp.Engine.Log(LogLevel.Error, strMessage);
-                    Runtime.State = RuntimeState.Failed;
+                    Runtime.State = (int)MainInstallerMBA.ActionState.InvalidWebInfo;
                     Exit();
                 }
             }

@@ -1,0 +1,8 @@
+// The wizard's start state (runtime.State = (int)ACTION.INIT in Program.cs.cs), written from its callers.
+namespace MainInstallerMBA
+{
+    public enum ACTION
+    {
+        INIT = ActionState.Initializing
+    }
+}
