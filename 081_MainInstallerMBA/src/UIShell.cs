@@ -104,12 +104,13 @@ namespace MainInstallerMBA
 
                         // Cancel and the silent-mode check both read this.
                         CurrentView = view;
-                        if (BootstrapperApp.Command.Display != Display.None)
+                        if (BootstrapperApp.Command.Display != Display.None && !view.IsDisposed)
                         {
                             // Blocks until the dialog closes. The dialog must change
                             // CurrentDialogIndex before closing, or the same dialog is created and
                             // shown again. In silent mode the view is only constructed and never
-                            // shown.
+                            // shown, nor is one that already closed itself in its constructor
+                            // (the passive path of several dialogs).
                             view.ShowDialog();
                         }
                     }

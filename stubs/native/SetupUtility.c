@@ -179,3 +179,10 @@ int initRelation(const char *user, const char *dsn, const char *uid, const char 
     *code = *msg = 0;
     return 0;
 }
+
+/* InitNSDebug (the installer engine 072 calls it when it loads the DLL): names the DLL's debug log;
+   the stand-in keeps no log. */
+void InitNSDebug(const char *logName, const char *logFile, int level)
+{
+    (void)logName; (void)logFile; (void)level;
+}

@@ -76,41 +76,41 @@ namespace RenmeNo.Configs
         }
         public static class Bootstrapper
         {
-            public const string BRAVIBEXDestFilePath = "BRAVIBEXDestFilePath";
-            public const string Build_Number = "Build_Number";
-            public const string DbAccount = "DbAccount";
-            public const string DbDatabase = "DbDatabase";
-            public const string DbMode = "DbMode";
-            public const string DbPassword = "DbPassword";
-            public const string DbServer = "DbServer";
-            public const string DestFilePath = "DestFilePath";
-            public const string DisplayVersion = "DisplayVersion";
-            public const string EnableFeedback = "EnableFeedback";
-            public const string ExecByMainInstaller = "ExecByMainInstaller";
-            public const string ExecSourcePath = "ExecSourcePath";
-            public const string IndustryID = "IndustryID";
-            public const string InstallConfig = "InstallConfig";
-            public const string InstallSQLExpress = "InstallSQLExpress";
-            public const string IsDropDb = "IsDropDb";
-            public const string KeyBackupPath = "KeyBackupPath";
-            public const string Languages = "Languages";
-            public const string Menu_Ver = "Menu_Ver";
-            public const string PatchVersion = "PatchVersion";
-            public const string RepackVersion = "RepackVersion";
-            public const string ServicePackVersion = "ServicePackVersion";
-            public const string SuperUserFullName = "SuperUserFullName";
-            public const string SuperUserId = "SuperUserId";
-            public const string SuperUserMail = "SuperUserMail";
-            public const string SuperUserPwd = "SuperUserPwd";
-            public const string UIExecSourcePath = "UIExecSourcePath";
-            public const string VCS1X_AgentUpgradePkgVersion = "VCS1X_AgentUpgradePkgVersion";
-            public const string Version = "Version";
-            public const string WebAddress = "WebAddress";
-            public const string WebSecurityLevel = "WebSecurityLevel";
-            public const string WebSite = "WebSite";
-            public const string WebSiteSSL = "WebSiteSSL";
-            public const string WebSiteTCP = "WebSiteTCP";
-            public const string WixBundleProviderKey = "WixBundleProviderKey";
+            public const string BRAVIBEXDestFilePath = "BRAVIBEXDESTFILEPATH";
+            public const string Build_Number = "BUILD_NUMBER";
+            public const string DbAccount = "DBACCOUNT";
+            public const string DbDatabase = "DBDATABASE";
+            public const string DbMode = "DBMODE";
+            public const string DbPassword = "DBPASSWORD";
+            public const string DbServer = "DBSERVER";
+            public const string DestFilePath = "DESTFILEPATH";
+            public const string DisplayVersion = "DISPLAYVERSION";
+            public const string EnableFeedback = "ENABLEFEEDBACK";
+            public const string ExecByMainInstaller = "EXECBYMAININSTALLER";
+            public const string ExecSourcePath = "EXECSOURCEPATH";
+            public const string IndustryID = "INDUSTRYID";
+            public const string InstallConfig = "INSTALLCONFIG";
+            public const string InstallSQLExpress = "INSTALL_SQLEXPRS";
+            public const string IsDropDb = "ISDROPDB";
+            public const string KeyBackupPath = "KEYBACKUPPATH";
+            public const string Languages = "MSILANGUAGES";
+            public const string Menu_Ver = "MENU_VER";
+            public const string PatchVersion = "PATCHVERSION";
+            public const string RepackVersion = "REPACKVERSION";
+            public const string ServicePackVersion = "SERVICEPACKVERSION";
+            public const string SuperUserFullName = "SUPERUSERFULLNAME";
+            public const string SuperUserId = "SUPERUSERID";
+            public const string SuperUserMail = "SUPERUSERMAIL";
+            public const string SuperUserPwd = "SUPERUSERPWD";
+            public const string UIExecSourcePath = "UIEXECSOURCEPATH";
+            public const string VCS1X_AgentUpgradePkgVersion = "VCS1X_AGENTUPGRADEPKGVERSION";
+            public const string Version = "VERSION";
+            public const string WebAddress = "WEBADDRESS";
+            public const string WebSecurityLevel = "WEBSECURITYLEVEL";
+            public const string WebSite = "WEBSITE";
+            public const string WebSiteSSL = "WEBSITESSL";
+            public const string WebSiteTCP = "WEBSITETCP";
+            public const string WixBundleProviderKey = "WIXBUNDLEPROVIDERKEY";
         }
         public static class ClientSide
         {
@@ -175,7 +175,7 @@ namespace RenmeNo.Configs
             public const string DB_DEFAULT_NAME = "db_ControlManager";
             public const string DB_TYPE_MSSQL = "MSSQL";
             public const string DOWNLOAD_PHYSICAL_DIR = "download";
-            public const string ENTITY_EMULATOR_FILE_NAME = "EntityEmulator.ini";
+            public const string ENTITY_EMULATOR_FILE_NAME = "EntityEmulator.xml";
             public const string FEATURE_IVIEWOBJECTDRAW_DMLT9_WITH_GDI = "FEATURE_IVIEWOBJECTDRAW_DMLT9_WITH_GDI";
             public const string InitSql = "init.sql";
             public const string InstallVC20152019 = "InstallVC20152019";

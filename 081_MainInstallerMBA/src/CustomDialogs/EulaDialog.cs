@@ -15,10 +15,10 @@ namespace MainInstallerMBA.CustomDialogs
         {
             if (BootstrapperApp.Command.Display != Display.Full)
                 return;
-            lblTitle.Text = Resources.GetString("lblLicenseTitle");
-            lblDescription.Text = Resources.GetString("lblLicenseDescription");
-            txtLicense.Text = Resources.GetString("license");
-            chkAccept.Text = Resources.GetString("lblLicenseUseDescription");
+            lblTitle.Text = Resources.GetString("lblLicenseDescription");
+            lblDescription.Text = string.Empty;
+            txtLicense.Text = Resources.GetString("lblLicenseUseDescription");
+            chkAccept.Text = Resources.GetString("license");
             btnBack.Enabled = true;
             btnNext.Enabled = false;
             chkAccept.CheckedChanged += (s, e) => btnNext.Enabled = chkAccept.Checked;

@@ -6,12 +6,12 @@ namespace MainInstallerMBA.CustomDialogs
     public partial class FinishRemoveDialog : BaseDialog
     {
         /// <summary>
-        /// In passive mode the dialog exits at once and returns before the Finish button or the
+        /// Without a full UI (passive or silent) the dialog exits at once and returns before the Finish button or the
         /// strings are wired, so unattended removal never waits on this screen.
         /// </summary>
         public FinishRemoveDialog(AppRuntime mRuntime, Microsoft.Tools.WindowsInstallerXml.Bootstrapper.BootstrapperApplication mBootstrap, UIShell mShell) : base(mRuntime, mBootstrap, mShell)
         {
-            if (BootstrapperApp.Command.Display == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Passive)
+            if (BootstrapperApp.Command.Display != Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Full)
             {
                 Exit();
                 return;//passive 不應該執行finishRemove了

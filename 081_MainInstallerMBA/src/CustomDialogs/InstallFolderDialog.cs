@@ -41,7 +41,8 @@ namespace MainInstallerMBA.CustomDialogs
                 // For example, "C:\Apps\\Data\" becomes "C:\Apps\Data". A bare root such as "C:\"
                 // is kept whole, because stripping its separator would leave "C:", which is not
                 // rooted.
-                selectedPath = string.Join(Path.DirectorySeparatorChar.ToString(), selectedPath.Split(Path.DirectorySeparatorChar).Where(i => !String.IsNullOrEmpty(i)));
+                // The root is kept as it is, so a path from "/" stays rooted where that is the root.
+                selectedPath = dirRoot + string.Join(Path.DirectorySeparatorChar.ToString(), selectedPath.Substring(dirRoot.Length).Split(Path.DirectorySeparatorChar).Where(i => !String.IsNullOrEmpty(i)));
             }
 
             // DriveInfo names carry the trailing separator, as dirRoot does, so they compare
@@ -55,7 +56,7 @@ namespace MainInstallerMBA.CustomDialogs
             }
             else if (selectedPath.Length > APEX_CENTRAL_INSTALL_PATH_MAX_LENGTH)
             {
-                if (BootstrapperApp.Command.Display == Display.Passive)
+                if (BootstrapperApp.Command.Display != Display.Full)
                 {
                     BootstrapperApp.Engine.Log(LogLevel.Error, string.Format(Resources.GetString("ErrMsg_InstallPath_Length_Text")));
                     // -2 marks a path rejected for length or format; -3 below marks too little
@@ -71,7 +72,7 @@ namespace MainInstallerMBA.CustomDialogs
             }
             else if (!MainInstallerMBA.Common.Utility.ValidateFolderPath(selectedPath) || !Path.IsPathRooted(selectedPath))
             {
-                if (BootstrapperApp.Command.Display == Display.Passive)
+                if (BootstrapperApp.Command.Display != Display.Full)
                 {
                     BootstrapperApp.Engine.Log(LogLevel.Error, string.Format(Resources.GetString("ErrMsg_InstallPath_Invalid_Text")));
                     Runtime.State = -2;
@@ -85,7 +86,7 @@ namespace MainInstallerMBA.CustomDialogs
             }
             else if (availableDiskSpace < APEX_CENTRAL_REQUIRE_SPACE_IN_MB + SQL_EXPRESS_REQUIRE_SPACE_IN_MB)
             {
-                if (BootstrapperApp.Command.Display == Display.Passive)
+                if (BootstrapperApp.Command.Display != Display.Full)
                 {
                     BootstrapperApp.Engine.Log(LogLevel.Error, string.Format(Resources.GetString("ErrMsg_NotEnough_DiskSpace_Text")));
                     Runtime.State = -3;
@@ -108,7 +109,7 @@ namespace MainInstallerMBA.CustomDialogs
                 Runtime.Session[RenmeNo.Configs.AppConfig.CustomDialog.isTxtCmKeyInit] = "1";
                 this.txtAvailable.Text = string.Format(Resources.GetString("DiskSpace_Template"), availableDiskSpace);
                 // Unattended runs advance on their own, while interactive runs only unlock Next.
-                if (BootstrapperApp.Command.Display == Display.Passive)
+                if (BootstrapperApp.Command.Display != Display.Full)
                 {
                     this.GoNext();
                 }
@@ -124,9 +125,9 @@ namespace MainInstallerMBA.CustomDialogs
 
         public InstallFolderDialog(AppRuntime mRuntime, Microsoft.Tools.WindowsInstallerXml.Bootstrapper.BootstrapperApplication mBootstrap, UIShell mShell) : base(mRuntime, mBootstrap, mShell)
         {
-            // In passive mode the path already in the session is validated and the constructor
+            // Without a full UI (passive or silent) the path already in the session is validated and the constructor
             // returns before any handler is wired, so Load and the buttons never run.
-            if (BootstrapperApp.Command.Display == Display.Passive)
+            if (BootstrapperApp.Command.Display != Display.Full)
             {
                 this.ChangeInstallDir(Runtime.Session[RenmeNo.Configs.AppConfig.CustomDialog.txtInstallPath]);
                 return;

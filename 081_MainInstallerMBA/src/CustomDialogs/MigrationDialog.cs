@@ -9,7 +9,7 @@ namespace MainInstallerMBA.CustomDialogs
         public MigrationDialog(AppRuntime mRuntime, BootstrapperApplication mBootstrap, UIShell mShell) : base(mRuntime, mBootstrap, mShell)
         {
             if (BootstrapperApp.Command.Display == Display.Full)
-                lblDescription.Text = Resources.GetString("MigrateDialogContent");
+                lblDescription.Text = string.Format(Resources.GetString("MigrateDialogContent"), GetBurnVariable("TMCMVersion"));
         }
     }
 }
