@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading;
+using Castle.DynamicProxy;
+using RenmeNo.Commons;
+using RenmeNo.Enums;
+using RenmeNo.Extension;
+using RenmeNo.Factories;
+using RenmeNo.Interfaces;
+using RenmeNo.Modules;
+using RenmeNo.Repositories;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>The setup wizard (081) under the example Burn host (stubs/BurnHost), and the installer engine's (072) install steps.</summary>
+    public class InstallerTests : IDisposable
+    {
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "installer-" + Path.GetRandomFileName())).FullName;
+
+        public void Dispose() { try { Directory.Delete(dir, true); } catch (IOException) { } }
+
+        static InstallerTests()
+        {
+            // the wizard's environment check creates a private queue: Mono's System.Messaging over RabbitMQ
+            if (Run("rabbitmqctl", "-n rabbit@localhost status", null) != 0)
+            {
+                var psi = new ProcessStartInfo("rabbitmq-server") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+                psi.EnvironmentVariables["RABBITMQ_NODENAME"] = "rabbit@localhost";
+                Process.Start(psi);
+                for (int i = 0; i < 60 && Run("rabbitmqctl", "-n rabbit@localhost status", null) != 0; i++) Thread.Sleep(1000);
+            }
+        }
+
+        static int Run(string file, string args, string[] env, int timeoutMs = 120000)
+        {
+            var psi = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            for (int i = 0; env != null && i < env.Length; i += 2) psi.EnvironmentVariables[env[i]] = env[i + 1];
+            try
+            {
+                using (var p = Process.Start(psi))
+                {
+                    var output = p.StandardOutput.ReadToEndAsync();
+                    p.StandardError.ReadToEnd();
+                    if (!p.WaitForExit(timeoutMs)) { p.Kill(); throw new TimeoutException(file + " " + args); }
+                    return p.ExitCode;
+                }
+            }
+            catch (System.ComponentModel.Win32Exception) { return -1; }
+        }
+
+        /// <summary>A Windows-like machine in a private Mono registry (IIS, ODBC driver, VC runtime), the bundle folder, an answer file.</summary>
+        string[] Machine(string answer, params string[] tvcs)
+        {
+            var reg = Path.Combine(dir, "reg", "LocalMachine", "software");
+            Action<string, string> key = (path, values) => File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(reg, path)).FullName, "values.xml"), "<values>" + values + "</values>");
+            key("microsoft/inetstp", "<value name=\"MajorVersion\" type=\"string\">10</value>");
+            key("microsoft/inetstp/components", string.Concat(new[] { "StaticContent", "ASPNET45", "WindowsAuthentication", "ASP", "CGI" }.Select(n => $"<value name=\"{n}\" type=\"int\">1</value>")));
+            key("odbc/odbcinst.ini/odbc driver 13 for sql server", "<value name=\"Driver\" type=\"string\">/bin/sh</value>");
+            key("microsoft/devdiv/vc/servicing/14.0/runtimeminimum", "<value name=\"Version\" type=\"string\">14.29.30133</value>");
+            if (tvcs.Length > 0)
+                key("almezo/tvcs", string.Concat(Enumerable.Range(0, tvcs.Length / 2).Select(i => $"<value name=\"{tvcs[2 * i]}\" type=\"string\">{tvcs[2 * i + 1]}</value>")));
+            var bundle = Directory.CreateDirectory(Path.Combine(dir, "bundle")).FullName;
+            File.WriteAllText(Path.Combine(bundle, "BootstrapperCore.config"), "<configuration><configSections><sectionGroup name=\"wix.bootstrapper\" type=\"Microsoft.Tools.WindowsInstallerXml.Bootstrapper.BootstrapperSectionGroup, BootstrapperCore\"><section name=\"host\" type=\"Microsoft.Tools.WindowsInstallerXml.Bootstrapper.HostSection, BootstrapperCore\" /></sectionGroup></configSections><wix.bootstrapper><host assemblyName=\"MainInstallerMBA\" /></wix.bootstrapper></configuration>");
+            File.WriteAllText(Path.Combine(bundle, "TmVersion.h"), "#define TM_VERSION_SZ \"8.0\"\n#define TM_DISPLAY_VERSION_SZ \"8.0\"\n#define TM_SERVICE_PACK_VERSION_SZ \"0\"\n#define TM_PACTCH_VERSION_SZ \"0\"\n#define TM_REPACK_VERSION_SZ \"0\"\n");
+            File.WriteAllText(Path.Combine(bundle, "TmBuild.h"), "#define TM_BUILD_SZ \"1234\"\n");
+            File.WriteAllText(Path.Combine(dir, "answer.json"), answer);
+            File.WriteAllText(Path.Combine(dir, "applicationHost.config"), "<configuration><system.applicationHost><sites><site name=\"Default Web Site\" id=\"1\"><bindings><binding protocol=\"http\" bindingInformation=\"*:80:\"/></bindings></site></sites></system.applicationHost></configuration>");
+            return new[] { "MONO_REGISTRY_PATH", Path.Combine(dir, "reg"), "APPLICATIONHOST_CONFIG", Path.Combine(dir, "applicationHost.config"),
+                "MONO_MESSAGING_PROVIDER", "Mono.Messaging.RabbitMQ.RabbitMQMessagingProvider,Mono.Messaging.RabbitMQ" };
+        }
+
+        int Setup(string args, string[] env)
+        {
+            return Run("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", "BurnHost.exe")}\" \"{Path.Combine(dir, "bundle")}\" -quiet {args} INSTALLCONFIG={Path.Combine(dir, "answer.json")} WixBundleLog={Path.Combine(dir, "setup.log")}", env);
+        }
+
+        string Log()
+        {
+            using (var zip = ZipFile.OpenRead(Path.Combine(dir, "setup.zip")))
+            using (var reader = new StreamReader(zip.GetEntry("setup.log").Open()))
+                return reader.ReadToEnd();
+        }
+
+        /// <summary>The answer file (INSTALLCONFIG): every value the wizard reads from it.</summary>
+        string Answer(string key)
+        {
+            var pairs = new[] { "DESTFILEPATH", dir + "/dest", "ACTIVATIONKEY", key, "INDUSTRYID", "0", "WEBSECURITYLEVEL", "Medium",
+                "WEBSITE", "Default Web Site", "WEBADDRESS", "127.0.0.1", "WEBSITESSL", "443", "WEBSITETCP", "80", "KEYBACKUPPATH", dir + "/dest/CmKeyBackup",
+                "INSTALL_SQLEXPRS", "0", "DBSERVER", "127.0.0.1", "DBMODE", "Sql", "DBACCOUNT", "sa", "DBPASSWORD", "Pa55w0rd!x", "DBDATABASE", "db_ControlManager",
+                "SUPERUSERID", "root", "SUPERUSERFULLNAME", "Root", "SUPERUSERPWD", "Pa55w0rd!x", "SUPERUSERMAIL", "root@example.com" };
+            return "{" + string.Join(",", Enumerable.Range(0, pairs.Length / 2).Select(i => $"\"{pairs[2 * i]}\":\"{pairs[2 * i + 1]}\"")) + "}";
+        }
+
+        [Fact]
+        public void FreshInstallGoesThroughThePagesAndTheActivationKeyIsRefused()
+        {
+            var env = Machine(Answer("AB-CDEF-GHIJK-LMNOP-QRSTU-VWXYZ-12345"));
+            Assert.Equal(ProgramRunner.Code(-4), Setup("", env));
+            var log = Log();
+            Assert.Contains("Registration Key is an invalid key.", log);
+            Assert.DoesNotContain("UIShell.Start] Exception", log);
+            Assert.False(Directory.Exists(Path.Combine(dir, "dest")));
+        }
+
+        [Fact]
+        public void UninstallRunsTheCleanUpSteps()
+        {
+            var dest = Directory.CreateDirectory(Path.Combine(dir, "dest", "Control Manager")).Parent.FullName;
+            File.WriteAllText(Path.Combine(dest, "Control Manager", "a.txt"), "x");
+            var env = Machine(Answer(""), "HomeDirectory", dest, "WebSite", "0", "Language", "en_US");
+            Assert.Equal(5, Setup("-uninstall", env)); // ActionState.Completed
+            Assert.False(Directory.Exists(dest));
+            Assert.False(File.Exists(Path.Combine(dir, "reg", "LocalMachine", "software", "almezo", "tvcs", "values.xml")));
+            Assert.Contains("CleanFiles: Success", Log());
+        }
+    }
+
+    public class InstallerEngineTests : IDisposable
+    {
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "engine-" + Path.GetRandomFileName())).FullName;
+        public void Dispose() { try { Directory.Delete(dir, true); } catch (IOException) { } }
+
+        static T Aop<T>(T target) where T : class
+        {
+            return (T)new ProxyGenerator().CreateInterfaceProxyWithTarget(typeof(T), target, (IInterceptor)Activator.CreateInstance(IoC.AopType, true));
+        }
+
+        [Fact]
+        public void InstallStepsEditAskTheDatabaseAndMoveTheFiles()
+        {
+            // the package's files as the MSI lays them out (INSTALLDIR), with the settings the install edits
+            var payload = Directory.CreateDirectory(Path.Combine(dir, "src", "Control Manager")).FullName;
+            Func<string, string[], string> conf = (type, names) => $"<Document><MSG Type=\"{type}\">" + string.Concat(names.Select(n => $"<P Name=\"{n}\" Value=\"\"/>")) + "</MSG></Document>";
+            File.WriteAllText(Path.Combine(payload, "SystemConfiguration.xml"), conf("TVCS_SYSTEM_CONFIGURATION", new[] { "m_strTMS_InstallPath", "m_strTMS_Language", "m_iEnableFeedback",
+                "m_strIndustryID", "m_apiKey", "m_strProtocol", "m_strWebServer_HostName", "m_uiWebServer_Https_Port", "m_uiWebServer_Port", "m_iSSO_MultiSessions", "m_iSSOConnectionTimeout" }));
+            File.WriteAllText(Path.Combine(payload, "EntityEmulator.xml"), conf("ENTITYEMULATOR_CONFIGURATION", new[] { "m_strTVCS1X_AgentUpgradePkgFileName", "m_strTVCS1X_AgentUpgradePkgVersion" }));
+            var dest = Path.Combine(dir, "dest");
+            var s = new Dictionary<string, string> { ["INSTALLDIR"] = payload, ["DESTFILEPATH"] = dest, ["EXECSOURCEPATH"] = Path.Combine(dir, "src"), ["UIEXECSOURCEPATH"] = dir,
+                ["MSILANGUAGES"] = "en_US", ["WEBADDRESS"] = "127.0.0.1", ["WEBSITESSL"] = "443", ["WEBSITETCP"] = "80", ["WEBSITE"] = "Default Web Site", ["WEBSECURITYLEVEL"] = "Medium",
+                ["ENABLEFEEDBACK"] = "1", ["INDUSTRYID"] = "", ["VCS1X_AGENTUPGRADEPKGVERSION"] = "", ["VERSION"] = "8.0", ["BUILD_NUMBER"] = "1234", ["DISPLAYVERSION"] = "8.0",
+                ["MENU_VER"] = "8.0", ["SERVICEPACKVERSION"] = "0", ["PATCHVERSION"] = "0", ["REPACKVERSION"] = "0", ["KEYBACKUPPATH"] = dest, ["DBSERVER"] = "127.0.0.1",
+                ["DBDATABASE"] = "db_ControlManager", ["DBMODE"] = "Sql", ["DBACCOUNT"] = "sa", ["DBPASSWORD"] = "x", ["INSTALL_SQLEXPRS"] = "0" };
+            var log = new List<string>();
+            Action<LogLevelEx, string> Log = (level, msg) => log.Add(msg);
+            Func<string, string, ISetupUtility> setupUtility = (d, dll) => Aop<ISetupUtility>(new SetupUtilityRepository(Log, new Win32Wrapper(Path.Combine(d, dll))));
+
+            var edited = Aop<IActionInstall>(new EditFilesContentFactory(Log, s, setupUtility, su => Aop<IFile>(new FileRepository(Log, su)))).Main();
+            Assert.True(edited?.State == ResultState.Success, string.Join("\n", log));
+            // the database step asks stubs/SqlServer whether the database exists, then SetupUtility's DBSchema
+            // (its stand-in creates no database) fails the step
+            File.WriteAllText(Path.Combine(payload, "Schema.xml"), "<DBSchema Name=\"dbo\"/>");
+            File.WriteAllText(Path.Combine(dir, "data.json"), "{ \"statements\": { \"sys.databases\": { \"results\": [ { \"columns\": [\"int\"], \"rows\": [[0]] } ] } } }");
+            using (var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json sql.log") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                s["DBSERVER"] = "127.0.0.1," + server.StandardOutput.ReadLine().Split(':')[1];
+                var db = Aop<IActionInstall>(new DataBaseFactory(Log, s, Aop<IFile>(new FileRepository(Log)), setupUtility, Aop<IExecCommand>(new ExecCommandRepository(Log)))).Main();
+                server.Kill();
+                Assert.Equal(ResultState.Fail, db.State);
+                Assert.Contains("sys.databases", File.ReadAllText(Path.Combine(dir, "sql.log")));
+            }
+
+            var moved = Aop<IActionInstall>(new MoveFilesFactory(Log, s, Aop<IFolder>(new FolderRepository(Log)), Aop<IFile>(new FileRepository(Log)))).Main();
+            Assert.True(moved?.State == ResultState.Success, string.Join("\n", log));
+            Assert.Contains("\"m_strWebServer_HostName\" Value=\"127.0.0.1\"", File.ReadAllText(Path.Combine(dest, "Control Manager", "SystemConfiguration.xml")));
+        }
+    }
+}
