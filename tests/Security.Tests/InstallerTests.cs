@@ -108,6 +108,36 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void UpgradeRunsTheInstallStepsOnApply()
+        {
+            // the package's folder (INSTALLDIR) with the settings the install edits, an installed product to upgrade
+            var payload = Directory.CreateDirectory(Path.Combine(dir, "src", "Control Manager")).FullName;
+            Func<string, string[], string> conf = (type, names) => $"<Document><MSG Type=\"{type}\">" + string.Concat(names.Select(n => $"<P Name=\"{n}\" Value=\"\"/>")) + "</MSG></Document>";
+            File.WriteAllText(Path.Combine(payload, "SystemConfiguration.xml"), conf("TVCS_SYSTEM_CONFIGURATION", new[] { "m_strTMS_InstallPath", "m_strTMS_Language", "m_iEnableFeedback",
+                "m_strIndustryID", "m_apiKey", "m_strProtocol", "m_strWebServer_HostName", "m_uiWebServer_Https_Port", "m_uiWebServer_Port", "m_iSSO_MultiSessions", "m_iSSOConnectionTimeout" }));
+            File.WriteAllText(Path.Combine(payload, "EntityEmulator.xml"), conf("ENTITYEMULATOR_CONFIGURATION", new[] { "m_strTVCS1X_AgentUpgradePkgFileName", "m_strTVCS1X_AgentUpgradePkgVersion" }));
+            File.WriteAllText(Path.Combine(payload, "Schema.xml"), "<DBSchema Name=\"dbo\"/>");
+            var dest = Directory.CreateDirectory(Path.Combine(dir, "dest")).FullName;
+            File.WriteAllText(Path.Combine(dest, "DataSource.xml"), "<DataSource><Source ID=\"sa\" Password=\"\"/></DataSource>");
+            File.WriteAllText(Path.Combine(dir, "data.json"), "{ \"statements\": { \"sys.databases\": { \"results\": [ { \"columns\": [\"int\"], \"rows\": [[1]] } ] } } }");
+            using (var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json sql.log") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                var sql = "127.0.0.1," + server.StandardOutput.ReadLine().Split(':')[1];
+                var env = Machine(Answer(""), "BuildVersion", "1000", "DBName", "db_ControlManager", "HomeDirectory", dest, "KeyBackupDir", dest, "Language", "en_US",
+                    "SQLServer", sql, "SQLWinAccount", "0", "WebAddress", "127.0.0.1", "WebPort", "443", "HTTPPort", "80", "WebSite", "1", "WebSiteSecurityLevel", "Medium");
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "reg", "LocalMachine", "software", "almezo", "tvcs", "hotfix")).FullName, "values.xml"), "<values/>");
+                var code = Setup($"TMCMVersion=7.0 VERSION=8.0 \"INSTALLDIR={payload}\"", env);
+                server.Kill();
+                // the steps ran: settings edited and moved, the database asked for; the product registration
+                // can't finish here (no BRAVIBEX libraries, no Regasm.exe), so the package fails and the wizard too
+                Assert.Equal(ProgramRunner.Code(-99), code);
+                Assert.Contains("\"m_strWebServer_HostName\" Value=\"127.0.0.1\"", File.ReadAllText(Path.Combine(dest, "Control Manager", "SystemConfiguration.xml")));
+                Assert.Contains("sys.databases", File.ReadAllText(Path.Combine(dir, "sql.log")));
+                Assert.Contains("MoveFiles: Success", Log());
+            }
+        }
+
+        [Fact]
         public void UninstallRunsTheCleanUpSteps()
         {
             var dest = Directory.CreateDirectory(Path.Combine(dir, "dest", "Control Manager")).Parent.FullName;
