@@ -1,5 +1,4 @@
 using MainInstallerMBA.CustomDialogs;
-using Microsoft.Web.Administration;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -105,12 +104,13 @@ namespace MainInstallerMBA
 
                         // Cancel and the silent-mode check both read this.
                         CurrentView = view;
-                        if (BootstrapperApp.Command.Display != Display.None)
+                        if (BootstrapperApp.Command.Display != Display.None && !view.IsDisposed)
                         {
                             // Blocks until the dialog closes. The dialog must change
                             // CurrentDialogIndex before closing, or the same dialog is created and
                             // shown again. In silent mode the view is only constructed and never
-                            // shown.
+                            // shown, nor is one that already closed itself in its constructor
+                            // (the passive path of several dialogs).
                             view.ShowDialog();
                         }
                     }
@@ -193,7 +193,7 @@ namespace MainInstallerMBA
                 , MessageBoxButtons.YesNo
                 , MessageBoxIcon.Warning) == DialogResult.Yes)
             {
-                currentView.Runtime.State = ActionState.Cancel;
+                currentView.Runtime.State = (int)ActionState.Cancelled;
                 currentView.SetBurnVariable("ACTIONSTATE", currentView.Runtime.State.ToString());
                 // -1 ends the loop once the current dialog closes.
                 CurrentDialogIndex = -1;
