@@ -4,8 +4,9 @@
 //
 // Start:  mono bin/CloudServer.exe <port> <answers.json> <log file> [<cert.pfx> <password>]
 //         (port 0: a free port, printed; with a certificate it speaks HTTPS)
-// answers.json: { "<METHOD> <path start>": { "status": n, "body": <JSON value or string> }, ... }; the first
-// key whose method matches and whose path starts the request's path (query included) answers; else 404.
+// answers.json: { "<METHOD> <path start>[ <body text>]": { "status": n, "body": <JSON value or string> }, ... }; the first
+// key whose method matches, whose path starts the request's path (query included) and whose body text (if given)
+// the request body holds answers; else 404.
 // Log: one line per request: METHOD path | X-* headers | body.
 using System;
 using System.Collections.Generic;
@@ -59,8 +60,9 @@ static class CloudServer
         string method = first[0], path = first.Length > 1 ? first[1] : "/";
         lock (log) File.AppendAllText(log, method + " " + path + " | " + string.Join(" ", headers.Where(h => h.Key.StartsWith("X-", StringComparison.OrdinalIgnoreCase)).Select(h => h.Key + ": " + h.Value))
             + " | " + Encoding.UTF8.GetString(body).Replace("\n", " ") + "\n");
-        var answer = JObject.Parse(File.ReadAllText(answers)).Properties().FirstOrDefault(p =>
-            p.Name.Split(' ')[0].Equals(method, StringComparison.OrdinalIgnoreCase) && path.StartsWith(p.Name.Substring(p.Name.IndexOf(' ') + 1), StringComparison.OrdinalIgnoreCase))?.Value;
+        var answer = JObject.Parse(File.ReadAllText(answers)).Properties().Select(p => (p, k: p.Name.Split(new[] { ' ' }, 3))).FirstOrDefault(x =>
+            x.k[0].Equals(method, StringComparison.OrdinalIgnoreCase) && path.StartsWith(x.k[1], StringComparison.OrdinalIgnoreCase)
+            && (x.k.Length < 3 || Encoding.UTF8.GetString(body).Contains(x.k[2]))).p?.Value;
         int status = answer == null ? 404 : (int?)answer["status"] ?? 200;
         var b = answer?["body"];
         byte[] data = Encoding.UTF8.GetBytes(b == null ? "" : b.Type == JTokenType.String ? (string)b : b.ToString(Newtonsoft.Json.Formatting.None));

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using AlmeZo.CALLEDOR.Utilities.IPC;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
@@ -15,9 +16,15 @@ namespace Security.Tests
     public class ScloudRun : IDisposable
     {
         public string Dir, SqlLog, CloudLog, Output, StopReply;
+        public const string AgentGuid = "11111111-2222-3333-4444-555555555555", AgentTuid = "111111112222-33334444-5555-5555-5555";
         public int ExitCode;
 
-        public ScloudRun()
+        public ScloudRun() : this(false) { }
+
+        /// <summary>retro: the run of the quick-investigation and RCA jobs, ended by a kill: once their MSMQ queues are
+        /// opened, Mono.Messaging's RabbitMQ context threads keep the process after an IPC stop, so the other run leaves
+        /// these two jobs out.</summary>
+        protected ScloudRun(bool retro)
         {
             Dir = CloudProcessorTests.TempDir();
             foreach (var args in new[] { "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=127.0.0.1",
@@ -32,7 +39,16 @@ namespace Security.Tests
                 ""GET /pub/retro-scan/api/v2/on-demand/report/R1/1"": { ""body"": { ""pages"": { ""current"": 1, ""total"": 1 }, ""detail"": [ { ""matched_target"": ""http://evil.example/"",
                     ""callback_client"": ""10.0.0.5"", ""callback_time"": 1700000000, ""guid"": ""aaaaaaaa-0000-0000-0000-000000000001"" } ] } },
                 ""GET /web_service/sample_upload/get_black_lists_with_full_info"": { ""body"": """ + so + @""" },
+                ""POST /WebApp/CoreApi.ashx V1/Task/CreateQuickScan"": { ""body"": { ""Data"": { ""CodeType"": 0, ""Data"": { ""taskId"": ""QI-1"" } } } },
+                ""POST /WebApp/CoreApi.ashx V1/Content/ShowContent"": { ""body"": { ""Data"": { ""Data"": { ""hasMore"": false, ""lastContentId"": ""7"", ""content"": [ { ""content"": {
+                    ""agentServerMeta"": [ { ""agentGuid"": """ + AgentGuid + @""", ""serverGuid"": ""S-1"", ""serverMeta"": [ { ""metaValue"": ""bad.exe"", ""metaCategory"": 1, ""firstSeen"": 1700000000 } ] } ] } } ] } } } },
+                ""POST /WebApp/CoreApi.ashx V1/Task/CreateScan"": { ""body"": { ""Data"": { ""Data"": { ""taskId"": ""RCA-1"", ""content"": [ { ""content"": { ""scanSummaryGuid"": ""SUM-1"" } } ] } } } },
+                ""POST /WebApp/CoreApi.ashx V1/Task/ShowScanListByScanSummaryGuid"": { ""body"": { ""Data"": { ""Data"": { ""content"": [ { ""content"": {
+                    ""scanEntity"": [ { ""agentGuid"": """ + AgentGuid + @""", ""scanSummaryGuid"": ""SUM-1"", ""status"": 1, ""riskCount"": 2 } ], ""pagination"": { ""total"": 1 } } } ] } } } },
+                ""POST /WebApp/CoreApi.ashx V1/Task/ShowScanResult"": { ""body"": { ""Data"": { ""Data"": { ""hasMore"": false, ""content"": [ { ""content"": {
+                    ""objectProperty"": [ { ""objectName"": ""C:/bad.exe"", ""minTimestamp"": 1700000000 } ] } } ] } } } },
                 ""POST /"": { ""body"": """" } }", out string cloudPort, "c.pfx pw");
+            string Rows(string cols, string row) => $@"{{ ""results"": [ {{ ""columns"": [""{cols.Replace(",", "\", \"")}""], ""rows"": [[{row}]] }} ] }}";
             string Val(string v) => $@"{{ ""results"": [ {{ ""columns"": [""Value nvarchar(200)""], ""rows"": [[""{v}""]] }} ] }}";
             var sql = CloudProcessorTests.Start("SqlServer.exe", Dir, "data.json", @"{ ""statements"": {
                 ""SELECT PI_Name"": { ""results"": [ { ""table"": ""tb_ProcessInfo"", ""keys"": [""PI_Name""], ""columns"": [""PI_Name nvarchar(64)"", ""PI_State int"",
@@ -48,9 +64,17 @@ namespace Security.Tests
                 ""@p_key='m_strCalledorSoDist_edgeWhitelistSyncState'"": " + Val("unhandled") + @" },
               ""procedures"": {
                 ""sp_Policy_GetSystemInfo"": { ""results"": [ { ""columns"": [""SYS_SystemID nvarchar(50)"", ""SYS_Protocol nvarchar(10)"", ""SYS_HostName nvarchar(50)"", ""SYS_Port nvarchar(10)""], ""rows"": [[""SYS-GUID"", ""https"", ""127.0.0.1"", ""443""]] } ] },
+                ""sp_QuickInv_GetNeedSubmitTasks"": " + Rows("ID int,Criteria nvarchar(50),CriteriaType int,IsManual bit,CT_ID nvarchar(9),CIT_ID nvarchar(9),HasMore bit,CriteriaSource int,CreateUserID nvarchar(9)", "1,\"bad.exe\",1,1,null,null,0,1,\"U-1\"") + @",
+                ""dbo.sp_QuickInv_GetNeedUpdateTasks"": " + Rows("ID int,TaskID nvarchar(9),HasMore bit,LastContentID nvarchar(9),IsManual bit,CreateUserID nvarchar(9)", "1,\"QI-1\",1,\"\",1,\"U-1\"") + @",
+                ""dbo.sp_QuickInv_UpdateTaskResult"": " + Rows("AgentID nvarchar(40),Criteria nvarchar(50),CriteriaType int,SLF_Key nvarchar(9),CreateUserID nvarchar(9)", $"\"{AgentTuid}\",\"bad.exe\",1,\"K-1\",\"U-1\"") + @",
+                ""sp_RCA_GetNeedSubmitTasks"": " + Rows("ID int,AgentID nvarchar(40),ServerID nvarchar(9),Criteria nvarchar(50),CriteriaType int,CreateUserID nvarchar(9)", $"5,\"{AgentTuid}\",\"S-1\",\"bad.exe\",1,\"U-1\"") + @",
+                ""dbo.sp_RCA_GetNeedUpdateTasks"": " + Rows("ID int,TaskID nvarchar(9),AgentID nvarchar(40),ServerID nvarchar(9),Criteria nvarchar(50),CriteriaType int,ScanSummaryID nvarchar(9),IsAffected bit,Status int",
+                    $"5,\"RCA-1\",\"{AgentTuid}\",\"S-1\",\"bad.exe\",1,\"SUM-1\",1,1") + @",
                 ""sp_GetBlacklistRestJournal"": { ""results"": [ { ""columns"": [""ID int"", ""Type int"", ""Data nvarchar(200)"", ""RiskLevel int""], ""rows"": [[9, 1, ""http://pushed.example/"", 2]] } ] } },
               ""tables"": { ""dbo.tb_LogGlobalRetroScanDetection_Temp"": [""RetroScanContent nvarchar(200)"", ""ClientIP nvarchar(50)"", ""CallbackTime nvarchar(50)"",
-                ""ServerGUID nvarchar(50)"", ""ReportID varchar(64)"", ""SLF_URLCorrelationKey nvarchar(64)""] } }", out string sqlPort);
+                ""ServerGUID nvarchar(50)"", ""ReportID varchar(64)"", ""SLF_URLCorrelationKey nvarchar(64)""],
+                ""dbo.tb_QuickInv_MatchObjectInfoJournal"": [""TaskID nvarchar(9)"", ""AgentID nvarchar(40)"", ""MetaValue nvarchar(50)"", ""MetaCategory int"", ""FirstSeenUTCTime datetime"", ""CreateUserID nvarchar(9)""],
+                ""dbo.tb_RCA_MatchObjectJournal"": [""TaskID nvarchar(9)"", ""AgentID nvarchar(40)"", ""FileFullPath nvarchar(260)"", ""FileCreationUTCTime datetime""] } }", out string sqlPort);
             SqlLog = Path.Combine(Dir, "SqlServer.exe.log");
             CloudLog = Path.Combine(Dir, "CloudServer.exe.log");
             try
@@ -58,11 +82,16 @@ namespace Security.Tests
                 File.WriteAllText(Path.Combine(Dir, "SystemConfiguration.xml"), "<Document><MSG>" + string.Concat(new[] {
                     ("m_strLoopBackIP", "127.0.0.1"), ("m_strProtocol", "https"), ("m_uiWebServer_Https_Port", cloudPort), ("m_strCalledorSoDist_Role", "Edge"),
                     ("m_iCalledorSoDist_edgeRegisterResult", "1"), ("m_strCalledorSoDist_HubCalledorRestfulUri", "127.0.0.1:" + cloudPort),
-                    ("m_strCalledorSoDist_HubCalledorApikey", "hub-key"), ("m_DDCloud_ProductID", "56") }.Select(p => $"<P Name='{p.Item1}' Value='{p.Item2}'/>")) + "</MSG></Document>");
+                    ("m_strCalledorSoDist_HubCalledorApikey", "hub-key"), ("m_DDCloud_ProductID", "56"), ("m_iES_TaskForceExecuteTimeIntervalInSec", "1") }.Select(p => $"<P Name='{p.Item1}' Value='{p.Item2}'/>")) + "</MSG></Document>");
                 File.Copy(Path.Combine(ProgramRunner.Root, "bin", "sCloudProcessor.NET.exe.config"), Path.Combine(Dir, "sCloudProcessor.NET.exe.config"));
-                File.WriteAllText(Path.Combine(Dir, "sCloudScheduleJobSetting.xml"), File.ReadAllText(Path.Combine(ProgramRunner.Root, "bin", "sCloudScheduleJobSetting.xml"))
-                    .Replace("interval=\"600\"", "interval=\"2\"").Replace("interval=\"300\"", "interval=\"2\"").Replace("interval=\"60\"", "interval=\"2\""));
+                File.WriteAllText(Path.Combine(Dir, "sCloudScheduleJobSetting.xml"), Regex.Replace(File.ReadAllText(Path.Combine(ProgramRunner.Root, "bin", "sCloudScheduleJobSetting.xml"))
+                    .Replace("interval=\"600\"", "interval=\"2\"").Replace("interval=\"300\"", "interval=\"2\"").Replace("interval=\"60\"", "interval=\"2\""),
+                    retro ? "^$" : "<Job name=\"(QuickInv|RCA)\".*?</Job>", "", RegexOptions.Singleline));
                 Directory.CreateDirectory(Path.Combine(Dir, "TempLogReceived", "Error", "DirectInsert"));
+                File.WriteAllText(Path.Combine(Dir, "StringTable.xml"), "<StringTables><Language Type='en_US'><Category Type='SLF_PRODUCT_TVCS'><StringTable Name='InventoryRetroScanString'>"
+                    + "<String ID='DDESRS_InitRetroScanSuccessfully' DisplayName='Started'/></StringTable></Category></Language></StringTables>");
+                // the retro-scan tasks open their MSMQ queues: Mono's System.Messaging over RabbitMQ, started as LogProcessorTests does
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LogProcessorTests).TypeHandle);
                 CloudProcessorTests.WriteSettings(Dir, sqlPort, cloudPort);
                 var psi = new ProcessStartInfo("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", "sCloudProcessor.NET.exe")}\"")
                     { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
@@ -71,9 +100,10 @@ namespace Security.Tests
                 {
                     var output = proc.StandardOutput.ReadToEndAsync();
                     proc.StandardError.ReadToEndAsync();
-                    string[] expected = { "GET /pub/retro-scan/api/v2/on-demand/report/R1/1", "POST / |", "push_black_lists", "GET /WebApp/Login.aspx" };
+                    string[] expected = retro ? new string[0] : new[] { "GET /pub/retro-scan/api/v2/on-demand/report/R1/1", "POST / |", "push_black_lists", "GET /WebApp/Login.aspx" };
                     for (int i = 0; i < 600 && !(File.Exists(CloudLog) && expected.All(File.ReadAllText(CloudLog).Contains)
-                        && File.ReadAllText(SqlLog).Contains("sp_UpdateGlobalRetroScanDetection")); i++) Thread.Sleep(100);
+                        && (retro ? new[] { "sp_RCA_UpdateTaskResult", "sp_RCA_AddTask" } : new[] { "sp_UpdateGlobalRetroScanDetection" }).All(File.ReadAllText(SqlLog).Contains)); i++) Thread.Sleep(100);
+                    if (retro) { Thread.Sleep(1000); Process.Start("pkill", "-KILL -P " + proc.Id).WaitForExit(); proc.Kill(); return; }
                     // IPC stop, sent as the product's IPC clients send it (salted with Helper.Secret).
                     int port = int.Parse(File.ReadAllText(Path.Combine(Dir, "sCloudProcessorPort.txt")).Trim());
                     var reply = new IPCClient("127.0.0.1", port).Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(1));
@@ -199,6 +229,45 @@ namespace Security.Tests
                 }
                 finally { cloud.Kill(); sql.Kill(); }
             }
+        }
+    }
+
+    public class RetroRun : ScloudRun { public RetroRun() : base(true) { } }
+
+    /// <summary>The retro-scan jobs of sCloudProcessor.NET (139): task rows from the SQL Server stand-in, the Endpoint
+    /// Sensor calls to the console stand-in (CloudServer), results written back and RCA tasks handed on by MSMQ.</summary>
+    [Collection("ProductRegistry")]
+    public class RetroScanTaskTests : IClassFixture<RetroRun>
+    {
+        readonly RetroRun run;
+        public RetroScanTaskTests(RetroRun run) { this.run = run; }
+
+        [Fact]
+        public void AQuickInvestigationIsSubmittedItsMatchesStoredAndHandedToRca()
+        {
+            Assert.Contains("POST /WebApp/CoreApi.ashx | X-UserGuid: U-1 | {\"Url\":\"V1/Task/CreateQuickScan\",\"TaskType\":4,\"IsSync\":true,\"Payload\":{\"criteriaSource\":1,"
+                + "\"criteria\":{\"operator\":\"AND\",\"item\":[{\"typeId\":1,\"condition\":\"IS\",\"value\":[\"bad.exe\"]}]}}}", File.ReadAllText(run.CloudLog));
+            var sql = File.ReadAllText(run.SqlLog);
+            Assert.Contains("sp_QuickInv_UpdateTaskStatus @TaskInfos='<TaskInfos><TaskInfo SeqID=\"1\" TaskID=\"QI-1\" HasMore=\"1\" LastContentID=\"\" /></TaskInfos>', @IsFirstTime=1", sql);
+            Assert.Contains($"BULK dbo.tb_QuickInv_MatchObjectInfoJournal: 1 rows ('QI-1', '{ScloudRun.AgentTuid}', 'bad.exe', 1, 2023-11-14 22:13:20.000, 'U-1')", sql);
+            Assert.Contains("<TaskInfo SeqID=\"1\" TaskID=\"QI-1\" HasMore=\"0\" LastContentID=\"7\" /></TaskInfos>', @IsFirstTime=0", sql);
+            Assert.Contains($"sp_RCA_AddTask @TaskInfosInXml='<TaskInfos><TaskInfo AgentID=\"{ScloudRun.AgentTuid}\" Criteria=\"bad.exe\" CriteriaType=\"1\" SLF_Key=\"K-1\"", sql);
+            var notices = new System.Collections.Generic.List<string>();
+            using (var q = new System.Messaging.MessageQueue(@".\Private$\TMCM_RCA") { Formatter = new System.Messaging.XmlMessageFormatter(new[] { typeof(string) }) })
+                try { while (true) notices.Add((string)q.Receive(TimeSpan.FromSeconds(3)).Body); } catch (System.Messaging.MessageQueueException) { }
+            Assert.Contains(notices, n => n.Contains("\"SLF_Key\":\"K-1\""));
+        }
+
+        [Fact]
+        public void AnRcaTaskIsSubmittedPolledAndItsMatchesStored()
+        {
+            Assert.Contains("{\"Url\":\"V1/Task/CreateScan\",\"TaskType\":4,\"IsSync\":true,\"Payload\":{\"scanScheduleId\":1,", File.ReadAllText(run.CloudLog));
+            Assert.Contains($"\"agentGuid\":{{\"S-1\":[\"{ScloudRun.AgentGuid}\"]}},\"tag\":[],\"retroCriteria\":{{\"operator\":\"OR\",\"item\":[{{\"typeId\":1,", File.ReadAllText(run.CloudLog));
+            var sql = File.ReadAllText(run.SqlLog);
+            Assert.Contains("<RCATaskInfo SeqID=\"5\" TaskID=\"RCA-1\" ScanSummaryID=\"SUM-1\" IsAffected=\"0\" Status=\"0\" CriteriaType=\"1\" /></RCATaskInfos>', @UpdateOption=0", sql);
+            Assert.Contains("<RCATaskInfo SeqID=\"5\" TaskID=\"RCA-1\" ScanSummaryID=\"SUM-1\" IsAffected=\"1\" Status=\"1\" CriteriaType=\"1\" /></RCATaskInfos>', @UpdateOption=1", sql);
+            Assert.Contains($"BULK dbo.tb_RCA_MatchObjectJournal: 1 rows ('RCA-1', '{ScloudRun.AgentTuid}', 'C:/bad.exe', 2023-11-14 22:13:20.000)", sql);
+            Assert.Contains("dbo.sp_RCA_UpdateTaskResult", sql);
         }
     }
 }

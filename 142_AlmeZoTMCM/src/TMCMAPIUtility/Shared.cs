@@ -29,7 +29,9 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Shared
         // The names 009 (DDCloudService) gives: success, failure, and an item handled on another node.
         Successful = Success_Success,
         Error = Failure_Failure,
-        ProcessingOtherNode = In_Progress_Tracking
+        ProcessingOtherNode = In_Progress_Tracking,
+        // The name 139's QuickInvScheduleTask gives a task the sensor accepted and is running.
+        Running = In_Progress_Tracking
     }
 
     public class LocalAccountEntity

@@ -4,7 +4,6 @@ using Reflection = System.Reflection;
 using log4net;
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility;
 
-using RetroScanTask = AlmeZo.TMCM.sCloudProcessor.RetroScanTask;
 namespace AlmeZo.CALLEDOR.sCloudProcessor.CommandInternalTask
 {
     /// <summary>

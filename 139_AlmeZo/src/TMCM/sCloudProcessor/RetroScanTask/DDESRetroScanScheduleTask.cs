@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 
 
-namespace AlmeZo.TMCM.sCloudProcessor.RetroScanTask
+namespace AlmeZo.CALLEDOR.sCloudProcessor.RetroScanTask
 {
     /// <summary>
     /// Merges queued inventory scan criteria into a single sp_DDES_AddScanTask request.

@@ -20,7 +20,7 @@ using Newtonsoft.Json; // for using JsonConvert
 using Newtonsoft.Json.Linq; // for using JObject
 using AlmeZo.CALLEDOR.Utilities.DB;
 
-namespace AlmeZo.TMCM.sCloudProcessor.RetroScanTask
+namespace AlmeZo.CALLEDOR.sCloudProcessor.RetroScanTask
 {
     /// <summary>
     /// Scheduled job that submits queued indicator hunt tasks to endpoint sensor servers, then
@@ -299,9 +299,9 @@ namespace AlmeZo.TMCM.sCloudProcessor.RetroScanTask
                     {
                         dictServerAgentMapping.Add(taskInfo.ServerID, new List<string>());
                     }
-                    if (!dictServerAgentMapping[taskInfo.ServerID].Contains(AlmeZo.TMCM.Utilities.WebUtilities.GuidTuidUtil.TUIDConvertToGUID(taskInfo.AgentID)))
+                    if (!dictServerAgentMapping[taskInfo.ServerID].Contains(AlmeZo.CALLEDOR.Utilities.WebUtilities.GuidTuidUtil.TUIDConvertToGUID(taskInfo.AgentID)))
                     {
-                        dictServerAgentMapping[taskInfo.ServerID].Add(AlmeZo.TMCM.Utilities.WebUtilities.GuidTuidUtil.TUIDConvertToGUID(taskInfo.AgentID));
+                        dictServerAgentMapping[taskInfo.ServerID].Add(AlmeZo.CALLEDOR.Utilities.WebUtilities.GuidTuidUtil.TUIDConvertToGUID(taskInfo.AgentID));
                     }
                 }
                 triggerRCATaskRequest.serverGuid = dictServerAgentMapping.Keys.ToList();
@@ -630,7 +630,7 @@ namespace AlmeZo.TMCM.sCloudProcessor.RetroScanTask
                             RCATaskInfo item = new RCATaskInfo();
                             // The agent GUID is turned back into a TUID so it matches the AgentID
                             // part of the caller's lookup key.
-                            item.AgentID = AlmeZo.TMCM.Utilities.WebUtilities.GuidTuidUtil.GUIDConvertToTUID(content.agentGuid);
+                            item.AgentID = AlmeZo.CALLEDOR.Utilities.WebUtilities.GuidTuidUtil.GUIDConvertToTUID(content.agentGuid);
                             item.ScanSummaryID = content.scanSummaryGuid;
                             item.Status = content.status;
                             if (content.riskCount > 0)
@@ -853,8 +853,8 @@ namespace AlmeZo.TMCM.sCloudProcessor.RetroScanTask
                 EndpointSensorAPIs endpointsensorApi = new EndpointSensorAPIs();
                 RCATaskResultRequest request = new RCATaskResultRequest();
                 request.scanSummaryGuid = taskInfo.ScanSummaryID;
-                request.agentGuid = AlmeZo.TMCM.Utilities.WebUtilities.GuidTuidUtil.TUIDConvertToGUID(taskInfo.AgentID);
-                request.serverGuid = new List<string>() { AlmeZo.TMCM.Utilities.WebUtilities.GuidTuidUtil.TUIDConvertToGUID(taskInfo.ServerID) };
+                request.agentGuid = AlmeZo.CALLEDOR.Utilities.WebUtilities.GuidTuidUtil.TUIDConvertToGUID(taskInfo.AgentID);
+                request.serverGuid = new List<string>() { AlmeZo.CALLEDOR.Utilities.WebUtilities.GuidTuidUtil.TUIDConvertToGUID(taskInfo.ServerID) };
 
                 int iRetryTimes = 1;
                 // The match list is shared by every task in the run, so the 10000 cap applies to
@@ -876,7 +876,7 @@ namespace AlmeZo.TMCM.sCloudProcessor.RetroScanTask
                                 {
                                     RCAMatchObject matchObj = new RCAMatchObject();
                                     matchObj.TaskID = taskInfo.TaskID;
-                                    matchObj.AgentID = AlmeZo.TMCM.Utilities.WebUtilities.GuidTuidUtil.GUIDConvertToTUID(taskInfo.AgentID);
+                                    matchObj.AgentID = AlmeZo.CALLEDOR.Utilities.WebUtilities.GuidTuidUtil.GUIDConvertToTUID(taskInfo.AgentID);
                                     matchObj.FileFullPath = objectProperty.objectName;
                                     // minTimestamp is taken as seconds since the Unix epoch in
                                     // UTC. For example, 86400 gives midnight UTC on 1970-01-02.
