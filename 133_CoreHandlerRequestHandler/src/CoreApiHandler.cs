@@ -18,6 +18,18 @@ namespace Core.Handler.RequestHandler
 
         public void ProcessRequest(HttpContext context)
         {
+            var user = SignedInUser(context);
+            if (user == null)
+                return;
+            TMCMRestfulResponseHelperService response = null;
+            new RequestHandler(user).ApiEntry(context, ref response);
+            context.Response.ContentType = "application/json";
+            context.Response.Write(JsonConvert.SerializeObject(response.Response));
+        }
+
+        /// <summary>The session's console user, or the web API session cookie's; null (401 answered) without either.</summary>
+        public static TMCM_UserInfo SignedInUser(HttpContext context)
+        {
             var user = context.Session["TMCMRestfulServiceUser"] as TMCM_UserInfo;
             if (user == null)
             {
@@ -26,14 +38,11 @@ namespace Core.Handler.RequestHandler
                 if (cookie == null || !new WebApiSessionIDHelper().IsValidSessionID(cookie.Value, ref member, context))
                 {
                     context.Response.StatusCode = 401;
-                    return;
+                    return null;
                 }
                 context.Session["TMCMRestfulServiceUser"] = user = new TMCMUserInfoService().GetTMCMUserByGuid(member.UserGuid);
             }
-            TMCMRestfulResponseHelperService response = null;
-            new RequestHandler(user).ApiEntry(context, ref response);
-            context.Response.ContentType = "application/json";
-            context.Response.Write(JsonConvert.SerializeObject(response.Response));
+            return user;
         }
     }
 }
