@@ -9,6 +9,7 @@ namespace Security.Tests
     public class IacWebFixture : WebAppHost
     {
         static string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
+        static string Json(string s) => Newtonsoft.Json.JsonConvert.ToString(s);
         const string Tree = @"""StatusCode int"", ""Selector nvarchar(max)"", ""Name nvarchar(50)"", ""NodeType int"", ""AirScore int"", ""GlobalUsage int"", ""ApacUsage int"", ""EmeaUsage int"",
             ""JpnUsage int"", ""LarUsage int"", ""NabuUsage int"", ""MajorVersion int"", ""MinorVersion int"", ""Ordering int"", ""SiblingCount int"", ""ChildCount int"", ""ParentSelector nvarchar(max)""";
 
@@ -27,6 +28,15 @@ namespace Security.Tests
             ""OSCE_iAC.sp_QueryPolicySettings"": { ""results"": [ { ""columns"": [""PolicyID uniqueidentifier"", ""Settings nvarchar(max)""],
                 ""rows"": [[""0A000000-0000-4000-8000-000000000001"", ""{\""data\"":[{\""settings\"":{\""ruleMappings\"":{\""R-1\"":{},\""R-2\"":{}}}}]}""]] } ] },
             ""OSCE_iAC.sp_InsertRaw"": { ""results"": [ { ""columns"": [""RawGuid varchar(36)"", ""CreatedTime datetime"", ""RawStatus varchar(8)""], ""rows"": [[""H-1"", ""2026-01-01T00:00:00"", ""0""]] } ] },
+            ""OSCE_iAC.sp_ExportRule"": { ""results"": [ { ""columns"": [""RuleGuid varchar(36)"", ""RawGuid varchar(36)"", ""RuleContent nvarchar(max)"", ""RawData nvarchar(max)"", ""DefaultRuleStatus int""],
+                ""rows"": [[""R-1"", ""H-1"", " + Json(IacWebTests.Rule) + @", ""aa,c:\\a.exe,,"", -1]] } ] },
+            ""OSCE_iAC.sp_GetRule"": { ""results"": [ { ""columns"": [""RuleGuid varchar(36)"", ""RuleContent nvarchar(max)""], ""rows"": [[""r-1"", " + Json(IacWebTests.Rule) + @"]] } ] },
+            ""OSCE_iAC.sp_ImportRuleConfirmReplacement"": { ""results"": [ { ""columns"": [""StatusCode int""], ""rows"": [[0]] } ] },
+            ""OSCE_iAC.sp_GetRaw"": { ""results"": [ { ""columns"": [""RawData nvarchar(max)""], ""rows"": [[""aa,c:\\a.exe,,bb,c:\\b.exe,,""]] } ] },
+            ""OSCE_iAC.sp_SearchTreeNode"": { ""results"": [ { ""columns"": [" + Tree + @", ""ApplicationCount int""], ""rows"": [[0, """ + B64("[{\"id\":[\"dev\",\"acme\"]}]") + @""", ""Acme"", 3, -1, 100, -1, -1, -1, -1, -1, -1, -1, 1, 1, 0, """ + B64("[{\"id\":[\"dev\"]}]") + @""", 7]] } ] },
+            ""OSCE_iAC.sp_GetGraySWTreeNode"": { ""results"": [ { ""columns"": [""StatusCode int"", ""Selector nvarchar(max)"", ""Name nvarchar(50)"", ""NodeType int"", ""AirScore int"", ""GlobalUsage int"", ""ApacUsage int"", ""EmeaUsage int"", ""JpnUsage int"", ""LarUsage int"", ""NabuUsage int"", ""Vendor nvarchar(50)"", ""ParentSelector nvarchar(max)""],
+                ""rows"": [[0, """ + B64("[{\"id\":[\"p2p\",\"tor\"]}]") + @""", ""Tor"", 3, -1, 5, -1, -1, -1, -1, -1, ""Tor Project"", """ + B64("[{\"id\":[\"p2p\"]}]") + @"""]] } ] },
+            ""OSCE_iAC.sp_GetBlockedApplication"": { ""results"": [ { ""columns"": [""LogGenLocalDate datetime"", ""FileName nvarchar(50)"", ""FileHash varchar(40)"", ""Count int""], ""rows"": [[""2026-01-02T00:00:00"", ""tor.exe"", ""aa"", 4]] } ] },
             ""OSCE_iAC.sp_GetParentTreeNode"": { ""results"": [ { ""columns"": [""Name nvarchar(50)"", ""Selector nvarchar(max)"", ""ChildCount int""], ""rows"": [[""Development"", """ + B64("[{\"id\":[\"dev\"]}]") + @""", 1]] } ] } },
           ""statements"": { ""FROM v_UserInfo"": { ""results"": [ { ""columns"": [""UserGuid nvarchar(36)"", ""UserName nvarchar(64)"", ""RoleDisplayName nvarchar(64)"",
             ""DomainName nvarchar(64)"", ""FullName nvarchar(64)"", ""MailAddress nvarchar(64)"", ""PhoneNumber nvarchar(64)"", ""MobilePhoneNumber nvarchar(64)"",
@@ -41,7 +51,7 @@ namespace Security.Tests
         readonly IacWebFixture web;
         public IacWebTests(IacWebFixture web) { this.web = web; }
 
-        const string Rule = @"{ ""ruleName"": ""Block editors"", ""ruleMethod"": ""css"", ""ruleType"": ""block"", ""isReportOnly"": false, ""trustedLevel"": ""none"", ""ruleContent"": {},
+        internal const string Rule = @"{ ""ruleName"": ""Block editors"", ""ruleMethod"": ""css"", ""ruleType"": ""block"", ""isReportOnly"": false, ""trustedLevel"": ""none"", ""ruleContent"": {},
             ""sourceSelectors"": [ { ""selector"": { ""composite"": [ { ""id"": [""dev"", ""acme""] } ] }, ""parentSelectors"": [] } ] }";
 
         /// <summary>The request's answer: Data {data, error} and Meta.</summary>
@@ -158,6 +168,63 @@ namespace Security.Tests
             Assert.Equal(2, (int)r["Data"]["data"]["hashTotalCount"]);
             Assert.Equal(1, (int)r["Data"]["data"]["hashDuplicatedCount"]);
             Assert.Contains($"OSCE_iAC.sp_InsertRaw @RawGuid='00000000-0000-0000-0000-000000000000', @DuplicateCount='1', @RecordCount='2', @RawData='{h1},c:\\a.exe,,{h2},c:\\b.exe,,'", web.SqlLog);
+        }
+
+        [Fact]
+        public void ExportGivesTheRulesWithTheirHashLists()
+        {
+            var r = Call("rule", "export", @"{ ""ruleGuidList"": [""r-1"", ""r-3""] }");
+            Assert.Equal(0, (int)r["Data"]["error"]["errorCode"]);
+            Assert.Equal("R-1", (string)r["Data"]["data"]["rules"][0]["ruleGuid"]);
+            Assert.Equal("Block editors", (string)r["Data"]["data"]["rules"][0]["body"]["ruleName"]);
+            Assert.Equal(@"aa,c:\a.exe,,", (string)r["Data"]["data"]["raws"]["H-1"]);
+            Assert.Contains("OSCE_iAC.sp_ExportRule @RuleGuid='r-1,r-3'", web.SqlLog);
+        }
+
+        [Fact]
+        public void ConfirmingAnImportReplacesTheRuleWithThePendingOne()
+        {
+            var r = Call("rule", "importConfirmReplacement", @"{ ""ruleGuidList"": [""r-1""] }");
+            Assert.Equal("R-1", (string)r["Data"]["data"]["successfulList"][0]);
+            Assert.Contains("OSCE_iAC.sp_GetRule @RuleGuid='r-1', @RuleStatus=2", web.SqlLog);
+            Assert.Matches(@"OSCE_iAC.sp_ImportRuleConfirmReplacement @RuleGuid='R-1', @ClientRuleContent='\{.*tmcss", web.SqlLog);
+        }
+
+        [Fact]
+        public void TheTmcssSearchGivesMatchingApplicationsAndTheirCount()
+        {
+            var r = Call("rule", "searchCssTreeNode", @"{ ""keyWord"": ""acm"", ""type"": 3 }");
+            Assert.Equal("Acme", (string)r["Data"]["data"]["cssTreeNodeList"][0]["name"]);
+            Assert.Equal("Development", (string)r["Data"]["data"]["cssTreeNodeList"][0]["parentSelectors"][0]["name"]);
+            Assert.Equal(7, (int)r["Data"]["data"]["applicationCount"]);
+            Assert.Contains("OSCE_iAC.sp_SearchTreeNode @SearchKeyWord='acm', @NodeType='3'", web.SqlLog);
+        }
+
+        [Fact]
+        public void AHashListDownloadsAsACsvFileOneRecordALine()
+        {
+            var (status, text) = web.Send("POST", "/IacApi.ashx?file=1", @"{ ""param"": { ""category"": ""file"", ""function"": ""downloadHashRawFile"", ""parameter"": { ""hashRawGuid"": ""H-1"" }, ""body"": {} } }", session: true);
+            Assert.Equal(200, status);
+            Assert.Equal("aa,c:\\a.exe,,\nbb,c:\\b.exe,,\n", text);
+            Assert.Contains("OSCE_iAC.sp_GetRaw @RawGuid='H-1', @IsImport=0", web.SqlLog);
+        }
+
+        [Fact]
+        public void TheGraySoftwareTreeGivesNodesWithTheirVendor()
+        {
+            var r = Call("rule", "getGraySoftwareTreeNode", @"{ ""selector"": ""[{\""id\"":[\""p2p\""]}]"" }");
+            var node = r["Data"]["data"]["cssTreeNodeList"][0];
+            Assert.Equal("Tor Project", (string)node["vendor"]);
+            Assert.Equal("p2p", (string)node["parentSelectors"][0]["selector"][0]["id"][0]);
+        }
+
+        [Fact]
+        public void TheBlockedApplicationsWidgetListsHitsPerDay()
+        {
+            var r = Call("widget", "blockedApplications", @"{ ""start"": 1767225600, ""end"": 1767398400, ""top"": 5, ""nameType"": 0 }", method: "PUT");
+            Assert.Equal(4, (int)r["Data"]["data"]["01-02"][0]["hits"]);
+            Assert.Empty(r["Data"]["data"]["01-01"]);
+            Assert.Contains("OSCE_iAC.sp_GetBlockedApplication @RFKEY=NULL, @UserGuid=", web.SqlLog);
         }
     }
 }

@@ -96,6 +96,54 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule
             return new IacErrorModel(code);
         }
 
+        public IacErrorModel SearchCssTreeNode(out JToken data)
+        {
+            JArray nodes;
+            int count;
+            var code = TMCSSController.SearchNode(_Head[RuleJsonKeysCollections.CSS_TREE_NODE_SEARCH_KEY_WORD]?.ToString() ?? string.Empty,
+                (TMCSSTreeType)(_Head[RuleJsonKeysCollections.CSS_TREE_NODE_TYPE]?.ToObject<int>() ?? -1), out nodes, out count);
+            data = new JObject { { RuleJsonKeysCollections.CSS_TREE_NODE_LIST, nodes ?? new JArray() }, { RuleJsonKeysCollections.CSS_TREE_APPLICATION_COUNT, count } };
+            return new IacErrorModel(code);
+        }
+
+        /// <summary>The rules as stored (ruleGuid, body) and their hash lists by raw guid.</summary>
+        public IacErrorModel Export(out JToken data)
+        {
+            string rules;
+            Dictionary<string, string> raws;
+            var code = _Dao.Export(GuidList(), out rules, out raws);
+            data = new JObject { { RuleJsonKeysCollections.RULES, JArray.Parse(rules ?? "[]") }, { RuleJsonKeysCollections.RAWS, JObject.FromObject(raws) } };
+            return new IacErrorModel(code);
+        }
+
+        /// <summary>Imported rules waiting for a replacement decision (RuleStatus 2) replace the rules of their guids.</summary>
+        public IacErrorModel ImportConfirmReplacement(out JToken data)
+        {
+            JArray rules;
+            JArray done = new JArray(), failed = new JArray();
+            var code = _Dao.Get(GuidList(), true, out rules);
+            foreach (var body in rules.Select(r => r.ToObject<RuleBodyModel>()))
+            {
+                IacErrorCode ret;
+                var client = RuleAgentFormatConverter.GetAgentFormatInJsonObject(RuleAgentFormatConvertMode.Create, body, out ret);
+                if (ret == IacErrorCode.SUCCESS) ret = _Dao.ImportConfirmReplacement(body.ruleGuid, client);
+                (ret == IacErrorCode.SUCCESS ? done : failed).Add(body.ruleGuid);
+            }
+            RuleNames = rules.Select(r => r[RuleJsonKeysCollections.RULE_NAME]?.ToString()).ToArray();
+            data = new JObject { { RuleJsonKeysCollections.RESPONSE_IMPORT_CONFIRM.SUCCESSFUL_LIST, done }, { RuleJsonKeysCollections.RESPONSE_IMPORT_CONFIRM.FAILED_LIST, failed } };
+            return new IacErrorModel(code);
+        }
+
+        /// <summary>A stored hash list as a CSV file, one record a line.</summary>
+        public IacErrorModel DownloadHashRawFile(out JToken data, out string fileName)
+        {
+            string csv, rawGuid = _Head[RuleJsonKeysCollections.RESPONSE_HASH.HASH_RAW_GUID]?.ToString() ?? string.Empty;
+            var code = HashRawListController.Download(rawGuid, out csv);
+            data = csv;
+            fileName = rawGuid + ".csv";
+            return new IacErrorModel(code);
+        }
+
         /// <summary>A hash list (CSV) to store; with a rawGuid (a rule import) under that guid.</summary>
         public IacErrorModel UploadHashRawFile(out JToken data)
         {

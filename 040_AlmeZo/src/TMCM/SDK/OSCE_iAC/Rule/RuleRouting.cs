@@ -42,10 +42,16 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule
                 case FunctionCollections.GET_CSS_TREE_NODE: ret = _Controller.GetCssTreeNode(out data); break;
                 case FunctionCollections.GET_GRAY_SOFTWARE_TREE_NODE: ret = _Controller.GetGraySoftwareTreeNode(out data); break;
                 case FunctionCollections.UPLOAD_HASH_RAW_FILE: ret = _Controller.UploadHashRawFile(out data); break;
+                case FunctionCollections.SEARCH_CSS_TREE_NODE: ret = _Controller.SearchCssTreeNode(out data); break;
+                case FunctionCollections.EXPORT: ret = _Controller.Export(out data); break;
+                case FunctionCollections.IMPORT_CONFIRM_REPLACEMENT: ret = _Controller.ImportConfirmReplacement(out data); auditEvent = AuditingServiceModel.USER_IMPORT_RULE; break;
+                case FunctionCollections.DOWNLOAD_HASH_RAW_FILE: ret = _Controller.DownloadHashRawFile(out data, out fileName); break;
                 default: ret = new IacErrorModel(IacErrorCode.GENERAL_UNSUPPORT_ACTION); break;
             }
             if (auditEvent != null)
                 AuditingServiceModel = new AuditingServiceModel { EventName = auditEvent, Parameters = _Controller.RuleNames, Status = ret.IsSuccess() ? 1 : 0 };
+            // A file (download) answers its content alone; ApiFileEntry writes it under fileName.
+            if (fileName != string.Empty && ret.IsSuccess()) { resultData = data.ToString(); return ret; }
             resultData = new JObject { { RuleJsonKeysCollections.DATA_BODY, data ?? new JObject() }, { RuleJsonKeysCollections.ERROR_BODY, ret.ToErrorJObject() } };
             return ret;
         }
