@@ -116,7 +116,7 @@ namespace AlmeZo.CALLEDOR.Utilities.ACKeyUtility
                     string revokeLicenseString = string.Empty;
                     // This needs a live HttpContext, so outside an ASP.NET request this line
                     // throws.
-                    var resource = (XmlUtility.StringTableXmlWrapper)XmlUtility.XmlResourceManager.GetStringTableResource(System.Web.HttpContext.Current.Server.MapPath("~/App_Data/StringTable.xml"), CALLEDOR_MembershipUser.CodePage);
+                    var resource = (WebUtilities.XmlUtility.StringTableXmlWrapper)WebUtilities.XmlUtility.XmlResourceManager.GetStringTableResource(System.Web.HttpContext.Current.Server.MapPath("~/App_Data/StringTable.xml"), CALLEDOR_MembershipUser.CodePage);
                     if (resource != null)
                     {
                         revokeLicenseString = resource.GetDisplayNameByID("ID_ERR_LICENSE_PROFILE_UNCHANGED", "SLF_PRODUCT_TVCS", "UiString", CALLEDOR_MembershipUser.CodePage);
@@ -135,7 +135,7 @@ namespace AlmeZo.CALLEDOR.Utilities.ACKeyUtility
                 if (serverInfo == null)
                 {
                     string revokeLicenseString = string.Empty;
-                    var resource = (XmlUtility.StringTableXmlWrapper)XmlUtility.XmlResourceManager.GetStringTableResource(System.Web.HttpContext.Current.Server.MapPath("~/App_Data/StringTable.xml"), CALLEDOR_MembershipUser.CodePage);
+                    var resource = (WebUtilities.XmlUtility.StringTableXmlWrapper)WebUtilities.XmlUtility.XmlResourceManager.GetStringTableResource(System.Web.HttpContext.Current.Server.MapPath("~/App_Data/StringTable.xml"), CALLEDOR_MembershipUser.CodePage);
                     if (resource != null)
                     {
                         revokeLicenseString = resource.GetDisplayNameByID("ID_ERR_NO_ENTRY", "SLF_PRODUCT_TVCS", "UiString", CALLEDOR_MembershipUser.CodePage);

@@ -1,5 +1,5 @@
 // Written from their callers (ServerCommonUtility, PolicyChangeList, PolicyCommandTracking here; 139's
-// PolicyMergeHandler): the small result types of the policy database utilities.
+// PolicyMergeHandler; 015's ACKeyUtility): the small result types of the policy database utilities.
 namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 {
     /// <summary>The console itself as sp_Policy_GetSystemInfo gives it.</summary>
@@ -24,6 +24,21 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 
         public ActionResult(int result)
         {
+            Result = result;
+        }
+    }
+
+    /// <summary>A deploy item's outcome: ErrCode is a CommandTrackingStatus code (or a product's error code), with its message.</summary>
+    public class DeployResult
+    {
+        public string ErrCode { get; }
+        public string Message { get; }
+        public string Result { get; }
+
+        public DeployResult(string errCode, string message, string result)
+        {
+            ErrCode = errCode;
+            Message = message;
             Result = result;
         }
     }
