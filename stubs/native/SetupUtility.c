@@ -1,7 +1,7 @@
 /* Stand-in for the product's native SetupUtility.dll: DBSchema creates a console database (iAll 0)
    and its schema (1) through an ODBC DSN. There is no ODBC driver for SQL Server here: the stand-in
    reads the DSN's Server and Database from the registry where the program wrote them (Mono's registry
-   files, which Mono writes some 3 seconds after a change, so it waits up to 6 seconds for them),
+   files under $MONO_REGISTRY_PATH or /etc/mono/registry, which Mono writes some 3 seconds after a change, so it waits up to 6 seconds for them),
    connects to it (host[,port], port 1433 when none is given) and speaks plain TDS 7.4 (pre-login
    without encryption, login, SQL batches). iAll 0 sends CREATE DATABASE [db]; 1 sends USE [db] and one
    CREATE TABLE [owner].[name] per Table of the schema XML (DBSchema/.../Table/Attribute with Name,
@@ -108,7 +108,8 @@ int DBSchema(const char *type, const char *db, const char *owner, const char *ds
              const char *logfile, int all, char *code, char *msg, int size)
 {
     char path[1024], buf[8192] = "", server[256] = "", database[256] = "", *p, *port;
-    int n = snprintf(path, sizeof path, "/etc/mono/registry/LocalMachine/software/odbc/odbc.ini/%s/values.xml", dsn);
+    const char *root = getenv("MONO_REGISTRY_PATH"); /* Mono's rule: the registry root is $MONO_REGISTRY_PATH when set */
+    int n = snprintf(path, sizeof path, "%s/LocalMachine/software/odbc/odbc.ini/%s/values.xml", root ? root : "/etc/mono/registry", dsn);
     for (p = path + n - strlen(dsn) - 11; *p; p++) *p = tolower((unsigned char)*p);
     for (int i = 0; i < 60 && !*server; i++) {
         FILE *f = fopen(path, "r");
@@ -142,7 +143,7 @@ int DBSchema(const char *type, const char *db, const char *owner, const char *ds
         rc = fail(code, msg, "08001", "Unable to log in to the SQL Server");
     else if (all == 0) {
         char sql[600];
-        snprintf(sql, sizeof sql, "CREATE DATABASE [%s]", db);
+        snprintf(sql, sizeof sql, *db == '[' ? "CREATE DATABASE %s" : "CREATE DATABASE [%s]", db); /* 072 passes the name bracketed */
         rc = batch(s, sql, code, msg);
     } else {
         char sql[65536], col[1024], name[256], dtype[64], dlen[32], nullable[16], key[16], ty[128];

@@ -117,23 +117,30 @@ namespace Security.Tests
                 "m_strIndustryID", "m_apiKey", "m_strProtocol", "m_strWebServer_HostName", "m_uiWebServer_Https_Port", "m_uiWebServer_Port", "m_iSSO_MultiSessions", "m_iSSOConnectionTimeout" }));
             File.WriteAllText(Path.Combine(payload, "EntityEmulator.xml"), conf("ENTITYEMULATOR_CONFIGURATION", new[] { "m_strTVCS1X_AgentUpgradePkgFileName", "m_strTVCS1X_AgentUpgradePkgVersion" }));
             File.WriteAllText(Path.Combine(payload, "Schema.xml"), "<DBSchema Name=\"dbo\"/>");
+            File.WriteAllText(Path.Combine(payload, "LogAggregator.dll"), "");
+            // Regasm.exe is started from Mono's runtime folder, which lacks it: the stand-in goes there
+            Run("cp", $"-n \"{Path.Combine(ProgramRunner.Root, "stubs", "cmd", "Regasm.exe")}\" {System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory()}", null);
             var dest = Directory.CreateDirectory(Path.Combine(dir, "dest")).FullName;
             File.WriteAllText(Path.Combine(dest, "DataSource.xml"), "<DataSource><Source ID=\"sa\" Password=\"\"/></DataSource>");
-            File.WriteAllText(Path.Combine(dir, "data.json"), "{ \"statements\": { \"sys.databases\": { \"results\": [ { \"columns\": [\"int\"], \"rows\": [[1]] } ] } } }");
+            File.WriteAllText(Path.Combine(dir, "data.json"), "{ \"statements\": { \"sys.databases\": { \"results\": [ { \"columns\": [\"int\"], \"rows\": [[0]] } ] } } }");
             using (var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json sql.log") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 var sql = "127.0.0.1," + server.StandardOutput.ReadLine().Split(':')[1];
                 var env = Machine(Answer(""), "BuildVersion", "1000", "DBName", "db_ControlManager", "HomeDirectory", dest, "KeyBackupDir", dest, "Language", "en_US",
                     "SQLServer", sql, "SQLWinAccount", "0", "WebAddress", "127.0.0.1", "WebPort", "443", "HTTPPort", "80", "WebSite", "1", "WebSiteSecurityLevel", "Medium");
                 File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "reg", "LocalMachine", "software", "almezo", "tvcs", "hotfix")).FullName, "values.xml"), "<values/>");
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "reg", "LocalMachine", "software", "odbc", "odbc.ini", "controlmanager_database")).FullName, "values.xml"), $"<values><value name=\"Server\" type=\"string\">{sql}</value></values>");
                 var code = Setup($"TMCMVersion=7.0 VERSION=8.0 \"INSTALLDIR={payload}\"", env);
                 server.Kill();
-                // the steps ran: settings edited and moved, the database asked for; the product registration
-                // can't finish here (no BRAVIBEX libraries, no Regasm.exe), so the package fails and the wizard too
+                // the steps ran: settings edited and moved, the database created, the product registered in the
+                // registry; the DSN can't be pointed at it here (no odbcconf.exe), so the package fails and the wizard too
                 Assert.Equal(ProgramRunner.Code(-99), code);
                 Assert.Contains("\"m_strWebServer_HostName\" Value=\"127.0.0.1\"", File.ReadAllText(Path.Combine(dest, "Control Manager", "SystemConfiguration.xml")));
-                Assert.Contains("sys.databases", File.ReadAllText(Path.Combine(dir, "sql.log")));
+                Assert.Contains("CREATE DATABASE [db_ControlManager]\nlogin sa database=\nUSE [db_ControlManager]", File.ReadAllText(Path.Combine(dir, "sql.log")));
                 Assert.Contains("MoveFiles: Success", Log());
+                var tvcs = File.ReadAllText(Path.Combine(dir, "reg", "LocalMachine", "software", "almezo", "tvcs", "values.xml"));
+                Assert.Contains($"\"HomeDirectory\"\ntype=\"string\">{dest}/Control Manager<", tvcs);
+                Assert.Contains("\"TVCS_REG_SETUP_STATUS\"\ntype=\"string\">Complete<", tvcs);
             }
         }
 
@@ -182,7 +189,7 @@ namespace Security.Tests
             var edited = Aop<IActionInstall>(new EditFilesContentFactory(Log, s, setupUtility, su => Aop<IFile>(new FileRepository(Log, su)))).Main();
             Assert.True(edited?.State == ResultState.Success, string.Join("\n", log));
             // the database step asks stubs/SqlServer whether the database exists, then SetupUtility's DBSchema
-            // (its stand-in creates no database) fails the step
+            // (its stand-in finds no DSN in the machine registry here) fails the step
             File.WriteAllText(Path.Combine(payload, "Schema.xml"), "<DBSchema Name=\"dbo\"/>");
             File.WriteAllText(Path.Combine(dir, "data.json"), "{ \"statements\": { \"sys.databases\": { \"results\": [ { \"columns\": [\"int\"], \"rows\": [[0]] } ] } } }");
             using (var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json sql.log") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }))
