@@ -187,3 +187,11 @@ void InitNSDebug(const char *logName, const char *logFile, int level)
 {
     (void)logName; (void)logFile; (void)level;
 }
+
+/* CreateDS (072's database step) records the data source in DataSource.xml with the password encrypted by
+   the DLL's own cipher, which can't be had here: it answers 1 (failed), so the step takes its failure path. */
+int CreateDS(const char *file, const char *dsn, const char *uid, const char *pwd)
+{
+    (void)file; (void)dsn; (void)uid; (void)pwd;
+    return 1;
+}

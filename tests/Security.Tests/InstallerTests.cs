@@ -36,9 +36,9 @@ namespace Security.Tests
             }
         }
 
-        static int Run(string file, string args, string[] env, int timeoutMs = 120000)
+        static int Run(string file, string args, string[] env, int timeoutMs = 120000, string cwd = null)
         {
-            var psi = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            var psi = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = cwd ?? "" };
             for (int i = 0; env != null && i < env.Length; i += 2) psi.EnvironmentVariables[env[i]] = env[i + 1];
             try
             {
@@ -61,6 +61,7 @@ namespace Security.Tests
             key("microsoft/inetstp", "<value name=\"MajorVersion\" type=\"string\">10</value>");
             key("microsoft/inetstp/components", string.Concat(new[] { "StaticContent", "ASPNET45", "WindowsAuthentication", "ASP", "CGI" }.Select(n => $"<value name=\"{n}\" type=\"int\">1</value>")));
             key("odbc/odbcinst.ini/odbc driver 13 for sql server", "<value name=\"Driver\" type=\"string\">/bin/sh</value>");
+            key("odbc/odbcinst.ini/sql server", "<value name=\"Driver\" type=\"string\">/bin/sh</value>");
             key("microsoft/devdiv/vc/servicing/14.0/runtimeminimum", "<value name=\"Version\" type=\"string\">14.29.30133</value>");
             if (tvcs.Length > 0)
                 key("almezo/tvcs", string.Concat(Enumerable.Range(0, tvcs.Length / 2).Select(i => $"<value name=\"{tvcs[2 * i]}\" type=\"string\">{tvcs[2 * i + 1]}</value>")));
@@ -71,12 +72,13 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(dir, "answer.json"), answer);
             File.WriteAllText(Path.Combine(dir, "applicationHost.config"), "<configuration><system.applicationHost><sites><site name=\"Default Web Site\" id=\"1\"><bindings><binding protocol=\"http\" bindingInformation=\"*:80:\"/></bindings></site></sites></system.applicationHost></configuration>");
             return new[] { "MONO_REGISTRY_PATH", Path.Combine(dir, "reg"), "APPLICATIONHOST_CONFIG", Path.Combine(dir, "applicationHost.config"),
-                "MONO_MESSAGING_PROVIDER", "Mono.Messaging.RabbitMQ.RabbitMQMessagingProvider,Mono.Messaging.RabbitMQ" };
+                "MONO_MESSAGING_PROVIDER", "Mono.Messaging.RabbitMQ.RabbitMQMessagingProvider,Mono.Messaging.RabbitMQ",
+                "PATH", Path.Combine(ProgramRunner.Root, "stubs", "cmd") + ":" + Environment.GetEnvironmentVariable("PATH") };
         }
 
         int Setup(string args, string[] env)
         {
-            return Run("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", "BurnHost.exe")}\" \"{Path.Combine(dir, "bundle")}\" -quiet {args} INSTALLCONFIG={Path.Combine(dir, "answer.json")} WixBundleLog={Path.Combine(dir, "setup.log")}", env);
+            return Run("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", "BurnHost.exe")}\" \"{Path.Combine(dir, "bundle")}\" -quiet {args} INSTALLCONFIG={Path.Combine(dir, "answer.json")} WixBundleLog={Path.Combine(dir, "setup.log")}", env, cwd: dir);
         }
 
         string Log()
@@ -118,8 +120,11 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(payload, "EntityEmulator.xml"), conf("ENTITYEMULATOR_CONFIGURATION", new[] { "m_strTVCS1X_AgentUpgradePkgFileName", "m_strTVCS1X_AgentUpgradePkgVersion" }));
             File.WriteAllText(Path.Combine(payload, "Schema.xml"), "<DBSchema Name=\"dbo\"/>");
             File.WriteAllText(Path.Combine(payload, "LogAggregator.dll"), "");
-            // Regasm.exe is started from Mono's runtime folder, which lacks it: the stand-in goes there
+            // Regasm.exe is started from Mono's runtime folder, which lacks it, odbcconf.exe by its Windows path: the stand-ins go there
             Run("cp", $"-n \"{Path.Combine(ProgramRunner.Root, "stubs", "cmd", "Regasm.exe")}\" {System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory()}", null);
+            foreach (var bits in new[] { "System32", "SysWOW64" }) // Mono looks for the name as given, and starts it with / for \
+                foreach (var link in new[] { $"C:\\Windows\\{bits}\\odbcconf.exe", Directory.CreateDirectory(Path.Combine(dir, "C:", "Windows", bits)).FullName + "/odbcconf.exe" })
+                    Run("ln", $"-s \"{Path.Combine(ProgramRunner.Root, "stubs", "cmd", "odbcconf.exe")}\" \"{Path.Combine(dir, link)}\"", null);
             var dest = Directory.CreateDirectory(Path.Combine(dir, "dest")).FullName;
             File.WriteAllText(Path.Combine(dest, "DataSource.xml"), "<DataSource><Source ID=\"sa\" Password=\"\"/></DataSource>");
             File.WriteAllText(Path.Combine(dir, "data.json"), "{ \"statements\": { \"sys.databases\": { \"results\": [ { \"columns\": [\"int\"], \"rows\": [[0]] } ] } } }");
@@ -129,18 +134,18 @@ namespace Security.Tests
                 var env = Machine(Answer(""), "BuildVersion", "1000", "DBName", "db_ControlManager", "HomeDirectory", dest, "KeyBackupDir", dest, "Language", "en_US",
                     "SQLServer", sql, "SQLWinAccount", "0", "WebAddress", "127.0.0.1", "WebPort", "443", "HTTPPort", "80", "WebSite", "1", "WebSiteSecurityLevel", "Medium");
                 File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "reg", "LocalMachine", "software", "almezo", "tvcs", "hotfix")).FullName, "values.xml"), "<values/>");
-                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "reg", "LocalMachine", "software", "odbc", "odbc.ini", "controlmanager_database")).FullName, "values.xml"), $"<values><value name=\"Server\" type=\"string\">{sql}</value></values>");
                 var code = Setup($"TMCMVersion=7.0 VERSION=8.0 \"INSTALLDIR={payload}\"", env);
                 server.Kill();
-                // the steps ran: settings edited and moved, the database created, the product registered in the
-                // registry; the DSN can't be pointed at it here (no odbcconf.exe), so the package fails and the wizard too
+                // the steps ran: settings edited and moved, the DSN and the database created, the product registered in the
+                // registry; the data source can't be recorded here (SetupUtility's CreateDS refuses), so the package fails and the wizard too
                 Assert.Equal(ProgramRunner.Code(-99), code);
                 Assert.Contains("\"m_strWebServer_HostName\" Value=\"127.0.0.1\"", File.ReadAllText(Path.Combine(dest, "Control Manager", "SystemConfiguration.xml")));
-                Assert.Contains("CREATE DATABASE [db_ControlManager]\nlogin sa database=\nUSE [db_ControlManager]", File.ReadAllText(Path.Combine(dir, "sql.log")));
+                Assert.Contains("CREATE DATABASE [db_ControlManager]\nlogin sa database=master\nUSE [db_ControlManager]", File.ReadAllText(Path.Combine(dir, "sql.log")));
                 Assert.Contains("MoveFiles: Success", Log());
                 var tvcs = File.ReadAllText(Path.Combine(dir, "reg", "LocalMachine", "software", "almezo", "tvcs", "values.xml"));
                 Assert.Contains($"\"HomeDirectory\"\ntype=\"string\">{dest}/Control Manager<", tvcs);
                 Assert.Contains("\"TVCS_REG_SETUP_STATUS\"\ntype=\"string\">Complete<", tvcs);
+                Assert.Contains("\"Database\"\ntype=\"string\">db_ControlManager<", File.ReadAllText(Path.Combine(dir, "reg", "LocalMachine", "software", "odbc", "odbc.ini", "controlmanager_database", "values.xml")));
             }
         }
 
