@@ -126,22 +126,23 @@ namespace Security.Tests
                 foreach (var link in new[] { $"C:\\Windows\\{bits}\\odbcconf.exe", Directory.CreateDirectory(Path.Combine(dir, "C:", "Windows", bits)).FullName + "/odbcconf.exe" })
                     Run("ln", $"-s \"{Path.Combine(ProgramRunner.Root, "stubs", "cmd", "odbcconf.exe")}\" \"{Path.Combine(dir, link)}\"", null);
             var dest = Directory.CreateDirectory(Path.Combine(dir, "dest")).FullName;
-            File.WriteAllText(Path.Combine(dest, "DataSource.xml"), "<DataSource><Source ID=\"sa\" Password=\"\"/></DataSource>");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dest, "Control Manager")).FullName, "DataSource.xml"), "<DataSource><Source ID=\"sa\" Password=\"\"/></DataSource>");
             File.WriteAllText(Path.Combine(dir, "data.json"), "{ \"statements\": { \"sys.databases\": { \"results\": [ { \"columns\": [\"int\"], \"rows\": [[0]] } ] } } }");
             using (var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json sql.log") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 var sql = "127.0.0.1," + server.StandardOutput.ReadLine().Split(':')[1];
-                var env = Machine(Answer(""), "BuildVersion", "1000", "DBName", "db_ControlManager", "HomeDirectory", dest, "KeyBackupDir", dest, "Language", "en_US",
+                var env = Machine(Answer(""), "BuildVersion", "1000", "DBName", "db_ControlManager", "HomeDirectory", dest + "/Control Manager", "KeyBackupDir", dest, "Language", "en_US",
                     "SQLServer", sql, "SQLWinAccount", "0", "WebAddress", "127.0.0.1", "WebPort", "443", "HTTPPort", "80", "WebSite", "1", "WebSiteSecurityLevel", "Medium");
                 File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "reg", "LocalMachine", "software", "almezo", "tvcs", "hotfix")).FullName, "values.xml"), "<values/>");
                 var code = Setup($"TMCMVersion=7.0 VERSION=8.0 \"INSTALLDIR={payload}\"", env);
                 server.Kill();
                 // the steps ran: settings edited and moved, the DSN and the database created, the product registered in the
-                // registry; the data source can't be recorded here (SetupUtility's CreateDS refuses), so the package fails and the wizard too
+                // registry, BRAVIBEX configured; the data source can't be recorded here (SetupUtility's CreateDS refuses), so the package fails and the wizard too
                 Assert.Equal(ProgramRunner.Code(-99), code);
                 Assert.Contains("\"m_strWebServer_HostName\" Value=\"127.0.0.1\"", File.ReadAllText(Path.Combine(dest, "Control Manager", "SystemConfiguration.xml")));
                 Assert.Contains("CREATE DATABASE [db_ControlManager]\nlogin sa database=master\nUSE [db_ControlManager]", File.ReadAllText(Path.Combine(dir, "sql.log")));
                 Assert.Contains("MoveFiles: Success", Log());
+                Assert.Contains("CFG_DM_SUPER_USER_ID=root\n", File.ReadAllText(Path.Combine(dest, "COMMON", "BRAVIBEX", "BRAVIBEX.cfg")));
                 var tvcs = File.ReadAllText(Path.Combine(dir, "reg", "LocalMachine", "software", "almezo", "tvcs", "values.xml"));
                 Assert.Contains($"\"HomeDirectory\"\ntype=\"string\">{dest}/Control Manager<", tvcs);
                 Assert.Contains("\"TVCS_REG_SETUP_STATUS\"\ntype=\"string\">Complete<", tvcs);
