@@ -78,6 +78,9 @@ namespace Security.Tests
                     var busy = new TcpListener(IPAddress.Loopback, basePort);
                     busy.Start();
 
+                    // tb_ProcessInfo is cached once a process: an earlier test in this run may have loaded another database's.
+                    var conn = new AlmeZo.CALLEDOR.Utilities.Configuration.SystemConnectionStrings("/WebApp/Login.aspx", "db_CMConnectionString");
+                    AlmeZo.CALLEDOR.Utilities.DB.ProcessInfoTable.GetProcessInfoTable(conn).Reload(conn);
                     var info = new IPCProcessInfo();
                     Assert.True(info.IsExistedInDB(IPCProcessInfo.PROCESS_NET_CMD_PROCESSOR));
                     Assert.True(info.CreatebyFindingValidPort(IPCProcessInfo.PROCESS_NET_LOG_PROCESSPR, basePort));
