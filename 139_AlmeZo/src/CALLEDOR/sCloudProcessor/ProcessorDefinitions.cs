@@ -1,8 +1,11 @@
 // Written from their callers in this program (Program, IPCMessageHandler, sCloudServiceToucher,
-// CommandInternalTask); none of these names stands in another part.
+// CommandInternalTask, CommonProxyTask, ScheduleJobIssuer); none of these names stands in another part.
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Web;
+using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using System.Threading;
 using AlmeZo.CALLEDOR.JobEngine;
 using AlmeZo.CALLEDOR.Utilities.DB;
@@ -75,11 +78,15 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
         CMD_KEEPALIVE, CMD_REGISTERED, CMD_MARKASREGISTERED, CMD_MARKASUNREGISTERED, CMD_SENDDDESCONFIG, SEND_TASK_TO_DDES
     }
 
-    /// <summary>The server a schedule task addresses.</summary>
+    /// <summary>The server a schedule task addresses. CommonProxyTask compares the other members with the
+    /// ServerType of the task's server (sp_Policy_GetServer); Invalid is -1, the value after which it sends nothing.</summary>
     public enum ProdoctServerType
     {
-        PRODUCT_SERVER_CORE, PRODUCT_SERVER_CM
+        PRODUCT_SERVER_CORE, PRODUCT_SERVER_CM, Cloud, OfficeScan, HOSTED_EP, Invalid = -1
     }
+
+    /// <summary>The status CommonProxyTask sets on a schedule task (as GenericScheduleTask.TASK_STATUS).</summary>
+    public enum PoliciyTaskStatus : short { DISABLE = 0, NORMAL = 1, IN_PROGRESS = 4 }
 }
 
 namespace AlmeZo.CALLEDOR.Utilities.GenericScheduleTask
@@ -108,6 +115,94 @@ namespace AlmeZo.CALLEDOR.Utilities.GenericScheduleTask
                 cmd.Parameters.AddWithValue("@Command", command);
                 cmd.Parameters.AddWithValue("@Status", status);
             });
+        }
+
+        public static int WSISetScheduleTaskStatus(string connStr, string scheduleID, short status)
+        {
+            return Execute(connStr, "sp_GenericScheduleTask_SetStatus", cmd =>
+            {
+                cmd.Parameters.AddWithValue("@ScheduleID", scheduleID);
+                cmd.Parameters.AddWithValue("@Status", status);
+            });
+        }
+
+        public static int WSIDeleteScheduleTaskWithRetryTime(string connStr, string scheduleID)
+        {
+            return Execute(connStr, "sp_GenericScheduleTask_DeleteWithRetryTime", cmd => cmd.Parameters.AddWithValue("@ScheduleID", scheduleID));
+        }
+
+        public static DataTable GetScheduleTaskByID(string connStr, string scheduleID)
+        {
+            var table = new DataTable("ScheduleTask");
+            using (var conn = new SqlConnection(connStr))
+            using (var cmd = new SqlCommand("sp_GenericScheduleTask_GetByID", conn) { CommandType = CommandType.StoredProcedure })
+            using (var adapter = new SqlDataAdapter(cmd))
+            {
+                cmd.Parameters.AddWithValue("@ScheduleID", scheduleID);
+                adapter.Fill(table);
+            }
+            return table;
+        }
+
+        /// <summary>ScheduleJobIssuer: "TASK_Runnig 4 , TASK_DISABLE 0 , do nothing".</summary>
+        public static bool IsEnableScheduleTask(string enableStatus)
+        {
+            short status;
+            return short.TryParse(enableStatus, out status) && status != (short)TASK_STATUS.DISABLE && status != (short)TASK_STATUS.IN_PROGRESS;
+        }
+
+        public static int WSICheckAllServerStatusAbnormal(string connStr)
+        {
+            return Execute(connStr, "sp_WSI_CheckAllServerStatusAbnormal", cmd => { });
+        }
+
+        public static int SyncServerDetailStatusScheduleJob(string connStr)
+        {
+            return Execute(connStr, "sp_WSI_SyncServerDetailStatusScheduleJob", cmd => { });
+        }
+
+        /// <summary>The stored task parameters (a query string) with Password and ProxyPassword decrypted, as the
+        /// server records keep them (ServerCommonUtility.WSIGetServer decrypts them with the same EncryptDecrypt).</summary>
+        public static string DescryptSchedulerParameter(string parameters)
+        {
+            var nvc = HttpUtility.ParseQueryString(parameters);
+            foreach (var key in new[] { "Password", "ProxyPassword" })
+                if (!string.IsNullOrEmpty(nvc[key]))
+                    nvc[key] = new EncryptDecrypt().NewDecryptStr(nvc[key]);
+            return nvc.ToString();
+        }
+
+        /// <summary>The ServerType of the parameter's ServerID (sp_Policy_GetServer); Invalid when there is none.</summary>
+        public static int GetServerTypeByParameter(string connStr, string parameters)
+        {
+            string serverID = HttpUtility.ParseQueryString(parameters)["ServerID"];
+            if (string.IsNullOrEmpty(serverID))
+                return (int)ProdoctServerType.Invalid;
+            DataTable server = ServerCommonUtility.WSIGetServer(connStr, serverID, false);
+            return server.Rows.Count == 0 ? (int)ProdoctServerType.Invalid : int.Parse(server.Rows[0]["ServerType"].ToString());
+        }
+
+        /// <summary>The parameters with the proxy settings of the parameter's server (sp_Policy_GetServer, passwords decrypted).</summary>
+        public static string ModifyProxyParameterByParameter(string connStr, string parameters, int serverType)
+        {
+            var nvc = HttpUtility.ParseQueryString(parameters);
+            DataTable server = ServerCommonUtility.WSIGetServer(connStr, nvc["ServerID"], true);
+            if (server.Rows.Count > 0)
+                foreach (var key in new[] { "ProxyEnable", "ProxyServerName", "ProxyPort", "ProxyProtocol", "ProxyUserID", "ProxyPassword" })
+                    nvc[key] = server.Rows[0][key].ToString();
+            return nvc.ToString();
+        }
+
+        /// <summary>The console address the tasks go to (sp_Policy_GetConnectionInfo, as the MDR handlers read it).</summary>
+        public static bool GetProxyIPCConnectionInformation(string connStr, ref string protocol, ref string server, ref string port)
+        {
+            DataTable info = ServerCommonUtility.GetConnectionInfo(connStr, string.Empty);
+            if (info.Rows.Count == 0)
+                return false;
+            protocol = info.Rows[0]["sCloudProtocol"].ToString();
+            server = info.Rows[0]["sCloudServer"].ToString();
+            port = info.Rows[0]["sCloudPort"].ToString();
+            return true;
         }
 
         private static int Execute(string connStr, string procedure, Action<SqlCommand> addParameters)

@@ -14,7 +14,6 @@ using System.Web;
 
 using log4net;
 
-using AlmeZo.CALLEDOR.sCloudProcessor.CommandServerStatus;
 using AlmeZo.CALLEDOR.sCloudProcessor.CommandInternalTask;
 
 using AlmeZo.CALLEDOR.Utilities;
@@ -22,6 +21,7 @@ using AlmeZo.CALLEDOR.Web.Utilities;
 
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
+using GenericScheduleTask = AlmeZo.CALLEDOR.Utilities.GenericScheduleTask;
 
 namespace AlmeZo.CALLEDOR.sCloudProcessor.CommonSender
 {
