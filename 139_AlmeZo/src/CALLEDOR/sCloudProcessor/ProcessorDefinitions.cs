@@ -72,10 +72,14 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor
 
 namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 {
-    /// <summary>The commands of the schedule tasks this program creates.</summary>
+    /// <summary>The commands of the schedule tasks this program creates, those CommandTask handles itself (by the
+    /// task's Target) and the names CommandServerStatus writes in its log lines.</summary>
     public enum PROXYCOMMAND
     {
-        CMD_KEEPALIVE, CMD_REGISTERED, CMD_MARKASREGISTERED, CMD_MARKASUNREGISTERED, CMD_SENDDDESCONFIG, SEND_TASK_TO_DDES
+        CMD_KEEPALIVE, CMD_REGISTERED, CMD_MARKASREGISTERED, CMD_MARKASUNREGISTERED, CMD_SENDDDESCONFIG, SEND_TASK_TO_DDES,
+        GETSERVERSTATUS, UPDATECLOUDPROCESSORCOMMAND, GETDETAILSERVERSTATUS, GETSOEXCEPTIONLIST, DDESTASK, SUBSCRIPTIONTASK,
+        UPDATEVASOURCE, DWELLTIMERETROSCAN, INVENTORYDDESRETROSCAN, PING_IISKEEPALIVE,
+        SYNCHRONOUS_COMMAND, WIDGET_COMMAND, SYNC_SERVER_DETAIL_STATUS, SYNChRONOUS_SO_EXCEPTION_LIST, SEND_TASK_APS_AV_SOURCE, SYNCHRONOUS_SO_APS_SUBSCRIPTION
     }
 
     /// <summary>The server a schedule task addresses. CommonProxyTask compares the other members with the

@@ -5,6 +5,7 @@ using log4net;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
 using AlmeZo.CALLEDOR.Utilities.DB;
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper;
+using AlmeZo.CALLEDOR.Utilities.GenericScheduleTask;
 
 namespace AlmeZo.CALLEDOR.sCloudProcessor
 {

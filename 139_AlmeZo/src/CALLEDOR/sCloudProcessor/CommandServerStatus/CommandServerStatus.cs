@@ -4,6 +4,7 @@ using Reflection = System.Reflection;
 using log4net;
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility;
 using AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper;
+using AlmeZo.CALLEDOR.Utilities.GenericScheduleTask;
 
 
 namespace AlmeZo.CALLEDOR.sCloudProcessor.CommandServerStatus
