@@ -11,7 +11,7 @@ namespace Security.Tests
 {
     /// <summary>sCloudProcessor.NET's (139) generic schedule task proxy (CommonProxyTask.ProxyTask, internal to the program,
     /// so called by reflection) against the SQL Server stand-in and the console's task controller (CloudServer). It reads the
-    /// machine registry (SystemConfiguration.xml's folder) and is the first in the process to use System.Web's HttpUtility,
+    /// machine registry (SystemConfiguration.xml's folder) and may be the first in the process to use System.Web's HttpUtility,
     /// whose start-up under Mono deadlocks with a log4net configuration read on another thread.</summary>
     [Collection("ProductRegistry")]
     public class ProxyTaskTests
