@@ -74,6 +74,10 @@ namespace CurlSharp
         public CurlCode Perform()
         {
             var req = (HttpWebRequest)WebRequest.Create(Opt(CurlOption.Url));
+            // each easy handle keeps its own connections, as libcurl's do (shared ones deadlock Mono's ServicePointScheduler
+            // when several jobs call the same server at once)
+            req.ConnectionGroupName = Guid.NewGuid().ToString();
+            req.KeepAlive = false;
             string body = Opt(CurlOption.PostFields);
             byte[] data = body != null ? Encoding.UTF8.GetBytes(body) : null;
             if (Upload && ReadFunction != null)

@@ -12,6 +12,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>CMEFScheduler.NET started as the README says (own registry, the SQL Server stand-in, RabbitMQ as MSMQ).</summary>
+    [Collection("ProductRegistry")] // one IPC program at a time: each takes the first free IPC port from its base port
     public class CMEFSchedulerTests : IDisposable
     {
         const string Job = "\"SchedulerHandler.Task::ScheduleTaskJobHandler.Process\"";

@@ -70,6 +70,7 @@ namespace Security.Tests
     }
 
     /// <summary>CmdProcessor.NET started as the README says, each job sent over IPC with 037's client.</summary>
+    [Collection("ProductRegistry")] // one IPC program at a time: each takes the first free IPC port from its base port
     public class CmdProcessorTests : IClassFixture<CmdProcessorHost>, IDisposable
     {
         readonly CmdProcessorHost host;

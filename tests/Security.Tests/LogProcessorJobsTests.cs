@@ -16,7 +16,7 @@ namespace Security.Tests
     /// the critical-threat engine (116); CriticalThreatMigrationTool (113). Each run has its own folder,
     /// its own registry (MONO_REGISTRY_PATH) and its own SQL stand-in.
     /// </summary>
-    [Collection("LogProcessorProgram")] // one LogProcessor at a time: each takes the first free IPC port from 21001
+    [Collection("ProductRegistry")] // one IPC program at a time: each takes the first free IPC port from its base port
     public class LogProcessorJobsTests
     {
         const string Data = @"{ ""statements"": {
@@ -177,7 +177,7 @@ namespace Security.Tests
     /// ScheduleJobSetting.xml with a 3 s schedule, and its start-up one-time jobs, against the SQL, web
     /// console/TippingPoint and SMTP stand-ins. One run serves every test of the class.
     /// </summary>
-    [Collection("LogProcessorProgram")]
+    [Collection("ProductRegistry")]
     public class LogProcessorOfflineBatchTests : IClassFixture<LogProcessorOfflineBatchTests.Run>
     {
         static readonly string[] Jobs = { "DLPNotification.ScheduleTask", "DDINotification.HighRiskDetectionNotification",

@@ -14,6 +14,7 @@ namespace Security.Tests
 {
     /// <summary>MDRProcessor.NET (093), TicAgent4MDR (141) and UninstUtil (061) against the MDR service
     /// stand-in (stubs/MdrServer) and stubs/SqlServer.</summary>
+    [Collection("ProductRegistry")] // one IPC program at a time: each takes the first free IPC port from its base port
     public class MdrTests : IDisposable
     {
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mdr-" + Path.GetRandomFileName())).FullName;
