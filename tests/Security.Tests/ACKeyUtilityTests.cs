@@ -11,22 +11,9 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>015: ACKeyUtility (deploy items for an activation code, command tracking) and CLPUtility on stubs/SqlServer.</summary>
-    public class ACKeyUtilityTests : IDisposable
+    public class ACKeyUtilityTests : StandInDatabaseTest
     {
-        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ackey-" + Path.GetRandomFileName())).FullName;
-        Process server;
-
-        string StartDatabase(string json)
-        {
-            File.WriteAllText(Path.Combine(dir, "data.json"), json);
-            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
-                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
-            return $"Data Source=127.0.0.1,{server.StandardOutput.ReadLine().Split(':')[1]};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false";
-        }
-
-        string Log => File.ReadAllText(Path.Combine(dir, "log.txt"));
-
-        public void Dispose() { if (server != null && !server.HasExited) server.Kill(); }
+        public ACKeyUtilityTests() : base("ackey-") { }
 
         /// <summary>The data file: sp_GetLicenseCommandType and sp_License_IsProfileUnchanged return these values; a tb_ServerList row when asked.</summary>
         static string Data(int commandType, int unchanged, bool serverRow) =>

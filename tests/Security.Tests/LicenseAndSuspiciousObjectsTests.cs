@@ -9,20 +9,9 @@ using SOModule = AlmeZo.CALLEDOR.Utilities.WebUtilities.SuspiciousObjectsModule.
 namespace Security.Tests
 {
     /// <summary>014 LicenseManagementModule / TM_PR_Wrapper and 140 SuspiciousObjectsModule through their own classes.</summary>
-    public class LicenseAndSuspiciousObjectsTests : IDisposable
+    public class LicenseAndSuspiciousObjectsTests : StandInDatabaseTest
     {
-        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "licso-" + Path.GetRandomFileName())).FullName;
-        Process server;
-
-        string StartDatabase(string json)
-        {
-            File.WriteAllText(Path.Combine(dir, "data.json"), json);
-            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
-                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
-            return $"Data Source=127.0.0.1,{server.StandardOutput.ReadLine().Split(':')[1]};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false";
-        }
-
-        public void Dispose() { if (server != null && !server.HasExited) server.Kill(); }
+        public LicenseAndSuspiciousObjectsTests() : base("licso-") { }
 
         /// <summary>014: the console's activation-code list; rows without a key are skipped.</summary>
         [Fact]

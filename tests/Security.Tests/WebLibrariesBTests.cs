@@ -17,22 +17,9 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>Issue 15: web back-end libraries (045 ACLProvider, 066, 077, 078, 097, 145, 146) through their own classes.</summary>
-    public class WebLibrariesBTests : IDisposable
+    public class WebLibrariesBTests : StandInDatabaseTest
     {
-        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "weblibb-" + Path.GetRandomFileName())).FullName;
-        Process server;
-
-        string StartDatabase(string json)
-        {
-            File.WriteAllText(Path.Combine(dir, "data.json"), json);
-            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
-                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
-            return $"Data Source=127.0.0.1,{server.StandardOutput.ReadLine().Split(':')[1]};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false";
-        }
-
-        string Log => File.ReadAllText(Path.Combine(dir, "log.txt"));
-
-        public void Dispose() { if (server != null && !server.HasExited) server.Kill(); }
+        public WebLibrariesBTests() : base("weblibb-") { }
 
         /// <summary>045: which folders a user may see, the user's permission flags, and a tree edit.</summary>
         [Fact]
