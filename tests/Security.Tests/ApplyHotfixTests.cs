@@ -45,20 +45,12 @@ namespace Security.Tests
             }
         }
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         [Fact]
         public void DownloadsZipAndAppliesHotfix()
         {
             var body = Package(RunDir());
-            var port = FreePort();
+            var port = ProgramRunner.FreePort();
             var http = new HttpListener();
             http.Prefixes.Add($"http://127.0.0.1:{port}/");
             http.Start();
@@ -86,7 +78,7 @@ namespace Security.Tests
         [Fact]
         public void UnreachableServerCannotDownload()
         {
-            var (code, output) = Run($"-durl http://127.0.0.1:{FreePort()}/patch.exe");
+            var (code, output) = Run($"-durl http://127.0.0.1:{ProgramRunner.FreePort()}/patch.exe");
             Assert.Equal(6, code);
             Assert.Contains("\"ret_message\":\"CannotDownloadHotfixFile\"", output);
         }

@@ -21,14 +21,6 @@ namespace Security.Tests
         public readonly string AzureConn;
         readonly Process sql, azurite;
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         public CmdProcessorHost()
         {
@@ -45,7 +37,7 @@ namespace Security.Tests
             sql = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json sql.log")
                 { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true });
             string sqlPort = sql.StandardOutput.ReadLine().Split(':')[1];
-            int azPort = FreePort();
+            int azPort = ProgramRunner.FreePort();
             azurite = Process.Start(new ProcessStartInfo("azurite-blob", $"--blobHost 127.0.0.1 --blobPort {azPort} --location \"{Dir}/azurite\" --silent")
                 { UseShellExecute = false, RedirectStandardOutput = true });
             AzureConn = "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;"

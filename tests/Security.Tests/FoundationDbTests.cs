@@ -26,14 +26,6 @@ namespace Security.Tests
         static string TempDir() =>
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "foundationdb-" + Path.GetRandomFileName())).FullName;
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         static SystemConnectionStrings WriteSettings(string sqlServer)
         {
@@ -134,7 +126,7 @@ namespace Security.Tests
         {
             // Nothing listens on the port: every open fails. With a cap of 1, a failed open that kept
             // its slot would block the second GetConnection for ever.
-            var pool = new TmConnectionPool(1, 0, $"Server=127.0.0.1,{FreePort()};User ID=sa;Password=x;Connect Timeout=2");
+            var pool = new TmConnectionPool(1, 0, $"Server=127.0.0.1,{ProgramRunner.FreePort()};User ID=sa;Password=x;Connect Timeout=2");
             int released = 0;
             pool.OnConnectionReleased += _ => released++;
             for (int i = 0; i < 2; i++)
@@ -228,7 +220,7 @@ namespace Security.Tests
             var dir = TempDir();
             var attachment = Path.Combine(dir, "report.csv");
             File.WriteAllText(attachment, "a,b\n1,2\n");
-            int port = FreePort();
+            int port = ProgramRunner.FreePort();
             var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SmtpServer.exe")}\" {port} \"{Path.Combine(dir, "mail")}\"")
             { UseShellExecute = false, RedirectStandardOutput = true };
             using (var server = Process.Start(psi))

@@ -14,20 +14,12 @@ namespace Security.Tests
     [Collection("ProductRegistry")]
     public class IpcTests
     {
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         [Fact]
         public void ServerHandlerAndClientExchangeAMessageAndTheInternalKeyIsChecked()
         {
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\DALVADEX", "InternalIPCKey", "key-1");
-            int port = FreePort();
+            int port = ProgramRunner.FreePort();
             using (var server = new IPCServer(port))
             {
                 server.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
@@ -74,7 +66,7 @@ namespace Security.Tests
                     Registry.SetValue(Tvcs, "SQLServer", "127.0.0.1," + server.StandardOutput.ReadLine().Split(':')[1]);
                     Registry.SetValue(Tvcs, "DBName", "db_ControlManager");
                     Registry.SetValue(Tvcs, "SQLWinAccount", "0");
-                    int basePort = FreePort();
+                    int basePort = ProgramRunner.FreePort();
                     var busy = new TcpListener(IPAddress.Loopback, basePort);
                     busy.Start();
 

@@ -216,7 +216,7 @@ namespace Security.Tests
             public Run()
             {
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LogProcessorTests).TypeHandle); // the broker
-                string dir = Home.Dir, web = Server("WebConsole.exe", "web.txt"), smtp = FreePort().ToString();
+                string dir = Home.Dir, web = Server("WebConsole.exe", "web.txt"), smtp = ProgramRunner.FreePort().ToString();
                 Server("SmtpServer.exe", smtp + " mail");
                 File.WriteAllText(Path.Combine(dir, "data.json"), Data.Replace("WEBPORT", web)
                     .Replace("PASSWORD", new AlmeZo.CALLEDOR.Utilities.WebUtilities.EncryptDecrypt().NewEncryptStr("pw")));
@@ -270,14 +270,6 @@ namespace Security.Tests
                 return p.StandardOutput.ReadLine().Split(':')[1];
             }
 
-            static int FreePort()
-            {
-                var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                return port;
-            }
 
             public string Sql => File.ReadAllText(Path.Combine(Home.Dir, "sql.txt"));
             public string Web => File.ReadAllText(Path.Combine(Home.Dir, "web.txt"));

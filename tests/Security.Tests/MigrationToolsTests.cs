@@ -186,7 +186,7 @@ namespace Security.Tests
         public void SPSToolStoresTheComponentsEachServerReports()
         {
             var http = new System.Net.HttpListener();
-            int port = FreePort();
+            int port = ProgramRunner.FreePort();
             http.Prefixes.Add($"http://127.0.0.1:{port}/");
             http.Start();
             http.BeginGetContext(ar =>
@@ -340,13 +340,5 @@ namespace Security.Tests
             Assert.Contains("The specified command is not valid.", bad);
         }
 
-        static int FreePort()
-        {
-            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
     }
 }

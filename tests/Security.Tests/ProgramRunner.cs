@@ -20,6 +20,16 @@ namespace Security.Tests
         /// <summary>The exit code a program returning <paramref name="code"/> shows on this OS (0..255).</summary>
         public static int Code(int code) => code & 0xFF;
 
+        /// <summary>A TCP port on 127.0.0.1 that was free a moment ago.</summary>
+        public static int FreePort()
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
         public static (int ExitCode, string Output) Run(string exe, string arguments, string stdin = null,
             string workDir = null, int timeoutMs = 60000, bool xvfb = false, bool ioMap = true)
         {

@@ -167,7 +167,7 @@ namespace Security.Tests
         [Fact]
         public void CascadingDeletionIsQueuedAndTheCascadingProcessorIsAskedAndNotified()
         {
-            int port = FreePort();
+            int port = ProgramRunner.FreePort();
             Data("{\"statements\":{\"insert into tb_ReportDelQueue\":{\"rows_affected\":1}," + ProcessRow("ID_CAS_PROCESSOR", port) + "}}");
             conn.ConnStrKey = "wizard-" + Guid.NewGuid();
             var requests = new List<ushort>();
@@ -190,14 +190,6 @@ namespace Security.Tests
             Assert.Equal(new ushort[] { 5039, (ushort)CALLEDORReportServerIPC.enReportServerIPCMessage.SC_RPT_DELETE_REPORT_REQUEST }, requests);
         }
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         static string ProcessRow(string name, int port) => "\"SELECT PI_Name\":{\"results\":[{\"table\":\"tb_ProcessInfo\",\"keys\":[\"PI_Name\"],\"columns\":[\"PI_Name nvarchar(64)\",\"PI_State int\",\"PI_FileName nvarchar(260)\",\"PI_ListenPort int\",\"PI_HostName nvarchar(64)\"]," +
             $"\"rows\":[[\"{name}\",1,\"x.exe\",{port},\"localhost\"]]}}]}}";
@@ -218,7 +210,7 @@ namespace Security.Tests
         [Fact]
         public void ScheduledSubscriptionIsStoredMappedToItsTemplateAndTheScheduleReloaded()
         {
-            int port = FreePort();
+            int port = ProgramRunner.FreePort();
             Data("{\"statements\":{\"sp_RPT_InsertSubscription\":{\"rows_affected\":1},\"sp_RPT_DeleteMappingBySub\":{\"rows_affected\":0},\"sp_RPT_InsertSubTmpMapping\":{\"rows_affected\":1}," + ProcessRow("ID_CMD_PROCESSOR", port) + "}}");
             UseWebConnection();
             var requests = new List<ushort>();
@@ -243,7 +235,7 @@ namespace Security.Tests
         [Fact]
         public void FinishedReportIsMailedToTheGroupsUsersAndItsExtraAddresses()
         {
-            int smtpPort = FreePort(), ipcPort = FreePort();
+            int smtpPort = ProgramRunner.FreePort(), ipcPort = ProgramRunner.FreePort();
             var mails = Directory.CreateDirectory(Path.Combine(dir, "mails")).FullName;
             File.WriteAllText(Home + "SystemConfiguration.xml", $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{Home}\"/><P Name=\"m_strSMTPServerName\" Value=\"127.0.0.1\"/>" +
                 $"<P Name=\"m_strSMTPServerPort\" Value=\"{smtpPort}\"/><P Name=\"m_strAdminEMailAddress\" Value=\"admin@example.test\"/><P Name=\"m_iSMTPEnable\" Value=\"0\"/></MSG></Document>");

@@ -22,14 +22,6 @@ namespace Security.Tests
         public readonly int Port;
         readonly Process sql, fastcgi, nginx;
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         public WebAppHost(string dataJson, string systemConfiguration = "", string home = null)
         {
@@ -53,14 +45,14 @@ namespace Security.Tests
                 <value name=""SQLServer"" type=""string"">127.0.0.1,{sqlPort}</value><value name=""DBName"" type=""string"">db_ControlManager</value>
                 <value name=""SQLWinAccount"" type=""string"">0</value></values>");
 
-            int fcgiPort = FreePort();
+            int fcgiPort = ProgramRunner.FreePort();
             var psi = new ProcessStartInfo("fastcgi-mono-server4", $"--applications=/:{App} --socket=tcp:127.0.0.1:{fcgiPort}") { UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "reg");
             if (home != null)
                 psi.EnvironmentVariables["HOME"] = home;   // Mono's user certificate store (.config/.mono/new-certs/Trust)
             fastcgi = Process.Start(psi);
-            Port = FreePort();
+            Port = ProgramRunner.FreePort();
             File.WriteAllText(Path.Combine(Dir, "nginx.conf"), $@"daemon off; master_process off; pid {Dir}/nginx.pid; error_log {Dir}/nginx.log;
 events {{}}
 http {{ access_log off; client_body_temp_path {Dir}/t1; fastcgi_temp_path {Dir}/t2; proxy_temp_path {Dir}/t3; uwsgi_temp_path {Dir}/t4; scgi_temp_path {Dir}/t5;
