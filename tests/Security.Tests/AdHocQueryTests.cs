@@ -21,7 +21,8 @@ namespace Security.Tests
         Process server;
         string connStr;
 
-        class ConnStr : IConnectionString
+        /// <summary>A fixed connection string (also the Report Wizard tests').</summary>
+        internal class ConnStr : IConnectionString
         {
             readonly string s;
             public ConnStr(string s) { this.s = s; }

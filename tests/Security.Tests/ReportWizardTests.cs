@@ -22,18 +22,7 @@ namespace Security.Tests
         static readonly string AppData = Path.Combine(ProgramRunner.Root, "WebApp", "App_Data");
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wizard-sql-" + Path.GetRandomFileName())).FullName;
         readonly Process server;
-        readonly ConnStr conn;
-
-        class ConnStr : IConnectionString
-        {
-            readonly string s;
-            public ConnStr(string s) { this.s = s; }
-            public string ConnStrKey { get; set; }
-            public string GetConnectionString() => s;
-            public string GetConnectionString(string key) => s;
-            public string GetConnectionString(string key, out string provider) { provider = "System.Data.SqlClient"; return s; }
-            public string GetConnectionString(out string provider) { provider = "System.Data.SqlClient"; return s; }
-        }
+        readonly AdHocQueryTests.ConnStr conn;
 
         public ReportWizardTests()
         {
@@ -47,7 +36,7 @@ namespace Security.Tests
             Data("{}");
             server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
                 { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
-            conn = new ConnStr($"Data Source=127.0.0.1,{server.StandardOutput.ReadLine().Split(':')[1]};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false");
+            conn = new AdHocQueryTests.ConnStr($"Data Source=127.0.0.1,{server.StandardOutput.ReadLine().Split(':')[1]};Initial Catalog=db_ControlManager;User ID=sa;Password=x;Pooling=false");
         }
 
         public void Dispose() { if (!server.HasExited) server.Kill(); }
