@@ -38,7 +38,7 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(dir, "Certificate", "MDR.pem"), "");
             File.WriteAllText(Path.Combine(dir, "DataSource.xml"), $"<DataSource><Source ID=\"sa\" Password=\"{new EncryptDecrypt().NewEncryptStr("pw")}\"/></DataSource>");
             File.WriteAllText(Path.Combine(dir, "SystemConfiguration.xml"), $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{dir}\"/>" +
-                "<P Name=\"m_MDR_bBypassRemoteCertValidation\" Value=\"1\"/><P Name=\"m_MDR_bBypassClientCert\" Value=\"1\"/><P Name=\"m_MDR_ConnectTICTimeout\" Value=\"10\"/></MSG></Document>");
+                "<P Name=\"m_strTMS_Language\" Value=\"en_US\"/><P Name=\"m_MDR_bBypassRemoteCertValidation\" Value=\"1\"/><P Name=\"m_MDR_bBypassClientCert\" Value=\"1\"/><P Name=\"m_MDR_ConnectTICTimeout\" Value=\"10\"/></MSG></Document>");
             this.sqlPort = sqlPort;
             WriteRegistry();
         }
@@ -151,6 +151,24 @@ namespace Security.Tests
             Assert.Contains($"@serverAddr='http://127.0.0.1:{mdrPort}', @autoApproval=1, @users='admin'", Log("sql.log"));
             Assert.Contains("BEGIN CERTIFICATE REQUEST", File.ReadAllText(Path.Combine(dir, "Certificate", "MDR.pem")));
             Assert.Equal(0, Send(port, 2303).PopInt16() - 2304);
+            Stop(p, port);
+        }
+
+        /// <summary>The scheduled status sync (its job each second here): a managed product not yet registered is sent the
+        /// register command; the proxy's reply is read, so the command item is recorded SUCCESS (100) and the product row updated.</summary>
+        [Fact]
+        public void ScheduledSyncRegistersAManagedProductRecordsSuccessAndUpdatesItsRow()
+        {
+            File.WriteAllText(Path.Combine(dir, "data.json"), File.ReadAllText(Path.Combine(dir, "data.json")).Replace("[[\"PROD-1\", 1, 1]]", "[[\"PROD-1\", 0, 0]]"));
+            File.WriteAllText(Path.Combine(dir, "MDRScheduleJobSetting.xml"),
+                File.ReadAllText(Path.Combine(ProgramRunner.Root, "bin", "MDRScheduleJobSetting.xml")).Replace("interval=\"600\"", "interval=\"1\""));
+            var p = Start("MDRProcessor.NET.exe", "StringTable.xml");
+            int port = Port("MDRProcessorNETPort.txt");
+
+            Assert.True(WaitFor(() => Log("sql.log").Contains("UPDATE tb_CommandItemTracking")), Log("sql.log"));
+            Assert.Contains("%22operation%22%3a%22register%22", Log("mdr.log"));
+            Assert.Contains("@CIT_Status=100", Log("sql.log"));
+            Assert.Contains("UPDATE tb_MDR_ManagedProductList SET Registered=1, Enabled=1", Log("sql.log"));
             Stop(p, port);
         }
 

@@ -14,7 +14,7 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET
 {
     public enum APPROVAL_TYPE { enInit, enAutoApprovalServer }
 
-    /// <summary>DeployCommandToProxy's results where no HTTP status came back.</summary>
+    /// <summary>DeployCommandToProxy's results where no reply came back.</summary>
     public enum CloudDispatchStatus { Timeout = -2, FailConnection = -1 }
 
     /// <summary>The IPC codes sent to TicAgent4MDR: a named command with the internal key (its SEND_COMMAND).</summary>

@@ -141,7 +141,7 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET
             return strResult.Substring(StartFlag, End + 1 - StartFlag);
         }
         /// <summary>
-        /// Returns the HTTP status code on a response. On network errors it returns a
+        /// Returns 0 on a response. On network errors it returns a
         /// CloudDispatchStatus code with an empty result.
         /// </summary>
         public int DeployCommandToProxy(out string strResult)
@@ -219,9 +219,9 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET
                                 , strResult);
                     }
                     #endregion
-                    // Non-2xx responses normally throw WebException first and come back as
-                    // FailConnection, not as their status code.
-                    return (int)oHTTPWebResponse.StatusCode;
+                    // 0 on a reply, which parseDeployResult then reads. Non-2xx responses normally
+                    // throw WebException first and come back as FailConnection.
+                    return 0;
                 }
                 
             }
