@@ -27,11 +27,9 @@ namespace Security.Tests
             foreach (var f in Directory.GetFiles(Path.Combine(ProgramRunner.Root, "bin")))
                 if (f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".config"))
                     Process.Start("ln", $"-s \"{f}\" \"{app}\"").WaitForExit();
-            // beside the exe for DynamicReport, and in the parent of the report folder for MSReportCmd's compound reports
-            foreach (var profile in new[] { Path.Combine(app, "Resource", "en_US", "ReportTemplateProfile.xml"), Path.Combine(dir, "ReportTemplateProfile.xml") })
-                File.WriteAllText(profile, "<Document><UISET><GROUP ID=\"none\" FORMAT=\"PDF\"/></UISET><MSG><Group><ReportName>MainReport</ReportName><DataSource>dsMain</DataSource></Group><Group><ReportName>AVSummary</ReportName><SQL>sp_RPT_AVSummary</SQL><DataSource>dsAV</DataSource>" +
-                "<SQLParameter Name=\"@DateFrom\" Type=\"SqlDbType.DateTime\">DateFrom</SQLParameter>" +
-                "<SQLParameter Name=\"@Title\" Type=\"SqlDbType.NVarChar\" Size=\"64\">ID_REPORT_TITLE</SQLParameter></Group></MSG></Document>");
+            // the shipped profile: beside the exe for DynamicReport, and in the parent of the report folder for MSReportCmd's compound reports
+            foreach (var profile in new[] { Path.Combine(app, "Resource", "en_US"), dir })
+                Process.Start("ln", $"-s \"{Path.Combine(ProgramRunner.Root, "bin", "Resource", "en_US", "ReportTemplateProfile.xml")}\" \"{profile}\"").WaitForExit();
             return app;
         }
 
@@ -55,7 +53,7 @@ namespace Security.Tests
             Directory.CreateDirectory(Path.Combine(dir, "Reports"));
             File.WriteAllText(Path.Combine(dir, "Reports", "AVSummary.rdlc"),
                 "<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2010/01/reportdefinition\"><DataSets><DataSet Name=\"d\"/></DataSets>" +
-                "<ReportParameters><ReportParameter Name=\"ID_REPORT_TITLE\"/><ReportParameter Name=\"DateFrom\"/></ReportParameters>" +
+                "<ReportParameters><ReportParameter Name=\"ID_REPORT_TITLE\"/><ReportParameter Name=\"DateFrom\"/><ReportParameter Name=\"DateTo\"/></ReportParameters>" +
                 "<ReportSections><ReportSection><Body><ReportItems><Tablix Name=\"x\"><DataSetName>d</DataSetName></Tablix></ReportItems></Body></ReportSection></ReportSections></Report>");
         }
 
@@ -85,7 +83,7 @@ namespace Security.Tests
             var report = RunJob(Job("AVSummary.rdlc"));
             Assert.Contains("ID_REPORT_TITLE = Weekly", report);
             Assert.Contains("dsAV: EICAR | 3", report);
-            Assert.Contains("sp_RPT_AVSummary @DateFrom=2026-12-01 00:00:00.000, @Title='Weekly'", File.ReadAllText(Path.Combine(dir, "log.txt")));
+            Assert.Contains("sp_RPT_AVSummary @DateFrom=2026-12-01 00:00:00.000, @DateTo=2026-12-02 00:00:00.000", File.ReadAllText(Path.Combine(dir, "log.txt")));
         }
 
         [Fact]
@@ -96,10 +94,10 @@ namespace Security.Tests
                 "<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2010/01/reportdefinition\"><DataSets><DataSet Name=\"d\"/></DataSets>" +
                 "<ReportParameters><ReportParameter Name=\"ID_INDEX_1\"/></ReportParameters><ReportSections><ReportSection><Body/></ReportSection></ReportSections></Report>");
             var report = RunJob(Job("MainReport.rdlc", $"<Group Type='1'><P Name='RPTFilePathName' Value='{dir}\\Reports\\AVSummary.rdlc'/>" +
-                "<P Name='TypeID' Value='av'/><P Name='SubReportTitle' Value='Virus summary'/><P Name='DateFrom' Value='2026-11-01 00:00:00'/><P Name='ID_REPORT_TITLE' Value='Sub'/></Group>"));
+                "<P Name='TypeID' Value='av'/><P Name='SubReportTitle' Value='Virus summary'/><P Name='DateFrom' Value='2026-11-01 00:00:00'/><P Name='DateTo' Value='2026-11-02 00:00:00'/></Group>"));
             Assert.Contains("ID_INDEX_1 = Virus summary", report);
             Assert.Contains("[AVSummary]\ndsAV: EICAR | 3", report);
-            Assert.Contains("sp_RPT_AVSummary @DateFrom=2026-11-01 00:00:00.000, @Title='Sub'", File.ReadAllText(Path.Combine(dir, "log.txt")));
+            Assert.Contains("sp_RPT_AVSummary @DateFrom=2026-11-01 00:00:00.000, @DateTo=2026-11-02 00:00:00.000", File.ReadAllText(Path.Combine(dir, "log.txt")));
         }
 
         [Fact]
