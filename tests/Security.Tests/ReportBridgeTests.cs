@@ -97,11 +97,16 @@ namespace Security.Tests
         {
             string text = NormeDex.ResourceEx.MSReportTemplates.overall_ctd_channel_compare_to1;
             Assert.Equal("Detections increased by {0} compared to the previous period", text);
-            var res = Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), ".\\Resource")).FullName;
-            using (var w = new System.Resources.ResourceWriter(Path.Combine(res, "NormeDex.ResourceEx.MSReportTemplates.resources")))
-                w.AddResource("overall_ctd_channel_compare_to1", text);
-            Assert.Equal("Detections increased by 12 compared to the previous period",
-                NormeDex.ResourceEx.LocalizedValue.GetString("overall_ctd_channel_compare_to1", "en-US", "12"));
+            // the file the build writes to bin/Resource, where a program finds it (its folder is the working folder, MONO_IOMAP=all);
+            // without MONO_IOMAP the code's .\Resource is one folder name: a link of that name to bin/Resource
+            var res = Path.Combine(Directory.GetCurrentDirectory(), ".\\Resource");
+            Process.Start("ln", $"-sfn \"{Path.Combine(ProgramRunner.Root, "bin", "Resource")}\" \"{res}\"").WaitForExit();
+            try
+            {
+                Assert.Equal("Detections increased by 12 compared to the previous period",
+                    NormeDex.ResourceEx.LocalizedValue.GetString("overall_ctd_channel_compare_to1", "en-US", "12"));
+            }
+            finally { File.Delete(res); }
         }
     }
 }
