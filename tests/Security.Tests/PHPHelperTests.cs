@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Security.Tests
@@ -37,14 +36,14 @@ namespace Security.Tests
         [Fact]
         public void FindsZoneByRegistryStdNameAndPhpIniByInstallDir()
         {
-            // Mono's registry gives key names back lower-cased: the zone id here is lower-case.
+            // The test's own registry (MONO_REGISTRY_PATH); Mono keeps key names lower-cased: the zone id here is lower-case.
             var dir = Setup("<mapZone other='phphelper test time' territory='001' type='Etc/UTC'/>");
-            using (var k = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones\phphelper test time"))
-                k.SetValue("Std", Std);
-            using (var k = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\AlmeZo\PHP"))
-                k.SetValue("InstallDir", dir + "/");
+            void Key(string path, string name, string value) => File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "reg", "LocalMachine", path)).FullName, "values.xml"),
+                $"<values><value name=\"{name}\" type=\"string\">{value}</value></values>");
+            Key("software/microsoft/windows nt/currentversion/time zones/phphelper test time", "Std", Std);
+            Key("software/almezo/php", "InstallDir", dir + "/");
 
-            var (_, output) = ProgramRunner.Run("PHPHelper.exe", "-settz -s windowsZones.xml", workDir: dir);
+            var (_, output) = ProgramRunner.Run("PHPHelper.exe", "-settz -s windowsZones.xml", workDir: dir, registry: Path.Combine(dir, "reg"));
 
             Assert.Contains($"PHP ini path = {dir}/php.ini", output);
             Assert.Contains("date.timezone=Etc/UTC\n", File.ReadAllText(Path.Combine(dir, "php.ini")));

@@ -31,7 +31,7 @@ namespace Security.Tests
         }
 
         public static (int ExitCode, string Output) Run(string exe, string arguments, string stdin = null,
-            string workDir = null, int timeoutMs = 60000, bool xvfb = false, bool ioMap = true)
+            string workDir = null, int timeoutMs = 60000, bool xvfb = false, bool ioMap = true, string registry = null)
         {
             var path = Path.Combine(Root, "bin", exe);
             var psi = new ProcessStartInfo(xvfb ? "xvfb-run" : "mono",
@@ -45,6 +45,7 @@ namespace Security.Tests
             };
             psi.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "cmd") + ":" + Environment.GetEnvironmentVariable("PATH");
             if (ioMap) psi.EnvironmentVariables["MONO_IOMAP"] = "all"; else psi.EnvironmentVariables.Remove("MONO_IOMAP"); // off where the code makes C:\ paths
+            if (registry != null) psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry; // the test's own Mono registry
             using (var p = Process.Start(psi))
             {
                 var err = p.StandardError.ReadToEndAsync();
