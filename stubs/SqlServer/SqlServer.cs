@@ -1,6 +1,6 @@
 // SqlServer.exe: a plain stand-in for Microsoft SQL Server (the database engine is not rebuilt).
 // It speaks enough TDS 7.4 for the System.Data.SqlClient of Mono: pre-login (encryption not supported),
-// login (any user and password), SQL batches, RPCs (stored procedures, sp_executesql), transactions
+// login (any user and password), SQL batches, RPCs (stored procedures, sp_executesql; each RPC of a batched request), transactions
 // and bulk loads (SqlBulkCopy). Every answer comes from the data file; nothing is kept or computed.
 //
 // Start:  mono bin/SqlServer.exe <port> [<data.json> [<log file>]]     (port 0: a free port, printed)
@@ -365,7 +365,10 @@ class Connection
                 else if (insert.Success) { bulkTable = insert.Groups[1].Value; DoneToken(w, Done, 0, 0); }
                 else Reply(w, SqlServer.Find("statements", text, false), null);
                 break;
-            case 3: browse = false; Rpc(r, w); break;
+            case 3: // RPC: one or more, each after a batch separator (0x80, 0xFF) or no-exec flag (0xFE)
+                browse = false; r.SkipAllHeaders();
+                for (Rpc(r, w); !r.End; Rpc(r, w)) r.U8();
+                break;
             case 7: // BULK_LOAD: COLMETADATA, ROWs, DONE
                 var cols = new List<Ty>(); int rows = 0; var values = new List<string>();
                 for (byte tok; (tok = r.U8()) != Done;)
@@ -393,7 +396,6 @@ class Connection
 
     void Rpc(Reader r, BinaryWriter w)
     {
-        r.SkipAllHeaders();
         int len = r.U16();
         int procId = len == 0xFFFF ? r.U16() : 0;
         string name = len != 0xFFFF ? r.Str(len) : procId == 10 ? "sp_executesql" : "procid " + procId;

@@ -135,14 +135,17 @@ namespace Security.Tests
             [Fact]
         public void MigrationJobExecutorRunsStatementProcedureAndClassJobsOfTheJobXml()
         {
-            var (code, _, log) = RunOnDb("{}", "MigrationJobExecutor.NET.exe", h =>
+            var (code, _, log) = RunOnDb(@"{ ""statements"": { ""SELECT ID,EI_LastLogoffTime FROM dbo.tb_EntityInfo"": { ""results"": [ { ""table"": ""tb_EntityInfo"", ""keys"": [""ID""],
+                ""columns"": [""ID int"", ""EI_LastLogoffTime datetime""], ""rows"": [[1, ""1900-01-01T00:00:00""], [2, ""1900-01-01T00:00:00""]] } ] },
+                ""UPDATE [tb_EntityInfo] SET"": { ""rows_affected"": 1 } } }", "MigrationJobExecutor.NET.exe", h =>
             {
                 File.WriteAllText(Path.Combine(h, "SystemConfiguration.xml"), "<Document><MSG><P Name=\"m_strAutoAddADSetting\" Value=\"0\"/></MSG></Document>");
                 File.WriteAllText(Path.Combine(h, "stmt.sql"), "UPDATE tb_TreeNode SET Name = 'x' WHERE ID = 1");
                 File.WriteAllText(Path.Combine(h, "job.xml"), "<Migration><Env run_on_version=\"7.0\"/><JobStatus><CurrentJobID>0</CurrentJobID></JobStatus><JobInfo>" +
                     "<Job id=\"1\" type=\"2\">stmt.sql</Job><Job id=\"2\" type=\"3\">sp_aclRecountTree</Job>" +
                     "<Job id=\"3\" type=\"1\">AlmeZo.CALLEDOR.Migration::MigrateSysConfig.TurnOnAutoAddADsetting</Job>" +
-                    "<Job id=\"4\" type=\"3\" run_on_version=\"6.0\">sp_OlderOnly</Job></JobInfo></Migration>");
+                    "<Job id=\"4\" type=\"3\" run_on_version=\"6.0\">sp_OlderOnly</Job>" +
+                    "<Job id=\"5\" type=\"1\">AlmeZo.CALLEDOR.Migration70::MigrateExecutiveDashboard.UpdateLastLogOffTimeOfEntityInfo</Job></JobInfo></Migration>");
                 return $"-f=job.xml -d={h}";
             });
             string home = Home(log);
@@ -150,6 +153,9 @@ namespace Security.Tests
             Assert.Contains("UPDATE tb_TreeNode SET Name = 'x' WHERE ID = 1\nlogin", log);
             Assert.Contains("sp_aclRecountTree", log);
             Assert.DoesNotContain("sp_OlderOnly", log);
+            Assert.Contains("@p3=1, @p4=0, @p5=1900-01-01", log); // both rows' UPDATEs of the one batched request
+            Assert.Contains("@p3=2, @p4=0, @p5=1900-01-01", log);
+            Assert.Contains("updatedRowCounts = 2", File.ReadAllText(Path.Combine(home, "CALLEDOR_MigrationJobExecutor.log")));
             Assert.Contains("UPDATE dbo.tb_UserInfo SET LoginView = NULL", log);
             Assert.Contains("Name=\"m_strAutoAddADSetting\" Value=\"1\"", File.ReadAllText(Path.Combine(home, "SystemConfiguration.xml")));
             Assert.Contains("<CurrentJobID>-1</CurrentJobID>", File.ReadAllText(Path.Combine(home, "job.xml")));
