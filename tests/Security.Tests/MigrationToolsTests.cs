@@ -177,6 +177,31 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void MigrationJobExecutorAppliesSaaSSettingsRunningPhpThroughCmd()
+        {
+            var (code, _, log) = RunOnDb("{}", "MigrationJobExecutor.NET.exe", h =>
+            {
+                File.WriteAllText(Path.Combine(h, "SystemConfiguration.xml"), "<Document><MSG><P Name=\"m_EnableSaaSMode\" Value=\"1\"/></MSG></Document>");
+                File.WriteAllText(Path.Combine(h, "MenuList.xml"), "<CALLEDOR><Root><Service id='7050' url='old'/></Root></CALLEDOR>");
+                File.WriteAllText(Path.Combine(h, "ActiveUpdateInfo.xml"), "<ActiveUpdateInfo/>");
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(h, "WebUI", "WebApp", "common")).FullName, "ln_common_saas.js"), "");
+                Directory.CreateDirectory(Path.Combine(h, "WebUI", "WebApp", "App_Data", "EventNotification"));
+                foreach (var php in new[] { "php", "php.exe" }) // the PHP folder is cmd's working folder; each call writes its arguments
+                {
+                    File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(h, "PHP")).FullName, php), "#!/bin/sh\nprintf '%s|' \"$@\" >> ../php.txt; echo >> ../php.txt\n");
+                    Process.Start("chmod", "+x \"" + Path.Combine(h, "PHP", php) + "\"").WaitForExit();
+                }
+                Process.Start("ln", $"-s PHP \"{h}/PHP\\\\\"").WaitForExit(); // the code's working folder <home>\PHP\ (Mono's chdir keeps the backslash)
+                return "-ApplyEnvSettings";
+            });
+            string php = File.ReadAllText(Path.Combine(Home(log), "php.txt"));
+            Assert.Equal(0, code);
+            Assert.Contains($"{Home(log)}/WebUI\\WebApp\\widget\\repository\\widgetPool\\interface_request.php|turnOffWidgetOfCategoryByVersion.php|DSM|99|", php);
+            Assert.Contains($"\n{Home(log)}/WebUIWebAppwidgetadjust_tab.php|", php); // Mono's Process drops the unquoted backslashes of /c"php "<path>""
+            Assert.Contains("url=\"https://support.vendor.example/", File.ReadAllText(Path.Combine(Home(log), "MenuList.xml"))); // the step after adjust_tab.php
+        }
+
+        [Fact]
         public void MigrationJobExecutorSetsRunOnVersionOnlyAndPrintsHelpWithoutArguments()
         {
             var dir = TempDir();
