@@ -38,7 +38,7 @@ namespace Security.Tests
             return output;
         }
 
-        /// <summary>slapd with the AD schema Debian ships (msuser), on 127.0.0.1:389, the LDAP port the code puts
+        /// <summary>slapd with the AD schema of stubs/ldap/ad.schema, on 127.0.0.1:389, the LDAP port the code puts
         /// into every path (DirectoryEntryFactory); like a domain controller, the server's root entry names the
         /// domain and searches from it cover the domain; one OU and a user with a password.</summary>
         void StartSlapd()
@@ -46,7 +46,8 @@ namespace Security.Tests
             Directory.CreateDirectory(Path.Combine(home, "db"));
             File.WriteAllText(Path.Combine(home, "rootdse.ldif"), "dn:\nobjectClass: extensibleObject\ndistinguishedName: DC=example,DC=com\n");
             File.WriteAllText(Path.Combine(home, "slapd.conf"), string.Concat(
-                new[] { "core", "cosine", "inetorgperson", "nis", "msuser" }.Select(s => $"include /etc/ldap/schema/{s}.schema\n")) +
+                new[] { "core", "cosine", "inetorgperson", "nis" }.Select(s => $"include /etc/ldap/schema/{s}.schema\n")) +
+                $"include {ProgramRunner.Root}/stubs/ldap/ad.schema\n" +
                 $"modulepath /usr/lib/ldap\nmoduleload back_mdb\npidfile {home}/slapd.pid\nrootDSE {home}/rootdse.ldif\n" +
                 "defaultsearchbase \"dc=example,dc=com\"\ndatabase mdb\nsuffix \"dc=example,dc=com\"\n" +
                 $"rootdn \"cn=admin,dc=example,dc=com\"\nrootpw secret\ndirectory {home}/db\n");
@@ -54,8 +55,7 @@ namespace Security.Tests
             string ldif = "dn: dc=example,dc=com\nobjectClass: dcObject\nobjectClass: organization\ndc: example\no: example\n\n" +
                 "dn: ou=Sales,dc=example,dc=com\nobjectClass: organizationalUnit\nou: Sales\n\n" +
                 "dn: cn=alice,ou=Sales,dc=example,dc=com\nobjectClass: user\nobjectClass: extensibleObject\ncn: alice\nsn: Alice\n" +
-                "instanceType: 4\nnTSecurityDescriptor:: AA==\nobjectCategory: CN=Person,CN=Schema,CN=Configuration,DC=example,DC=com\n" +
-                "sAMAccountName: alice\nuserPassword: alice-pw\n";
+                "objectCategory: CN=Person,CN=Schema,CN=Configuration,DC=example,DC=com\nsAMAccountName: alice\nuserPassword: alice-pw\n";
             for (int i = 0; ; i++)
                 try { Run("ldapadd", "-x -H ldap://127.0.0.1:389 -D cn=admin,dc=example,dc=com -w secret", ldif); break; }
                 catch (Exception) when (i < 20) { Thread.Sleep(250); }
@@ -70,6 +70,14 @@ namespace Security.Tests
             // A wrong password fails the bind in the wrapper's constructor, which rethrows it.
             var refused = Assert.ThrowsAny<Exception>(() => ADServerWrapper.IsAuthenticated("127.0.0.1", alice, "wrong"));
             Assert.Contains("Invalid Credentials", refused.Message);
+        }
+
+        [Fact]
+        public void ADSearchByAccountNameFindsTheUser()
+        {
+            StartSlapd();
+            using (var dc = ADServerWrapper.GetADServerWrapper("127.0.0.1", "cn=admin,dc=example,dc=com", "secret", AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices.Enum.ADServiceConnectType.AD_CONNECT_TYPE_LDAP))
+                Assert.Equal("alice", dc.QueryADbyFilterObj("(sAMAccountName=alice)", new[] { "sAMAccountName" }).Single().Properties["sAMAccountName"][0]);
         }
 
         string StartDatabase(string json)
