@@ -121,6 +121,12 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void WithoutASessionTheAnswerIs401()
+        {
+            Assert.Equal(401, web.Send("POST", "/CoreApi.ashx", @"{ ""Url"": ""V1/Task/ShowPermissionCtrl"", ""TaskType"": 4, ""Payload"": {} }").Status);
+        }
+
+        [Fact]
         public void AnEmptyBodyIsAnInvalidParameter()
         {
             var r = Post("");

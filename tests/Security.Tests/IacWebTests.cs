@@ -75,6 +75,12 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void WithoutASessionTheAnswerIs401()
+        {
+            Assert.Equal(401, web.Send("POST", "/IacApi.ashx", @"{ ""param"": { ""category"": ""rule"", ""function"": ""getList"", ""parameter"": {}, ""body"": {} } }").Status);
+        }
+
+        [Fact]
         public void CreateStoresTheRuleAndItsAgentFormat()
         {
             var r = Call("rule", "create", @"{ ""ruleMethod"": ""css"" }", Rule);
