@@ -29,7 +29,8 @@ namespace Security.Tests
         {
             File.WriteAllText(home + "data.json", "{ \"procedures\": { \"sp_InsertAuditUserEvent\": { \"return\": 5 }, " + data + " } }");
             File.WriteAllText(home + "SystemConfiguration.xml", $"<Document><MSG><P Name='m_strTMS_InstallPath' Value='{home}'/>"
-                + "<P Name='m_maxOpenIOC_SingleFileSizeKB' Value='1'/><P Name='m_maxIOC_FileCount' Value='10'/></MSG></Document>");
+                + "<P Name='m_maxOpenIOC_SingleFileSizeKB' Value='1'/><P Name='m_maxIOC_FileCount' Value='10'/>"
+                + "<P Name='m_maxYARA_SingleFileSizeKB' Value='1'/><P Name='m_maxYARA_FileCount' Value='10'/></MSG></Document>");
             // The code's paths end in WebUI\WebApp\App_Data\X: Mono's XML reader takes the backslashes as folders, the
             // file watcher and Directory.GetFiles as one name, so both are there.
             string appData = Directory.CreateDirectory(home + "WebUI/WebApp/App_Data").FullName + "/";
@@ -42,6 +43,11 @@ namespace Security.Tests
                 + "<StringTable Name='IOCUIString'><String ID='IOCs_UploadFiles_errortoast_prefix' DisplayName='Failed:'/></StringTable></Category></Language></StringTables>");
             foreach (string f in new[] { "IDMapping.xml", "StringTable.xml" })
                 File.Copy(appData + f, home + @"WebUI\WebApp\App_Data\" + f);
+            // the shipped schemas and YARA compiler stand-in (WebApp/Bin/yara32.exe), under both paths
+            string web = Path.Combine(ProgramRunner.Root, "WebApp");
+            foreach (var (link, target) in new[] { (appData + "IOCsSchema", "App_Data/IOCsSchema"), (home + @"WebUI\WebApp\App_Data\IOCsSchema", "App_Data/IOCsSchema"),
+                (home + "WebUI/WebApp/Bin", "Bin"), (home + @"WebUI\WebApp\Bin", "Bin") })
+                Process.Start("ln", $"-s \"{Path.Combine(web, target)}\" \"{link}\"").WaitForExit();
             File.WriteAllText(home + "AuditUserEvent.xml", "<TMCM><EVENT EVENT_ID='12001' EVENT_NAME='up' Description='Upload: {0} {1}'/>"
                 + "<EVENT EVENT_ID='12003' EVENT_NAME='del' Description='Delete: {0} {1}'/></TMCM>");
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", home);
@@ -96,14 +102,10 @@ namespace Security.Tests
         public void UploadStoresTheSchemaValidFileAndAnswersPartialContentForTheOther()
         {
             Start(@"""sp_IOCs_AddOpenIOCFile"": { ""output"": { ""@Result"": 1 } }");
-            // the folder is listed under its one-name path, the files are read under the path of folders
-            Directory.CreateDirectory(home + @"WebUI\WebApp\App_Data\IOCsSchema/OpenIOC");
-            File.WriteAllText(home + @"WebUI\WebApp\App_Data\IOCsSchema/OpenIOC/ioc.xsd", "");
-            File.WriteAllText(Directory.CreateDirectory(home + "WebUI/WebApp/App_Data/IOCsSchema/OpenIOC").FullName + "/ioc.xsd", "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' targetNamespace='http://schemas.mandiant.com/2010/ioc' "
-                + "xmlns='http://schemas.mandiant.com/2010/ioc' elementFormDefault='qualified'><xs:element name='ioc'><xs:complexType><xs:sequence>"
-                + "<xs:element name='short_description' type='xs:string'/></xs:sequence></xs:complexType></xs:element></xs:schema>");
-            string good = Convert.ToBase64String(Encoding.UTF8.GetBytes("<ioc xmlns='http://schemas.mandiant.com/2010/ioc'><short_description>Evil</short_description></ioc>"));
-            string bad = Convert.ToBase64String(Encoding.UTF8.GetBytes("<ioc xmlns='http://schemas.mandiant.com/2010/ioc'><other/></ioc>"));
+            string good = Convert.ToBase64String(Encoding.UTF8.GetBytes("<ioc xmlns='http://schemas.mandiant.com/2010/ioc' id='i-1' last-modified='2026-01-02T03:04:05'>"
+                + "<short_description>Evil</short_description><definition><Indicator operator='OR' id='i-2'><IndicatorItem id='i-3' condition='is'>"
+                + "<Context document='FileItem' search='FileItem/Md5sum' type='mir'/><Content type='md5'>0123456789abcdef0123456789abcdef</Content></IndicatorItem></Indicator></definition></ioc>"));
+            string bad = Convert.ToBase64String(Encoding.UTF8.GetBytes("<ioc xmlns='http://schemas.mandiant.com/2010/ioc' id='i-1'><other/></ioc>"));
             var res = new OpenIOCDataService(User()).UploadFiles("[{\"FileName\":\"good.ioc\",\"FileContentBase64\":\"" + good + "\"},{\"FileName\":\"bad.ioc\",\"FileContentBase64\":\"" + bad + "\"}]");
             Assert.Equal(System.Net.HttpStatusCode.PartialContent, res.HttpStatus);
             var messages = JObject.FromObject(res)["Data"]["UploadedResultMessageList"];
@@ -116,6 +118,17 @@ namespace Security.Tests
             Assert.Contains("@EventType=12001", Log);
             Assert.Contains("@Result=0", Log);
             Assert.Contains("1 not valid (\"bad.ioc\"); 1 OpenIOC file(s) added (\"good.ioc\"); ", Log);
+        }
+
+        [Fact]
+        public void YaraUploadStoresTheRulesThatCompile()
+        {
+            Start(@"""sp_IOCs_AddYARAFile"": { ""output"": { ""@Result"": 1 } }");
+            string good = Convert.ToBase64String(Encoding.UTF8.GetBytes("rule evil { strings: $a = \"evil\" condition: $a }"));
+            string bad = Convert.ToBase64String(Encoding.UTF8.GetBytes("rule broken { condition: nope }"));
+            var res = new YARADataService(User()).UploadFiles("[{\"FileName\":\"good.yar\",\"FileContentBase64\":\"" + good + "\"},{\"FileName\":\"bad.yar\",\"FileContentBase64\":\"" + bad + "\"}]");
+            Assert.Equal(System.Net.HttpStatusCode.PartialContent, res.HttpStatus);
+            Assert.Contains("@FileName='good.yar'", Assert.Single(Log.Split('\n'), l => l.Contains("sp_IOCs_AddYARAFile")));
         }
 
         [Fact]
