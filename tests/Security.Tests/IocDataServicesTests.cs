@@ -34,17 +34,11 @@ namespace Security.Tests
             // The code's paths end in WebUI\WebApp\App_Data\X: Mono's XML reader takes the backslashes as folders, the
             // file watcher and Directory.GetFiles as one name, so both are there.
             string appData = Directory.CreateDirectory(home + "WebUI/WebApp/App_Data").FullName + "/";
-            File.WriteAllText(appData + "IDMapping.xml", "<IDMapping><Category Type='SLF_PRODUCT_TVCS'><IDMappingTable Name='IOCFileType'>"
-                + "<MapItem Name='T_OpenIOC' ID='1'/><MapItem Name='T_STIX' ID='2'/><MapItem Name='T_YARA' ID='3'/></IDMappingTable><IDMappingTable Name='IOCUploadedResult'>"
-                + "<MapItem Name='R_OK' ID='1'/><MapItem Name='R_Schema' ID='-4'/></IDMappingTable></Category></IDMapping>");
-            File.WriteAllText(appData + "StringTable.xml", "<StringTables><Language Type='en-US'><Category Type='SLF_PRODUCT_TVCS'>"
-                + "<StringTable Name='IOCFileType'><String ID='T_OpenIOC' DisplayName='OpenIOC'/><String ID='T_STIX' DisplayName='STIX'/><String ID='T_YARA' DisplayName='YARA'/></StringTable>"
-                + "<StringTable Name='IOCUploadedResult'><String ID='R_OK' DisplayName='{token_count} {token_file_type} file(s) added'/><String ID='R_Schema' DisplayName='{token_count} not valid'/></StringTable>"
-                + "<StringTable Name='IOCUIString'><String ID='IOCs_UploadFiles_errortoast_prefix' DisplayName='Failed:'/></StringTable></Category></Language></StringTables>");
-            foreach (string f in new[] { "IDMapping.xml", "StringTable.xml" })
-                File.Copy(appData + f, home + @"WebUI\WebApp\App_Data\" + f);
-            // the shipped schemas and YARA compiler stand-in (WebApp/Bin/yara32.exe), under both paths
+            // the shipped ID and string tables, schemas and YARA compiler stand-in (WebApp/Bin/yara32.exe), under both paths
             string web = Path.Combine(ProgramRunner.Root, "WebApp");
+            foreach (string f in new[] { "IDMapping.xml", "StringTable.xml" })
+                foreach (string to in new[] { appData + f, home + @"WebUI\WebApp\App_Data\" + f })
+                    File.Copy(Path.Combine(web, "App_Data", f), to);
             foreach (var (link, target) in new[] { (appData + "IOCsSchema", "App_Data/IOCsSchema"), (home + @"WebUI\WebApp\App_Data\IOCsSchema", "App_Data/IOCsSchema"),
                 (home + "WebUI/WebApp/Bin", "Bin"), (home + @"WebUI\WebApp\Bin", "Bin") })
                 Process.Start("ln", $"-s \"{Path.Combine(web, target)}\" \"{link}\"").WaitForExit();
