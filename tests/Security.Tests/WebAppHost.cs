@@ -30,7 +30,7 @@ namespace Security.Tests
             File.Copy(Path.Combine(web, "Global.asax"), Path.Combine(App, "Global.asax"));
             foreach (var f in Directory.GetFiles(Path.Combine(web, "App_Data"), "*", SearchOption.AllDirectories))
                 File.Copy(f, Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(App, f.Substring(web.Length + 1)))).FullName + "/" + Path.GetFileName(f));
-            Process.Start("ln", $"-s \"{Path.Combine(ProgramRunner.Root, "bin")}\" \"{Path.Combine(App, "bin")}\"").WaitForExit();
+            Process.Start("ln", $"-s \"{Path.Combine(ProgramRunner.Root, "bin")}\" \"{Path.Combine(App, "Bin")}\"").WaitForExit();
 
             File.WriteAllText(Path.Combine(Dir, "data.json"), dataJson);
             sql = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json sql.log")
