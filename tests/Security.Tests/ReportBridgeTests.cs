@@ -98,9 +98,10 @@ namespace Security.Tests
             string text = NormeDex.ResourceEx.MSReportTemplates.overall_ctd_channel_compare_to1;
             Assert.Equal("Detections increased by {0} compared to the previous period", text);
             // the file the build writes to bin/Resource, where a program finds it (its folder is the working folder, MONO_IOMAP=all);
-            // without MONO_IOMAP the code's .\Resource is one folder name: a link of that name to bin/Resource
-            var res = Path.Combine(Directory.GetCurrentDirectory(), ".\\Resource");
-            Process.Start("ln", $"-sfn \"{Path.Combine(ProgramRunner.Root, "bin", "Resource")}\" \"{res}\"").WaitForExit();
+            // without MONO_IOMAP the code's .\Resource is one folder name: the file is copied into a folder of that name
+            const string name = "NormeDex.ResourceEx.MSReportTemplates.resources";
+            var res = Path.Combine(Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), ".\\Resource")).FullName, name);
+            File.Copy(Path.Combine(ProgramRunner.Root, "bin", "Resource", name), res, true);
             try
             {
                 Assert.Equal("Detections increased by 12 compared to the previous period",
