@@ -441,7 +441,7 @@ namespace CriticalThreatMigrationTool
 
 			// A failed initialisation is only logged. The updates still run, lookups then return
 			// false, and rows receive "F" without "A".
-			if (initTMIAEngine(Directory.GetCurrentDirectory()) == false)
+			if (initTMIAEngine(Directory.GetCurrentDirectory() + @"\") == false)
 			{
 				m_log.Debug("Initiate TMIA Engine failed, Check ~/ProductData/TMIA/");
             }
