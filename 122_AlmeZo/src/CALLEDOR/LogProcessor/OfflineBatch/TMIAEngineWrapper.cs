@@ -53,8 +53,8 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
         /// <summary>
         /// Releases the native handles in the reverse order of their creation in Initial: the
         /// database first, then the open, import and lookup options. Each is skipped if its
-        /// function was never bound or its handle is still IntPtr.Zero. The handles are not reset
-        /// to zero afterwards and the library is not unloaded.
+        /// function was never bound or its handle is still IntPtr.Zero. Each handle is reset to
+        /// zero once released; the library is not unloaded.
         /// </summary>
         public void Uninitial()
         {
@@ -67,6 +67,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                 if (IntPtr.Zero != m_CnCDBPtr)
                 {
                     fn_CloseCnCDB(m_CnCDBPtr);
+                    m_CnCDBPtr = IntPtr.Zero;
                 }
             }
 
@@ -75,6 +76,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                 if (IntPtr.Zero != m_CnCDBOpenOptions)
                 {
                     fn_DestroyCnCDBOpenOptions(m_CnCDBOpenOptions);
+                    m_CnCDBOpenOptions = IntPtr.Zero;
                 }
             }
 
@@ -83,6 +85,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                 if (IntPtr.Zero != m_CnCDBImportOptions)
                 {
                     fn_DestroyCnCDBImportOptions(m_CnCDBImportOptions);
+                    m_CnCDBImportOptions = IntPtr.Zero;
                 }
             }
 
@@ -91,6 +94,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                 if (IntPtr.Zero != m_CnCDBLookupOptions)
                 {
                     fn_DestroyCnCDBLookupOptions(m_CnCDBLookupOptions);
+                    m_CnCDBLookupOptions = IntPtr.Zero;
                 }
             }
         }
@@ -478,7 +482,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             if (this.m_hDLL != IntPtr.Zero)
             {
                 if (TMIAEngineWrapper.FreeLibrary(m_hDLL))
-                    m_hDLL = IntPtr.Zero;
+                    _CommonInit(); // the handles and fn_* delegates pointed into the freed library
                 else
                     iErr = Marshal.GetLastWin32Error();
             }
