@@ -75,6 +75,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                 // errors, and the catch below then writes a second end row with failure status and
                 // marks tracking failed.
                 ReBuildIndex();
+                bRet = true;
             }
             catch (Exception _exception)
             {
