@@ -154,19 +154,21 @@ namespace Security.Tests
             using (var home = new Home())
             {
                 File.Copy(Path.Combine(ProgramRunner.Root, "bin", "CriticalThreatMigrationTool.exe.config"), Path.Combine(home.Dir, "CriticalThreatMigrationTool.exe.config"));
+                File.Copy(Path.Combine(ProgramRunner.Root, "bin", "libTMIA.so"), Path.Combine(Directory.CreateDirectory(Path.Combine(home.Dir, "ProductData", "TMIA")).FullName, "TMIA.dll"));
                 var psi = home.Start("CriticalThreatMigrationTool.exe");
                 using (var p = Process.Start(psi))
                 {
                     string output = p.StandardOutput.ReadToEnd();
                     Assert.True(p.WaitForExit(60000));
                     Assert.Equal(0, p.ExitCode);
+                    Assert.Contains("[TMIARetriver]: Load TMIA engine successfully", output); // from <current folder>/ProductData/TMIA
                     Assert.Contains("Finish updating NCIE Log", output);
                     Assert.EndsWith("Done.", output.Trim());
                 }
                 string sql = home.Sql("tb_Network_Content_Inspection_Engine_Log");
                 foreach (string table in new[] { "FROM tb_LogGeneral WHERE MsgType= 1723", "FROM tb_LogIP", "FROM tb_SecurityLog WHERE", "FROM tb_WebSecurityLog", "FROM tb_Network_Content_Inspection_Engine_Log" })
                     Assert.Contains(table, sql);
-                // no C&C engine (TMIA.dll) here: nothing is re-tagged, so no UPDATE goes out
+                // the engine stand-in knows no destination: nothing is re-tagged, so no UPDATE goes out
                 Assert.DoesNotContain("UPDATE", sql);
             }
         }
@@ -210,7 +212,8 @@ namespace Security.Tests
         public sealed class Run : IDisposable
         {
             internal readonly LogProcessorJobsTests.Home Home = new LogProcessorJobsTests.Home();
-            public readonly string Output;
+            public readonly string Output, OldEngine;
+            internal const string RolledBack = "[TMIARetriver]: After rollback engine, call InitialTMIAEngine() successfully";
             readonly List<Process> servers = new List<Process>();
 
             public Run()
@@ -255,6 +258,11 @@ namespace Security.Tests
                     lp.BeginErrorReadLine();
                     string log = "";
                     for (int i = 0; i < 600 && !(Array.TrueForAll(Jobs, j => log.Contains($"Scheduled job {j.Split('.')[0]} is run")) && log.Contains("[PostInstallation] Exit")); i++, Thread.Sleep(200))
+                        lock (output) log = output.ToString();
+                    // then a bad new engine (not a loadable library): rolled back, and the job goes on
+                    OldEngine = File_("ProductData/TMIA/TMIA.dll_OLD");
+                    File.WriteAllText(Path.Combine(dir, "ProductData/TMIA/TMIA.dll_NEW"), "bad");
+                    for (int i = 0; i < 100 && !(log.Contains(RolledBack) && log.IndexOf("Scheduled job TMIARetriver is run successfully.", log.IndexOf(RolledBack)) > 0); i++, Thread.Sleep(200))
                         lock (output) log = output.ToString();
                     Output = log;
                     Home.Dispose(); // this run's LogProcessor
@@ -315,6 +323,7 @@ namespace Security.Tests
             Assert.Contains("(v_AD_GroupMember.GroupGuid = 'G-ADMINS')", sql);
             Assert.Contains("INSERT INTO tb_Inventory_LabelList", sql);
             Assert.DoesNotContain("@strName='Important endpoints'", sql); // no domain controllers: no endpoint filter
+            Assert.Contains("Scheduled job DefaultImportantFilterLabels is run successfully.", run.Output);
         }
 
         [Fact]
@@ -348,8 +357,11 @@ namespace Security.Tests
         {
             Assert.Contains("[TMIARetriver]: Load TMIA engine successfully", run.Output);
             Assert.Equal(File.ReadAllBytes(Path.Combine(ProgramRunner.Root, "bin", "libTMIA.so")), File.ReadAllBytes(Path.Combine(run.Home.Dir, "ProductData/TMIA/TMIA.dll")));
-            Assert.Equal("v1", run.File_("ProductData/TMIA/TMIA.dll_OLD"));
+            Assert.Equal("v1", run.OldEngine);
             Assert.False(File.Exists(Path.Combine(run.Home.Dir, "ProductData/TMIA/TMIA.dll_NEW")));
+            // the bad one that came next was rolled back to it and the job went on
+            int back = run.Output.IndexOf(Run.RolledBack);
+            Assert.True(back > 0 && run.Output.IndexOf("Scheduled job TMIARetriver is run successfully.", back) > 0);
         }
 
         [Fact]
