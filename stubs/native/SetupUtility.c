@@ -1,7 +1,7 @@
 /* Stand-in for the product's native SetupUtility.dll: DBSchema creates a console database (iAll 0)
    and its schema (1) through an ODBC DSN. There is no ODBC driver for SQL Server here: the stand-in
-   reads the DSN's Server and Database from the registry where the program wrote them (Mono's registry
-   files under $MONO_REGISTRY_PATH or /etc/mono/registry, which Mono writes some 3 seconds after a change, so it waits up to 6 seconds for them),
+   reads the DSN's Server and Database as the program sees them, through its own Mono runtime's registry
+   (Mono writes its registry files only some 3 seconds after a change, so they may still hold an earlier run's values),
    connects to it (host[,port], port 1433 when none is given) and speaks plain TDS 7.4 (pre-login
    without encryption, login, SQL batches). iAll 0 sends CREATE DATABASE [db]; 1 sends USE [db] and one
    CREATE TABLE [owner].[name] per Table of the schema XML (DBSchema/.../Table/Attribute with Name,
@@ -14,8 +14,26 @@
 #include <string.h>
 #include <ctype.h>
 #include <unistd.h>
+#include <dlfcn.h>
 #include <netdb.h>
 #include <sys/socket.h>
+
+/* a value of HKLM\SOFTWARE\ODBC\ODBC.INI\<dsn> as the calling program sees it: Microsoft.Win32.Registry.GetValue
+   in the program's own Mono runtime (the DLL is loaded into the program's process), into out */
+static int dsnvalue(const char *dsn, const char *name, char *out, int cap)
+{
+#define MONO(f) ((void *(*)())dlsym(RTLD_DEFAULT, "mono_" #f))
+    char key[512];
+    void *stack, *cookie = MONO(threads_enter_gc_unsafe_region)(&stack), *exc = NULL, *args[3] = { 0 }, *value;
+    snprintf(key, sizeof key, "HKEY_LOCAL_MACHINE\\SOFTWARE\\ODBC\\ODBC.INI\\%s", dsn);
+    args[0] = MONO(string_new)(MONO(domain_get)(), key);
+    args[1] = MONO(string_new)(MONO(domain_get)(), name);
+    value = MONO(runtime_invoke)(MONO(class_get_method_from_name)(MONO(class_from_name)(MONO(get_corlib)(), "Microsoft.Win32", "Registry"), "GetValue", 3), NULL, args, &exc);
+    *out = 0;
+    if (value && !exc) { char *s = MONO(string_to_utf8)(value); snprintf(out, cap, "%s", s); MONO(free)(s); }
+    MONO(threads_exit_gc_unsafe_region)(cookie, &stack);
+    return *out != 0;
+}
 
 static int fail(char *code, char *msg, const char *state, const char *text)
 {
@@ -107,17 +125,9 @@ int DBSchema(const char *type, const char *db, const char *owner, const char *ds
              const char *pwd, const char *xml, const char *dbfile, const char *logname,
              const char *logfile, int all, char *code, char *msg, int size)
 {
-    char path[1024], buf[8192] = "", server[256] = "", database[256] = "", *p, *port;
-    const char *root = getenv("MONO_REGISTRY_PATH"); /* Mono's rule: the registry root is $MONO_REGISTRY_PATH when set */
-    int n = snprintf(path, sizeof path, "%s/LocalMachine/software/odbc/odbc.ini/%s/values.xml", root ? root : "/etc/mono/registry", dsn);
-    for (p = path + n - strlen(dsn) - 11; *p; p++) *p = tolower((unsigned char)*p);
-    for (int i = 0; i < 60 && !*server; i++) {
-        FILE *f = fopen(path, "r");
-        if (f) { buf[fread(buf, 1, sizeof buf - 1, f)] = 0; fclose(f); }
-        if (!get(buf, NULL, "Server", 1, server, sizeof server)) usleep(100000);
-    }
-    if (!*server) return fail(code, msg, "IM002", "Data source name not found");
-    get(buf, NULL, "Database", 1, database, sizeof database);
+    char server[256] = "", database[256] = "", *port;
+    if (!dsnvalue(dsn, "Server", server, sizeof server)) return fail(code, msg, "IM002", "Data source name not found");
+    dsnvalue(dsn, "Database", database, sizeof database);
     port = strchr(server, ',');
     if (port) *port++ = 0;
     struct addrinfo hints = { 0 }, *ai;

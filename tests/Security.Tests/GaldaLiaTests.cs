@@ -68,6 +68,7 @@ namespace Security.Tests
                 Set(@"SOFTWARE\AlmeZo\TVCS", "HomeDirectory", dir);
                 Set(@"SOFTWARE\ODBC\ODBCINST.INI\ODBC Driver 13 for SQL Server", "Driver", "msodbcsql13.dll");
                 Set(@"SOFTWARE\ODBC\ODBC.INI\ODBC Data Sources");
+                Set(@"SOFTWARE\ODBC\ODBC.INI\CALLEDORTemp_DSN", "Server", "127.0.0.1,1"); // an earlier run's DSN (left on success): the program's own values count
 
                 var (code, output) = ProgramRunner.Run("GaldaLia.NET.exe", $"\"{dir}/param.json\"", workDir: dir);
 
