@@ -418,6 +418,8 @@ namespace MainInstallerMBA
 
                 runtime.Session.Add(AppConfig.CustomDialog.txtEmailAddress, config.SuperUserMail);
 
+                runtime.Session.Add(AppConfig.Bootstrapper.IsDropDb, config.IsDropDb);
+
             }
             else
             {
@@ -456,6 +458,9 @@ namespace MainInstallerMBA
                 runtime.Session.Add(AppConfig.CustomDialog.txtPasswordConfirm, "");
 
                 runtime.Session.Add(AppConfig.CustomDialog.txtEmailAddress, "");
+
+                //db name
+                runtime.Session.Add(AppConfig.Bootstrapper.IsDropDb, "0");
             }
 
             // The language comes from the bundle variable, or "en_US" when it is unset. Migration
@@ -574,8 +579,6 @@ namespace MainInstallerMBA
             }
 
            
-            //db name
-            runtime.Session.Add(AppConfig.Bootstrapper.IsDropDb, "0");
 
             //send feedback
             runtime.Session.Add(AppConfig.CustomDialog.chkFeedback, true.ToString());
@@ -641,16 +644,13 @@ namespace MainInstallerMBA
             
             SqlConnectionStringBuilder dbSetting = null;
 
-            // The connection string is read only when the IIS site id resolves to a site name,
-            // because the mapped configuration is opened for that site.
+            // The connection string is read only when the IIS site id resolves to a site name.
             if (!string.IsNullOrEmpty(webappName))
             {
                 var webAppDir = Path.Combine(installFolder, AppConfig.InstallDef.WEBAPP_VIR_DIR);
 
-                var map = new VirtualDirectoryMapping(webAppDir, isAppRoot: true, configFileBaseName: "web.config");
-                var webConfigMap = new WebConfigurationFileMap() { VirtualDirectories = { { "/", map } } };
-
-                var webConfig = WebConfigurationManager.OpenMappedWebConfiguration(webConfigMap, "/", webappName);
+                // the site's web.config opened as a file: outside ASP.NET, Mono's mapped web configuration reads the program's own .exe.config
+                var webConfig = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new System.Configuration.ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(webAppDir, "web.config") }, System.Configuration.ConfigurationUserLevel.None);
                 var mars_dbstr = webConfig.ConnectionStrings.ConnectionStrings[AppConfig.InstallDef.CM_CONNECTION_STRING_NAME].ToString();
 
                 dbSetting = new SqlConnectionStringBuilder(mars_dbstr);
@@ -659,7 +659,8 @@ namespace MainInstallerMBA
             runtime.Action = LaunchAction.Uninstall;
             runtime.State = ((int)ACTION.INIT);
             runtime.Session[AppConfig.Bootstrapper.Languages] = reg.GetValue("Language").ToString();
-            runtime.Session[AppConfig.CustomDialog.txtInstallPath] = installFolder;
+            // HomeDirectory is the product's "Control Manager" folder; the install path is its parent, as the install used it.
+            runtime.Session[AppConfig.CustomDialog.txtInstallPath] = installFolder.IndexOf("Control Manager") > -1 ? Directory.GetParent(installFolder).FullName : installFolder;
             runtime.Session[AppConfig.CustomDialog.cboWebSite] = webappName;
 
             if (dbSetting != null)

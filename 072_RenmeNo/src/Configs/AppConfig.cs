@@ -169,7 +169,7 @@ namespace RenmeNo.Configs
             public const string CMD_CREATE_DSN = "/A {{CONFIGSYSDSN \"SQL Server\" \"DSN={0}|Description={1}|Server={2}|Trusted_Connection={3}|Database={4}\"}}";
             public const string CMD_EDIT_DSN_DATABASE = "/A {{CONFIGSYSDSN \"SQL Server\" \"DSN={0}|Database={1}\"}}";
             public const string CMEF_INSTALL_BATCH_FILE = "CMEFInstall.bat";
-            public const string CM_CONNECTION_STRING_NAME = "CMConnectionString";
+            public const string CM_CONNECTION_STRING_NAME = "db_CMConnectionString";
             public const string CURRENT_BUILD_NUMBER = "CURRENT_BUILD_NUMBER";
             public const string DATA_SOURCE_FILE_NAME = "DataSource.xml";
             public const string DB_DEFAULT_NAME = "db_ControlManager";
@@ -259,7 +259,7 @@ namespace RenmeNo.Configs
             public const string TVCS_SERVICE_DISPLAY_NAME = "Console";
             public const string TVCS_SERVICE_NAME = "TMCM";
             public const string TVCS_SHORTCUT_FOLDER_NAME = "Console";
-            public const string WEBAPP_VIR_DIR = "Control Manager\\WebUI\\WebApp";
+            public const string WEBAPP_VIR_DIR = "WebUI\\WebApp";
             public const string WEBAPP_VIR_DIR_NAME = "WebApp";
             public const string WGF_INITIALZATION_BATCH_FILE = "WGFInit.bat";
         }
