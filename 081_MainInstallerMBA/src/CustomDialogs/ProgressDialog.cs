@@ -179,6 +179,12 @@ namespace MainInstallerMBA.CustomDialogs
 
         private void OnApplyComplete(object sender, ApplyCompleteEventArgs args)
         {
+            // The engine raises ApplyComplete on its Apply thread: the shown dialog is closed on its own thread
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new MethodInvoker(() => OnApplyComplete(sender, args)));
+                return;
+            }
             BootstrapperApp.Engine.Log(LogLevel.Standard, string.Format("OnApplyComplete: Status={0}, Result={1}, Restart={2}", args.Status, args.Result, args.Restart));
 
             this.totalProgress = 100;
