@@ -21,8 +21,13 @@ namespace Security.Tests
     public class InstallerTests : IDisposable
     {
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "installer-" + Path.GetRandomFileName())).FullName;
+        string regasm; // the Regasm stand-in this test put into Mono's runtime folder, taken away again
 
-        public void Dispose() { try { Directory.Delete(dir, true); } catch (IOException) { } }
+        public void Dispose()
+        {
+            if (regasm != null) File.Delete(regasm);
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
 
         static InstallerTests()
         {
@@ -71,14 +76,20 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(bundle, "TmBuild.h"), "#define TM_BUILD_SZ \"1234\"\n");
             File.WriteAllText(Path.Combine(dir, "answer.json"), answer);
             File.WriteAllText(Path.Combine(dir, "applicationHost.config"), "<configuration><system.applicationHost><sites><site name=\"Default Web Site\" id=\"1\"><bindings><binding protocol=\"http\" bindingInformation=\"*:80:\"/></bindings></site></sites></system.applicationHost></configuration>");
-            return new[] { "MONO_REGISTRY_PATH", Path.Combine(dir, "reg"), "APPLICATIONHOST_CONFIG", Path.Combine(dir, "applicationHost.config"),
+            return new[] { "MONO_REGISTRY_PATH", Path.Combine(dir, "reg"), "APPLICATIONHOST_CONFIG", Path.Combine(dir, "applicationHost.config"), "MONO_IOMAP", "all",
                 "MONO_MESSAGING_PROVIDER", "Mono.Messaging.RabbitMQ.RabbitMQMessagingProvider,Mono.Messaging.RabbitMQ",
                 "PATH", Path.Combine(ProgramRunner.Root, "stubs", "cmd") + ":" + Environment.GetEnvironmentVariable("PATH") };
         }
 
-        int Setup(string args, string[] env)
+        int Setup(string args, string[] env, bool fullUI = false)
         {
-            return Run("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", "BurnHost.exe")}\" \"{Path.Combine(dir, "bundle")}\" -quiet {args} INSTALLCONFIG={Path.Combine(dir, "answer.json")} WixBundleLog={Path.Combine(dir, "setup.log")}", env, cwd: dir);
+            var setup = $"mono \"{Path.Combine(ProgramRunner.Root, "bin", "BurnHost.exe")}\" \"{Path.Combine(dir, "bundle")}\" {(fullUI ? "" : "-quiet ")}{args} INSTALLCONFIG={Path.Combine(dir, "answer.json")} WixBundleLog={Path.Combine(dir, "setup.log")}";
+            if (!fullUI) return Run("xvfb-run", "-a " + setup, env, cwd: dir);
+            // the full UI with a user who presses the space bar (the focused button: Next, Finish) every 2 s, through XTest
+            File.WriteAllText(Path.Combine(dir, "user.py"), "import ctypes, time\nx = ctypes.CDLL('libX11.so.6'); t = ctypes.CDLL('libXtst.so.6'); x.XOpenDisplay.restype = ctypes.c_void_p\n"
+                + "d = ctypes.c_void_p(x.XOpenDisplay(None)); k = x.XKeysymToKeycode(d, 0x20)\nwhile True:\n    time.sleep(2); t.XTestFakeKeyEvent(d, k, 1, 0); t.XTestFakeKeyEvent(d, k, 0, 0); x.XFlush(d)\n");
+            File.WriteAllText(Path.Combine(dir, "user.sh"), $"python3 user.py & {setup}\nr=$?; kill $!; exit $r\n");
+            return Run("xvfb-run", "-a sh user.sh", env, 60000, dir);
         }
 
         string Log()
@@ -120,8 +131,10 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(payload, "EntityEmulator.xml"), conf("ENTITYEMULATOR_CONFIGURATION", new[] { "m_strTVCS1X_AgentUpgradePkgFileName", "m_strTVCS1X_AgentUpgradePkgVersion" }));
             File.WriteAllText(Path.Combine(payload, "Schema.xml"), "<DBSchema Name=\"dbo\"/>");
             File.WriteAllText(Path.Combine(payload, "LogAggregator.dll"), "");
-            // Regasm.exe is started from Mono's runtime folder, which lacks it, odbcconf.exe by its Windows path: the stand-ins go there
-            Run("cp", $"-n \"{Path.Combine(ProgramRunner.Root, "stubs", "cmd", "Regasm.exe")}\" {System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory()}", null);
+            // Regasm.exe is started from Mono's runtime folder, which lacks it (the stand-in goes there for this run), odbcconf.exe by its Windows path
+            regasm = Path.Combine(System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory(), "Regasm.exe");
+            if (File.Exists(regasm)) regasm = null;
+            else Run("cp", $"\"{Path.Combine(ProgramRunner.Root, "stubs", "cmd", "Regasm.exe")}\" \"{regasm}\"", null);
             foreach (var bits in new[] { "System32", "SysWOW64" }) // Mono looks for the name as given, and starts it with / for \
                 foreach (var link in new[] { $"C:\\Windows\\{bits}\\odbcconf.exe", Directory.CreateDirectory(Path.Combine(dir, "C:", "Windows", bits)).FullName + "/odbcconf.exe" })
                     Run("ln", $"-s \"{Path.Combine(ProgramRunner.Root, "stubs", "cmd", "odbcconf.exe")}\" \"{Path.Combine(dir, link)}\"", null);
@@ -147,19 +160,56 @@ namespace Security.Tests
                 Assert.Contains($"\"HomeDirectory\"\ntype=\"string\">{dest}/Control Manager<", tvcs);
                 Assert.Contains("\"TVCS_REG_SETUP_STATUS\"\ntype=\"string\">Complete<", tvcs);
                 Assert.Contains("\"Database\"\ntype=\"string\">db_ControlManager<", File.ReadAllText(Path.Combine(dir, "reg", "LocalMachine", "software", "odbc", "odbc.ini", "controlmanager_database", "values.xml")));
+                Assert.Contains("\"ControlManager_Database\"\ntype=\"string\">SQL Server<", File.ReadAllText(Path.Combine(dir, "reg", "LocalMachine", "software", "odbc", "odbc.ini", "odbc data sources", "values.xml")));
             }
+        }
+
+        /// <summary>An installed product with a web site: HomeDirectory (its "Control Manager" folder, COMMON beside it), the site's
+        /// web.config naming the database on the SQL Server stand-in, its DSN; the answer file asks to drop the database.</summary>
+        (Process, string[]) Installed()
+        {
+            var dest = Directory.CreateDirectory(Path.Combine(dir, "dest", "Control Manager", "WebUI", "WebApp")).Parent.Parent.FullName;
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "dest", "COMMON", "BRAVIBEX")).FullName, "BRAVIBEX.cfg"), "");
+            File.WriteAllText(Path.Combine(dir, "data.json"), "{}");
+            var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json sql.log") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+            File.WriteAllText(Path.Combine(dest, "WebUI", "WebApp", "web.config"), "<configuration><connectionStrings><add name=\"db_CMConnectionString\" connectionString=\"Data Source=127.0.0.1,"
+                + server.StandardOutput.ReadLine().Split(':')[1] + ";Initial Catalog=db_Old;User ID=sa;Password=x\"/></connectionStrings></configuration>");
+            var env = Machine("{\"ISDROPDB\":\"1\"}", "HomeDirectory", dest, "WebSite", "1", "Language", "en_US");
+            var odbc = Path.Combine(dir, "reg", "LocalMachine", "software", "odbc", "odbc.ini");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(odbc, "odbc data sources")).FullName, "values.xml"), "<values><value name=\"ControlManager_Database\" type=\"string\">SQL Server</value></values>");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(odbc, "controlmanager_database")).FullName, "values.xml"), "<values><value name=\"Database\" type=\"string\">master</value></values>");
+            return (server, env);
         }
 
         [Fact]
         public void UninstallRunsTheCleanUpSteps()
         {
-            var dest = Directory.CreateDirectory(Path.Combine(dir, "dest", "Control Manager")).Parent.FullName;
-            File.WriteAllText(Path.Combine(dest, "Control Manager", "a.txt"), "x");
-            var env = Machine(Answer(""), "HomeDirectory", dest, "WebSite", "0", "Language", "en_US");
-            Assert.Equal(5, Setup("-uninstall", env)); // ActionState.Completed
-            Assert.False(Directory.Exists(dest));
+            var (server, env) = Installed();
+            using (server)
+            {
+                Assert.Equal(5, Setup("-uninstall", env)); // ActionState.Completed
+                server.Kill();
+            }
+            Assert.False(Directory.Exists(Path.Combine(dir, "dest"))); // the install folder, COMMON with it
             Assert.False(File.Exists(Path.Combine(dir, "reg", "LocalMachine", "software", "almezo", "tvcs", "values.xml")));
-            Assert.Contains("CleanFiles: Success", Log());
+            Assert.False(Directory.Exists(Path.Combine(dir, "reg", "LocalMachine", "software", "odbc", "odbc.ini", "controlmanager_database")));
+            Assert.DoesNotContain("ControlManager_Database", File.ReadAllText(Path.Combine(dir, "reg", "LocalMachine", "software", "odbc", "odbc.ini", "odbc data sources", "values.xml")));
+            Assert.Contains("DROP DATABASE[db_Old]", File.ReadAllText(Path.Combine(dir, "sql.log")));
+            var log = Log();
+            Assert.Contains("CleanRegProductInfo: Success", log);
+            Assert.Contains("CleanFiles: Success", log);
+        }
+
+        [Fact]
+        public void UninstallWithTheFullUIEndsOnItsFinishPage()
+        {
+            var (server, env) = Installed();
+            using (server)
+            {
+                Assert.Equal(5, Setup("-uninstall", env, fullUI: true)); // Next on the first page, Finish on FinishRemove
+                server.Kill();
+            }
+            Assert.False(Directory.Exists(Path.Combine(dir, "dest")));
         }
     }
 
