@@ -88,8 +88,8 @@ namespace Security.Tests
             // the full UI with a user who presses the space bar (the focused button: Next, Finish) every 2 s, through XTest
             File.WriteAllText(Path.Combine(dir, "user.py"), "import ctypes, time\nx = ctypes.CDLL('libX11.so.6'); t = ctypes.CDLL('libXtst.so.6'); x.XOpenDisplay.restype = ctypes.c_void_p\n"
                 + "d = ctypes.c_void_p(x.XOpenDisplay(None)); k = x.XKeysymToKeycode(d, 0x20)\nwhile True:\n    time.sleep(2); t.XTestFakeKeyEvent(d, k, 1, 0); t.XTestFakeKeyEvent(d, k, 0, 0); x.XFlush(d)\n");
-            File.WriteAllText(Path.Combine(dir, "user.sh"), $"python3 user.py & {setup}\nr=$?; kill $!; exit $r\n");
-            return Run("xvfb-run", "-a sh user.sh", env, 60000, dir);
+            File.WriteAllText(Path.Combine(dir, "user.sh"), $"python3 user.py & timeout 60 {setup}\nr=$?; kill $!; exit $r\n");
+            return Run("xvfb-run", "-a sh user.sh", env, cwd: dir);
         }
 
         string Log()
@@ -185,11 +185,9 @@ namespace Security.Tests
         public void UninstallRunsTheCleanUpSteps()
         {
             var (server, env) = Installed();
-            using (server)
-            {
-                Assert.Equal(5, Setup("-uninstall", env)); // ActionState.Completed
-                server.Kill();
-            }
+            var code = Setup("-uninstall", env);
+            server.Kill();
+            Assert.Equal(5, code); // ActionState.Completed
             Assert.False(Directory.Exists(Path.Combine(dir, "dest"))); // the install folder, COMMON with it
             Assert.False(File.Exists(Path.Combine(dir, "reg", "LocalMachine", "software", "almezo", "tvcs", "values.xml")));
             Assert.False(Directory.Exists(Path.Combine(dir, "reg", "LocalMachine", "software", "odbc", "odbc.ini", "controlmanager_database")));
@@ -204,11 +202,9 @@ namespace Security.Tests
         public void UninstallWithTheFullUIEndsOnItsFinishPage()
         {
             var (server, env) = Installed();
-            using (server)
-            {
-                Assert.Equal(5, Setup("-uninstall", env, fullUI: true)); // Next on the first page, Finish on FinishRemove
-                server.Kill();
-            }
+            var code = Setup("-uninstall", env, fullUI: true);
+            server.Kill();
+            Assert.Equal(5, code); // Next on the first page, Finish on FinishRemove (the page never came: 124)
             Assert.False(Directory.Exists(Path.Combine(dir, "dest")));
         }
     }
