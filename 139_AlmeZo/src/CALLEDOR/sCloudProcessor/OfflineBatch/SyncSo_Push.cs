@@ -252,7 +252,7 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
                                 // ToString.
                                 if (strName.ToLower() == "submittime" || strName.ToLower() == "analyzetime")
                                 {
-                                    xmlWriter.WriteElementString(strName, Convert.ToDateTime(objValue).ToString("MM/dd/yyyy hh:mm:ss"));
+                                    xmlWriter.WriteElementString(strName, Convert.ToDateTime(objValue).ToString("MM/dd/yyyy HH:mm:ss"));
                                 }
                                 else
                                 {
