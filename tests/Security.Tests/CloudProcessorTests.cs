@@ -70,7 +70,8 @@ namespace Security.Tests
                 ""sp_RCA_GetNeedSubmitTasks"": " + Rows("ID int,AgentID nvarchar(40),ServerID nvarchar(9),Criteria nvarchar(50),CriteriaType int,CreateUserID nvarchar(9)", $"5,\"{AgentTuid}\",\"S-1\",\"bad.exe\",1,\"U-1\"") + @",
                 ""dbo.sp_RCA_GetNeedUpdateTasks"": " + Rows("ID int,TaskID nvarchar(9),AgentID nvarchar(40),ServerID nvarchar(9),Criteria nvarchar(50),CriteriaType int,ScanSummaryID nvarchar(9),IsAffected bit,Status int",
                     $"5,\"RCA-1\",\"{AgentTuid}\",\"S-1\",\"bad.exe\",1,\"SUM-1\",1,1") + @",
-                ""sp_GetBlacklistRestJournal"": { ""results"": [ { ""columns"": [""ID int"", ""Type int"", ""Data nvarchar(200)"", ""RiskLevel int""], ""rows"": [[9, 1, ""http://pushed.example/"", 2]] } ] } },
+                ""sp_GetBlacklistRestJournal"": { ""results"": [ { ""columns"": [""ID int"", ""Type int"", ""Data nvarchar(200)"", ""RiskLevel int"", ""SubmitTime datetime""],
+                    ""rows"": [[9, 1, ""http://pushed.example/"", 2, ""2024-05-06T14:30:05""]] } ] } },
               ""tables"": { ""dbo.tb_LogGlobalRetroScanDetection_Temp"": [""RetroScanContent nvarchar(200)"", ""ClientIP nvarchar(50)"", ""CallbackTime nvarchar(50)"",
                 ""ServerGUID nvarchar(50)"", ""ReportID varchar(64)"", ""SLF_URLCorrelationKey nvarchar(64)""],
                 ""dbo.tb_QuickInv_MatchObjectInfoJournal"": [""TaskID nvarchar(9)"", ""AgentID nvarchar(40)"", ""MetaValue nvarchar(50)"", ""MetaCategory int"", ""FirstSeenUTCTime datetime"", ""CreateUserID nvarchar(9)""],
@@ -82,7 +83,7 @@ namespace Security.Tests
                 File.WriteAllText(Path.Combine(Dir, "SystemConfiguration.xml"), "<Document><MSG>" + string.Concat(new[] {
                     ("m_strLoopBackIP", "127.0.0.1"), ("m_strProtocol", "https"), ("m_uiWebServer_Https_Port", cloudPort), ("m_strCalledorSoDist_Role", "Edge"),
                     ("m_iCalledorSoDist_edgeRegisterResult", "1"), ("m_strCalledorSoDist_HubCalledorRestfulUri", "127.0.0.1:" + cloudPort),
-                    ("m_strCalledorSoDist_HubCalledorApikey", "hub-key"), ("m_DDCloud_ProductID", "56"), ("m_iES_TaskForceExecuteTimeIntervalInSec", "1") }.Select(p => $"<P Name='{p.Item1}' Value='{p.Item2}'/>")) + "</MSG></Document>");
+                    ("m_strCalledorSoDist_HubCalledorApikey", "hub-key"), ("m_iES_TaskForceExecuteTimeIntervalInSec", "1") }.Select(p => $"<P Name='{p.Item1}' Value='{p.Item2}'/>")) + "</MSG></Document>");
                 File.Copy(Path.Combine(ProgramRunner.Root, "bin", "sCloudProcessor.NET.exe.config"), Path.Combine(Dir, "sCloudProcessor.NET.exe.config"));
                 File.WriteAllText(Path.Combine(Dir, "sCloudScheduleJobSetting.xml"), Regex.Replace(File.ReadAllText(Path.Combine(ProgramRunner.Root, "bin", "sCloudScheduleJobSetting.xml"))
                     .Replace("interval=\"600\"", "interval=\"2\"").Replace("interval=\"300\"", "interval=\"2\"").Replace("interval=\"60\"", "interval=\"2\""),
@@ -100,7 +101,7 @@ namespace Security.Tests
                 {
                     var output = proc.StandardOutput.ReadToEndAsync();
                     proc.StandardError.ReadToEndAsync();
-                    string[] expected = retro ? new string[0] : new[] { "GET /pub/retro-scan/api/v2/on-demand/report/R1/1", "POST / |", "push_black_lists", "GET /WebApp/Login.aspx" };
+                    string[] expected = retro ? new string[0] : new[] { "GET /pub/retro-scan/api/v2/on-demand/report/R1/1", "POST / |", "push_black_lists", "GET /WebApp/Login.aspx", "X-DTAS-LastQueryID: 7 " };
                     for (int i = 0; i < 600 && !(File.Exists(CloudLog) && expected.All(File.ReadAllText(CloudLog).Contains)
                         && (retro ? new[] { "sp_RCA_UpdateTaskResult", "sp_RCA_AddTask" } : new[] { "sp_UpdateGlobalRetroScanDetection" }).All(File.ReadAllText(SqlLog).Contains)); i++) Thread.Sleep(100);
                     if (retro) { Thread.Sleep(1000); Process.Start("pkill", "-KILL -P " + proc.Id).WaitForExit(); proc.Kill(); return; }
@@ -185,6 +186,8 @@ namespace Security.Tests
             var cloud = File.ReadAllText(run.CloudLog);
             Assert.Contains("GET /web_service/sample_upload/get_black_lists_with_full_info | X-DTAS-ProtocolVersion: 1.3 X-DTAS-ClientUUID: 11111111-2222-3333-4444-555555555555", cloud);
             Assert.Contains("\"message\":[[1,1],[2,\"11111111-2222-3333-4444-555555555555\"],[3,56],[4,1],[5,0],[6,[[100,[[102,1],[103,\"http://bad.example/\"],[105,2]]]]]]", cloud);
+            // the next pull asks for what came after the last id of the first (7)
+            Assert.Contains("get_black_lists_with_full_info | X-DTAS-ProtocolVersion: 1.3 X-DTAS-ClientUUID: 11111111-2222-3333-4444-555555555555 X-DTAS-LastQueryID: 7 ", cloud);
         }
 
         [Fact]
@@ -193,6 +196,7 @@ namespace Security.Tests
             var push = File.ReadAllLines(run.CloudLog).First(l => l.StartsWith("POST /web_service/sample_upload/push_black_lists"));
             Assert.Contains("X-DTAS-Checksum: ", push);
             Assert.Contains("<SourceUUID>11111111-2222-3333-4444-555555555555</SourceUUID><REPORTS><REPORT><ID>9</ID><Type>1</Type><Data>http://pushed.example/</Data>", push);
+            Assert.Contains("<SubmitTime>05/06/2024 14:30:05</SubmitTime>", push);
         }
 
         [Fact]
