@@ -10,7 +10,7 @@ namespace Security.Tests
         /// <summary>A stop kills the product's processes by name across the machine (with -k, and on every retry): the
         /// script runs ManageService (as the README starts it, from bin/) in a PID namespace of its own, so the only
         /// processes it can see and kill are those the script started.</summary>
-        static (int ExitCode, string Output) RunAlone(string script)
+        internal static (int ExitCode, string Output) RunAlone(string script)
         {
             var psi = new ProcessStartInfo("unshare", "--pid --fork --mount-proc sh -c \"" + script + "\"")
                 { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Path.Combine(ProgramRunner.Root, "bin") };

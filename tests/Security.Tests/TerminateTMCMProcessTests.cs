@@ -14,16 +14,11 @@ namespace Security.Tests
             var exe = Path.Combine(TempDir(), "DSRUDecrypter");
             File.Copy("/bin/sleep", exe);
             Process.Start("chmod", $"+x \"{exe}\"").WaitForExit();
-            using (var victim = Process.Start(exe, "300"))
-            {
-                try
-                {
-                    var (code, _) = ProgramRunner.Run("TerminateTMCMProcess.exe", "");
-                    Assert.Equal(0, code);
-                    Assert.True(victim.WaitForExit(5000));
-                }
-                finally { if (!victim.HasExited) victim.Kill(); }
-            }
+            // it kills the product's processes (sCloudProcessor.NET, LogProcessor, ...) by name across the machine: run in a
+            // PID namespace of its own, it sees only the one the script started (137: ended by SIGKILL)
+            var (code, output) = ManageServiceTests.RunAlone($"'{exe}' 30 & mono TerminateTMCMProcess.exe; c=$?; wait $!; echo victim=$?; exit $c");
+            Assert.Equal(0, code);
+            Assert.Contains("victim=137", output);
         }
 
         [Fact]
