@@ -1,13 +1,15 @@
 // Stands in for CurlSharp (the .NET wrapper of libcurl; no NuGet package serves it): the members that 063's
-// GlobalRetroScanAgent and 139's SyncSo_Pull / SyncSo_Push call. Perform hands the transfer to HttpWebRequest:
-// URL, method (GET, POST, CustomRequest), header lines, body, Digest/Basic user:password, HTTP proxy, timeouts,
-// peer check on or off; the reply body goes to WriteFunction, its status to GetInfo(ResponseCode). An upload
-// body is read through ReadFunction; a multipart form (CurlHttpMultiPartForm) is sent as multipart/form-data.
-// A SOCKS proxy is not handed on (Perform answers CouldntResolveProxy).
+// GlobalRetroScanAgent, 139's SyncSo_Pull / SyncSo_Push, 140, 141, 069 and 093 call. As CurlSharp does, it hands
+// on to libcurl (Debian libcurl4) through P/Invoke: URL, method (GET, POST, CustomRequest), header lines, body,
+// Digest/Basic user:password, HTTP/SOCKS4/SOCKS5 proxy with its user:password, timeouts, peer and host checks,
+// CA bundle (CaInfo, else the file named by CURL_CA_BUNDLE), user agent; the reply body goes to WriteFunction,
+// header lines to HeaderFunction, its status to GetInfo(ResponseCode), the result is libcurl's code, and on a
+// failure DebugFunction gets libcurl's error text. An upload body is read through ReadFunction first; a multipart
+// form (CurlHttpMultiPartForm) is sent as multipart/form-data with its boundary.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace CurlSharp
@@ -33,8 +35,10 @@ namespace CurlSharp
 
     public static class Curl
     {
-        public static CurlCode GlobalInit(CurlInitFlag flags) { return CurlCode.Ok; }
-        public static void GlobalCleanup() { }
+        [DllImport("libcurl.so.4")] static extern int curl_global_init(long flags);
+        [DllImport("libcurl.so.4")] static extern void curl_global_cleanup();
+        public static CurlCode GlobalInit(CurlInitFlag flags) { return (CurlCode)curl_global_init((long)flags); }
+        public static void GlobalCleanup() { curl_global_cleanup(); }
     }
 
     public class CurlSlist : IDisposable
@@ -71,15 +75,32 @@ namespace CurlSharp
 
         public CurlCode GetInfo(CurlInfo info, ref int value) { value = responseCode; return CurlCode.Ok; }
 
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate UIntPtr DataCallback(IntPtr ptr, UIntPtr size, UIntPtr nmemb, IntPtr userdata);
+        [DllImport("libcurl.so.4")] static extern IntPtr curl_easy_init();
+        [DllImport("libcurl.so.4")] static extern void curl_easy_cleanup(IntPtr handle);
+        [DllImport("libcurl.so.4")] static extern int curl_easy_perform(IntPtr handle);
+        [DllImport("libcurl.so.4")] static extern int curl_easy_setopt(IntPtr handle, int option, long value);
+        [DllImport("libcurl.so.4")] static extern int curl_easy_setopt(IntPtr handle, int option, string value);
+        [DllImport("libcurl.so.4")] static extern int curl_easy_setopt(IntPtr handle, int option, IntPtr value);
+        [DllImport("libcurl.so.4")] static extern int curl_easy_setopt(IntPtr handle, int option, byte[] value);
+        [DllImport("libcurl.so.4")] static extern int curl_easy_setopt(IntPtr handle, int option, DataCallback value);
+        [DllImport("libcurl.so.4")] static extern int curl_easy_getinfo(IntPtr handle, int info, out long value);
+        [DllImport("libcurl.so.4")] static extern IntPtr curl_easy_strerror(int code);
+        [DllImport("libcurl.so.4")] static extern IntPtr curl_slist_append(IntPtr list, string str);
+        [DllImport("libcurl.so.4")] static extern void curl_slist_free_all(IntPtr list);
+
+        // libcurl's CURLOPT_ numbers of the options handed on as they are
+        static readonly Dictionary<CurlOption, int> native = new Dictionary<CurlOption, int> {
+            { CurlOption.Url, 10002 }, { CurlOption.Proxy, 10004 }, { CurlOption.UserPwd, 10005 }, { CurlOption.ProxyUserPwd, 10006 },
+            { CurlOption.ProxyUserPassword, 10006 }, { CurlOption.Timeout, 13 }, { CurlOption.ProxyPort, 59 }, { CurlOption.SslVerifyPeer, 64 },
+            { CurlOption.CaInfo, 10065 }, { CurlOption.ConnectTimeout, 78 }, { CurlOption.SslVerifyHost, 81 }, { CurlOption.ProxyType, 101 },
+            { CurlOption.HttpAuth, 107 } };
+
         public CurlCode Perform()
         {
-            var req = (HttpWebRequest)WebRequest.Create(Opt(CurlOption.Url));
-            // each easy handle keeps its own connections, as libcurl's do (shared ones deadlock Mono's ServicePointScheduler
-            // when several jobs call the same server at once)
-            req.ConnectionGroupName = Guid.NewGuid().ToString();
-            req.KeepAlive = false;
             string body = Opt(CurlOption.PostFields);
             byte[] data = body != null ? Encoding.UTF8.GetBytes(body) : null;
+            if (data != null && Opt(CurlOption.PostFieldSize) != null) Array.Resize(ref data, Math.Min(data.Length, Convert.ToInt32(Opt(CurlOption.PostFieldSize))));
             if (Upload && ReadFunction != null)
             {
                 var up = new MemoryStream();
@@ -89,59 +110,73 @@ namespace CurlSharp
             }
             string boundary = "------------------------" + Guid.NewGuid().ToString("N");
             if (HttpPost != null) data = HttpPost.Body(boundary);
-            req.Method = Opt(CurlOption.CustomRequest) ?? (Opt(CurlOption.HttpPost) == "1" || Opt(CurlOption.Post) == "1" || (data != null && Opt(CurlOption.HttpGet) != "1") ? "POST" : "GET");
-            if (UserAgent != null) req.UserAgent = UserAgent;
-            if (Opt(CurlOption.Timeout) != null) req.Timeout = req.ReadWriteTimeout = Convert.ToInt32(Opt(CurlOption.Timeout)) * 1000;
-            if (Opt(CurlOption.SslVerifyPeer) == "0") req.ServerCertificateValidationCallback = delegate { return true; };
-            string userPwd = Opt(CurlOption.UserPwd);
-            if (userPwd != null)
-            {
-                int i = userPwd.IndexOf(':');
-                var cache = new CredentialCache();
-                cache.Add(req.RequestUri, Opt(CurlOption.HttpAuth) == CurlHttpAuth.Digest.ToString() ? "Digest" : "Basic",
-                    new NetworkCredential(userPwd.Substring(0, i < 0 ? userPwd.Length : i), i < 0 ? "" : userPwd.Substring(i + 1)));
-                req.Credentials = cache;
-            }
-            if (Opt(CurlOption.Proxy) != null)
-            {
-                if (opts.ContainsKey(CurlOption.ProxyType) && Convert.ToInt32(opts[CurlOption.ProxyType]) != 0) return CurlCode.CouldntResolveProxy;
-                var proxy = new WebProxy(Opt(CurlOption.Proxy) + (Opt(CurlOption.ProxyPort) != null ? ":" + Opt(CurlOption.ProxyPort) : ""));
-                string pp = Opt(CurlOption.ProxyUserPwd) ?? Opt(CurlOption.ProxyUserPassword);
-                if (pp != null) { int i = pp.IndexOf(':'); proxy.Credentials = new NetworkCredential(i < 0 ? pp : pp.Substring(0, i), i < 0 ? "" : pp.Substring(i + 1)); }
-                req.Proxy = proxy;
-            }
-            foreach (string line in HttpHeader != null ? HttpHeader.Strings : new List<string>())
-            {
-                int i = line.IndexOf(':');
-                string name = line.Substring(0, i).Trim(), value = line.Substring(i + 1).Trim();
-                if (name.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) req.ContentType = HttpPost != null ? value + "; boundary=" + boundary : value;
-                else if (name.Equals("Accept", StringComparison.OrdinalIgnoreCase)) req.Accept = value;
-                else req.Headers[name] = value;
-            }
+            string method = Opt(CurlOption.CustomRequest) ?? (Opt(CurlOption.HttpPost) == "1" || Opt(CurlOption.Post) == "1" || (data != null && Opt(CurlOption.HttpGet) != "1") ? "POST" : "GET");
+            IntPtr h = curl_easy_init(), headers = IntPtr.Zero, error = Marshal.AllocHGlobal(256);
+            // the callbacks stay referenced here until the transfer is over
+            DataCallback write = (ptr, size, nmemb, user) => Hand(WriteFunction == null ? null : new Func<byte[], int, int, object, int>(WriteFunction), WriteData, ptr, size, nmemb);
+            DataCallback header = (ptr, size, nmemb, user) => Hand(HeaderFunction == null ? null : new Func<byte[], int, int, object, int>(HeaderFunction), HeaderData, ptr, size, nmemb);
             try
             {
-                if (data != null && req.Method != "GET")
+                Marshal.WriteByte(error, 0);
+                curl_easy_setopt(h, 10010, error);
+                foreach (var o in opts)
+                    if (native.ContainsKey(o.Key) && o.Value != null)
+                    {
+                        if (o.Value is string && o.Key != CurlOption.ProxyPort) curl_easy_setopt(h, native[o.Key], (string)o.Value);
+                        else curl_easy_setopt(h, native[o.Key], o.Value is bool ? ((bool)o.Value ? 1L : 0L) : Convert.ToInt64(o.Value));
+                    }
+                // no CA bundle given: the one named by CURL_CA_BUNDLE, as the curl tool takes it, else libcurl's own
+                if (!opts.ContainsKey(CurlOption.CaInfo) && Environment.GetEnvironmentVariable("CURL_CA_BUNDLE") != null)
+                    curl_easy_setopt(h, 10065, Environment.GetEnvironmentVariable("CURL_CA_BUNDLE"));
+                if (UserAgent != null) curl_easy_setopt(h, 10018, UserAgent);
+                if (method == "GET") curl_easy_setopt(h, 80, 1L);
+                else if (data != null || method == "POST")
                 {
-                    using (var s = req.GetRequestStream()) s.Write(data, 0, data.Length);
+                    curl_easy_setopt(h, 60, (long)(data ?? new byte[0]).Length);
+                    curl_easy_setopt(h, 10165, data ?? new byte[1]);
                 }
-                HttpWebResponse resp;
-                try { resp = (HttpWebResponse)req.GetResponse(); }
-                catch (WebException e) when (e.Response != null) { resp = (HttpWebResponse)e.Response; }
-                using (resp)
+                if (method != "GET" && method != "POST") curl_easy_setopt(h, 10036, method);
+                bool type = false;
+                foreach (string line in HttpHeader != null ? HttpHeader.Strings : new List<string>())
                 {
-                    responseCode = (int)resp.StatusCode;
-                    var ms = new MemoryStream();
-                    resp.GetResponseStream().CopyTo(ms);
-                    byte[] all = ms.ToArray();
-                    if (WriteFunction != null && all.Length > 0) WriteFunction(all, 1, all.Length, WriteData);
+                    bool isType = line.TrimStart().StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase);
+                    type |= isType;
+                    headers = curl_slist_append(headers, isType && HttpPost != null ? line + "; boundary=" + boundary : line);
                 }
-                return CurlCode.Ok;
+                if (HttpPost != null && !type) headers = curl_slist_append(headers, "Content-Type: multipart/form-data; boundary=" + boundary);
+                if (headers != IntPtr.Zero) curl_easy_setopt(h, 10023, headers);
+                curl_easy_setopt(h, 20011, write);
+                curl_easy_setopt(h, 20079, header);
+                int rc = curl_easy_perform(h);
+                long status;
+                curl_easy_getinfo(h, 0x200002, out status);
+                responseCode = (int)status;
+                if (rc != 0 && DebugFunction != null)
+                {
+                    string msg = Marshal.PtrToStringAnsi(error);
+                    if (string.IsNullOrEmpty(msg)) msg = Marshal.PtrToStringAnsi(curl_easy_strerror(rc));
+                    DebugFunction(CurlInfoType.Text, msg, msg.Length, null);
+                }
+                return (CurlCode)rc;
             }
-            catch (WebException e)
+            finally
             {
-                if (DebugFunction != null) DebugFunction(CurlInfoType.Text, e.Message, e.Message.Length, null);
-                return e.Status == WebExceptionStatus.Timeout ? CurlCode.OperationTimedOut : CurlCode.CouldntConnect;
+                curl_easy_cleanup(h);
+                if (headers != IntPtr.Zero) curl_slist_free_all(headers);
+                Marshal.FreeHGlobal(error);
+                GC.KeepAlive(write);
+                GC.KeepAlive(header);
             }
+        }
+
+        // a piece of the reply (body or header line) handed to the caller's callback, whose count goes back to libcurl
+        static UIntPtr Hand(Func<byte[], int, int, object, int> to, object extra, IntPtr ptr, UIntPtr size, UIntPtr nmemb)
+        {
+            int n = (int)size * (int)nmemb;
+            if (to == null) return (UIntPtr)n;
+            byte[] buf = new byte[n];
+            Marshal.Copy(ptr, buf, 0, n);
+            return (UIntPtr)to(buf, (int)size, (int)nmemb, extra);
         }
 
         public void Dispose() { }

@@ -97,6 +97,8 @@ namespace Security.Tests
                 var psi = new ProcessStartInfo("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", "sCloudProcessor.NET.exe")}\"")
                     { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
                 psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+                // libcurl checks the cloud's certificate against this bundle (the CurlSharp stand-in hands it on)
+                psi.EnvironmentVariables["CURL_CA_BUNDLE"] = Path.Combine(Dir, "c.pem");
                 using (var proc = Process.Start(psi))
                 {
                     var output = proc.StandardOutput.ReadToEndAsync();
