@@ -53,6 +53,7 @@ namespace Security.Tests
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
             for (int i = 0; i < 3 && port == 0; i++) // xvfb-run -a can lose the race for a display when many start at once
             {
+                if (program != null) End(program);
                 program = Process.Start(psi);
                 port = Until(() => File.Exists(portFile) && int.TryParse(File.ReadAllText(portFile), out int p) ? p : 0, p => p > 0 || program.HasExited, 60);
             }
@@ -61,7 +62,17 @@ namespace Security.Tests
         public void Dispose()
         {
             if (!program.HasExited) { try { Send(2301); } catch (SocketException) { } program.WaitForExit(30000); }
+            End(program);
             sql.Kill();
+        }
+
+        /// <summary>Ends what xvfb-run started for this fixture (Xvfb and the program) where it is still running: once a
+        /// tick has read the queue, RabbitMQ.Client's threads keep the program after its stop (README).</summary>
+        static void End(Process xvfbRun)
+        {
+            if (xvfbRun.HasExited) return;
+            Process.Start("pkill", "-P " + xvfbRun.Id).WaitForExit();
+            xvfbRun.WaitForExit(10000);
         }
 
         static T Until<T>(Func<T> get, Func<T, bool> done, int seconds = 20)
