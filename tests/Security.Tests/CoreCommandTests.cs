@@ -197,6 +197,7 @@ namespace Security.Tests
                 var ctx = listener.GetContext();
                 var got = (new StreamReader(ctx.Request.InputStream).ReadToEnd(), ctx.Request.Cookies["sid"]?.Value);
                 ctx.Response.StatusCode = status;
+                ctx.Response.KeepAlive = false; // no pooled connection left for a later test's server on the same port
                 var bytes = System.Text.Encoding.UTF8.GetBytes(body);
                 ctx.Response.ContentLength64 = bytes.Length;
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
