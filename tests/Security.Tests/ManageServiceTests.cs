@@ -7,21 +7,6 @@ namespace Security.Tests
     /// <summary>ManageService.exe (034): Mono's ServiceController has no services, so each service step fails and the JSON error is the result.</summary>
     public class ManageServiceTests
     {
-        /// <summary>A stop kills the product's processes by name across the machine (with -k, and on every retry): the
-        /// script runs ManageService (as the README starts it, from bin/) in a PID namespace of its own, so the only
-        /// processes it can see and kill are those the script started.</summary>
-        internal static (int ExitCode, string Output) RunAlone(string script)
-        {
-            var psi = new ProcessStartInfo("unshare", "--pid --fork --mount-proc sh -c \"" + script + "\"")
-                { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Path.Combine(ProgramRunner.Root, "bin") };
-            using (var p = Process.Start(psi))
-            {
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                return (p.ExitCode, output);
-            }
-        }
-
         [Fact]
         public void StopWithKillEndsProductProcessesAndReportsLastFailedService()
         {
@@ -31,7 +16,7 @@ namespace Security.Tests
             Process.Start("chmod", "+x \"" + exe + "\"").WaitForExit();
 
             // 137: the product process ended by SIGKILL.
-            var (code, output) = RunAlone($"'{exe}' 120 & mono ManageService.exe -o stop -k; c=$?; wait $!; echo product=$?; exit $c");
+            var (code, output) = ProgramRunner.RunAlone($"'{exe}' 120 & mono ManageService.exe -o stop -k; c=$?; wait $!; echo product=$?; exit $c");
 
             Assert.Contains("product=137", output);
             Assert.Equal(5, code);
@@ -49,7 +34,7 @@ namespace Security.Tests
         [Fact]
         public void RestartReportsStopFailureFirst()
         {
-            var (code, output) = RunAlone("mono ManageService.exe -o restart");
+            var (code, output) = ProgramRunner.RunAlone("mono ManageService.exe -o restart");
             Assert.Equal(5, code);
             Assert.Contains("\"ret_message\":\"CannotStopService_BRAVIBEX\"", output);
         }

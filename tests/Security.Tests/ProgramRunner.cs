@@ -30,6 +30,20 @@ namespace Security.Tests
             return port;
         }
 
+        /// <summary>Runs a shell script from bin/ in a PID namespace of its own: a program there that kills the product's
+        /// processes by name (ManageService's stop, TerminateTMCMProcess) sees and kills only those the script started.</summary>
+        public static (int ExitCode, string Output) RunAlone(string script)
+        {
+            var psi = new ProcessStartInfo("unshare", "--pid --fork --mount-proc sh -c \"" + script + "\"")
+                { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Path.Combine(Root, "bin") };
+            using (var p = Process.Start(psi))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return (p.ExitCode, output);
+            }
+        }
+
         public static (int ExitCode, string Output) Run(string exe, string arguments, string stdin = null,
             string workDir = null, int timeoutMs = 60000, bool xvfb = false, bool ioMap = true, string registry = null)
         {

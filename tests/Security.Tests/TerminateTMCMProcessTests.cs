@@ -16,7 +16,7 @@ namespace Security.Tests
             Process.Start("chmod", $"+x \"{exe}\"").WaitForExit();
             // it kills the product's processes (sCloudProcessor.NET, LogProcessor, ...) by name across the machine: run in a
             // PID namespace of its own, it sees only the one the script started (137: ended by SIGKILL)
-            var (code, output) = ManageServiceTests.RunAlone($"'{exe}' 30 & mono TerminateTMCMProcess.exe; c=$?; wait $!; echo victim=$?; exit $c");
+            var (code, output) = ProgramRunner.RunAlone($"'{exe}' 30 & mono TerminateTMCMProcess.exe; c=$?; wait $!; echo victim=$?; exit $c");
             Assert.Equal(0, code);
             Assert.Contains("victim=137", output);
         }
