@@ -48,7 +48,7 @@ namespace Security.Tests
 
             var portFile = Path.Combine(Bin, "CMEFSchedulerPort.txt");
             File.Delete(portFile);
-            var psi = new ProcessStartInfo("xvfb-run", "-a mono CMEFScheduler.NET.exe") { WorkingDirectory = Bin, UseShellExecute = false };
+            var psi = new ProcessStartInfo("xvfb-run", ProgramRunner.XvfbAuto + " mono CMEFScheduler.NET.exe") { WorkingDirectory = Bin, UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
             for (int i = 0; i < 3 && port == 0; i++) // xvfb-run -a can lose the race for a display when many start at once

@@ -94,7 +94,7 @@ namespace Security.Tests
                 // the retro-scan tasks open their MSMQ queues: Mono's System.Messaging over RabbitMQ, started as LogProcessorTests does
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LogProcessorTests).TypeHandle);
                 CloudProcessorTests.WriteSettings(Dir, sqlPort, cloudPort);
-                var psi = new ProcessStartInfo("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", "sCloudProcessor.NET.exe")}\"")
+                var psi = new ProcessStartInfo("xvfb-run", $"{ProgramRunner.XvfbAuto} mono \"{Path.Combine(ProgramRunner.Root, "bin", "sCloudProcessor.NET.exe")}\"")
                     { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
                 psi.EnvironmentVariables["MONO_IOMAP"] = "all";
                 // libcurl checks the cloud's certificate against this bundle (the CurlSharp stand-in hands it on)

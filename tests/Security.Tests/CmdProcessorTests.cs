@@ -77,7 +77,7 @@ namespace Security.Tests
             this.host = host;
             var portFile = Path.Combine(Bin, "CmdProcessorNETPort.txt");
             File.Delete(portFile);
-            var psi = new ProcessStartInfo("xvfb-run", "-a mono CmdProcessor.NET.exe") { WorkingDirectory = Bin, UseShellExecute = false };
+            var psi = new ProcessStartInfo("xvfb-run", ProgramRunner.XvfbAuto + " mono CmdProcessor.NET.exe") { WorkingDirectory = Bin, UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(host.Dir, "reg");
             for (int i = 0; i < 3 && port == 0; i++) // xvfb-run -a can lose the race for a display when many start at once

@@ -84,12 +84,12 @@ namespace Security.Tests
         int Setup(string args, string[] env, bool fullUI = false)
         {
             var setup = $"mono \"{Path.Combine(ProgramRunner.Root, "bin", "BurnHost.exe")}\" \"{Path.Combine(dir, "bundle")}\" {(fullUI ? "" : "-quiet ")}{args} INSTALLCONFIG={Path.Combine(dir, "answer.json")} WixBundleLog={Path.Combine(dir, "setup.log")}";
-            if (!fullUI) return Run("xvfb-run", "-a " + setup, env, cwd: dir);
+            if (!fullUI) return Run("xvfb-run", ProgramRunner.XvfbAuto + " " + setup, env, cwd: dir);
             // the full UI with a user who presses the space bar (the focused button: Next, Finish) every 2 s, through XTest
             File.WriteAllText(Path.Combine(dir, "user.py"), "import ctypes, time\nx = ctypes.CDLL('libX11.so.6'); t = ctypes.CDLL('libXtst.so.6'); x.XOpenDisplay.restype = ctypes.c_void_p\n"
                 + "d = ctypes.c_void_p(x.XOpenDisplay(None)); k = x.XKeysymToKeycode(d, 0x20)\nwhile True:\n    time.sleep(2); t.XTestFakeKeyEvent(d, k, 1, 0); t.XTestFakeKeyEvent(d, k, 0, 0); x.XFlush(d)\n");
             File.WriteAllText(Path.Combine(dir, "user.sh"), $"python3 user.py & timeout 60 {setup}\nr=$?; kill $!; exit $r\n");
-            return Run("xvfb-run", "-a sh user.sh", env, cwd: dir);
+            return Run("xvfb-run", ProgramRunner.XvfbAuto + " sh user.sh", env, cwd: dir);
         }
 
         string Log()

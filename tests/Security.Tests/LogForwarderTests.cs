@@ -56,7 +56,7 @@ namespace Security.Tests
             string config = Path.Combine(lf, "config.ini");
             File.WriteAllText(config, File.ReadAllText(config).Replace("port=514", "port=" + port));
 
-            var psi = new ProcessStartInfo("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", "LogForwarder.exe")}\" -start")
+            var psi = new ProcessStartInfo("xvfb-run", $"{ProgramRunner.XvfbAuto} mono \"{Path.Combine(ProgramRunner.Root, "bin", "LogForwarder.exe")}\" -start")
                 { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "reg");
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";

@@ -48,7 +48,7 @@ namespace Security.Tests
 
             static string Value(string name, string v) => $"<value name=\"{name}\" type=\"string\">{v}</value>";
 
-            public ProcessStartInfo Start(string exe) => new ProcessStartInfo("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", exe)}\"")
+            public ProcessStartInfo Start(string exe) => new ProcessStartInfo("xvfb-run", $"{ProgramRunner.XvfbAuto} mono \"{Path.Combine(ProgramRunner.Root, "bin", exe)}\"")
             {
                 WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
                 EnvironmentVariables = { ["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "registry"), ["MONO_IOMAP"] = "all",

@@ -93,7 +93,7 @@ namespace Security.Tests
         Process Start(string exe, params string[] files)
         {
             foreach (var f in files) File.Copy(Path.Combine(ProgramRunner.Root, "bin", f), Path.Combine(dir, f), true);
-            return Launch("xvfb-run", $"-a mono \"{Path.Combine(ProgramRunner.Root, "bin", exe)}\"");
+            return Launch("xvfb-run", $"{ProgramRunner.XvfbAuto} mono \"{Path.Combine(ProgramRunner.Root, "bin", exe)}\"");
         }
 
         (int, string) UninstUtil(string key)

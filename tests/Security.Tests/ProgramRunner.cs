@@ -20,6 +20,12 @@ namespace Security.Tests
         /// <summary>The exit code a program returning <paramref name="code"/> shows on this OS (0..255).</summary>
         public static int Code(int code) => code & 0xFF;
 
+        static int display = 100;
+
+        /// <summary>xvfb-run's "-a", from a server number of each call's own: programs started at once by "-a" alone
+        /// can pick the same free display, and one of them then fails to start.</summary>
+        public static string XvfbAuto => "-a -n " + System.Threading.Interlocked.Increment(ref display);
+
         /// <summary>A TCP port on 127.0.0.1 that was free a moment ago.</summary>
         public static int FreePort()
         {
@@ -49,7 +55,7 @@ namespace Security.Tests
         {
             var path = Path.Combine(Root, "bin", exe);
             var psi = new ProcessStartInfo(xvfb ? "xvfb-run" : "mono",
-                (xvfb ? "-a mono " : "") + "\"" + path + "\" " + arguments)
+                (xvfb ? XvfbAuto + " mono " : "") + "\"" + path + "\" " + arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
