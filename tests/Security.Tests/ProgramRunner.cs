@@ -23,8 +23,9 @@ namespace Security.Tests
         static int display = 100;
 
         /// <summary>xvfb-run's "-a", from a server number of each call's own: programs started at once by "-a" alone
-        /// can pick the same free display, and one of them then fails to start.</summary>
-        public static string XvfbAuto => "-a -n " + System.Threading.Interlocked.Increment(ref display);
+        /// can pick the same free display, and one of them then fails to start. The server does not reset when its last
+        /// client leaves: Mono's WinForms opens and closes a connection before its own, which fails while a busy server resets.</summary>
+        public static string XvfbAuto => "-a -n " + System.Threading.Interlocked.Increment(ref display) + " -s \"-noreset -screen 0 1280x1024x24\"";
 
         /// <summary>A TCP port on 127.0.0.1 that was free a moment ago.</summary>
         public static int FreePort()
