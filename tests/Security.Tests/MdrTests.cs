@@ -128,7 +128,10 @@ namespace Security.Tests
 
         static void Stop(Process p, int port, bool exits = true)
         {
-            Assert.Equal(2302, Send(port, 2301).PopInt16());
+            // the handler sets the exit event before it answers: a process that ends first closes the connection unanswered
+            byte[] reply = new IPCClient("127.0.0.1", port).Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(2301));
+            if (reply != null) Assert.Equal(2302, new IPCBufferReader(reply).PopInt16());
+            else Assert.True(p.WaitForExit(30000));
             Assert.True(p.WaitForExit(30000) || !exits);
         }
 
