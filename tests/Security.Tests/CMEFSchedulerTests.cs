@@ -51,12 +51,8 @@ namespace Security.Tests
             var psi = new ProcessStartInfo("xvfb-run", ProgramRunner.XvfbAuto + " mono CMEFScheduler.NET.exe") { WorkingDirectory = Bin, UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
-            for (int i = 0; i < 3 && port == 0; i++) // xvfb-run -a can lose the race for a display when many start at once
-            {
-                if (program != null) End(program);
-                program = Process.Start(psi);
-                port = Until(() => File.Exists(portFile) && int.TryParse(File.ReadAllText(portFile), out int p) ? p : 0, p => p > 0 || program.HasExited, 60);
-            }
+            program = Process.Start(psi);
+            port = Until(() => File.Exists(portFile) && int.TryParse(File.ReadAllText(portFile), out int p) ? p : 0, p => p > 0 || program.HasExited, 60);
         }
 
         public void Dispose()

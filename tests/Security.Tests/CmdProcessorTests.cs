@@ -80,11 +80,8 @@ namespace Security.Tests
             var psi = new ProcessStartInfo("xvfb-run", ProgramRunner.XvfbAuto + " mono CmdProcessor.NET.exe") { WorkingDirectory = Bin, UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(host.Dir, "reg");
-            for (int i = 0; i < 3 && port == 0; i++) // xvfb-run -a can lose the race for a display when many start at once
-            {
-                program = Process.Start(psi);
-                port = Until(() => File.Exists(portFile) && int.TryParse(File.ReadAllText(portFile), out int p) ? p : 0, p => p > 0 || program.HasExited, 60);
-            }
+            program = Process.Start(psi);
+            port = Until(() => File.Exists(portFile) && int.TryParse(File.ReadAllText(portFile), out int p) ? p : 0, p => p > 0 || program.HasExited, 60);
             Until(() => { try { return Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(2303)); } catch (SocketException) { return null; } }, r => r != null);
         }
 
