@@ -159,16 +159,13 @@ namespace Security.Tests
             var plugin = Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "WebUI", "WebApp", "Bin")).FullName, "Plugin.dll");
             File.Copy(typeof(JobProbe).Assembly.Location, plugin);
 
+            // not unloaded: Mono's runtime can abort the test process while it aborts the domain's threads
             var domain = AppDomain.CreateDomain("JobHost", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(JobProbe).Assembly.Location) });
-            try
-            {
-                domain.ExecuteAssembly(Path.Combine(dir, "JobHost.exe"));
-                domain.DoCallBack(LoadPlugInJob);
-                var messages = (string[])domain.GetData("messages");
-                Assert.Contains($"DLL: {plugin}, fail to check auth code", messages);
-                Assert.Contains("Invalid schedule job detected!!", messages);
-            }
-            finally { AppDomain.Unload(domain); }
+            domain.ExecuteAssembly(Path.Combine(dir, "JobHost.exe"));
+            domain.DoCallBack(LoadPlugInJob);
+            var messages = (string[])domain.GetData("messages");
+            Assert.Contains($"DLL: {plugin}, fail to check auth code", messages);
+            Assert.Contains("Invalid schedule job detected!!", messages);
         }
 
         static void LoadPlugInJob()

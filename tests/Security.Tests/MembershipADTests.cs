@@ -131,17 +131,14 @@ namespace Security.Tests
                 ManagerDN = "", DisplayName = u, RootDomain = "example.com", AccountControl = 512, ExtraInfo = new ADExtraInfo { GUID = "guid-" + u, RootDomain = "example.com" } })));
 
             // The sync runs inside a program (its filter file is looked up beside the entry assembly): a domain
-            // whose entry assembly is one of the project's programs hosts it.
+            // whose entry assembly is one of the project's programs hosts it. The domain is not unloaded: Mono's
+            // runtime can abort the test process while it aborts the domain's threads.
             AppDomain host = AppDomain.CreateDomain("adsync", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                host.ExecuteAssembly(Path.Combine(ProgramRunner.Root, "bin", "JSONMerger.NET.exe"));
-                host.SetData("conn", conn);
-                host.SetData("folder", folder);
-                host.DoCallBack(RunAgentSync);
-                Assert.True((bool)host.GetData("result"));
-            }
-            finally { AppDomain.Unload(host); }
+            host.ExecuteAssembly(Path.Combine(ProgramRunner.Root, "bin", "JSONMerger.NET.exe"));
+            host.SetData("conn", conn);
+            host.SetData("folder", folder);
+            host.DoCallBack(RunAgentSync);
+            Assert.True((bool)host.GetData("result"));
 
             string log = File.ReadAllText(Path.Combine(home, "log.txt"));
             Assert.Contains("INSERT INTO [tb_AD_BiosNameMap_B]", log);
