@@ -120,7 +120,9 @@ namespace Security.Tests
         {
             public static AspNetDomain Create(string appDir)
             {
-                Process.Start("ln", $"-s \"{AppDomain.CurrentDomain.BaseDirectory}\" \"{Path.Combine(appDir, "bin")}\"").WaitForExit();
+                // a copy, not a link: ASP.NET unloads its domain when its bin changes, other tests write into the test bin,
+                // and Mono's runtime can abort the test process while it aborts that domain's threads
+                Process.Start("cp", $"-r \"{AppDomain.CurrentDomain.BaseDirectory}\" \"{Path.Combine(appDir, "bin")}\"").WaitForExit();
                 return (AspNetDomain)System.Web.Hosting.ApplicationHost.CreateApplicationHost(typeof(AspNetDomain), "/", appDir);
             }
 
