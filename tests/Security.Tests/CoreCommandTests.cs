@@ -37,7 +37,13 @@ namespace Security.Tests
         readonly string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "core-" + Path.GetRandomFileName())).FullName;
         Process server;
 
-        public void Dispose() { if (server != null && !server.HasExited) server.Kill(); }
+        // the stand-in's pooled connections go with it: a later stand-in on the same port would be handed one, and its first command fail
+        public void Dispose()
+        {
+            if (server == null) return;
+            if (!server.HasExited) server.Kill();
+            System.Data.SqlClient.SqlConnection.ClearPool(new System.Data.SqlClient.SqlConnection(AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Services.ConnectionStringService.GetConnectionString()));
+        }
 
         /// <summary>Starts stubs/SqlServer with this data file and points the console's DB settings at it.</summary>
         void Database(string data)

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 
-[assembly: Security.Tests.TestRegistry.FreshSqlPools]
-
 namespace System.Runtime.CompilerServices
 {
     [AttributeUsage(AttributeTargets.Method)]
@@ -22,14 +20,6 @@ namespace Security.Tests
             var dir = Path.Combine(Path.GetTempPath(), "Security.Tests." + System.Diagnostics.Process.GetCurrentProcess().Id, "registry");
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", dir);
-        }
-
-        /// <summary>Before each test the SqlClient pools are emptied: a pooled connection to a SQL stand-in that an earlier test
-        /// ended would be handed to a later test whose stand-in got the same port, and its first command would fail.</summary>
-        [AttributeUsage(AttributeTargets.Assembly)]
-        internal sealed class FreshSqlPoolsAttribute : Xunit.Sdk.BeforeAfterTestAttribute
-        {
-            public override void Before(System.Reflection.MethodInfo methodUnderTest) => System.Data.SqlClient.SqlConnection.ClearAllPools();
         }
     }
 }
