@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities;
 using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
@@ -28,9 +29,9 @@ namespace Security.Tests
         void Start(string data)
         {
             File.WriteAllText(home + "data.json", "{ \"procedures\": { \"sp_InsertAuditUserEvent\": { \"return\": 5 }, " + data + " } }");
-            File.WriteAllText(home + "SystemConfiguration.xml", $"<Document><MSG><P Name='m_strTMS_InstallPath' Value='{home}'/>"
-                + "<P Name='m_maxOpenIOC_SingleFileSizeKB' Value='1'/><P Name='m_maxIOC_FileCount' Value='10'/>"
-                + "<P Name='m_maxYARA_SingleFileSizeKB' Value='1'/><P Name='m_maxYARA_FileCount' Value='10'/></MSG></Document>");
+            // the shipped sample home's settings (with its upload limits), under this test's install path
+            File.WriteAllText(home + "SystemConfiguration.xml", File.ReadAllText(Path.Combine(ProgramRunner.Root, "122_AlmeZo", "home", "SystemConfiguration.xml"))
+                .Replace("<MSG Type='TVCS_SYSTEM_CONFIGURATION'>", $"<MSG><P Name='m_strTMS_InstallPath' Value='{home}'/>"));
             // The code's paths end in WebUI\WebApp\App_Data\X: Mono's XML reader takes the backslashes as folders, the
             // file watcher and Directory.GetFiles as one name, so both are there.
             string appData = Directory.CreateDirectory(home + "WebUI/WebApp/App_Data").FullName + "/";
@@ -39,11 +40,12 @@ namespace Security.Tests
             foreach (string f in new[] { "IDMapping.xml", "StringTable.xml" })
                 foreach (string to in new[] { appData + f, home + @"WebUI\WebApp\App_Data\" + f })
                     File.Copy(Path.Combine(web, "App_Data", f), to);
-            foreach (var (link, target) in new[] { (appData + "IOCsSchema", "App_Data/IOCsSchema"), (home + @"WebUI\WebApp\App_Data\IOCsSchema", "App_Data/IOCsSchema"),
-                (home + "WebUI/WebApp/Bin", "Bin"), (home + @"WebUI\WebApp\Bin", "Bin") })
+            // the STIX schema folders are read as STIX\v1.2, cyBox\objects and cyBox\external
+            string v12 = "App_Data/IOCsSchema/STIX/v1.2/", stix = Directory.CreateDirectory(home + @"WebUI\WebApp\App_Data\IOCsSchema/STIX\v1.2").FullName + "/";
+            foreach (var (link, target) in new[] { (appData + "IOCsSchema", "App_Data/IOCsSchema"), (stix + "../OpenIOC", "App_Data/IOCsSchema/OpenIOC"),
+                (stix + @"cyBox\objects", v12 + "cyBox/objects"), (stix + @"cyBox\external", v12 + "cyBox/external"),
+                (home + "WebUI/WebApp/Bin", "Bin"), (home + @"WebUI\WebApp\Bin", "Bin") }.Concat(Directory.GetFileSystemEntries(Path.Combine(web, v12)).Select(e => (stix + Path.GetFileName(e), e))))
                 Process.Start("ln", $"-s \"{Path.Combine(web, target)}\" \"{link}\"").WaitForExit();
-            File.WriteAllText(home + "AuditUserEvent.xml", "<TMCM><EVENT EVENT_ID='12001' EVENT_NAME='up' Description='Upload: {0} {1}'/>"
-                + "<EVENT EVENT_ID='12003' EVENT_NAME='del' Description='Delete: {0} {1}'/></TMCM>");
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", home);
             sql = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SqlServer.exe")}\" 0 data.json log.txt")
                 { WorkingDirectory = home, UseShellExecute = false, RedirectStandardOutput = true });
@@ -51,9 +53,9 @@ namespace Security.Tests
             var connections = System.Web.Configuration.WebConfigurationManager.ConnectionStrings;
             connections.Remove("db_CMConnectionString");
             connections.Add(new System.Configuration.ConnectionStringSettings("db_CMConnectionString", conn));
-            // The audit module keeps the first event file it is given (process-wide): this test's, and none left behind.
+            // The audit module keeps the first event file it is given (process-wide): the shipped one, and none left behind.
             AuditEvents.SetValue(null, null);
-            AuditUtilityModule.InitAuditUtilityModule(home + "AuditUserEvent.xml");
+            AuditUtilityModule.InitAuditUtilityModule(Path.Combine(web, "App_Data", "AuditUserEventLog.xml"));
         }
 
         string Log => File.ReadAllText(home + "log.txt");
@@ -123,6 +125,21 @@ namespace Security.Tests
             var res = new YARADataService(User()).UploadFiles("[{\"FileName\":\"good.yar\",\"FileContentBase64\":\"" + good + "\"},{\"FileName\":\"bad.yar\",\"FileContentBase64\":\"" + bad + "\"}]");
             Assert.Equal(System.Net.HttpStatusCode.PartialContent, res.HttpStatus);
             Assert.Contains("@FileName='good.yar'", Assert.Single(Log.Split('\n'), l => l.Contains("sp_IOCs_AddYARAFile")));
+            Assert.Contains("@EventType=12001", Log);
+        }
+
+        [Fact]
+        public void StixUploadStoresTheTwoValidPackagesAndRefusesTheThird()
+        {
+            Start(@"""sp_IOCs_AddSTIXFile"": { ""output"": { ""@Result"": 1 } }");
+            string Stix(string name, string body) => "{\"FileName\":\"" + name + "\",\"FileContentBase64\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes(
+                "<stix:STIX_Package xmlns:stix='http://stix.mitre.org/stix-1' version='1.2'>" + body + "</stix:STIX_Package>")) + "\"}";
+            var res = new STIXDataService(new TMCM_MembershipUser { UserGuid = "U-1", UserName = "root" }).UploadFiles("[" + Stix("a.xml", "")
+                + "," + Stix("b.xml", "<stix:STIX_Header><stix:Title>B</stix:Title></stix:STIX_Header>") + "," + Stix("bad.xml", "<stix:Other/>") + "]");
+            Assert.Equal(System.Net.HttpStatusCode.PartialContent, res.HttpStatus);
+            var stored = Array.FindAll(Log.Split('\n'), l => l.Contains("sp_IOCs_AddSTIXFile"));
+            Assert.Equal(2, stored.Length);
+            Assert.DoesNotContain(stored, l => l.Contains("bad.xml"));
         }
 
         [Fact]

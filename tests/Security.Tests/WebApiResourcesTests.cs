@@ -57,11 +57,10 @@ namespace Security.Tests
             Assert.False((bool)cfg["data"]["SMTPEnable"]); // port 0 turns mail off
             Assert.Equal("1", (string)cfg["Meta"]["Result"]);
 
-            File.WriteAllText(Path.Combine(home, "AuditUserEvent.xml"), "<TMCM><EVENT EVENT_ID='10002' EVENT_NAME='2FA off' Description='Two-factor authentication disabled'/></TMCM>");
             // The module keeps the first event file it is given (process-wide): start from none and leave none behind.
             var wrapper = typeof(AlmeZo.CALLEDOR.Utilities.WebUtilities.AuditUtilityModule).GetField("m_auditUserEventWrapper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             wrapper.SetValue(null, null);
-            AlmeZo.CALLEDOR.Utilities.WebUtilities.AuditUtilityModule.InitAuditUtilityModule(Path.Combine(home, "AuditUserEvent.xml"));
+            AlmeZo.CALLEDOR.Utilities.WebUtilities.AuditUtilityModule.InitAuditUtilityModule(Path.Combine(ProgramRunner.Root, "WebApp", "App_Data", "AuditUserEventLog.xml"));
             try { Assert.Equal("1", (string)JObject.Parse(res.SaveTwoFactorAuthConfig("{\"Enable\":false}"))["Meta"]["Result"]); }
             finally { wrapper.SetValue(null, null); }
             Assert.Contains("Name=\"m_2FA_iEnable\" Value=\"0\"", File.ReadAllText(Path.Combine(home, "SystemConfiguration.xml")));
