@@ -108,7 +108,7 @@ namespace Core.Handler.HttpCmdDirector
                                                       .SetBool(KeyName.IsStreamingQuery, isStreamingQuery)
                                                       );
             
-            var aggregatedResult = m_aggregatedCmdHandler.ProcessCommand(aggregateResult.SetTMCM_UserInfo(KeyName.UserInfo, userInfo).SetString(KeyName.URL, url));  
+            var aggregatedResult = m_aggregatedCmdHandler.ProcessCommand(aggregateResult.SetTMCM_UserInfo(KeyName.UserInfo, userInfo).SetString(KeyName.URL, url).SetJObject(KeyName.Request, requestObj));  
             // The content id and has-more flag read from the sender are attached only at this last
             // step.
             var aggregatedDecoratorResult = m_aggregatedDecorator.Process(aggregatedResult

@@ -175,7 +175,7 @@ namespace Core.Utility.Decorator.SingleServer.Property
             }
             else
             {
-                return result;
+                return result.SetJObject("Request", m_requestJson);
             }
             
 
