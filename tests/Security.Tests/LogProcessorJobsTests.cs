@@ -23,7 +23,7 @@ namespace Security.Tests
   ""select SYS_SystemID from tb_SystemInfo"": { ""results"": [ { ""columns"": [""SYS_SystemID nvarchar(36)""], ""rows"": [[""6F1C2B3A-0000-4000-8000-00000000C0DE""]] } ] },
   ""SELECT PI_Name"": { ""results"": [ { ""table"": ""tb_ProcessInfo"", ""keys"": [""PI_Name""], ""columns"": [""PI_Name nvarchar(64)"", ""PI_State int"", ""PI_FileName nvarchar(260)"", ""PI_ListenPort int"", ""PI_HostName nvarchar(64)""], ""rows"": [] } ] },
   ""INSERT INTO [tb_ProcessInfo]"": { ""rows_affected"": 1 },
-  ""FROM tb_SecurityLog WHERE"": { ""results"": [ { ""columns"": [""ID int"", ""CnCDestination nvarchar(256)"", ""SLF_CCCA_DetectedPart int"", ""CE_FilterID int""], ""rows"": [[1, ""cnc.example.test"", 0, 0]] } ] },
+  ""FROM tb_SecurityLog WHERE"": { ""results"": [ { ""columns"": [""ID int"", ""CnCDestination nvarchar(256)"", ""SLF_CCCA_DetectedPart int"", ""CE_FilterID varchar(64)""], ""rows"": [[1, ""cnc.example.test"", 0, null]] } ] },
   ""select top 0 * from [tb_SecurityLog]"": { ""results"": [ { ""columns"": [""SLF_EntityID nvarchar(64)"", ""SLF_VirusName nvarchar(20)"", ""SLF_Action smallint""], ""rows"": [] } ] } },
   ""tables"": { ""tb_SecurityLog"": [""SLF_EntityID nvarchar(64)"", ""SLF_VirusName nvarchar(20)"", ""SLF_Action smallint""],
     ""tb_ThreatIntelligenceInfoTmp"": [""DetectionName nvarchar(128)"", ""OverallRiskRating nvarchar(16)"", ""Type smallint"", ""DataSource int""] } }";
@@ -168,8 +168,8 @@ namespace Security.Tests
                 string sql = home.Sql("tb_Network_Content_Inspection_Engine_Log");
                 foreach (string table in new[] { "FROM tb_LogGeneral WHERE MsgType= 1723", "FROM tb_LogIP", "FROM tb_SecurityLog WHERE", "FROM tb_WebSecurityLog", "FROM tb_Network_Content_Inspection_Engine_Log" })
                     Assert.Contains(table, sql);
-                // the engine stand-in knows no destination: nothing is re-tagged, so no UPDATE goes out
-                Assert.DoesNotContain("UPDATE", sql);
+                // the engine stand-in knows no destination: the row gets no A, only F (processed)
+                Assert.Contains("UPDATE tb_SecurityLog SET CE_FilterID= @CE_FilterID WHERE ID = @ID', '@CE_FilterID varchar(64),@ID int', @CE_FilterID='F', @ID=1", sql);
             }
         }
     }
