@@ -26,8 +26,8 @@ namespace Core.Common.CommonDefinition.Type
         Ioa = YARA, FileContentScan = YARA,
         Ioc = IOC, SystemFileScan = IOC,
         Edr = DISKSCAN, ServerFileScan = DISKSCAN,
-        // Names the Core parts (130-135) use
-        BOOT_UP_SCAN = 11, DAILY_SCAN = 12, WEEKLY_SCAN = 13, MONTHLY_SCAN = 14, USER_DEFINED_SCAN = 15,
+        // Names 132's audit handlers use, one for each scan type 129 takes: Edr's the RCA, the other four investigations
+        BOOT_UP_SCAN = Edr, DAILY_SCAN = Retro, WEEKLY_SCAN = Registry, MONTHLY_SCAN = Ioa, USER_DEFINED_SCAN = Ioc,
 
     }
 }
