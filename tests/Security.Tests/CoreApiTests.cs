@@ -143,11 +143,9 @@ namespace Security.Tests
         [Fact]
         public void ASuccessfulProcessTerminationWritesItsAuditRow()
         {
-            var r = Post(@"{ ""Url"": ""V1/Task/CreateProcessTermination"", ""TaskType"": 4, ""Payload"": { ""serverGuid"": [""" + CoreApiFixture.Server + @"""],
-                ""agentGuid"": { """ + CoreApiFixture.Server + @""": [""" + CoreApiFixture.Agent + @"""] },
+            var r = Post(@"{ ""Url"": ""V1/Task/CreateProcessTermination"", ""TaskType"": 4, ""Payload"": { ""serverGuid"": [""" + S + @"""], ""agentGuid"": { """ + S + @""": [""" + A1 + @"""] },
                 ""suspiciousObjectName"": ""evil.exe"", ""terminationInfoList"": [ { ""name"": 1, ""value"": ""0123456789abcdef0123456789abcdef01234567"" } ] } }");
-            Assert.True((int)r["Meta"]["result"] == 1, r.ToString());
-            Assert.Contains("@EventType=15004, @UserGuid='11111111-1111-1111-1111-111111111111', @UserID='root', @ImpersonatedADGroupName=NULL, @Result=1, @Description='Object terminated: evil.exe'", web.SqlLog);
+            Assert.True((int)r["Meta"]["result"] == 1 && web.SqlLog.Contains("@EventType=15004, @UserGuid='11111111-1111-1111-1111-111111111111', @UserID='root', @ImpersonatedADGroupName=NULL, @Result=1, @Description='Object terminated: evil.exe'"), r.ToString());
         }
 
         [Fact]
