@@ -116,6 +116,17 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void CreateAndDeleteAreAuditedWithTheRuleName()
+        {
+            int from = web.SqlLog.Length;
+            Call("rule", "create", @"{ ""ruleMethod"": ""css"" }", Rule);
+            Call("rule", "delete", @"{ ""ruleGuidList"": [""r-1""] }", method: "DELETE");
+            var log = web.SqlLog.Substring(from);
+            Assert.Matches(@"sp_InsertAuditUserEvent @AuditTime=.*, @EventType=16002, .*@UserID='root', .*@Result=1, @Description='iAC rule created: Block editors'", log);
+            Assert.Matches(@"sp_InsertAuditUserEvent @AuditTime=.*, @EventType=16004, .*@UserID='root', .*@Result=1, @Description='iAC rule deleted: Block editors'", log);
+        }
+
+        [Fact]
         public void TheTmcssTreeGivesChildNodesWithTheirParents()
         {
             var r = Call("rule", "getCssTreeNode", @"{ ""selector"": ""[{\""id\"":[\""dev\""]}]"" }");
