@@ -126,6 +126,7 @@ namespace Security.Tests
             Assert.Equal(System.Net.HttpStatusCode.PartialContent, res.HttpStatus);
             Assert.Contains("@FileName='good.yar'", Assert.Single(Log.Split('\n'), l => l.Contains("sp_IOCs_AddYARAFile")));
             Assert.Contains("@EventType=12001", Log);
+            Assert.Contains("@Description='IOC file upload: Some YARA files not added. 1 not valid (\"bad.yar\"); ", Log); // the first sentence
         }
 
         [Fact]
@@ -134,8 +135,11 @@ namespace Security.Tests
             Start(@"""sp_IOCs_AddSTIXFile"": { ""output"": { ""@Result"": 1 } }");
             string Stix(string name, string body) => "{\"FileName\":\"" + name + "\",\"FileContentBase64\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes(
                 "<stix:STIX_Package xmlns:stix='http://stix.mitre.org/stix-1' version='1.2'>" + body + "</stix:STIX_Package>")) + "\"}";
-            var res = new STIXDataService(new TMCM_MembershipUser { UserGuid = "U-1", UserName = "root" }).UploadFiles("[" + Stix("a.xml", "")
-                + "," + Stix("b.xml", "<stix:STIX_Header><stix:Title>B</stix:Title></stix:STIX_Header>") + "," + Stix("bad.xml", "<stix:Other/>") + "]");
+            // an observable whose object is a CybOX Address or DomainName object
+            string Observable(string obj, string version, string props) => "<stix:Observables xmlns:cybox='http://cybox.mitre.org/cybox-2' xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'"
+                + $" xmlns:o='http://cybox.mitre.org/objects#{obj}Object-{version}'><cybox:Observable><cybox:Object><cybox:Properties xsi:type='o:{obj}ObjectType'>{props}</cybox:Properties></cybox:Object></cybox:Observable></stix:Observables>";
+            var res = new STIXDataService(new TMCM_MembershipUser { UserGuid = "U-1", UserName = "root" }).UploadFiles("[" + Stix("a.xml", Observable("Address", "2", "<o:Address_Value>192.0.2.7</o:Address_Value>"))
+                + "," + Stix("b.xml", Observable("DomainName", "1", "<o:Value>evil.example</o:Value>")) + "," + Stix("bad.xml", "<stix:Other/>") + "]");
             Assert.Equal(System.Net.HttpStatusCode.PartialContent, res.HttpStatus);
             var stored = Array.FindAll(Log.Split('\n'), l => l.Contains("sp_IOCs_AddSTIXFile"));
             Assert.Equal(2, stored.Length);
