@@ -26,8 +26,8 @@ namespace Core.Common.CommonDefinition.Type
         Ioa = YARA, FileContentScan = YARA,
         Ioc = IOC, SystemFileScan = IOC,
         Edr = DISKSCAN, ServerFileScan = DISKSCAN,
-        // Names 132's audit handlers use, one for each scan type 129 takes: Edr's the RCA, the other four investigations
-        BOOT_UP_SCAN = Edr, DAILY_SCAN = Retro, WEEKLY_SCAN = Registry, MONTHLY_SCAN = Ioa, USER_DEFINED_SCAN = Ioc,
+        // Names 132's audit handlers use, one for each scan type 129 takes: RETRO is the RCA (sCloudProcessor's RCA task sends 0)
+        BOOT_UP_SCAN = Retro, DAILY_SCAN = Registry, WEEKLY_SCAN = Ioa, MONTHLY_SCAN = Ioc, USER_DEFINED_SCAN = Edr,
 
     }
 }
