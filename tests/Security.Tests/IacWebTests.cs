@@ -23,7 +23,7 @@ namespace Security.Tests
                 ""rows"": [[""r-1"", ""p-1"", ""Office"", 0, 3]] } ] },
             ""OSCE_iAC.sp_InsertRule"": { ""results"": [ { ""columns"": [""RuleGuid varchar(36)"", ""StatusCode int""], ""rows"": [[""R-2"", 0]] } ] },
             ""OSCE_iAC.sp_UpdateRule"": { ""results"": [ { ""columns"": [""StatusCode int""], ""rows"": [[-402]] } ] },
-            ""OSCE_iAC.sp_DeleteRule"": { ""results"": [ { ""columns"": [""RuleName nvarchar(50)"", ""ReturnValue int""], ""rows"": [[""Block editors"", 0]] } ] },
+            ""OSCE_iAC.sp_DeleteRule"": { ""results"": [ { ""columns"": [""RuleName nvarchar(50)"", ""ReturnValue int""], ""rows"": [[""Block editors"", 0], [""Block torrent"", 0]] } ] },
             ""OSCE_iAC.sp_GetTreeNode"": { ""results"": [ { ""columns"": [" + Tree + @"], ""rows"": [[0, """ + B64("[{\"id\":[\"dev\",\"acme\"]}]") + @""", ""Acme"", 2, -1, 100, -1, -1, -1, -1, -1, -1, -1, 1, 1, 1, """ + B64("[{\"id\":[\"dev\"]}]") + @"""]] } ] },
             ""OSCE_iAC.sp_QueryPolicySettings"": { ""results"": [ { ""columns"": [""PolicyID uniqueidentifier"", ""Settings nvarchar(max)""],
                 ""rows"": [[""0A000000-0000-4000-8000-000000000001"", ""{\""data\"":[{\""settings\"":{\""ruleMappings\"":{\""R-1\"":{},\""R-2\"":{}}}}]}""]] } ] },
@@ -109,10 +109,10 @@ namespace Security.Tests
         [Fact]
         public void DeleteNamesTheDeletedRules()
         {
-            var r = Call("rule", "delete", @"{ ""ruleGuidList"": [""r-1""] }", method: "DELETE");
+            var r = Call("rule", "delete", @"{ ""ruleGuidList"": [""r-1"", ""r-2""] }", method: "DELETE");
             Assert.Equal(0, (int)r["Data"]["error"]["errorCode"]);
-            Assert.Equal(1, (int)r["Data"]["data"]["affectedRow"]);
-            Assert.Contains("OSCE_iAC.sp_DeleteRule @RuleGuid='r-1'", web.SqlLog);
+            Assert.Equal(2, (int)r["Data"]["data"]["affectedRow"]);
+            Assert.Contains("OSCE_iAC.sp_DeleteRule @RuleGuid='r-1,r-2'", web.SqlLog);
         }
 
         [Fact]
@@ -120,10 +120,10 @@ namespace Security.Tests
         {
             int from = web.SqlLog.Length;
             Call("rule", "create", @"{ ""ruleMethod"": ""css"" }", Rule);
-            Call("rule", "delete", @"{ ""ruleGuidList"": [""r-1""] }", method: "DELETE");
+            Call("rule", "delete", @"{ ""ruleGuidList"": [""r-1"", ""r-2""] }", method: "DELETE");
             var log = web.SqlLog.Substring(from);
             Assert.Matches(@"sp_InsertAuditUserEvent @AuditTime=.*, @EventType=16002, .*@UserID='root', .*@Result=1, @Description='iAC rule created: Block editors'", log);
-            Assert.Matches(@"sp_InsertAuditUserEvent @AuditTime=.*, @EventType=16004, .*@UserID='root', .*@Result=1, @Description='iAC rule deleted: Block editors'", log);
+            Assert.Matches(@"sp_InsertAuditUserEvent @AuditTime=.*, @EventType=16004, .*@UserID='root', .*@Result=1, @Description='iAC rule deleted: Block editors, Block torrent'", log);
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule
         private readonly JObject _Body;
         private readonly RuleDao _Dao = new RuleDao();
 
-        /// <summary>The names of the rules the request touched (the audit log's parameters).</summary>
+        /// <summary>The names of the rules the request touched (joined with ", ", the audit log's parameter).</summary>
         public string[] RuleNames { get; private set; } = new string[0];
 
         public RuleController(JObject head, JObject body)

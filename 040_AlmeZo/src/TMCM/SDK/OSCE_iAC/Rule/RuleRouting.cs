@@ -49,7 +49,7 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule
                 default: ret = new IacErrorModel(IacErrorCode.GENERAL_UNSUPPORT_ACTION); break;
             }
             if (auditEvent != null)
-                AuditingServiceModel = new AuditingServiceModel { EventName = auditEvent, Parameters = _Controller.RuleNames, Status = ret.IsSuccess() ? 1 : 0 };
+                AuditingServiceModel = new AuditingServiceModel { EventName = auditEvent, Parameters = new[] { string.Join(", ", _Controller.RuleNames) }, Status = ret.IsSuccess() ? 1 : 0 };
             // A file (download) answers its content alone; ApiFileEntry writes it under fileName.
             if (fileName != string.Empty && ret.IsSuccess()) { resultData = data.ToString(); return ret; }
             resultData = new JObject { { RuleJsonKeysCollections.DATA_BODY, data ?? new JObject() }, { RuleJsonKeysCollections.ERROR_BODY, ret.ToErrorJObject() } };
