@@ -138,14 +138,8 @@ namespace Security.Tests
             Assert.Contains("dbo.sp_TMCMSDK_CreateCommandTracking", sql);
             Assert.Contains("ReceiverID=\"" + CoreApiFixture.AgentTuid.ToLower() + "\" Status=\"410\"", sql);
             Assert.Contains("OSCE_iES.sp_ProcessTerminationCmdTrackingRetriever_CreateRow", sql);
-        }
-
-        [Fact]
-        public void ASuccessfulProcessTerminationWritesItsAuditRow()
-        {
-            var r = Post(@"{ ""Url"": ""V1/Task/CreateProcessTermination"", ""TaskType"": 4, ""Payload"": { ""serverGuid"": [""" + S + @"""], ""agentGuid"": { """ + S + @""": [""" + A1 + @"""] },
-                ""suspiciousObjectName"": ""evil.exe"", ""terminationInfoList"": [ { ""name"": 1, ""value"": ""0123456789abcdef0123456789abcdef01234567"" } ] } }");
-            Assert.True((int)r["Meta"]["result"] == 1 && web.SqlLog.Contains("@EventType=15004, @UserGuid='11111111-1111-1111-1111-111111111111', @UserID='root', @ImpersonatedADGroupName=NULL, @Result=1, @Description='Object terminated: evil.exe'"), r.ToString());
+            // the successful termination is audited
+            Assert.Contains("@EventType=15004, @UserGuid='11111111-1111-1111-1111-111111111111', @UserID='root', @ImpersonatedADGroupName=NULL, @Result=1, @Description='Object terminated: bad.exe'", sql);
         }
 
         [Fact]
