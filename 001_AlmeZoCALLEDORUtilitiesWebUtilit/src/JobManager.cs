@@ -55,8 +55,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 
             m_maxRecordSize = maxRecordSize;
 
-            // The clamp keeps the preview TOP (preview + 1) no larger than max + 1, so trimming
-            // one row at index max still fits the table.
+            // The clamp keeps the preview TOP (preview + 1) no larger than max + 1, so the
+            // preview never fetches more than max + 1 rows.
             m_previewRecordSize = (previewSize < maxRecordSize ? previewSize:maxRecordSize);
             m_logger.Debug("m_maxRecordSize = maxRecordSize = " + m_maxRecordSize);
         }
@@ -272,11 +272,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                     {
                         rowCount = dataTable.Rows.Count;
 
-                        // Removes only the single row at index m_maxRecordSize. With max 100,
-                        // preview 100 and 101 rows fetched, the extra 101st row is dropped and 100
+                        // Removes only the single row at index m_previewRecordSize. With max 100,
+                        // preview 50 and 51 rows fetched, the extra 51st row is dropped and 50
                         // remain.
-                        if (needCheckMaxSize && rowCount > m_maxRecordSize)
-                            dataTable.Rows.Remove(dataTable.Rows[m_maxRecordSize]);
+                        if (needCheckMaxSize && rowCount > m_previewRecordSize)
+                            dataTable.Rows.Remove(dataTable.Rows[m_previewRecordSize]);
 
                     }
                 }
@@ -299,7 +299,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                 // unknown"; otherwise the fetched count is exact.
                 if (needSetMaxSize2Query)
                 {
-                    if (rowCount > m_maxRecordSize)
+                    if (rowCount > m_previewRecordSize)
                         result.ExpectedSize = -1;
                     else
                         result.ExpectedSize = rowCount;

@@ -305,5 +305,20 @@ namespace Security.Tests
             Assert.Equal("g1,g2", SelectedTreeNodeTable.GetSelectedTreeNodeListByReferenceKey("ref-1", conn));
             Assert.Contains("sp_DeleteSelectedTreeNodesByRefKey @ReferenceKey='ref-1'\nsp_InsertSelectedTreeNodes @Guid='g1', @ReferenceKey='ref-1'\nsp_InsertSelectedTreeNodes @Guid='g2', @ReferenceKey='ref-1'", Log.Replace("login sa database=db_ControlManager\n", ""));
         }
+
+        /// <summary>Limit 5, preview 1: the preview asks for 2 rows; the second only shows that more exist.</summary>
+        [Fact]
+        public void PreviewBelowTheLimitDropsItsProbeRowAndIsPartial()
+        {
+            Start(VirusRows);
+            var reader = new JobManager(Meta, Xsd, Path.Combine(dir, "log4net.config"), 5, 1).Execute(Job(ResultSerializeType.DIRECT, VirusCount));
+
+            Assert.True(reader.Succeed, reader.FailReason);
+            Assert.Contains("SELECT  TOP 2 ", Log);
+            QueryResult result = reader.GetResultByName("viruses");
+            Assert.Equal(1, result.GetResultTable().Rows.Count);
+            Assert.Equal(-1, result.ExpectedSize);
+            Assert.False(result.IsFullResult);
+        }
 }
 }
