@@ -31,6 +31,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
         private XSDLoader m_xsdLoader;
         private UIMetaQuery m_uiMetaQuery;
         private QueryCommand m_queryCommand;
+        private int m_mainSelectIndex;
+        private int m_mainFromIndex;
         #endregion
  
         #region public member
@@ -97,6 +99,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                 selectString += "TOP " + docWrapper.SelectTopN + " ";
             }
             selectString += this.SelectClauseParser(docWrapper.ViewID, docWrapper.SelectClause);
+            m_mainSelectIndex = 0;
+            m_mainFromIndex = selectString.Length + 1;
             // 3. From
             selectString += " FROM ";
             switch (docWrapper.ViewType)
@@ -160,6 +164,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                         aclSqlString = "DECLARE @acl table(acl_guid char(36) COLLATE DATABASE_DEFAULT NOT NULL PRIMARY KEY) insert into @acl " + aclString[1];
                         selectString = aclSqlString + " " + selectString + " " + aclString[0]; ;
                     }
+                    m_mainSelectIndex = aclSqlString.Length + 1;
+                    m_mainFromIndex += m_mainSelectIndex;
                 }
                 else
                 {
@@ -243,14 +249,14 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                 nullStrings[0] = string.Empty;
                 return nullStrings;
             }
-            index = groupByClause.ToUpper().IndexOf("FROM");
-            string remainStatement = groupByClause.Substring(index);
+            string preString = groupByClause.Substring(0, m_mainSelectIndex);
+            string remainStatement = groupByClause.Substring(m_mainFromIndex);
 
             string[] result = new string[fields.Length];
             for (int i = 0; i < fields.Length; i++)
             {
                 string tempField = fields[i].Trim();
-                result[i] = "SELECT COUNT(DISTINCT ?Field) " + remainStatement;
+                result[i] = preString + "SELECT COUNT(DISTINCT ?Field) " + remainStatement;
                 result[i] = result[i].Replace("?Field", tempField);
             }
 
@@ -260,9 +266,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
         {
             string[] resultString = new string[1];
 
-            string preString = "SELECT COUNT(*) ";
+            string preString = sql.Substring(0, m_mainSelectIndex) + "SELECT COUNT(*) ";
 
-            int index = sql.ToUpper().IndexOf("FROM");
+            int index = m_mainFromIndex;
             if (index == -1)
             {
                 resultString[0] = string.Empty;
