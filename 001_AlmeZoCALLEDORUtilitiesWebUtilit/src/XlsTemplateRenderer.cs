@@ -173,7 +173,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                             // Booleans are passed to the translator as "0" or "1", the same shape
                             // as integer codes.
                             str = Translator.GetValueDisplayNameByValue(dbReader.GetName(i),
-                                Convert.ToInt32(dbReader.GetBoolean(i)).ToString());
+                                dbReader.IsDBNull(i) ? string.Empty : Convert.ToInt32(dbReader.GetBoolean(i)).ToString());
                             sheet.GetRow(inxSheet).GetCell(i).SetCellValue(str);
                         }
                         else

@@ -1318,9 +1318,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                             String retString = string.Empty;
                             // Boolean values are turned into "1" or "0" before translation, so
                             // translators look up booleans by those strings and not by "True" or
-                            // "False". A DBNull in a boolean column makes Convert.ToInt32 throw.
+                            // "False". A DBNull in a boolean column is passed as an empty string.
                             if (this.m_resultTable.Columns[i].DataType == Type.GetType("System.Boolean"))
-                                retString = Convert.ToInt32(row[i]).ToString();
+                                retString = row.IsNull(i) ? string.Empty : Convert.ToInt32(row[i]).ToString();
                             else
                                 retString = row[i].ToString();
                             row_trans[i] = translator.GetValueDisplayNameByValue(this.m_resultTable.Columns[i].ColumnName, retString);                        
