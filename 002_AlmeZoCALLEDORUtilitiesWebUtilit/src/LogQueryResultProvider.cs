@@ -400,10 +400,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                 jumpQryObj.Criterias.Add(assKey.SrcKey, criteria);
             }
 
-            // The JSON is placed in the query string without URL encoding.
+            // The JSON is placed in the query string with URL encoding.
             string str = JsonConvert.SerializeObject(jumpQryObj);
 
-            return string.Format("/webapp/page/index.html?page=log.query&param={0}", str);
+            return string.Format("/webapp/page/index.html?page=log.query&param={0}", Uri.EscapeDataString(str));
         }
     }
 }

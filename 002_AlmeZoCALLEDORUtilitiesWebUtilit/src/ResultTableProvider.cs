@@ -93,9 +93,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                     StringBuilder parameters = new StringBuilder();
                     foreach (KeyValuePair<string, string> pair in dc.Param_list)
                     {
-                        // Keys and row values are appended without URL encoding; a value
-                        // containing & or = changes the query string.
-                        parameters.Append(pair.Key + "=" + row[pair.Value].ToString() + "&");
+                        // Row values are URL-encoded, so a value containing & or = stays one
+                        // parameter; keys are appended as the metadata gives them.
+                        parameters.Append(pair.Key + "=" + Uri.EscapeDataString(row[pair.Value].ToString()) + "&");
                     }
                     hrefValue += parameters.ToString();
                     // Drops the trailing "&"; with parameters a=1,b=2 the result is "url?a=1&b=2".
