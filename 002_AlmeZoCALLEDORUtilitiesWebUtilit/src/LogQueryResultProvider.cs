@@ -162,7 +162,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 
                             foreach (DataRow row in tableCopy.Rows)
                             {
-                                row[TRANSLATED_SORT_COLUMN_NAME] = translateFieldData(strSortBy, row[strSortBy]);
+                                row[TRANSLATED_SORT_COLUMN_NAME] = getFieldOutputValue(row, strSortBy);
                             }
 
                             sortedRows = tableCopy.Select(

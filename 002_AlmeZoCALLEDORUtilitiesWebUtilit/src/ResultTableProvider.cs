@@ -334,7 +334,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                         addColumnForSorting(tempTable);
                         foreach (DataRow row in tempTable.Rows)
                         {
-                            row[TRANSLATED_SORT_COLUMN_NAME] = translateFieldData(sortingColName, row[sortingColName]);
+                            row[TRANSLATED_SORT_COLUMN_NAME] = getFieldOutputValue(row, sortingColName);
                         }
                         rows = tempTable.Select("", string.Format("{0} {1}", TRANSLATED_SORT_COLUMN_NAME, asc ? "ASC" : "DESC"));
                     }
