@@ -817,6 +817,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
             catch (SqlException e)
             {
                 this.message = e.Message;
+                if (xmlString == "")
+                    xmlString = "<Page><Table> ";
             }
             finally
             {

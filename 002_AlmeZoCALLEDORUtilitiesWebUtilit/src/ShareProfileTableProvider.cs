@@ -113,9 +113,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
             }
             catch (SqlException ex)
             {
-                // On a database error the page still closes as a valid document with headers only,
+                // On a database error the page still closes as a valid document with no rows,
                 // and the message is kept for the caller.
                 message = ex.Message;
+                if (strOutput == "")
+                    strOutput = "<Page><Table> ";
             }
             finally
             {

@@ -260,9 +260,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             }
             catch (SqlException e1)
             {
-                // A database error is kept in message, and the page is still returned with headers
-                // and no rows.
+                // A database error is kept in message, and the page is still returned as a valid
+                // document with no rows.
                 message = e1.Message;
+                if (strXmlResult == "")
+                    strXmlResult = "<Page><Table> ";
             }
             finally
             {
