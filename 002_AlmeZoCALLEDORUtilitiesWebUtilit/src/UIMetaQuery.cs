@@ -573,8 +573,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                             f.FilterType = FieldFilterType.None;
 
                         #region Parse validator
-                        // MoveToChild moves the navigator itself, so the RegExValidator lookup
-                        // below searches among the RangeValidator's children when one was found.
+                        // MoveToChild moves the navigator itself, so it is moved back to the
+                        // field before the RegExValidator lookup below.
                         if (nav.MoveToChild("RangeValidator", ""))
                         {
                             string rvID = nav.GetAttribute("ID", "");
@@ -584,6 +584,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
                                 // field keeps its default validator.
                                 getRangeValidaorInfoByID(rvID, ref f.m_rangeValidator);
                             }
+                            nav.MoveToParent();
                         }
 
                         if (nav.MoveToChild("RegExValidator", ""))
@@ -1014,9 +1015,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
         {
             // A field with no ValueSetID is stored as empty, so later calls for it return from the
             // cache without another XPath query.
-            if (dictFieldID2ValueSetID.ContainsKey(fieldId))
+            lock (dictFieldID2ValueSetID)
             {
-                return dictFieldID2ValueSetID[fieldId];
+                if (dictFieldID2ValueSetID.ContainsKey(fieldId))
+                {
+                    return dictFieldID2ValueSetID[fieldId];
+                }
             }
 
             string index = string.Format("//View/FieldSet/Field[@FieldID={0}]/@ValueSetID", XPathLiteral(fieldId));
@@ -1029,12 +1033,14 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
 
             if (typeList.Count > 0)
             {
-                dictFieldID2ValueSetID[fieldId] = typeList[0];
+                lock (dictFieldID2ValueSetID)
+                    dictFieldID2ValueSetID[fieldId] = typeList[0];
                 return typeList[0];
             }
             else
             {
-                dictFieldID2ValueSetID[fieldId] = string.Empty;
+                lock (dictFieldID2ValueSetID)
+                    dictFieldID2ValueSetID[fieldId] = string.Empty;
                 return string.Empty;
             }
         }
@@ -1185,9 +1191,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
             };
             xmlQuery.Select(index, del);
 
-            // When no SelectType attribute exists, val stays null, and Enum.IsDefined throws
-            // ArgumentNullException for a null value.
-            if (System.Enum.IsDefined (typeof(FieldSelectType), val))
+            // When no SelectType attribute exists, val stays null, and None is returned.
+            if (val != null && System.Enum.IsDefined (typeof(FieldSelectType), val))
                 return (FieldSelectType)System.Enum.Parse(typeof(FieldSelectType), val);
             else
                 return FieldSelectType.None;
@@ -1203,9 +1208,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
             };
             xmlQuery.Select(index, del);
 
-            // When no FilterType attribute exists, val stays null, and Enum.IsDefined throws
-            // ArgumentNullException for a null value.
-            if (System.Enum.IsDefined(typeof(FieldFilterType), val))
+            // When no FilterType attribute exists, val stays null, and None is returned.
+            if (val != null && System.Enum.IsDefined(typeof(FieldFilterType), val))
                 return (FieldFilterType)System.Enum.Parse(typeof(FieldFilterType), val);
             else
                 return FieldFilterType.None;
