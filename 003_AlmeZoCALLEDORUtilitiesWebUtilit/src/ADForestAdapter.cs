@@ -102,8 +102,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                 }
                 else
                 {
-                    // Any record built here uses m_path, which may by now name the last trusted
-                    // root rather than the configured server.
+                    // Any record built here uses m_path, which names the configured server.
                     serverList.Add(GetAdRecord(m_path));
                 }
             }
@@ -137,9 +136,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
             try
             {
                 var allDomains = GetAllDomainsGenerically(true);
+                if (allDomains == null && !failDomainNames.Contains(m_path))
+                {
+                    failDomainNames.Add(m_path);
+                }
                 var domainNames = new SmallObjectHeapList<string>();
                 string rootDomain = null;
-                foreach (Domain domain in allDomains)
+                foreach (Domain domain in (System.Collections.IEnumerable)allDomains ?? new Domain[0])
                 {
                     try
                     {
@@ -174,7 +177,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                     rootDomain2ChildrenDict.Add(rootDomain, domainNames);
                     recordDomains = domainNames.ToSmallObjectHeapList();
                 }
-                foreach (TrustRelationshipInformation trust in m_trusts)
+                foreach (TrustRelationshipInformation trust in (System.Collections.IEnumerable)m_trusts ?? new TrustRelationshipInformation[0])
                 {
                     // The trust target name is used as the root key for that forest's group.
                     rootDomain = trust.TargetName;
@@ -192,13 +195,30 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                         domainNames.Add(rootDomain);
                         recordDomains.Add(rootDomain);
                         // Points the adapter at the trusted forest's root so that the next lookup
-                        // enumerates that forest. The field is not restored, so later calls on
-                        // this instance start from the last trusted root processed here.
+                        // enumerates that forest. The field is restored afterwards, so later calls
+                        // on this instance start from the configured server.
+                        var configuredPath = m_path;
                         m_path = rootDomain;
-                        // Passing false keeps m_trusts from being replaced while it is still being
-                        // enumerated by the surrounding loop.
-                        allDomains = GetAllDomainsGenerically(false);
-                        foreach (Domain domain in allDomains)
+                        try
+                        {
+                            // Passing false keeps m_trusts from being replaced while it is still being
+                            // enumerated by the surrounding loop. Without a user name the trusted
+                            // forest is resolved by name with the current credentials.
+                            allDomains = string.IsNullOrEmpty(m_username)
+                                ? Forest.GetForest(new DirectoryContext(DirectoryContextType.Forest, rootDomain)).Domains
+                                : GetAllDomainsGenerically(false);
+                        }
+                        catch (Exception e)
+                        {
+                            allDomains = null;
+                            m_log.DebugFormat("__AD__:  Get domains of trusted forest {0} failed, ex: {1}", rootDomain, e.ToString());
+                        }
+                        m_path = configuredPath;
+                        if (allDomains == null && !failDomainNames.Contains(rootDomain))
+                        {
+                            failDomainNames.Add(rootDomain);
+                        }
+                        foreach (Domain domain in (System.Collections.IEnumerable)allDomains ?? new Domain[0])
                         {
                             // This is preset so the catch block still has a value when reading
                             // domain.Name itself throws. In that case an empty name is recorded as
@@ -241,11 +261,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 // Any failure here ends the walk early. The caller still gets whatever groups and
                 // failed names were collected before it.
-                m_log.DebugFormat("__AD__:  Get domain names failed");
+                m_log.DebugFormat("__AD__:  Get domain names failed, ex: {0}", e.ToString());
             }
             m_log.DebugFormat("__{0}__: {1}: End Function", GetType().Name, MethodBase.GetCurrentMethod().Name);
             return Tuple.Create(rootDomain2ChildrenDict, failDomainNames);
