@@ -56,7 +56,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                         dn = dn.Substring(lowJpos + 1);
                         lowJpos = 0;
                     }
-                    else if (lastJPos > -1 && lowJpos == -1)
+                    else if (lowJpos == -1 && dn.Length > 0)
                     {
                         // No tag is left, so the rest of the string is the last component.
                         list.Add(dn);
