@@ -356,6 +356,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
 
                 if (root.FirstChild == null)
                 {
+                    xmlData = string.Empty;
                 }
                 else
                 {
