@@ -23,7 +23,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
             //Remove ldap:// or gc://
             adPath = regex.Replace(adPath, "");
 
-            string strADPathFormat = "{0}{1}:{2}";
+            // The port goes after the host, before any distinguished name part.
+            int iDnStart = adPath.IndexOf('/');
+            string strADPathFormat = iDnStart < 0 ? "{0}{1}:{2}"
+                : "{0}" + adPath.Substring(0, iDnStart).Replace("{", "{{").Replace("}", "}}") + ":{2}" + adPath.Substring(iDnStart).Replace("{", "{{").Replace("}", "}}");
             string strADPath = "";
             string strDomainName = IPGlobalProperties.GetIPGlobalProperties().DomainName;
             bool bWithSSL = false;
@@ -69,8 +72,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                     m_log.InfoFormat("__AD__: LDAP mode -> m_strADPath = {0}", strADPath);
                     break;
             }
-            // The sub-folder is appended after the port, e.g. "OU=MyOU,DC=domain,DC=local" and
-            // folder "X" give ".../OU=MyOU,DC=domain,DC=local:389/X".
+            // The sub-folder is appended at the end, e.g. "host/OU=MyOU,DC=domain,DC=local" and
+            // folder "X" give ".../host:389/OU=MyOU,DC=domain,DC=local/X".
             strADPath = string.IsNullOrEmpty(folder) ? strADPath : string.Format("{0}/{1}", strADPath, folder);
             DirectoryEntry directoryEntry = new DirectoryEntry(strADPath);
 
