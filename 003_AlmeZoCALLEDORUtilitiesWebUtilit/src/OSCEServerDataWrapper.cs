@@ -30,7 +30,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
             // Record of ADComputerOfOSCE table : OUGUID,COMPUERNAME, DOMAIN, NODEPATH, ENGINE, PATTERN, PATTERNLUT, PROGRAMVERSION, SETTINGID, IP,NODETYPE)
             foreach (Dictionary<string, object> value in osceData.ClientRecords.Values)
             {
-                m_logger.Debug(string.Format("FIELD_GUID : [{0}]", value[OSCEComputerDBField.FIELD_GUID].ToString()));
+                m_logger.Debug(string.Format("FIELD_GUID : [{0}]", value[OSCEComputerDBField.FIELD_GUID]));
                 if (value[OSCEComputerDBField.FIELD_GUID] != null &&
                     value[OSCEComputerDBField.FIELD_GUID].ToString().Length != 0)
                 {
