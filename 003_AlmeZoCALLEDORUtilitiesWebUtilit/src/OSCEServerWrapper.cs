@@ -145,7 +145,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
         public bool Logon()
         {
             bool retVal = true;
-            if (null == myReq_)
+            if (null == myReq_ || !loggedIn_)
             {
                 string logonKey = new EncryptDecrypt().NewEncryptStr(IsDomainUser(id_) ? pwd_ : GetMD5HashStr(pwd_));
 
@@ -185,6 +185,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                     if (response.Cookies.Count > 0)
                     {
                         loggedIn_ = (response.StatusCode == HttpStatusCode.OK) && (response.Cookies["key"] != null) && (response.Cookies["key"].ToString() != string.Empty);
+                        retVal = loggedIn_;
                         m_logger.Debug(string.Format("__OSCE__: StatusCode({0}), Key({1})", response.StatusCode, response.Cookies["key"] != null ? "present" : "missing"));
                     }
                     else
@@ -347,7 +348,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
         {
             string retVal = string.Empty;
             string[] infos = clientOutput.Split('\t');
-            if (infos[21].Equals("2")) //Container node.
+            if (infos.Length > 21 && infos[21].Equals("2")) //Container node.
             {
                 retVal = infos[0].ToString();
                 m_logger.DebugFormat("__OSCE__: Get a OSCE's container, infos[21]={0}, GUID = {1}.", infos[21], retVal);
