@@ -81,8 +81,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                     // the same root domain queries again.
                     if (!enumeratedDomains.Contains(setting.RootDomain))
                     {
-                        ADServerWrapper instADServer = ADServerWrapper.GetADServerWrapper(setting.Server, setting.User, setting.Password, this.ConnectType);
-                        SmallObjectHeapList<ADSiteRecord> allSites = instADServer.GetAllSites(setting).ToSmallObjectHeapList<ADSiteRecord>();
+                        SmallObjectHeapList<ADSiteRecord> allSites;
+                        using (ADServerWrapper instADServer = ADServerWrapper.GetADServerWrapper(setting.Server, setting.User, setting.Password, this.ConnectType))
+                        {
+                            allSites = instADServer.GetAllSites(setting).ToSmallObjectHeapList<ADSiteRecord>();
+                        }
                         if (updateMethod(setting, allSites) == true)
                         {
                             successfulDomains++;
