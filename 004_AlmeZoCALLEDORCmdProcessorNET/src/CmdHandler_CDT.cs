@@ -142,12 +142,13 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
 						// The first argument fills the {0} slot, so the status value is logged
 						// where the module tag normally goes.
 						m_logger.WarnFormat("{0}: after Sleep checkCDTStatus(1)",checkCDTStatus());
-						// Polls every 30 seconds with no timeout; if the tool exits without
-						// leaving a zip, the status never becomes WaitingUpload and this thread
-						// keeps looping.
-						while (checkCDTStatus() != eCDTSatus.WaitingUpload)
+						// Polls every 30 seconds with no timeout while the tool is running; once
+						// it exits, polling ends whether or not a zip was left.
+						eCDTSatus cdtStatus = checkCDTStatus();
+						while (cdtStatus == eCDTSatus.Ini || cdtStatus == eCDTSatus.CanStart || cdtStatus == eCDTSatus.UserStop)
 						{
 							Thread.Sleep(30000);
+							cdtStatus = checkCDTStatus();
 						}
 						// Only the first zip found is handled; the whole output folder, including
 						// any other zips, is removed afterwards.

@@ -193,6 +193,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void CdtStartIsTakenAgainAfterTheToolEndedWithoutAZip()
+        {
+            var cdt = Directory.CreateDirectory(Path.Combine(host.Install, "CDT")).FullName;
+            File.Copy(Path.Combine(Bin, "CaseDiagnosticTool.exe"), Path.Combine(cdt, "CaseDiagnosticTool.exe"), true);
+            File.WriteAllText(Path.Combine(cdt, "CaseDiagnosticTool.ini"), "[Setting]\nSilentFolder=\n"); // no output folder: the tool ends at once
+
+            Assert.Equal((0u, ""), Job(1005, 1001, "1", "user-1"));
+            // taken again once the first job ended; debug time 0 starts no second tool
+            Assert.Equal(0u, Until(() => Job(1005, 1001, "0", "user-1").Status, s => s == 0u, 60));
+        }
+
+        [Fact]
         public void ProcessInfoRequestAnswersTheProcessId()
         {
             var r = new IPCBufferReader(Send(new StreamBuffer().AddSalt(Helper.Secret).AddInt16(2303)));
