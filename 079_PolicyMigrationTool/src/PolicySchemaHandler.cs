@@ -426,10 +426,10 @@ namespace PolicyMigrationTool
             foo.StartInfo.UseShellExecute = false;
             foo.StartInfo.RedirectStandardOutput = true;
             foo.Start();
-            // Stdout is read only after the process exits, so output larger than the pipe buffer
-            // could block the child before it exits.
-            foo.WaitForExit();
+            // Stdout is read to the end before waiting, so output larger than the pipe buffer
+            // cannot block the child before it exits.
             String strPHPReturn = foo.StandardOutput.ReadToEnd();
+            foo.WaitForExit();
             String strCurrentWPPath = "wp1";
             if (strPHPReturn.StartsWith("wp="))
             {

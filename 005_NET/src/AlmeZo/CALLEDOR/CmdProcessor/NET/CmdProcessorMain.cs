@@ -204,8 +204,7 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
             }
 
             reqClsPHPTemplateProcessInfo.UseShellExecute = false;
-            // stdout is redirected but never read; a large output can fill the pipe and block
-            // WaitForExit.
+            // stdout is redirected and read to the end before WaitForExit so the pipe cannot fill.
             reqClsPHPTemplateProcessInfo.RedirectStandardOutput = true;
             reqClsPHPTemplateProcessInfo.Arguments = string.Format("{0} {1} {2} {3} ", 
                 reqStrPHPTemplateArg, reqStrPHPTemplateFileFullPath, reqStrPHPTemplateParaName, reqStrPHPTemplateLoopBackIP);
@@ -214,6 +213,7 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
             try
             {
                 reqClsPHPTemplateProcess.Start();
+                reqClsPHPTemplateProcess.StandardOutput.ReadToEnd();
                 // Waits with no timeout, so a PHP process that hangs stalls startup.
                 reqClsPHPTemplateProcess.WaitForExit();
             }
