@@ -49,21 +49,31 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
             }
 
             // DoJob runs outside the lock so Cancel and queries can reach the job while it works.
-            _cmdHandler.DoJob();
-
-            lock (_lock)
+            try
             {
-                // Cancel was requested during DoJob, so cleanup is done here once the work has
-                // stopped.
-                if (_state == eState.Cancelling)
+                _cmdHandler.DoJob();
+            }
+            catch (Exception ex)
+            {
+                // Logged and not rethrown: on the thread pool an exception would end the process.
+                m_logger.ErrorFormat("Job {0}: DoJob failed: {1}", _jobID, ex.ToString());
+            }
+            finally
+            {
+                lock (_lock)
                 {
-                    _state = eState.Cancelled;
-                    _cmdHandler.Remove();
-                    _state = eState.Removed;
-                }
-                else if (_state == eState.Running)
-                {
-                    _state = eState.Finished;
+                    // Cancel was requested during DoJob, so cleanup is done here once the work has
+                    // stopped.
+                    if (_state == eState.Cancelling)
+                    {
+                        _state = eState.Cancelled;
+                        _cmdHandler.Remove();
+                        _state = eState.Removed;
+                    }
+                    else if (_state == eState.Running)
+                    {
+                        _state = eState.Finished;
+                    }
                 }
             }
 
@@ -81,10 +91,10 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
                     _cmdHandler.Cancel();
                     _state = eState.Cancelling;
                 }
-                else
+                else if (_state != eState.Cancelling)
                 {
-                    // Any other state, including Finished or already Removed, goes straight to
-                    // removal, so Remove on the handler can run more than once.
+                    // Any other state except Cancelling, including Finished or already Removed, goes
+                    // straight to removal, so Remove on the handler can run more than once.
                     _state = eState.Cancelled;
                     _cmdHandler.Remove();
                     _state = eState.Removed;
