@@ -115,8 +115,8 @@ internal static class CRWrapperCLR
         Globals.log.Debug("create crReportDocument");
         try
         {
-            // An existing document is closed and reused rather than recreated; only the first
-            // session creates it.
+            // An existing document is closed and reused rather than recreated; it is created
+            // only when none exists.
             if (Globals.crReportDocument != null)
             {
                 Globals.crReportDocument.Close();
@@ -171,6 +171,7 @@ internal static class CRWrapperCLR
         if (disposable != null)
         {
             disposable.Dispose();
+            Globals.crReportDocument = null;
         }
 
         disposable = Globals.crDiskFileDestinationOptions as IDisposable;
