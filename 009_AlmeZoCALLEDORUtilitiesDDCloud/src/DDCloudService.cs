@@ -850,9 +850,8 @@ namespace AlmeZo.CALLEDOR.Utilities.DDCloud
 
                 if (httpStatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    // blacklistExisted stays false when the zip cannot be read, so a damaged
-                    // package is treated like one without a blacklist and the task is closed as
-                    // Finished.
+                    // A zip that cannot be read throws here, so the method returns false and the
+                    // task is tried again on a later run.
                     string rawBlacklistResp = unZIPByZipFile(downloadData, ref blacklistExisted);
                     m_log.DebugFormat("[DDCloud SO] TaskID : {0}, PULL analysis/package/taskId : {1}", taskId, rawBlacklistResp);
 
@@ -967,7 +966,8 @@ namespace AlmeZo.CALLEDOR.Utilities.DDCloud
         /// <summary>
         /// Opens the zip in memory using the configured package password and returns the text of
         /// the first entry whose name contains "blacklist.xml", read as UTF-8. It returns an empty
-        /// string with blacklistExisted false when there is no such entry or when reading throws.
+        /// string with blacklistExisted false when there is no such entry, and rethrows when
+        /// reading throws.
         /// </summary>
         private string unZIPByZipFile(byte[] zipArray, ref bool blacklistExisted)
         {
@@ -1002,6 +1002,7 @@ namespace AlmeZo.CALLEDOR.Utilities.DDCloud
             catch (Exception ex)
             {
                 m_log.ErrorFormat("[DDCloud SO] {0} >>>> {1} : Exception: {2} ", this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name, ex.ToString());
+                throw;
             }
 
 
@@ -1123,10 +1124,9 @@ namespace AlmeZo.CALLEDOR.Utilities.DDCloud
                                         xn.InsertAfter(addElement3, xn.LastChild);
                                         // AnalyzeTime is read as seconds since 1970-01-01, with no
                                         // time zone applied. For example, 86400 becomes
-                                        // "01/02/1970 12:00:00", or "02/01/1970 12:00:00" for
-                                        // fr_FR. "hh" is a 12-hour clock with no AM/PM, so
-                                        // midnight shows as 12. A non-numeric value throws and
-                                        // fails the task.
+                                        // "01/02/1970 00:00:00", or "02/01/1970 00:00:00" for
+                                        // fr_FR. "HH" is a 24-hour clock, so midnight shows as
+                                        // 00. A non-numeric value throws and fails the task.
                                         if (xn.SelectSingleNode("AnalyzeTime") != null)
                                         {
                                             m_log.DebugFormat("AnalyzeTime : {0}, strCALLEDORLanguage:{1}", xn.SelectSingleNode("AnalyzeTime").InnerText,strCALLEDORLanguage);
@@ -1135,13 +1135,13 @@ namespace AlmeZo.CALLEDOR.Utilities.DDCloud
                                             {
                                                 dtFrom = new DateTime(1970, 1, 1);
                                                 dtFrom = dtFrom.AddSeconds(double.Parse(xn.SelectSingleNode("AnalyzeTime").InnerText));
-                                                xn.SelectSingleNode("AnalyzeTime").InnerText = dtFrom.ToString("dd/MM/yyyy hh:mm:ss");
+                                                xn.SelectSingleNode("AnalyzeTime").InnerText = dtFrom.ToString("dd/MM/yyyy HH:mm:ss");
                                             }
                                             else
                                             {
                                                 dtFrom = new DateTime(1970, 1, 1);
                                                 dtFrom = dtFrom.AddSeconds(double.Parse(xn.SelectSingleNode("AnalyzeTime").InnerText));
-                                                xn.SelectSingleNode("AnalyzeTime").InnerText = dtFrom.ToString("MM/dd/yyyy hh:mm:ss");
+                                                xn.SelectSingleNode("AnalyzeTime").InnerText = dtFrom.ToString("MM/dd/yyyy HH:mm:ss");
                                             }
 
                                         }
