@@ -425,7 +425,7 @@ namespace AlmeZo.iAC.IacTMCSSUpdateHandler
             if (graySoftwareTableRowList.Count > 0) {
                 string statment = string.Format("TRUNCATE TABLE {0}", table);
                 // The idle table is emptied before loading. If the bulk insert then fails, that
-                // table stays empty, but the active/idle switch in Commit still runs.
+                // table stays empty, and Commit then skips the active/idle switch.
                 TruncateTable(sqlUtility, statment);
 
                 var dataTable = new DataTable(table);
@@ -586,7 +586,8 @@ namespace AlmeZo.iAC.IacTMCSSUpdateHandler
                 // A as active.
                 string activeTable = "B";
                 string idleTable = "A";
-                if (GetActivedTableName(sqlUtility, ref activeTable, ref idleTable)) {
+                ret = GetActivedTableName(sqlUtility, ref activeTable, ref idleTable);
+                if (ret) {
                     // The idle name is concatenated into the table names and TRUNCATE text, so
                     // only letters and digits are allowed. An empty name passes this check.
                     if (!idleTable.All(char.IsLetterOrDigit)) {
@@ -595,9 +596,9 @@ namespace AlmeZo.iAC.IacTMCSSUpdateHandler
                     } else {
                         ret &= CommitPatternTree(sqlUtility, TABLE_TMCSSPATTERN + idleTable);
                         ret &= CommitGrayTree(sqlUtility, TABLE_TMCSSGRAYSW + idleTable);
-                        // The switch happens even when a commit above returned false, so a failed
-                        // load can become the active table.
-                        SetActiveIdleTable(sqlUtility, activeTable, idleTable);
+                        // The switch happens only when both commits above succeeded, so a failed
+                        // load never becomes the active table.
+                        if (ret) SetActiveIdleTable(sqlUtility, activeTable, idleTable);
                     }
                 }
             } catch (Exception ex) {

@@ -105,6 +105,28 @@ namespace Security.Tests
                 Assert.Contains("OSCE_iAC.sp_DeleteDefaultRule", log);
             }
         }
+
+        /// <summary>The idle gray table is missing, so its load fails: the active/idle setting is left as it was.</summary>
+        [Fact]
+        public void UpdateHandlerKeepsTheActiveTablesWhenTheIdleLoadFails()
+        {
+            using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(dir, "tmcss.zip"), System.IO.Compression.ZipArchiveMode.Create))
+                System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, WritePattern(dir), "tmcss.ptn");
+            File.WriteAllText(Path.Combine(dir, "server.ini"), "[Pattern]\nP.48040215=tmcss.zip,100\n");
+            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "IacTMCSSUpdateHandler.exe")}\" \"{dir}/server.ini\"")
+                { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var sql = StartSql(dir, @"{ ""statements"": { ""FROM OSCE_iAC.tb_TMCSSPattern_Setting"": { ""results"": [ { ""columns"": [""Activated nvarchar(1)"", ""Idle nvarchar(1)""], ""rows"": [[""A"", ""B""]] } ] } },
+                ""tables"": { ""OSCE_iAC.tb_TMCSSPattern_B"": [" + Columns + @", ""MajorVersion int"", ""MinorVersion int"", ""Ordering int""] } }", psi, out _))
+            {
+                string output;
+                using (var p = Process.Start(psi)) { output = p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
+                sql.Kill();
+                var log = File.ReadAllText(Path.Combine(dir, "sql.log"));
+                Assert.Contains("Execution Result: Failed!", output);
+                Assert.Matches(@"BULK OSCE_iAC.tb_TMCSSPattern_B: 9 rows", log);
+                Assert.DoesNotContain("UPDATE OSCE_iAC.tb_TMCSSPattern_Setting", log);
+            }
+        }
     
         [Fact]
         public void PolicyPushSendsQueuedSessionsToTheManagedServer()
