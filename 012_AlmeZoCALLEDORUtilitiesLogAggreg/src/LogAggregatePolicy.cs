@@ -1188,11 +1188,11 @@ namespace AlmeZo.CALLEDOR.Utilities.LogAggregateModule
                 // throws NullReferenceException rather than returning null.
                 if(rowsDict["tb_LogAggregatePolicy"].Length > 0)
                 {
-                    // Name, Comment and the other columns are cast directly, so a DBNull value in
-                    // the database makes this throw InvalidCastException.
+                    // Name and Comment read a DBNull value as null; the other columns are cast
+                    // directly, so a DBNull value in them makes this throw InvalidCastException.
                     rule = new LogAggregateRule((Guid)rowsDict["tb_LogAggregatePolicy"][0]["RuleID"]);
-                    rule.name = (string)rowsDict["tb_LogAggregatePolicy"][0]["Name"];
-                    rule.comment = (string)rowsDict["tb_LogAggregatePolicy"][0]["Comment"];
+                    rule.name = rowsDict["tb_LogAggregatePolicy"][0]["Name"] as string;
+                    rule.comment = rowsDict["tb_LogAggregatePolicy"][0]["Comment"] as string;
                     rule.priority = (int)rowsDict["tb_LogAggregatePolicy"][0]["Priority"];
                     rule.enabled = (bool)rowsDict["tb_LogAggregatePolicy"][0]["Enabled"];
                 }
