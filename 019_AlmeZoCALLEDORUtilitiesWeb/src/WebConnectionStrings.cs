@@ -68,6 +68,7 @@ namespace AlmeZo.CALLEDOR.Utilities.Web
     
     public WebConnectionStrings()
     {
+      m_ConnctionCollection = WebConfigurationManager.ConnectionStrings;
     }
     
     public WebConnectionStrings(string connStrKey)
