@@ -364,9 +364,9 @@ namespace AlmeZo.CALLEDOR.DBSchemaExporter
                                     Type = st.name,
                                     Length = case when bt.name in (N'nchar', N'nvarchar') then c.length/2 else c.length end,
                                     DefaultTypeLength = st.length,
-                                    Increment = case when (ColumnProperty(object_id(O.name), c.name, N'IsIdentity') <> 0) then CONVERT(nvarchar(40), ident_incr(O.name)) else 0 end,
-                                    isNullable = ISNULL(ColumnProperty(object_id(O.name), c.name, N'AllowsNull'), 0),
-                                    isIdentity = case when (0 & 0x40000000 = 0) then ISNULL(ColumnProperty(object_id(O.name), c.name, N'IsIdentity'), 0) else 0 end,
+                                    Increment = case when (ColumnProperty(O.object_id, c.name, N'IsIdentity') <> 0) then CONVERT(nvarchar(40), ident_incr(QUOTENAME(S.name) + N'.' + QUOTENAME(O.name))) else 0 end,
+                                    isNullable = ISNULL(ColumnProperty(O.object_id, c.name, N'AllowsNull'), 0),
+                                    isIdentity = case when (0 & 0x40000000 = 0) then ISNULL(ColumnProperty(O.object_id, c.name, N'IsIdentity'), 0) else 0 end,
                                     Default_Value = case when t.text is null then '' else replace(replace(case when (CHARINDEX('AS ', t.text)=0) then RTRIM(t.text) else RTRIM(SUBSTRING( t.text, CHARINDEX('AS ', t.text) + 3, LEN(t.text) - (CHARINDEX('AS ', t.text) + 3))) end, char(13), ''), char(10), '') end
                                 FROM dbo.syscolumns c with (NOLOCK)
                                     LEFT OUTER JOIN dbo.sysobjects d with (NOLOCK) ON  c.cdefault = d.id 
@@ -393,9 +393,9 @@ namespace AlmeZo.CALLEDOR.DBSchemaExporter
                                     Type = st.name,
                                     Length = case when bt.name in (N'nchar', N'nvarchar') then c.length/2 else c.length end,
                                     DefaultTypeLength = st.length,
-                                    Increment = case when (ColumnProperty(object_id(O.name), c.name, N'IsIdentity') <> 0) then CONVERT(nvarchar(40), ident_incr(O.name)) else 0 end,
-                                    isNullable = ISNULL(ColumnProperty(object_id(O.name), c.name, N'AllowsNull'), 0),
-                                    isIdentity = case when (0 & 0x40000000 = 0) then ISNULL(ColumnProperty(object_id(O.name), c.name, N'IsIdentity'), 0) else 0 end,
+                                    Increment = case when (ColumnProperty(O.object_id, c.name, N'IsIdentity') <> 0) then CONVERT(nvarchar(40), ident_incr(QUOTENAME(S.name) + N'.' + QUOTENAME(O.name))) else 0 end,
+                                    isNullable = ISNULL(ColumnProperty(O.object_id, c.name, N'AllowsNull'), 0),
+                                    isIdentity = case when (0 & 0x40000000 = 0) then ISNULL(ColumnProperty(O.object_id, c.name, N'IsIdentity'), 0) else 0 end,
                                     Default_Value = case when t.text is null then '' else replace(replace(case when (CHARINDEX('AS ', t.text)=0) then RTRIM(t.text) else RTRIM(SUBSTRING( t.text, CHARINDEX('AS ', t.text) + 3, LEN(t.text) - (CHARINDEX('AS ', t.text) + 3))) end, char(13), ''), char(10), '') end
                                 FROM dbo.syscolumns c with (NOLOCK)
                                     LEFT OUTER JOIN dbo.sysobjects d with (NOLOCK) ON  c.cdefault = d.id 
@@ -1027,7 +1027,8 @@ namespace AlmeZo.CALLEDOR.DBSchemaExporter
                 {
                     m_log.ErrorFormat("Cannot find the original schema file: {0}", originSchemaFile);
                     // Returning here skips the compatibility report and Environment.Exit, so Main
-                    // ends normally with exit code 0.
+                    // ends with the exit code set here.
+                    Environment.ExitCode = -1;
                     return;
                 }
 
@@ -1098,10 +1099,10 @@ namespace AlmeZo.CALLEDOR.DBSchemaExporter
             }
             catch (Exception e)
             {
-                // Setting exitCode does not reset bRes. A run that failed partway can still print
-                // "Yes" while exiting with -1.
+                // A run that failed partway reports "No" and exits with -1.
                 m_log.ErrorFormat("Exception: {0}", e.Message);
                 exitCode = -1;
+                bRes = false;
             }
 
             m_log.WarnFormat("Database schema is compatible? {0}", (bRes ? "Yes" : "No"));

@@ -313,6 +313,13 @@ namespace Security.Tests
             Assert.DoesNotContain("tb_Gone", File.ReadAllText(Path.Combine(Home(log), "new.xml")));
         }
 
+        [Fact]
+        public void DBSchemaExporterFailsWithoutTheReferenceFile()
+        {
+            var (code, _) = ProgramRunner.Run("DBSchemaExporter.exe", $"-of \"{Path.Combine(TempDir(), "schema.xml")}\"");
+            Assert.NotEqual(0, code);
+        }
+
         /// <summary>The widget framework files PolicyMigrator reads: tmwf.db (one product 15.4), widgetPool config.php, en_US names.</summary>
         static void WriteWidgetPool(string home)
         {
