@@ -474,19 +474,18 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 
         private void ContructOboutTree(ref Tree tree, string RootGuid, bool EnableCheck, string[] PreCheckGuidList, long[] PreCheckLeftIndexList, long[] PreCheckRightIndexList, ref StringCollection DisableGuidList, bool EnableSelect, bool CheckDisabled)
         {
-            IDictionaryEnumerator enumerator = hashtable.GetEnumerator();
-            enumerator.MoveNext();
-            XmlNode node = (XmlNode)enumerator.Value;
-            while (node.Name != (TREENODE_TAG_PREFIX + RootGuid))
+            XmlNode node = (XmlNode)hashtable[RootGuid.ToUpper()];
+            if (node == null)
             {
-                node = node.ParentNode;
+                log.ErrorFormat("Root node {0} not found", RootGuid);
+                return;
             }
             // manage root node
             string imagehtml="";
             string rootnodehtml = ComposeHtml(node, EnableCheck, PreCheckGuidList, PreCheckLeftIndexList, PreCheckRightIndexList, ref DisableGuidList, EnableSelect, CheckDisabled, ref imagehtml);
             tree.AddRootNode(rootnodehtml, null, imagehtml);
 
-            AppendNodeToOboutTree(ref tree, RootGuid, node.ChildNodes, EnableCheck, PreCheckGuidList, PreCheckLeftIndexList, PreCheckRightIndexList, ref DisableGuidList, EnableSelect, CheckDisabled);
+            AppendNodeToOboutTree(ref tree, node.Name.Substring(TREENODE_TAG_PREFIX.Length), node.ChildNodes, EnableCheck, PreCheckGuidList, PreCheckLeftIndexList, PreCheckRightIndexList, ref DisableGuidList, EnableSelect, CheckDisabled);
         }
 
         private string ComposeHtml(XmlNode node, bool EnableCheck, string[] PreCheckGuidList, long[] PreCheckLeftIndexList, long[] PreCheckRightIndexList, ref StringCollection DisableGuidList, bool EnableSelect, bool CheckDisabled, ref string ImageHtml)
