@@ -69,15 +69,15 @@ namespace AlmeZo.CALLEDOR.Utilities.DB
 
         public void UpdateToDatabase()
         {
-            // The truncate runs before the transaction starts and outside it, so it stays in
-            // effect even if the insert below fails. The connection must already be open.
-            using (SqlCommand TruncateCommand = new SqlCommand(String.Format("TRUNCATE TABLE {0}", QuotedTableName()), m_sqlConn))
-            {
-                TruncateCommand.ExecuteNonQuery();
-            }
-
+            // The truncate runs inside the transaction, so it is undone if the insert below
+            // fails. The connection must already be open.
             using (SqlTransaction tran = this.m_sqlConn.BeginTransaction())
             {
+                using (SqlCommand TruncateCommand = new SqlCommand(String.Format("TRUNCATE TABLE {0}", QuotedTableName()), m_sqlConn, tran))
+                {
+                    TruncateCommand.ExecuteNonQuery();
+                }
+
                 // The command builder derives its INSERT from this select's columns. That is why
                 // the select has to use the same table and the same transaction.
                 using (SqlCommand selectCmd = new SqlCommand(
@@ -90,9 +90,9 @@ namespace AlmeZo.CALLEDOR.Utilities.DB
 
                         using (SqlCommandBuilder cb = new SqlCommandBuilder(da))
                         {
-                            // Errors are only logged at Debug level and are not thrown again.
-                            // Without Commit, disposing the transaction rolls the inserts back,
-                            // which can leave the table empty after the truncate.
+                            // Errors are logged at Debug level and thrown again.
+                            // Without Commit, disposing the transaction rolls back the truncate
+                            // and the inserts together.
                             try
                             {
                                 da.Update(ds_.Tables[tableName_]);
@@ -101,6 +101,7 @@ namespace AlmeZo.CALLEDOR.Utilities.DB
                             catch (Exception e)
                             {
                                 m_log.Debug(e.Message);
+                                throw;
                             }
                         }
 
