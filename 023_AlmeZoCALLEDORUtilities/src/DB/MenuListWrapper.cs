@@ -35,14 +35,20 @@ namespace AlmeZo.CALLEDOR.Utilities.DB
                     {
                         row[kvp.Key] = kvp.Value;
                     }
-                     // The indexers throw KeyNotFoundException if Title, Link or another logged
-                     // key is missing, even though only MenuId was checked.
-                     m_log.DebugFormat("__MENU__: menuid = {0}, parentMenuId = {1}, title = {2}, alias = {3}, link = {4} , IsPlugIn = {5}", dict["MenuId"], dict["ParentMenuId"], dict["Title"], dict["Alias"], dict["Link"], dict["IsPlugIn"]);
+                     // Title, Link or another logged key may be missing, since only MenuId was
+                     // checked; missing keys are logged as empty.
+                     m_log.DebugFormat("__MENU__: menuid = {0}, parentMenuId = {1}, title = {2}, alias = {3}, link = {4} , IsPlugIn = {5}", dict["MenuId"], GetValueOrNull(dict, "ParentMenuId"), GetValueOrNull(dict, "Title"), GetValueOrNull(dict, "Alias"), GetValueOrNull(dict, "Link"), GetValueOrNull(dict, "IsPlugIn"));
                 }
             }
             table.UpdateToDatabase();
 
             m_log.Debug("__MENU__: End to update MenuList to database.");
+        }
+
+        private static string GetValueOrNull(Dictionary<string, string> dict, string key)
+        {
+            string value;
+            return dict.TryGetValue(key, out value) ? value : null;
         }
     }
 }
