@@ -87,10 +87,11 @@ namespace AlmeZo.CALLEDOR.Utilities.DB
         // Recursive foreach tree all nodes.
         private string RecursiveXmlNode(XmlNode node, string parentMenuId, ref int menuSeqIndex)
         {
-            // This takes the most recently added entry before any children are added, so
-            // RightIndex is written to that entry, which is not always the row for this node; with
-            // no entries yet, this throws.
-            Dictionary<string, string> lastDictionary = m_arrayMenu[m_arrayMenu.Count - 1];
+            // This takes the row just added for this node, if one was added, before any children
+            // are added; the row is still open, so it has no RightIndex yet.
+            Dictionary<string, string> lastDictionary = null;
+            if (!string.IsNullOrEmpty(parentMenuId) && m_arrayMenu.Count > 0 && !m_arrayMenu[m_arrayMenu.Count - 1].ContainsKey("RightIndex"))
+                lastDictionary = m_arrayMenu[m_arrayMenu.Count - 1];
             if (!node.HasChildNodes)
             {
                 parentMenuId = string.Empty;
@@ -107,7 +108,8 @@ namespace AlmeZo.CALLEDOR.Utilities.DB
             }
             // The right index closes the span after every descendant has taken its numbers; for
             // example, a leaf added at 5 gets RightIndex 6.
-            lastDictionary["RightIndex"] = menuSeqIndex.ToString();
+            if (lastDictionary != null)
+                lastDictionary["RightIndex"] = menuSeqIndex.ToString();
             menuSeqIndex++;
             return parentMenuId;
 
@@ -120,7 +122,7 @@ namespace AlmeZo.CALLEDOR.Utilities.DB
             Dictionary<string, string> strTable = new Dictionary<string, string>();
             bool ignore = false;
 
-            for (int i = 0; i < node.Attributes.Count; ++i)
+            for (int i = 0; node.Attributes != null && i < node.Attributes.Count; ++i)
             {
                 if (node.Attributes.Item(i).Name.ToLower().CompareTo("id") == 0)
                 {
