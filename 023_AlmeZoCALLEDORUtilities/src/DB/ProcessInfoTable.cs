@@ -176,8 +176,9 @@ namespace AlmeZo.CALLEDOR.Utilities.DB
             m_adapter.InsertCommand = builder.GetInsertCommand();
             m_adapter.UpdateCommand = builder.GetUpdateCommand();
             m_adapter.DeleteCommand = builder.GetDeleteCommand();
-            // Fill adds to the rows already held instead of clearing them, so a repeated Reload
-            // can keep stale rows or merge rows by key.
+            // Fill adds to the rows already held instead of clearing them, so the rows are
+            // cleared first.
+            m_processInfoTable.Clear();
             m_adapter.Fill(m_processInfoTable);
 
             //
