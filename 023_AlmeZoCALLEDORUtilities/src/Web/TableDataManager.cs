@@ -254,11 +254,11 @@ namespace AlmeZo.CALLEDOR.Utilities.Web
         {
             get
             {
-                return conn.ConnectionString;
+                return cmd.Connection.ConnectionString;
             }
             set
             {
-                conn.ConnectionString = value;
+                cmd.Connection.ConnectionString = value;
             }
         }
 
@@ -1089,6 +1089,7 @@ namespace AlmeZo.CALLEDOR.Utilities.Web
                 SqlDataReader reader = cmd.ExecuteReader();
                 reader.Read();
                 totalrecord = (int)reader[0];
+                reader.Close();
                 // Page 0 means "first page" as long as there are any records.
                 if (requestpage == 000 && totalrecord > 0)
                 {
@@ -1137,6 +1138,12 @@ namespace AlmeZo.CALLEDOR.Utilities.Web
                         startrecord = totalrecord;
                     }
                     endrecord = totalrecord;
+                }
+                if (totalrecord == 0 && requestpage == 0)
+                {
+                    startrecord = 0;
+                    endrecord = 0;
+                    requestpage = 0;
                 }
             }
             catch (SqlException e)
