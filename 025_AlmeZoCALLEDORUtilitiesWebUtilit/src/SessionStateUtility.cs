@@ -61,6 +61,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility
       m_logger.Info("HandleSessionOperationResponse ==>");
       AsyncSessionState asyncSession = (AsyncSessionState)arResult.AsyncState;
       // EndGetResponse rethrows any request failure here, on the callback thread.
+      try
+      {
       using (WebResponse response = asyncSession.Request.EndGetResponse(arResult))
       {
         // Print cookies
@@ -97,6 +99,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility
           cookiesInResponse.Add(cookie);
         }
         asyncSession.Session["OSCEConnInfo"] = cookiesInResponse;
+      }
+      }
+      catch (Exception ex)
+      {
+        m_logger.ErrorFormat("Session operation request failed: {0}", ex.ToString());
       }
       m_logger.Info("HandleSessionOperationResponse <==");
     }
