@@ -168,8 +168,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility
             request.ContentLength = 0;
 
             CookieCollection result = null;
-            // GetResponse throws on non-success HTTP status or network failure, and this method
-            // does not catch it, so the exception reaches the caller.
+            // GetResponse throws on non-success HTTP status or network failure; the exception is
+            // logged and null is returned.
+            try
+            {
             using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
             {
                 if (m_logger.IsDebugEnabled == true)
@@ -202,6 +204,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility
                         }
                     }
                 }
+            }
+            }
+            catch (WebException ex)
+            {
+                m_logger.ErrorFormat("Exception occurs when authenticating to OfficeScan server. {0}", ex.ToString());
+                result = null;
             }
 
             // Set OSCE FeatureSet in Menu
@@ -344,15 +352,15 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility
             request.ContentType = "application/x-www-form-urlencoded";
             request.ContentLength = data.Length;
 
-            // Writing the body sits outside the try below, so connection failures while sending
-            // propagate to the caller instead of returning false.
-            using (Stream stream = request.GetRequestStream())
-            {
-                stream.Write(data, 0, data.Length);
-            }
-
+            // Writing the body sits inside the try below, so connection failures while sending
+            // are logged and the method returns false.
             try
             {
+                using (Stream stream = request.GetRequestStream())
+                {
+                    stream.Write(data, 0, data.Length);
+                }
+
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
                     if (response.StatusCode == HttpStatusCode.OK)
