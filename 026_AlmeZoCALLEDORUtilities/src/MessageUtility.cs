@@ -273,7 +273,8 @@ namespace AlmeZo.CALLEDOR.Utilities
                 if (IsESMTPMode)
                 {
                     // Credentials are attached only in ESMTP mode; otherwise the client connects
-                    // without signing in.
+                    // without signing in. As in SMTPUitlity, TLS is used on the ports 587 and 465.
+                    smtp.EnableSsl = m_Port == 587 || m_Port == 465;
                     smtp.Credentials = new NetworkCredential(UserName, Password);
                 }
                 using (MailMessage mail = new MailMessage())
