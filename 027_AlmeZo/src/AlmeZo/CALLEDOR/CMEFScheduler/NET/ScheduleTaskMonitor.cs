@@ -38,6 +38,10 @@ namespace AlmeZo.CALLEDOR.CMEFScheduler.NET
 							
 				if(_oriScheJobTable == null)
 				{
+					if (!newScheJobTable.Columns.Contains("ID"))
+					{
+						return;
+					}
 					// Clone copies only the schema, so on the first poll every row counts as new
 					// and gets added.
 					_oriScheJobTable = newScheJobTable.Clone();
