@@ -15,8 +15,8 @@ namespace AlmeZo.CALLEDOR.CMEFScheduler.NET
 		}
 
 		/// <summary>
-		/// Returns every row of the job table; on any error it logs and returns an empty table,
-		/// which Poll then reads as every job having been removed.
+		/// Returns every row of the job table; on any error it logs and rethrows the exception,
+		/// so that Poll does not read a failed query as every job having been removed.
 		/// </summary>
 		public DataTable GetCMEFScheduleTask()
 		{
@@ -40,6 +40,7 @@ namespace AlmeZo.CALLEDOR.CMEFScheduler.NET
 		    catch (Exception e)
 		    {
 		        Logger.Instance.ErrorFormat("Exception: {0}", e.ToString());
+		        throw;
 		    }
 
 		    return scheduleJobs;
