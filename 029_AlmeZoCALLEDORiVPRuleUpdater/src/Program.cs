@@ -82,9 +82,9 @@ namespace AlmeZo.CALLEDOR.iVP.RuleUpdater
             }
             ZipFile.ExtractToDirectory(tmVPDSRUFileName, tempFolder);
 
-            // The .dsru name is the 22 characters after the last '/'; since the path was joined
-            // with '\\' this normally starts from the beginning of the full path.
-            String dsruName = tmVPDSRUFileName.Substring(tmVPDSRUFileName.LastIndexOf('/') + 1, 22) + ".dsru";
+            // The .dsru name is the 22 characters after the last '\\' (the separator the path was
+            // joined with) or '/' (the separator inside the server.ini entry), whichever comes last.
+            String dsruName = tmVPDSRUFileName.Substring(tmVPDSRUFileName.LastIndexOfAny(new[] { '\\', '/' }) + 1, 22) + ".dsru";
             log.Info("Decrypting DSRU...");
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.CreateNoWindow = false;
