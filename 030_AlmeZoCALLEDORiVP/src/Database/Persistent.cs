@@ -163,9 +163,9 @@ namespace AlmeZo.CALLEDOR.iVP.Database
             SqlParameter targetACL = command.Parameters.Add(new SqlParameter("@TBUID", SqlDbType.Char, 36));
             targetACL.Value = TBUID;
             SqlParameter inputACL = command.Parameters.Add(new SqlParameter("@Name", SqlDbType.VarChar, 254));
-            inputACL.Value = Name;
+            inputACL.Value = (Object)Name ?? DBNull.Value;
             SqlParameter setPeriod = command.Parameters.Add(new SqlParameter("@Tags", SqlDbType.VarChar, 254));
-            setPeriod.Value = Tags;
+            setPeriod.Value = (Object)Tags ?? DBNull.Value;
 
             command.Prepare();
             // ExecuteScalar returns the identity as a decimal; Convert.ToInt64 turns it into the
@@ -187,8 +187,8 @@ namespace AlmeZo.CALLEDOR.iVP.Database
             command.CommandText += " WHERE ConnectionTypeID=@ConnectionTypeID";
 
             command.Parameters.AddWithValue("@TBUID", TBUID);
-            command.Parameters.AddWithValue("@Name", Name);
-            command.Parameters.AddWithValue("@Tags", Tags);
+            command.Parameters.AddWithValue("@Name", (Object)Name ?? DBNull.Value);
+            command.Parameters.AddWithValue("@Tags", (Object)Tags ?? DBNull.Value);
             command.Parameters.AddWithValue("@ConnectionTypeID", ConnectionTypeID);
 
             // The affected-row count is only logged; zero rows, meaning the ID did not match, does
@@ -242,10 +242,10 @@ namespace AlmeZo.CALLEDOR.iVP.Database
             SqlParameter setPayloadFilter2TBUID = command.Parameters.Add(new SqlParameter("@PayloadFilter2TBUID", SqlDbType.VarChar, 254));
             setPayloadFilter2TBUID.Value = PayloadFilter2TBUID;
             SqlParameter setName = command.Parameters.Add(new SqlParameter("@Name", SqlDbType.VarChar, 254));
-            setName.Value = Name;
+            setName.Value = (Object)Name ?? DBNull.Value;
             // Values longer than 4000 characters do not fit this parameter.
             SqlParameter setValue = command.Parameters.Add(new SqlParameter("@Value", SqlDbType.VarChar, 4000));
-            setValue.Value = Value;
+            setValue.Value = (Object)Value ?? DBNull.Value;
 
             command.Prepare();
             // Insert fills in the generated ID, so update and delete only work on an object that
@@ -268,8 +268,8 @@ namespace AlmeZo.CALLEDOR.iVP.Database
 
             command.Parameters.AddWithValue("@TBUID", TBUID);
             command.Parameters.AddWithValue("@PayloadFilter2TBUID", PayloadFilter2TBUID);
-            command.Parameters.AddWithValue("@Name", Name);
-            command.Parameters.AddWithValue("@Value", Value);
+            command.Parameters.AddWithValue("@Name", (Object)Name ?? DBNull.Value);
+            command.Parameters.AddWithValue("@Value", (Object)Value ?? DBNull.Value);
             command.Parameters.AddWithValue("@PayloadFilter2MetadataID", PayloadFilter2MetadataID);
 
             int iRowAffected = command.ExecuteNonQuery();
@@ -388,15 +388,15 @@ namespace AlmeZo.CALLEDOR.iVP.Database
             command.CommandText += "); SELECT SCOPE_IDENTITY();";
 
             SqlParameter targetTBUID = command.Parameters.Add(new SqlParameter("@TBUID", SqlDbType.Char, 36));
-            targetTBUID.Value = this.TBUID;
+            targetTBUID.Value = (Object)this.TBUID ?? DBNull.Value;
             // The Identifier is limited to 15 characters here, and HostPayloadFilter parses it as
             // an int.
             SqlParameter identifer = command.Parameters.Add(new SqlParameter("@Identifier", SqlDbType.VarChar, 15));
-            identifer.Value = this.Identifier;
+            identifer.Value = (Object)this.Identifier ?? DBNull.Value;
             SqlParameter name = command.Parameters.Add(new SqlParameter("@Name", SqlDbType.VarChar, 254));
-            name.Value = this.Name;
+            name.Value = (Object)this.Name ?? DBNull.Value;
             SqlParameter description = command.Parameters.Add(new SqlParameter("@Description", SqlDbType.VarChar, 2000));
-            description.Value = this.Description;
+            description.Value = (Object)this.Description ?? DBNull.Value;
             SqlParameter type = command.Parameters.Add(new SqlParameter("@Type", SqlDbType.Int));
             type.Value = this.Type;
             SqlParameter priority = command.Parameters.Add(new SqlParameter("@Priority", SqlDbType.Int));
@@ -404,7 +404,7 @@ namespace AlmeZo.CALLEDOR.iVP.Database
             SqlParameter connnectionTypeID = command.Parameters.Add(new SqlParameter("@ConnectionTypeID", SqlDbType.BigInt));
             connnectionTypeID.Value = this.ConnectionTypeID;
             SqlParameter gdl = command.Parameters.Add(new SqlParameter("@GDL", SqlDbType.Text, 40000));
-            gdl.Value = this.GDL;
+            gdl.Value = (Object)this.GDL ?? DBNull.Value;
             SqlParameter severity = command.Parameters.Add(new SqlParameter("@Severity", SqlDbType.Int));
             severity.Value = this.Severity;
             SqlParameter issued = command.Parameters.Add(new SqlParameter("@Issued", SqlDbType.DateTime));
@@ -418,27 +418,27 @@ namespace AlmeZo.CALLEDOR.iVP.Database
             SqlParameter requiresConfiguration = command.Parameters.Add(new SqlParameter("@RequiresConfiguration", SqlDbType.Bit));
             requiresConfiguration.Value = this.RequiresConfiguration;
             SqlParameter requiresTBUIDs = command.Parameters.Add(new SqlParameter("@RequiresTBUIDs", SqlDbType.VarChar, 2000));
-            requiresTBUIDs.Value = this.RequiresTBUIDs;
+            requiresTBUIDs.Value = (Object)this.RequiresTBUIDs ?? DBNull.Value;
             SqlParameter recommendationsMode = command.Parameters.Add(new SqlParameter("@RecommendationsMode", SqlDbType.Int));
             recommendationsMode.Value = this.RecommendationsMode;
             SqlParameter cvssScore = command.Parameters.Add(new SqlParameter("@CvssScore", SqlDbType.Int));
             cvssScore.Value = this.CvssScore;
             SqlParameter flags = command.Parameters.Add(new SqlParameter("@Flags", SqlDbType.VarChar, 2000));
-            flags.Value = this.Flags;
+            flags.Value = (Object)this.Flags ?? DBNull.Value;
             SqlParameter tags = command.Parameters.Add(new SqlParameter("@Tags", SqlDbType.VarChar, 2000));
-            tags.Value = this.Tags;
+            tags.Value = (Object)this.Tags ?? DBNull.Value;
             SqlParameter originalIssue = command.Parameters.Add(new SqlParameter("@OriginalIssue", SqlDbType.DateTime));
             originalIssue.Value = this.OriginalIssue == null ? (Object)DBNull.Value : (Object)this.OriginalIssue;
             SqlParameter sECUNIACache = command.Parameters.Add(new SqlParameter("@SECUNIACache", SqlDbType.VarChar, 4000));
-            sECUNIACache.Value = this.SECUNIACache;
+            sECUNIACache.Value = (Object)this.SECUNIACache ?? DBNull.Value;
             SqlParameter bUGTRAQCache = command.Parameters.Add(new SqlParameter("@BUGTRAQCache", SqlDbType.VarChar, 4000));
-            bUGTRAQCache.Value = this.BUGTRAQCache;
+            bUGTRAQCache.Value = (Object)this.BUGTRAQCache ?? DBNull.Value;
             SqlParameter mSCache = command.Parameters.Add(new SqlParameter("@MSCache", SqlDbType.VarChar, 4000));
-            mSCache.Value = this.MSCache;
+            mSCache.Value = (Object)this.MSCache ?? DBNull.Value;
             SqlParameter cVECache = command.Parameters.Add(new SqlParameter("@CVECacheClob", SqlDbType.Text, 4000));
-            cVECache.Value = this.CVECacheClob;
+            cVECache.Value = (Object)this.CVECacheClob ?? DBNull.Value;
             SqlParameter version = command.Parameters.Add(new SqlParameter("@Version", SqlDbType.Text, 32));
-            version.Value = this.Version;
+            version.Value = (Object)this.Version ?? DBNull.Value;
 
             command.Prepare();
             // The returned identity becomes this object's key for later update and delete calls.
@@ -478,14 +478,14 @@ namespace AlmeZo.CALLEDOR.iVP.Database
             command.CommandText += "Version = @Version";
             command.CommandText += " WHERE PayloadFilter2ID = @PayloadFilter2ID";
 
-            command.Parameters.AddWithValue("@TBUID", TBUID);
-            command.Parameters.AddWithValue("@Identifier", Identifier);
-            command.Parameters.AddWithValue("@Name", Name);
-            command.Parameters.AddWithValue("@Description", Description);
+            command.Parameters.AddWithValue("@TBUID", (Object)TBUID ?? DBNull.Value);
+            command.Parameters.AddWithValue("@Identifier", (Object)Identifier ?? DBNull.Value);
+            command.Parameters.AddWithValue("@Name", (Object)Name ?? DBNull.Value);
+            command.Parameters.AddWithValue("@Description", (Object)Description ?? DBNull.Value);
             command.Parameters.AddWithValue("@Type", Type);
             command.Parameters.AddWithValue("@Priority", Priority);
             command.Parameters.AddWithValue("@ConnectionTypeID", ConnectionTypeID);
-            command.Parameters.AddWithValue("@GDL", GDL);
+            command.Parameters.AddWithValue("@GDL", (Object)GDL ?? DBNull.Value);
             command.Parameters.AddWithValue("@Severity", Severity);
             // AddWithValue infers the SQL type from the runtime value, so these types can differ
             // from the explicit types used by insert.
@@ -493,17 +493,17 @@ namespace AlmeZo.CALLEDOR.iVP.Database
             command.Parameters.AddWithValue("@Mode", Mode);
             command.Parameters.AddWithValue("@AssignByDefault", AssignByDefault);
             command.Parameters.AddWithValue("@RequiresConfiguration", RequiresConfiguration);
-            command.Parameters.AddWithValue("@RequiresTBUIDs", RequiresTBUIDs);
+            command.Parameters.AddWithValue("@RequiresTBUIDs", (Object)RequiresTBUIDs ?? DBNull.Value);
             command.Parameters.AddWithValue("@RecommendationsMode", RecommendationsMode);
             command.Parameters.AddWithValue("@CvssScore", CvssScore);
-            command.Parameters.AddWithValue("@Flags", Flags);
-            command.Parameters.AddWithValue("@Tags", Tags);
+            command.Parameters.AddWithValue("@Flags", (Object)Flags ?? DBNull.Value);
+            command.Parameters.AddWithValue("@Tags", (Object)Tags ?? DBNull.Value);
             command.Parameters.AddWithValue("@OriginalIssue", OriginalIssue == null ? (Object)DBNull.Value : (Object)OriginalIssue);
-            command.Parameters.AddWithValue("@SECUNIACache", SECUNIACache);
-            command.Parameters.AddWithValue("@BUGTRAQCache", BUGTRAQCache);
-            command.Parameters.AddWithValue("@MSCache", MSCache);
-            command.Parameters.AddWithValue("@CVECacheClob", CVECacheClob);
-            command.Parameters.AddWithValue("@Version", Version);
+            command.Parameters.AddWithValue("@SECUNIACache", (Object)SECUNIACache ?? DBNull.Value);
+            command.Parameters.AddWithValue("@BUGTRAQCache", (Object)BUGTRAQCache ?? DBNull.Value);
+            command.Parameters.AddWithValue("@MSCache", (Object)MSCache ?? DBNull.Value);
+            command.Parameters.AddWithValue("@CVECacheClob", (Object)CVECacheClob ?? DBNull.Value);
+            command.Parameters.AddWithValue("@Version", (Object)Version ?? DBNull.Value);
             command.Parameters.AddWithValue("@PayloadFilter2ID", PayloadFilter2ID);
 
             int iRowAffected = command.ExecuteNonQuery();
