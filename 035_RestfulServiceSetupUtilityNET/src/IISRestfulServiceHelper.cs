@@ -46,7 +46,7 @@ namespace RestfulServiceSetupUtility.NET
 
         public static string GetWebSite()
         {            
-            return Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\AlmeZo\\TVCS", "WebSite", "1").ToString();            
+            return (Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\AlmeZo\\TVCS", "WebSite", "1") ?? "1").ToString();            
         }
 
         

@@ -12,9 +12,9 @@ namespace AlmeZo.CALLEDOR.Migration
         //20190808: Migration in machine which cannot connect to internet also Timeout
         public void RevertToParentHandlerMapping()
         {
-            // Falls back to "1" only when the value is missing under an existing key. When the key
-            // itself is absent, GetValue returns null and ToString throws.
-            string iisSiteName = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "WebSite", "1").ToString();
+            // Falls back to "1" when the value is missing under an existing key, and also when the
+            // key itself is absent, where GetValue returns null.
+            string iisSiteName = (Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "WebSite", "1") ?? "1").ToString();
             string vDirPath = $@"IIS://localhost/W3SVC/{iisSiteName}/Root/WebApp";
             m_log.InfoFormat("[{0}] vDirPath = {1}", m_dbg, vDirPath);
             var vDirEntry = new DirectoryEntry(vDirPath);
