@@ -354,10 +354,10 @@ namespace ProductXmlMerger.UIMeta
     public class RegExValidators
     {
         /// <summary>
-        /// This is a single property, not a list, so it maps one RegExValidator element.
+        /// A list, like RangeValidator, so every RegExValidator element is kept.
         /// </summary>
         [XmlElement(ElementName = "RegExValidator")]
-        public RegExValidator RegExValidator { get; set; }
+        public List<RegExValidator> RegExValidator { get; set; }
     }
 
     [XmlRoot(ElementName = "Validators")]
