@@ -69,9 +69,11 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
                 {
                     IPHostEntry hostEntry = Dns.GetHostEntry(m_server);
 					
-                    IPAddress ipAddr = ( m_server == "127.0.0.1" ) ? IPAddress.Loopback : hostEntry.AddressList[0];
+                    // An IPv4 address is taken first, as IPCServer listens on IPv4 only.
+                    IPAddress ipAddr = ( m_server == "127.0.0.1" ) ? IPAddress.Loopback
+                        : Array.Find(hostEntry.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? hostEntry.AddressList[0];
                     IPEndPoint endpoint = new IPEndPoint(ipAddr, m_port);
-                    sock = new Socket(AddressFamily.InterNetwork,
+                    sock = new Socket(ipAddr.AddressFamily,
                         SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                     sock.Connect(endpoint);
                     // A socket that is not connected is dropped, and the break below ends the loop
