@@ -71,7 +71,14 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
         {
             try
             {
-                IPCSession session = new IPCSession(ar, new IPCResponseHandler(this.OnMessage));
+                try
+                {
+                    IPCSession session = new IPCSession(ar, new IPCResponseHandler(this.OnMessage));
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    // This client connection failed; keep accepting other connections
+                }
                 
                 // Accept is re-armed after each connection. Once the socket is closed, the next
                 // accept throws and is caught below.
