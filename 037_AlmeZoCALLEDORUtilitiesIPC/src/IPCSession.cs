@@ -27,7 +27,16 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
 
     private void ReadHeader(IAsyncResult ar)
     {
-      int numOfHeaderReadin = m_workSocket.EndReceive(ar);
+      int numOfHeaderReadin;
+      try
+      {
+        numOfHeaderReadin = m_workSocket.EndReceive(ar);
+      }
+      catch
+      {
+        Dispose();
+        return;
+      }
 
       if (numOfHeaderReadin != IPCMessageHeader.HeaderLength)
       {
@@ -42,16 +51,33 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
       else
       {
         m_workSocket.BeginReceive(m_recv_msg.Body, 0, (int)m_recv_msg.BodyLength, 0,
-                                    new AsyncCallback(ReadBody), null);
+                                    new AsyncCallback(ReadBody), 0);
       }
     }
 
     private void ReadBody(IAsyncResult ar)
     {
-      if (m_workSocket.EndReceive(ar) != m_recv_msg.BodyLength)
+      int numOfBodyReadin;
+      try
+      {
+        numOfBodyReadin = m_workSocket.EndReceive(ar);
+      }
+      catch
       {
         Dispose();
         return;
+      }
+      int totalBodyReadin = (int)ar.AsyncState + numOfBodyReadin;
+
+      if (totalBodyReadin != m_recv_msg.BodyLength && numOfBodyReadin == 0)
+      {
+        Dispose();
+        return;
+      }
+      else if (totalBodyReadin < m_recv_msg.BodyLength)
+      {
+        m_workSocket.BeginReceive(m_recv_msg.Body, totalBodyReadin, (int)m_recv_msg.BodyLength - totalBodyReadin, 0,
+                                    new AsyncCallback(ReadBody), totalBodyReadin);
       }
       else
       {

@@ -46,6 +46,31 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ServerAnswersAMessageWhoseBodyArrivesInTwoParts()
+        {
+            int port = ProgramRunner.FreePort();
+            using (var server = new IPCServer(port))
+            {
+                server.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
+                    response.AddInt16((short)(request.PopInt16() + 1)).AddUnicodeStr(request.PopUnicodeStr());
+                byte[] packet = new StreamBuffer().AddSalt(Helper.Secret).AddInt16(0x700).AddUnicodeStr("hello").MemStream.ToArray();
+                using (var client = new TcpClient("127.0.0.1", port))
+                {
+                    // the header and the first body bytes, then the rest of the body a moment later
+                    int first = IPCMessageHeader.HeaderLength + 3;
+                    client.Client.Send(packet, 0, first, SocketFlags.None);
+                    System.Threading.Thread.Sleep(300);
+                    client.Client.Send(packet, first, packet.Length - first, SocketFlags.None);
+                    var reply = new MemoryStream();
+                    client.GetStream().CopyTo(reply);
+                    var r = new IPCBufferReader(reply.ToArray());
+                    Assert.Equal(0x701, r.PopInt16());
+                    Assert.Equal("hello", r.PopUnicodeStr());
+                }
+            }
+        }
+
+        [Fact]
         public void ProcessInfoRegistersItsFreePortInTbProcessInfo()
         {
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ipc-" + Path.GetRandomFileName())).FullName;
