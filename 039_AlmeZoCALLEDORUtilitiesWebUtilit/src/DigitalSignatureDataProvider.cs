@@ -83,7 +83,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICryptographyUtility
 
                     // Sign
                     Byte[] result = SignHash(orignalHashData, ref errorcode);
-                    if (errorcode == 0 || result != null)
+                    if (errorcode == 0 && result != null)
                     {
                         signResult.Data.SignedData = HexStringFromBytes(result);
                     }
