@@ -213,9 +213,9 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule.Dao
                     break;
                 }
 
-                // Same rule as the insert: with no rows, rawGuid stays string.Empty and the method
-                // still reports SUCCESS.
-                errCode = (rawGuid != null) ? IacErrorCode.SUCCESS : IacErrorCode.SQL_NO_RESULT;
+                // With no rows, or when the row's RawGuid reads as null, the method reports
+                // SQL_NO_RESULT.
+                errCode = (dt.Rows.Count > 0 && rawGuid != null) ? IacErrorCode.SUCCESS : IacErrorCode.SQL_NO_RESULT;
             }
             catch (SqlException exc)
             {
