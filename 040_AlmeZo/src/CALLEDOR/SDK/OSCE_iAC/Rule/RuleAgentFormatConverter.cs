@@ -128,10 +128,10 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule
         /// <returns>The content in agent format.</returns>
         private static JObject GenerateClientRuleContentInJsonObject(RuleBodyModel body, string ruleGuid, bool isImport, out IacErrorCode statusCode)
         {
-            // When conversion fails, GenerateClientRuleContent returns null, and
-            // JObject.FromObject throws on null. A caller of this wrapper therefore gets an
-            // exception rather than a null result.
-            return JObject.FromObject(GenerateClientRuleContent(body, ruleGuid, isImport, out statusCode));
+            // When conversion fails, GenerateClientRuleContent returns null, and this wrapper
+            // then returns null as well, leaving the status code in place.
+            AgentFormatModel model = GenerateClientRuleContent(body, ruleGuid, isImport, out statusCode);
+            return model == null ? null : JObject.FromObject(model);
         }
 
         /// <summary>
@@ -630,7 +630,7 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Rule
                 return string.Format("['\"\\s]*\\Q{0}\\E['\"\\s]*",
                                          path.Replace(
                                              "////", 
-                                             "\\W+")
+                                             "\\E\\W+\\Q")
                                              .Replace(",", 
                                              "\\E\\x2c\\Q")
                                              .Replace("=", 
