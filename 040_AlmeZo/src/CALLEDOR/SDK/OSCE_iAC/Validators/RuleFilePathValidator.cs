@@ -239,10 +239,9 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Validators
             {
                 foreach (var x in RuleJsonValuesCollections.FILE_PATH_PRE_DEFINED_EXPRESSION.GetAllList())
                 {
-                    // Only leading backslashes are trimmed, so a reserved word after "/" never
-                    // equals x here; such a path passes the outer check but leaves StoreType and
-                    // Path unchanged.
-                    if (Path.TrimStart('\\').Equals(x))
+                    // Leading backslashes, or else leading "/", are trimmed before the reserved
+                    // word is compared with x.
+                    if ((Path.StartsWith(@"\") ? Path.TrimStart('\\') : Path.TrimStart('/')).Equals(x))
                     {
                         hasReserveWord = x;
                         countHasReserveWord++;
