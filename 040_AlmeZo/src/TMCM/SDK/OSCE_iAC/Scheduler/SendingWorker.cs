@@ -179,10 +179,19 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Scheduler
         /// <returns></returns>
         private bool CheckResponse(String responseStr)
         {
-            // A body that is not a JSON object throws here, outside the try blocks of SendData.
-            JObject responseObj = JsonConvert.DeserializeObject<JObject>(responseStr);
+            // A body that is not a JSON object is logged and counted as a failed send.
+            JObject responseObj;
+            try
+            {
+                responseObj = JsonConvert.DeserializeObject<JObject>(responseStr);
+            }
+            catch (Exception ex)
+            {
+                log.ErrorFormat("iAC => __{0}__: {1}: Exception: {2}", this.GetType().Name, MethodInfo.GetCurrentMethod().Name, ex.ToString());
+                return false;
+            }
 
-            if (responseObj["result"] != null)
+            if (responseObj != null && responseObj["result"] != null)
             {
                 Int32 responseResult = responseObj["result"].ToObject<Int32>();
                 log.DebugFormat("iAC => __{0}__: {1}: Response result: {2}", this.GetType().Name, MethodInfo.GetCurrentMethod().Name, responseResult);
