@@ -144,8 +144,8 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Validators
 
                     var sourceSelectorArray = body.sourceSelectors;
                     // Every selector is checked even after a failure, so all bad indexes are
-                    // collected. Because errCode is overwritten on each pass, after the loop it
-                    // reflects only the last selector.
+                    // collected. errCode is overwritten on each pass, so any recorded failure is
+                    // applied to it again after the loop.
                     for (int i = 0; i < sourceSelectorArray.Count; ++i)
                     {
                         // The cast throws if a selector is not a JSON object; the catch then
@@ -158,6 +158,11 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Validators
                         {
                             errorDetailArray.Add(i);
                         }
+                    }
+
+                    if (errorDetailArray.Count != 0)
+                    {
+                        errCode = IacErrorCode.GENERAL_INCORRECT_PARAMETER;
                     }
 
                     // errorDetailArray is filled here but never copied into errorDetails, so
