@@ -313,7 +313,10 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET.CmdHandler.Inventory
                 }
             }
 
-            listFunctionPool.Add(tableInfo.selectStmt);
+            if (!string.IsNullOrEmpty(tableInfo.selectStmt))
+            {
+                listFunctionPool.Add(tableInfo.selectStmt);
+            }
 
             m_log.DebugFormat("__CmdHandler_Inventory__: GenerateSQLFunctionStmt SQL statement = {0}", tableInfo.selectStmt);
 
