@@ -205,9 +205,8 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
 
             String strCALLEDORInstallPath = m_sysCfg.GetValueByParameterName("m_strTMS_InstallPath");
             String strCALLEDORExportSubPath = @"WebUI\WebApp\App_Data\exports\temp\";
-            // The name depends only on the current time to the second, so two exports started in
-            // the same second get the same path.
-            String strFilename = DateTime.Now.ToString("MMddyyyy_HHmmss") + "_" + @"UserEndpointDirectory.csv";
+            // The name combines the current time with the job ID, so each export gets its own path.
+            String strFilename = DateTime.Now.ToString("MMddyyyy_HHmmss") + "_" + strJobID + "_" + @"UserEndpointDirectory.csv";
 
             return strCALLEDORInstallPath + strCALLEDORExportSubPath + strFilename;
         }
@@ -263,9 +262,13 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
                 //write bstrQueryResult to CSV file
                 iCount = exportRows(m_StreamWriter, bstrQueryResult);
 
-                // If a page yields no rows (an empty or unparsable result), this count stops
-                // growing and the loop only ends when the total drops to zero or the job is
-                // cancelled.
+                // If a page yields no rows (an empty or unparsable result), the loop ends here and
+                // the export counts as done.
+                if (iCount == 0)
+                {
+                    m_nProgress = 100;
+                    break;
+                }
                 iAlreadyExportCount += iCount;
                 //+0:if total:500, nPageSize:1000, first query:iCount=500, totale:1000
                 //       then iAlreadyExportCount:500 
