@@ -74,8 +74,9 @@ namespace AlmeZo.iAC.CsslTree.Util
 
         void Dispose(int index)
         {
-            Stack[index].Dispose();
+            var enumerator = Stack[index];
             Stack.RemoveAt(index);
+            enumerator.Dispose();
         }
 
         /// <summary>
