@@ -102,6 +102,7 @@ namespace AlmeZo.iAC.CsslTree.Util
         private volatile MemoryStream _streamBuffer;
         private int _bufferPosition;
         private int _bufferLength;
+        private long _bytesRead;
 
 
         public Stream Input { get; }
@@ -136,6 +137,7 @@ namespace AlmeZo.iAC.CsslTree.Util
                 // Only refills when every buffered byte has been consumed; a read of 0 bytes means
                 // end of input.
                 _bufferLength = Input.Read(_buffer, 0, _buffer.Length);
+                _bytesRead += _bufferLength;
                 _bufferPosition = 0;
             }
             return _bufferLength > 0;
@@ -158,11 +160,13 @@ namespace AlmeZo.iAC.CsslTree.Util
         }
 
         /// <summary>
-        /// Input offset of the next unconsumed byte: the stream position minus the bytes read ahead
+        /// Input offset of the next unconsumed byte: the stream position (or the bytes read so far
+        /// when Input cannot seek) minus the bytes read ahead
         /// but not yet scanned. For example, with position 8192, length 8192 and buffer position
         /// 100 this gives 100.
         /// </summary>
-        private long CurrentStartPosition => Input.Position - (_bufferLength - _bufferPosition);
+        private long CurrentStartPosition =>
+            (Input.CanSeek ? Input.Position : _bytesRead) - (_bufferLength - _bufferPosition);
 
         /// <summary>
         /// Returns null at end of input. A start position that differs from the current one seeks
