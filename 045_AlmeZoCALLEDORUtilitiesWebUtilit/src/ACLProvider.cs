@@ -1050,7 +1050,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 
         /// <summary>
         /// Reads the collation of the database named in the connection string. The name is taken
-        /// from the text after "Initial Catalog=" up to the next ';'. For "Data Source=x;Initial
+        /// from the text after "Initial Catalog=" up to the next ';' or the end. For "Data Source=x;Initial
         /// Catalog=Db1;" the name is "Db1", with any surrounding double quotes trimmed. The key
         /// must match this exact spelling and case.
         /// </summary>
@@ -1063,8 +1063,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
 
                 var mydbname = "Initial Catalog=";
                 var startIndex = strConnectionString.IndexOf(mydbname) + mydbname.Length;
-                // If no ';' follows the name, endIndex is -1 and Substring throws.
+                // If no ';' follows the name, the name runs to the end of the string.
                 var endIndex = strConnectionString.IndexOf(';', startIndex);
+                if (endIndex < 0) endIndex = strConnectionString.Length;
                 var dbName = strConnectionString.Substring(startIndex, endIndex - startIndex).Trim('\"');
 
                 var getDbCollationQuery = "SELECT DATABASEPROPERTYEX(@DbName, 'Collation')";
@@ -1093,13 +1094,15 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
         public void UpdateUserResourcePermission(string strUserGuid, string[] strResourceGuids, int iPermission, string strConnectionString, DataTable aclTable)
         {
             var conn = new SqlConnection(strConnectionString);
+            SqlTransaction tran = null;
 
             try
             {
                 conn.Open();
+                tran = conn.BeginTransaction();
 
                 // 1. Clean up all permissions of the target user.
-                using (var comm = new SqlCommand("DELETE FROM tb_AccountResourceRelation WHERE AccountGuid = @AccountGuid ", conn))
+                using (var comm = new SqlCommand("DELETE FROM tb_AccountResourceRelation WHERE AccountGuid = @AccountGuid ", conn, tran))
                 {
                     comm.Parameters.Add("@AccountGuid", System.Data.SqlDbType.Char, 36).Value = strUserGuid;
                     comm.CommandTimeout = 120;
@@ -1109,6 +1112,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
                 // with no rights at all. The method returns before the temp table is created.
                 if (strResourceGuids == null || strResourceGuids.Length == 0)
                 {
+                    tran.Commit();
                     return;
                 }
                
@@ -1128,7 +1132,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
                         "ProductVersion"
                         );
                     m_logger.Debug(cmd);
-                    using (var cmdCreate = new SqlCommand(cmd, conn))
+                    using (var cmdCreate = new SqlCommand(cmd, conn, tran))
                         cmdCreate.ExecuteNonQuery();
                        
                     using (var dt = new System.Data.DataTable())
@@ -1170,7 +1174,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
                             }
 
                             // 3. Bulk copy from local to remote(SQL).
-                            using (var bc = new SqlBulkCopy(conn))
+                            using (var bc = new SqlBulkCopy(conn, SqlBulkCopyOptions.Default, tran))
                             {
                                 bc.BatchSize = 5000;
                                 bc.BulkCopyTimeout = 60;
@@ -1183,7 +1187,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
                             }
 
                             // 4. Update access right in tb_AccountResourceRelation
-                            using (var com = new SqlCommand("sp_InsertProductResource", conn))
+                            using (var com = new SqlCommand("sp_InsertProductResource", conn, tran))
                             {
                                 com.Parameters.Add("@AccountGuid", SqlDbType.VarChar, 36).Value = strUserGuid;
                                 com.Parameters.Add("@Permission", SqlDbType.Int).Value = iPermission;
@@ -1197,8 +1201,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
                     } 
                     // 5. Drop temporary table on remote(SQL).
                     cmd = string.Format("DROP TABLE {0}", "#TempEntityList");
-                    using (var cmdDrop = new SqlCommand(cmd, conn))
+                    using (var cmdDrop = new SqlCommand(cmd, conn, tran))
                         cmdDrop.ExecuteNonQuery();
+                    tran.Commit();
                 }
             }
             catch (SqlException e)

@@ -41,6 +41,24 @@ namespace Security.Tests
             Assert.Equal(eNode_Type.Product_Root, ACLProvider.MappingTypeFromUIToDM(TreeEntityType.Server));
         }
 
+        /// <summary>045: a user's resource rights are rebuilt from the folders given; the catalog may close the connection string.</summary>
+        [Fact]
+        public void AclProviderReplacesAUsersResourcePermissions()
+        {
+            string conn = StartDatabase(@"{ ""procedures"": { ""sp_InsertProductResource"": {} },
+                ""statements"": { ""DATABASEPROPERTYEX"": { ""results"": [ { ""columns"": [""nvarchar(128)""], ""rows"": [[""Latin1_General_CI_AS""]] } ] } },
+                ""tables"": { ""#TempEntityList"": [""Guid char(36)"", ""ProductType int"", ""EntityType int"", ""ProductVersion varchar(19)""] } }");
+            conn = conn.Replace(";Initial Catalog=db_ControlManager", "") + ";Initial Catalog=db_ControlManager";
+            var folders = new DataTable();
+            foreach (var column in new[] { "Guid", "ProductType", "Type", "ProductVersion" }) folders.Columns.Add(column);
+            folders.Rows.Add("G1", "", "Folder", "1.0");
+
+            new ACLProvider(ACLProvider.ACLProviderType.DATABASE).UpdateUserResourcePermission("U1", new[] { "G1" }, 5, conn, folders);
+            Assert.Contains("BULK #TempEntityList: 1 rows ('G1'", Log);
+            Assert.Contains("sp_InsertProductResource @AccountGuid='U1', @Permission=5", Log);
+            Assert.Contains("COMMIT TRANSACTION", Log);
+        }
+
         /// <summary>145: the AD site list and the compliance exception labels from the database.</summary>
         [Fact]
         public void AdWidgetSettingsReadSitesAndExceptionLabels()
