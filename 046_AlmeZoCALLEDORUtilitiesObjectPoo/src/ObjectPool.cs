@@ -29,7 +29,7 @@ namespace AlmeZo.CALLEDOR.Utilities.ObjectPooling
 
 		private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(typeof(ObjectPool));
 
-		private static int _defaultGrowSize = 2;
+		private int _defaultGrowSize = 2;
 
 		Type poolType;
 		bool canExhaust;
@@ -262,7 +262,7 @@ namespace AlmeZo.CALLEDOR.Utilities.ObjectPooling
 				throw new InvalidOperationException("Pool has not been created");
 
 			//second most imp :-)
-			if (pool.ContainsKey(pObj) == false)
+			if (canPoolType && pool.ContainsKey(pObj) == false)
 				throw new InvalidOperationException("Object was not created by this object pool");
 
 			//third dont bother
@@ -302,7 +302,7 @@ namespace AlmeZo.CALLEDOR.Utilities.ObjectPooling
 				string str = "Draw: Type not poolable, creating it";
 				logger.Fatal(str);
 				// Without a PoolableAttribute every Draw builds a new object that is not added to
-				// the pool, so a later Return of it throws because the pool does not contain it.
+				// the pool, so a later Return of it leaves it to the GC.
 				return CreatePoolObject();
 			}
 
@@ -319,8 +319,10 @@ namespace AlmeZo.CALLEDOR.Utilities.ObjectPooling
 
 			//Grow with default size, ok if fails throw exception to user 
 			//because it could not find any free object
-			if (Grow(-1))
-				return InternalDraw();
+			while (pObj == null && Grow(-1))
+				pObj = InternalDraw();
+			if (pObj != null)
+				return pObj;
 
 			if (this.canExhaust)
 			{
@@ -407,8 +409,8 @@ namespace AlmeZo.CALLEDOR.Utilities.ObjectPooling
 			
 			lock( oLockMe )
 			{ 
-				//default garow sizeis half of therange :-)
-				_defaultGrowSize = (this.preferedPoolSize - this.minPoolSize)/2;
+				//default garow sizeis half of therange, at least one :-)
+				_defaultGrowSize = Math.Max(1, (this.preferedPoolSize - this.minPoolSize)/2);
 				logger.Info("default grow size = "+ _defaultGrowSize);
 				this.canExhaust = canExhaust;
 				this.oConfig = oConfig;
