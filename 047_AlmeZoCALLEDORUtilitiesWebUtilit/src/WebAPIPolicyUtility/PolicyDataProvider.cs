@@ -19,8 +19,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIPolicyUtility
 {
     /// <summary>
     /// Builds the policy-targeting views of the directory organizational unit tree and deletes
-    /// policy-to-resource mappings. Holds no unmanaged state, so disposal only records that it
-    /// happened.
+    /// policy-to-resource mappings. Disposal releases the shared PolicyDatabaseUtility used for
+    /// mapping deletes.
     /// </summary>
     public class PolicyDataProvider : IDisposable
     {
@@ -435,13 +435,17 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIPolicyUtility
         }
 
         /// <summary>
-        /// There are no resources to release; the flag only makes repeated calls harmless.
+        /// Releases the shared PolicyDatabaseUtility; the flag makes repeated calls harmless.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (m_disposed)
             {
                 return;
+            }
+            if (disposing && m_PolicyDBUtil != null)
+            {
+                m_PolicyDBUtil.Dispose();
             }
             m_disposed = true;
         }
