@@ -126,7 +126,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.RoleManager
                 try
                 {
                     using (SqlConnection conn = new SqlConnection(connectionString))
-                    using (SqlCommand command = new SqlCommand("SELECT menuid FROM tb_AccountMenuRelation WHERE accguid = @AccountTypeID", conn))
+                    using (SqlCommand command = new SqlCommand("SELECT menuid, permission FROM tb_AccountMenuRelation WHERE accguid = @AccountTypeID", conn))
                     {
                         // The value is sent as fixed-length CHAR(36), which is the length of a
                         // hyphenated GUID string.

@@ -203,5 +203,16 @@ namespace Security.Tests
             Assert.Equal(new[] { "Administrators", "Operators" }, provider.GetRolesForUser("alice"));
             Assert.Contains("@Username='alice'", File.ReadAllText(Path.Combine(home, "log.txt")));
         }
+
+        /// <summary>A role's menus with their permissions, as tb_AccountMenuRelation answers the columns asked for.</summary>
+        [Fact]
+        public void RoleMenuListCarriesEachMenusPermission()
+        {
+            string conn = StartDatabase(@"{ ""statements"": {
+                ""SELECT menuid, permission FROM tb_AccountMenuRelation"": { ""results"": [ { ""columns"": [""menuid nvarchar(10)"", ""permission int""], ""rows"": [[""M1"", 3], [""M2"", 1]] } ] },
+                ""SELECT menuid FROM tb_AccountMenuRelation"": { ""results"": [ { ""columns"": [""menuid nvarchar(10)""], ""rows"": [[""M1""], [""M2""]] } ] } } }");
+            var menus = new CALLEDOR_Role("R1", "C1", "CM1", "Auditors", "Audit", 2, 1, 0).GetAclMenuList(conn);
+            Assert.Equal(new[] { ("M1", 3), ("M2", 1) }, menus.Select(m => (m.Key, m.Value)));
+        }
     }
 }
