@@ -192,7 +192,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.RoleManager
                                 // A pair that is already a member is skipped, so repeated names or
                                 // existing memberships do not reach sp_InsertUserInRole. On a SQL
                                 // error IsUserInRole returns false, so the insert is attempted.
-                                if (!IsUserInRole(_username, _rolename))
+                                if (!IsUserInRole(_username, _rolename, conn, sqlTran))
                                 {
                                     paramUsername.Value = _username;
                                     paramRolename.Value = _rolename;
@@ -488,7 +488,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.RoleManager
                             {
                                 // Pairs that are not members are logged as warnings and skipped,
                                 // so the stored procedure is only called for existing memberships.
-                                if (!IsUserInRole(_username, _rolename))
+                                if (!IsUserInRole(_username, _rolename, conn, sqlTran))
                                 {
                                     m_log.Warn(string.Format("User, {0}, is not in specified account type : {1}. ", _username, _rolename));
                                     continue;
@@ -905,6 +905,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.RoleManager
                     catch (SqlException e)
                     {
                         m_log.Error(string.Format("SQL Exception : Delete account type, {0}, fail! ", strRoleGuid), e);
+                        return false;
                     }
                 }
 
@@ -1283,6 +1284,28 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.RoleManager
         private void InitLog4net()
         {
             XmlConfigurator.Configure(new System.IO.FileInfo(MemberShipProviderUtility.GetLoggerLocation()));
+        }
+
+        /// <summary>
+        /// Membership check on the caller's connection and transaction. Returns false on a SQL error.
+        /// </summary>
+        private bool IsUserInRole(string username, string rolename, SqlConnection conn, SqlTransaction tran)
+        {
+            using (SqlCommand cmd = new SqlCommand("SELECT COUNT(*) FROM v_UsersInRoles \r\n" +
+                                        "WHERE Username = @Username AND Rolename = @Rolename", conn, tran))
+            {
+                cmd.Parameters.Add("@Username", SqlDbType.NVarChar, 64).Value = username;
+                cmd.Parameters.Add("@Rolename", SqlDbType.NVarChar, 64).Value = rolename;
+                try
+                {
+                    return (int)cmd.ExecuteScalar() > 0;
+                }
+                catch (SqlException e)
+                {
+                    m_log.Error(string.Format("SQL Exception : Is user, {0}, in specified account type : {1}. ", username, rolename), e);
+                    return false;
+                }
+            }
         }
 
         #endregion
