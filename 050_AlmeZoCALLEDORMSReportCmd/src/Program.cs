@@ -479,6 +479,7 @@ namespace AlmeZo.CALLEDOR.MSReportCmd
                         Console.WriteLine("There is a subreport for different ones");
                         isMultipleReportSubreport = true;
                         string outputSubReportName = string.Empty;
+                        int groupFirstIndex = ReportList.Count;
                         foreach (var subReport in reportList)
                         {
                             ProfileGroup subReportGroup = configDoc.QueryReportName(subReport.ID).FirstOrDefault();
@@ -493,11 +494,17 @@ namespace AlmeZo.CALLEDOR.MSReportCmd
                                 Console.WriteLine(string.Format("The subReport {0} format is XLSX", rootID_FilePathNameValue));
                                 Console.WriteLine(string.Format("It is the same name = {0}", ReportList.Exists(t => Path.GetFileNameWithoutExtension(t.Item4) == Path.GetFileNameWithoutExtension(rootID_FilePathNameValue))));
 
-                                // An XLSX entry whose base name matches one already listed gets a
-                                // "2" suffix so its output does not overwrite the earlier file.
+                                // An XLSX entry whose base name matches one already listed gets the
+                                // first free number suffix from "2" so its output does not overwrite
+                                // an earlier file.
                                 if (ReportList.Exists(t => Path.GetFileNameWithoutExtension(t.Item4) == Path.GetFileNameWithoutExtension(rootID_FilePathNameValue)))
                                 {
-                                    outputSubReportName = Path.Combine(Path.GetDirectoryName(rootID_FilePathNameValue), Path.GetFileNameWithoutExtension(rootID_FilePathNameValue) + "2." + subReport.Extension.Format.ToLower());
+                                    int suffix = 2;
+                                    do
+                                    {
+                                        outputSubReportName = Path.Combine(Path.GetDirectoryName(rootID_FilePathNameValue), Path.GetFileNameWithoutExtension(rootID_FilePathNameValue) + suffix + "." + subReport.Extension.Format.ToLower());
+                                        suffix++;
+                                    } while (ReportList.Exists(t => t.Item4 == outputSubReportName));
                                 }
                                 else
                                 {
@@ -522,8 +529,8 @@ namespace AlmeZo.CALLEDOR.MSReportCmd
                         // The first multi-format entry replaces this group's subreport, so the
                         // first export renders it; the rest are rendered in the loop after the
                         // first export.
-                        strSubName = ReportList.FirstOrDefault().Item1;
-                        strSubRPTPathName = ReportList.FirstOrDefault().Item2;
+                        strSubName = ReportList[groupFirstIndex].Item1;
+                        strSubRPTPathName = ReportList[groupFirstIndex].Item2;
 
                         // Writes 0 into a .log marker beside the outputs while the multiple report
                         // is in progress; it is deleted after a successful zip, or overwritten
