@@ -27,7 +27,7 @@ namespace TMCMStatusCheckTool
             var ret = ReturnCode.SAAS_ERROR_CODE.General;
             try
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 ret = new ServicesUtility().CheckTMCMServicesStatus();
             }
             catch (Exception ex)
