@@ -19,6 +19,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIContactGroupsUtility
         private static WebConnectionStrings m_webConnStr = null;
         private static string m_strConn;
 
+        // Serialises the address-book rebuild and the cleanups that depend on it.
+        private static readonly object m_addressBookSync = new object();
+
         private static readonly ILog m_log = LogManager.GetLogger(typeof(ContactGroupsDatabaseUtility));
         public ContactGroupsDatabaseUtility()
         {
@@ -488,15 +491,18 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIContactGroupsUtility
                 // the current users. The two cleanups that follow delete any non-group relation
                 // row whose user is no longer in the address book. Running them before the refill
                 // would delete rows for every user.
-                RemoveUsersForSyncLatestAccount();
-                // Get Avaliabe Table
-                rootObject.Data.availables = GetAvailableUsers();
+                lock (m_addressBookSync)
+                {
+                    RemoveUsersForSyncLatestAccount();
+                    // Get Avaliabe Table
+                    rootObject.Data.availables = GetAvailableUsers();
 
-                // Delete unused table in the database
-                DeleteUGNtfRecordsWithDeletedGroupID();
+                    // Delete unused table in the database
+                    DeleteUGNtfRecordsWithDeletedGroupID();
 
-                // Delete unused table in the database
-                DeleteUserGroupRecordsWithDeletedGroupID();
+                    // Delete unused table in the database
+                    DeleteUserGroupRecordsWithDeletedGroupID();
+                }
 
                 // Get group user information
                 strSelectedUser = GetGroupSelectedUsers(strGroupID);
