@@ -36,12 +36,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPILogSearchUtility
             // Guid.
             m_log.DebugFormat("__WebAPILogSearchUtility__: [{0}]: request.DestView= {1}, request.SrcDOCGUID={2}", MethodBase.GetCurrentMethod().Name, m_request.DestView, m_request.SrcDOCGUID);
             QueryDocWrapper queryDocument = new QueryDocWrapper();
-            // Logging the failure does not stop the method; the scope step below reads
-            // m_lastUIQuery directly, so a null saved query fails there rather than here.
+            // The scope step below reads m_lastUIQuery directly, so a saved query that cannot be
+            // loaded is logged and the method returns null.
             m_lastUIQuery = AdHocQuery.AdHocQuery.LoadUntranslatedSavedQueryDoc(m_user.UserGuid, m_request.SrcDOCGUID, m_connStr);
             if (m_lastUIQuery == null)
             {
                 m_log.ErrorFormat("__WebAPILogSearchUtility__: [{0}]: Can't load latest UI query doc from DB. srcDOCGUID={1}", MethodBase.GetCurrentMethod().Name, m_request.SrcDOCGUID);
+                return null;
             }
             queryDocument.ViewID = m_request.DestView;
             // Enum.Parse throws if the view type text from UIMeta is not a ViewType name,
