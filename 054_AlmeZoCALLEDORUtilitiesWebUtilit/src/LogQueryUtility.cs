@@ -187,8 +187,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPILogSearchUtility
 
                     advancedFilters.Add(archiveFilter);
 
-                    // As above, a criterion with no values throws on Values[0].
-                    m_log.DebugFormat("__WebAPILogSearchUtility__: [{0}]: Advanced Filter={1}, {2}, {3}, {4} . ", MethodBase.GetCurrentMethod().Name, archiveFilter.FieldID, archiveFilter.OpID, archiveFilter.Values[0], archiveFilter.MatchCondition);
+                    // A criterion with no values logs an empty first value.
+                    m_log.DebugFormat("__WebAPILogSearchUtility__: [{0}]: Advanced Filter={1}, {2}, {3}, {4} . ", MethodBase.GetCurrentMethod().Name, archiveFilter.FieldID, archiveFilter.OpID, (archiveFilter.Values.Count > 0 ? archiveFilter.Values[0] : ""), archiveFilter.MatchCondition);
                 }
             }
         }
