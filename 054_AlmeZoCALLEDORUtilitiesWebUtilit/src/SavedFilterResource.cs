@@ -165,8 +165,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPILogSearchUtility
 
         /// <summary>
         /// Saves a filter by name: when the user already has write access to a filter of that name
-        /// it is updated in place, otherwise a new one is inserted. Unlike the other actions, a
-        /// failure returns the raw exception text instead of a JSON response.
+        /// it is updated in place, otherwise a new one is inserted. A failure returns
+        /// InternalError in the meta.
         /// </summary>
         public string SaveFilterSetting(string strParm, CALLEDOR_MembershipUser m_user)
         {
@@ -223,7 +223,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPILogSearchUtility
                 ecCode = LogSearchError.InternalError;
                 m_log.DebugFormat("__WebAPILogSearchUtility__:{0},Save filter setting failed. {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, exp.ToString());
                 
-                return exp.ToString();
+                response.Meta = ReturnCodeUtility.CreateMeta(ecCode, m_stringTable, string.Empty);
+                return Newtonsoft.Json.JsonConvert.SerializeObject(response);
             }
             response.Meta = ReturnCodeUtility.CreateMeta(ecCode, m_stringTable, string.Empty);
             var strResponse = Newtonsoft.Json.JsonConvert.SerializeObject(response);
