@@ -302,7 +302,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPILogSearchUtility
                 }
             }
 
-            if (request.SortBy != string.Empty)
+            if (!string.IsNullOrEmpty(request.SortBy))
             {
                 m_log.DebugFormat("__WebAPILogSearchUtility__: {0}: Add order by item. SortBy={1}", System.Reflection.MethodBase.GetCurrentMethod().Name, request.SortBy);
 
