@@ -174,7 +174,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities
                         }
                         catch (Exception excp)
                         {
-                            if (smtpClient.EnableSsl)
+                            if (smtpClient.EnableSsl && smtpClient.Credentials == null)
                             {
                                 m_log.WarnFormat("SendMail: Fail to send mail to '{0}' through SSL. Retry with non-SSL. Exception={1}",
                                     strRecipientMailAddr, excp.ToString());
@@ -187,7 +187,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities
 
                         // Some SMTP servers will not response to the SSL socket. But we don't known which SMTP servers are "special".
                         // We don't know the server is "special" or not.
-                        // Fortunately, they can work under non-SSL mode. We fallback to non-SSL mode to send the email.
+                        // Fortunately, they can work under non-SSL mode. We fallback to non-SSL mode to send the email when no credentials are set.
                         if (!bRtn)
                         {
                             smtpClient.EnableSsl = false;
