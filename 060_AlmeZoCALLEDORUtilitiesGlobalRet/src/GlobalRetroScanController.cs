@@ -1039,6 +1039,7 @@ namespace AlmeZo.CALLEDOR.Utilities.GlobalRetroScanController
                                 catch (SqlException e)
                                 {
                                     m_log.ErrorFormat("Bulk insert SQL Exception : DBResult {0} error. ", e);
+                                    return -1;
                                 }
                                 catch (Exception e)
                                 {
