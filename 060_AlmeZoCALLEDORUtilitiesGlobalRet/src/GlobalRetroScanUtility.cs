@@ -90,6 +90,10 @@ namespace AlmeZo.CALLEDOR.Utilities.GlobalRetroScanController
         /// </summary>
         private static readonly ILog m_log = LogManager.GetLogger(typeof(GlobalRetroScanUtility));
         /// <summary>
+        /// Serializes use of the static GlobalRetroScanCommon user and tracking ID across instances.
+        /// </summary>
+        private static readonly object s_objTrackingLock = new object();
+        /// <summary>
         /// Per-instance user, copied into the static GlobalRetroScanCommon.User before tracking is
         /// written.
         /// </summary>
@@ -199,6 +203,8 @@ namespace AlmeZo.CALLEDOR.Utilities.GlobalRetroScanController
         {
             // Check global retro scan server status
             enGlobalRetroScanStatus enRetroScanStatus = GetGlobalRetroScanStatus(strEventContent);
+            lock (s_objTrackingLock)
+            {
             // Copied before the early returns so a tracking write below uses this instance's user
             // and tracking ID.
             GlobalRetroScanCommon.User = User;
@@ -283,6 +289,7 @@ namespace AlmeZo.CALLEDOR.Utilities.GlobalRetroScanController
             // 0 success, -1 database error, -2 no supporting server, otherwise the procedure's own
             // code.
             return iResult;
+            }
         }
 
         /// <summary>
