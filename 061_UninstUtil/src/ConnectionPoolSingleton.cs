@@ -16,7 +16,7 @@ namespace UninstUtil
             int poolMin = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", "DbPoolMin", 10);
 
             int poolMax = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", "DbPoolMax", 200);
-            int poolTimeout = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", "DbPoolMax", 50);
+            int poolTimeout = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", "DbPoolMaxTimeout", 50);
 
             Logger.Debug(string.Format("WEB_APP_VIRTUAL_PATH : [{0}], SYSTEM_DATABASE_CONNECTION_STRING : [{1}]", "/WebApp", "db_CMConnectionString"));
 

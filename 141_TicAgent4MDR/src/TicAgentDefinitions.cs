@@ -186,7 +186,8 @@ namespace TicAgent4MDR
         {
             int max = Convert.ToInt32(TMCMRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMax", 200));
             int min = Convert.ToInt32(TMCMRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMin", 10));
-            ConnPool = new TmConnectionPool(max, min, max, new SystemConnectionStrings("/WebApp", "db_CMConnectionString"));
+            int timeout = Convert.ToInt32(TMCMRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMaxTimeout", 50));
+            ConnPool = new TmConnectionPool(max, min, timeout, new SystemConnectionStrings("/WebApp", "db_CMConnectionString"));
         }
 
         public static ConnectionPoolSingleton Instance()

@@ -14,9 +14,9 @@ namespace AlmeZo.CALLEDOR.LogProcessor
             int min = (int)CALLEDORRegistry.GetValue("\\Package\\CALLEDOR\\LogProcessor", "DbPoolMin", 10);
 
             int max = (int)CALLEDORRegistry.GetValue("\\Package\\CALLEDOR\\LogProcessor", "DbPoolMax", 200);
-            // The increment reads the same DbPoolMax value as max, so the 50 default applies only
-            // when that value is absent.
-            int increment = (int)CALLEDORRegistry.GetValue("\\Package\\CALLEDOR\\LogProcessor", "DbPoolMax", 50);
+            // The third pool argument is the connection timeout, read from DbPoolMaxTimeout with
+            // 50 as default.
+            int increment = (int)CALLEDORRegistry.GetValue("\\Package\\CALLEDOR\\LogProcessor", "DbPoolMaxTimeout", 50);
 
             Logger.Instance.Debug(string.Format("WEB_APP_VIRTUAL_PATH : [{0}], SYSTEM_DATABASE_CONNECTION_STRING : [{1}]", "/WebApp", "db_CMConnectionString"));
 

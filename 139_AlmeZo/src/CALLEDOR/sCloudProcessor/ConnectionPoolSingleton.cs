@@ -18,16 +18,16 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor
         /// </summary>
         public ConnectionPoolSingleton()
         {
-            // Registry defaults apply when a value is absent: min 10, max 200, per-process 50.
+            // Registry defaults apply when a value is absent: min 10, max 200, timeout 50.
             int dbPoolMin = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", (string)"DbPoolMin", 10);
             int dbPoolMax = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", (string)"DbPoolMax", 200);
-            int dbPoolMaxProcess = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", (string)"DbPoolMax", 50);
+            int dbPoolMaxProcess = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", (string)"DbPoolMaxTimeout", 50);
             Logger.Instance.Debug(string.Format("WEB_APP_VIRTUAL_PATH : [{0}], SYSTEM_DATABASE_CONNECTION_STRING : [{1}]", "/WebApp", "db_CMConnectionString"));
 
             IConnectionString connStr = new SystemConnectionStrings("/WebApp", "db_CMConnectionString");
             
             Logger.Instance.Debug(string.Format("ConnectionString : [{0}]", connStr));
-            // Argument order is max, min, per-process max, then the connection string.
+            // Argument order is max, min, connection timeout, then the connection string.
             connPool_ = new TmConnectionPool(dbPoolMax, dbPoolMin, dbPoolMaxProcess, connStr);
         }
 

@@ -24,9 +24,9 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET
             // when the values are absent; the cast assumes the stored value is an integer.
             int maxPoolSize = (int)CALLEDORRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMax", 200);
             int minPoolSize = (int)CALLEDORRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMin", 10);
-            // This reads the same DbPoolMax value as the maximum size, so the 50 default applies
-            // only when that value is absent.
-            int maxPoolIdleCount = (int)CALLEDORRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMax", 50);
+            // The third pool argument is the connection timeout, read from DbPoolMaxTimeout with
+            // 50 as default.
+            int maxPoolIdleCount = (int)CALLEDORRegistry.GetValue(@"\Package\TMCM\LogProcessor", "DbPoolMaxTimeout", 50);
 
             Logger.Instance.Debug(string.Format("WEB_APP_VIRTUAL_PATH : [{0}], SYSTEM_DATABASE_CONNECTION_STRING : [{1}]", "/WebApp", "db_CMConnectionString"));
             // The connection string is resolved by web application path and setting name rather
