@@ -126,7 +126,7 @@ namespace UninstUtil
                 pReq.ContentLength = content.Length;
                 pReq.Timeout = m_MDR_DeployProductTimeout * 1000;
 
-                ServicePointManager.ServerCertificateValidationCallback = delegate (object s, System.Security.Cryptography.X509Certificates.X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return true; };
+                pReq.ServerCertificateValidationCallback = delegate (object s, System.Security.Cryptography.X509Certificates.X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None; };
 
                 AlmeZo.CALLEDOR.Web.Utilities.WebApiSessionIDHelper sessionHelper = new AlmeZo.CALLEDOR.Web.Utilities.WebApiSessionIDHelper();
                 sessionHelper.AttachWebApiSessionID(this.m_protocol, this.m_server, this.m_prot, ref pReq);
