@@ -1508,6 +1508,18 @@ namespace WidgetSettingReplicator
                 Console.WriteLine(strInformationToCustomer);
                 strInformationToCustomer = string.Format("ERROR:When commit change to sqlite database file. {0}", ex.Message);
                 logger.Debug(strInformationToCustomer);
+                try
+                {
+                    // Put the original database back at the live path if the swap stopped midway.
+                    if (!File.Exists(m_strHomeDirectory + m_strSQLiteFilePath + m_strSQLiteFileName) && File.Exists(m_strHomeDirectory + m_strSQLiteFilePath + "temp.db"))
+                    {
+                        File.Move(m_strHomeDirectory + m_strSQLiteFilePath + "temp.db", m_strHomeDirectory + m_strSQLiteFilePath + m_strSQLiteFileName);
+                    }
+                }
+                catch (Exception exRestore)
+                {
+                    logger.Debug(string.Format("ERROR:When restoring sqlite database file. {0}", exRestore.Message));
+                }
                 AccountCreator.CreateAccountRollback();
             }            
             logger.Debug(string.Format("WidgetSettingReplicator: <<<<< Leave {0}", MethodBase.GetCurrentMethod().Name));
@@ -1705,9 +1717,16 @@ namespace WidgetSettingReplicator
                             command.Dispose();
                         }
 
-                        // Any existing userdata for the target is not deleted here. Only rows
-                        // under the old id become orphans and are removed later. Rows already
-                        // under the new id would be duplicated.
+                        // Any userdata already under the target's new id is cleared first, since
+                        // SQLite may reissue the old id. Rows under another old id become orphans
+                        // and are removed later.
+                        using (SQLiteCommand command = new SQLiteCommand("DELETE FROM userdata WHERE uid=@TargetUid", conn))
+                        {
+                            command.Parameters.Add(new SQLiteParameter("TargetUid", strTargetUserID));
+                            command.ExecuteNonQuery();
+                            command.Dispose();
+                        }
+
                         using (SQLiteCommand command = new SQLiteCommand("INSERT INTO userdata(uid,wid,modname,data,pid,widget_key,param)" +
                     "SELECT @TargetUid as uid," +
                     "wid as wid," +
