@@ -27,11 +27,28 @@ namespace WidgetSettingReplicator
             try
             {
                 // Swaps the live database and the backup through temp.db, in three moves that must
-                // run in this order. If a later move fails, the live file may be left under the
-                // temp name.
+                // run in this order. If a later move fails, the earlier moves are undone before the
+                // error is reported.
                 File.Move(Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\tmwf.db", Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\temp.db");
-                File.Move("./WidgetAccountReplicator_Debug/tmwf-bak.db", Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\tmwf.db");
-                File.Move(Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\temp.db", "./WidgetAccountReplicator_Debug/tmwf-bak.db");
+                try
+                {
+                    File.Move("./WidgetAccountReplicator_Debug/tmwf-bak.db", Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\tmwf.db");
+                }
+                catch
+                {
+                    File.Move(Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\temp.db", Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\tmwf.db");
+                    throw;
+                }
+                try
+                {
+                    File.Move(Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\temp.db", "./WidgetAccountReplicator_Debug/tmwf-bak.db");
+                }
+                catch
+                {
+                    File.Move(Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\tmwf.db", "./WidgetAccountReplicator_Debug/tmwf-bak.db");
+                    File.Move(Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\temp.db", Program.m_strHomeDirectory + "\\WebUI\\WebApp\\widget\\repository\\db\\sqlite\\tmwf.db");
+                    throw;
+                }
                 // These run only after all three moves succeed. If any move throws, the catch
                 // skips both rollbacks.
                 AccountCreator.CreateAccountRollback();
@@ -120,15 +137,14 @@ namespace WidgetSettingReplicator
                                         // wrapping.
                                         strScopeMatch = strScopeMatch.Remove(strScopeMatch.Length - 2, 2).Remove(0, 2);
                                         strScopeMatch = strScopeMatch.Replace("\\", "");
-                                        // If "scope":{ is not present, IndexOf returns -1 and
-                                        // Substring throws. The outer catch then triggers the
-                                        // account rollback for the whole run.
+                                        // If "scope":{ is not present, the text is emptied and
+                                        // the widget gets an empty scope.
                                         int iStart = strScopeMatch.IndexOf("scope\":{");
-                                        strScopeMatch = strScopeMatch.Substring(iStart);
+                                        strScopeMatch = iStart < 0 ? "" : strScopeMatch.Substring(iStart);
                                         // Keeps only the text up to the first closing brace, so
                                         // only identifiers inside the scope object are collected.
                                         int iEnd = strScopeMatch.IndexOf("}");
-                                        strScopeMatch = strScopeMatch.Substring(0, iEnd);
+                                        strScopeMatch = iEnd < 0 ? "" : strScopeMatch.Substring(0, iEnd);
 
                                         // Matches a 12-8-4-4-4 hex pattern, e.g.
                                         // "0123456789ab-01234567-0123-4567-89ab". Every match is
