@@ -84,7 +84,7 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.ADFS
                 if ((Uri.TryCreate(settings.ServerIDUri, UriKind.Absolute, out uriTest) && (uriTest.Scheme == Uri.UriSchemeHttp || uriTest.Scheme == Uri.UriSchemeHttps)) &&
                     (Uri.TryCreate(settings.ServerSSOUrl, UriKind.Absolute, out uriTest) && (uriTest.Scheme == Uri.UriSchemeHttp || uriTest.Scheme == Uri.UriSchemeHttps)))
                 {
-                    string strServerCertContent = settings.ServerCertContent.Replace("-----BEGIN CERTIFICATE-----", "").Replace("-----END CERTIFICATE-----", "");
+                    string strServerCertContent = (settings.ServerCertContent ?? string.Empty).Replace("-----BEGIN CERTIFICATE-----", "").Replace("-----END CERTIFICATE-----", "");
                     strServerCertContent = Regex.Replace(strServerCertContent, @"\t|\n|\r", "");
 
                     try
