@@ -20,12 +20,12 @@ namespace CydaNia
 
         public static void WriteLine ( LogLevel logLevel, string traceMessage )
         {
-            WriteLine ( logLevel, traceMessage, TraceEventType.Information, 0 );
+            WriteLine ( Assembly.GetCallingAssembly ( ).GetName ( ).Name, logLevel, traceMessage, TraceEventType.Information, 0 );
         }
 
         public static void WriteLine(LogLevel logLevel, string traceMessage, TraceEventType logType)
         {
-            WriteLine(logLevel, traceMessage, logType, 0);
+            WriteLine(Assembly.GetCallingAssembly().GetName().Name, logLevel, traceMessage, logType, 0);
         }
 
         public static void WriteLine ( LogLevel logLevel, string traceMessage, TraceEventType logType, int logMessageNumber )
@@ -60,7 +60,7 @@ namespace CydaNia
                 // Tab-separated fields are LOG_WRITE, local seconds since 1970-01-01, process id,
                 // thread id, the constant 5, file, line and message. For example, 00:01:30 on that
                 // day gives 90.
-                pipe.PipeSend ( "LOG_WRITE\t" + (DateTime.Now.ToLocalTime () - (new DateTime ( 1970, 1, 1 )).ToLocalTime ()).TotalSeconds + "\t" + Process.GetCurrentProcess ( ).Id + "\t" + Thread.CurrentThread.ManagedThreadId + "\t" + 5 + "\t" + Path.GetFileName(frame.GetFileName()) + "\t" + frame.GetFileLineNumber() + "\t" + sMsg );
+                pipe.PipeSend ( "LOG_WRITE\t" + (DateTime.Now.ToLocalTime () - (new DateTime ( 1970, 1, 1 ))).TotalSeconds + "\t" + Process.GetCurrentProcess ( ).Id + "\t" + Thread.CurrentThread.ManagedThreadId + "\t" + 5 + "\t" + Path.GetFileName(frame.GetFileName()) + "\t" + frame.GetFileLineNumber() + "\t" + sMsg );
             }
         }
 
