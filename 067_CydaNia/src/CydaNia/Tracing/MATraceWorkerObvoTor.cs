@@ -28,7 +28,7 @@ namespace CydaNia.Tracing
         private static readonly MATraceListener mtl = new MATraceListener();
 
         public MATraceWorkerObvoTor() 
-            : this(Assembly.GetCallingAssembly().GetName().Name)
+            : this((Assembly.GetEntryAssembly() ?? Assembly.GetCallingAssembly()).GetName().Name)
         {
         }
 
