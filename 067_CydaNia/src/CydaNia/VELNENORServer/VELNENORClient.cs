@@ -350,6 +350,12 @@ namespace CydaNia.VELNENORServer
                         break;
                 }
 
+                if (rtv == null)
+                {
+                    MATrace.WriteLine(MATrace.LogLevel.Engineering, String.Format("{0} return from server WITHOUT rtv", strMethodName));
+                    return null;
+                }
+
                 if (rtv.Result == Types.ServerResponceResult.InvalidCommKey)
                 {
                     MATrace.WriteLine(MATrace.LogLevel.Engineering, String.Format("{0} need to re-send a comm key!!!!", strMethodName));
