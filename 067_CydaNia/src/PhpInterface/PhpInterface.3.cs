@@ -733,6 +733,10 @@ namespace PhpInterface
                                  + item.Minute
                                  + "\"}}";
                         }
+                        else
+                        {
+                            json = "{\"response_code\":\"3002\",\"response_info\":null}";
+                        }
                     }
                     else
                     {
