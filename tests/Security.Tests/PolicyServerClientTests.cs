@@ -59,6 +59,21 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AddingUsersThatAllSucceedReportsSuccess()
+        {
+            int errorCode = 0;
+            var log = Run(@", ""POST /VELNENORService/user?action=create&importadusers=true"": { ""Value"": [ { ""UserID"": ""amy"", ""ResponseCode"": 0 } ] }",
+                (php, url) =>
+                {
+                    Assert.True(php.Connect("admin", "pw", url, "Ent", 15, null, ref errorCode));
+                    Assert.True(php.AddMultiNewUsers(new[] { "amy" }, new[] { "Amy" }, new[] { "Lee" }, new[] { "7" }, new[] { "amy@example.com" },
+                        new[] { false }, new[] { "User" }, new[] { false }, new[] { "NoPassword" }, new[] { false }, new string[] { null }));
+                    Assert.Equal("{\"ok\":\"1\",\"data\":[]}", php.userResult);
+                });
+            Assert.Contains("\"UserID\":\"amy\"", log);
+        }
+
+        [Fact]
         public void NonAdministratorIsRefused()
         {
             int errorCode = 0;

@@ -583,7 +583,7 @@ namespace PhpInterface
                     }
                     ret = ret + "]}";
                     userResult = responceString2 + ret;
-                    return false;
+                    return !allOk;
                 }
                 // Only reached when the server returns no per-user results.
                 ret = "{\"ok\":\"1\",\"data\":[]}";
@@ -637,7 +637,7 @@ namespace PhpInterface
                     {
                         responceString2 = "{\"ok\":\"1\"}";
                         userResult = responceString2;
-                        return false;
+                        return true;
                     }
                 }
             }
