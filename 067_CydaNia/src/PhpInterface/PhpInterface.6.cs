@@ -637,7 +637,7 @@ namespace PhpInterface
             CydaNia.VELNENORServer.Types.ServerResponce gResponce = velnenorClient.PostUri(gUri, postContent);
             checkTokenFromResponce(gResponce);
 
-            if (gResponce.Result == ResultCode.RESULT_SUCCEEDED)
+            if (gResponce != null && gResponce.Result == ResultCode.RESULT_SUCCEEDED)
             {
                 // Return the query device list
                 userResult = VELNENORClient.ConvertToJson(gResponce.Value);
@@ -690,7 +690,7 @@ namespace PhpInterface
             CydaNia.VELNENORServer.Types.ServerResponce gResponce = velnenorClient.PostUri(gUri, postContent);
             checkTokenFromResponce(gResponce);
 
-            if (gResponce.Result == ResultCode.RESULT_SUCCEEDED)
+            if (gResponce != null && gResponce.Result == ResultCode.RESULT_SUCCEEDED)
             {
                 ServerResponceWithServerGuid responceWithServerGuid = new ServerResponceWithServerGuid { Encrypted = gResponce.Encrypted, Result = gResponce.Result, Token = gResponce.Token, Value = gResponce.Value, serverGuid = serverGuid, Tag = gResponce.Tag, TokenTag = gResponce.TokenTag };
 
@@ -724,7 +724,7 @@ namespace PhpInterface
             CydaNia.VELNENORServer.Types.ServerResponce gResponce = velnenorClient.PostUri(gUri, postContent);
             checkTokenFromResponce(gResponce);
 
-            if (gResponce.Result == ResultCode.RESULT_SUCCEEDED)
+            if (gResponce != null && gResponce.Result == ResultCode.RESULT_SUCCEEDED)
             {
                 ServerResponceWithServerGuid responceWithServerGuid = new ServerResponceWithServerGuid { Encrypted = gResponce.Encrypted, Result = gResponce.Result, Token = gResponce.Token, Value = gResponce.Value, serverGuid = serverGuid, Tag = gResponce.Tag, TokenTag = gResponce.TokenTag };
 

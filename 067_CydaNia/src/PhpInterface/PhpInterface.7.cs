@@ -45,7 +45,7 @@ namespace PhpInterface
             // The token is taken from the response before Result is checked, so a renewed token is
             // kept even when the call fails.
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 // serverGuid is not sent to the server. It is copied into the returned JSON next
                 // to the server's fields so the caller can tell which server the records came
