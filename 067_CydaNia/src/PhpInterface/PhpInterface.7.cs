@@ -299,9 +299,9 @@ namespace PhpInterface
             // entries, or indexing throws IndexOutOfRangeException.
             for (int i = 0; i < tmpUserIndex.Length; i++)
             {
-                // tmpOneGroup is set before the loop and never reset to false. Once one entry is
-                // "true", every later user in the list also gets CanOnlyBeInOneGroup = true. Only
-                // the exact lowercase text "true" sets it.
+                // tmpOneGroup is reset to false for each user, so every user gets the value of its
+                // own entry. Only the exact lowercase text "true" sets it.
+                tmpOneGroup = false;
                 if (tmpOneGroups[i].Equals("true"))
                 {
                     tmpOneGroup = true;
