@@ -26,7 +26,7 @@ namespace PhpInterface
             ServerResponce r = this.velnenorClient.RequestUri(uri);
             // checkTokenFromResponce sees every response, whether or not its result is ok.
             this.checkTokenFromResponce(r);
-            if (r.Result == ServerResponce.Results.ok)
+            if (r != null && r.Result == ServerResponce.Results.ok)
             {
                 this.userResult = VELNENORClient.ConvertToJson(r);
                 return true;
