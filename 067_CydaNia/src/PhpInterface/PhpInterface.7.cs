@@ -89,7 +89,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -118,7 +118,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
 
                 ServerResponceWithServerGuid tmp = new ServerResponceWithServerGuid
@@ -159,7 +159,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -402,7 +402,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -717,7 +717,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -741,7 +741,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 // Unlike GetPolicyServerGuid, userResult receives the bare Value, not the whole
                 // response as JSON.
@@ -769,7 +769,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -799,7 +799,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -829,7 +829,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -855,7 +855,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 // The first request returns the member count as text, and that count becomes
                 // maxrecord so the second request can return every user in one page. A Value that
@@ -867,7 +867,7 @@ namespace PhpInterface
 
                 ServerResponce response2 = velnenorClient.RequestUri(url2);
                 checkTokenFromResponce(response2);
-                if (response2.Result == eResult.Ok)
+                if (response2 != null && response2.Result == eResult.Ok)
                 {
                     userResult = VELNENORClient.ConvertToJson(response2);
                     return true;
@@ -896,7 +896,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 returnValue = response.Value;
@@ -927,7 +927,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -1050,7 +1050,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -1080,7 +1080,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -1109,7 +1109,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;
@@ -1139,7 +1139,7 @@ namespace PhpInterface
 
             ServerResponce response = velnenorClient.RequestUri(url);
             checkTokenFromResponce(response);
-            if (response.Result == eResult.Ok)
+            if (response != null && response.Result == eResult.Ok)
             {
                 userResult = VELNENORClient.ConvertToJson(response);
                 return true;

@@ -467,7 +467,7 @@ namespace PhpInterface
             if (string.IsNullOrEmpty(_token)) return null;
             VELNENORServer.Types.ServerResponce rsp = velnenorClient.RequestUri(url);
             checkTokenFromResponce(rsp);
-            if (rsp.Result == VELNENORServer.Types.Result.Success)
+            if ((rsp != null) && (rsp.Result == VELNENORServer.Types.Result.Success))
             {
                 // Convert data
                 List<VELNENORServer.Types.User> listUsr = VELNENORClient.ConvertFromJson<List<VELNENORServer.Types.User>>(rsp.Value);
@@ -483,7 +483,7 @@ namespace PhpInterface
             Uri url = new Uri(_serverAddress, "/VELNENORService/");
             VELNENORServer.Types.ServerResponce rsp = velnenorClient.RequestUri(url);
             checkTokenFromResponce(rsp);
-            if (rsp.Result == VELNENORServer.Types.Result.Success)
+            if ((rsp != null) && (rsp.Result == VELNENORServer.Types.Result.Success))
             {
                 userResult = rsp.Value;
                 return true;
@@ -503,7 +503,7 @@ namespace PhpInterface
             }
             VELNENORServer.Types.ServerResponce rsp = velnenorClient.RequestUri(url);
             checkTokenFromResponce(rsp);
-            if (rsp.Result == VELNENORServer.Types.Result.Success)
+            if ((rsp != null) && (rsp.Result == VELNENORServer.Types.Result.Success))
             {
                 userResult = VELNENORClient.ConvertToJson(rsp);
                 return true;
@@ -524,7 +524,7 @@ namespace PhpInterface
             }
             VELNENORServer.Types.ServerResponce rsp = velnenorClient.RequestUri(url);
             checkTokenFromResponce(rsp);
-            if (rsp.Result == VELNENORServer.Types.Result.Success)
+            if ((rsp != null) && (rsp.Result == VELNENORServer.Types.Result.Success))
             {
                 userResult = VELNENORClient.ConvertToJson(rsp);
                 return true;
@@ -540,7 +540,7 @@ namespace PhpInterface
             Uri url = new Uri(_serverAddress, subUrl);
             VELNENORServer.Types.ServerResponce rsp = velnenorClient.RequestUri(url);
             checkTokenFromResponce(rsp);
-            if (rsp.Result == VELNENORServer.Types.Result.Success)
+            if ((rsp != null) && (rsp.Result == VELNENORServer.Types.Result.Success))
             {
                 // The user count is used as maxrecord so that all users come back in one request.
                 // A non-numeric value makes int.Parse throw.
@@ -550,7 +550,7 @@ namespace PhpInterface
                 Uri url2 = new Uri(_serverAddress, subUrl2);
                 VELNENORServer.Types.ServerResponce rsp2 = velnenorClient.RequestUri(url2);
                 checkTokenFromResponce(rsp2);
-                if (rsp2.Result == VELNENORServer.Types.Result.Success)
+                if ((rsp2 != null) && (rsp2.Result == VELNENORServer.Types.Result.Success))
                 {
                     userResult = VELNENORClient.ConvertToJson(rsp2);
                     return true;
@@ -571,7 +571,7 @@ namespace PhpInterface
             }
             VELNENORServer.Types.ServerResponce rsp = velnenorClient.RequestUri(url);
             checkTokenFromResponce(rsp);
-            if (rsp.Result == VELNENORServer.Types.Result.Success)
+            if ((rsp != null) && (rsp.Result == VELNENORServer.Types.Result.Success))
             {
                 userResult = VELNENORClient.ConvertToJson(rsp);
                 return true;
@@ -590,7 +590,7 @@ namespace PhpInterface
             }
             VELNENORServer.Types.ServerResponce rsp = velnenorClient.RequestUri(url);
             checkTokenFromResponce(rsp);
-            if (rsp.Result == VELNENORServer.Types.Result.Success)
+            if ((rsp != null) && (rsp.Result == VELNENORServer.Types.Result.Success))
             {
                 userResult = VELNENORClient.ConvertToJson(rsp);
                 return true;
