@@ -209,10 +209,10 @@ namespace PhpInterface
                                 eventTime = dtTemp.ToString("yyyy-MM-dd HH:mm:ss");
                             }
 
-                            userResultStr += "{\"event_date_time\":\"" + eventTime + "\",\"policy\":\"" + sl.GroupName + "\"," +
+                            userResultStr += "{\"event_date_time\":\"" + eventTime + "\",\"policy\":\"" + EscapeJsonString(sl.GroupName) + "\"," +
                                 "\"device_name\":\"" + device_name + "\",\"device_id\":\"" + sl.DeviceID + "\",\"ip_address\":\"" + sl.ConnectionAddress + "\"," +
-                                "\"application\":\"" + app + "\",\"user_name\":\"" + sl.UserID + "\"," +
-                                "\"display_name\":\"" + sl.UserDisplayName + "\",\"message_id\":\"" + sl.MessageID + "\"},";
+                                "\"application\":\"" + app + "\",\"user_name\":\"" + EscapeJsonString(sl.UserID) + "\"," +
+                                "\"display_name\":\"" + EscapeJsonString(sl.UserDisplayName) + "\",\"message_id\":\"" + sl.MessageID + "\"},";
                             count++;
                             if (count == rows)
                             {
@@ -736,7 +736,7 @@ namespace PhpInterface
                         responceStr = "{\"ok\":\"0\",\"data\":[";
                         foreach (FailedImportADUser ffUser in importResult)
                         {
-                            responceStr += "{\"user_id\":\"" + ffUser.UserID + "\",\"error_code\":\"" + ffUser.ErrorCode + "\"},";
+                            responceStr += "{\"user_id\":\"" + EscapeJsonString(ffUser.UserID) + "\",\"error_code\":\"" + ffUser.ErrorCode + "\"},";
                         }
                         responceStr = responceStr.Substring(0, responceStr.Length - 1);
                         responceStr += "]}";

@@ -783,7 +783,7 @@ namespace PhpInterface
                                 // HH gives the 24-hour clock, for example 13:05:09.
                                 String strLastSyncTime = lastSyncTime.ToString("yyyy-MM-dd HH:mm:ss");
 
-                                outputJson = outputJson + "{\"policy\":\"" + dt.GroupName + "\",\"device_name\":\"" + deviceName + "\"," +
+                                outputJson = outputJson + "{\"policy\":\"" + EscapeJsonString(dt.GroupName) + "\",\"device_name\":\"" + deviceName + "\"," +
                                   "\"device_id\":\"" + dt.DeviceID + "\",\"application\":\"" + strAgentType + "\"," +
                                   "\"status\":\"" + strStatus + "\",\"last_sync_date\":\"" + strLastSyncTime + "\"," +
                                   "\"last_policy_enforce\":\"" + dt.LastPolicyEnforcement + "\"},";

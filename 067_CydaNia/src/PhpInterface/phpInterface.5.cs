@@ -447,7 +447,7 @@ namespace PhpInterface
                         string appTypeStr = aType.ToString();
 
                         appendString += "{\"device_name\":\"" + deviceName +
-                            "\",\"policy\":\"" + deviceFailedLogin.GroupName + 
+                            "\",\"policy\":\"" + EscapeJsonString(deviceFailedLogin.GroupName) + 
                             "\"," +
                             "\"device_id\":\"" + deviceFailedLogin.DeviceID +
                             "\",\"application\":\"" + appTypeStr +
@@ -519,8 +519,8 @@ namespace PhpInterface
                     int count = 0;
                     foreach (var userFailedLogin in userFailedLoginList)
                     {
-                        appendString += "{\"user_name\":\"" + userFailedLogin.UserID + "\"," +
-                            "\"display_name\":\"" + userFailedLogin.DisplayName + "\"," +
+                        appendString += "{\"user_name\":\"" + EscapeJsonString(userFailedLogin.UserID) + "\"," +
+                            "\"display_name\":\"" + EscapeJsonString(userFailedLogin.DisplayName) + "\"," +
                             "\"events\":" + userFailedLogin.EventCount +
                             "},";
 
@@ -609,14 +609,14 @@ namespace PhpInterface
 
 
                         appendString += "{\"event_date_time\":\"" + eventDateTime +
-                            "\",\"policy\":\"" + simpleAuditLog.GroupName +
+                            "\",\"policy\":\"" + EscapeJsonString(simpleAuditLog.GroupName) +
                             "\"," +
                             "\"device_name\":\"" + deviceName +
                             "\",\"device_id\":\"" + simpleAuditLog.DeviceID +
                             "\",\"ip_address\":\"" + simpleAuditLog.ConnectionAddress + "\"," +
                             "\"application\":\"" + appTypeStr + "\"," +
-                            "\"user_name\":\"" + simpleAuditLog.UserID + "\"," +
-                            "\"display_name\":\"" + simpleAuditLog.UserDisplayName + "\"," +
+                            "\"user_name\":\"" + EscapeJsonString(simpleAuditLog.UserID) + "\"," +
+                            "\"display_name\":\"" + EscapeJsonString(simpleAuditLog.UserDisplayName) + "\"," +
                             "\"message_id\":\"" + simpleAuditLog.MessageID +
                             "\"},";
                        
