@@ -144,7 +144,7 @@ namespace SOMigrationTool
             exporterProcess.StartInfo.RedirectStandardOutput = false;
             exporterProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // The exporter gets fixed switches followed by the path of the second config file.
-            exporterProcess.StartInfo.Arguments = DefaultArgument + " " + DicAppSettings[ConfigFilePath];
+            exporterProcess.StartInfo.Arguments = DefaultArgument + " " + QuoteArgument(DicAppSettings[ConfigFilePath]);
             exporterProcess.StartInfo.FileName = SOexporter;
             try
             {
@@ -193,7 +193,8 @@ namespace SOMigrationTool
             if (LaunchSOExporter() == true)
             {
                 // count active threads    
-                int threadCount = 0;
+                // The main thread holds one count while it queues senders.
+                int threadCount = 1;
                 ManualResetEvent resetEvent = new ManualResetEvent(false);
 
                 // These are pool-wide limits. The minimum of 20 lets 20 senders start without pool
@@ -208,8 +209,7 @@ namespace SOMigrationTool
                     XmlDocument xmlFiles = new XmlDocument() { XmlResolver = null };
                     xmlFiles.Load(xmlFile);
                     XmlNodeList xmlNodes = xmlFiles.SelectNodes(Attribute_SuspiciousObject);
-                    // With no elements no callback ever runs, so the event is set here; otherwise
-                    // WaitOne below would block forever.
+                    // With no elements no callback ever runs, so the event is set here.
                     if (xmlNodes.Count == 0)
                     {
                         resetEvent.Set();
@@ -268,9 +268,9 @@ namespace SOMigrationTool
                                 {
                                     // Only the callback that brings the count to zero signals, so
                                     // the main thread wakes once every queued sender has finished,
-                                    // failed or not. The count is raised before queuing, which
-                                    // keeps an early-finishing sender from reaching zero while
-                                    // later items are still being added.
+                                    // failed or not. The main thread holds one count until all
+                                    // items are queued, which keeps an early-finishing sender from
+                                    // reaching zero while later items are still being added.
                                     if (Interlocked.Decrement(ref threadCount) == 0)
                                     {
                                         resetEvent.Set();
@@ -283,6 +283,11 @@ namespace SOMigrationTool
                         {
                             throw ex;
                         }
+                    }
+
+                    if (Interlocked.Decrement(ref threadCount) == 0)
+                    {
+                        resetEvent.Set();
                     }
 
                     // wait for all threads to complete

@@ -41,6 +41,23 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ExporterGetsASecondConfigPathHoldingASpace()
+        {
+            var dir = Folder("export.xml");
+            Directory.CreateDirectory(Path.Combine(dir, "my exports"));
+            File.Move(Path.Combine(dir, "SuspiciousObjectExporter.exe.config"), Path.Combine(dir, "my exports", "SuspiciousObjectExporter.exe.config"));
+            File.Copy(Path.Combine(ProgramRunner.Root, "bin", "SOPusher.exe"), Path.Combine(dir, "SOPusher.exe"));
+            File.WriteAllText(Path.Combine(dir, "SOPusher.exe.config"), "<configuration><configSections>" + string.Format(Section, "SOMigration")
+                + "</configSections><SOMigration><add key=\"ConfigFilePath\" value=\"my exports/SuspiciousObjectExporter.exe.config\" /></SOMigration></configuration>");
+
+            var (code, output) = ProgramRunner.Run(Path.Combine(dir, "SOPusher.exe"), "SOMigration", workDir: dir);
+
+            Assert.Equal(0, code);
+            Assert.Contains("Exit code from process : 0", output);
+            Assert.True(File.Exists(Path.Combine(dir, "out", "SO", "export.txt")));
+        }
+
+        [Fact]
         public void EmptyOutputSettingIsReported()
         {
             var dir = Folder("");
