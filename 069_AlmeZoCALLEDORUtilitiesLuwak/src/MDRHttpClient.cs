@@ -89,7 +89,6 @@ namespace AlmeZo.CALLEDOR.Utilities.Luwak
                 {
                     //Setting失敗
                     m_log.ErrorFormat("MDRHttpClient() >>> certificate file is not exist: {0}", m_pCertFullPath);
-                    return;
                 }
 
                 try

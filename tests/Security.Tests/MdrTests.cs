@@ -194,6 +194,23 @@ namespace Security.Tests
             Stop(p, port);
         }
 
+        /// <summary>With the client certificate bypassed (m_MDR_bBypassClientCert 1) no Certificate\MDR.pem is needed:
+        /// the unregister still goes to the MDR service.</summary>
+        [Fact]
+        public void UninstUtilUnregistersWithoutACertificateFileWhereTheClientCertificateIsBypassed()
+        {
+            File.Delete(Path.Combine(dir, "Certificate", "MDR.pem"));
+            var p = Start("MDRProcessor.NET.exe", "MDRScheduleJobSetting.xml");
+            int port = Port("MDRProcessorNETPort.txt");
+
+            var (code, output) = UninstUtil("mdr-key");
+
+            Assert.Equal(0, code);
+            Assert.Contains("Success to unregister MDR service", output);
+            Assert.Contains("DELETE /mdr_mgr/v1/cert\n", Log("mdr.log"));
+            Stop(p, port);
+        }
+
         [Fact]
         public void UninstUtilWithAWrongKeyRefuses()
         {
