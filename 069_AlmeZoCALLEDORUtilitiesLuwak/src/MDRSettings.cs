@@ -46,14 +46,15 @@ namespace AlmeZo.CALLEDOR.Utilities.Luwak
         /// </summary>
         private void loadSettings()
         {
+            this._bErr = false;
             MDRDBUtility dbUtility = new MDRDBUtility(_dbConnPool);
             string strLuwakSvrAddr = string.Empty;
             bool bEnabled = false;
             bool bAutoApproval = false;
             if (!dbUtility.GetSettings(ref strLuwakSvrAddr, ref bEnabled, ref bAutoApproval))
             {
-                // The error flag is only ever set, never cleared, so after one failure IsAnyErr
-                // stays true even when a later reload succeeds.
+                // The error flag is cleared at the start of each load, so IsAnyErr reflects
+                // only the latest read.
                 this._bErr = true;
                 return;
             }
