@@ -88,12 +88,12 @@ namespace RenmeNo.Attributes
 
                 // Void and interface return types are logged by type name; other results are
                 // serialized, with a leading newline for class instances so their JSON starts on
-                // its own line. A null return value would throw when GetType is called on it.
+                // its own line. A null return value is logged without the leading newline.
                 var re = string.Equals(actionExecutedContext.Method.ReturnType.Name, "Void")
                     ? "Void"
                     : actionExecutedContext.Method.ReturnType.IsInterface
                         ? actionExecutedContext.Method.ReturnType.Name
-                        : $"{(actionExecutedContext.ReturnValue().GetType().IsClass ? $"{Environment.NewLine}" : "")}" + Regex.Unescape(actionExecutedContext.ReturnValue().JsonConvertTo());
+                        : $"{((actionExecutedContext.ReturnValue()?.GetType().IsClass ?? false) ? $"{Environment.NewLine}" : "")}" + Regex.Unescape(actionExecutedContext.ReturnValue().JsonConvertTo());
 
                 // Arguments are logged again after the call, so values a method changes show their
                 // later state.
@@ -131,7 +131,7 @@ namespace RenmeNo.Attributes
                     ? "Void"
                     : actionAllowContext.Method.ReturnType.IsInterface
                         ? actionAllowContext.Method.ReturnType.Name
-                        : $"{(actionAllowContext.ReturnValue().GetType().IsClass ? $"{Environment.NewLine}" : "")}" + Regex.Unescape(actionAllowContext.ReturnValue().JsonConvertTo());
+                        : $"{((actionAllowContext.ReturnValue()?.GetType().IsClass ?? false) ? $"{Environment.NewLine}" : "")}" + Regex.Unescape(actionAllowContext.ReturnValue().JsonConvertTo());
 
                 // Memo is logged in both formats, so every allow line carries the reason text.
                 log(LogLevelEx.DEFAULT,
