@@ -36,7 +36,7 @@ namespace RenmeNo.Extension
                         if (i.Scope == FilterScope.None)
                             i.Scope = FilterScope.Class;
                         if (String.IsNullOrEmpty(i.Name))
-                            i.Name = invocation.TargetType.Name.Replace("Attribute", "");
+                            i.Name = i.GetType().Name.Replace("Attribute", "");
                         i.InvocationTarget = invocation.InvocationTarget;
                         return i;
                     })
@@ -47,7 +47,7 @@ namespace RenmeNo.Extension
                         if (i.Scope == FilterScope.None)
                             i.Scope = FilterScope.Method;
                         if (String.IsNullOrEmpty(i.Name))
-                            i.Name = invocation.MethodInvocationTarget.Name.Replace("Attribute", "");
+                            i.Name = i.GetType().Name.Replace("Attribute", "");
                         return i;
                     })
                 ).ToList();
