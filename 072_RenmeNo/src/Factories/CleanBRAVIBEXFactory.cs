@@ -67,8 +67,9 @@ namespace RenmeNo.Factories
             }
 
             // Splits at the first '-': the part before it is the executable, the rest its
-            // switches. A string without '-' gives -1 and Substring throws.
+            // switches. A string without '-' is taken whole as the executable.
             var cLocation = cUnInstallString.IndexOf('-');
+            if (cLocation < 0) cLocation = cUnInstallString.Length;
             var cPath = cUnInstallString.Substring(0, cLocation).Trim();
             cUnInstallString = cUnInstallString.Substring(cLocation, cUnInstallString.Length - cLocation) + " -a";
 
