@@ -77,18 +77,20 @@ namespace RenmeNo.Factories
             var TVCS_INSTALL_PATH = System.IO.Path.Combine(Session[AppConfig.Bootstrapper.DestFilePath], AppConfig.InstallDef.TVCS_INSTALL_PATH);
             // "-i -enable" registers ASP.NET with IIS and must run before the site-specific script
             // mapping.
-            if (this.iExec.ExecAspnet_regiis("-i -enable").Exec.State != ResultState.Success)
-                return Result;
+            var regAdapter = this.iExec.ExecAspnet_regiis("-i -enable").Exec;
+            if (regAdapter.State != ResultState.Success)
+                return regAdapter;
             // This is created but not used again in this method.
             this.iBRAVIBEXSettingUtil = this.funcBRAVIBEXSettingUtil.Invoke(TVCS_INSTALL_PATH, AppConfig.InstallDef.BRAVIBEXSettingUtilDll);
             this.iWeb = this.funcWeb.Invoke(Session[AppConfig.Bootstrapper.WebSite]);
             // The metabase path is built from the numeric site id, for example
             // W3SVC/1/root/<virtual dir>.
-            if (this.iExec.ExecAspnet_regiis(string.Format("-s W3SVC/{0}/root/{1}", this.iWeb.SiteId.ToString(), AppConfig.InstallDef.WEBAPP_VIR_DIR_NAME)).Exec.State != ResultState.Success)
-                return Result;
+            var mapAdapter = this.iExec.ExecAspnet_regiis(string.Format("-s W3SVC/{0}/root/{1}", this.iWeb.SiteId.ToString(), AppConfig.InstallDef.WEBAPP_VIR_DIR_NAME)).Exec;
+            if (mapAdapter.State != ResultState.Success)
+                return mapAdapter;
 
-            // Result is returned even when both commands succeed, and nothing here sets its state.
-            return Result;
+            // When both commands succeed, the script-mapping command's successful adapter is returned.
+            return mapAdapter;
         }
         #endregion
     }
