@@ -19,6 +19,8 @@ namespace IWshRuntimeLibrary
             public string TargetPath { get; set; }
             public int WindowStyle { get; set; }
             public string WorkingDirectory { get; set; }
+            void IWshShortcut._VtblGap1_1() { }
+            void IWshShortcut._VtblGap2_1() { }
             public void Save()
             {
                 File.WriteAllLines(FullName, new[] { "TargetPath=" + TargetPath, "Arguments=" + Arguments,

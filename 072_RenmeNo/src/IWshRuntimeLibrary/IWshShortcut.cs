@@ -86,6 +86,8 @@ namespace IWshRuntimeLibrary
             set;
         }
 
+        void _VtblGap1_1();
+
         /// <summary>
         /// DispId 1004 is not declared, so the ids stay as they are even though there is a gap
         /// before 1005.
@@ -132,6 +134,8 @@ namespace IWshRuntimeLibrary
             [DispId(1007)]
             set;
         }
+
+        void _VtblGap2_1();
 
         /// <summary>
         /// Property setters only change the object in memory. Nothing is written to the .lnk file
