@@ -39,11 +39,11 @@ namespace RenmeNo.Repositories
 
         Adapter ITMICfgApi.BRAVIBEX_getCfgData(string name)
         {
-            var buf = new System.Text.StringBuilder("");
-            UInt16 buf_len = 0;
+            var buf = new System.Text.StringBuilder(UInt16.MaxValue);
+            UInt16 buf_len = UInt16.MaxValue;
 
-            // The buffer starts empty and buf_len starts at zero, so the length passed to the
-            // native call is zero; on a nonzero result Outstring is empty.
+            // The buffer is sized to the largest length buf_len can carry, and that length is
+            // passed to the native call; on a nonzero result Outstring is empty.
             return win32.DllImport(typeof(BRAVIBEX_getCfgData), delegateDBSchema =>
             {
                 int result = ((BRAVIBEX_getCfgData)delegateDBSchema)(name, buf, ref buf_len);
