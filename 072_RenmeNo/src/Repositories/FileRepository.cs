@@ -98,7 +98,7 @@ namespace RenmeNo.Repositories
                     // A line with no known prefix leaves _adapterBase as the previous script's
                     // result, so a first line without a known prefix leaves it null here.
                     // Processing stops at the first failure and that result is returned.
-                    if (_adapterBase.State == ResultState.Fail)
+                    if (_adapterBase != null && _adapterBase.State == ResultState.Fail)
                     {
                         break;
                     }
@@ -316,9 +316,9 @@ namespace RenmeNo.Repositories
                     File.Delete(_file);
                 }
 
-                // Non-recursive delete, so it throws if sourceDir still holds subfolders, even
-                // emptied ones, after the files move.
-                Directory.Delete(sourceDir);
+                // Recursive delete, so subfolders left in sourceDir, even emptied ones, are
+                // removed after the files move.
+                Directory.Delete(sourceDir, true);
             }
 
             return new AdapterBase(ResultState.Success);
@@ -353,9 +353,14 @@ namespace RenmeNo.Repositories
 
                 bool bAddSuccess = false;
                 FileInfo fileInfo = new FileInfo(strPath);
-                // The rule is changed only on the returned security object, which is not written
-                // back to the file here.
-                fileInfo.GetAccessControl(System.Security.AccessControl.AccessControlSections.Access).ModifyAccessRule(System.Security.AccessControl.AccessControlModification.Set, fileSysmAccessRule, out bAddSuccess);
+                // The rule is changed on the returned security object, which is then written
+                // back to the file.
+                System.Security.AccessControl.FileSecurity fileSecurity = fileInfo.GetAccessControl(System.Security.AccessControl.AccessControlSections.Access);
+                fileSecurity.ModifyAccessRule(System.Security.AccessControl.AccessControlModification.Set, fileSysmAccessRule, out bAddSuccess);
+                if (bAddSuccess)
+                {
+                    fileInfo.SetAccessControl(fileSecurity);
+                }
 
                 if (!bAddSuccess)
                 {
