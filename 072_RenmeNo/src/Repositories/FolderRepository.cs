@@ -41,9 +41,13 @@ namespace RenmeNo.Repositories
 
                 bool bAddSuccess = false;
                 DirectoryInfo _directoryInfo = new DirectoryInfo(strPath);
-                // As with files, the modified security object is not applied back to the folder
-                // here.
-                _directoryInfo.GetAccessControl(AccessControlSections.Access).ModifyAccessRule(AccessControlModification.Set, fileSysmAccessRule, out bAddSuccess);
+                // The modified security object is applied back to the folder here.
+                DirectorySecurity directorySecurity = _directoryInfo.GetAccessControl(AccessControlSections.Access);
+                directorySecurity.ModifyAccessRule(AccessControlModification.Set, fileSysmAccessRule, out bAddSuccess);
+                if (bAddSuccess)
+                {
+                    _directoryInfo.SetAccessControl(directorySecurity);
+                }
 
                 if (!bAddSuccess)
                 {
