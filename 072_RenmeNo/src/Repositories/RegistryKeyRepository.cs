@@ -84,9 +84,9 @@ namespace RenmeNo.Repositories
         {
             Modules.Adapter _adapter = new Modules.Adapter();
             string _keyTreeRoot = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + BundleProviderKey;
-            // OpenSubKey returns null for an unknown provider key, so this throws instead of
-            // returning the default failed adapter.
-            string _uninstallString = (BaseKey.OpenSubKey(_keyTreeRoot).GetValue("BundleCachePath") ?? string.Empty).ToString();
+            // OpenSubKey returns null for an unknown provider key, which leads to returning the
+            // default failed adapter.
+            string _uninstallString = (BaseKey.OpenSubKey(_keyTreeRoot)?.GetValue("BundleCachePath") ?? string.Empty).ToString();
             if (!string.IsNullOrEmpty(_uninstallString))
             {
                 _adapter.Outstring = _uninstallString;
