@@ -109,8 +109,8 @@ namespace RenmeNo.Repositories
             IWshShortcut shortcut = (IWshShortcut)wsh.CreateShortcut(System.IO.Path.Combine(startMenu, PathLink + ".lnk"));
 
             shortcut.Arguments = shortcutModel.Arguments;
-            shortcut.Description = shortcut.Description;
-            shortcut.Hotkey = shortcut.Hotkey;
+            shortcut.Description = shortcutModel.Description ?? shortcut.Description;
+            shortcut.Hotkey = shortcutModel.Hotkey ?? shortcut.Hotkey;
             // A null IconLocation keeps whatever the shortcut already has.
             shortcut.IconLocation = shortcutModel.IconLocation ?? shortcut.IconLocation;
             shortcut.TargetPath = shortcutModel.TargetPath;
