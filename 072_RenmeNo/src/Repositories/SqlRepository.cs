@@ -117,6 +117,8 @@ namespace RenmeNo.Repositories
             }
             catch (System.Exception ex)
             {
+                conn.Close();
+
                 // On failure the error details go back as JSON in Outstring, and State keeps its
                 // default value.
                 result.Outstring = new DropDataBaseModel()
