@@ -83,9 +83,9 @@ namespace RenmeNo.Repositories
         Adapter IWeb.RemoveVirtualDir(string strApplicationNmae, string strApplicationPool, params string[] strVirtualDirs)
         {            
 
-            // Removes the application at "/" plus the given name; the indexer is passed straight
-            // to Remove with no null check on the lookup.
-            if (Site != null)
+            // Removes the application at "/" plus the given name; a missing application is
+            // skipped.
+            if (Site != null && Site.Applications["/" + strApplicationNmae] != null)
                 Site.Applications.Remove(Site.Applications["/" + strApplicationNmae]);
 
             // Only direct children of the root application are matched, by comparing "/" plus each
