@@ -110,6 +110,7 @@ namespace GarsaLor
         private static bool UnRegisterAllWSIProductByProductID(string strProductID)
         {
             bool bRet = false;
+            bool bFailed = false;
             int overwriteWhenExist = 1;
             // Retrieve all guid list from db
             List<string> intGuidList = new List<string>();
@@ -126,12 +127,13 @@ namespace GarsaLor
                 if (oSOAPResponse.DocumentElement.Result == 0)
                 {
                     m_log.InfoFormat("UnRegisterAllWSIProductByProductID: The server '{0}' was unregistered successfully.", guid);
-                    bRet = true;
+                    bRet = !bFailed;
                 }
                 else
                 {
                     m_log.ErrorFormat("UnRegisterAllWSIProductByProductID: Fail to unregister the server '{0}'. Unknown error code.", guid);
                     bRet = false;
+                    bFailed = true;
                 }
 
             }
@@ -177,7 +179,7 @@ namespace GarsaLor
 
             try
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 if (args.Length < 1 || !CheckParameters(args[0]))
                 {
@@ -191,7 +193,10 @@ namespace GarsaLor
                 {
                     if (oWSIProductInfo.action != null && string.Equals(oWSIProductInfo.action, "U", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        bRet = UnRegisterAllWSIProductByProductID(oWSIProductInfo.product_type);
+                        if (!UnRegisterAllWSIProductByProductID(oWSIProductInfo.product_type))
+                        {
+                            bRet = false;
+                        }
                     }
                     else
                     {

@@ -98,6 +98,18 @@ namespace Security.Tests
             Assert.Contains("@ProductID='15'", Log("sql.log"));
         }
 
+        [Fact]
+        public void GarsaLorFailsWhenARegistrationFailsBeforeAnUnregistrationSucceeds()
+        {
+            Database("\"FROM tb_ServerList\": { \"results\": [ { \"columns\": [\"ServerID varchar(36)\"], \"rows\": [[\"G-1\"]] } ] }");
+            Console("{ \"DeleteServerSetting\": { \"Result\": 0 } }");  // AddServerSetting not served: Result 1
+            var (code, _) = ProgramRunner.Run("GarsaLor.exe", "\"{\\\"wsiproducts\\\":[{\\\"product_name\\\":\\\"WSI\\\",\\\"product_FQDN\\\":\\\"wsi.local\\\"," +
+                "\\\"product_account\\\":\\\"admin\\\",\\\"product_password\\\":\\\"pw\\\",\\\"product_type\\\":\\\"15\\\"},{\\\"product_name\\\":null,\\\"product_FQDN\\\":null," +
+                "\\\"product_account\\\":null,\\\"product_password\\\":null,\\\"product_type\\\":\\\"16\\\",\\\"action\\\":\\\"U\\\"}]}\"");
+            Assert.Equal(ProgramRunner.Code(-99), code);
+            Assert.Contains("DeleteServerSetting serverID=G-1&force=1&", Log("soap.log"));
+        }
+
         /// <summary>The install folder "Control Manager" under the home folder, with the database settings.</summary>
         string Install()
         {
