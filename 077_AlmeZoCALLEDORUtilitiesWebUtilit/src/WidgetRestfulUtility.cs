@@ -157,7 +157,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility
 			HttpCookie cookie = ctx.Request.Cookies["ASP_NET_SessionId"];
 			HttpApplicationState application = ctx.ApplicationInstance.Application;
 
-			if (application[cookie.Value] is CALLEDOR_MembershipUser)
+			if (cookie != null && application[cookie.Value] is CALLEDOR_MembershipUser)
 			{
 				loginUser = application[cookie.Value] as CALLEDOR_MembershipUser;
 			}
