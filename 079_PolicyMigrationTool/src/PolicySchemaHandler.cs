@@ -385,13 +385,12 @@ namespace PolicyMigrationTool
         }
 
         /// <summary>
-        /// Splitting never returns an empty array, so Count is always at least 1 and the isEmpty =
-        /// 1 branch is never taken. An empty source becomes [""] with isEmpty 0, and "a||b" keeps
+        /// An empty source gives no entries and takes the isEmpty = 1 branch, and "a||b" keeps
         /// the empty middle entry.
         /// </summary>
         private JArray SetExcludedData(String strSource, char splitChar, String strName, ref JObject joSetting)
         {
-            String[] excludedSetting = strSource.Split(new[] { splitChar });
+            String[] excludedSetting = strSource.Length == 0 ? new String[0] : strSource.Split(new[] { splitChar });
             JArray jaTempExcluded = new JArray();
             foreach (String tmp in excludedSetting)
             {

@@ -291,6 +291,25 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void PolicyMigrationToolMarksAnEmptyExclusionListEmpty()
+        {
+            const string settings = "{\"data\":[{\"wcomponent_name\":\"comOSCEMSS\",\"ExcludedFile\":\"\"}]}";
+            var (_, _, log) = RunOnDb(@"{ ""statements"": { ""FROM tb_sCloudPolicy AS p"": { ""results"": [ { ""columns"": [""DisplayName nvarchar(64)"", ""PolicyID uniqueidentifier"", ""ProfileID uniqueidentifier"", ""UserID nvarchar(64)"", ""PolicyVersion int"", ""ProductID nvarchar(16)"", ""ActivatedSettings nvarchar(max)"", ""Settings nvarchar(max)""],
+                ""rows"": [[""P1"", ""11111111-1111-1111-1111-111111111111"", ""22222222-2222-2222-2222-222222222222"", ""root"", 1, ""15"", " + Newtonsoft.Json.JsonConvert.ToString(settings) + ", " + Newtonsoft.Json.JsonConvert.ToString(settings) + @"]] } ] } } }",
+                "PolicyMigrationTool.exe", h =>
+                {
+                    Directory.CreateDirectory(Path.Combine(h, "PHP"));
+                    File.WriteAllText(Path.Combine(h, "PHP", "php.exe"), "#!/bin/sh\nprintf wp=wp1\n");
+                    Process.Start("chmod", "+x \"" + Path.Combine(h, "PHP", "php.exe") + "\"").WaitForExit();
+                    var wcu = Directory.CreateDirectory(Path.Combine(h, "WebUI", "WebApp", "widget", "repository", "widgetPool", "wp1", "widgetComponent", "comOSCEMSS")).FullName;
+                    File.WriteAllText(Path.Combine(wcu, "component.xml"), "<wcomponent><categories><category><category_product_id>15</category_product_id></category></categories></wcomponent>");
+                    File.WriteAllText(Path.Combine(wcu, "policy_schema.js"), "{\"policy_schema\":{\"wcomponent_name\":\"comOSCEMSS\",\"wcomponent_version\":\"1.0\",\"settings\":[{\"name\":\"osce-manualscan-excludedfiles\",\"default_inheritance_permission\":1,\"value\":{\"ExcludedFile\":[],\"isEmpty\":0}}]}}");
+                    return "P1";
+                });
+            Assert.Contains("\"name\":\"osce-manualscan-excludedfiles\",\"setting_mode\":1,\"inheritance_permission\":1,\"value\":{\"ExcludedFile\":[],\"isEmpty\":1}", log.Replace("\\\"", "\""));
+        }
+
+        [Fact]
         public void DBSchemaExporterExportsTheLiveSchemaAndJudgesItCompatible()
         {
             var (code, output, log) = RunOnDb(@"{ ""statements"": {
