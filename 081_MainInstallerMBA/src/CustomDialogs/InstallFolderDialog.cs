@@ -46,9 +46,9 @@ namespace MainInstallerMBA.CustomDialogs
             }
 
             // DriveInfo names carry the trailing separator, as dirRoot does, so they compare
-            // directly. A missing drive or any non-fixed type, such as removable or network, is
+            // ignoring case. A missing drive or any non-fixed type, such as removable or network, is
             // rejected.
-            var drive = DriveInfo.GetDrives().FirstOrDefault(i => i.Name == dirRoot);
+            var drive = DriveInfo.GetDrives().FirstOrDefault(i => string.Equals(i.Name, dirRoot, StringComparison.OrdinalIgnoreCase));
             if (drive == null || (drive != null && drive.DriveType != DriveType.Fixed))
             {
                 isAvailableDrive = false;
