@@ -127,11 +127,23 @@ namespace MainInstallerMBA.CustomDialogs
 
             if (Runtime.Action == LaunchAction.Uninstall)
             {
-                label1.Text = string.Format(Resources.GetString("lbl_progressbar_uninstall_package_info"), packageName);
+                SetLabelText(label1, string.Format(Resources.GetString("lbl_progressbar_uninstall_package_info"), packageName));
             }
             else
             {
-                label1.Text = string.Format(Resources.GetString("lbl_progressbar_install_package_info"), packageName);
+                SetLabelText(label1, string.Format(Resources.GetString("lbl_progressbar_install_package_info"), packageName));
+            }
+        }
+
+        private void SetLabelText(Label label, string text)
+        {
+            if (label.InvokeRequired)
+            {
+                label.Invoke(new MethodInvoker(() => { label.Text = text; }));
+            }
+            else
+            {
+                label.Text = text;
             }
         }
 
@@ -143,7 +155,7 @@ namespace MainInstallerMBA.CustomDialogs
             {
                 int dotCharaterIndex = args.Message.Contains("。") ? args.Message.IndexOf("。") : args.Message.IndexOf(".");
                 string actionData = (dotCharaterIndex >= 0) ? args.Message.Substring(dotCharaterIndex + 1) : args.Message;
-                label2.Text = string.Format(Resources.GetString("lbl_progressbar_detail_info"), actionData);
+                SetLabelText(label2, string.Format(Resources.GetString("lbl_progressbar_detail_info"), actionData));
             }
         }
 
@@ -219,6 +231,17 @@ namespace MainInstallerMBA.CustomDialogs
             {
                 Runtime.State = 3;
                 BootstrapperApp.Engine.Apply(IntPtr.Zero);
+            }
+            else
+            {
+                // PlanComplete comes on the engine's thread, as ApplyComplete does
+                if (this.InvokeRequired)
+                {
+                    this.Invoke(new MethodInvoker(() => OnPlanComplete(sender, args)));
+                    return;
+                }
+                Runtime.State = -99;
+                GoFail();
             }
         }
 
