@@ -127,7 +127,10 @@ namespace MainInstallerMBA.CustomDialogs
             // This raises CboWebSite_SelectedIndexChanged, which is wired in the constructor; it
             // stores the site and fills both port boxes. The first site by name is picked even if
             // the session named another.
-            this.cboWebSite.Text = WebSites[0];
+            if (WebSites.Length > 0)
+            {
+                this.cboWebSite.Text = WebSites[0];
+            }
 
 
             var IPAddress = Utility.GetIPAddress(false).ToList();
