@@ -74,7 +74,7 @@ namespace MainInstallerMBA
                 {
                     // runtime is still null at this point because Initialize has not run yet. Any
                     // change to this cancel path has to allow for that.
-                    this.Engine.Quit(this.runtime.State);
+                    this.Exit(Microsoft.Deployment.WindowsInstaller.ActionResult.UserExit);
                     return;
                 }
             }
