@@ -111,7 +111,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership
 
         DirectorySearcher temp = new DirectorySearcher(new DirectoryEntry(strDN));
 
-        strBase = AdStringDefinition.STR_LDAP_PREFIX + temp.SearchRoot.Path;
+        strBase = temp.SearchRoot.Path;
       }
       else
       {
@@ -624,7 +624,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership
 
         DirectorySearcher temp = new DirectorySearcher(new DirectoryEntry(strDN));
 
-        strDN = AdStringDefinition.STR_LDAP_PREFIX + temp.SearchRoot.Path;
+        strDN = temp.SearchRoot.Path;
       }
       else
       {
