@@ -67,11 +67,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership
           .Replace("\\\"", "\"")
           .Replace("\\<", "<")
           .Replace("\\>", ">")
-          .Replace("\\\\", "\\")
           .Replace("\\;", ";")
           .Replace("\\,", ",")
           .Replace("\\=", "=")
-          .Replace("\\ ", " ");
+          .Replace("\\ ", " ")
+          .Replace("\\\\", "\\");
     }
 
 
