@@ -155,16 +155,18 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICommandTrackingUtility
                 catch (SqlException ex)
                 {
                     m_log.ErrorFormat("__WebAPICommandTrackingUtility__: UpdateTbProductSelected: SQL Exception: {0}", ex.ToString());
+                    return false;
                 }
                 catch (Exception ex)
                 {
                     m_log.ErrorFormat("__WebAPICommandTrackingUtility__: UpdateTbProductSelected: Exception: {0}\n{1}", ex.ToString(), ex.StackTrace);
+                    return false;
                 }
             }
     
             m_log.DebugFormat("__WebAPICommandTrackingUtility__: <<<< Leave {0}", MethodBase.GetCurrentMethod().Name);
-            // This returns true even after a caught exception, so callers never take a DBError
-            // branch because of this method.
+            // This is reached only when the query completed; a caught exception returns false
+            // from the catch blocks above.
             return true;
         }
 
@@ -284,14 +286,16 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICommandTrackingUtility
                 catch (SqlException ex)
                 {
                     m_log.ErrorFormat("__WebAPICommandTrackingUtility__: UpdateTbProductSelected: SQL Exception: {0}", ex.ToString());
+                    return false;
                 }
                 catch (Exception ex)
                 {
                     m_log.ErrorFormat("__WebAPICommandTrackingUtility__: UpdateTbProductSelected: Exception: {0}\n{1}", ex.ToString(), ex.StackTrace);
+                    return false;
                 }
             }
             m_log.DebugFormat("__WebAPICommandTrackingUtility__: <<<< Leave {0}", MethodBase.GetCurrentMethod().Name);
-            // As above, this always returns true, whatever happened during the query.
+            // As above, true is returned only when the query completed.
             return true;
         }
     }

@@ -111,6 +111,21 @@ namespace Security.Tests
                     }
 
         [Fact]
+        public void IssuedCommandListAnswersADatabaseErrorWhenTheProcedureFails()
+        {
+            Start(@"""procedures"": { ""sp_CommandTracking_QueryCommandTracking"": { ""error"": ""Timeout expired"" } }");
+            // The utility keeps the first connection string it reads (process-wide): start from none and leave none behind.
+            var cached = typeof(CommandTrackingDatabaseUtility).GetField("m_strConn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            cached.SetValue(null, null);
+            string json;
+            try { json = new CommandTrackingResource(User()).QueryIssuedCommandList("{\"time_type\":\"0\",\"message_id\":\"0\",\"search_status\":[\"1\"],\"search_user\":\"root\",\"order_by\":\"TriggerTime\",\"order_direction\":\"DESC\",\"page_num\":\"1\",\"page_size\":\"10\"}"); }
+            finally { cached.SetValue(null, null); }
+            var root = JObject.Parse(json);
+            Assert.Equal("0", (string)root["Meta"]["Result"]);
+            Assert.Equal(((int)CommandTrackingGenericError.DBError).ToString(), (string)root["Meta"]["ErrorCode"]);
+        }
+
+        [Fact]
         public void DebugPageListsTheCmdHandlersOfItsXmlAfterAll()
         {
             Start("\"statements\": { }");
