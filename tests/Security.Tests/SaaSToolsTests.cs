@@ -216,6 +216,16 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AccountUpdaterReportsALogonLinkThatFailed()
+        {
+            Database("\"FROM tb_TreeNode\": { \"results\": [ { \"columns\": [\"GUID varchar(36)\"], \"rows\": [[\"01234567-89ab-cdef-0123-456789abcdef\"]] } ] }," +
+                "\"UPDATE dbo.tb_ServerList\": { \"error\": \"The UPDATE statement conflicted\" }");
+            var (code, o) = ProgramRunner.Run("AccountUpdater.exe", "\"{\\\"Operation\\\":\\\"add\\\",\\\"AccountInfo\\\":{\\\"Account\\\":\\\"clp\\\"," +
+                "\\\"Type\\\":\\\"clp\\\",\\\"Password\\\":\\\"pw\\\",\\\"Mail\\\":\\\"a@b.c\\\"}}\"");
+            Assert.True(code == ProgramRunner.Code((int)AlmeZo.CALLEDOR.SaaSUtility.ReturnCode.SAAS_ERROR_CODE.DB_ERROR), o);
+        }
+
+        [Fact]
         public void OperatorAccountIsRenamedAndItsPasswordStoredAesEncrypted()
         {
             Database("\"FROM tb_TreeNode\": { \"results\": [ { \"columns\": [\"GUID varchar(36)\"], \"rows\": [[\"01234567-89ab-cdef-0123-456789abcdef\"]] } ] }," +
