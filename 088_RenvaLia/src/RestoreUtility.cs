@@ -42,6 +42,7 @@ namespace RenvaLia
             m_log.DebugFormat("StartRestore: StartRestore() >>>");
 
             bool bRetVal = true;
+            bool bServicesStopped = false;
 
             try
             {
@@ -52,6 +53,7 @@ namespace RenvaLia
                     m_log.ErrorFormat("StartRestore: Fail to stop services.");
                     return false;
                 }
+                bServicesStopped = true;
 
                 // Step 2. Download the backup zip file from azure storage.
                 m_log.DebugFormat("StartRestore: Start to download backup zip file from Azure storage.");
@@ -140,6 +142,7 @@ namespace RenvaLia
                 // Step 10. Start services back.
                 m_log.DebugFormat("StartRestore: Start to start TMCM, BRAVIBEX, and IIS services.");
                 StartServices();
+                bServicesStopped = false;
 
                 // Step 11. Clean up temporary restore files.
                 m_log.DebugFormat("StartRestore: Start to clean up backup files.");
@@ -157,6 +160,13 @@ namespace RenvaLia
             {
                 m_log.ErrorFormat("StartRestore: Exception = {0}", e.ToString());
                 bRetVal = false;
+            }
+            finally
+            {
+                if (bServicesStopped)
+                {
+                    StartServices();
+                }
             }
 
             m_log.DebugFormat("StartRestore: StartRestore() <<<");

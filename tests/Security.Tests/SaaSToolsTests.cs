@@ -202,6 +202,16 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void RenvaLiaStartsTheServicesAgainWhenTheDownloadFails()
+        {
+            Install();
+            var (code, output) = ProgramRunner.Run("RenvaLia.exe", $"\"{{\\\"mode\\\":\\\"restore\\\",\\\"settings\\\":{{\\\"settingfile_url\\\":\\\"http://127.0.0.1:{ProgramRunner.FreePort()}/backup.zip\\\"," +
+                $"\\\"backup_zip_file\\\":\\\"{home}/dl.zip\\\",\\\"backup_temp_dir\\\":\\\"{home}/temp\\\"}}}}\"");
+            Assert.True(code != 0, output);
+            Assert.Contains("The TMCM service was started successfully.", output);
+        }
+
+        [Fact]
         public void AccountUpdaterCreatesClpAccountAndLinksLogonAccounts()
         {
             Database("\"FROM tb_TreeNode\": { \"results\": [ { \"columns\": [\"GUID varchar(36)\"], \"rows\": [[\"01234567-89ab-cdef-0123-456789abcdef\"]] } ] }");
