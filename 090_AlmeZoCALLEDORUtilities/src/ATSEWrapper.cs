@@ -176,9 +176,10 @@ namespace AlmeZo.CALLEDOR.Utilities
         private const int UNKNOWN_LITE_OPCODE = -9999;
 
         /// <summary>
-        /// Shared by every call and every session, so concurrent calls overwrite each other's
-        /// result; rely on the returned value, not this field.
+        /// Holds one value per thread, so later calls on the same thread overwrite earlier
+        /// results; rely on the returned value, not this field.
         /// </summary>
+        [ThreadStatic]
         private static int m_Result = VS_RC_NO_ERROR;
 
         //////////////////////////////////////////////////////////
