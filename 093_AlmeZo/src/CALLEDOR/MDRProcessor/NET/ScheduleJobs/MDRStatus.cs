@@ -806,13 +806,22 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET.ScheduleJobs
                 bRegistered = true;
             }
 
-            if (bRegistered)
+            bool bRet = true;
+            try
             {
-                syncMDRStatusToManagedProduct_Registered(oMDRSetting.bEnabled, oMDRSetting.ServerAddress, oMDRSetting.SenderGUID);
+                if (bRegistered)
+                {
+                    syncMDRStatusToManagedProduct_Registered(oMDRSetting.bEnabled, oMDRSetting.ServerAddress, oMDRSetting.SenderGUID);
+                }
+                else
+                {
+                    syncMDRStatusToManagedProduct_UnRegistered();
+                }
             }
-            else
+            catch (Exception ex)
             {
-                syncMDRStatusToManagedProduct_UnRegistered();
+                m_log.ErrorFormat("SyncMDRStatusToManagedProduct Exception: {0}", ex.ToString());
+                bRet = false;
             }
 
             lock (m_lock)
@@ -820,7 +829,7 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET.ScheduleJobs
                 m_bInProgress = false;
             }
             m_log.Debug("Leave SyncMDRStatusToManagedProduct <<<<<");
-            return true;
+            return bRet;
         }
     }
 }
