@@ -157,6 +157,21 @@ namespace Security.Tests
             Stop(p, port);
         }
 
+        /// <summary>A register request without a Recipients object registers too, and the settings are written with no recipients.</summary>
+        [Fact]
+        public void MdrProcessorRegistersARequestWithoutRecipientsAndWritesTheSettings()
+        {
+            File.WriteAllText(Path.Combine(dir, "data.json"), File.ReadAllText(Path.Combine(dir, "data.json")).Replace("\"FROM tb_MDRSettings\"", "\"FROM tb_MDRSettingsX\""));
+            var p = Start("MDRProcessor.NET.exe", "MDRScheduleJobSetting.xml");
+            int port = Port("MDRProcessorNETPort.txt");
+
+            var reply = Send(port, 1001, "register", "{\"ServerAddr\":\"http://127.0.0.1:" + mdrPort + "\",\"ServiceToken\":\"tok-1\",\"AutoApprove\":false}");
+
+            Assert.Equal(0u, reply.PopUInt32());
+            Assert.Contains($"@serverAddr='http://127.0.0.1:{mdrPort}', @autoApproval=0, @users=''", Log("sql.log"));
+            Stop(p, port);
+        }
+
         /// <summary>The scheduled status sync (its job each second here): a managed product not yet registered is sent the
         /// register command; the proxy's reply is read, so the command item is recorded SUCCESS (100) and the product row updated.</summary>
         [Fact]

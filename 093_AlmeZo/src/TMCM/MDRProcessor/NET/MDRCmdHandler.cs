@@ -314,10 +314,12 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET
                 registerSettings.ServerAddr = reqParam.ServerAddr;
                 registerSettings.ServiceToken = reqParam.ServiceToken;
                 registerSettings.Recipients = new RegisterSettings.recipients();
-                // If the request has no Recipients object this throws, after the service has
-                // already been registered.
-                registerSettings.Recipients.SelectedContactGroupList = reqParam.Recipients.SelectedContactGroupList;
-                registerSettings.Recipients.SelectedUserAccountList = reqParam.Recipients.SelectedUserAccountList;
+                // If the request has no Recipients object the recipient lists are left unset.
+                if (reqParam.Recipients != null)
+                {
+                    registerSettings.Recipients.SelectedContactGroupList = reqParam.Recipients.SelectedContactGroupList;
+                    registerSettings.Recipients.SelectedUserAccountList = reqParam.Recipients.SelectedUserAccountList;
+                }
 
                 nResult = mdrDBUtility.AddSettings(registerSettings);
 
@@ -348,9 +350,9 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and swallowed, so the caller gets the current value of
-                // result, which is Success.
+                // Exceptions are logged and reported to the caller as Unexpected_Error.
                 Logger.Instance.ErrorFormat("Exception:{0}", ex.ToString());
+                result = (int)TMCMGlobal.GeneralError.Unexpected_Error;
             }
 
             Logger.Instance.DebugFormat("status: {0}, response:{1}", result, strResponse);
