@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.XPath;
 
@@ -46,6 +47,12 @@ namespace XMLModify.NET
             }
         }
 
+        private static string PrefixSteps(string strPath)
+        {
+            // A '/' inside a predicate, such as [@path='a/b'], does not start a step.
+            return string.Join("/", Regex.Split(strPath, @"/(?![^\[]*\])").Select(s => s.Length == 0 ? s : "ns:" + s).ToArray());
+        }
+
         /// <summary>
         /// Get value of specified attribute
         /// </summary>
@@ -57,9 +64,10 @@ namespace XMLModify.NET
             string sRet = null;
             if (xmlNode != null)
             {
-                // A missing attribute makes GetNamedItem return null, so reading .Value throws.
-                // Only a null node returns null.
-                sRet = xmlNode.Attributes.GetNamedItem(strKey).Value;
+                // A missing attribute makes GetNamedItem return null, and then null is returned,
+                // as it is for a null node.
+                XmlNode xmlAttribute = xmlNode.Attributes.GetNamedItem(strKey);
+                sRet = xmlAttribute == null ? null : xmlAttribute.Value;
             }
             return sRet;
         }
@@ -79,8 +87,7 @@ namespace XMLModify.NET
             XmlNamespaceManager nsmgr = null;
             nsmgr = new XmlNamespaceManager(m_xmlDoc.NameTable);
             // The "ns" prefix is bound to the root element's namespace. In a namespaced document,
-            // unprefixed names would match nothing, so only the first step of each half gets the
-            // prefix.
+            // unprefixed names would match nothing, so every step of the path gets the prefix.
             nsmgr.AddNamespace("ns", m_xmlDoc.DocumentElement.NamespaceURI);
 
             if (string.IsNullOrEmpty(m_xmlDoc.DocumentElement.NamespaceURI))
@@ -91,7 +98,7 @@ namespace XMLModify.NET
             }
             else
             {
-                string strXpath = string.Format("//ns:{0}/ns:{1}", m_path, m_sectionPath);
+                string strXpath = string.Format("//{0}/ns:{1}", PrefixSteps(m_path), m_sectionPath);
                 nodeIterator = m_xmlDoc.CreateNavigator().Select(strXpath, nsmgr);
             }
 
@@ -113,13 +120,13 @@ namespace XMLModify.NET
                 if (m_xmlDoc.DocumentElement.NamespaceURI == string.Empty)
                     xmlNodePath = m_xmlDoc.SelectSingleNode("//" + m_path);
                 else
-                    xmlNodePath = m_xmlDoc.SelectSingleNode("//ns:" + m_path, nsmgr);
+                    xmlNodePath = m_xmlDoc.SelectSingleNode("//" + PrefixSteps(m_path), nsmgr);
 
                 if (xmlNodePath == null)
                     throw new InvalidOperationException(m_path + " section are not found");
 
-                // The element is created with no namespace, even in a namespaced document.
-                XmlNode xmlNodeCreate = m_xmlDoc.CreateNode(XmlNodeType.Element, m_sectionName, null);
+                // The element is created in the root element's namespace.
+                XmlNode xmlNodeCreate = m_xmlDoc.CreateNode(XmlNodeType.Element, m_sectionName, m_xmlDoc.DocumentElement.NamespaceURI);
                 xmlNodePath.AppendChild(xmlNodeCreate);
                 listXmlNode.Add(xmlNodeCreate);
             }
@@ -165,7 +172,7 @@ namespace XMLModify.NET
             }
             else
             {
-                string strXpath = string.Format("//ns:{0}/ns:{1}", m_path, m_sectionPath);
+                string strXpath = string.Format("//{0}/ns:{1}", PrefixSteps(m_path), m_sectionPath);
 
                 nodeIterator = m_xmlDoc.CreateNavigator().Select(strXpath, nsmgr);
             }
@@ -185,12 +192,12 @@ namespace XMLModify.NET
                 if (m_xmlDoc.DocumentElement.NamespaceURI == string.Empty)
                     xmlNodePath = m_xmlDoc.SelectSingleNode("//" + m_path);
                 else
-                    xmlNodePath = m_xmlDoc.SelectSingleNode("//ns:" + m_path, nsmgr);
+                    xmlNodePath = m_xmlDoc.SelectSingleNode("//" + PrefixSteps(m_path), nsmgr);
 
                 if (xmlNodePath == null)
                     throw new InvalidOperationException(m_path + " section are not found");
 
-                XmlNode xmlNodeCreate = m_xmlDoc.CreateNode(XmlNodeType.Element, m_sectionName, null);
+                XmlNode xmlNodeCreate = m_xmlDoc.CreateNode(XmlNodeType.Element, m_sectionName, m_xmlDoc.DocumentElement.NamespaceURI);
                 xmlNodePath.AppendChild(xmlNodeCreate);
                 listXmlNode.Add(xmlNodeCreate);
             }
@@ -250,7 +257,7 @@ namespace XMLModify.NET
             }
             else
             {
-                string strXpath = string.Format("//ns:{0}/ns:{1}", m_path, m_sectionPath);
+                string strXpath = string.Format("//{0}/ns:{1}", PrefixSteps(m_path), m_sectionPath);
                 nodeIterator = m_xmlDoc.CreateNavigator().Select(strXpath, nsmgr);
             }
 
@@ -267,12 +274,12 @@ namespace XMLModify.NET
                 if (m_xmlDoc.DocumentElement.NamespaceURI == string.Empty)
                     xmlNodePath = m_xmlDoc.SelectSingleNode("//" + m_path);
                 else
-                    xmlNodePath = m_xmlDoc.SelectSingleNode("//ns:" + m_path, nsmgr);
+                    xmlNodePath = m_xmlDoc.SelectSingleNode("//" + PrefixSteps(m_path), nsmgr);
 
                 if (xmlNodePath == null)
                     throw new InvalidOperationException(m_path + " section are not found");
 
-                XmlNode xmlNodeCreate = m_xmlDoc.CreateNode(XmlNodeType.Element, m_sectionName, null);
+                XmlNode xmlNodeCreate = m_xmlDoc.CreateNode(XmlNodeType.Element, m_sectionName, m_xmlDoc.DocumentElement.NamespaceURI);
                 xmlNodePath.AppendChild(xmlNodeCreate);
                 listXmlNode.Add(xmlNodeCreate);
             }
