@@ -56,9 +56,9 @@ namespace XMLModify.NET
                 {
                     for (int nIndex = 2, nCount = 0; nIndex < args.Length; nIndex++, nCount++)
                     {
-                        // A pair with no '=' gives a one-element split, so strSplit[1] throws. A
-                        // value that contains '=' is cut off at its second '='.
-                        string[] strSplit = args[nIndex].Split('=');
+                        // A pair with no '=' gives a one-element split, so strSplit[1] throws.
+                        // Text after the first '=' is kept as the value.
+                        string[] strSplit = args[nIndex].Split(new char[] { '=' }, 2);
                         aryKey.SetValue(strSplit[0], nCount);
                         aryValue.SetValue(strSplit[1], nCount);
                     }

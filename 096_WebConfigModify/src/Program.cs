@@ -313,8 +313,8 @@ namespace WebConfigModify
                                 for (int j = MaxParameters - 1; j < args.Length; j++)
                                 {
                                     // An argument without '=' throws when aryKvp[1] is read, which
-                                    // prints help. Text after a second '=' is dropped.
-                                    String[] aryKvp = args[j].Split('=');	// key, value pair
+                                    // prints help. Text after the first '=' is kept as the value.
+                                    String[] aryKvp = args[j].Split(new char[] { '=' }, 2);	// key, value pair
                                     aryKey.SetValue(aryKvp[0], i);
                                     aryValue.SetValue(aryKvp[1], i);
                                     i++;
@@ -360,7 +360,7 @@ namespace WebConfigModify
 
                                 int i = 0;
                                 for (int j = MaxParameters - 1; j < args.Length; j++) {
-                                    String[] aryKvp = args [j].Split('=');	// key, value pair
+                                    String[] aryKvp = args [j].Split(new char[] { '=' }, 2);	// key, value pair
                                     aryKey.SetValue(aryKvp [0], i);
                                     aryValue.SetValue(aryKvp [1], i);
                                     i++;

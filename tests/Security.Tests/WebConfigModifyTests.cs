@@ -107,6 +107,13 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void KeepsTheWholeValueAfterTheFirstEqualsSign()
+        {
+            var doc = Run(NewWebConfig(), "4 system.web/httpHandlers/add path=T.aspx \"type=X.H, X, Version=1.0.0.0, Culture=neutral\"");
+            Assert.Equal("X.H, X, Version=1.0.0.0, Culture=neutral", doc.SelectSingleNode("//httpHandlers/add/@type").Value);
+        }
+
+        [Fact]
         public void ReplacesAssemblyByPartOfItsName()
         {
             var doc = Run(NewWebConfig(), "5 Foo \"Foo, Version=2.0.0.0\"");
