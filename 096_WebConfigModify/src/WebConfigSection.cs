@@ -86,7 +86,11 @@ namespace WebConfigModify
             String strValue = null;
             if (xmlNode != null)
             {
-                    strValue = xmlNode.Attributes.GetNamedItem(strKey).Value;
+                    XmlNode attrNode = xmlNode.Attributes.GetNamedItem(strKey);
+                    if (attrNode != null)
+                    {
+                        strValue = attrNode.Value;
+                    }
             }
             return strValue;
         }
