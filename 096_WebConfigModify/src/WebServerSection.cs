@@ -34,9 +34,14 @@ namespace WebConfigModify
             if (null == sessionNode) {
                 return false;
             }
-            // The sessionState element must already carry a timeout attribute. The value is
+            // A timeout attribute is added when the sessionState element lacks one. The value is
             // written exactly as given, with no numeric check.
-            sessionNode.Attributes["timeout"].Value = strSec;
+            XmlAttribute timeoutAttr = sessionNode.Attributes["timeout"];
+            if (null == timeoutAttr) {
+                timeoutAttr = this.m_xmlDoc.CreateAttribute("timeout");
+                sessionNode.Attributes.Append(timeoutAttr);
+            }
+            timeoutAttr.Value = strSec;
             return true;
         }
         /// <summary>
