@@ -128,7 +128,8 @@ namespace SplitDocxTables
                     if (table.Elements<TableRow>().Count() == 0)
                     {
                         // A paragraph before the table is deleted with it only when its first run
-                        // starts with a Break element. Other paragraphs are kept.
+                        // holds a Break element and the paragraph has no text. Other paragraphs
+                        // are kept.
                         var paragraph = table.PreviousSibling<Paragraph>();
                         if (paragraph != null)
                         {
@@ -136,7 +137,7 @@ namespace SplitDocxTables
                             if (run != null)
                             {
                                 Break tableBreak = run.GetFirstChild<Break>();
-                                if (tableBreak != null)
+                                if (tableBreak != null && string.IsNullOrEmpty(paragraph.InnerText))
                                 {
                                     paragraph.Remove();
                                 }
@@ -200,7 +201,7 @@ namespace SplitDocxTables
                                 if (run != null)
                                 {
                                     Break tableBreak = run.GetFirstChild<Break>();
-                                    if (tableBreak != null)
+                                    if (tableBreak != null && string.IsNullOrEmpty(paragraph.InnerText))
                                     {
                                         paragraph.Remove();
                                     }
