@@ -553,14 +553,16 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
         /// </summary>
         private XmlSchema LoadSchema(string strPath)
         {
-            XmlTextReader tr = new XmlTextReader(strPath);
-            XmlSchema schema = XmlSchema.Read(tr, (o, e) =>
+            using (XmlTextReader tr = new XmlTextReader(strPath))
             {
-                // Report an error condition
-                m_Logger.WarnFormat("__{0}__: {1}: [{2}] {3}", this.GetType().Name, MethodBase.GetCurrentMethod().Name, e.Severity.ToString(), e.Message);
-            });
+                XmlSchema schema = XmlSchema.Read(tr, (o, e) =>
+                {
+                    // Report an error condition
+                    m_Logger.WarnFormat("__{0}__: {1}: [{2}] {3}", this.GetType().Name, MethodBase.GetCurrentMethod().Name, e.Severity.ToString(), e.Message);
+                });
 
-            return schema;
+                return schema;
+            }
         }
 
     }
