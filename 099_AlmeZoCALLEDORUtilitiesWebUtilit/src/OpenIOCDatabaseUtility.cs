@@ -65,19 +65,25 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
                 Direction = ParameterDirection.Output
             });
 
-            List<IOCFile> iocFiles = ExecuteSqlReaderWithObject<IOCFile>(strSQLCmd, CommandType.StoredProcedure, false);
+            List<IOCFile> iocFiles;
+            try
+            {
+                iocFiles = ExecuteSqlReaderWithObject<IOCFile>(strSQLCmd, CommandType.StoredProcedure, false);
 
-            // Read after the reader is consumed; throws if the value is DBNull.
-            dataTotalCountWithoutPagination = (int)SQLCommand.Parameters["@DataTotalCountWithoutPagination"].Value;
-            m_Logger.DebugFormat("__{0}__: {1}: dataTotalCountWithoutPagination={2}",
-                                GetType().Name,
-                                MethodBase.GetCurrentMethod().Name,
-                                dataTotalCountWithoutPagination);
-
-            // Skipped if the query throws, which would leave these parameters on the command for
-            // the next call.
-            ClearSQLParameters();
-            SQLCommand.Parameters.Clear();
+                // Read after the reader is consumed; throws if the value is DBNull.
+                dataTotalCountWithoutPagination = (int)SQLCommand.Parameters["@DataTotalCountWithoutPagination"].Value;
+                m_Logger.DebugFormat("__{0}__: {1}: dataTotalCountWithoutPagination={2}",
+                                    GetType().Name,
+                                    MethodBase.GetCurrentMethod().Name,
+                                    dataTotalCountWithoutPagination);
+            }
+            finally
+            {
+                // Cleared even if the query throws, so no parameters are left on the command for
+                // the next call.
+                ClearSQLParameters();
+                SQLCommand.Parameters.Clear();
+            }
 
             // An empty page is logged, not treated as an error; callers still get an empty list.
             if (iocFiles.Count > 0)

@@ -77,19 +77,25 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
                 Direction = ParameterDirection.Output
             });
 
-            List<IOCFile> iocFiles = ExecuteSqlReaderWithObject<IOCFile>(strSQLCmd, CommandType.StoredProcedure, false);
+            List<IOCFile> iocFiles;
+            try
+            {
+                iocFiles = ExecuteSqlReaderWithObject<IOCFile>(strSQLCmd, CommandType.StoredProcedure, false);
 
-            // Read only after the reader is drained; the cast throws if the value is DBNull.
-            dataTotalCountWithoutPagination = (int)SQLCommand.Parameters["@DataTotalCountWithoutPagination"].Value;
-            m_Logger.DebugFormat("__{0}__: {1}: dataTotalCountWithoutPagination={2}",
-                                GetType().Name,
-                                MethodBase.GetCurrentMethod().Name,
-                                dataTotalCountWithoutPagination);
-
-            // Both collections are cleared so the next call on this instance starts with no
-            // parameters. If the query throws, nothing here runs and the parameters stay behind.
-            ClearSQLParameters();
-            SQLCommand.Parameters.Clear();
+                // Read only after the reader is drained; the cast throws if the value is DBNull.
+                dataTotalCountWithoutPagination = (int)SQLCommand.Parameters["@DataTotalCountWithoutPagination"].Value;
+                m_Logger.DebugFormat("__{0}__: {1}: dataTotalCountWithoutPagination={2}",
+                                    GetType().Name,
+                                    MethodBase.GetCurrentMethod().Name,
+                                    dataTotalCountWithoutPagination);
+            }
+            finally
+            {
+                // Both collections are cleared so the next call on this instance starts with no
+                // parameters, whether or not the query or the cast throws.
+                ClearSQLParameters();
+                SQLCommand.Parameters.Clear();
+            }
 
             m_Logger.DebugFormat("__{0}__: {1}: Leave Function",
                                         GetType().Name,

@@ -88,19 +88,26 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
 
             // Output parameter values are only reliable once the reader has been fully consumed,
             // so the count is read after this call returns the materialized list.
-            var iocFiles = ExecuteSqlReaderWithObject<IOCFile>(strSQLCmd, CommandType.StoredProcedure, false);
+            List<IOCFile> iocFiles;
+            try
+            {
+                iocFiles = ExecuteSqlReaderWithObject<IOCFile>(strSQLCmd, CommandType.StoredProcedure, false);
 
-            // The direct cast throws if the procedure leaves the output as DBNull.
-            dataTotalCountWithoutPagination = (int)SQLCommand.Parameters["@DataTotalCountWithoutPagination"].Value;
-            m_Logger.DebugFormat("__{0}__: {1}: dataTotalCountWithoutPagination={2}",
-                                GetType().Name,
-                                MethodBase.GetCurrentMethod().Name,
-                                dataTotalCountWithoutPagination);
-
-            // Both the helper's list and the command's own collection are cleared; leaving either
-            // one would carry these parameters into the next call on this instance.
-            ClearSQLParameters();
-            SQLCommand.Parameters.Clear();
+                // The direct cast throws if the procedure leaves the output as DBNull.
+                dataTotalCountWithoutPagination = (int)SQLCommand.Parameters["@DataTotalCountWithoutPagination"].Value;
+                m_Logger.DebugFormat("__{0}__: {1}: dataTotalCountWithoutPagination={2}",
+                                    GetType().Name,
+                                    MethodBase.GetCurrentMethod().Name,
+                                    dataTotalCountWithoutPagination);
+            }
+            finally
+            {
+                // Both the helper's list and the command's own collection are cleared, whether or
+                // not the query or the cast throws; leaving either one would carry these
+                // parameters into the next call on this instance.
+                ClearSQLParameters();
+                SQLCommand.Parameters.Clear();
+            }
 
             m_Logger.DebugFormat("__{0}__: {1}: Leave Function",
                                         GetType().Name,
