@@ -92,6 +92,20 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
             {
                 foreach (FileParam file in fileList)
                 {
+                    // Content that is not valid Base64 is marked failed here and reported below
+                    // as a parameter failure, so the rest of the batch continues.
+                    if (file.IsPassValidation)
+                    {
+                        try
+                        {
+                            Convert.FromBase64String(file.FileContent_BASE64);
+                        }
+                        catch (FormatException)
+                        {
+                            file.IsPassValidation = false;
+                        }
+                    }
+
                     // Validate file size
                     if (file.IsPassValidation)
                     {

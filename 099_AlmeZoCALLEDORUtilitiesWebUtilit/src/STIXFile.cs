@@ -100,7 +100,27 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
                     {
                         // The size limit comes from system configuration, measured in kilobytes (1
                         // KB = 1024 bytes).
-                        if (!commonIOCs.IsExceedSizeMaximum(Convert.FromBase64String(file.FileContent_BASE64), SystemconfigDictionary.STIXSingleFileSizeMaxSettin, FileSizeUnit.KB))
+                        bool exceedsMaximum = false;
+                        try
+                        {
+                            // IsExceedSizeMaximum returns false when the limit is exceeded.
+                            exceedsMaximum = !commonIOCs.IsExceedSizeMaximum(Convert.FromBase64String(file.FileContent_BASE64), SystemconfigDictionary.STIXSingleFileSizeMaxSettin, FileSizeUnit.KB);
+                        }
+                        catch (FormatException ex)
+                        {
+                            m_Logger.DebugFormat("__{0}__: {1}: Validate file schema failed. Some exception occured = {2}.", this.GetType().Name, MethodBase.GetCurrentMethod().Name, ex.ToString());
+
+                            response.Add(new FileUploadedReponse()
+                            {
+                                FileHashID = file.FileHashID,
+                                FileName = file.FileName,
+                                UploadedStatus = AddedFileResult.ValidateSchemaFailed
+                            });
+
+                            file.IsPassValidation = false;
+                        }
+
+                        if (exceedsMaximum)
                         {
                             m_Logger.DebugFormat("__{0}__: {1}: Validate file size failed. It exceeds the maximum.", this.GetType().Name, MethodBase.GetCurrentMethod().Name);
 
