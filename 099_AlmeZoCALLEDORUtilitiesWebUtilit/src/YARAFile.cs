@@ -106,10 +106,24 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
                     if (file.IsPassValidation)
                     {
 
+                        byte[] decodedContent = null;
+                        try
+                        {
+                            decodedContent = Convert.FromBase64String(file.FileContent_BASE64);
+                        }
+                        catch (FormatException exception)
+                        {
+                            m_Logger.DebugFormat("__{0}__: {1}: Decode file content failed. Exception={2}", this.GetType().Name, MethodBase.GetCurrentMethod().Name, exception.ToString());
+                            returnUploadedDetails.Add(new FileUploadedReponse { FileHashID = file.FileHashID, FileName = file.FileName, UploadedStatus = AddedFileResult.ValidateParametersFailed });
+
+                            // Update the flag
+                            file.IsPassValidation = false;
+                        }
+
                         // IsExceedSizeMaximum returns false when the limit is exceeded, so this
-                        // branch handles too-large files. Invalid Base64 throws here, outside any
-                        // try, and ends the whole batch.
-                        if (!IOCsUtility.IsExceedSizeMaximum(Convert.FromBase64String(file.FileContent_BASE64), SystemconfigDictionary.YARASingleFileSizeMaxSetting, FileSizeUnit.KB))
+                        // branch handles too-large files. Content that is not valid Base64 is
+                        // recorded above as a parameter failure and skips the later checks.
+                        if (file.IsPassValidation && !IOCsUtility.IsExceedSizeMaximum(decodedContent, SystemconfigDictionary.YARASingleFileSizeMaxSetting, FileSizeUnit.KB))
                         {
                             m_Logger.DebugFormat("__{0}__: {1}: Validate file size failed. It exceeds the maximum.", this.GetType().Name, MethodBase.GetCurrentMethod().Name);
                             returnUploadedDetails.Add(new FileUploadedReponse { FileHashID = file.FileHashID, FileName = file.FileName, UploadedStatus = AddedFileResult.ExceedMaxFileSize });
@@ -120,7 +134,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
 
                         // The stored ID is always recomputed from name and content, never taken
                         // from the caller.
-                        string fileHashIDComputed = IOCsUtility.GetFileHashID(file.FileName, file.FileContent_BASE64);
+                        string fileHashIDComputed = null;
+                        if (file.IsPassValidation)
+                        {
+                            fileHashIDComputed = IOCsUtility.GetFileHashID(file.FileName, file.FileContent_BASE64);
+                        }
                         if (file.IsPassValidation)
                         {
                             try

@@ -130,6 +130,16 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void YaraUploadRefusesContentThatIsNotBase64AndStoresTheNextFile()
+        {
+            Start(@"""sp_IOCs_AddYARAFile"": { ""output"": { ""@Result"": 1 } }");
+            string good = Convert.ToBase64String(Encoding.UTF8.GetBytes("rule evil { strings: $a = \"evil\" condition: $a }"));
+            var res = new YARADataService(User()).UploadFiles("[{\"FileName\":\"plain.yar\",\"FileContentBase64\":\"rule plain\"},{\"FileName\":\"good.yar\",\"FileContentBase64\":\"" + good + "\"}]");
+            Assert.Equal(System.Net.HttpStatusCode.PartialContent, res.HttpStatus);
+            Assert.Contains("@FileName='good.yar'", Assert.Single(Log.Split('\n'), l => l.Contains("sp_IOCs_AddYARAFile")));
+        }
+
+        [Fact]
         public void StixUploadStoresTheTwoValidPackagesAndRefusesTheThird()
         {
             Start(@"""sp_IOCs_AddSTIXFile"": { ""output"": { ""@Result"": 1 } }");
