@@ -98,7 +98,7 @@ namespace AlmeZo.TMCM.Utilities
 				string home = (string) Registry.LocalMachine.OpenSubKey( @"SOFTWARE\AlmeZo\TVCS" ).GetValue("HomeDirectory");
 				string dllPath = Path.Combine( home , "DigSigChecker.dll" );
 
-				Assembly plugins = File.Exists( dllPath ) ? Assembly.LoadFrom( dllPath ) : null;
+				Assembly plugins = File.Exists( dllPath ) && IsSigned( dllPath ) ? Assembly.LoadFrom( dllPath ) : null;
 				// The plug-in itself must pass the same signature test before any of its code is
 				// trusted.
 				if( null != plugins && IsSigned(plugins.Location) )

@@ -114,7 +114,7 @@ namespace AlmeZo.CALLEDOR.Utilities
 
                 Assembly GasolineSqaureAssembly = null;
 
-                if (File.Exists(filePath))
+                if (File.Exists(filePath) && IsSigned(filePath))
                 {
                     GasolineSqaureAssembly = Assembly.LoadFrom(filePath);
                 }
