@@ -66,6 +66,8 @@ namespace AlmeZo.CALLEDOR.JobEngine
 
         public void ScheduleRun()
         {
+            this.m_stopped = false;
+            m_schedule.Recycled = false;
             m_schedule.Start();
 
             WriteLogWithFormat(LogLevel.INFO, "Scheduled job {0} started.", this.m_name);
@@ -73,6 +75,8 @@ namespace AlmeZo.CALLEDOR.JobEngine
 
         public void ScheduleRunAtOnce()
         {
+            this.m_stopped = false;
+            m_schedule.Recycled = false;
             m_schedule.StartAtOnce();
             WriteLogWithFormat(LogLevel.INFO, "Scheduled job {0} started.", this.m_name);
         }

@@ -328,8 +328,7 @@ namespace AlmeZo.CALLEDOR.JobEngine
         }
 
         /// <summary>
-        /// Stopped jobs stay in the collection. StartAllJobs would start their schedules again, but
-        /// Run skips them because their stopped flag stays set.
+        /// Stopped jobs stay in the collection, and StartAllJobs starts them again.
         /// </summary>
         public void StopAllJobs()
         {

@@ -83,6 +83,19 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void StoppedIntervalJobRunsEachTickAgainWhenTheEngineStartsAgain()
+        {
+            using (var engine = Engine("<Job name=\"probe\" start=\"1\">" + Step(1, 1, "Security.Tests::JobProbe.Run", 2, 3) + "<Schedule interval=\"1\"/></Job>"))
+            {
+                engine.Start();
+                engine.Stop();
+                int stopped = JobProbe.Runs;
+                engine.Start();
+                Assert.True(WaitFor(() => JobProbe.Runs >= stopped + 2), "the step did not run each tick after the restart");
+            }
+        }
+
+        [Fact]
         public void JobsAddedInCodeRunWithTheirParametersAtTheirTimeAndRemoveJobStopsOne()
         {
             using (var engine = Engine(""))
