@@ -241,6 +241,7 @@ namespace QuariVo
                 catch (SqlException ex)
                 {
                     m_log.ErrorFormat("GetServerIDListByProductIDs: Fail to get managed servers info from DB. Try one more time. SQL Exception={0}", ex.ToString());
+                    if (i == SQL_RETRY_TIMES - 1) throw;
                     continue;
                 }
 
@@ -321,7 +322,7 @@ namespace QuariVo
 
             try
             {
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12 | System.Net.SecurityProtocolType.Ssl3;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
                 if (args.Length < 1 || !CheckParameters(args[0]))
                 {
                     iRet = (SAAS_ERROR_CODE)(-1);

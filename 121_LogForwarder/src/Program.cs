@@ -69,7 +69,7 @@ namespace LogForwarder
                 }
 
                 // Set the allowed security protocols.
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 // TimeZone Setting Monitor
                 TimeZoneMonitor.Instance.Start();

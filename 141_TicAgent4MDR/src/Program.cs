@@ -182,8 +182,7 @@ namespace TicAgent4MDR
                 m_log.ErrorFormat("[TICAgentForMDR]: Curl.GlobalInit() return error ({0})", globalInitCode.ToString());
             }
 			
-	        // !enable SSL 3.0
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3|SecurityProtocolType.Tls|SecurityProtocolType.Tls11|SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls|SecurityProtocolType.Tls11|SecurityProtocolType.Tls12;
 
             string connectString = getDbConnectionString();
             
