@@ -222,6 +222,27 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void OnetimeSubscriptionForYesterdayCoversYesterday()
+        {
+            int port = ProgramRunner.FreePort();
+            Data("{\"statements\":{\"sp_RPT_InsertSubscription\":{\"rows_affected\":1},\"sp_RPT_DeleteMappingBySub\":{\"rows_affected\":0},\"sp_RPT_InsertSubTmpMapping\":{\"rows_affected\":1}," + ProcessRow("ID_CMD_PROCESSOR", port) + "}}");
+            UseWebConnection();
+            var report = new ReportProfile { Name = "Yesterday", Version = TemplateVersion.CM50, MyType = ReportType.Onetime, Templates = "T-1",
+                Target = "", Frequency = (int)ScheduleType.Onetime, FrequencyOption = 2, Issuer = "root", IssuerGUID = "U-1", MailSubject = "", MailBody = "" };
+            using (var server = new IPCServer(port))
+            {
+                server.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
+                {
+                    var r = request;
+                    response.AddUInt16((ushort)(r.PopUInt16() + 1)).AddInt32(0);
+                };
+                Assert.True(new CustomProfileWrapper(conn).InsertSubscription(report));
+            }
+            Assert.Equal((DateTime.Today.AddDays(-1), DateTime.Today.AddMilliseconds(-1)), (report.From, report.To));
+            Assert.Contains($"@isSchedule=0, @format=0, @orientation=0, @from={DateTime.Today.AddDays(-1):yyyy-MM-dd} 00:00:00.000,", Log);
+        }
+
+        [Fact]
         public void FinishedReportIsMailedToTheGroupsUsersAndItsExtraAddresses()
         {
             int smtpPort = ProgramRunner.FreePort(), ipcPort = ProgramRunner.FreePort();

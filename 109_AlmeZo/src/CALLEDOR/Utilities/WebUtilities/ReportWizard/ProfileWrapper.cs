@@ -313,10 +313,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     break;
 
                 case 2:     //yesterday
-                    // The "yesterday" option is built from today: From is today at midnight and To
-                    // is today at 23:59:59.999.
-                    report.From = DateTime.Today;
-                    report.To = DateTime.Today;
+                    // The "yesterday" option is built from yesterday: From is yesterday at midnight
+                    // and To is yesterday at 23:59:59.999.
+                    report.From = DateTime.Today.AddDays(-1);
+                    report.To = DateTime.Today.AddDays(-1);
                     report.To = report.To.AddDays(1);
                     report.To = report.To.AddMilliseconds(-1);
                     break;
@@ -460,8 +460,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
                 // Options 1 and 15 are days of the month that every month has, so the date can be
                 // built directly. Any other number below 32 is used as the day in the last branch,
-                // and a day the month lacks, such as 31 in April, makes the DateTime constructor
-                // throw ArgumentOutOfRangeException.
+                // and a day the month lacks, such as 31 in April, is moved back to that month's
+                // last day.
                 if (report.FrequencyOption == 1 || report.FrequencyOption == 15)
                 {
                     DateTime nextTime = new DateTime(
@@ -543,7 +543,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     DateTime nextTime = new DateTime(
                     report.NextSubmitTime.Year,
                     report.NextSubmitTime.Month,
-                    report.FrequencyOption,
+                    Math.Min(report.FrequencyOption, DateTime.DaysInMonth(report.NextSubmitTime.Year, report.NextSubmitTime.Month)),
                     report.NextSubmitTime.Hour,
                     report.NextSubmitTime.Minute,
                     0
@@ -552,7 +552,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     //如果选择在当前月生成报表的，但是当前时间已经过了，则算到下一个月
                     if (report.NextSubmitTime.CompareTo(nextTime) > 0)
                     {
-                        report.NextSubmitTime = nextTime.AddMonths(1);
+                        report.NextSubmitTime = OnMonthDay(nextTime.AddMonths(1), report.FrequencyOption);
                     }
                     else
                     {
@@ -562,12 +562,18 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     //最终判断报表生成的当天是否已经过了
                     if (now.CompareTo(report.NextSubmitTime) > 0)
                     {
-                        report.NextSubmitTime = report.NextSubmitTime.AddMonths(1);
+                        report.NextSubmitTime = OnMonthDay(report.NextSubmitTime.AddMonths(1), report.FrequencyOption);
                     }
                 }
 
             }
         }
+
+        private static DateTime OnMonthDay(DateTime t, int day)
+        {
+            return new DateTime(t.Year, t.Month, Math.Min(day, DateTime.DaysInMonth(t.Year, t.Month)), t.Hour, t.Minute, 0);
+        }
+
         public virtual bool CopyScheduleSubscription(string reportID, TemplateVersion version, string newIssuer, string newIssuerGUID, out string name)
         {
             name = string.Empty;
@@ -806,14 +812,14 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                         report.NextSubmitTime = new DateTime(
                             report.NextSubmitTime.Year,
                             report.NextSubmitTime.Month,
-                            report.FrequencyOption,
+                            Math.Min(report.FrequencyOption, DateTime.DaysInMonth(report.NextSubmitTime.Year, report.NextSubmitTime.Month)),
                             report.NextSubmitTime.Hour,
                             report.NextSubmitTime.Minute,
                             0
                             );
                         if (now.CompareTo(report.NextSubmitTime) > 0)
                         {
-                            report.NextSubmitTime = report.NextSubmitTime.AddMonths(1);
+                            report.NextSubmitTime = OnMonthDay(report.NextSubmitTime.AddMonths(1), report.FrequencyOption);
                         }
                     }
                     break;
