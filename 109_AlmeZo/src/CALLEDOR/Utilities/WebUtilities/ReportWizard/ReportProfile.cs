@@ -559,10 +559,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 endRange[i] = startRange[i];
             }
 
-            // Zero octets become 255 at the end and 1 at the start. The last end octet is then
-            // reduced by one, which keeps the end at x.x.x.254.
+            // Octets outside the prefix become 255 at the end and 1 at the start. The last end
+            // octet is then reduced by one, which keeps the end at x.x.x.254.
             for (int i = 0; i < 4; i++)
             {
+                if (maskBytes[i] != 0)
+                    continue;
                 if (endRange[i] == 0)
                     endRange[i] = 255;
                 if (startRange[i] == 0)
