@@ -291,13 +291,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 return m_CM2TemplateDoc;
             }
 
-            m_CM2TemplateDoc = new XmlDocument();
+            XmlDocument doc = new XmlDocument();
             // A null resolver keeps LoadXml from fetching external entities or DTDs.
-            m_CM2TemplateDoc.XmlResolver = null;
+            doc.XmlResolver = null;
 
             WebConnectionStrings cs = new WebConnectionStrings("db_CMConnectionString");
-            m_CM2TemplateDoc = new XmlDocument();
-            m_CM2TemplateDoc.XmlResolver = null;
+            doc = new XmlDocument();
+            doc.XmlResolver = null;
 
             using (SqlConnection conn = new SqlConnection())
             {
@@ -318,13 +318,14 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                         configOutString.AppendLine("<TemplateSet version=\"2.5\">");
                         while (dr.HasRows && dr.Read())
                         {
-                            // The template name is inserted without escaping, so a name containing
-                            // a quote or "<" makes LoadXml throw an XmlException.
-                            configOutString.Append("<Template name=\"" + dr.GetString(1) + "\" ");
+                            // The template name is escaped so that a quote, "&" or "<" in it keeps
+                            // the built XML well formed.
+                            configOutString.Append("<Template name=\"" + ReviseXMLInput(dr.GetString(1)) + "\" ");
                             configOutString.AppendLine(" ID=\"" + dr.GetInt32(0).ToString() + "\" />");
                         }
                         configOutString.Append("</TemplateSet>");
-                        m_CM2TemplateDoc.LoadXml(configOutString.ToString());
+                        doc.LoadXml(configOutString.ToString());
+                        m_CM2TemplateDoc = doc;
                     }
                 }
                 catch (SqlException sqlEx)
