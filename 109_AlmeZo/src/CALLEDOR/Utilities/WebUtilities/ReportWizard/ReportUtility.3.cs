@@ -342,7 +342,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     this.m_Log.DebugFormat("__{0}__: {1} >> initBIFfile = {2}", this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name, initBIFfile);
 
                     ReportInitWrapper initBIF = new ReportInitWrapper(initBIFfile);
-                    ReportItemPair rpBIF = ReportTemplateInfo.GetItemByID(template_ID);
+                    ReportItemPair rpBIF = initBIF.GetItemByID(template_ID);
                     Template25BIFName = rpBIF.Name.Trim();
                     this.m_Log.DebugFormat("__{0}__: {1} >> Template25BIFName = {2}", this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name, Template25BIFName);
                 }
@@ -565,17 +565,16 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 // groups share one range.
                 items[key].IPFrom = IPFrom;
                 items[key].IPEnd = IPTo;
+                // These copies happen before InnerXml is built, so the XML in this call carries
+                // the wrapper's current GroupImportant and GroupType.
+                items[key].GroupImportant = GroupImportant;
+                items[key].GroupType = this.GroupType;
                 // Group Type numbers start at 1 and follow the dictionary's enumeration order.
                 buffer.Append("<Group Type=\""+i.ToString()+"\">");
                 buffer.Append("<P Name=\"TypeID\" Value=\"" + AntiXssEncoder.XmlEncode(key) + "\"></P>");
                 this.m_Log.DebugFormat("__TemplateParamWrapper__:GetTemplateParam>> items[id].InnerXml = {0}", items[key].InnerXml);
                 buffer.Append(items[key].InnerXml);
                 buffer.Append("</Group>");
-
-                // These copies happen after InnerXml has been appended, so the XML in this call
-                // carries each item's earlier GroupImportant and GroupType.
-                items[key].GroupImportant = GroupImportant;
-                items[key].GroupType = this.GroupType;
                 i++;
             }
             Shared.QueryCriteriaTimeRange qctime;
