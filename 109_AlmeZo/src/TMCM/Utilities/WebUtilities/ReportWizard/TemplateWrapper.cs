@@ -516,6 +516,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             newTemplateName = string.Empty;
 
             Template atempl = GetTemplate(templateId);
+            List<string> createdViewIds = new List<string>();
 
 
             for (int j = 0; j < atempl.UnitCount; j++)
@@ -533,6 +534,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                         aQuery.Guid = string.Empty;
                         aQuery.UserGuid = userGuid;
                         aCUnit.CustomViewID = AdHocQuery.AdHocQuery.CreateSavedQueryDoc(aQuery, ResourceACLType.Report, m_ConnStrReader);
+                        createdViewIds.Add(aCUnit.CustomViewID);
                         aCUnit.CreatorGuid = userGuid;
                         atempl.SetUnitAt(j + 1, aCUnit);
                     }
@@ -564,7 +566,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 else
                 {
                     // If the save fails, the query copies made above are deleted again.
-                    RemoveCustomViews(userGuid, atempl, m_ConnStrReader);
+                    foreach (string viewId in createdViewIds)
+                    {
+                        AdHocQuery.CustomViewTable.DeleteCustomViewByGuid(userGuid, viewId, ResourceACLType.Report, m_ConnStrReader);
+                    }
                     return bResult;
                 }
             } catch (Exception e) {
