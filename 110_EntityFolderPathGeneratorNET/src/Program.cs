@@ -155,15 +155,16 @@ namespace EntityFolderPathGenerator.NET
                     }
 
                     Console.WriteLine("[{0}] Start to bulk insert into table tb_EntityPathInfo", DateTime.Now.ToString(strLogDatetimeFormat));
-                    // The table is emptied before the bulk load, so a failed WriteToServer leaves
-                    // it empty; both run without a transaction.
-                    using (SqlCommand command = new SqlCommand("TRUNCATE TABLE tb_EntityPathInfo", conn))
+                    // The table is emptied before the bulk load; both run in one transaction, so
+                    // a failed WriteToServer rolls the table back to its previous rows.
+                    SqlTransaction transaction = conn.BeginTransaction();
+                    using (SqlCommand command = new SqlCommand("TRUNCATE TABLE tb_EntityPathInfo", conn, transaction))
                     {
                         command.CommandTimeout = 60;
                         command.ExecuteNonQuery();
                     }
 
-                    using (SqlBulkCopy bulkCopy = new SqlBulkCopy(conn))
+                    using (SqlBulkCopy bulkCopy = new SqlBulkCopy(conn, SqlBulkCopyOptions.Default, transaction))
                     {
                         bulkCopy.BulkCopyTimeout = 300;
                         bulkCopy.DestinationTableName = "tb_EntityPathInfo";
@@ -176,6 +177,7 @@ namespace EntityFolderPathGenerator.NET
 
                         bulkCopy.WriteToServer(dtEntityPathInfo);
                     }
+                    transaction.Commit();
                     Console.WriteLine("[{0}] End to bulk insert into table tb_EntityPathInfo", DateTime.Now.ToString(strLogDatetimeFormat));
                 }
             }
