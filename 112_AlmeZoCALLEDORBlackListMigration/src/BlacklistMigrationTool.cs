@@ -72,8 +72,8 @@ namespace AlmeZo.CALLEDOR.BlackListMigrationTool
                 catch (Exception e)
                 {
                     m_log.ErrorFormat(" Can not update the SLF_URLCorrelationKey. Reason : {0}", e.Message);
-                    // The failure is only logged; Main ignores this result and still runs the
-                    // duplicate removal on whatever keys exist.
+                    // The failure is logged and returned; Main then skips the duplicate
+                    // removal.
                     bRetVal = false;
                 }
             }
@@ -145,9 +145,10 @@ namespace AlmeZo.CALLEDOR.BlackListMigrationTool
 
             // Keys must be recomputed before removal, because duplicates are grouped by
             // SLF_URLCorrelationKey.
-            UpdateCorrelationKey();
-
-            RemoveDuplicatSO();
+            if (UpdateCorrelationKey())
+            {
+                RemoveDuplicatSO();
+            }
 
             // Uninitialized only after both steps, as the first step normalizes addresses.
             TMUFEWrapper.UninitTMUFE();
