@@ -574,6 +574,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             if (InitialTMIAEngine())
             {
                 m_log.Info("[TMIARetriver]: InitialTMIAEngine() successfully !");
+                m_bUseNewEngineInFirstTime = false;
                 return true;
             }
             else
