@@ -282,7 +282,7 @@ namespace LogForwarder.Network
                     if (sslStream == null)
                     {
                         sslStream = new SslStream(tcpClient.GetStream(), false, new RemoteCertificateValidationCallback(App_CertificateValidation));
-                        sslStream.AuthenticateAsClient(SysLogServerIp, null, SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default, true);
+                        sslStream.AuthenticateAsClient(SysLogServerIp, null, SslProtocols.Tls11 | SslProtocols.Tls12, true);
                     }
                     if (sslStream.CanWrite)
                     {

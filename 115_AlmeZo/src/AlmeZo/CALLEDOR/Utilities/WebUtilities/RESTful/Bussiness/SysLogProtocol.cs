@@ -175,7 +175,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
                 {
                     certs.Add(UserImportedCert_forTestConnection);
                 }
-                sslStream.AuthenticateAsClient(targetHost, certs, SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default, true);
+                sslStream.AuthenticateAsClient(targetHost, certs, SslProtocols.Tls11 | SslProtocols.Tls12, true);
             }
             catch (AuthenticationException e)
             {
