@@ -261,11 +261,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Services
                     // Groups come first, then events, sent as one list; the accessor takes both
                     // kinds together.
                     List<SyslogEventInfo> allEventSettings = Enumerable.ToList(Enumerable.Concat(newSettings.GroupList, newSettings.EventList));
-                    // A failed event update is only logged. The response still reports Success
-                    // once the server setting was written.
-                    if (!eventSettingAccessor.UpdateEventsInfoByServerId(serverId, allEventSettings))
+                    // A failed update of a non-empty event list is logged and the response
+                    // reports an internal server error; a request without events changes none.
+                    bool eventsUpdated = eventSettingAccessor.UpdateEventsInfoByServerId(serverId, allEventSettings) || allEventSettings.Count == 0;
+                    if (!eventsUpdated)
                     {
-                        m_Logger.Info("__" + GetType().Name + "__: " + MethodBase.GetCurrentMethod().Name + ": Syslog events setting with serverId=" + serverId + " is not updated.");
+                        m_Logger.Error("__" + GetType().Name + "__: " + MethodBase.GetCurrentMethod().Name + ": Syslog events setting with serverId=" + serverId + " is not updated.");
                     }
                     SyslogServerCertificateUtility syslogCertUtil = new SyslogServerCertificateUtility();
                     // The certificate content is passed even when empty. A failed write is logged,
@@ -281,7 +282,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Services
                     // The certificate info is re-read after the write, so the response reflects
                     // what is now stored.
                     uploadSettingsResponse.CertificateInfo = GetCertificateInfoByServerId(serverId);
-                    uploadSettingsResponse.ErrorCode = GeneralError.Success;
+                    uploadSettingsResponse.ErrorCode = eventsUpdated ? GeneralError.Success : GeneralError.SA_INTERNAL_SERVER_ERROR;
                 }
                 else
                 {
