@@ -79,11 +79,19 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Services
                         testParameter.CertificateContent =
                             protocol.GetCertStrEncodedByBase64FromFile("RemoteServer.cer");
                     }
+                    var previousByPass = SysLogProtocol.ByPassRemoteCertificateChainErrors;
                     SysLogProtocol.ByPassRemoteCertificateChainErrors = testParameter.ByPassRemoteCert;
-                    SslStream tms_sslStream = protocol.tlsClient(tms_client, testParameter.Address,
-                        testParameter.CertificateContent);
-                    isSent = protocol.checkConnectTLS(tms_sslStream);
-                    tms_sslStream.Close();
+                    try
+                    {
+                        SslStream tms_sslStream = protocol.tlsClient(tms_client, testParameter.Address,
+                            testParameter.CertificateContent);
+                        isSent = protocol.checkConnectTLS(tms_sslStream);
+                        tms_sslStream.Close();
+                    }
+                    finally
+                    {
+                        SysLogProtocol.ByPassRemoteCertificateChainErrors = previousByPass;
+                    }
                 }
                 else // TCP 
                 {
