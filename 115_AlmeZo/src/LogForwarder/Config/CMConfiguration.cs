@@ -44,9 +44,9 @@ namespace LogForwarder.Config
 
         protected static string GetRegistryValue(string key)
         {
-            // Trim throws NullReferenceException when the value name is missing but the key
-            // exists.
-            return GetRegistryValue(CM_Home_Registry, key).Trim();
+            // A missing value name is treated as an empty string, as when the key is
+            // missing.
+            return (GetRegistryValue(CM_Home_Registry, key) ?? string.Empty).Trim();
         }
 
         public static string GetCMVersion()
