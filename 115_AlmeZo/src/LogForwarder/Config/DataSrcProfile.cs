@@ -113,12 +113,12 @@ namespace LogForwarder.Config
                     }
                 case (int)EventInfoItem.InfoTypeEnum.EventIDIdentical:
                     {
-                        // Four keys are built, but only the first three are written because
-                        // keyCount is 3.
+                        // Four keys are built and all four are written, including the time
+                        // parameter with its start value.
                         keys = new string[] { CFG.EVENT_INFO_ID, CFG.CFG_KEY_EVENT_ENABLE, info.Parameter, info.GetCFG(CFG.EVENT_INFO_TIME_PARAM) };
                         values = new string[] { info.EventId, "0", string.Empty, "2000-01-01T00:00:00.000Z" };
 
-                        keyCount = 3;
+                        keyCount = 4;
                         if (info.InfoType == (int)EventInfoItem.InfoTypeEnum.EventIDIdentical)
                         {
                             values[2] = info.GetCFG(CFG.EVENT_INFO_PARAM_VALUE);
