@@ -320,12 +320,12 @@ namespace LogForwarder.Config
                     string strSupportedCEF = item.GetCFG("support_CEF_format");
                     string strSupportedCM = item.GetCFG("support_CM_format");
                     Logger.Instance.DebugFormat("section= {0} ; strSupportedCEF = {1} ; strSupportedCM = {2}",item.SectionName, strSupportedCEF, strSupportedCM);
-                    if (strSupportedCEF.Equals(EnableValue_1))
+                    if (EnableValue_1.Equals(strSupportedCEF))
                     {
                         supportedCEFLogTypes.Add(item.SectionName);
                     }
                     
-                    if (strSupportedCM.Equals(EnableValue_1))
+                    if (EnableValue_1.Equals(strSupportedCM))
                     {
                         supportedCMLogTypes.Add(item.SectionName);
                     }

@@ -99,12 +99,12 @@ namespace LogForwarder.Config
                     Logger.Instance.DebugFormat("section= {0} ; strSupportedCEF = {1} ; strSupportedCM = {2}", info.SectionName, strSupportedCEF, strSupportedCM);
                     // Only the exact string "1" counts as supported; "true", " 1" or an empty
                     // value do not.
-                    if (strSupportedCEF.Equals("1")) // supported CEF
+                    if ("1".Equals(strSupportedCEF)) // supported CEF
                     {
                         typeCEF.Add(info.SectionName);
                     }
 
-                    if (strSupportedCM.Equals("1")) // supported CM
+                    if ("1".Equals(strSupportedCM)) // supported CM
                     {
                         typeNATIVE.Add(info.SectionName);
                     }

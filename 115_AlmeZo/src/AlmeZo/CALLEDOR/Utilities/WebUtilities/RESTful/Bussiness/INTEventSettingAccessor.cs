@@ -143,13 +143,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
                     }
                     String enableCefLogFormat = eventInfo.GetCFG("support_CEF_format");
                     String enableCalledorLogFormat = eventInfo.GetCFG("support_CM_format");
-                    // GetCFG results are compared with Equals, so a null value for a missing key
-                    // would throw and end the loop.
-                    if (enableCefLogFormat.Equals(EnableValue))
+                    // EnableValue is the receiver of Equals, so a missing key (null) counts as
+                    // not supported.
+                    if (EnableValue.Equals(enableCefLogFormat))
                     {
                         newEvent.SupportLogFormat.Add(SyslogFormat.CEF);
                     }
-                    if (enableCalledorLogFormat.Equals(EnableValue))
+                    if (EnableValue.Equals(enableCalledorLogFormat))
                     {
                         newEvent.SupportLogFormat.Add(SyslogFormat.CALLEDOR);
                     }
