@@ -142,9 +142,8 @@ namespace LogForwarder.Utilities
             values = new string[keyValueList.Count];
             for (int index = 0; index < keyValueList.Count; index++)
             {
-                // A value that itself contains '=' splits into more than two parts, matches no
-                // branch, and leaves both key and value null at that index.
-                string[] tmpStr = keyValueList[index].ToString().Split('=');
+                // Only the first '=' separates key from value, so a value may itself contain '='.
+                string[] tmpStr = keyValueList[index].ToString().Split(new char[] { '=' }, 2);
                 if (2 == tmpStr.Length)
                 {
                     keys[index] = tmpStr[0].Trim();
