@@ -150,18 +150,18 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             DataTable tb = new DataTable();
             if (aResultAnalyizer.Count > 1)
             {
-                // Both cells are cast straight to string, so a DBNull in either one throws.
+                // Both cells are read as text, so a DBNull in either one counts as empty.
                 using (tb = aResultAnalyizer.GetTableAt(1))
                 {
                     if (tb.Rows.Count > 0)
                     {
-                        if ((string)tb.Rows[0][0] != string.Empty)
+                        if (tb.Rows[0][0].ToString() != string.Empty)
                         {
-                            groupString = ((string)(tb.Rows[0][0])).Split(',');
+                            groupString = tb.Rows[0][0].ToString().Split(',');
                         }
-                        if ((string)tb.Rows[0][1] != string.Empty)
+                        if (tb.Rows[0][1].ToString() != string.Empty)
                         {
-                            sortString = (string)tb.Rows[0][1];
+                            sortString = tb.Rows[0][1].ToString();
                         }
                     }
                 }
@@ -180,9 +180,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     {
                         // First-seen order is kept, so the grids appear in the order their group
                         // value first occurs in the content.
-                        if (!itemList[index].Contains((string)content.Rows[rowIndex][colIndex]))
+                        if (!itemList[index].Contains(content.Rows[rowIndex][colIndex].ToString()))
                         {
-                            itemList[index].Add((string)content.Rows[rowIndex][colIndex]);
+                            itemList[index].Add(content.Rows[rowIndex][colIndex].ToString());
                         }
                     }
                 }
