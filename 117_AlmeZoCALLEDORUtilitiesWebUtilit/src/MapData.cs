@@ -214,16 +214,20 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 {
                     using (Process process = Process.Start(processStartInfo))
                     {
-                        // Standard output is read to the end before standard error. If the process
-                        // fills the error pipe first, both sides can block.
+                        // Standard error is collected asynchronously while standard output is read,
+                        // so neither pipe can fill up and block the process.
+                        StringBuilder stdErrorSb = new StringBuilder();
+                        process.ErrorDataReceived += (sender, e) => { if (e.Data != null) { lock (stdErrorSb) { stdErrorSb.AppendLine(e.Data); } } };
+                        process.BeginErrorReadLine();
                         using (StreamReader reader = process.StandardOutput)
                         {
                             string stdOutput = reader.ReadToEnd();
                             m_logger.DebugFormat("[GenerateMapImage][{0}] command output={1}", m_InstID, stdOutput);
                         }
-                        using (StreamReader reader = process.StandardError)
+                        process.WaitForExit();
+                        lock (stdErrorSb)
                         {
-                            string stdError = reader.ReadToEnd();
+                            string stdError = stdErrorSb.ToString();
                             m_logger.DebugFormat("[GenerateMapImage][{0}] command error={1}", m_InstID, stdError);
                         }
                     }
