@@ -73,6 +73,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             m_TemplateID = tmpid;
             TemplateWrapper tmpWrapper = new TemplateWrapper(m_iConnStr);
             m_Template = tmpWrapper.GetTemplate(m_TemplateID);
+            IntiForlderInfo();
             m_ActuralDateFromForUnit = m_DateFrom = DateTime.Today;
             m_DateTo = m_DateFrom.AddDays(1);
         }
