@@ -251,7 +251,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                 // Extra addresses are stored as one ';'-separated string per
                                 // group; empty pieces are dropped and duplicates across groups are
                                 // kept only once.
-                                if (reader.GetString(0) != null)
+                                if (!reader.IsDBNull(0))
                                 {
                                     String[] emailArray = reader.GetString(0).Split(splitterArray, StringSplitOptions.RemoveEmptyEntries);
                                     foreach (String email in emailArray)
