@@ -123,7 +123,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 // the source ends with Color.
                 if ((m_DataIndex < m_Table.Columns.Count) && (m_DataIndex+1 < m_Table.Columns.Count))
                 {
-                    colorcode = (string)m_Table.Rows[i][m_DataIndex + 1];
+                    colorcode = m_Table.Rows[i][m_DataIndex + 1].ToString();
                     try
                     {
                         // Only the first color seen for a key is kept; the Add of a duplicate key
@@ -214,10 +214,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             m_logger.Info(string.Format("START OutputResultTable()"));
             DataTable sumUptable = DoSumup(OutputTableName);
             resultTable = new DataTable(OutputTableName);
-            // An empty sum table is only logged; sorting still runs on it.
+            // An empty sum table is logged and gives an empty result.
             if (sumUptable.Rows.Count == 0)
             {
                 m_logger.Info(string.Format("FINISH no output result()"));
+                return;
             }
             m_logger.Info(string.Format("FINISH OutputResultTable(): Call OutputAggregatedReuslt()"));
 
