@@ -493,7 +493,7 @@ namespace LogForwarder.Config
                 case (int)EventInfoItem.EventInfoType.FilterByOccurrenceTime:
                     keys    = new string[] { "event_id", "enable", info.Parameter, info.GetCFG("param_time")};
                     values  = new string[] { info.EventId, "0", "", "2000-01-01T00:00:00.000Z" };//false;0
-                    nCount = 3;
+                    nCount = 4;
                     values[2] = info.GetCFG("param_value");
                     if ((int)EventInfoItem.EventInfoType.FilterByOccurrenceTime == info.InfoType)
                     {
