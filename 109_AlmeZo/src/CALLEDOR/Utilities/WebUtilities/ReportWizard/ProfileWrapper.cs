@@ -540,14 +540,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 }
                 else
                 {
-                    DateTime nextTime = new DateTime(
-                    report.NextSubmitTime.Year,
-                    report.NextSubmitTime.Month,
-                    Math.Min(report.FrequencyOption, DateTime.DaysInMonth(report.NextSubmitTime.Year, report.NextSubmitTime.Month)),
-                    report.NextSubmitTime.Hour,
-                    report.NextSubmitTime.Minute,
-                    0
-                    );
+                    DateTime nextTime = OnMonthDay(report.NextSubmitTime, report.FrequencyOption);
 
                     //如果选择在当前月生成报表的，但是当前时间已经过了，则算到下一个月
                     if (report.NextSubmitTime.CompareTo(nextTime) > 0)
@@ -809,14 +802,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     }
                     else
                     {
-                        report.NextSubmitTime = new DateTime(
-                            report.NextSubmitTime.Year,
-                            report.NextSubmitTime.Month,
-                            Math.Min(report.FrequencyOption, DateTime.DaysInMonth(report.NextSubmitTime.Year, report.NextSubmitTime.Month)),
-                            report.NextSubmitTime.Hour,
-                            report.NextSubmitTime.Minute,
-                            0
-                            );
+                        report.NextSubmitTime = OnMonthDay(report.NextSubmitTime, report.FrequencyOption);
                         if (now.CompareTo(report.NextSubmitTime) > 0)
                         {
                             report.NextSubmitTime = OnMonthDay(report.NextSubmitTime.AddMonths(1), report.FrequencyOption);
