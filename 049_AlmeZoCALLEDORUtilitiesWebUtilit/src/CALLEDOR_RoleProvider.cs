@@ -410,45 +410,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.RoleManager
         /// <returns></returns>
         public override bool IsUserInRole(string username, string rolename)
         {
-
-            bool userIsInRole = false;
-
-
             // This opens its own connection each call, so it does not take part in a transaction
             // held by the caller.
             using (SqlConnection conn = new SqlConnection(m_connectionString))
             {
-                using (SqlCommand cmd = new SqlCommand("SELECT COUNT(*) FROM v_UsersInRoles \r\n" +
-                                            "WHERE Username = @Username AND Rolename = @Rolename", conn))
-                {
-
-                    SqlParameter paramUsername = cmd.Parameters.Add("@Username", SqlDbType.NVarChar, 64);
-                    paramUsername.Value = username;
-                    SqlParameter paramRolename = cmd.Parameters.Add("@Rolename", SqlDbType.NVarChar, 64);
-                    paramRolename.Value = rolename;
-
-                    try
-                    {
-                        conn.Open();
-
-                        // COUNT(*) comes back as an int, so the direct cast holds.
-                        int numMatches = (int)cmd.ExecuteScalar();
-
-                        if (numMatches > 0)
-                            userIsInRole = true;
-
-                    }
-                    catch (SqlException e)
-                    {
-                        // On a SQL error the method returns false, so callers cannot tell "not a
-                        // member" apart from a failed query.
-                        m_log.Error(string.Format("SQL Exception : Is user, {0}, in specified account type : {1}. ", username, rolename), e);
-                    }
-                }
-
+                return IsUserInRole(username, rolename, conn, null);
             }
-
-            return userIsInRole;
         }
 
         /// <summary>
@@ -1287,7 +1254,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.RoleManager
         }
 
         /// <summary>
-        /// Membership check on the caller's connection and transaction. Returns false on a SQL error.
+        /// Membership check on the given connection (opened here when closed) and transaction.
         /// </summary>
         private bool IsUserInRole(string username, string rolename, SqlConnection conn, SqlTransaction tran)
         {
@@ -1298,10 +1265,15 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.RoleManager
                 cmd.Parameters.Add("@Rolename", SqlDbType.NVarChar, 64).Value = rolename;
                 try
                 {
+                    if (conn.State != ConnectionState.Open)
+                        conn.Open();
+                    // COUNT(*) comes back as an int, so the direct cast holds.
                     return (int)cmd.ExecuteScalar() > 0;
                 }
                 catch (SqlException e)
                 {
+                    // On a SQL error the method returns false, so callers cannot tell "not a
+                    // member" apart from a failed query.
                     m_log.Error(string.Format("SQL Exception : Is user, {0}, in specified account type : {1}. ", username, rolename), e);
                     return false;
                 }
