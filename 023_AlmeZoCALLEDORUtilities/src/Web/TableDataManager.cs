@@ -1090,61 +1090,8 @@ namespace AlmeZo.CALLEDOR.Utilities.Web
                 reader.Read();
                 totalrecord = (int)reader[0];
                 reader.Close();
-                // Page 0 means "first page" as long as there are any records.
-                if (requestpage == 000 && totalrecord > 0)
-                {
-                    requestpage = 1;
-                }
-
-                // A perpage of 99 means every record on one page. Any other value is used as a
-                // divisor, so it must not be 0.
-                if (perpage != 99)
-                {
-                    // Ceiling division. For 23 records at 10 per page, 23/10 = 2 plus 1 for the
-                    // remainder 3, giving 3 pages.
-                    totalpage = totalrecord / perpage;
-                    if ((totalrecord % perpage != 0))
-                    {
-                        totalpage++;
-                    }
-                    // A page past the end is clamped to the last page. This changes only the local
-                    // copy, not the caller's value.
-                    if (requestpage > totalpage)
-                    {
-                        requestpage = totalpage;
-                    }
-
-
-                    // 1-based bounds of the page. For page 3 at 10 per page with 23 records, the
-                    // start is 21 and the end is 30, which is clamped to 23.
-                    startrecord = perpage * (requestpage - 1) + 1;
-                    if (startrecord > totalrecord)
-                    {
-                        startrecord = totalrecord;
-                    }
-
-                    endrecord = perpage * requestpage;
-                    if (endrecord > totalrecord)
-                    {
-                        endrecord = totalrecord;
-                    }
-                }
-                else
-                {
-                    totalpage = 1;
-                    startrecord = 1;
-                    if (startrecord > totalrecord)
-                    {
-                        startrecord = totalrecord;
-                    }
-                    endrecord = totalrecord;
-                }
-                if (totalrecord == 0 && requestpage == 0)
-                {
-                    startrecord = 0;
-                    endrecord = 0;
-                    requestpage = 0;
-                }
+                // The paging itself is the same calculation as for a supplied total.
+                InitPagingInfo(totalrecord, perpage, requestpage);
             }
             catch (SqlException e)
             {
@@ -1153,8 +1100,8 @@ namespace AlmeZo.CALLEDOR.Utilities.Web
         }
 
         /// <summary>
-        /// Same calculation as above, but the total is supplied by the caller instead of being
-        /// queried.
+        /// Works out the paging figures from a total supplied by the caller; the version above
+        /// queries the total and then calls this one.
         /// </summary>
         protected void InitPagingInfo(int total,
                                       int perpage,
