@@ -12,7 +12,7 @@ namespace LogForwarder.DataProvider
     class NullDbProvider : IDbProvider
     {
         public NullDbProvider() { }
-        ~NullDbProvider(){ Dispose(); }
+        ~NullDbProvider(){ try { Dispose(); } catch (Exception) { } }
 
         public void QueryData(string strScript, ref QueryDataResult result)
         {
