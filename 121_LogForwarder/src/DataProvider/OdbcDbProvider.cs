@@ -379,7 +379,7 @@ namespace LogForwarder.DataProvider
                                 QueryDataRow row = new QueryDataRow();
                                 for (int i = 0; i < reader.FieldCount; i++)
                                 {
-                                    if (result.Fields[i] == cursor._strField)
+                                    if (i < result.Fields.Count && result.Fields[i] == cursor._strField)
                                     {
                                         row.Add(reader.GetValue(i).ToString());
                                     }

@@ -507,10 +507,7 @@ namespace LogForwarder.DataProvider
                         QueryDataRow row = new QueryDataRow();
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            // Indexing Fields by column position needs Fields to hold at least
-                            // FieldCount names. A later result set with more columns, or an empty
-                            // first set, makes this throw.
-                            if (result.Fields[i] == cursor._strField)
+                            if (i < result.Fields.Count && result.Fields[i] == cursor._strField)
                                 row.Add(reader.GetValue(i).ToString());
                             else
                                 row.Add(reader.GetValue(i).ToString());
@@ -719,7 +716,7 @@ namespace LogForwarder.DataProvider
                         QueryDataRow row = new QueryDataRow();
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            if (result.Fields[i] == cursor._strField)
+                            if (i < result.Fields.Count && result.Fields[i] == cursor._strField)
                                 row.Add(reader.GetValue(i).ToString());
                             else
                                 row.Add(reader.GetValue(i).ToString());
