@@ -420,7 +420,7 @@ namespace LogForwarder
                                         DateTime outDateTimeValue;
                                         // Valid times are rewritten in the ISO format. Invalid
                                         // ones become the current UTC time.
-                                        if (!DateTime.TryParse(szValueOfTime, out outDateTimeValue))
+                                        if (!DateTime.TryParse(szValueOfTime, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out outDateTimeValue))
                                         {
                                             outDateTimeValue = DateTime.UtcNow;
                                         }
