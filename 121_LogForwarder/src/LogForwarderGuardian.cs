@@ -118,7 +118,7 @@ namespace LogForwarder
                          "Sandbox_Detection_Log.enable",
                          "EACV_Information.enable",
 
-                         "Attack_Discovery_detections"
+                         "Attack_Discovery_detections.enable"
             };
 
             // An empty snapshot on either side counts as a change, which forces the first reload
