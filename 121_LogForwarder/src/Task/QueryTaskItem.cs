@@ -215,6 +215,8 @@ namespace LogForwarder.Task
                             --loop;
                         }
                         _log.ErrorFormat("[ERR] Close sending log action by connection ended : {0}", e.ToString());
+                        if (iSendLogCount == 0)
+                            return bRet;
                     }
 
                     _log.DebugFormat("Send Log Count = {0}, Log Commit Count = {1}, Event Type = {2}", iSendLogCount, LogCommitCount, EventInfo.InfoType);
@@ -276,6 +278,7 @@ namespace LogForwarder.Task
             using (Client client = new Client(LogServInfo))
             {
                 int iSendLogCount = 0;  //For Log Commit Count.
+                int iLastSent = -1;
                 // Setting counter
                 _watchMe.Reset();
                 _watchMe.Start();
@@ -292,11 +295,13 @@ namespace LogForwarder.Task
                         _log.DebugFormat("data = {0}.", strLog);
                         syslogResultMsg Rv = client.Send(new Message(Facility, Severity, strLog),3);
                         iSendLogCount++;
+                        iLastSent = loop;
                     }
                     catch (Exception e)
                     {
                         bRet = false;
                         _log.ErrorFormat("[ERR]: {0}", e.Message);
+                        break;
                     }
 
                     _log.DebugFormat("Send Log Count = {0}, Log Commit Count = {1}, Event Type = {2}", iSendLogCount, LogCommitCount, EventInfo.InfoType);
@@ -325,7 +330,7 @@ namespace LogForwarder.Task
 
                 if ((EventInfo.InfoType == 4 || EventInfo.InfoType == 3 || EventInfo.InfoType == 1) && (iSendLogCount > 0))
                 {
-                    cursor._strValue = result[result.Count - 1][cursor._idxField];
+                    cursor._strValue = result[iLastSent][cursor._idxField];
                     _log.DebugFormat("End Sending action  : Field = {0}, new value = {1}", cursor._strField, cursor._strValue);
                     UpdateCursor(cursor);
                     iSendLogCount = 0;
