@@ -23,7 +23,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
                 int requiredFlag = 0;
                 // A non-numeric flag parses as 0, so only a positive number makes the loop
                 // required.
-                Int32.TryParse(xpn.GetAttribute(LogMeta.Command_ForEach_Required, null), out requiredFlag);
+                Int32.TryParse(xpn.GetAttribute(LogMeta.Command_ForEach_Required, ""), out requiredFlag);
 
                 if (requiredFlag > 0)
                 {
