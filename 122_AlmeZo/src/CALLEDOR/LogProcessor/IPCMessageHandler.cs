@@ -46,9 +46,17 @@ namespace AlmeZo.CALLEDOR.LogProcessor
             string connString = null;
             // A pooled connection is borrowed only to read its connection string, then returned
             // right away.
-            using (IAutoConn ac = m_connPool.GetConnection())
+            try
             {
-                connString = ac.SqlConn.ConnectionString;
+                using (IAutoConn ac = m_connPool.GetConnection())
+                {
+                    connString = ac.SqlConn.ConnectionString;
+                }
+            }
+            catch (Exception ex)
+            {
+                m_log.ErrorFormat("[TippingPointSyncNow_Exec] Exception: {0}", ex.ToString());
+                return;
             }
 
             SyncNow sn = new SyncNow(connString);
@@ -103,9 +111,17 @@ namespace AlmeZo.CALLEDOR.LogProcessor
             m_log.Debug("[ProductSyncNow_Exec] Start Product Sync Now");
 
             string connString = null;
-            using (IAutoConn ac = m_connPool.GetConnection())
+            try
             {
-                connString = ac.SqlConn.ConnectionString;
+                using (IAutoConn ac = m_connPool.GetConnection())
+                {
+                    connString = ac.SqlConn.ConnectionString;
+                }
+            }
+            catch (Exception ex)
+            {
+                m_log.ErrorFormat("[ProductSyncNow_Exec] Exception: {0}", ex.ToString());
+                return;
             }
 
             SyncNow sn = new SyncNow(connString);
