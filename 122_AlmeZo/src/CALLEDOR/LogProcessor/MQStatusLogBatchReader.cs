@@ -207,11 +207,21 @@ namespace AlmeZo.CALLEDOR.LogProcessor
 
             // Same retry rules as the worker's version, but this one does not change any reader
             // state.
+            int batchSize = sqlBulkCopy.BatchSize > 0 ? sqlBulkCopy.BatchSize : dataTable.Rows.Count;
+            int start = 0;
+            while (start < dataTable.Rows.Count)
+            {
+            int count = Math.Min(batchSize, dataTable.Rows.Count - start);
+            DataRow[] rows = new DataRow[count];
+            for (int i = 0; i < count; i++)
+            {
+                rows[i] = dataTable.Rows[start + i];
+            }
             while (true)
             {
                 try
                 {
-                    sqlBulkCopy.WriteToServer(dataTable);
+                    sqlBulkCopy.WriteToServer(rows);
                 }
                 catch (SqlException ex)
                 {
@@ -232,6 +242,8 @@ namespace AlmeZo.CALLEDOR.LogProcessor
                     continue;
                 }
                 break;
+            }
+            start += count;
             }
 
             Logger.Instance.Info("[MQStatusLogBatchReader:WriteToTableWithRetry]: <================");
