@@ -256,5 +256,21 @@ namespace Security.Tests
                 Assert.Contains("TRUNCATE TABLE L10NTMCM INSERT INTO L10NTMCM", log);
             }
         }
+
+        [Fact]
+        public void AdCircleFinderEndsWhenTwoAccountsShareAManagerChainWithoutACircle()
+        {
+            using (var env = new Env())
+            {
+                File.WriteAllText(Path.Combine(env.Dir, "data.json"), @"{ ""statements"": { ""FROM v_AD_AllUserTmp"": { ""results"": [ { ""columns"": [""SAMAccountName nvarchar(64)"", ""DN nvarchar(64)"", ""ManagerDN nvarchar(64)""],
+  ""rows"": [[""dave"", ""CN=dave"", ""CN=erin""], [""erin"", ""CN=erin"", ""CN=gina""], [""gina"", ""CN=gina"", """"], [""frank"", ""CN=frank"", ""CN=erin""]] } ] } } }");
+                ADCircleFinder.SetConnectionPool(env.Pool);
+                bool result = false;
+                var thread = new Thread(() => result = new ADCircleFinder().FindCircles()) { IsBackground = true };
+                thread.Start();
+                Assert.True(thread.Join(20000), "FindCircles did not end");
+                Assert.True(result);
+            }
+        }
     }
 }

@@ -580,16 +580,23 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                 }
 
                 // add to found list and continue traversal
+                bool advanced = false;
                 foreach (Node node in allNodes)
                 {
-                    // If no node matches the manager DN, currNode does not change and the do-while
-                    // never ends.
+                    // If no node matches the manager DN, the chain ends and there is no Circle
+                    // through the start node.
                     if (currNode.dnManager == node.dnMe)
                     {
                         found.Add(node);
                         currNode = node;
+                        advanced = true;
                         break;
                     }
+                }
+
+                if (!advanced)
+                {
+                    return null;
                 }
 
             } while (startNode != currNode);    // find all nodes of Circle
