@@ -213,7 +213,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             string strCmd = string.Empty;
             strFormatString = ReadWebConnectionData();
             m_webClient = new WebClientExt(10 * 60 * 1000);
-            ServicePointManager.ServerCertificateValidationCallback = delegate(object s, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors) { return true; };
+            ServicePointManager.ServerCertificateValidationCallback = delegate(object s, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == SslPolicyErrors.None || (s is HttpWebRequest && ((HttpWebRequest)s).RequestUri.IsLoopback); };
             m_log.Info("[DDINotification]: *********************** START TO EXPORTING ***********************");
             using (IAutoConn m_AutoConn = m_dbConnPool.GetConnection())
             {
