@@ -295,8 +295,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
 
             ServicePointManager.ServerCertificateValidationCallback = (s, cert, chain, sslPolicyErrors) =>
                 sslPolicyErrors == SslPolicyErrors.None
-                || (s is HttpWebRequest
-                    && string.Equals(((HttpWebRequest)s).RequestUri.Host, m_strWebAddress, StringComparison.OrdinalIgnoreCase));
+                || (s is HttpWebRequest && ((HttpWebRequest)s).RequestUri.IsLoopback);
 
             m_log.Info("[DLPNotification]: ============== START TO EXPORTING ==============");
 
