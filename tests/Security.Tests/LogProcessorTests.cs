@@ -272,5 +272,19 @@ namespace Security.Tests
                 Assert.True(result);
             }
         }
+
+        [Fact]
+        public void DeploySuspiciousObjectRunsAgainAfterARunThatFailedLoadingItsSettings()
+        {
+            using (var env = new Env())
+            {
+                string data = Path.Combine(env.Dir, "data.json");
+                File.WriteAllText(data, @"{ ""procedures"": { ""sp_QueryAllEnabledTippingPointSetting"": { ""error"": ""connection lost"" } } }");
+                DeploySuspiciousObject.SetConnectionPool(env.Pool);
+                Assert.ThrowsAny<Exception>(() => new DeploySuspiciousObject().execute());
+                File.WriteAllText(data, "{}");
+                Assert.False(new DeploySuspiciousObject().execute()); // a real run finding no appliance, not "in progress"
+            }
+        }
     }
 }

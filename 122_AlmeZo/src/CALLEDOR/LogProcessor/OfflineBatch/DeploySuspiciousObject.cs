@@ -378,6 +378,8 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                 return true;
             }
             m_log.Info("[Tipping Point] === Start to Deploy Suspicious Object to Tipping Point, retrieving the enabled setting...");
+            try
+            {
             EncryptDecrypt encryptDecrypt = new EncryptDecrypt();
 
             // This is reset for each appliance, so the value returned only reflects the final
@@ -489,15 +491,18 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                 m_dao.UpdateTippingPointSettingStatus(id, watermark, lastUpdateTime, isSuccess);
             }
 
-            // Reached only if nothing above escapes. An exception thrown outside the try, for
-            // example by the DAO, leaves m_inProgress set, and every later call then returns true
-            // without doing anything.
-            lock (m_Lock)
-            {
-                m_inProgress = false;
-            }
             m_log.Info("[Tipping Point] === End to Deploy Suspicious Object to Tipping Point.");
             return isSuccess;
+            }
+            finally
+            {
+                // Runs whether the run above completes or throws, so m_inProgress is always
+                // cleared and later calls can deploy again.
+                lock (m_Lock)
+                {
+                    m_inProgress = false;
+                }
+            }
         }
 
         /// <summary>
