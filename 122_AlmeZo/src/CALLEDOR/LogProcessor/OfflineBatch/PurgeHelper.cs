@@ -33,8 +33,8 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
         private SqlCommand m_Command;
         private SqlDataReader m_Reader;
         /// <summary>
-        /// Parameters accumulate across calls and are never cleared here, so each helper instance
-        /// should issue only one parameterised query.
+        /// Parameters accumulate for one query and are cleared before the next parameterised
+        /// query is built.
         /// </summary>
         private List<SqlParameter> m_Parameters = new List<SqlParameter>();
         /// <summary>
@@ -373,6 +373,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             {
                 m_Connection = ConnectionPoolSingleton.Instance().ConnPool.GetConnection().SqlConn;
 
+                m_Parameters.Clear();
                 AddParameter("type", SqlDbType.Int, type);
 
                 var list = ExecuteSqlReaderWithObject<LogPurgePolicy>(sqlCommand, CommandType.Text);
