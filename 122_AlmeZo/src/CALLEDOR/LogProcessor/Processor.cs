@@ -290,9 +290,9 @@ namespace AlmeZo.CALLEDOR.LogProcessor
             if (xpni == null || tableFac == null) throw new ArgumentNullException();
 
             List<ICommand> cmds = new List<ICommand>();
-            // Only the first node of the iterator is used; any further nodes are ignored. If there
-            // is no node, the list comes back empty.
-            if (xpni.MoveNext())
+            // Every node of the iterator yields one command. If there is no node, the list comes
+            // back empty.
+            while (xpni.MoveNext())
             {
                 XPathNavigator moduleXpn = xpni.Current;
                 try
