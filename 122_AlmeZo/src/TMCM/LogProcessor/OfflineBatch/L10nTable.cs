@@ -186,8 +186,8 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             Logger.Instance.Debug("Starting to Bulk Copy");
             using (SqlBulkCopy sqlbc = new SqlBulkCopy(conn))
             {
-                // A SqlException during the copy is only logged, so the swap below still runs on
-                // whatever reached the staging table. Any other exception is rethrown and the swap
+                // A SqlException during the copy is logged and the swap below is skipped, so
+                // L10NTMCM is left as it was. Any other exception is rethrown and the swap
                 // never happens.
                 try
                 {
@@ -206,6 +206,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                 catch (SqlException err)
                 {
                     Logger.Instance.ErrorFormat("RecreateTableData(): SQL Exception : DBResult {0} error. ", err);
+                    return;
                 }
                 catch (Exception err)
                 {
