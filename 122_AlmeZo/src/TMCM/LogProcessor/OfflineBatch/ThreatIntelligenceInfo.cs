@@ -317,8 +317,8 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                     blnOk = false;
                     Logger.Instance.Error("Exception occurs!", ex);
                     Logger.Instance.ErrorFormat("Fail to import data from file - {0}", strFilePath);
-                    // A file that fails to import is deleted, not backed up, so it is not retried.
-                    File.Delete(strFilePath);
+                    // A file that fails to import is moved to the backup folder, so it is not retried.
+                    BackupCommaSeparatedValues(strFilePath);
                 }
             }
             else
