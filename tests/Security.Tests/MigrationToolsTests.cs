@@ -214,6 +214,22 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void MigrationJobExecutorKeepsCascadingFoldersWhenTheParentCheckFails()
+        {
+            var (code, _, log) = RunOnDb(@"{ ""statements"": { ""FROM tb_EntityInfo WHERE EI_ProductType=56"": { ""error"": ""Timeout expired."" },
+                ""FROM tb_TreeNode AS TN"": { ""results"": [ { ""columns"": [""ID int""], ""rows"": [[1]] } ] } } }", "MigrationJobExecutor.NET.exe", h =>
+            {
+                File.WriteAllText(Path.Combine(h, "SystemConfiguration.xml"), "<Document><MSG><P Name=\"m_MenuIdHideList\" Value=\"6250;\"/></MSG></Document>");
+                File.WriteAllText(Path.Combine(h, "job.xml"), "<Migration><Env run_on_version=\"7.0\"/><JobStatus><CurrentJobID>0</CurrentJobID></JobStatus><JobErrorInfo/><JobInfo>" +
+                    "<Job id=\"1\" type=\"1\">AlmeZo.TMCM.Migration70::MigrateMenu.UpdateMenuHideList</Job></JobInfo></Migration>");
+                return "-f=job.xml";
+            });
+            Assert.Equal(0, code);
+            Assert.DoesNotContain("DELETE TN FROM tb_TreeNode", log);
+            Assert.Contains("<CurrentJobID>1</CurrentJobID>", File.ReadAllText(Path.Combine(Home(log), "job.xml"))); // failed, runs again next time
+        }
+
+        [Fact]
         public void SPSToolStoresTheComponentsEachServerReports()
         {
             var http = new System.Net.HttpListener();

@@ -140,6 +140,7 @@ namespace AlmeZo.TMCM.Migration70
             }
             catch (Exception e)
             {
+                result = false;
                 m_logger.ErrorFormat("[{0}]__{1}__: {2}: Migrate Failed, Error Messgae = {3}", m_dbg, GetType().Name, MethodBase.GetCurrentMethod().Name, e.ToString());
             }
             m_logger.DebugFormat("[{0}]__{1}__: {2}: Leave Function", m_dbg, GetType().Name, MethodBase.GetCurrentMethod().Name);
@@ -249,8 +250,8 @@ namespace AlmeZo.TMCM.Migration70
 
         private eCasStatus GetCasStatus()
         {
-            // If either check throws, None is returned. The caller then hides menu 6060 and
-            // deletes the cascading folders.
+            // If a check throws, the error is logged and passed on. The caller then skips the
+            // save and the cascading folder cleanup.
             eCasStatus returnValue = eCasStatus.None;
             m_logger.DebugFormat("[{0}]__{1}__: {2}: Enter Function", m_dbg, GetType().Name, MethodBase.GetCurrentMethod().Name);
             try
@@ -270,6 +271,7 @@ namespace AlmeZo.TMCM.Migration70
             {
                 m_logger.ErrorFormat("[{0}]__{1}__: {2}: Get Cascading status Failed, Error Messgae = {3}",
                     m_dbg, GetType().Name, MethodBase.GetCurrentMethod().Name, e.ToString());
+                throw;
             }
             m_logger.DebugFormat("[{0}]__{1}__: {2}: Leave Function", m_dbg, GetType().Name, MethodBase.GetCurrentMethod().Name);
             return returnValue;
@@ -321,6 +323,7 @@ namespace AlmeZo.TMCM.Migration70
             {
                 m_logger.ErrorFormat("[{0}]__{1}__: {2}: Check EntityInfo for Cascading Failed, Error Messgae = {3}",
                     m_dbg, GetType().Name, MethodBase.GetCurrentMethod().Name, e.ToString());
+                throw;
             }
             return result;
         }
