@@ -230,6 +230,19 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void MigrationJobExecutorRunsTheNextJobAfterAFailedJobWithoutFallback()
+        {
+            var (code, _, log) = RunOnDb(@"{ ""statements"": { ""UPDATE tb_UserInfo SET LoginView"": { ""error"": ""Timeout expired."" } } }", "MigrationJobExecutor.NET.exe", h =>
+            {
+                File.WriteAllText(Path.Combine(h, "job.xml"), "<Migration><Env run_on_version=\"7.0\"/><JobStatus><CurrentJobID>0</CurrentJobID></JobStatus><JobErrorInfo/><JobInfo>" +
+                    "<Job id=\"1\" type=\"1\">AlmeZo.TMCM.Migration70::MigrateMenu.UpdateWhatsNewStatus</Job><Job id=\"2\" type=\"3\">sp_NextJob</Job></JobInfo></Migration>");
+                return "-f=job.xml";
+            });
+            Assert.Equal(0, code);
+            Assert.Contains("sp_NextJob", log);
+        }
+
+        [Fact]
         public void SPSToolStoresTheComponentsEachServerReports()
         {
             var http = new System.Net.HttpListener();

@@ -21,7 +21,7 @@ namespace AlmeZo.CALLEDOR.Migration
         {
             bool bGoNext = false;
             if (bRunResult ||
-                !bRunResult && m_jobInfo.On_fail_jobid == "")
+                !bRunResult && string.IsNullOrEmpty(m_jobInfo.On_fail_jobid))
             {
                 bGoNext = true;
             }
