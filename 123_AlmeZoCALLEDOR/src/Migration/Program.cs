@@ -148,6 +148,13 @@ namespace AlmeZo.CALLEDOR.Migration
                 JobXmlUtil.WriteToFile(jobSetXmlFile, mig);
                 return 0;
             }
+            else if (!string.IsNullOrEmpty(set_run_on_version))
+            {
+                m_log.WarnFormat("[{0}] Invalid -set_run_on_version=\"{1}\" or missing -f option.", m_dbg, set_run_on_version);
+                Console.WriteLine(string.Format("Invalid -set_run_on_version=\"{0}\" or missing -f option.", set_run_on_version));
+                PrintHelp();
+                return 1;
+            }
             else
             {
                 try
