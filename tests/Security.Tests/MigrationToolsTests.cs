@@ -243,6 +243,19 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void MigrationJobExecutorCountsAMissingScriptAsAFailedJob()
+        {
+            var (code, _, log) = RunOnDb("{}", "MigrationJobExecutor.NET.exe", h =>
+            {
+                File.WriteAllText(Path.Combine(h, "job.xml"), "<Migration><Env run_on_version=\"7.0\"/><JobStatus><CurrentJobID>0</CurrentJobID></JobStatus><JobErrorInfo/><JobInfo>" +
+                    "<Job id=\"1\" type=\"2\">missing.sql</Job></JobInfo></Migration>");
+                return "-f=job.xml";
+            });
+            Assert.Equal(0, code);
+            Assert.Contains("<CurrentJobID>1</CurrentJobID>", File.ReadAllText(Path.Combine(Home(log), "job.xml")));
+        }
+
+        [Fact]
         public void SPSToolStoresTheComponentsEachServerReports()
         {
             var http = new System.Net.HttpListener();

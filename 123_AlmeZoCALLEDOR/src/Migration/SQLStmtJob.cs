@@ -42,11 +42,11 @@ namespace AlmeZo.CALLEDOR.Migration
 
         public override bool Run()
         {
-            bool bResult = true;
+            bool bResult = m_strSQLStmt != null;
 
             try
             {
-                // An empty or unreadable script is skipped and reported as success.
+                // An empty script is skipped and reported as success; an unreadable one is skipped and reported as failure.
                 if (!string.IsNullOrEmpty(m_strSQLStmt))
                 {
                     using (SqlConnection oConn = new SqlConnection(s_strConn))
