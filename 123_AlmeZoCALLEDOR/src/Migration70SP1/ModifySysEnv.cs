@@ -53,7 +53,7 @@ namespace AlmeZo.CALLEDOR.Migration70SP1
 
             // The first grant applies to the folder itself. The second applies to the .bin files
             // inside it.
-            cmd = string.Format("icacls \"{0}\" /grant IIS_IUSRS:(RX,M,W)", Path.Combine(strCalledorInstallPath, "lic"));
+            cmd = string.Format("icacls \"{0}\" /grant IIS_IUSRS:(OI)(CI)(RX,M,W)", Path.Combine(strCalledorInstallPath, "lic"));
             ret = MigUtil.ExecuteCommand(cmd, strCalledorInstallPath, null);
             if (ret.Item1 != 0)
             {
@@ -61,7 +61,7 @@ namespace AlmeZo.CALLEDOR.Migration70SP1
                 return;
             }
 
-            cmd = string.Format("icacls \"{0}\\*.bin\" /grant IIS_IUSRS:(OI)(CI)(RX,M,W)", Path.Combine(strCalledorInstallPath, "lic"));
+            cmd = string.Format("icacls \"{0}\\*.bin\" /grant IIS_IUSRS:(RX,M,W)", Path.Combine(strCalledorInstallPath, "lic"));
             ret = MigUtil.ExecuteCommand(cmd, strCalledorInstallPath, null);
             if (ret.Item1 != 0)
             {
