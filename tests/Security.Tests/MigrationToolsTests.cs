@@ -256,6 +256,24 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void MigrationJobExecutorKeepsVerbRulesAndAddsTraceOnceToTheWebConfig()
+        {
+            var (code, _, log) = RunOnDb("{}", "MigrationJobExecutor.NET.exe", h =>
+            {
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(h, "WebUI", "WebApp")).FullName, "web.config"),
+                    "<configuration><system.webServer><security><requestFiltering><verbs><add verb=\"PUT\" allowed=\"false\"/><add verb=\"TRACE\" allowed=\"false\"/></verbs></requestFiltering></security></system.webServer></configuration>");
+                File.WriteAllText(Path.Combine(h, "job.xml"), "<Migration><Env run_on_version=\"7.0\"/><JobStatus><CurrentJobID>0</CurrentJobID></JobStatus><JobErrorInfo/><JobInfo>" +
+                    "<Job id=\"1\" type=\"1\">AlmeZo.CALLEDOR.Migration80::MigrateWebConfig.Run</Job></JobInfo></Migration>");
+                return "-f=job.xml";
+            });
+            var saved = new System.Xml.XmlDocument();
+            saved.LoadXml(File.ReadAllText(Path.Combine(Home(log), "WebUI", "WebApp", "web.config")));
+            Assert.Equal(0, code);
+            Assert.Equal("clear", saved.SelectSingleNode("//verbs/*[1]").Name);
+            Assert.Equal(1, saved.SelectNodes("//verbs/add[@verb='TRACE']").Count);
+        }
+
+        [Fact]
         public void SPSToolStoresTheComponentsEachServerReports()
         {
             var http = new System.Net.HttpListener();

@@ -85,21 +85,28 @@ namespace AlmeZo.CALLEDOR.Migration80
             else if (node.SelectSingleNode("clear") == null)
             {
                 ele = xDoc.CreateElement("clear");
-                node.AppendChild(ele);
+                node.PrependChild(ele);
             }
 
-            // Entries are appended on every run, so running again adds duplicate TRACE and OPTIONS
-            // entries.
-            ele = xDoc.CreateElement("add");
-            ele.SetAttribute("verb", "TRACE");
+            // Entries are appended only when missing, so running again reuses the existing TRACE
+            // and OPTIONS entries.
+            ele = (XmlElement)node.SelectSingleNode("add[@verb='TRACE']");
+            if (ele == null)
+            {
+                ele = xDoc.CreateElement("add");
+                ele.SetAttribute("verb", "TRACE");
+                node.AppendChild(ele);
+            }
             ele.SetAttribute("allowed", "false");
 
-            node.AppendChild(ele);
-
-            ele = xDoc.CreateElement("add");
-            ele.SetAttribute("verb", "OPTIONS");
+            ele = (XmlElement)node.SelectSingleNode("add[@verb='OPTIONS']");
+            if (ele == null)
+            {
+                ele = xDoc.CreateElement("add");
+                ele.SetAttribute("verb", "OPTIONS");
+                node.AppendChild(ele);
+            }
             ele.SetAttribute("allowed", "false");
-            node.AppendChild(ele);
         }
 
         private void AddPassThroughHttpErrors(XmlDocument xDoc)
