@@ -102,6 +102,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AnAggregatorCalledTwiceSumsOnlyTheRepliesOfEachCall()
+        {
+            var sum = new TsSumRespAggregator();
+            var parms = new ParmDictionary().SetString("JTokenPath", "Data.totalProgress").SetParmDictionaryList("CollectedResponses",
+                new List<ParmDictionary> { Resp(@"{ ""Data"": { ""totalProgress"": 3 } }"), Resp(@"{ ""Data"": { ""totalProgress"": 4 } }") });
+            sum.Aggregate(parms.SetJObject("Response", JObject.Parse(@"{ ""Data"": { ""totalProgress"": 0 } }")));
+            var second = sum.Aggregate(parms.SetJObject("Response", JObject.Parse(@"{ ""Data"": { ""totalProgress"": 0 } }")));
+
+            Assert.Equal(7, (int)second.GetJObject("Response")["Data"]["totalProgress"]);
+        }
+
+        [Fact]
         public void ScanCriteriaDaoCallsItsProcedureAndMapsTheRow()
         {
             Database(@"{ ""procedures"": { ""OSCE_iES.sp_ScanCriteria_GetRowById"": { ""results"": [ { ""columns"":

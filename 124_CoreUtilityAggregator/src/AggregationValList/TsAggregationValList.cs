@@ -25,6 +25,7 @@ namespace Core.Utility.Aggregator.AggregationValList
         public void InitAggregationValList(List<ParmDictionary> otherResponses, string aggregationPath)
         {
             m_log.Debug(string.Format(">> [otherResponses]={0},[aggregationPath]={1}", otherResponses, aggregationPath));
+            m_AggregationValList = new List<Object>();
 
             foreach (var otherResp in otherResponses)
             {
