@@ -334,7 +334,10 @@ namespace Core.Utility.Aggregator
                 }
                 else if (m_specifiedJArrayProperties.Contains(curPath.ToUpper()))
                 {
-                    AggregateProperties(curPath, (JArray)newJObject, ref responses, ref aggregatedRespObj, ref undefinedProperties);
+                    if (newJObject is JArray)
+                    {
+                        AggregateProperties(curPath, (JArray)newJObject, ref responses, ref aggregatedRespObj, ref undefinedProperties);
+                    }
                 }
                 else if (!string.IsNullOrEmpty(curPath))
                 {
@@ -481,7 +484,7 @@ namespace Core.Utility.Aggregator
                 {
                     case JTokenType.Array:
                         List<object> newJList;
-                        if (!containsKey)
+                        if (!containsKey || !(jKey2JToken[curKey] is List<object>))
                         {
                             newJList = new List<object>();
                             jKey2JToken[curKey] = newJList;
@@ -496,7 +499,7 @@ namespace Core.Utility.Aggregator
                         break;
                     case JTokenType.Object:
                         Dictionary<string, object> newD;
-                        if (!containsKey)
+                        if (!containsKey || !(jKey2JToken[curKey] is Dictionary<string, object>))
                         {
                             newD = new Dictionary<string, object>();
                             jKey2JToken[curKey] = newD;
@@ -529,6 +532,7 @@ namespace Core.Utility.Aggregator
                             jKey2JToken[curKey] = 0;
                         }
                         break;
+                    case JTokenType.Date:
                     case JTokenType.String:
                         if (!containsKey)
                         {

@@ -102,6 +102,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void NullsObjectsAndDatesAcrossRepliesAreMergedWithoutFailing()
+        {
+            var merged = Aggregate(new List<ParmDictionary> {
+                Resp(@"{ ""Code"": 0, ""Data"": { ""content"": null, ""detail"": null, ""created"": ""2024-05-01T10:00:00Z"" } }"),
+                Resp(@"{ ""Code"": 0, ""Data"": { ""content"": null, ""detail"": { ""name"": ""x"" }, ""created"": ""2024-05-02T10:00:00Z"" } }") },
+                new List<ParmDictionary>());
+
+            Assert.NotNull(merged["Data"]["created"]);
+            Assert.NotNull(merged["Data"]["detail"]["name"]);
+        }
+
+        [Fact]
         public void AnAggregatorCalledTwiceSumsOnlyTheRepliesOfEachCall()
         {
             var sum = new TsSumRespAggregator();
