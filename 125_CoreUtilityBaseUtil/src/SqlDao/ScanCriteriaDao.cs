@@ -121,8 +121,8 @@ namespace Core.Utility.BaseUtil.SqlDao
         {
             m_log.Debug(">>");
 
-            // Starts as Succeed, so a failure creating the temp table or bulk inserting is not
-            // reported; the result is then Succeed with an empty list.
+            // Starts as Succeed; each step below stores its own result code, so the first
+            // failing step's code is returned with an empty list.
             CMEFErrorCode _err = CMEFErrorCode.Succeed;
 
             scanCriteriaDicList = new List<ParmDictionary>();
@@ -138,9 +138,9 @@ namespace Core.Utility.BaseUtil.SqlDao
             // column for the bulk insert.
             _cols.Add(new String[] { COL_SCANSUMMARY_GUID, "CHAR(36)" });
 
-            if (CMEFErrorResult.IsSucceed(base.CreateTempTable(_tempTableName, _cols)))
+            if (CMEFErrorResult.IsSucceed(_err = base.CreateTempTable(_tempTableName, _cols)))
             {
-                if (CMEFErrorResult.IsSucceed(base.BulkInsert(_tempTableName, tb)))
+                if (CMEFErrorResult.IsSucceed(_err = base.BulkInsert(_tempTableName, tb)))
                 {
                     // The stored procedure gets the temp table name as a parameter, not its rows.
                     _err = _GetScanCriteriaByScanSummaryGuidList(_tempTableName, isShowAllCriteriaContent, out dt);
