@@ -566,11 +566,11 @@ namespace Core.Utility.BaseUtil.SqlDao
             // The temp table name is fixed and starts with #, so it is session-scoped. The create,
             // bulk insert, procedure call and drop must all run on the same connection, or the
             // procedure cannot see the table.
-            var err2 = CreateTempTable(tempTableName, columnList);
+            var err2 = err = CreateTempTable(tempTableName, columnList);
 
             if (CMEFErrorResult.IsSucceed(err2))
             {
-                var err3 = BulkInsert(tempTableName, tb);
+                var err3 = err = BulkInsert(tempTableName, tb);
 
                 if (CMEFErrorResult.IsSucceed(err3))
                 {
@@ -591,7 +591,7 @@ namespace Core.Utility.BaseUtil.SqlDao
                 }
                 // The drop runs whenever the create succeeded, even if the insert or query failed,
                 // so the fixed name is free for the next call on the connection. If the insert
-                // fails, err stays Success and the caller gets an empty server list.
+                // fails, err holds its error code and the server list stays empty.
                 DropTempTable(tempTableName);
             }
 
@@ -626,8 +626,7 @@ namespace Core.Utility.BaseUtil.SqlDao
             m_log.Debug(">>");
             CMEFErrorCode err = CMEFErrorCode.Success;
             // A value of -1 means no count was read, because of a create or insert failure, a
-            // query error or an empty result. The return code alone does not tell these apart from
-            // success when the insert fails.
+            // query error or an empty result. A create or insert failure returns its error code.
             countScanStatus = -1;
 
             List<string[]> columnList = new List<string[]>();
@@ -635,10 +634,10 @@ namespace Core.Utility.BaseUtil.SqlDao
 
             // This overload picks the temp table name itself, so concurrent calls do not collide
             // on one fixed name as they do in the fixed-name methods.
-            var err2 = CreateTempTable(out string tempTableName, columnList);
+            var err2 = err = CreateTempTable(out string tempTableName, columnList);
             if (CMEFErrorResult.IsSucceed(err2))
             {
-                var err3 = BulkInsert(tempTableName, tb);
+                var err3 = err = BulkInsert(tempTableName, tb);
 
                 if (CMEFErrorResult.IsSucceed(err3))
                 {
@@ -716,8 +715,16 @@ namespace Core.Utility.BaseUtil.SqlDao
                 {
                     err = _PreUpdateServerTuidScanSummaryStatus(tempTableName, currentTime);
                 }
+                else
+                {
+                    err = err3;
+                }
 
                 DropTempTable(tempTableName);
+            }
+            else
+            {
+                err = err2;
             }
 
             return err;
@@ -761,8 +768,16 @@ namespace Core.Utility.BaseUtil.SqlDao
                 {
                     err = _UpdateServerTuidScanSummaryStatusByDataTable(tempTableName);
                 }
+                else
+                {
+                    err = err3;
+                }
 
                 DropTempTable(tempTableName);
+            }
+            else
+            {
+                err = err2;
             }
 
             return err;
@@ -791,8 +806,16 @@ namespace Core.Utility.BaseUtil.SqlDao
                 {
                     err = _UpdateScanSummaryStatusFromServerTuidScanSummary(tempTableName);
                 }
+                else
+                {
+                    err = err3;
+                }
 
                 DropTempTable(tempTableName);
+            }
+            else
+            {
+                err = err2;
             }
 
             return err;
@@ -982,11 +1005,11 @@ namespace Core.Utility.BaseUtil.SqlDao
             columnList.Add(new string[] { COL_SCAN_SUMMARY_GUID, "CHAR(36)" });
             columnList.Add(new string[] { "AgentGuid", "CHAR(36)" });
 
-            var err2 = CreateTempTable(out string tempTableName, columnList);
+            var err2 = err = CreateTempTable(out string tempTableName, columnList);
 
             if (CMEFErrorResult.IsSucceed(err2))
             {
-                var err3 = BulkInsert(tempTableName, tb);
+                var err3 = err = BulkInsert(tempTableName, tb);
 
                 if (CMEFErrorResult.IsSucceed(err3))
                 {
@@ -1027,11 +1050,11 @@ namespace Core.Utility.BaseUtil.SqlDao
             List<string[]> columnList = new List<string[]>();
             columnList.Add(new string[] { COL_SCAN_SUMMARY_GUID, "CHAR(36)" });
 
-            var err2 = CreateTempTable(out string tempTableName, columnList);
+            var err2 = err = CreateTempTable(out string tempTableName, columnList);
 
             if (CMEFErrorResult.IsSucceed(err2))
             {
-                var err3 = BulkInsert(tempTableName, tb);
+                var err3 = err = BulkInsert(tempTableName, tb);
 
                 if (CMEFErrorResult.IsSucceed(err3))
                 {
