@@ -90,14 +90,13 @@ namespace Core.Utility.BaseUtil.SqlDao
             string tmpTable = "#ServerAliveStatus";
 
             // Create memory table and insert data
-            if (CMEFErrorResult.IsSucceed(CreateTempTable(tmpTable, tbColumnList)))
+            if (CMEFErrorResult.IsSucceed((rtnResult = CreateTempTable(tmpTable, tbColumnList))))
             {
-                // If the bulk insert fails, rtnResult stays Normal, so the caller sees success
-                // although no update ran.
-                if (CMEFErrorResult.IsSucceed(BulkInsert(tmpTable, serverAliveInfoDt)))
+                // If the bulk insert fails, its error code is returned to the caller.
+                if (CMEFErrorResult.IsSucceed((rtnResult = BulkInsert(tmpTable, serverAliveInfoDt))))
                 {
                     // The result of the stored procedure call is returned; a failure to create the
-                    // temp table also leaves Normal as the result.
+                    // temp table returns that error code.
                     rtnResult = _UpdateServerAliveStatus(tmpTable, updateKVP);
                 }
 
