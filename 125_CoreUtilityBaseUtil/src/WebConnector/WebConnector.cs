@@ -359,7 +359,18 @@ namespace Core.Utility.BaseUtil.WebConnector
                 // HTTP error statuses arrive here as a WebException carrying the response; its
                 // body goes through BuildErrorJsonRespFunc before the callback.
                 Status = ConnectorStatus.FAILED;
-                BuildErrorResponse(we.Response);
+                if (null != we.Response)
+                {
+                    BuildErrorResponse(we.Response);
+                }
+                else
+                {
+                    Response = BuildErrorJsonRespFunc("{}", 
+                                                      ServerEntity.DisplayName, 
+                                                      ServerEntity.ServerID, 
+                                                      HttpStatusCode.NotFound, 
+                                                      we.Message);
+                }
                 HttpWebCallback(ref m_status, 
                                 ServerEntity.DisplayName, 
                                 ServerEntity.ServerID, 
