@@ -59,8 +59,8 @@ namespace Core.Utility.CommandUtil.MyDataTable
 
         /// <summary>
         /// The column set is fixed by the first call. If that first call passes an empty
-        /// errorResponse, the ErrorResponse column is never created, and any later call that passes
-        /// one throws on the missing column.
+        /// errorResponse, the ErrorResponse column is not created, matching the temp table that
+        /// ServerAliveInfoDao builds when HasErrorResponse is false.
         /// </summary>
         public void AddRowAliveStatus(string serverTuid, Boolean aliveStatus, ParmDictionary parms, string errorResponse)
         {
@@ -139,7 +139,10 @@ namespace Core.Utility.CommandUtil.MyDataTable
 
         public void Dispose()
         {
-            _table.Dispose();
+            if (_table != null)
+            {
+                _table.Dispose();
+            }
         }
 
         #endregion
