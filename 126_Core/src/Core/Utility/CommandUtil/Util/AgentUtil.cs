@@ -144,6 +144,7 @@ namespace Core.Utility.CommandUtil.Util
                 {
                     List<string> oriData_AgentTuidList = serverTuid2AgentEntityList[serverTuid].Select(x => x.Guid).ToList();
                     List<string> filteredData_AgentGuidList = new List<string>();
+                    oriData_Endpoints = new List<EndpointEntity>();
                     if (CMEFErrorResult.IsSucceed(
                         agentDao.GetAgentGuidListByCriteria(filterType, filterValue, oriData_AgentTuidList, out filteredData_AgentGuidList)
                     ))
