@@ -212,6 +212,13 @@ namespace Security.Tests
             Assert.Equal("3232235777;3232236030", value);
         }
 
+        [Fact]
+        public void AQueryStringValueIsSentAsItsOwnText()
+        {
+            var query = CommandUtilFactory.CreateRequestUtil().GetQueryStrRequestData(JObject.Parse(@"{ ""Payload"": { ""Data"": { ""path"": ""C:\\temp\\a.txt"" } } }"));
+            Assert.Equal("path=" + Uri.EscapeDataString(@"C:\temp\a.txt"), query);
+        }
+
         /// <summary>A managed server on 127.0.0.1 answering one request with this status and body; it hands back what it got.</summary>
         static (string url, Task<(string body, string cookie)> got) ManagedServer(int status, string body)
         {

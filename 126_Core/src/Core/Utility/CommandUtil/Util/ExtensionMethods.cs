@@ -34,9 +34,9 @@ namespace Core.Utility.CommandUtil.Util
 
         public static string JToken2EncodeString(Newtonsoft.Json.Linq.JToken value)
         {
-            // Formatting.None keeps nested objects on one line; the trim drops the surrounding
-            // quotes of string values, so "abc" becomes abc.
-            string inputString = value.ToString(Formatting.None).Trim(new char[] { '\"' });
+            // Formatting.None keeps nested objects on one line; string values are taken as their
+            // raw text, so "abc" becomes abc.
+            string inputString = value.Type == JTokenType.String ? (string)value : value.ToString(Formatting.None).Trim(new char[] { '\"' });
 
             const int maxEncodingLength = 65519;
             // Uri.EscapeDataString rejects very long input, so the string is escaped in chunks of
