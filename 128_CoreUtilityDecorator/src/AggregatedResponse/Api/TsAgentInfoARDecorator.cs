@@ -291,12 +291,10 @@ namespace Core.Utility.Decorator.AggregatedResponse.Api
                     if (url == "V1/Task/ShowMetadataAgentGuidList")
                     {
                         List<JToken> resultList = agentObj.ToObject<List<JToken>> ();
-                        // An item missing machineGuid entirely would make item["machineGuid"] null
-                        // and throw here; the null fill above prevents that for unknown agents.
-                        resultList.RemoveAll (item => item["machineGuid"].Type == JTokenType.Null);
-                        // The filtered list is written back to the first content item only,
-                        // whatever item is being looped over.
-                        jsonResponse["Data"]["content"][0]["content"]["agentEntity"] = JToken.FromObject (resultList);
+                        // An item missing machineGuid entirely is treated the same as a null value.
+                        resultList.RemoveAll (item => item["machineGuid"] == null || item["machineGuid"].Type == JTokenType.Null);
+                        // The filtered list is written back to the content item being looped over.
+                        agentObj.Replace (JToken.FromObject (resultList));
                     }
                 }
             }
