@@ -203,6 +203,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AServersErrorReplyToTheScanStatusBatchPassesItsDecorator()
+        {
+            Database(@"{ ""tables"": { ""#Tmp_*"": [""ScanSummaryGuid char(36)""] }, ""procedures"": {
+                ""OSCE_iES.sp_ScanSummary_SearchScanSummaryGuidListInAnotherScanSummaryGuidListByServerGuid"": { ""results"": [ { ""columns"": [""ScanSummaryGuid uniqueidentifier""], ""rows"": [] } ] } } }");
+            var answer = new SingleResponseDecorator().Process(new ParmDictionary()
+                .SetJObject("Request", JObject.Parse(@"{ ""Payload"": { ""scanSummaryGuid"": [""6f1c7b0e-1111-2222-3333-444455556666""] } }"))
+                .SetJObject("Response", JObject.Parse(@"{ ""Data"": { ""serverGuid"": , serverName: , ""content"": [ { ""statusCode"": -100202 } ] } }"))
+                .SetString("URL", "V1/Task/ShowScanSummaryStatusForBatchUpdate").SetString("ServerGuid", "S-1").SetString("ServerDisplayName", "Apex One")).GetJObject("Response");
+            Assert.Equal(-100202, (int)answer["Data"]["content"][0]["statusCode"]);
+        }
+
+        [Fact]
         public void AnAgentIpRangeFilterBecomesTwoNumbers()
         {
             var payload = JsonConvert.DeserializeObject<V1TaskShowAgentListPayloadRequestJson>(

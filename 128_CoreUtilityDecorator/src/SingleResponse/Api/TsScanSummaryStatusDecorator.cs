@@ -43,7 +43,7 @@ namespace Core.Utility.Decorator.SingleResponse.Api
             // The request must carry Payload.scanSummaryGuid as a string array; missing fields
             // throw here.
             ScanSummaryGuidListFromRequest =request["Payload"]["scanSummaryGuid"].ToObject<List<string>>();
-            var respContetnJsonString = ((JObject)response.SelectToken("Data.content[0].content")).ToString();
+            var respContetnJsonString = (response.SelectToken("Data.content[0].content") as JObject)?.ToString() ?? "{}";
             // A content body that deserializes to null or has no status list is treated as an
             // empty list.
             var scanSummaryEntityStatusList = JsonConvert.DeserializeObject<Handler.HandlerDefinition.Response.ResultData.V1TaskShowScanSummaryStatusForBatchUpdateResultDataResponseJson>(respContetnJsonString)?.scanSummaryEntityStatusList
