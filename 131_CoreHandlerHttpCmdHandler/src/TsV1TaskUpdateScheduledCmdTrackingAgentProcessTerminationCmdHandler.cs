@@ -146,6 +146,7 @@ namespace Core.Handler.HttpCmdHandler
                                                      .SetTMCMServerEntityList("Servers", processTerminationServers)
                                                      .SetBool("CanSkip", !shouldCheckUser));
 
+                        retrieveCount = 0;
                         List<ParmDictionary> successResponses = result.GetParmDictionaryList("Response");
                         List<ParmDictionary> errorResponses = result.GetParmDictionaryList("ErrorResponse");
 
