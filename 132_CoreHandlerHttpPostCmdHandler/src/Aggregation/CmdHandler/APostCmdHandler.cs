@@ -154,8 +154,9 @@ namespace Core.Handler.HttpPostCmdHandler.Aggregation.CmdHandler
             {
                 failedServerList.Add(itemErrorServer["serverGuid"].ToString());
             }
-            // A non-empty filter is needed here. If ErrorServers is an empty array, the filter is
-            // empty, which selects every server and marks all items as failed.
+            // A non-empty filter is needed here. An empty filter would select every server, so an
+            // empty ErrorServers array yields an empty failed set.
+            if (failedServerList.Count <= 0) { return FailedTargetList; }
             FailedTargetList = GetRequestAllTargetList(request, failedServerList);
             return FailedTargetList;
         }
