@@ -25,6 +25,11 @@ namespace Core.Handler.RequestHandler
                 // Consumes the body without using it.
                 req.BinaryRead(req.ContentLength);
                 request = JObject.Parse("{}");
+                foreach (string parm in m_RequestParms)
+                {
+                    if (req.QueryString[parm] != null)
+                        request[parm] = req.QueryString[parm];
+                }
                 ParseURL((string)request["Url"], req.HttpMethod.ToUpper());
                 url = (string)request["Url"];
             }
