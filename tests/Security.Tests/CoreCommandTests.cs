@@ -294,6 +294,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AnAttackDiscoveryFieldWithQuotesIsQuotedInTheCsv()
+        {
+            Database(@"{ ""procedures"": { ""OSCE_iES.sp_Config_GetDefaultConfig"": { ""results"": [ { ""columns"":
+                [""Category nvarchar(100)"", ""Key nvarchar(100)"", ""Value nvarchar(100)"", ""TimeStamp int""], ""rows"": [] } ] } } }");
+            File.WriteAllText(Path.Combine(home, "SystemConfiguration.xml"), "<Document><MSG><P Name=\"m_strTMS_Language\" Value=\"en_US\"/></MSG></Document>");
+            var handler = new global::SchedulerHandler.Task.AttackDiscoveryNotificationHandler();
+            var rec = new ParmDictionary();
+            foreach (var column in handler.GetColumnName()) rec.SetString(column, "");
+            rec.SetString("processCommand", "cmd.exe /c \"run me\"");
+            var csv = System.Text.Encoding.UTF8.GetString(handler.GenerateFileByteArray(new List<ParmDictionary> { rec }));
+            Assert.Contains(",\"cmd.exe /c \"\"run me\"\"\",", csv);
+        }
+
+        [Fact]
         public void AWeeklyScheduleBecomesACronExpression()
         {
             var crontab = CommandUtilFactory.CreateCrontabUtil();

@@ -306,13 +306,13 @@ namespace SchedulerHandler.Task
                         obj = ConvertId2String(obj.Split(','), techniqueMapping);
                     }
                     // Standard CSV escaping: quotes are doubled first, then a field containing a
-                    // comma or a line break is wrapped in quotes. The mapped tactic and technique
+                    // quote, comma or line break is wrapped in quotes. The mapped tactic and technique
                     // lists contain commas and therefore get quoted.
                     if (obj.Contains("\""))
                     {
                         obj = obj.Replace("\"", "\"\"");
                     }
-                    if (obj.Contains(",") || obj.Contains("\n") || obj.Contains("\r"))
+                    if (obj.Contains("\"") || obj.Contains(",") || obj.Contains("\n") || obj.Contains("\r"))
                     {
                         obj = string.Format("\"{0}\"", obj);
                     }
