@@ -234,9 +234,9 @@ namespace Core.Utility.ServerMsgSender
 				                     }
 			                     });
 			                     		
-			// Waits at most DEFAULT_TIMEOUT_MILLISECOND for setup, not for replies; a fault from
+			// Waits until setup is done, not for replies; a fault from
 			// the task is logged and rethrown.
-			m_log.TryCatchLogThrow(() => task.Wait(DEFAULT_TIMEOUT_MILLISECOND)); // blocking main thread (asynchronous)
+			m_log.TryCatchLogThrow(() => task.Wait()); // blocking main thread (asynchronous)
 
 			PostSendRequest(param0, connectors, out successResponses, out errorResponses);
 		}

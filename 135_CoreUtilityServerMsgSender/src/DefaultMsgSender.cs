@@ -216,7 +216,7 @@ namespace Core.Utility.ServerMsgSender
             AWebConnector connector = null;
             var request = parms.GetJObject("Request");
 
-            // The sends are started on a pool thread. Only the send-off is bounded by the wait
+            // The sends are started on a pool thread. Only the send-off is awaited by the wait
             // below; the replies are awaited in PostSendRequest.
             var task = Task.Run(() =>
             {
@@ -274,9 +274,9 @@ namespace Core.Utility.ServerMsgSender
                     throw new BaseApiError(CMEFErrorCode.CMEF_API_NETWORK_CONNETION_TROUBLE, "Send Message Failed", e);
                 }
             });
-            // This waits at most DEFAULT_TIMEOUT_MILLISECOND for the loop to start all sends.
+            // This waits until the loop has started all sends.
             // Exceptions thrown inside the task surface through this Wait.
-            m_log.TryCatchLogThrow(() => task.Wait(DEFAULT_TIMEOUT_MILLISECOND));
+            m_log.TryCatchLogThrow(() => task.Wait(Timeout.Infinite));
             // The connectors list is read here on the calling thread after the loop's thread
             // filled it.
             PostSendRequest(parms, connectors, out successResponses, out errorResponses);

@@ -206,9 +206,9 @@ namespace Core.Utility.ServerMsgSender
                 }
             });
 
-            // Waiting here is capped at the base default timeout, not the configured one;
+            // Waiting here lasts until every request is started;
             // exceptions thrown in the task surface through this wait.
-            m_log.TryCatchLogThrow(() => { return task.Wait(Interface.AServerMsgSender.DEFAULT_TIMEOUT_MILLISECOND); });
+            m_log.TryCatchLogThrow(() => { return task.Wait(Timeout.Infinite); });
 
             PostSendRequest(parms, connectors, out successResponses, out errorResponses);
         }

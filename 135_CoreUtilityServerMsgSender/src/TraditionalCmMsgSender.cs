@@ -220,10 +220,9 @@ namespace Core.Utility.ServerMsgSender
                     throw new BaseApiError(CMEFErrorCode.API_E_INVALID_INPUT_PARM, "Send Message Failed", ex);
                 }
             });
-            // The wait is bounded by the base default and not the configured timeout; on timeout,
-            // exceptions from the task (including "no target servers") are not seen here, and the
-            // code goes on with whatever connectors were added.
-            m_log.TryCatchLogThrow(() => task.Wait(DEFAULT_TIMEOUT_MILLISECOND));
+            // This waits until every request is started; exceptions from the task (including
+            // "no target servers") surface here.
+            m_log.TryCatchLogThrow(() => task.Wait());
 
             /* Before Parse Response, Merge and Parse them */
             PostSendRequest(parms, connectors, out successResponses, out errorResponses);
