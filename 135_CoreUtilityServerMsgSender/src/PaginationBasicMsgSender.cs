@@ -215,8 +215,8 @@ namespace Core.Utility.ServerMsgSender
             TMCMServerEntity server = null;
             var request = parms.GetJObject("Request");
 
-            // Sending runs on a pool thread. The Wait below limits only how long it may take to
-            // start all requests.
+            // Sending runs on a pool thread. The Wait below lasts only until all requests are
+            // started.
             var task = Task.Run(() =>
                                 {
                                     try
@@ -273,9 +273,9 @@ namespace Core.Utility.ServerMsgSender
                                         throw new BaseApiError(CMEFErrorCode.CMEF_API_NETWORK_CONNETION_TROUBLE, "Send Message Failed", e);
                                     }
                                 });
-            // This waits at most DEFAULT_TIMEOUT_MILLISECOND for the send loop. Its exceptions
+            // This waits until the send loop has started every request. Its exceptions
             // surface through this Wait.
-            m_log.TryCatchLogThrow(() => task.Wait(DEFAULT_TIMEOUT_MILLISECOND));
+            m_log.TryCatchLogThrow(() => task.Wait());
             PostSendRequest(parms, connectors, out successResponses, out errorResponses);
         }
     }
