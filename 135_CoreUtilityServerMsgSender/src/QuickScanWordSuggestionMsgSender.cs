@@ -228,8 +228,7 @@ namespace Core.Utility.ServerMsgSender
             m_log.Debug(">>");
             AWebConnector connector = null;
             JObject request = parms.GetJObject("Request");
-            // Requests are started on a worker thread so the caller's wait below can be bounded by
-            // DEFAULT_TIMEOUT_MILLISECOND.
+            // Requests are started on a worker thread; the caller waits below until all are started.
             Task task = Task.Run(() =>
             {
                 try
@@ -243,7 +242,7 @@ namespace Core.Utility.ServerMsgSender
                         {
                             // Adding to m_connectors before sending lets an early callback dispose
                             // this connector if the maximum is hit.
-                            m_connectors.Add(connector);
+                            lock (m_lock) { m_connectors.Add(connector); }
                             JObject outJsonData;
                             // For a server in the failed cache, this returns its stored error
                             // reply, which the offline branch replays.
@@ -286,7 +285,7 @@ namespace Core.Utility.ServerMsgSender
 
             // The log helper records failures from the worker, for example the no-target-servers
             // error, instead of relying on the task being observed.
-            m_log.TryCatchLogThrow(() => { return task.Wait(DEFAULT_TIMEOUT_MILLISECOND); });
+            m_log.TryCatchLogThrow(() => { return task.Wait(Timeout.Infinite); });
 
             // This blocks until all servers have replied, the keyword maximum has been hit, or the
             // timeout fires.
