@@ -202,7 +202,10 @@ namespace Core.Utility.ServerMsgSender
                             // PreSendRequest and collect all connectors
                             if ((connector = this.PreSendRequest(httpMethod, serverEntity, parms, new JObject(request), null, aliveServerTuid2ContentIdDict[serverEntity.ServerID].lastContentId)) != null)
                             {
-                                this.m_connectors.Add(connector);
+                                lock (m_lock)
+                                {
+                                    this.m_connectors.Add(connector);
+                                }
                                 this.m_serverAliveInfoUtil.IsTMCMServerEntityInFailedCache(serverEntity, out JObject errorObj);
                                 // IsRequest2Server is written into parms by PreSendRequest for
                                 // this same server, so this branch depends on PreSendRequest
@@ -246,9 +249,9 @@ namespace Core.Utility.ServerMsgSender
                     throw new BaseApiError((CMEFErrorCode)IESErrorCode.C01001001_CMS_CONNECTION_FAILED, "Send Message Failed", ex);
                 }
             });
-            // This waits at most DEFAULT_TIMEOUT_MILLISECOND for the dispatch loop only. Responses
+            // This waits until the dispatch loop has finished. Responses
             // arrive later through callbacks and are awaited in PostSendRequest.
-            m_log.TryCatchLogThrow(() => task.Wait(DEFAULT_TIMEOUT_MILLISECOND));
+            m_log.TryCatchLogThrow(() => task.Wait());
             this.PostSendRequest(parms, this.m_connectors, out successResponses, out errorResponses);
         }
         #endregion
