@@ -45,9 +45,9 @@ namespace Core.Utility.ServerMsgSender
                 HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(threatConnectUrl);
                 httpReq.Method = "POST";
                 httpReq.ContentType = "application/x-www-form-urlencoded; charset=utf-8";
-                // The query string and API version are inserted without URL encoding, so a value
-                // holding '&' or '=' changes the form fields the server receives.
-                byte[] data = System.Text.Encoding.UTF8.GetBytes(string.Format("querystring={0}&apiversion={1}", queryString, apiVersion));
+                // The query string and API version are URL encoded, so a value holding '&' or '='
+                // stays inside its own form field.
+                byte[] data = System.Text.Encoding.UTF8.GetBytes(string.Format("querystring={0}&apiversion={1}", HttpUtility.UrlEncode(queryString), HttpUtility.UrlEncode(apiVersion)));
                 // ContentLength must be the UTF-8 byte count, not the character count, or the body
                 // is cut short for non-ASCII input.
                 httpReq.ContentLength = data.Length;

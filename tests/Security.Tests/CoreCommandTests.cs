@@ -294,6 +294,15 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AThreatConnectQueryReachesTheServerAsItWasGiven()
+        {
+            var server = ManagedServer(200, "{}");
+            Assert.Throws<BaseApiError>(() => new Core.Utility.ServerMsgSender.ThreatConnectMsgSender().Send(new ParmDictionary()
+                .SetString("queryString", "YWI+Yw==").SetString("apiVersion", "v1").SetString("ThreatConnectFQDN", server.url))); // no report link in the answer
+            Assert.Equal("YWI+Yw==", System.Web.HttpUtility.ParseQueryString(server.got.Result.body)["querystring"]);
+        }
+
+        [Fact]
         public void AnAttackDiscoveryFieldWithQuotesIsQuotedInTheCsv()
         {
             Database(@"{ ""procedures"": { ""OSCE_iES.sp_Config_GetDefaultConfig"": { ""results"": [ { ""columns"":
