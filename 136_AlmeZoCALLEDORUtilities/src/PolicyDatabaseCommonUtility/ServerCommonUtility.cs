@@ -911,6 +911,10 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 									{
 										row["Password"] = "*****";
 									}
+									if (row["ProxyPassword"].ToString() != string.Empty)
+									{
+										row["ProxyPassword"] = "*****";
+									}
 									string others = row["Others"].ToString();
 									if (others != string.Empty)
 									{
