@@ -47,11 +47,11 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper
         {
             string fullPath = "HKEY_LOCAL_MACHINE\\SOFTWARE\\AlmeZo\\TVCS\\";
             // Registry.GetValue returns the default only when the value is missing; if the TVCS
-            // key itself is absent it returns null, and new Version(null) throws.
-            calledorVersionInfo_ = new Version((string)Registry.GetValue(fullPath, "Version", "6.0"));
+            // key itself is absent it returns null, so the default is supplied here as well.
+            calledorVersionInfo_ = new Version((string)(Registry.GetValue(fullPath, "Version", "6.0") ?? "6.0"));
             // Convert.ToInt32 accepts either a DWORD or a numeric string stored under
             // BuildVersion.
-            buildNumber_ = Convert.ToInt32(Registry.GetValue(fullPath, "BuildVersion", 1200));
+            buildNumber_ = Convert.ToInt32(Registry.GetValue(fullPath, "BuildVersion", 1200) ?? 1200);
             fullPath = "HKEY_LOCAL_MACHINE\\SOFTWARE\\AlmeZo\\TVCS\\HOTFIX";
             string dmlHotfixVersion = (string)Registry.GetValue(fullPath, "HotfixVersion", "0");
             // An empty string counts as 0, but non-numeric text makes int.Parse throw, and a
