@@ -523,10 +523,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 					{
 						//	Remove .ext if exists
 						int idxLastDot = rowFileName.LastIndexOf('.');
-						// The file name here contains a dot, since this branch is reached only for
-						// a non-empty name. A name without a dot gives index -1, and Remove
-						// throws.
-						string rawFilename = System.Web.HttpUtility.HtmlEncode(rowFileName.Remove(idxLastDot));
+						// A name without a dot gives index -1 and is used as it is.
+						string rawFilename = System.Web.HttpUtility.HtmlEncode((idxLastDot > -1) ? rowFileName.Remove(idxLastDot) : rowFileName);
 						strJumpURL = strJumpURL.Replace("@id", HttpUtility.UrlEncode(rawFilename));
 					}
 					else

@@ -289,5 +289,16 @@ namespace Security.Tests
             Assert.Contains("Weekly", rows[0].OuterXml);
             Assert.Contains("<Data Type=\"data\" Value=\"12/08/2026 01:05 AM\" /><Data Type=\"data\" Value=\"EXCEL\" /><Data Type=\"data\" Value=\"2 KB\" />", rows[0].OuterXml);
         }
+
+        [Fact]
+        public void MyReportsTableLinksACompletedReportWhoseFileNameHasNoExtension()
+        {
+            Data("{\"statements\":{\"sp_ACL_GetMyReportInstanceList\":{\"results\":[{\"columns\":[\"RPT_InstanceID varchar(36)\",\"RPT_ID varchar(36)\",\"RPT_Name nvarchar(50)\",\"RPT_DateFrom datetime\",\"RPT_DateTo datetime\"," +
+                "\"RPT_OutputFormat int\",\"RPT_Version int\",\"ReportType nvarchar(10)\",\"RPT_Size int\",\"RPT_Status int\",\"RPT_SubmittedTime datetime\",\"RPT_CompletedTime datetime\",\"RPT_IsUseCalendarDay int\",\"RPT_InstanceLocation nvarchar(50)\"]," +
+                "\"rows\":[[\"I-1\",\"S-1\",\"Weekly\",\"2026-12-01 00:00:00\",\"2026-12-08 00:00:00\",2,2,\"1\",2048,110,\"2026-12-08 01:00:00\",\"2026-12-08 01:05:00\",0,\"Weekly\"]]}]}}}");
+            var rows = new MyReportTableProvider(conn.GetConnectionString(), "U-1").GetDocument(10, 1, "", true, new string[0]).SelectNodes("/Page/Table/Object");
+            Assert.Equal(1, rows.Count);
+            Assert.Contains("HREF=\"Report.aspx?InstID=Weekly&amp;", rows[0].OuterXml);
+        }
     }
 }
