@@ -109,6 +109,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 				{
 					//	Query all for super admin
 					query1 = @"
+                                SELECT *
+                                FROM (
                                 SELECT vROT.*,
                                        CASE
                                            WHEN acc.Guid = @userGuid
@@ -130,6 +132,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                 FROM v_ReportOnetime vROT
                                      INNER JOIN tb_ReportTracking RT ON vROT.RPT_ID = RT.RPT_ID
                                      INNER JOIN tb_Account acc ON RT.RPT_IssueUser = acc.ID AND acc.Type = 1
+                                ) vROT
 
                             ";
 				}
@@ -157,9 +160,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                             ";
 				}
 
-				// The WHERE is appended after the closing of the query. In the non-admin query
-				// this works because that query ends with a derived-table alias; in the admin
-				// query it applies to the second UNION branch only.
+				// The WHERE is appended after the closing of the query. This works because both
+				// queries end with a derived-table alias.
 				if (ReportVersionAccessControl.IsDisableCM25Report)
 				{
 					query1 = query1 + "Where RPT_Version <> 0 ";
@@ -519,13 +521,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 				tmp.Append("<Data " + RowAttribute.Type + "=\"" + TypeFieldValue.Data + "\" " +
 					RowAttribute.Value + "=\"" + periodStr + "\"/> ");
 
-				// The generated time is written before the created time, even though the header
-				// lists created time first.
-				tmp.Append("<Data " + RowAttribute.Type + "=\"" + TypeFieldValue.Data + "\" " +
-				   RowAttribute.Value + "=\"" + generatedTime + "\"/> ");
-
+				// The created time is written before the generated time, matching the header order.
 				tmp.Append("<Data " + RowAttribute.Type + "=\"" + TypeFieldValue.Data + "\" " +
 				   RowAttribute.Value + "=\"" + createdTime + "\"/> ");
+
+				tmp.Append("<Data " + RowAttribute.Type + "=\"" + TypeFieldValue.Data + "\" " +
+				   RowAttribute.Value + "=\"" + generatedTime + "\"/> ");
 
 				// column: format
 				tmp.Append("<Data " + RowAttribute.Type + "=\"" + TypeFieldValue.Data + "\" " +
@@ -553,9 +554,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 					{
 						//	Remove .ext if exists
 						int idxLastDot = rowFile.LastIndexOf('.');
-						// Reached only for a non-empty name. A name without a dot makes Remove(-1)
-						// throw.
-						string rawFilename = System.Web.HttpUtility.HtmlEncode(rowFile.Remove(idxLastDot));
+						// Reached only for a non-empty name. A name without a dot is used whole.
+						string rawFilename = System.Web.HttpUtility.HtmlEncode((idxLastDot > -1) ? rowFile.Remove(idxLastDot) : rowFile);
 						strJumpURL = strJumpURL.Replace("@id", HttpUtility.UrlEncode(rawFilename));
 					}
 					else

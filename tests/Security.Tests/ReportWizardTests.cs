@@ -300,5 +300,18 @@ namespace Security.Tests
             Assert.Equal(1, rows.Count);
             Assert.Contains("HREF=\"Report.aspx?InstID=Weekly&amp;", rows[0].OuterXml);
         }
+
+        [Fact]
+        public void OnetimeTableShowsCreatedThenGeneratedTimeAndLinksAReportWhoseFileNameHasNoExtension()
+        {
+            Data("{\"statements\":{\"v_ReportOnetime\":{\"results\":[{\"columns\":[\"RPT_ID varchar(36)\",\"RPT_Name nvarchar(50)\",\"RPT_Description nvarchar(50)\",\"RPT_From datetime\",\"RPT_To datetime\",\"RPT_Freq int\"," +
+                "\"RPT_CreatedDate datetime\",\"RPT_Version int\",\"RPT_OutputFormat int\",\"RPT_Size int\",\"RPT_Status int\",\"RPT_InstanceID varchar(36)\",\"RPT_LatestUpdateTime datetime\",\"RPT_InstanceLocation nvarchar(50)\",\"RPT_Type int\",\"CanDelete int\"]," +
+                "\"rows\":[[\"S-1\",\"Yesterday\",\"d\",\"2026-12-07 00:00:00\",\"2026-12-07 23:59:00\",0,\"2026-12-08 01:00:00\",2,2,2048,110,\"I-1\",\"2026-12-08 01:05:00\",\"Yesterday\",1,1]]}]}}}");
+            var provider = new OnetimeTableProvider(conn.GetConnectionString(), new AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership.CALLEDOR_MembershipUser { UserGuid = "U-1", UserName = "root" });
+            var rows = provider.GetDocument(10, 1, "", true, new string[0]).SelectNodes("/Page/Table/Object");
+            Assert.Equal(1, rows.Count);
+            Assert.Contains("<Data Type=\"data\" Value=\"12/08/2026 01:00 AM\" /><Data Type=\"data\" Value=\"12/08/2026 01:05 AM\" />", rows[0].OuterXml);
+            Assert.Contains("HREF=\"Report.aspx?InstID=Yesterday&amp;", rows[0].OuterXml);
+        }
     }
 }
