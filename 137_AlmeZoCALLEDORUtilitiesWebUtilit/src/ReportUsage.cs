@@ -129,13 +129,14 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 if (!asc) { strSortdir = "DESC"; }
                 // Only the sort column name is formatted into the query, and it is always picked
                 // from this fixed list. An unknown or empty index falls back to sorting by name.
-                // Columns 5 and 6 have headers but no case here, so they also sort by name.
                 switch (sorting)
                 {
                     case "1": sqlstr = String.Format(sqlstr, "RPT_TemplateName", strSortdir); break;
                     case "2": sqlstr = String.Format(sqlstr, "RPT_TemplateDescription", strSortdir); break;
                     case "3": sqlstr = String.Format(sqlstr, "RPT_Creator", strSortdir); break;
                     case "4": sqlstr = String.Format(sqlstr, "RPT_ModifiedUser", strSortdir); break;
+                    case "5": sqlstr = String.Format(sqlstr, "RPT_LastUpdatedDate", strSortdir); break;
+                    case "6": sqlstr = String.Format(sqlstr, "Quantity", strSortdir); break;
                     default: sqlstr = String.Format(sqlstr, "RPT_TemplateName", strSortdir); break;
                 }
 
@@ -181,13 +182,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                 DataRow row = dt.Rows[i];
 
                                 string id = row["RPT_TemplateID"].ToString();
-                                // Name and description are sanitized because they are placed
-                                // inside XML attribute values. Creator, editor and id are inserted
-                                // as they are.
+                                // Name, description, creator and editor are sanitized because they
+                                // are placed inside XML attribute values. The id is inserted
+                                // as it is.
                                 string buttonName = base.SanitizeXmlAttribute(row["RPT_TemplateName"].ToString());
                                 string templateDecription = base.SanitizeXmlAttribute(row["RPT_TemplateDescription"].ToString());
-                                string creator = row["RPT_Creator"].ToString();
-                                string modifyUser = row["RPT_ModifiedUser"].ToString();
+                                string creator = base.SanitizeXmlAttribute(row["RPT_Creator"].ToString());
+                                string modifyUser = base.SanitizeXmlAttribute(row["RPT_ModifiedUser"].ToString());
                                 string canDelete = row["CanDelete"].ToString();
                                 TemplateType type = TemplateType.Custom;
                                 // Templates stored under a location containing "BuiltIn" are

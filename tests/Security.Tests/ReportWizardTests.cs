@@ -313,5 +313,17 @@ namespace Security.Tests
             Assert.Contains("<Data Type=\"data\" Value=\"12/08/2026 01:00 AM\" /><Data Type=\"data\" Value=\"12/08/2026 01:05 AM\" />", rows[0].OuterXml);
             Assert.Contains("HREF=\"Report.aspx?InstID=Yesterday&amp;", rows[0].OuterXml);
         }
+
+        [Fact]
+        public void TemplateTableShowsACreatorNameWithAnAmpersand()
+        {
+            Data("{\"statements\":{\"tb_ReportCustomTemplate RCT\":{\"results\":[{\"columns\":[\"RPT_TemplateID varchar(36)\",\"RPT_TemplateName nvarchar(50)\",\"RPT_TemplateDescription nvarchar(50)\",\"RPT_Creator nvarchar(50)\"," +
+                "\"RPT_ModifiedUser nvarchar(50)\",\"RPT_LastUpdatedDate datetime\",\"Quantity int\",\"RPT_TemplateLocation nvarchar(256)\",\"CanDelete int\"]," +
+                "\"rows\":[[\"T-1\",\"Viruses\",\"d\",\"R&D\",\"R&D\",null,null,\"Custom\\\\T-1.xml\",1]]}]}}}");
+            var provider = new TemplateTableProvider(conn.GetConnectionString(), new AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership.CALLEDOR_MembershipUser { UserGuid = "U-1", UserName = "root" });
+            var rows = provider.GetDocument(10, 1, "", true, new string[0]).SelectNodes("/Page/Table/Object");
+            Assert.Equal(1, rows.Count);
+            Assert.Contains("<Data Type=\"data\" Value=\"R&amp;D\" /><Data Type=\"data\" Value=\"R&amp;D\" />", rows[0].OuterXml);
+        }
     }
 }
