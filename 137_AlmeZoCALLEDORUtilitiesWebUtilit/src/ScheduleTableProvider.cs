@@ -99,6 +99,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 			// With the resolver cleared, LoadXml does not fetch external resources referenced by
 			// the built markup.
 			doc.XmlResolver = null;
+            // An empty sort index falls back to the constructor defaults, which sort by
+            // created time in descending order.
+            if (sorting == string.Empty)
+            {
+                asc = default_SortingASC;
+                sorting = default_SortingFieldIndex.ToString();
+            }
             try
             {
                 // with menu permission 4050, only the creator may delete or change a subscription
@@ -145,6 +152,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
                 if (ReportVersionAccessControl.IsDisableCM25Report)
                 {
+                    if (1 == menuPermission)
+                    {
+                        sqlCmd = "SELECT * FROM (" + sqlCmd + ") vRS ";
+                    }
                     sqlCmd += "Where RPT_Version <> " + 0 + " ";
                 }
 
@@ -160,13 +171,6 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     // revise result table into the display columns
                     result = ReviseResultTable(ref result);
 
-                    // An empty sort index falls back to the constructor defaults, which sort by
-                    // created time in descending order.
-                    if (sorting == string.Empty)
-                    {
-                        asc = default_SortingASC;
-                        sorting = default_SortingFieldIndex.ToString();
-                    }
                     string filterString = "{0} {1} ";
                     string sortdir = "ASC";
                     if (!asc)
