@@ -104,7 +104,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility
 
             SaaSFeatureControlXmlWrapper saaSFeatureControlXmlWrapper = new SaaSFeatureControlXmlWrapper(HttpContext.Current.Server.MapPath("~/App_Data/SaaSFeatureControl.xml"));
             String[] urlSegment = GetSegments(this.RequestContext.Request);
-            if (urlSegment != null)
+            if (urlSegment != null && urlSegment.Length >= 2)
             {
                 //Template[controller]/[action]/{id}
                 int controllerNumber = urlSegment.Length - 2;
@@ -147,7 +147,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility
         {
             string connstr = ConfigurationManager.ConnectionStrings["db_CMConnectionString"].ConnectionString;
             String[] urlSegment = GetSegments(this.RequestContext.Request);
-            if (urlSegment == null) return false;
+            if (urlSegment == null || urlSegment.Length < 2) return false;
             //Template[controller]/[action]/{id}
             int controllerNumber = urlSegment.Length - 2;
             String restfulController = urlSegment[controllerNumber];
@@ -172,6 +172,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility
                         sb.Append("{\"" + ele.elementID + "\":{\"type\":\"" + ele.elementType + "\"}");
                     }
                 }
+                if (sb.Length == 0) sb.Append("{");
                 pCtrlObj.elements = pCtrlObj.elements + sb.ToString() + "}";
             }
 
