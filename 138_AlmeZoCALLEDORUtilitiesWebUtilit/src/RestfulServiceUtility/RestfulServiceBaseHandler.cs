@@ -85,11 +85,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RestfulServiceUtility
             if (fileName == null)
                 source = "Not Available";
             else
-                source = String.Format("{0}, <b>Line {1}</b>", fileName, frame.GetFileLineNumber());
+                source = String.Format("{0}, <b>Line {1}</b>", HttpUtility.HtmlEncode(System.IO.Path.GetFileName(fileName)), frame.GetFileLineNumber());
 
             ctx.Response.Write(String.Format("<h3>Exception was raised while calling an action</h3>" +
                 "<ul><li><b>Action:</b> {0}</li><li><b>Source:</b> {1}</li><li><b>Message:</b> <span style=\"color:Red;\">{2}</span></li></ul>",
-                action, source, inner.Message));
+                HttpUtility.HtmlEncode(action), source, HttpUtility.HtmlEncode(inner.Message)));
         }
 
         public static void SetHttpResponseCode(HttpResponse response, int nHttpCode, string contentType = "text/html;charset=utf-8")
