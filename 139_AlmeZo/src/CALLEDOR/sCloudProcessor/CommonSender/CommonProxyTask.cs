@@ -78,8 +78,6 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.CommonSender
 
         static TaskDispatcher()
         {
-            //without this we will get exception : The underlying connection was closed: Could not establish trust relationship for the SSL/TLS secure channel.
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(TaskDispatcher.TrustAllCertificatesCallback);
             GetTaskModuleIssueTimeoutInSecs();
         }
 
@@ -122,6 +120,8 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.CommonSender
                 httpWebRequest_.ContentLength = rawData.Length;
                 httpWebRequest_.Timeout = (GetTaskModuleIssueTimeoutInSecs() * 1000);
                 httpWebRequest_.Proxy = null;
+                //without this we will get exception : The underlying connection was closed: Could not establish trust relationship for the SSL/TLS secure channel.
+                httpWebRequest_.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(TaskDispatcher.TrustAllCertificatesCallback);
 
                 WebApiSessionIDHelper webApiHelp_ = new WebApiSessionIDHelper();
                 webApiHelp_.AttachWebApiSessionID(sCloudProtocol, sCloudServer, sCloudPort, ref httpWebRequest_);
