@@ -1139,7 +1139,7 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
                 bSucceed = Action_PullVaUd();
                 // Pages are requested at least one second apart.
                 Thread.Sleep(1000);
-            } while (m_mcpBlackList.HasMoreReport);
+            } while (bSucceed && m_mcpBlackList.HasMoreReport);
 
             // pull whitelist
             m_log.DebugFormat("[SyncSo_Pull]: ==============> start to pull whitelist");
@@ -1182,6 +1182,12 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
                 return true;
             }
 
+            // a sync that failed midway starts over from id 0, so its partial rows are cleaned first
+            if (calledorSoDist_edgeWhitelistSyncState == "syncing" && !CleanTable())
+            {
+                return false;
+            }
+
             // start to pull whitelist if HasNewWhitelist is true
             m_strHubRestfulUri =
                 @"https://" + m_strHubRestfulPartialAddress + @"/web_service/sample_upload/get_white_lists";
@@ -1200,7 +1206,7 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
             } while (refRetVal.bExecuteResult && refRetVal.bMoreReport);
 
             // update the latest hub version only when Action_PullWhitelist is complete
-            if (!UpdateValueToXml("m_iCalledorSoDist_edgeWhitelistLastReceivedVersion", strWLVersionInHub))
+            if (refRetVal.bExecuteResult && !UpdateValueToXml("m_iCalledorSoDist_edgeWhitelistLastReceivedVersion", strWLVersionInHub))
             {
                 m_log.ErrorFormat("[SyncSo_Pull]: Failed to update m_iCalledorSoDist_edgeWhitelistLastReceivedVersion !!");
                 return false;
