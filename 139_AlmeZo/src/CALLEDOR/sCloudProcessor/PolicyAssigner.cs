@@ -43,6 +43,10 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor
                 DataTable sortingStateTableNew = AlmeZo.CALLEDOR.Utilities.PolicyDatabaseWrapper.PolicySorting.GetSortingState(this.connPool_.EffectiveConnectionString, string.Empty);
 
                 // 2. review the data
+                if (sortingStateTableNew == null)
+                {
+                    return;
+                }
                 if (this.oriSortingStateTable_ == null)
                 {
                     if (sortingStateTableNew == null)
