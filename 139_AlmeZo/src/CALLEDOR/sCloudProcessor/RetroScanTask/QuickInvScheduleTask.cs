@@ -590,6 +590,7 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.RetroScanTask
                 while (taskInfo.HasMore && listMatchObject.Count < m_iQuickInv_QueryResultBatchSize && retryServerNo <= m_iQuickInv_WaitForResultRetryTimes)
                 {
                     QuickInvQueryTaskResultResponse getResultResponse = null;
+                    int iCountBeforePage = listMatchObject.Count;
                     try
                     {
                         //I will expect the api response will indicate the hasMore, lastContentID, and the total count. 
@@ -647,6 +648,8 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.RetroScanTask
                         // it as a failed attempt and the cursor fields are not advanced.
                         m_log.ErrorFormat("RetreiveTaskResultFromEndpointSensor: Fail to retrieve result from iES. TaskID={0}. Exception={1}",
                             taskInfo.TaskID, ex.ToString());
+                        listMatchObject.RemoveRange(iCountBeforePage, listMatchObject.Count - iCountBeforePage);
+                        getResultResponse = null;
                     }
                     finally
                     {
