@@ -707,7 +707,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SuspiciousObjectsModule
             WebConnectionStrings wwcTmp = new WebConnectionStrings("db_CMConnectionString");
             string strDbConn = wwcTmp.GetConnectionString();
             //-----Prepare needed headers
-            TimeSpan tsTimeBuf = (DateTime.Now) - (new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+            TimeSpan tsTimeBuf = (DateTime.UtcNow) - (new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
             string strCalledorGuid = GetCalledorGuid(strDbConn);
 
             Dictionary<string, string> dictRestHeaders = new Dictionary<string, string>();
@@ -808,7 +808,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SuspiciousObjectsModule
             string strDbConn = wwcTmp.GetConnectionString();
 
             //-----Prepare needed headers
-            TimeSpan tsTimeBuf = (DateTime.Now) - (new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+            TimeSpan tsTimeBuf = (DateTime.UtcNow) - (new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
             string strCalledorGuid = GetCalledorGuid(strDbConn);
             Dictionary<string, string> dictRestHeaders = new Dictionary<string, string>();
             dictRestHeaders[Header_ProtocolVersion] = "1.3";       // it means GET (leverage device forensic) + PUT (suspicious object sync)

@@ -568,7 +568,7 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
 
             //offset for UTC Timestamp
             TimeSpan offset =
-                DateTime.Now.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+                DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
 
             if (scenario == SOSyncScenario.Mode1)
             {
@@ -759,7 +759,7 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
 
             //offset for UTC Timestamp
             TimeSpan offset =
-                DateTime.Now.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+                DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
 
             Dictionary<string, string> dictRetHeaders = new Dictionary<string, string>();
 

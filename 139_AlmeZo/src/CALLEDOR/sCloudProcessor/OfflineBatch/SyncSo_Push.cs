@@ -341,7 +341,7 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
         /// </summary>
         static Dictionary<string, string> generateHeaders()
         {
-            var cntElapsedTime = DateTime.Now.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+            var cntElapsedTime = DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
             var outHeaders = new Dictionary<string, string>();
             outHeaders[Header_ProtocolVersion] = "1.3";
             outHeaders[Header_ClientUUID] = m_strCalledorGuid;
