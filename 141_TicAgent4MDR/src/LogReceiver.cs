@@ -109,9 +109,10 @@ namespace TicAgent4MDR
             stopThread = true;
             allDone.Set();
             StatusManager.Instance.SetPluginStatus(PluginControllerStatus.Disconnected);
-            // socketThread is null if Start failed before creating it. In that case, and when
-            // called from the finalizer, this line throws.
-            socketThread.Join();
+            // socketThread is null if Start failed before creating it. In that case there is
+            // no thread to join.
+            if (socketThread != null)
+                socketThread.Join();
             LOGGER.Info("Log receiver end!");
         }
 
@@ -219,9 +220,13 @@ namespace TicAgent4MDR
                         {
                             // Receive may return fewer bytes than asked, so the loop advances
                             // index and left_len until the whole body has arrived. A return of 0
-                            // means the peer closed, and the loop keeps calling Receive with no
-                            // progress.
+                            // means the peer closed, and the loop then stops.
                             int size = socketChannel.Receive(buffer, index, left_len, SocketFlags.None);
+                            if (size == 0)
+                            {
+                                LOGGER.ErrorFormat("Connection closed reading log content; log type: {0}, received {1} out of {2} bytes", log_type, log_len - left_len, log_len);
+                                break;
+                            }
                             index += size;
                             left_len -= size;
                         }
@@ -329,7 +334,14 @@ namespace TicAgent4MDR
             if (socketChannel != null)
             {
                 LOGGER.DebugFormat("Shutdown socket channel");
-                socketChannel.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    socketChannel.Shutdown(SocketShutdown.Both);
+                }
+                catch (SocketException se)
+                {
+                    LOGGER.DebugFormat("Shutdown socket channel error: {0}", se.ErrorCode);
+                }
 
                 LOGGER.DebugFormat("close socket channel");
                 socketChannel.Close();

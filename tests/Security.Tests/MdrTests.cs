@@ -266,6 +266,27 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void TicAgentStillStopsAfterThePlugInClosedInTheMiddleOfALog()
+        {
+            File.WriteAllText(Path.Combine(dir, "TIC_agent_MDR.xml"), "<luwak_agent_config><agent_setting><log_send_force_sec>1</log_send_force_sec></agent_setting></luwak_agent_config>");
+            var p = Start("TicAgent4MDR.exe", "TICPlugInConfigForMDR.xml");
+            int port = Port("TicAgent4MDRPort.txt");
+            Assert.True(WaitFor(() => Log("sql.log").Contains("'ID_TIC_AGENT_FOR_MDR_LOG'")));
+            int logPort = int.Parse(System.Text.RegularExpressions.Regex.Match(Log("sql.log"), @"'ID_TIC_AGENT_FOR_MDR_LOG', @p2=0, @p3='[^']*', @p4=(\d+)").Groups[1].Value);
+
+            TcpClient c = null;
+            Assert.True(WaitFor(() => { try { c = c ?? new TcpClient("127.0.0.1", logPort); return true; } catch (SocketException) { return false; } }));
+            using (c)
+            {
+                // a header for 100 bytes, then only 10 of them before the plug-in goes away
+                byte[] head = Enumerable.Reverse(BitConverter.GetBytes(7)).Concat(Enumerable.Reverse(BitConverter.GetBytes(100))).ToArray();
+                c.GetStream().Write(head.Concat(new byte[10]).ToArray(), 0, 18);
+            }
+            Thread.Sleep(3000);
+            Stop(p, port);
+        }
+
+        [Fact]
         public void TicAgentCollectsItsEnabledDbLogsAndUploadsThemToTheMdrService()
         {
             File.WriteAllText(Path.Combine(dir, "data.json"), File.ReadAllText(Path.Combine(dir, "data.json")).Replace(@"""statements"": {",
