@@ -137,6 +137,8 @@ namespace TicAgent4MDR
                     if (logQueue.Count >= LOG_SEND_MAXIMUM_QUEUE_SIZE ||
                         ts.Duration().TotalSeconds >= FORCE_SEND_TIME_SEC)
                     {
+                        try
+                        {
                         using (var dataStream = new MemoryStream())
                         {
                             // The GZipStream must be disposed before ToArray, because disposing it
@@ -181,7 +183,15 @@ namespace TicAgent4MDR
                                 ValidateMsgType validateResult = luwak.ValidateAgentGuid();
                                 if (validateResult == ValidateMsgType.LUWAK_MSG_SUCCESS)
                                 {
-                                    isSuccess = await luwak.SendData(zipArray);
+                                    try
+                                    {
+                                        isSuccess = await luwak.SendData(zipArray);
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        LOGGER.ErrorFormat("Send log to Luwak: <{0}> fail: {1}", luwak.Name, e.Message);
+                                        isSuccess = false;
+                                    }
                                 }
                                 else
                                 {
@@ -217,6 +227,13 @@ namespace TicAgent4MDR
                                 }
                             }
 
+                        }
+                        }
+                        catch (Exception e)
+                        {
+                            LOGGER.ErrorFormat("Message: {0}", e.Message);
+                            LOGGER.ErrorFormat("Exception: {0}", e.InnerException);
+                            LOGGER.DebugFormat("stacktrace: {0}", e.StackTrace);
                         }
 
                         // The timer restarts only after a send. While the queue stays non-empty,
@@ -388,6 +405,8 @@ namespace TicAgent4MDR
                         continue;
                     }
 
+                    try
+                    {
                     // Send queue files to each Luwak
                     foreach (KeyValuePair<string, LuwakInstance> pair in LuwakManager.Instance.Luwaks)
                     {
@@ -419,6 +438,13 @@ namespace TicAgent4MDR
                             // Send and delete one file, and then sleep some time to prevent receiver had no time to send new data
                             System.Threading.Thread.Sleep(LuwakAgentConfigManager.Instance.SEND_FILE_INTERVAL_MS);
                         }
+                    }
+                    }
+                    catch (Exception e)
+                    {
+                        LOGGER.ErrorFormat("Message: {0}", e.Message);
+                        LOGGER.ErrorFormat("Exception: {0}", e.InnerException);
+                        LOGGER.DebugFormat("stacktrace: {0}", e.StackTrace);
                     }
 
                     resendTimer = DateTime.Now;
