@@ -34,7 +34,7 @@ namespace TicAgent4MDR
             {
                 // If Deserialize throws, the stream is not closed, and the file can stay open
                 // until it is finalised.
-                FileStream fileStream = new FileStream(path, FileMode.Open);
+                FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
                 luwakAgentConfig = (XMLLuwakAgentConfig)serializer.Deserialize(fileStream);
                 fileStream.Close();
             }
