@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.Compression;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -86,7 +87,17 @@ namespace TicAgent4MDR
                 MDRHttpClient client = new MDRHttpClient(ConnectionPoolSingleton.Instance().ConnPool);
                 client.SetHeader("Content-Type", "text/plain; charset=utf-8");
                 client.SetHeader("X-Content-Encoding", "gzip");
-                MDRHttpResp resp = client.Post(this.URL, strData, "application/json; charset=utf-8");
+                byte[] gzData;
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    using (GZipStream gz = new GZipStream(ms, CompressionMode.Compress))
+                    {
+                        byte[] raw = Encoding.UTF8.GetBytes(strData);
+                        gz.Write(raw, 0, raw.Length);
+                    }
+                    gzData = ms.ToArray();
+                }
+                MDRHttpResp resp = client.Post(this.URL, gzData, "application/json; charset=utf-8");
 
                 LOGGER.InfoFormat("SendData: Response status code: {0}",resp.status);
                 string response_str = string.IsNullOrEmpty(resp.data) ? string.Empty : resp.data;
