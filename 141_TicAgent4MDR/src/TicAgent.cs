@@ -24,7 +24,8 @@ namespace TicAgent4MDR
 
         ~TicAgent()
         {
-            logReceiver.Stop();
+            if (logReceiver != null)
+                logReceiver.Stop();
         }
 
         public void Start()
