@@ -23,6 +23,8 @@ namespace AlmeZo.TMCM.Utilities
 
 		private const int WTD_UI_NONE             = 2;
 		private const int WTD_REVOKE_NONE         = 0;
+		private const int WTD_REVOKE_WHOLECHAIN   = 1;
+		private const int CERT_E_REVOCATION_FAILURE = unchecked((int)0x800B010E);
 		private const int WTD_CHOICE_FILE         = 1;
 
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
@@ -156,9 +158,9 @@ namespace AlmeZo.TMCM.Utilities
 
 			Data.dwUIChoice = WTD_UI_NONE;
 			Data.dwUnionChoice = WTD_CHOICE_FILE;
-			// Revocation is not checked, so a revoked certificate with a valid chain still
-			// verifies.
-			Data.fdwRevocationChecks = WTD_REVOKE_NONE;
+			// Revocation is checked for the whole chain, so a revoked certificate does not
+			// verify; a revocation server that can't be reached (no network) is not a failure.
+			Data.fdwRevocationChecks = WTD_REVOKE_WHOLECHAIN;
 
 			// The file info must sit in unmanaged memory because WINTRUST_DATA holds it by
 			// pointer; it is freed even if the call throws.
@@ -181,7 +183,7 @@ namespace AlmeZo.TMCM.Utilities
 
 			// Zero from WinVerifyTrust means trusted; the subject must also start with the vendor
 			// name, so other validly signed files fail.
-			if( ( 0 == lResult ) && ( true == new X509Certificate2( filePath ).Subject.StartsWith("CN=\"AlmeZo, Inc.\"") ) )
+			if( ( 0 == lResult || CERT_E_REVOCATION_FAILURE == lResult ) && ( true == new X509Certificate2( filePath ).Subject.StartsWith("CN=\"AlmeZo, Inc.\"") ) )
 			{
 				result = true;
 			}

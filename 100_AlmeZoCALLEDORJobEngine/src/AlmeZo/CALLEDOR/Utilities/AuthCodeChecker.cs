@@ -57,7 +57,8 @@ namespace AlmeZo.CALLEDOR.Utilities
         };
 
         private const Int32 WTD_UI_NONE = 2;
-        private const Int32 WTD_REVOKE_NONE = 0;
+        private const Int32 WTD_REVOKE_WHOLECHAIN = 1;
+        private const Int32 CERT_E_REVOCATION_FAILURE = unchecked((Int32)0x800B010E);
         private const Int32 WTD_CHOICE_FILE = 1;
 
         private static readonly IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
@@ -166,8 +167,9 @@ namespace AlmeZo.CALLEDOR.Utilities
             data.cbStruct = Marshal.SizeOf(typeof(WINTRUST_DATA));
             data.dwUIChoice = WTD_UI_NONE;
             data.dwUnionChoice = WTD_CHOICE_FILE;
-            // No revocation check, so verification works without network access.
-            data.fdwRevocationChecks = WTD_REVOKE_NONE;
+            // Revocation is checked for the whole chain, so a revoked certificate does not verify;
+            // a revocation server that can't be reached (no network) is not a failure.
+            data.fdwRevocationChecks = WTD_REVOKE_WHOLECHAIN;
             // The file info is copied to unmanaged memory because WINTRUST_DATA holds only a
             // pointer to it.
             data.pFile = Marshal.AllocHGlobal(info.cbStruct);
@@ -185,7 +187,7 @@ namespace AlmeZo.CALLEDOR.Utilities
                 Marshal.FreeHGlobal(data.pFile);
             }
 
-            if (0 == hresult)
+            if (0 == hresult || CERT_E_REVOCATION_FAILURE == hresult)
             {
                 // Reads the signer certificate embedded in the file.
                 var authCode = new X509Certificate2(filePath);
