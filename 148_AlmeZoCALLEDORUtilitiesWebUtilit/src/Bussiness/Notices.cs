@@ -160,12 +160,15 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
 				var oldAnnouncement = GetAnnounceNews(oldDocument);
 				var newAnnouncement = GetAnnounceNews(newDocument);
 
-				if (!string.IsNullOrEmpty(newAnnouncement.Content) && 
-					!string.Equals(oldAnnouncement.Content, newAnnouncement.Content))
+				if (!string.IsNullOrEmpty(newAnnouncement?.Content) && 
+					!string.Equals(oldAnnouncement?.Content, newAnnouncement.Content))
 				{
 					mergedDocument.NewsAnnounceContentVersion = newDocument.NewsAnnounceContentVersion;
 					mergedDocument.News.Add(newAnnouncement);
-					deleteIDs.Add(oldAnnouncement.ID);
+					if (oldAnnouncement != null)
+					{
+						deleteIDs.Add(oldAnnouncement.ID);
+					}
 				}
 
 				if (newDocument.NewsContentVersion > oldDocument.NewsContentVersion)
