@@ -504,10 +504,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIProductDirectoryUtility
             bool bCBXLimitHour = data.CBXLimitHour;
             int iLimitHour = data.LimitHour;
 
-            // bool values format as "True" or "False" with a capital letter. parseUploadConfigXML
-            // only accepts lowercase "true", so a flag written here would read back as false in
-            // this class's parser. For example, EnableUpload true becomes EnableUpload="True".
-            return string.Format(sXml, bEnableUpload, bBySchedule, iFreq, iWeek, iHour, iMin, bCBXLimitHour, iLimitHour);
+            // Flags are written as lowercase "true" or "false", the form parseUploadConfigXML
+            // accepts. For example, EnableUpload true becomes EnableUpload="true".
+            return string.Format(sXml, bEnableUpload ? "true" : "false", bBySchedule ? "true" : "false", iFreq, iWeek, iHour, iMin, bCBXLimitHour ? "true" : "false", iLimitHour);
         }
 
         public string QueryChildCMLogUploadConfig(string strNodeID)
