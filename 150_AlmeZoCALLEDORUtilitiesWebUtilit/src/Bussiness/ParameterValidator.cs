@@ -87,7 +87,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
 
             bool ret = false;
 
-            if (notes.Length > UDSOCommonDef.MAX_LENGTH_NOTES)
+            if (notes != null && notes.Length > UDSOCommonDef.MAX_LENGTH_NOTES)
             {
                 m_Logger.ErrorFormat("__{0}__: {1}: The length of 'notes' is more than expected.", GetType().Name, MethodBase.GetCurrentMethod().Name);
                 return ret;
