@@ -51,6 +51,21 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void PermissionControlKeepsItsDataWhileTheFileIsHalfWrittenAndReloadsOnceItIsDone()
+        {
+            const string xml = "<calledor><RestfulResources><resource MenuID='7' Path='/api/x' Method='GET' Action='list' PermissionCheck='True'/></RestfulResources></calledor>";
+            var file = File_("PermissionControl.xml", xml);
+            var pc = XmlResourceManager.GetPermissionControlResource(file);
+            File.WriteAllText(file, xml.Substring(0, 40)); // the writer is not done yet
+            Thread.Sleep(2500);
+            Assert.True(pc.GetPermissionCheckByRestfulAPI("/api/x", "GET", "list"));
+
+            File.WriteAllText(file, xml.Replace("MenuID='7'", "MenuID='8'"));
+            for (int i = 0; i < 100 && pc.GetMenuIDByRestfulAPI("/api/x", "GET", "list") != "8"; i++) Thread.Sleep(100);
+            Assert.Equal("8", pc.GetMenuIDByRestfulAPI("/api/x", "GET", "list"));
+        }
+
+        [Fact]
         public void SystemConfigurationReadsAndWritesParameters()
         {
             var file = File_("SystemConfiguration.xml", "<Document><MSG><P Name='m_strTMS_Language' Value='ja_JP'/><P Name='m_uiWebServer_Port' Value='8080'/></MSG></Document>");

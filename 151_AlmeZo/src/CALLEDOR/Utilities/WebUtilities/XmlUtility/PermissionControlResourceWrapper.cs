@@ -19,8 +19,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         /// </summary>
         public override bool LoadFromFile(string Filename)
         {
-            ClearResource();
-            m_xmlQuery = new XmlQuery(Filename);
+            XmlQuery query = new XmlQuery(Filename);
+            ClearEventResource();
+            m_xmlQuery = query;
             // Reloading on change calls this method again, which clears the old watcher before
             // binding a new one.
             BindFileChangeEvent(Filename, FileChange);
@@ -162,7 +163,18 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
                 // change often fires several events.
                 System.Threading.Thread.Sleep(1000);
                 log.DebugFormat(">>>>FileChange_{0}:{1}, {2}", GetHashCode(), e.ChangeType.ToString(), e.FullPath);
-                LoadFromFile(e.FullPath);
+                try
+                {
+                    LoadFromFile(e.FullPath);
+                }
+                catch (System.Exception)
+                {
+                    // The old data stays loaded. This watcher reports one change only, so a new one
+                    // waits for the write that completes the file.
+                    ClearEventResource();
+                    BindFileChangeEvent(e.FullPath, FileChange);
+                    throw;
+                }
             }
             catch (System.Exception ex)
             {
