@@ -386,5 +386,20 @@ namespace Security.Tests
             Assert.Equal("7", item.GetAttribute("DataID"));
             Assert.Equal("S7", item.GetAttribute("StrID"));
         }
+
+        /// <summary>151: a profile holding only the console's own product loads; there is no other product to index.</summary>
+        [Fact]
+        public void ProductProfileWithOnlyTheConsoleProductLoads()
+        {
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS", "HomeDirectory", dir);
+            File.WriteAllText(Path.Combine(dir, "SystemConfiguration.xml"), "<Document><MSG><P Name='m_strTMS_Language' Value='en'/></MSG></Document>");
+            string file = Path.Combine(dir, "ProductProfile.xml");
+            File.WriteAllText(file, "<ProductInfos><ProductInfo Type='SLF_PRODUCT_TVCS' Category='ANTI-VIRUS'><ProductVersionInfo Language='en' MenuVersion='1' TargetVersion='1'>" +
+                "<CommandInfo><CommandItem Command='CMD_A' Category='view' UIModule='ASP.NET'/></CommandInfo></ProductVersionInfo></ProductInfo></ProductInfos>");
+            var profile = new ProductProfileXmlWrapper();
+
+            Assert.True(profile.LoadFromFile(file));
+            Assert.Equal(new[] { "SLF_PRODUCT_TVCS" }, profile.GetAllProductTypes());
+        }
     }
 }

@@ -8,6 +8,7 @@ using Microsoft.VisualBasic;
 using System.ComponentModel;
 using Microsoft.Win32;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 {
@@ -125,6 +126,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         /// comments ignored, and tables are built only when the TVCS command set was found. A file
         /// watcher is bound on every call, including failed ones.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override bool LoadFromFile(String Filename)
         {
             ClearResource();
@@ -148,6 +150,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
             {
                 if (reader != null)
                     reader.Close();
+                BindFileChangeEvent(Filename, new FileWatcherClass.FileChange(this.FileChange));
             }
 
             bool returnvalue = ConstructCALLEDORAllCommands();
@@ -158,8 +161,6 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
                 ConstructAllProductProfile();
                 FilterOutAllProductNonUICommand();
             }
-            BindFileChangeEvent(Filename, new FileWatcherClass.FileChange(this.FileChange));
-
             return returnvalue;
         }
 
@@ -167,6 +168,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         /// Empties all tables; called at the start of every load so a reload never mixes old and
         /// new entries.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void ClearResource()
         {
             pi = null;
@@ -177,12 +179,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
                 TMCMcommandHashtable = null;
             }
 
-            // Assumes a non-null ProductHashtable has entries; an empty one makes the first Value
-            // read throw.
+            // An empty ProductHashtable skips the walk and is only cleared.
             if (ProductHashtable != null)
             {
                 IDictionaryEnumerator em = ProductHashtable.GetEnumerator();
-                em.MoveNext();
+                if (em.MoveNext())
                 do
                 {
                     ProductProfile pp = (ProductProfile)em.Value;
@@ -373,10 +374,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         /// </summary>
         private void FilterOutAllProductNonUICommand()
         {
-            // Assumes ProductHashtable has at least one entry; with an empty table the do-while
-            // reads Value without a current element and throws.
+            // An empty ProductHashtable has nothing to filter.
             IDictionaryEnumerator em = ProductHashtable.GetEnumerator();
-            em.MoveNext();
+            if (em.MoveNext())
             do
             {
                 ProductProfile pp = (ProductProfile)em.Value;
@@ -476,6 +476,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         /// level and category. Union keeps the first item per Command name; intersection keeps only
         /// names present in every resolved profile. Returns null when nothing is loaded.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public XmlDocument GetCommandXmlDocumentByProducts(ProductProfile[] pps, CommandLevel cmdlevel, Category cmdcategory, Operation operation)
         {
             log.Info("GetCommandXmlDocumentByProducts==>");
@@ -488,6 +489,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
             {
                 List<CommandItem> commandlist = new List<CommandItem>();
                 List<CommandItem> cmdintersection = new List<CommandItem>();
+                bool bSeeded = false;
                 string CMDLEVEL = GetCommandLevelCorrespondString(cmdlevel);
                 string CMDCATEGORY = GetCommandCategoryCorrespondString(cmdcategory);
                 // We need to remove duplicate product profile
@@ -504,7 +506,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
                         log.Info("find in hash table");
 
                         IDictionaryEnumerator em = key.CommandHashtable.GetEnumerator();
-                        em.MoveNext();
+                        if (em.MoveNext())
                         do
                         {
                             CommandItem cmditem = (CommandItem)em.Value;
@@ -519,11 +521,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
                             {
                                 if (pps[i].CommandLevel != CommandLevel.OP_NOOP) // CALLEDOR operation Level
                                 {
-                                    // A per-profile level overrides CMDLEVEL, and because CMDLEVEL
-                                    // is not reset, later OP_NOOP profiles keep using the
-                                    // overridden level.
-                                    CMDLEVEL = GetCommandLevelCorrespondString(pps[i].CommandLevel);
-                                    if (cmditem.CommandLevel != CMDLEVEL)
+                                    // A per-profile level overrides CMDLEVEL for this profile only.
+                                    if (cmditem.CommandLevel != GetCommandLevelCorrespondString(pps[i].CommandLevel))
                                         continue;
                                 }
                                 else
@@ -558,10 +557,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
                             }
                             else if (operation == Operation.intersection)
                             {
-                                // With intersection, the first index seeds the list. If profile 0
-                                // resolves to nothing, the seed never happens and every later
-                                // intersection stays empty.
-                                if (i == 0)
+                                // With intersection, the first resolved profile seeds the list.
+                                if (!bSeeded)
                                 {
                                     commandlist.Add(cmditem);
                                 }
@@ -582,7 +579,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 
                         // Only matches found in this profile survive to the next one; for example
                         // {A,B} then {B,C} leaves {B}.
-                        if (operation == Operation.intersection && i > 0)
+                        if (operation == Operation.intersection && bSeeded)
                         {
                             commandlist.Clear();
                             for (int j = 0; j < cmdintersection.Count; j++)
@@ -591,6 +588,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
                             }
                             cmdintersection.Clear();
                         }
+                        bSeeded = true;
                     }
                 }
 
@@ -623,6 +621,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         /// element per resolved profile, with no union or intersection across profiles; profiles
         /// with no matching command are left out.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public XmlDocument GetCategorizedCommandXmlDocument(ProductProfile[] pps, CommandLevel cmdlevel, Category cmdcategory)
         {
             log.Info("GetCategorizedCommandXmlDocument==>");
@@ -692,7 +691,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
                 log.Info("find in hash table");
 
                 IDictionaryEnumerator em = key.CommandHashtable.GetEnumerator();
-                em.MoveNext();
+                if (em.MoveNext())
                 do
                 {
                     CommandItem cmditem = (CommandItem)em.Value;
@@ -843,6 +842,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         /// </summary>
         /// <param name="pp" />
         /// <returns />
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public XmlDocument GetConfigurationInfoXmlDocumentByProduct(ProductProfile pp)
         {
             XmlDocument xdoc = null;
@@ -859,8 +859,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
                     {
                         ProductInfosProductInfoProductVersionInfo productversioninfo = product.ProductVersionInfo[innerIndex];
                         if (productversioninfo.Language != pp.Language ||
-                            productversioninfo.MenuVersion != String.Format("{0}", Double.Parse(pp.MenuVersion, System.Globalization.CultureInfo.InvariantCulture)) ||
-                            productversioninfo.TargetVersion != String.Format("{0}", Double.Parse(pp.TargetVersion, System.Globalization.CultureInfo.InvariantCulture))
+                            productversioninfo.MenuVersion != String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", Double.Parse(pp.MenuVersion, System.Globalization.CultureInfo.InvariantCulture)) ||
+                            productversioninfo.TargetVersion != String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", Double.Parse(pp.TargetVersion, System.Globalization.CultureInfo.InvariantCulture))
                             || productversioninfo.ConfigurationInfo == null)
                             continue;
 
@@ -906,6 +906,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
             return xdoc;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public string[] GetAllProductTypes()
         {
             // One entry per product in file order; duplicates are kept, and the result is empty
@@ -945,6 +946,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         /// </summary>
         /// <param name="Command" />
         /// <param name="doc" />
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AppendXmlNodeFromCALLEDORProfile(string Command, XmlDocument doc)
         {
             if (TMCMcommandHashtable != null)
@@ -1055,6 +1057,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
         }
 
         //Implementation of TvcsID to StringID mapping
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public ProductProfile Contain(ProductProfile profile, ref String languageVersion)
         {
             ProductProfile retValue = null;
