@@ -495,13 +495,13 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 						sbc.ColumnMappings.Add("ComponentPlatform", "ComponentPlatform");
 
 						sbc.WriteToServer(m_dtProductInfos);
-						// A SqlException is only logged, but any other exception is rethrown to
-						// the caller.
+						// Any exception is logged and rethrown to the caller.
 						sbc.Close();
 					}
 					catch (SqlException ex1)
 					{
 						m_log.Error(string.Format("SQL Exception : InsertProductInfosToDB DBResult {0} error. ", ex1));
+						throw;
 					}
 					catch (Exception ex)
 					{
@@ -584,6 +584,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility
 				    catch(SqlException ex1)
 				    {
 					    m_log.Error(string.Format("SQL Exception : ReCreateAUComponent DBResult {0} error. ", ex1));
+					    throw;
 				    }
 				    catch(Exception ex)
 				    {
