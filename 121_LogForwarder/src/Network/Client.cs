@@ -490,7 +490,7 @@ namespace LogForwarder.Network
                         var gb2312 = Encoding.GetEncoding(936);
 
                         var bytesUTF8 = encUTF8.GetBytes(strMsg);
-                        bUtf8 = Encoding.Convert(encUTF8, gb2312, bytesUTF8);
+                        bUtf8 = bytesUTF8;
                     }
                     else if (encodeMethod == 3)
                     {
