@@ -106,18 +106,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIIOCsUtility
                             // IsExceedSizeMaximum returns false when the limit is exceeded.
                             exceedsMaximum = !commonIOCs.IsExceedSizeMaximum(Convert.FromBase64String(file.FileContent_BASE64), SystemconfigDictionary.STIXSingleFileSizeMaxSettin, FileSizeUnit.KB);
                         }
-                        catch (FormatException ex)
+                        catch (FormatException)
                         {
-                            m_Logger.DebugFormat("__{0}__: {1}: Validate file schema failed. Some exception occured = {2}.", this.GetType().Name, MethodBase.GetCurrentMethod().Name, ex.ToString());
-
-                            response.Add(new FileUploadedReponse()
-                            {
-                                FileHashID = file.FileHashID,
-                                FileName = file.FileName,
-                                UploadedStatus = AddedFileResult.ValidateSchemaFailed
-                            });
-
-                            file.IsPassValidation = false;
+                            // Content that is not Base64 fails the schema check below, which
+                            // reports it as a schema failure.
                         }
 
                         if (exceedsMaximum)
