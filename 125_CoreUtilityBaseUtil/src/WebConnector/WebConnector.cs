@@ -79,20 +79,7 @@ namespace Core.Utility.BaseUtil.WebConnector
                 // status FAILED. SendRequestAsync then skips, because it only runs from the INIT
                 // status.
                 Status = ConnectorStatus.FAILED;
-                if (null != we.Response)
-                {
-                    BuildErrorResponse(we.Response );
-                }
-                else
-                {
-                    // When there is no HTTP response at all (DNS or connect failure), an empty
-                    // error body is reported as 404 with the exception message.
-                    Response = BuildErrorJsonRespFunc("{}", 
-                                                      ServerEntity.DisplayName, 
-                                                      ServerEntity.ServerID, 
-                                                      HttpStatusCode.NotFound, 
-                                                      we.Message);
-                }
+                BuildErrorResponse(we);
                 HttpWebCallback(ref m_status, ServerDisplayName, ServerEntity.ServerID, ref m_jResp);
                 m_log.Warn(string.Format("<< WebException={0}, [response]={1}" , 
                                                                 we.Message, 
@@ -157,6 +144,27 @@ namespace Core.Utility.BaseUtil.WebConnector
             }
 
             return responseContent;
+        }
+
+        /// <summary>
+        /// The error reply of a failed send: the server's error response, or, when there is no
+        /// HTTP response at all (DNS or connect failure), an empty error body reported as 404 with
+        /// the exception message.
+        /// </summary>
+        private void BuildErrorResponse(WebException we)
+        {
+            if (null != we.Response)
+            {
+                BuildErrorResponse(we.Response);
+            }
+            else
+            {
+                Response = BuildErrorJsonRespFunc("{}", 
+                                                  ServerEntity.DisplayName, 
+                                                  ServerEntity.ServerID, 
+                                                  HttpStatusCode.NotFound, 
+                                                  we.Message);
+            }
         }
 
         /// <summary>
@@ -359,18 +367,7 @@ namespace Core.Utility.BaseUtil.WebConnector
                 // HTTP error statuses arrive here as a WebException carrying the response; its
                 // body goes through BuildErrorJsonRespFunc before the callback.
                 Status = ConnectorStatus.FAILED;
-                if (null != we.Response)
-                {
-                    BuildErrorResponse(we.Response);
-                }
-                else
-                {
-                    Response = BuildErrorJsonRespFunc("{}", 
-                                                      ServerEntity.DisplayName, 
-                                                      ServerEntity.ServerID, 
-                                                      HttpStatusCode.NotFound, 
-                                                      we.Message);
-                }
+                BuildErrorResponse(we);
                 HttpWebCallback(ref m_status, 
                                 ServerEntity.DisplayName, 
                                 ServerEntity.ServerID, 
