@@ -39,23 +39,33 @@ namespace AlmeZo.CALLEDOR.LogProcessor
             }
         }
 
-        public void TippingPointSyncNow_Exec(object state)
+        /// <summary>
+        /// A pooled connection is borrowed only to read its connection string, then returned right
+        /// away; null (logged) when the pool can't supply one, as these run on thread-pool threads.
+        /// </summary>
+        private string PooledConnectionString(string caller)
         {
-            m_log.Debug("[TippingPointSyncNow_Exec] Start Sync Now");
-
-            string connString = null;
-            // A pooled connection is borrowed only to read its connection string, then returned
-            // right away.
             try
             {
                 using (IAutoConn ac = m_connPool.GetConnection())
                 {
-                    connString = ac.SqlConn.ConnectionString;
+                    return ac.SqlConn.ConnectionString;
                 }
             }
             catch (Exception ex)
             {
-                m_log.ErrorFormat("[TippingPointSyncNow_Exec] Exception: {0}", ex.ToString());
+                m_log.ErrorFormat("[{0}] Exception: {1}", caller, ex.ToString());
+                return null;
+            }
+        }
+
+        public void TippingPointSyncNow_Exec(object state)
+        {
+            m_log.Debug("[TippingPointSyncNow_Exec] Start Sync Now");
+
+            string connString = PooledConnectionString("TippingPointSyncNow_Exec");
+            if (connString == null)
+            {
                 return;
             }
 
@@ -110,17 +120,9 @@ namespace AlmeZo.CALLEDOR.LogProcessor
         {
             m_log.Debug("[ProductSyncNow_Exec] Start Product Sync Now");
 
-            string connString = null;
-            try
+            string connString = PooledConnectionString("ProductSyncNow_Exec");
+            if (connString == null)
             {
-                using (IAutoConn ac = m_connPool.GetConnection())
-                {
-                    connString = ac.SqlConn.ConnectionString;
-                }
-            }
-            catch (Exception ex)
-            {
-                m_log.ErrorFormat("[ProductSyncNow_Exec] Exception: {0}", ex.ToString());
                 return;
             }
 
