@@ -705,26 +705,18 @@ namespace Core.Utility.BaseUtil.SqlDao
 
             columnList.Add(new string[] { COL_SERVER_GUID, "CHAR(36)" });
 
-            var err2 = CreateTempTable(tempTableName, columnList);
+            var err2 = err = CreateTempTable(tempTableName, columnList);
 
             if (CMEFErrorResult.IsSucceed(err2))
             {
-                var err3 = BulkInsert(tempTableName, tb);
+                var err3 = err = BulkInsert(tempTableName, tb);
 
                 if (CMEFErrorResult.IsSucceed(err3))
                 {
                     err = _PreUpdateServerTuidScanSummaryStatus(tempTableName, currentTime);
                 }
-                else
-                {
-                    err = err3;
-                }
 
                 DropTempTable(tempTableName);
-            }
-            else
-            {
-                err = err2;
             }
 
             return err;
@@ -758,26 +750,18 @@ namespace Core.Utility.BaseUtil.SqlDao
             columnList.Add(new string[] { COL_SUBMIT_TIME, VAR_INT });
             columnList.Add(new string[] { COL_FINISH_TIME, VAR_INT });
 
-            var err2 = CreateTempTable(tempTableName, columnList);
+            var err2 = err = CreateTempTable(tempTableName, columnList);
 
             if (CMEFErrorResult.IsSucceed(err2))
             {
-                var err3 = BulkInsert(tempTableName, tb);
+                var err3 = err = BulkInsert(tempTableName, tb);
 
                 if (CMEFErrorResult.IsSucceed(err3))
                 {
                     err = _UpdateServerTuidScanSummaryStatusByDataTable(tempTableName);
                 }
-                else
-                {
-                    err = err3;
-                }
 
                 DropTempTable(tempTableName);
-            }
-            else
-            {
-                err = err2;
             }
 
             return err;
@@ -797,25 +781,17 @@ namespace Core.Utility.BaseUtil.SqlDao
 
             columnList.Add(new string[] { COL_SCAN_SUMMARY_GUID, "CHAR(36)" });
 
-            var err2 = CreateTempTable(tempTableName, columnList);
+            var err2 = err = CreateTempTable(tempTableName, columnList);
             if (CMEFErrorResult.IsSucceed(err2))
             {
-                var err3 = BulkInsert(tempTableName, tb);
+                var err3 = err = BulkInsert(tempTableName, tb);
 
                 if (CMEFErrorResult.IsSucceed(err3))
                 {
                     err = _UpdateScanSummaryStatusFromServerTuidScanSummary(tempTableName);
                 }
-                else
-                {
-                    err = err3;
-                }
 
                 DropTempTable(tempTableName);
-            }
-            else
-            {
-                err = err2;
             }
 
             return err;
