@@ -80,14 +80,20 @@ namespace Security.Tests
 
         const string Columns = "\"Selector nvarchar(max)\", \"Name nvarchar(256)\", \"NodeType int\", \"AirScore int\", \"GlobalUsage int\", \"ApacUsage int\", \"EmeaUsage int\", \"JpnUsage int\", \"LarUsage int\", \"NabuUsage int\", \"ParentSelector nvarchar(max)\", \"CreatedTime datetime\"";
 
-        [Fact]
-        public void UpdateHandlerImportsPatternZipIntoIdleTablesAndSwitchesThem()
+        /// <summary>The update handler's start for a pattern zip that server.ini names.</summary>
+        ProcessStartInfo PatternUpdate()
         {
             using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(dir, "tmcss.zip"), System.IO.Compression.ZipArchiveMode.Create))
                 System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, WritePattern(dir), "tmcss.ptn");
             File.WriteAllText(Path.Combine(dir, "server.ini"), "[Pattern]\nP.48040215=tmcss.zip,100\n");
-            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "IacTMCSSUpdateHandler.exe")}\" \"{dir}/server.ini\"")
+            return new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "IacTMCSSUpdateHandler.exe")}\" \"{dir}/server.ini\"")
                 { UseShellExecute = false, RedirectStandardOutput = true };
+        }
+
+        [Fact]
+        public void UpdateHandlerImportsPatternZipIntoIdleTablesAndSwitchesThem()
+        {
+            var psi = PatternUpdate();
             using (var sql = StartSql(dir, @"{ ""statements"": { ""FROM OSCE_iAC.tb_TMCSSPattern_Setting"": { ""results"": [ { ""columns"": [""Activated nvarchar(1)"", ""Idle nvarchar(1)""], ""rows"": [[""A"", ""B""]] } ] } },
                 ""procedures"": { ""OSCE_iAC.sp_DeleteDefaultRule"": { ""results"": [ { ""columns"": [""DefaultRuleCount int""], ""rows"": [[0]] } ] } },
                 ""tables"": { ""OSCE_iAC.tb_TMCSSPattern_B"": [" + Columns + @", ""MajorVersion int"", ""MinorVersion int"", ""Ordering int""],
@@ -110,11 +116,7 @@ namespace Security.Tests
         [Fact]
         public void UpdateHandlerKeepsTheActiveTablesWhenTheIdleLoadFails()
         {
-            using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(dir, "tmcss.zip"), System.IO.Compression.ZipArchiveMode.Create))
-                System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, WritePattern(dir), "tmcss.ptn");
-            File.WriteAllText(Path.Combine(dir, "server.ini"), "[Pattern]\nP.48040215=tmcss.zip,100\n");
-            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "IacTMCSSUpdateHandler.exe")}\" \"{dir}/server.ini\"")
-                { UseShellExecute = false, RedirectStandardOutput = true };
+            var psi = PatternUpdate();
             using (var sql = StartSql(dir, @"{ ""statements"": { ""FROM OSCE_iAC.tb_TMCSSPattern_Setting"": { ""results"": [ { ""columns"": [""Activated nvarchar(1)"", ""Idle nvarchar(1)""], ""rows"": [[""A"", ""B""]] } ] } },
                 ""tables"": { ""OSCE_iAC.tb_TMCSSPattern_B"": [" + Columns + @", ""MajorVersion int"", ""MinorVersion int"", ""Ordering int""] } }", psi, out _))
             {

@@ -236,8 +236,8 @@ namespace Security.Tests
             Assert.DoesNotContain("mdr_mgr", Log("mdr.log"));
         }
 
-        [Fact]
-        public void TicAgentForwardsALogItReceivesToTheMdrServiceAndAnswersIpc()
+        /// <summary>Starts TicAgent4MDR (logs sent after 1 s) and connects to the log port it registered, as the console's plug-in does.</summary>
+        (Process p, int port, TcpClient c) StartTicAgentAndConnectAPlugIn()
         {
             File.WriteAllText(Path.Combine(dir, "TIC_agent_MDR.xml"),
                 "<luwak_agent_config><agent_setting><log_send_force_sec>1</log_send_force_sec></agent_setting></luwak_agent_config>");
@@ -248,6 +248,13 @@ namespace Security.Tests
 
             TcpClient c = null;
             Assert.True(WaitFor(() => { try { c = c ?? new TcpClient("127.0.0.1", logPort); return true; } catch (SocketException) { return false; } }));
+            return (p, port, c);
+        }
+
+        [Fact]
+        public void TicAgentForwardsALogItReceivesToTheMdrServiceAndAnswersIpc()
+        {
+            var (p, port, c) = StartTicAgentAndConnectAPlugIn();
             using (c)
             {
                 c.ReceiveTimeout = 20000;
@@ -268,14 +275,7 @@ namespace Security.Tests
         [Fact]
         public void TicAgentStillStopsAfterThePlugInClosedInTheMiddleOfALog()
         {
-            File.WriteAllText(Path.Combine(dir, "TIC_agent_MDR.xml"), "<luwak_agent_config><agent_setting><log_send_force_sec>1</log_send_force_sec></agent_setting></luwak_agent_config>");
-            var p = Start("TicAgent4MDR.exe", "TICPlugInConfigForMDR.xml");
-            int port = Port("TicAgent4MDRPort.txt");
-            Assert.True(WaitFor(() => Log("sql.log").Contains("'ID_TIC_AGENT_FOR_MDR_LOG'")));
-            int logPort = int.Parse(System.Text.RegularExpressions.Regex.Match(Log("sql.log"), @"'ID_TIC_AGENT_FOR_MDR_LOG', @p2=0, @p3='[^']*', @p4=(\d+)").Groups[1].Value);
-
-            TcpClient c = null;
-            Assert.True(WaitFor(() => { try { c = c ?? new TcpClient("127.0.0.1", logPort); return true; } catch (SocketException) { return false; } }));
+            var (p, port, c) = StartTicAgentAndConnectAPlugIn();
             using (c)
             {
                 // a header for 100 bytes, then only 10 of them before the plug-in goes away
