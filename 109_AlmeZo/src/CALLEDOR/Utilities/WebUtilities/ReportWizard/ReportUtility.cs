@@ -1,283 +1,528 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Data;
-using System.IO;
-using System.Text;
+using System.Data.SqlClient;
 using System.Web;
-using AlmeZo.CALLEDOR.Utilities.Configuration;
-using AlmeZo.CALLEDOR.Utilities.XmlUtility;
+using System.Text;
+using System.Xml;
+using System.IO;
+
 using log4net;
+
+
+
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership;
+using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
+using AlmeZo.CALLEDOR.Utilities.Web;
+using AlmeZo.CALLEDOR.Utilities.Configuration;
+using AlmeZo.CALLEDOR.Utilities.IPC;
+using AlmeZo.CALLEDOR.Utilities.DB;
+using AlmeZo.TMCM.Utilities.WebUtilities;
 
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 {
-    #region Exceptions
-
-    /// <summary>
-    /// Report Utility Exceptions
-    /// </summary>
-    public class ReportUtilityException : UtilityException
+    public static class TemplateEnhance
     {
-        #region ctors
-        public ReportUtilityException(string message) : base(message) { }
-        #endregion
+        public const string SeverityStringTable = "DDI_LogSeverity";
+        public const string ECESeverityStringTable = "DDI_ECE_Severity";
+        public const string SeverityPrefix = "DDI_LogSeverity_";
+        public const string ECESeverityPrefix = "DDI_ECE_Severity_";
+        public const string NotAvailableStringID = "DDI_PoC_Report_File_Not_Available";
+        public const string NotAvailableStringTable = "DDI_PoC_Report";
+        const string TempID_TOP10CnCServerMap = "A518AD8B-DCD6-4A9C-80BD-525250235DCF";
+        public const int iECESeverityLevel = 10;
+        /// <summary>
+        /// Initialized on first use of the class, so the first access must happen during a request:
+        /// HttpContext.Current is null outside one and the type initializer would then throw.
+        /// </summary>
+        private static AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.StringTableXmlWrapper m_StringTable = (AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.StringTableXmlWrapper)XmlUtility.XmlResourceManager.GetStringTableResource(System.Web.HttpContext.Current.Server.MapPath("~/App_Data/StringTable.xml"), AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership.CALLEDOR_MembershipUser.CodePage);
+
+        /// <summary>
+        /// Display names are resolved once with the code page current at type initialization and
+        /// are not refreshed for later users.
+        /// </summary>
+        private static string m_SeverityColName = m_StringTable.GetDisplayNameByID("SuspiciousThreat_TOP10VADetection_Severity", "SLF_PRODUCT_TVCS", "AdHocField", AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership.CALLEDOR_MembershipUser.CodePage);
+        private static string m_ECESeverityColName = m_StringTable.GetDisplayNameByID("SuspiciousThreat_TOP10AffectedHost_Host_Severity", "SLF_PRODUCT_TVCS", "AdHocField", AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership.CALLEDOR_MembershipUser.CodePage);
+
+        /// <summary>
+        /// Template IDs whose reports need the map scripts in IncludeMapJS; the list instance is
+        /// shared, so callers that add to it change it for every request.
+        /// </summary>
+        private static List<string> m_mapList = new List<string>(new string[] { TempID_TOP10CnCServerMap });
+
+        public static List<string> ShowMapTmpIDList
+        {
+            get { return m_mapList; }
+        }
+
+        public static string SeverityColName
+        {
+            get { return m_SeverityColName; }
+        }
+
+        public static string ECESeverityColName
+        {
+            get { return m_ECESeverityColName; }
+        }
+
+        /// <summary>
+        /// Relative paths assume the report page sits two folders below the folder that holds js.
+        /// </summary>
+        public const string IncludeMapJS = "<script type=\"text/javascript\" src=\"../../js/highmaps.js\"></script>\n" +
+            "<script type=\"text/javascript\" src=\"../../js/highmaps_page.js\"></script>\n" +
+            "<script type=\"text/javascript\" src=\"../../js/world.js\"></script>\n";
+    }
+
+    public class TimeRange
+    {
+        public DateTime Start;
+        public DateTime End;
+
+        public string StartTime
+        {
+            get { return Start.ToString(UtilityRes.DateTimePattern); }
+        }
+
+        public string EndTime
+        {
+            get { return End.ToString(UtilityRes.DateTimePattern); }
+        }
+
+        public string StartDay
+        {
+            get { return Start.ToString(UtilityRes.DatePattern); }
+        }
+
+        public string EndDay
+        {
+            get { return End.ToString(UtilityRes.DatePattern); }
+        }
     }
 
     /// <summary>
-    /// Report Template Exceptions
+    /// Lazily cached paths and settings shared by all requests. An empty string means "not loaded
+    /// yet", so a setting that is really empty is read from the configuration file again on every
+    /// call.
     /// </summary>
-    public class ReportTemplateException : XmlWrapperException
+    public class ReportUtility
     {
-        #region ctors
-        public ReportTemplateException(string message) : base(message) { }
-        #endregion
+        private static string m_InstallPath = string.Empty;
+        private static string m_InstallLang = string.Empty;
+        private static string m_ReportExportDir = string.Empty;
+        private static string m_ReportTemplateDir = string.Empty;
+        private static string m_CustomTemplateDir = string.Empty;
+        private static string m_XsdPath = string.Empty;
+        private static string m_LoggerLocation = string.Empty;
+        private static string m_ServerUrl = string.Empty;
+        private static XmlDocument m_CM2TemplateDoc;        // store the template info of cm2.5 for displaying
+
+        private static TemplateProfileQuery m_TemplateProfileQuery;
+
+        public static string GetInstallPath()
+        {
+            if (m_InstallPath == string.Empty)
+            {
+                SystemConfigurationXmlWrapper systemConfigWrapper = new SystemConfigurationXmlWrapper();
+                systemConfigWrapper.LoadFromFile();
+
+                // Other paths are built by appending to this value, so it is expected to end with
+                // a directory separator.
+                m_InstallPath = systemConfigWrapper.GetValueByParameterName("m_strTMS_InstallPath");
+            }
+            return m_InstallPath;
+        }
+
+        public static string GetCMServerURL()
+        {
+            if (m_ServerUrl == string.Empty)
+            {
+                SystemConfigurationXmlWrapper systemConfigWrapper = new SystemConfigurationXmlWrapper();
+                systemConfigWrapper.LoadFromFile();
+
+                String ipStr = systemConfigWrapper.GetValueByParameterName("m_strLoopBackIP");
+                String protocal = "http";
+                String port = "";
+
+                // At Strict security level or above the URL uses https and the https port;
+                // otherwise http and the plain web server port.
+                if (CALLEDOR_MembershipUser.WebSecurityLevel >= (int)AlmeZo.CALLEDOR.Utilities.WebUtilities.Confirguration.Membership.CALLEDOR_WebSecurityLevel.Strict)
+                {
+                    protocal = "https";
+                    port = systemConfigWrapper.GetValueByParameterName("m_uiWebServer_Https_Port");
+                }
+                else
+                {
+                    port = systemConfigWrapper.GetValueByParameterName("m_uiWebServer_Port");
+                }
+                m_ServerUrl = string.Format("{0}://{1}:{2}/", protocal, ipStr, port);
+            }
+            return m_ServerUrl;
+        }
+
+        public static string GetInstallLanguage()
+        {
+            if (m_InstallLang == string.Empty)
+            {
+                SystemConfigurationXmlWrapper systemConfigWrapper = new SystemConfigurationXmlWrapper();
+                systemConfigWrapper.LoadFromFile();
+
+                m_InstallLang = systemConfigWrapper.GetValueByParameterName("m_strTMS_Language");
+            }
+            return m_InstallLang;
+        }
+
+        public static string GetXsdPath()
+        {
+            if (m_XsdPath == string.Empty)
+            {
+                SystemConfigurationXmlWrapper systemConfigWrapper = new SystemConfigurationXmlWrapper();
+                systemConfigWrapper.LoadFromFile();
+
+                // The configured schema path is relative to the install path.
+                m_XsdPath = GetInstallPath() + systemConfigWrapper.GetValueByParameterName("m_adhocQuerySchemaFilePath");
+            }
+
+            return m_XsdPath;
+        }
+
+        public static string GetReportExportDirectory()
+        {
+            if (m_ReportExportDir == string.Empty)
+            {
+                m_ReportExportDir = GetInstallPath() + @"WebUI\exports\OutputReports\";
+            }
+            return m_ReportExportDir;
+        }
+
+        /// <summary>
+        /// Not cached, so the install path is appended on each call.
+        /// </summary>
+        public static string GetReportOldExportDirectory()
+        {
+            return GetInstallPath() + @"WebUI\exports\";
+        }
+
+        public static string GetCustomTemplateDirectory()
+        {
+            if (m_CustomTemplateDir == string.Empty)
+            {
+                m_CustomTemplateDir = GetInstallPath() + @"WebUI\exports\Templates\Custom\";
+            }
+            return m_CustomTemplateDir;
+        }
+
+        public static string GetTemplateDirectory()
+        {
+            if (m_ReportTemplateDir == string.Empty)
+            {
+                m_ReportTemplateDir = GetInstallPath() + @"WebUI\exports\Templates\";
+            }
+            return m_ReportTemplateDir;
+        }
+
+        public static string GetLoggerLocation()
+        {
+            if (m_LoggerLocation == string.Empty)
+            {
+                m_LoggerLocation = GetInstallPath() + @"WebUI\WebApp\Web.Config";
+            }
+            return m_LoggerLocation;
+        }
+
+        /// <summary>
+        /// Sizes are rounded down: 1023 shows as bytes, 1536 as 1 KB, 1048576 and above as whole
+        /// MB. A negative size falls into the byte branch.
+        /// </summary>
+        public static string GetFileSizeOutput(int size)
+        {
+            if (1024 > size)
+            {
+                return string.Format(UtilityRes.Size_Byte, size.ToString());
+            }
+            else if (1048576 > size)
+            {
+                int kb = (size / 1024);
+                return string.Format(UtilityRes.Size_KB, kb.ToString());
+            }
+            else
+            {
+                int mb = (size / 1048576);
+                return string.Format(UtilityRes.Size_MB, mb.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Accepts dates from 2000-01-01 00:00:00 through 2050-12-31 23:59:59 inclusive. The ref
+        /// parameter is never modified.
+        /// </summary>
+        public static bool IsVaildateDate(ref DateTime input)
+        {
+            // verify time
+            if (0 < DateTime.Compare(new DateTime(2000, 1, 1), input) ||
+                0 > DateTime.Compare(new DateTime(2050, 12, 31, 23, 59, 59), input))
+            {
+                return false;
+            }
+            return true;
+        }
+
+        public static string ReviseXMLInput(string input)
+        {
+            // The ampersand is replaced first so the entities added by the later replacements are
+            // not escaped a second time.
+            return input.Replace("&", "&amp;").Replace(">", "&gt;").Replace("<", "&lt;").Replace("\"", "&quot;").Replace("'", "&apos;");
+        }
+
+        public static string ReviseXMLOutput(string input)
+        {
+            // "&amp;" is decoded first, so a text that was escaped twice, such as "&amp;lt;",
+            // decodes all the way to "<" instead of "&lt;".
+            return input.Replace("&amp;", "&").Replace("&lt;", "<").Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&gt;", ">");
+        }
+
+        /// <summary>
+        /// Builds a TemplateSet version 2.5 document from tb_ReportTemplate on first call and
+        /// caches it for the process; later changes to the table are not reflected.
+        /// </summary>
+        public static XmlDocument GetCM2TemplateDoc()
+        {
+            if (m_CM2TemplateDoc != null)
+            {
+                return m_CM2TemplateDoc;
+            }
+
+            XmlDocument doc = new XmlDocument();
+            // A null resolver keeps LoadXml from fetching external entities or DTDs.
+            doc.XmlResolver = null;
+
+            WebConnectionStrings cs = new WebConnectionStrings("db_CMConnectionString");
+            doc = new XmlDocument();
+            doc.XmlResolver = null;
+
+            using (SqlConnection conn = new SqlConnection())
+            {
+                conn.ConnectionString = cs.GetConnectionString();
+                SqlCommand cmd;
+                try
+                {
+                    using (cmd = new SqlCommand())
+                    {
+                        cmd.Connection = conn;
+                        cmd.CommandText = "select RPT_TemplateID, RPT_TemplateName from dbo.tb_ReportTemplate";
+                        conn.Open();
+                        // The reader is not disposed here; closing the connection in the finally
+                        // block ends it.
+                        SqlDataReader dr = cmd.ExecuteReader();
+
+                        StringBuilder configOutString = new StringBuilder();
+                        configOutString.AppendLine("<TemplateSet version=\"2.5\">");
+                        while (dr.HasRows && dr.Read())
+                        {
+                            // The template name is escaped so that a quote, "&" or "<" in it keeps
+                            // the built XML well formed.
+                            configOutString.Append("<Template name=\"" + ReviseXMLInput(dr.GetString(1)) + "\" ");
+                            configOutString.AppendLine(" ID=\"" + dr.GetInt32(0).ToString() + "\" />");
+                        }
+                        configOutString.Append("</TemplateSet>");
+                        doc.LoadXml(configOutString.ToString());
+                        m_CM2TemplateDoc = doc;
+                    }
+                }
+                catch (SqlException sqlEx)
+                {
+                    // Rethrowing the exception variable resets its stack trace to this line.
+                    throw sqlEx;
+                }
+                catch (XmlException xmlEx)
+                {
+                    throw xmlEx;
+                }
+                finally
+                {
+                    if (conn.State == ConnectionState.Open)
+                    {
+                        conn.Close();
+                    }
+                }
+            }
+            return m_CM2TemplateDoc;
+        }
+
+        /// <summary>
+        /// Removes the stored tree-node selection rows for a report instance.
+        /// </summary>
+        public static void ClearSelectedTreeNode(string instanceID)
+        {
+            WebConnectionStrings wcs = new WebConnectionStrings("db_CMConnectionString");
+            using (SqlConnection conn = new SqlConnection(wcs.GetConnectionString()))
+            {
+                using (SqlCommand cmd = new SqlCommand())
+                {
+                    try
+                    {
+                        conn.Open();
+                        cmd.Connection = conn;
+                        cmd.CommandText = "Delete From tb_SelectedTreeNodes Where STN_ReferenceKey=@STN_ReferenceKey1 and STN_ReferenceKey=@STN_ReferenceKey2";
+                        cmd.Parameters.Add("@STN_ReferenceKey1", System.Data.SqlDbType.VarChar).Value = ((int)(ResourceACLType.Report)).ToString("D");
+                        cmd.Parameters.Add("@STN_ReferenceKey2", System.Data.SqlDbType.VarChar).Value = instanceID;
+                        cmd.ExecuteNonQuery();
+                        conn.Close();
+                    }
+                    catch (SqlException sqlEx)
+                    {
+                        throw sqlEx;
+                    }
+                    finally
+                    {
+                        if (conn.State == ConnectionState.Open)
+                        {
+                            conn.Close();
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// nodeGuids is a comma-separated list; each entry is trimmed and stored through the stored
+        /// procedure under the Report tree type. An empty entry, for example one from a trailing
+        /// comma, is still passed on.
+        /// </summary>
+        public static bool InsertSelectedTreeNode(string instanceID, string nodeGuids)
+        {
+            WebConnectionStrings wcs = new WebConnectionStrings("db_CMConnectionString");
+            using (SqlConnection conn = new SqlConnection(wcs.GetConnectionString()))
+            {
+                using (SqlCommand cmd = new SqlCommand())
+                {
+                    try
+                    {
+                        conn.Open();
+                        cmd.Connection = conn;
+                        string[] guids = nodeGuids.Split(',');
+                        for (int i = 0; i < guids.Length; i++)
+                        {
+                            cmd.CommandText = String.Format("EXEC dbo.sp_InsertSelectedTreeNodes @Guid, @Type, @InstanceID");
+                            // Parameters are cleared on each pass because the same command object
+                            // is reused for every GUID.
+                            cmd.Parameters.Clear();
+                            cmd.Parameters.Add("@Guid", System.Data.SqlDbType.VarChar).Value = guids[i].Trim();
+                            cmd.Parameters.Add("@Type", System.Data.SqlDbType.VarChar).Value = ((int)(ResourceACLType.Report)).ToString("D");
+                            cmd.Parameters.Add("@InstanceID", System.Data.SqlDbType.VarChar).Value = instanceID;
+                            cmd.ExecuteNonQuery();
+                        }
+                        conn.Close();
+                    }
+                    catch (SqlException)
+                    {
+                        return false;
+                    }
+                    finally
+                    {
+                        if (conn.State == ConnectionState.Open)
+                        {
+                            conn.Close();
+                        }
+                    }
+                    return true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Lazily created shared instance; the check is not synchronized, so concurrent first calls
+        /// can each create one.
+        /// </summary>
+        public static TemplateProfileQuery GetTemplateProfileQuery()
+        {
+            if (m_TemplateProfileQuery != null)
+            {
+                return m_TemplateProfileQuery;
+            }
+
+            m_TemplateProfileQuery = new TemplateProfileQuery();
+
+
+            return m_TemplateProfileQuery;
+        }
+
+    }
+
+    public static class SubscriptionUtility
+    {
+        /// <summary>
+        /// Maps the template version string exactly; any other text, including "2.50", gives
+        /// Unknown.
+        /// </summary>
+        public static TemplateVersion GetVersion(string ver)
+        {
+            TemplateVersion version;
+            if (ver == "2.5")
+            {
+                version = TemplateVersion.CM25;
+            }
+            else if (ver == "3.0")
+            {
+                version = TemplateVersion.CM30;
+            }
+            else if (ver == "5.0")
+            {
+                version = TemplateVersion.CM50;
+            }
+            else
+            {
+                version = TemplateVersion.Unknown;
+            }
+            return version;
+        }
     }
 
     /// <summary>
-    /// Template Profile Query Exceptions
+    /// Holds a single connection and command per instance, so one instance must not be used from
+    /// several threads at once.
     /// </summary>
-    public class TemplateProfileQueryException : XmlWrapperException
+    public class CasReportUtility
     {
-        #region ctors
-        public TemplateProfileQueryException(string message) : base(message) { }
-        #endregion
-    }
-
-    #endregion
-
-    /// <summary>
-    /// Instance object, to present a cm report instance
-    /// </summary>
-    public class ReportInstance
-    {
-        #region Variables
-        public string ID;
-        public string Name;
-        public DateTime DateFrom;
-        public DateTime DateTo;
-        public string[] EntityInfos;
-        public string Recipients;
-        public bool IsAttached = false;
-        public string ReportID;
-        public OutputFormat Format;
-        public OutputOrientation Orientation;
-        public string Issuer;
-        public bool IsUseCalendarDay = false;
-        public string NotifictionSubject;
-        public string NotifictionBody;
-        public DateTime SubmittedTime;
-        private ProductScopeType m_ProductScopeType = ProductScopeType.ProductDirectory;
-        public ProductScopeType ProductScopeType
-        {
-            get { return m_ProductScopeType; }
-            set { m_ProductScopeType = value; }
-        }
-        private String m_IssuerGuid;
-        #endregion
-
-        #region ctors
-
-        public ReportInstance() { }
-
-        public ReportInstance(string id, string subid, string name,string issuer, 
-            int format, int orientation, bool isattache, DateTime from, DateTime to)
-        {
-            this.ID = id;
-            this.ReportID = subid;
-            this.Name = name;
-            this.Issuer = issuer;
-            this.Format = (OutputFormat)format;
-            this.Orientation = (OutputOrientation)orientation;
-            this.IsAttached = isattache;
-            this.DateFrom = from;
-            this.DateTo = to;
-            this.SubmittedTime = DateTime.Now;
-            this.m_IssuerGuid = String.Empty;
-            
-        }
-
-        public string IssuerGuid
-        {
-            get { return m_IssuerGuid; }
-            set { m_IssuerGuid = value; }
-        }
-
-        public ReportInstance(string id, string subid, string name, string issuer,
-            OutputFormat format, OutputOrientation orientation, bool isattache, DateTime from, DateTime to)
-        {
-            this.ID = id;
-            this.ReportID = subid;
-            this.Name = name;
-            this.Issuer = issuer;
-            this.Format = format;
-            this.Orientation = orientation;
-            this.IsAttached = isattache;
-            this.DateFrom = from;
-            this.DateTo = to;
-            this.SubmittedTime = DateTime.Now;
-        }
-
-        #endregion
-
-    }
-
-    /// <summary>
-    /// Instance Wrapper
-    /// </summary>
-    public class InstanceWrapper
-    {
-        #region Variables
-
         private SqlConnection m_conn;
         private SqlCommand m_scmd;
         private IConnectionString m_ConnStr;
-        private static readonly ILog m_logger = LogManager.GetLogger(typeof(InstanceWrapper));
+        private static readonly ILog m_logger = LogManager.GetLogger(typeof(CasReportUtility));
 
-        // Output format codes stored for v3.0 report instances
-        private const int LegacyCsvFormat = 1;
-        private const int LegacyRtfFormat = 4;
-        private const int LegacyWordFormat = 14;
-        private const int LegacyPdfFormat = 31;
-        private const int LegacyExcelFormat = 36;
-        private const int LegacyDatabaseFormat = 99;
-
-		#endregion
-
-        #region ctors
-        public InstanceWrapper(IConnectionString connStr)
-		{   
+        public CasReportUtility(IConnectionString connStr)
+        {
+            // log4net is reconfigured from Web.Config each time an instance is constructed.
             InitLog4net();
             m_ConnStr = connStr;
-
             m_conn = new SqlConnection(m_ConnStr.GetConnectionString());
             m_scmd = new SqlCommand();
             m_scmd.Connection = m_conn;
-
         }
 
         private void InitLog4net()
         {
-            log4net.Config.XmlConfigurator.Configure(new FileInfo(ReportUtility.GetLoggerLocation()));
-        }
-        #endregion
-
-        #region APIs
-
-        /// <summary>
-        /// AP for Insert a schedule CM report instance into related table
-        /// </summary>
-        /// <param name="aReport">Specified CM report to be generated</param>
-        /// <param name="dateFrom">The start date of report instance</param>
-        public void InsertScheduleInstance(ReportProfile aReport,DateTime dateFrom)
-        {
-            DateTime nextSubmitTime;
-            DateTime dateTo;
-            
-            if (aReport.IsUseCalendarDay)
-            {
-                // With calendar days both bounds collapse to midnight of the given date, so the
-                // range starts and ends on the same day boundary.
-                dateTo = new  DateTime(dateFrom.Year,dateFrom.Month,dateFrom.Day);
-                dateFrom = dateTo;
-            }
-            else
-            {
-                // Otherwise the range is anchored at the profile's submit hour on the given date,
-                // with minutes and seconds cut to zero.
-                dateTo = new DateTime(dateFrom.Year, dateFrom.Month, dateFrom.Day, aReport.NextSubmitTime.Hour, 0, 0);
-                dateFrom = dateTo;
-            }
-           
-            //Get the next submit time for report instance
-            switch (aReport.Frequency)
-            {
-                case (int)ScheduleType.Daily:
-                    // Example: dateTo 10:00 on the 3rd with FrequencyEveryX 2 gives 10:00 on the
-                    // 5th.
-                    nextSubmitTime = dateTo.AddDays(aReport.FrequencyEveryX);
-                    break;
-                case (int)ScheduleType.Weekly:
-                    // Example: FrequencyEveryX 2 gives 14 days after dateTo.
-                    nextSubmitTime = dateTo.AddDays(7*aReport.FrequencyEveryX);
-                    break;
-                case (int)ScheduleType.Monthly:
-                    nextSubmitTime = dateTo.AddMonths(1);
-                    break;
-                default:
-                    nextSubmitTime = dateTo.AddDays(1);
-                    break;
-            }
-            // Current time truncated to the hour, so the comparison below matches the hour-aligned
-            // dateTo.
-            DateTime now = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0);
-            // The end date is clamped so it never lies beyond the current hour; a run whose period
-            // has not yet ended covers only up to now.
-            if (DateTime.Compare(nextSubmitTime, now) > 0)
-            {
-                nextSubmitTime = now;
-            }
-
-            // Format and orientation default to Unknown and PORTRAIT; only CM50 profiles carry
-            // their own values, set just below. The GUID passed here is replaced by
-            // InsertInstance.
-            ReportInstance inst = new ReportInstance(
-                System.Guid.NewGuid().ToString(),
-                aReport.ID,
-                aReport.Name,
-                aReport.Issuer,
-                OutputFormat.Unknown,
-                OutputOrientation.PORTRAIT,
-                aReport.EnableAttachment,
-                dateFrom,
-                nextSubmitTime);
-            if (aReport.Version == TemplateVersion.CM50)
-            {
-                inst.Format = (OutputFormat)aReport.Format;
-                inst.Orientation = (OutputOrientation)aReport.Orientation;
-            }
-            // Order matters: InsertInstance assigns the final instance ID, which InsertToTaskQueue
-            // then writes as the queue item ID. The queue insert runs even if the instance insert
-            // failed and returned false.
-            InsertInstance(inst, ReportType.Schedule);
-            InsertToTaskQueue(aReport, inst);
+            log4net.Config.XmlConfigurator.Configure(new System.IO.FileInfo(ReportUtility.GetLoggerLocation()));
         }
 
         /// <summary>
-        /// Insert the report instance 
+        /// Queues a report item for deletion with status 0 and the local server time as the submit
+        /// time.
         /// </summary>
-        /// <param name="instance"></param>
-        /// <returns></returns>
-        public bool InsertInstance(ReportInstance instance, ReportType type)
+        public void InsertDeleteQueue(string itemid, int type)
         {
-            bool result = true;
             try
             {
-                // Upper case keeps the 36-character ID consistent with how it is stored and later
-                // matched.
-                instance.ID = Guid.NewGuid().ToString().ToUpper();
-                m_scmd.CommandText = "exec sp_InsertReportInstance @instid, @subid, @name, @isSchedule, @format, @orientation,  @from, @to, @submitedtiime, @status";
-                m_scmd.Parameters.Clear();
-                m_scmd.Parameters.Add("@instid", SqlDbType.Char, 36).Value = instance.ID;
-                m_scmd.Parameters.Add("@subid", SqlDbType.Char, 36).Value = instance.ReportID;
-                m_scmd.Parameters.Add("@name", SqlDbType.NVarChar, 256).Value = instance.Name;
-                m_scmd.Parameters.Add("@isSchedule", SqlDbType.SmallInt).Value = (int)type;
-                m_scmd.Parameters.Add("@format", SqlDbType.Int).Value = instance.Format;
-                m_scmd.Parameters.Add("@orientation", SqlDbType.Int).Value = instance.Orientation;
-                m_scmd.Parameters.Add("@from", SqlDbType.DateTime).Value = instance.DateFrom;
-                m_scmd.Parameters.Add("@to", SqlDbType.DateTime).Value = instance.DateTo;
-                m_scmd.Parameters.Add("@submitedtiime", SqlDbType.DateTime).Value = instance.SubmittedTime;
-                // New instances always start in the ready state regardless of the instance's own
-                // fields.
-                m_scmd.Parameters.Add("@status", SqlDbType.Int).Value = (int)InstanceStatus.Submitted;
-                // The connection and command are shared by every method of this wrapper, so calls
-                // on one instance must not overlap.
                 m_conn.Open();
+                m_scmd.Parameters.Clear();
+                m_scmd.CommandText = "insert into tb_ReportDelQueue (RPT_ID,RPT_SubmitTime,RPT_Type,RPT_Status) values(@id, @time, @type, 0)";
+                m_scmd.Parameters.Add("@id", System.Data.SqlDbType.Text, 36).Value = itemid;
+                m_scmd.Parameters.Add("@time", System.Data.SqlDbType.DateTime).Value = System.DateTime.Now;
+                m_scmd.Parameters.Add("@type", System.Data.SqlDbType.Int).Value = type;
                 m_scmd.ExecuteNonQuery();
             }
-            catch (SqlException se)
+            catch (SqlException sqlEx)
             {
-                m_logger.Error("Insert  new instance error", se);
-                result = false;
+                m_logger.Error(string.Format("Insert delete queue error, instance ID = {0}", itemid), sqlEx);
+                throw sqlEx;
             }
             finally
             {
@@ -286,817 +531,79 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     m_conn.Close();
                 }
             }
-            // Logged even when the insert failed, so this line alone does not prove the row
-            // exists.
-            m_logger.Info(string.Format("instID = {0}, ReportID = {1}, Name = {2}, submitedtiime = {3}, Issuer = {4}", instance.ID, instance.ReportID, instance.Name, instance.SubmittedTime.ToString(), instance.Issuer));
-            return result;    
         }
 
-
-        /// <summary>
-        /// Returns true only when exactly one row was updated; an unknown instance ID yields false
-        /// without an exception.
-        /// </summary>
-        public bool UpdateInstanceStatus(string instId, InstanceStatus status, int size, string filepath, bool hasDetailCSV, OutputFormat format)
+        public bool IsCascading()
         {
-            bool result = false;
-            OutputFormat resultOutputFormat = OutputFormat.Unknown;
-            // Detail CSV output is packaged as a zip, so the stored format switches to the
-            // matching ZIP_ variant. Formats without a ZIP_ variant become Unknown.
-            if (hasDetailCSV)
-            {
-                switch (format)
-                {
-                    case OutputFormat.PDF:
-                        resultOutputFormat = OutputFormat.ZIP_PDF;
-                        break;
-                    case OutputFormat.HTML:
-                        resultOutputFormat = OutputFormat.ZIP_HTML;
-                        break;
-                    case OutputFormat.XML:
-                        resultOutputFormat = OutputFormat.ZIP_XML;
-                            break; 
-                    case OutputFormat.CSV:
-                        resultOutputFormat = OutputFormat.ZIP_CSV;
-                        break;
-                    default:
-                        break;
-                }
-            }
-            string noformat_queryString = "UPDATE tb_ReportInstance SET RPT_Status = @status, RPT_CompletedTime=@now, RPT_InstanceLocation = @filepath, RPT_Size=@size WHERE RPT_InstanceID =@instID";
-            // The format is an integer from the enum, formatted into the text, so only a number
-            // ever reaches the SQL here.
-            string withformat_queryString = string.Format("UPDATE tb_ReportInstance SET RPT_Status = @status, RPT_CompletedTime=@now, RPT_InstanceLocation = @filepath, RPT_Size=@size, RPT_Outputformat = {0} WHERE RPT_InstanceID =@instID", (int)resultOutputFormat);
-            // The file path is logged as empty here regardless of the value passed.
-            m_logger.Info(string.Format("instID = {0}, status = {1}, now = {2}, filepath = {3}, size = {4}, hasDetailCSV = {5}, foramt={6}", instId, (int)status, DateTime.Now.ToString(), string.Empty, size, hasDetailCSV, resultOutputFormat.ToString()));
+            bool isCas = false;
             try
             {
-                // The format column is only rewritten when a detail CSV exists; otherwise the
-                // format stored at insert time is kept.
-                if (hasDetailCSV)
-                {
-                    m_scmd.CommandText = withformat_queryString;
-                }
-                else
-                {
-                    m_scmd.CommandText = noformat_queryString;
-                }
-                m_scmd.Parameters.Clear();
-                m_scmd.Parameters.Add("@instID", SqlDbType.VarChar, 36).Value = instId;
-                m_scmd.Parameters.Add("@status", SqlDbType.Int).Value = (int)status;
-                m_scmd.Parameters.Add("@now", SqlDbType.DateTime).Value = DateTime.Now;
-                m_scmd.Parameters.Add("@filepath", SqlDbType.NVarChar, 512).Value = filepath;
-                m_scmd.Parameters.Add("@size", SqlDbType.Int).Value = size;
-                m_conn.Open();
-
-                if (m_scmd.ExecuteNonQuery() == 1)
-                {
-                    result = true;
-                }
+                // Throws KeyNotFoundException if the process table has no ID_CAS_PROCESSOR entry;
+                // only socket errors are logged here.
+                int casProcPort = ProcessInfoTable.GetProcessInfoTable(m_ConnStr).ProcessesInfo["ID_CAS_PROCESSOR"].Port;
+                CALLEDORCasProcessorIPC proxy = new CALLEDORCasProcessorIPC();
+                isCas = proxy.IsCascadingChild(casProcPort);
             }
-            catch (SqlException se)
+            catch (System.Net.Sockets.SocketException socketEx)
             {
-                m_logger.Error(string.Format("Update  instance Status error, instance ID = {0}", instId), se);
-                result = false;
+                m_logger.Error(socketEx.Message);
+                throw socketEx;
             }
-            finally
-            {
-                if (m_conn.State == ConnectionState.Open)
-                {
-                    m_conn.Close();
-                }
-            }
-
-            return result;
+            return isCas;
         }
 
-        /// <summray>
-        /// upon schedule report generation, insert the related report instance information to 
-        /// client task queue
-        /// </summray>       
-        private void InsertToTaskQueue(ReportProfile aReport, ReportInstance instance)
+        public void NotifyCasServerToUploadDelList()
         {
             try
             {
-                // Every new task starts with zero retries.
-                int RetryCount = 0;
-
-                string sharedSqlCommand =
-                  "insert into TB_ReportTaskQueue" +
-                 "(RPT_ID, RPT_GenDate, RPT_IssueUser,RPT_RetryCount,  " +
-                 "RPT_LoginToken,RPT_NodeInfo,RPT_ParameterTemplate,RPT_MailList,RPT_IsNeedAttacheInMail) " +
-                           "values(@ItemID,@Gen_Date,@Issuer,@RetryCount,@LoginToken,@NodeInfo,@ParamTemplate, " + 
-                           " @MailList, @IsNeedAttacheInMail)";
-
-
-                m_scmd.CommandText = sharedSqlCommand;
-                m_scmd.Parameters.Clear();
-                m_scmd.Parameters.Add("@ItemID", SqlDbType.Char, 36).Value = instance.ID;
-                m_scmd.Parameters.Add("@Gen_Date", SqlDbType.DateTime).Value = instance.SubmittedTime;
-                m_scmd.Parameters.Add("@Issuer", SqlDbType.Char, 256).Value = instance.Issuer;
-                m_scmd.Parameters.Add("@RetryCount", SqlDbType.Int).Value = RetryCount;
-                // The issuer name is also stored as the login token for the queued task.
-                m_scmd.Parameters.Add("@LoginToken", SqlDbType.Char, 256).Value = instance.Issuer;
-
-                // Non-CM50 targets get a trailing comma appended. This mutates the caller's
-                // profile, so calling twice on the same profile appends twice.
-                if (aReport.Version != TemplateVersion.CM50)
-                {
-                    aReport.Target += ",";
-                }
-
-                // Targets and the mail list are stored as ASCII bytes, so non-ASCII characters are
-                // replaced; the template parameters use UTF-8 to keep them intact.
-                m_scmd.Parameters.Add("@NodeInfo", SqlDbType.Image).Value = System.Text.Encoding.ASCII.GetBytes(aReport.Target);
-                m_scmd.Parameters.Add("@ParamTemplate", SqlDbType.Image).Value = System.Text.Encoding.UTF8.GetBytes(aReport.TemplateParam);
-                m_scmd.Parameters.Add("@MailList", SqlDbType.Image).Value = System.Text.Encoding.ASCII.GetBytes(aReport.GetMailList());
-
-                if (aReport.EnableAttachment)
-                {
-                    m_scmd.Parameters.Add("@IsNeedAttacheInMail", SqlDbType.SmallInt).Value = 1;
-                }
-                else
-                {
-                    m_scmd.Parameters.Add("@IsNeedAttacheInMail", SqlDbType.SmallInt).Value = 0;
-                }
-
-
-                m_conn.Open();
-                m_scmd.ExecuteNonQuery();
-
-
+                // Uses the same cascading processor port as IsCascading.
+                int casProcPort = ProcessInfoTable.GetProcessInfoTable(m_ConnStr).ProcessesInfo["ID_CAS_PROCESSOR"].Port;
+                CALLEDORReportServerIPC proxy = new CALLEDORReportServerIPC();
+                proxy.DeletetReportAtServer(casProcPort);
             }
-            catch (SqlException se)
+            catch (System.Net.Sockets.SocketException socketEx)
             {
-                m_logger.Error(string.Format("Insert item to task queue error, Report ID = {0}, Instance ID={1}", aReport.ID, instance.ID), se);
-            }
-            finally
-            {
-                if (m_conn.State == ConnectionState.Open)
-                {
-                    m_conn.Close();
-                }
+                m_logger.Error(socketEx.Message);
+                throw socketEx;
             }
         }
-
-        /// <summary>
-        /// Convenience overload for callers that do not need the deleted report's name.
-        /// </summary>
-        public bool DeleteReportInstance(string instId,TemplateVersion version)
-        {
-            string reportfilename;
-            return DeleteReportInstance(instId, version,out reportfilename);
-        }
-
-        /// <summary>
-        /// Delete report isntance from report instance table and its export file
-        /// </summary>
-        /// <param name="instId">the report instance</param>
-        /// <returns></returns>
-        public bool DeleteReportInstance(string instId,TemplateVersion version,out string reportname)
-        {
-            m_logger.DebugFormat("__{0}__: {1} >> Enter Function", this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name);
-            m_logger.DebugFormat("__{0}__: {1} >> instId={2}, version={3}", this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name, instId,version.ToString());
-            reportname = string.Empty;
-            string outputLocation = string.Empty;
-            int outputFormat = 0;
-            if (instId == string.Empty)
-            {
-                return false;
-            }
-            try
-            {
-                m_scmd.CommandText = "exec sp_RPT_DeletetInstance @instID, @version";
-                m_scmd.Parameters.Clear();
-                m_scmd.Parameters.Add("@instID", SqlDbType.VarChar, 36).Value = instId;
-                m_scmd.Parameters.Add("@version", SqlDbType.Int).Value = (int) version;
-
-                m_conn.Open();
-
-                // The stored procedure returns the deleted row's name, output format and output
-                // location, which drive the file cleanup below.
-                SqlDataReader dr = m_scmd.ExecuteReader();
-                if (dr.HasRows)
-                {
-                    if (dr.Read())
-                    {
-                        //report name could be used as file name
-                        reportname = dr.GetString(0);
-                        outputFormat = dr.GetInt32(1);
-                        // A null location means no output was produced, so CM50 file cleanup is
-                        // skipped.
-                        outputLocation = (dr.GetValue(2)==DBNull.Value) ? string.Empty : dr.GetString(2);
-                    }
-                }
-                dr.Close();
-            }
-            catch (SqlException se)
-            {
-                m_logger.Error(string.Format("Delete report instance error, instance ID = {0}", instId), se);
-                throw se;
-            }
-            finally
-            {
-                if (m_conn.State == ConnectionState.Open)
-                {
-                    m_conn.Close();
-                }
-            }
-            // Delete the export file in the export root directory
-                try
-                {
-                    // Version 0 is treated as a CM30 report. Legacy exports are named by instance
-                    // ID plus an extension chosen from the legacy format codes.
-                    if ((int) version == 0 || version == TemplateVersion.CM30)
-                    {
-                        // CM 30 Report
-                        string exportfile = ReportUtility.GetReportOldExportDirectory() + instId;
-                        switch (outputFormat)
-                        {
-                            case LegacyPdfFormat:
-                                exportfile += ".pdf";
-                                break;
-                            case LegacyRtfFormat:
-                                exportfile += ".rtf";
-                                break;
-                            case LegacyCsvFormat:
-                            // CSV and database formats both produce an .rpt file.
-                            case LegacyDatabaseFormat:
-                                exportfile += ".rpt";
-                                break;
-                            case LegacyWordFormat:
-                                exportfile += ".docx";
-                                break;
-                            case LegacyExcelFormat:
-                                exportfile += ".xlsx";
-                                break;
-                            // An unknown legacy code leaves no extension, so the bare instance-ID
-                            // path is checked and deleted if present.
-                            default:
-                                break;
-                        }
-
-                        try
-                        {
-                            // This delete procedure file only when the instance 
-                            // successfully generated report
-                            if (File.Exists(exportfile))
-                                File.Delete(exportfile);
-                        }
-                        // Avoid delete file exception to affect deleting instance
-                        catch (Exception e)
-                        {
-                             m_logger.Debug("[SEGTT-165125] exception string = "+e.ToString());
-                        }
-                    }
-                    else if (version == TemplateVersion.CM50)
-                    {
-                         m_logger.DebugFormat("__{0}__: {1} >> It is a CM50 report",
-                            this.GetType().Name, 
-                            System.Reflection.MethodBase.GetCurrentMethod().Name);
-                        string exportFile = string.Empty;
-                        string zipFile = string.Empty;
-                        string csvFile = string.Empty;
-                        string directory = string.Empty;
-                        try
-                        {
-                            // The access-control resource is removed before files. If it throws,
-                            // the catch below also skips the file deletion for this instance.
-                            this.UnregisterReportResource(instId);
-                            m_logger.DebugFormat("__{0}__: {1} >> It is a CM50 report for {2}",
-                                this.GetType().Name,
-                                System.Reflection.MethodBase.GetCurrentMethod().Name,
-                                outputFormat.ToString());
-                            // This delete procedure file only when the instance 
-                            // successfully generated report
-                            if (!string.IsNullOrEmpty(outputLocation))
-                            {
-                                m_logger.DebugFormat("__{0}__: {1} >> strReportFileName={2}",
-                                    this.GetType().Name,
-                                    System.Reflection.MethodBase.GetCurrentMethod().Name,
-                                    outputLocation);
-                                // CM50 outputs live under the export directory: the stored
-                                // location names the file, and a folder named after the instance
-                                // ID holds extra output. Zip variants also remove the unzipped
-                                // main file and an "<instance>_.csv" file beside the folder.
-                                switch (outputFormat)
-                                {
-                                    case (int)OutputFormat.PDF:
-                                        exportFile = ReportUtility.GetReportExportDirectory() + outputLocation;
-                                        directory = ReportUtility.GetReportExportDirectory() + instId;
-                                        break;
-                                    case (int)OutputFormat.CSV:
-                                        directory = ReportUtility.GetReportExportDirectory() + instId;
-                                        break;
-                                    case (int)OutputFormat.XML:
-                                        exportFile = ReportUtility.GetReportExportDirectory() + outputLocation;
-                                        directory = ReportUtility.GetReportExportDirectory() + instId;
-                                        break;
-                                    case (int)OutputFormat.HTML:
-                                        exportFile = ReportUtility.GetReportExportDirectory() + outputLocation;
-                                        directory = ReportUtility.GetReportExportDirectory() + instId;
-                                        break;
-                                    case (int)OutputFormat.ZIP_PDF:
-                                        zipFile = ReportUtility.GetReportExportDirectory() + outputLocation;
-                                        // The unzipped file is assumed to share the zip's name
-                                        // with the format's extension.
-                                        exportFile = zipFile.Replace(".zip", ".pdf");
-                                        directory = ReportUtility.GetReportExportDirectory() + instId;
-                                        csvFile = string.Format("{0}_.csv", directory);
-                                        break;
-                                    case (int)OutputFormat.ZIP_CSV:
-                                        zipFile = ReportUtility.GetReportExportDirectory() + outputLocation;
-                                        directory = ReportUtility.GetReportExportDirectory() + instId;
-                                        break;
-                                    case (int)OutputFormat.ZIP_XML:
-                                        zipFile = ReportUtility.GetReportExportDirectory() + outputLocation;
-                                        exportFile = zipFile.Replace(".zip", ".xml");
-                                        directory = ReportUtility.GetReportExportDirectory() + instId;
-                                        csvFile = string.Format("{0}_.csv", directory);
-                                        break;
-                                    case (int)OutputFormat.ZIP_HTML:
-                                        zipFile = ReportUtility.GetReportExportDirectory() + outputLocation;
-                                        // For HTML zips the companion file removed is the .csv of
-                                        // the same name.
-                                        exportFile = zipFile.Replace(".zip", ".csv");
-                                        directory = ReportUtility.GetReportExportDirectory() + instId;
-                                        csvFile = string.Format("{0}_.csv", directory);
-                                        break;
-                                    default:
-                                        break;
-                                }
-                                m_logger.DebugFormat("deleting file format : {0}", outputFormat.ToString());
-                                m_logger.DebugFormat("deleting file : {0}", exportFile);
-                                m_logger.DebugFormat("deleting zip file : {0}", zipFile);
-                                m_logger.DebugFormat("deleting csv file : {0}", csvFile);
-                                m_logger.DebugFormat("deleting directory : {0}", directory);
-                                // Each path is deleted only when set for this format and present
-                                // on disk, so missing files are not errors.
-                                if ((exportFile != string.Empty) && File.Exists(exportFile))
-                                    File.Delete(exportFile);
-                                if ((zipFile != string.Empty) && File.Exists(zipFile))
-                                    File.Delete(zipFile);
-                                if ((csvFile != string.Empty) && File.Exists(csvFile))
-                                    File.Delete(csvFile);
-                                if((directory != string.Empty) && Directory.Exists(directory))
-                                    Directory.Delete(directory,true);
-                            }
-                        }
-                        // Avoid delete file exception to affect deleting instance
-                        catch (Exception e)
-                        {
-                            m_logger.ErrorFormat("__{0}__: {1} >> [SEGTT-165125] exception string = {2}", 
-                                this.GetType().Name,
-                                System.Reflection.MethodBase.GetCurrentMethod().Name,
-                                e.ToString());
-                        }
-                    }
-                }
-                catch (IOException ioe)
-                {
-                    m_logger.ErrorFormat("__{0}__: {1} >> [SEGTT-165125] exception string = {2}", 
-                        this.GetType().Name,
-                        System.Reflection.MethodBase.GetCurrentMethod().Name,
-                        ioe.ToString());
-                    throw ioe;
-                }
-                m_logger.DebugFormat("__{0}__: {1} >> Leave Function",
-                    this.GetType().Name,
-                    System.Reflection.MethodBase.GetCurrentMethod().Name);
-            return true;
-        }
-
-        /// <summary>
-        /// Query the report instance profile common data
-        /// </summary>
-        /// <param name="instId"></param>
-        /// <returns></returns>
-        public ReportInstance QueryInstance(string instId)
-        {
-
-            string[] eids;
-            ReportInstance instance = new ReportInstance();
-            try
-            {
-                m_logger.Debug("Query Report instance  = %d"+ instId);
-                m_scmd.CommandText = "exec sp_RPT_QueryInstanceInfo @instID";
-                m_scmd.Parameters.Clear();
-                m_scmd.Parameters.Add("@instID", SqlDbType.Char, 36).Value = instId;
-
-                instance.ID = instId;
-                m_conn.Open();
-
-                SqlDataReader dr = m_scmd.ExecuteReader();
-                if (dr.HasRows)
-                {
-                    if (dr.Read())
-                    {
-
-                        // Text columns are checked for null or empty first, because GetString
-                        // throws on a database null.
-                        if (dr[3].ToString() != string.Empty)
-                            instance.Name = dr.GetString(3).Trim();
-                        instance.Format = (OutputFormat)dr.GetInt32(4);
-                        instance.Orientation = (OutputOrientation)dr.GetInt32(17);
-                        instance.DateFrom = dr.GetDateTime(6);
-                        instance.DateTo = dr.GetDateTime(7);
-                        instance.ReportID = dr.GetString(2).Trim();
-                        instance.SubmittedTime = dr.GetDateTime(16);
-                        if (dr[8].ToString() != string.Empty)
-                            instance.Issuer = dr.GetString(8).Trim();
-   
-                        if (dr[5].ToString() != "")
-                        {
-                            // Entity infos are stored as ASCII comma-separated bytes.
-                            byte[] b_eids = dr.GetSqlBytes(5).Buffer;
-                            string s_eids = (System.Text.Encoding.ASCII.GetString(b_eids));
-                            eids = s_eids.Split(',');
-                            instance.EntityInfos = eids;
-                        }
-
-                        if (dr[10].ToString() != "")
-                        {
-                            byte[] b_RecipientsList = dr.GetSqlBytes(10).Buffer;
-                            instance.Recipients = System.Text.Encoding.ASCII.GetString(b_RecipientsList);
-                        }
-                        else
-                        {
-                            instance.Recipients = string.Empty;
-                        }
-
-                        if (dr.GetInt16(9) == 1)
-                        {
-                            instance.IsAttached = true;
-                        }
-                        else
-                        {
-                            instance.IsAttached = false;
-                        }
-
-                      
-                        // Column 13 is the calendar-day flag; 1 means true and any other value
-                        // false.
-                        if (dr.GetInt16(13) == 1)
-                        {
-                            instance.IsUseCalendarDay = true;
-                        }
-                        else
-                        {
-                            instance.IsUseCalendarDay = false;
-                        }
-
-                        if (dr[14].ToString() != string.Empty)
-                            instance.NotifictionSubject = dr.GetString(14).Trim();
-                        else
-                            instance.NotifictionSubject = string.Empty;
-
-                        if (dr[15].ToString() != string.Empty)
-                            instance.NotifictionBody = dr.GetString(15).Trim();
-                        else
-                            instance.NotifictionBody = string.Empty;
-                        // Column 18 may be null; the default scope is kept in that case.
-                        if (!dr.IsDBNull(18))
-                        {
-                            instance.ProductScopeType = (ProductScopeType)Enum.ToObject(typeof(ProductScopeType), dr.GetInt16(18));
-                        }
-                    }
-                    
-                }
-            }
-            catch (SqlException se)
-            {
-
-                m_logger.Error( string.Format("Query report instance error, instance ID = {0}", instId),se);
-                throw se;
-            }
-            catch (NullReferenceException ne)
-            {
-
-                m_logger.Error(string.Format("Query report instance error, instance ID = {0}", instId), ne);
-                throw ne;
-            }
-            finally
-            {
-                if (m_conn.State == ConnectionState.Open)
-                {
-                    m_conn.Close();
-                }
-            }
-            return instance;
-        }
-
-        /// <summary>
-        /// Get used template info by instanceID to help telemetry get used featured name
-        /// </summary>
-        /// <param name="instanceID">use this instance we could get used template info</param>
-        /// <param name="templateIDs">used template ids</param>
-        /// <param name="templateNames">used template names</param>
-        public void GetTemplateInfoByInstanceID(string instanceID, out List<string> templateIDs, out List<string> templateNames)
-        {
-            templateIDs = new List<string>();
-            templateNames = new List<string>();
-
-            m_logger.Info(string.Format("[InstanceID = {0}] Start QueryBasicInfo", instanceID));
-
-            try
-            {
-                m_logger.Info(string.Format("[InstanceID = {0}] Get used template id and name", instanceID));
-                m_scmd.CommandText = "exec sp_RPT_QueryTemplateInfos @instID";
-                m_logger.Debug(string.Format("[InstanceID = {0}] Execute  command = {1}", instanceID, m_scmd.CommandText));
-
-                m_scmd.Parameters.Clear();
-                m_scmd.Parameters.Add("@instID", SqlDbType.VarChar, 36).Value = instanceID;
-                m_conn.Open();
-
-                SqlDataReader dr = m_scmd.ExecuteReader();
-                // Template IDs and names are added together so the two lists stay index-aligned.
-                while (dr.HasRows && dr.Read())
-                {
-                    templateIDs.Add(dr.GetString(0));
-                    templateNames.Add(dr.GetString(1));
-                    m_logger.Debug(string.Format("[InstanceID = {0}] TemplateID= {1}, name = {2}  ", instanceID, dr.GetString(0), dr.GetString(1).Trim()));
-                }
-            }
-            catch (SqlException se)
-            {
-                m_logger.Error(string.Format("[InstanceID = {0}] Get TemplateInfo By InstanceID SQLException occured!!  ", instanceID), se);
-                throw new ReportUtilityException("[XML basicinfo query error] " + se.Message);
-            }
-            finally
-            {
-                if (m_conn.State == ConnectionState.Open)
-                {
-                    m_conn.Close();
-                }
-            }
-        }
-
-        /// <summary>
-        /// Returns false for an empty ID or when no resource row was deleted; database errors
-        /// propagate to the caller.
-        /// </summary>
-        private bool UnregisterReportResource(string instId)
-        {
-            if (instId == "") return false;
-            int rowcout = 0;
-            try
-            {
-                // The connection is opened before the command text is replaced, which is fine only
-                // because nothing else uses the shared command meanwhile.
-                m_conn.Open();
-                m_scmd.CommandText = "exec sp_ACL_DeleteResource @instId";
-                m_scmd.Parameters.Clear();
-                m_scmd.Parameters.Add("@instId", SqlDbType.Char, 36).Value = instId;
-                rowcout = m_scmd.ExecuteNonQuery();
-            }
-            catch (InvalidOperationException e)
-            {
-                throw e;
-            }
-            catch (SqlException e)
-            {
-                throw e;
-            }
-            finally
-            {
-                if (m_conn.State == ConnectionState.Open)
-                {
-                    m_conn.Close();
-                }
-            }
-            if (rowcout == 0)
-            {
-                return false;
-            }
-            return true;
-        }
-        #endregion
     }
 
-    /// <summary>
-    /// Operate the cm report profile table in each version cm report generator
-    /// </summary>
-    public class ProfileTableWrapper
+    public class ReportVersionAccessControl
     {
-        public ProfileTableWrapper()
-        {
-        }
+        private static bool isDisableCM25Report = false;
+        private static bool isEnableCustomerReport = false;
 
         /// <summary>
-        /// Get the one-time report profile from the given datareader
+        /// The flag is inverted: only "false", in any case, disables version 2.5 reports, and then
+        /// every version 2.5 profile is switched to Disable. Any other value leaves the current
+        /// state unchanged rather than re-enabling them.
         /// </summary>
-        /// <param name="report"></param>
-        /// <param name="reader"></param>
-        public void GetReportOnetimeProfile(ref ReportProfile report, SqlDataReader reader)
+        public static void InitReportAccess(IConnectionString connStr, string flag)
         {
-            try
+            isDisableCM25Report = (flag.ToLower() == "false") ? true : false;
+            OldProfileWrapper wrapper = new OldProfileWrapper(connStr);
+            if (isDisableCM25Report)
             {
-                if (reader.HasRows)
-                {
-                    report.ID = reader.GetString(0);
-                    report.Name = reader.GetString(1).Trim();
-                    if (reader[2].ToString() != "")
-                        report.Description = reader.GetString(2).Trim();
-                    report.Version = (TemplateVersion)reader.GetInt32(3);
-
-                    // CM30 profiles keep a UTF-8 template name in column 4 and no template number;
-                    // other versions store an integer template number there.
-                    if (report.Version == TemplateVersion.CM30)
-                    {
-                        if (reader[4].ToString() != string.Empty)
-                        {
-                            Byte[] templatename = reader.GetSqlBytes(4).Buffer;
-                            report.TemplateName = Encoding.UTF8.GetString(templatename);
-                        }
-                        report.Templates = "0";
-                    }
-                    else
-                        report.Templates = reader.GetInt32(4).ToString();
-
-                    if (reader[5].ToString() != "")
-                        report.CreatedTime = reader.GetDateTime(5);
-
-                    if (reader[6].ToString() != "")
-                        report.NextSubmitTime = reader.GetDateTime(6);
-
-                    if (reader[7].ToString() != "")
-                    {
-                        byte[] targets = reader.GetSqlBytes(7).Buffer;
-                        report.Target = (Encoding.ASCII.GetString(targets));
-                    }
-
-                    report.Format = reader.GetInt32(8);
-
-                    report.From = reader.GetDateTime(9);
-                    report.To = reader.GetDateTime(10);
-
-                    // Column 11 is the attachment flag; only 1 enables attachments.
-                    if (reader.GetInt32(11) == 1)
-                        report.EnableAttachment = true;
-                    else
-                        report.EnableAttachment = false;
-
-                    // The mail list is split into comma-joined group and user strings.
-                    if (reader[12].ToString() != "")
-                    {
-                        string recipients;
-                        Byte[] buffermailist = reader.GetSqlBytes(12).Buffer;
-                        recipients = System.Text.Encoding.ASCII.GetString(buffermailist);
-                        string aGroupBuffer = string.Empty;
-                        string aUserBuffer = string.Empty;
-                        AnalysisMaillist(ref recipients, ref aGroupBuffer, ref aUserBuffer);
-                        report.RecipientGroup = aGroupBuffer;
-                        report.RecipientUser = aUserBuffer;
-                    }
-
-                    report.Issuer = reader.GetString(13);
-                    report.IPType = reader.GetInt32(14);
-                    report.IPField1 = reader.GetString(15).Trim();
-                    report.IPField2 = reader.GetString(16).Trim();
-                    if (reader[17].ToString() != "")
-                    {
-                        Byte[] paramTemplate = reader.GetSqlBytes(17).Buffer;
-                        report.TemplateParam = System.Text.Encoding.UTF8.GetString(paramTemplate);
-                    }
-                }
-            }
-            catch (SqlException se)
-            {
-                throw se;
-            }
-            finally
-            {
-                if (!reader.IsClosed)
-                    reader.Close();
+                wrapper.SwitchAllCM25ReportStatus(ProfileStatus.Disable);
             }
         }
 
-        /// <summary>
-        /// Get the schedule report profile from the given datareader
-        /// </summary>
-        /// <param name="report"></param>
-        /// <param name="reader"></param>
-        public void GetReportScheduleProfile(ref ReportProfile report, SqlDataReader reader)
+        public static void InitCustomerReportAccess(string flag)
         {
-            try
-            {
-                if (reader.HasRows)
-                {
-                    report.ID = reader.GetString(0);
-                    report.Name = reader.GetString(1).Trim();
-                    if (reader[2].ToString() != "")
-                        report.Description = reader.GetString(2).Trim();
-                    report.Version = (TemplateVersion)reader.GetInt32(3);
-
-                    if (report.Version == TemplateVersion.CM30)
-                    {
-                        if (reader[4].ToString() != string.Empty)
-                        {
-                            Byte[] templatename = reader.GetSqlBytes(4).Buffer;
-                            report.TemplateName = Encoding.UTF8.GetString(templatename);
-                        }
-                        report.Templates = "0";
-                    }
-                    else
-                        report.Templates = reader.GetInt32(4).ToString();
-
-                    if (reader[5].ToString() != "")
-                        report.CreatedTime = reader.GetDateTime(5);
-
-                    if (reader[6].ToString() != "")
-                        report.NextSubmitTime = reader.GetDateTime(6);
-
-                    if (reader[7].ToString() != "")
-                    {
-                        byte[] targets = reader.GetSqlBytes(7).Buffer;
-                        report.Target = (Encoding.ASCII.GetString(targets));
-                    }
-
-                    report.Format = reader.GetInt32(8);
-
-                    report.Frequency = reader.GetInt32(9);
-                    report.FrequencyEveryX = reader.GetInt32(10);
-                    report.FrequencyOption = reader.GetInt32(11);
-
-                    // Column 13 is the attachment flag and column 12 the calendar-day flag, in
-                    // that order in the result set.
-                    if (reader.GetInt32(13) == 1)
-                        report.EnableAttachment = true;
-                    else
-                        report.EnableAttachment = false;
-
-                    if (reader.GetInt32(12) == 1)
-                        report.IsUseCalendarDay = true;
-                    else
-                        report.IsUseCalendarDay = false;
-
-                    if (reader[14].ToString() != "")
-                    {
-                        string recipients;
-                        Byte[] buffermailist = reader.GetSqlBytes(14).Buffer;
-                        recipients = System.Text.Encoding.ASCII.GetString(buffermailist);
-                        string aGroupBuffer = string.Empty;
-                        string aUserBuffer = string.Empty;
-                        AnalysisMaillist(ref recipients, ref aGroupBuffer, ref aUserBuffer);
-                        report.RecipientGroup = aGroupBuffer;
-                        report.RecipientUser = aUserBuffer;
-                    }
-                    report.Issuer = reader.GetString(15);
-                    report.IPType = reader.GetInt32(16);
-                    report.IPField1 = reader.GetString(17);
-                    report.IPField2 = reader.GetString(18);
-                    if (reader[19].ToString() != "")
-                    {
-                        Byte[] paramTemplate = reader.GetSqlBytes(19).Buffer;
-                        report.TemplateParam = System.Text.Encoding.UTF8.GetString(paramTemplate);
-                    }
-                }
-            }
-            catch (SqlException se)
-            {
-                throw se;
-            }
-            catch (Exception e)
-            {
-                throw e;
-            }
-            finally
-            {
-                if (!reader.IsClosed)
-                    reader.Close();
-            }
+            // Only "true", in any case, enables customer reports. flag must not be null.
+            IsEnableCustomerReport = (flag.ToLower() == "true") ? true : false;
         }
 
-        /// <summary>
-        /// Analysis the mail list to get the user group and user
-        /// </summary>
-        /// <param name="input"></param>
-        /// <param name="groups"></param>
-        /// <param name="users"></param>
-        private void AnalysisMaillist(ref string input, ref string groups, ref string users)
+        public static bool IsDisableCM25Report
         {
-            string[] mailist;
-            string identifer = "(G)";
-
-            StringBuilder g = new StringBuilder();
-            StringBuilder u = new StringBuilder();
-            mailist = input.Split(';');
-            for (int i = 0; i < mailist.Length; i++)
-            {
-                if (mailist[i] == string.Empty)
-                    continue;
-
-                if (mailist[i].Contains(identifer))
-                    g.Append(mailist[i].Substring(identifer.Length) + ",");
-                else
-                    u.Append(mailist[i] + ",");
-            }
-            // The trailing comma from the last appended entry is trimmed.
-            groups = g.ToString().TrimEnd(',');
-            users = u.ToString().TrimEnd(',');
-
+            get { return isDisableCM25Report; }
         }
 
+        public static bool IsEnableCustomerReport
+        {
+            get { return isEnableCustomerReport; }
+            set { isEnableCustomerReport = value; }
+        }
     }
-   
 }
