@@ -1,894 +1,1486 @@
 using System;
-using System.IO;
-using System.Xml;
-using System.Xml.XPath;
 using System.Data;
-using System.Threading;
-
-using AlmeZo.CALLEDOR.MCP;
-using AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility;
-using CurlSharp;
+using System.Data.SqlClient;
+using System.IO;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
+using log4net;
 using System.Security.Cryptography;
 using System.Collections.Generic;
-using System.Text;
-using System.Data.SqlClient;
+using System.Linq;
 using AlmeZo.CALLEDOR.Utilities.Web;
+using System.Diagnostics;
 
-using AlmeZo.TMCM.Utilities.WebUtilities;
-using AlmeZo.CALLEDOR.Utilities.GlobalRetroScanWrapper;
 namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SuspiciousObjectsModule
 {
-    public class McpBlackListUtility
+    public class SuspiciousObjectsModule
     {
-        private static readonly log4net.ILog m_log = log4net.LogManager.GetLogger(typeof(CalledorSoDist));
-        private Message m_blacklist = null;
-        private bool m_bHasMoreReport = false;
-        private int m_iSoCount = 0;
-        private SystemConfigurationXmlWrapper m_syscfgWrapper = new SystemConfigurationXmlWrapper();
-        private Dictionary<string, McpKeyTypeInfo> m_dictReportMapping = new Dictionary<string, McpKeyTypeInfo>();
-        private List<string> m_listSkipKey = new List<string>();
-        private string m_latestQueryId = string.Empty;
-        public McpBlackListUtility()
+        private static readonly ILog m_log = LogManager.GetLogger(typeof(SuspiciousObjectsModule));
+        private static TippingPointInfo staticInfotemp = new TippingPointInfo();        
+
+        private AlmeZo.CALLEDOR.Utilities.Web.WebConnectionStrings m_objWebConnectionString = null;
+        private string strDBConnection = string.Empty;
+
+        private const string CONF_NAME_API_KEY = "m_apiKey";
+        private const int COL_IDX_API_KEY = 0;
+        private const int COL_IDX_SOURCE_GUID = 0;
+        internal struct SPs
         {
-            // The system configuration is loaded once here. The sender ID in the hub-to-edge
-            // scenario reads this loaded copy, not the file at send time.
-            m_syscfgWrapper.LoadFromFile("");
+            internal static readonly string sp_SetSuspiciousObjectDistribution = "sp_SetSuspiciousObjectDistribution";
+            internal static readonly string sp_GetSuspiciousObjectDistribution = "sp_GetSuspiciousObjectDistribution";
+            internal static readonly string sp_GetHubControlManagerSetting = "sp_GetHubControlManagerSetting";
+            internal static readonly string sp_Update_SystemConfiguration = "sp_Update_SystemConfiguration";
+            internal static readonly string sp_QuerySystemConfiguration = "sp_QuerySystemConfiguration";
+            internal static readonly string sp_QuerySystemInfo = "sp_QuerySystemInfo";
+        }
+        internal struct SPInputKeys
+        {
+            internal static readonly string Name = "@Name";
+            internal static readonly string Value = "@Value";
+        }
+        internal struct SettingKeys
+        {
+            internal static readonly string m_chkReputationListDeployment = "m_chkReputationListDeployment";
         }
 
-        public string LatestQueryId
+        #region typedef for WS functionability 
+        private enum enTippingPointSettings
         {
-            get
-            {
-                return m_latestQueryId;
-            }
-            set
-            {
-                m_latestQueryId = value;
-            }
-        }
-        public int SoCount
-        {
-            get
-            {
-                return m_iSoCount;
-            }
-        }
-        public bool HasMoreReport
-        {
-            get
-            {
-                return m_bHasMoreReport;
-            }
-        }
-        /// <summary>
-        /// Add skip key into skip list, so ParseXmlToBlob would skip this key
-        /// </summary>
-        /// <param name="strKey">Key XML element name</param>
-        public void AddSkipKey(string strKey)
-        {
-            // A duplicate key is ignored, so the list holds each name once.
-            if (!m_listSkipKey.Contains(strKey))
-            {
-                m_listSkipKey.Add(strKey);
-            }
-        }
-        /// <summary>
-        /// Initial key name translation table (SO xml key name to MCP key and data type)
-        /// </summary>
-        /// <returns>The mapping table</returns>
-        public Dictionary<string, McpKeyTypeInfo> InitialMappingTable()
-        {
-            m_dictReportMapping.Add("Action", new McpKeyTypeInfo(McpKeySet.SLF_Action, DataType.USHORT));
-            m_dictReportMapping.Add("Type", new McpKeyTypeInfo(McpKeySet.SLF_Type, DataType.USHORT));
-            m_dictReportMapping.Add("Data", new McpKeyTypeInfo(McpKeySet.SLF_Data, DataType.STRING));
-            m_dictReportMapping.Add("DataMD5", new McpKeyTypeInfo(McpKeySet.SLF_DataMD5, DataType.STRING));
-            m_dictReportMapping.Add("RiskLevel", new McpKeyTypeInfo(McpKeySet.SLF_RiskLevel, DataType.USHORT));
-            m_dictReportMapping.Add("ViolatedDTASPolicy", new McpKeyTypeInfo(McpKeySet.SLF_ViolatedDTASPolicy, DataType.STRING));
-            m_dictReportMapping.Add("ExpireTime", new McpKeyTypeInfo(McpKeySet.SLF_ExpireDateTimeStamp, DataType.UINT));
-            m_dictReportMapping.Add("SourceFileSHA1", new McpKeyTypeInfo(McpKeySet.SLF_SourceSHA1, DataType.STRING));
-            m_dictReportMapping.Add("RootFileSHA1", new McpKeyTypeInfo(McpKeySet.SLF_RootFileSHA1, DataType.STRING));
-            m_dictReportMapping.Add("FilterCRC", new McpKeyTypeInfo(McpKeySet.SLF_FilterCRC, DataType.STRING));
-            m_dictReportMapping.Add("Detectable", new McpKeyTypeInfo(McpKeySet.SLF_Detectable, DataType.USHORT));
-            m_dictReportMapping.Add("SubmitTime", new McpKeyTypeInfo(McpKeySet.SLF_SubmitTime, DataType.STRING));
-            m_dictReportMapping.Add("AnalyzeTime", new McpKeyTypeInfo(McpKeySet.SLF_AnalyzeTime, DataType.STRING));
-            m_dictReportMapping.Add("SubmitterProductName", new McpKeyTypeInfo(McpKeySet.SLF_SubmitterProductName, DataType.STRING));
-            m_dictReportMapping.Add("SubmitterHostName", new McpKeyTypeInfo(McpKeySet.SLF_Submitter, DataType.STRING));
-            m_dictReportMapping.Add("SubmitterIPAddress", new McpKeyTypeInfo(McpKeySet.SLF_SubmitterIPAddress, DataType.STRING));
-            m_dictReportMapping.Add("FileName", new McpKeyTypeInfo(McpKeySet.SLF_OriginalFileName, DataType.STRING));
-            m_dictReportMapping.Add("TrueFileType", new McpKeyTypeInfo(McpKeySet.SLF_TrueFileType, DataType.STRING));
-            m_dictReportMapping.Add("DetectionName", new McpKeyTypeInfo(McpKeySet.SLF_DetectionName, DataType.STRING));
-            m_dictReportMapping.Add("ThreatCharacteristics", new McpKeyTypeInfo(McpKeySet.SLF_ThreatCategory, DataType.STRING));
-            m_dictReportMapping.Add("SampleIdentity", new McpKeyTypeInfo(McpKeySet.SLF_SampleIdentity, DataType.STRING));
-            m_dictReportMapping.Add("AnalyzeReportID", new McpKeyTypeInfo(McpKeySet.SLF_ReportID, DataType.STRING));
-            m_dictReportMapping.Add("Protocol", new McpKeyTypeInfo(McpKeySet.SLF_Protocol, DataType.UINT));
-            m_dictReportMapping.Add("Source", new McpKeyTypeInfo(McpKeySet.SLF_Source, DataType.STRING));
-            m_dictReportMapping.Add("Destination", new McpKeyTypeInfo(McpKeySet.SLF_Destination, DataType.STRING));
-            m_dictReportMapping.Add("ScanAction", new McpKeyTypeInfo(McpKeySet.SLF_ScanAction, DataType.STRING));
-            m_dictReportMapping.Add("SourceType", new McpKeyTypeInfo(McpKeySet.SLF_SourceType, DataType.STRING));
-            m_dictReportMapping.Add("SoStatus", new McpKeyTypeInfo(McpKeySet.SLF_Status, DataType.STRING));
-            m_dictReportMapping.Add("SOSyncFrom", new McpKeyTypeInfo(McpKeySet.SOSyncFrom, DataType.STRING));
-            return m_dictReportMapping;
-        }
-        /// <summary>
-        /// Compose blob
-        /// </summary>
-        /// <param name="xn">An object of XmlNode, usually it represent a DataRow</param>
-        /// <returns>A composited blob</returns>
-        private Message ComposeBlob(XmlNode xn)
-        {
-            Message msgBlob = new Message();
-            McpKeySet mskKey = default(McpKeySet);
-            for (int j = 0; j < xn.ChildNodes.Count; ++j)
-            {
-                string strKey = xn.ChildNodes[j].Name;
-                string strVal = xn.ChildNodes[j].InnerText;
-                if (!m_listSkipKey.Contains(strKey))
-                {
-                    if (!m_dictReportMapping.ContainsKey(strKey))
-                    {
-                        m_log.WarnFormat("[McpBlackListUtility]: An unknown key: [{0}], its value: [{1}]", strKey, strVal);
-                        continue;
-                    }
-                    mskKey = m_dictReportMapping[strKey].McpKey;
-                    DataType dtDataType = m_dictReportMapping[strKey].McpDataType;
-                    switch (dtDataType)
-                    {
-                        case DataType.UINT:
-                            {
-                                uint iVal = 0;
-                                if (!UInt32.TryParse(strVal, out iVal))
-                                    continue;
-                                msgBlob.Add((int)mskKey, iVal);
-                            }
-                            break;
-                        case DataType.STRING:
-                            {
-                                if (strVal == null || strVal == string.Empty || strVal == "")
-                                    continue;
-                                msgBlob.Add((int)mskKey, strVal);
-                            }
-                            break;
-                        case DataType.USHORT:
-                            {
-                                UInt16 sVal = 0;
-                                if (!UInt16.TryParse(strVal, out sVal))
-                                    continue;
-                                msgBlob.Add((int)mskKey, sVal);
-                            }
-                            break;
-                        default:
-                            m_log.WarnFormat("[McpBlackListUtility]: An unknown type: [{0}]", (int)m_dictReportMapping[strKey].McpDataType);
-                            break;
-                    }
-                }
-            }
-            return msgBlob;
-        }
-        /// <summary>
-        /// Convert Guid to Tuid
-        /// </summary>
-        /// <param name="strGuid">Guid in string format</param>
-        /// <returns>Tuid in string format</returns>
-        private string Guid2Tuid(string strGuid)
-        {
-            return
-                strGuid.Substring(0, 8) + strGuid.Substring(9, 4) + "-" +
-                strGuid.Substring(14, 4) + strGuid.Substring(19, 4) + "-" +
-                strGuid.Substring(24, 4) + "-" +
-                strGuid.Substring(28, 4) + "-" +
-                strGuid.Substring(32, 4);
+            DefaultServerName,
+            ServerAddress,
+            Username,
+            Password,
+            IsEnable,
+            RiskRating,
+            LastUpdateTime,
+            IsSuccess,
+            IsEnableTagRiskRating,
+            TagNameRiskRating,
+            IsEnableTagProductName,
+            TagNameProductName,
+            IsEnableTagPublisher,
+            TagNamePublisher,
+            IsEnableTagCategory,
+            TagNameCategory
 
         }
-        /// <summary>
-        /// Parse XML wrtten blacklist to Blob
-        /// </summary>
-        /// <param name="blacklistXml">XML written blacklist</param>
-        /// <param name="scenario">Sync scenario of the suspicious objects</param>
-        /// <returns>Number of suspicious objects put into the blob</returns>
-        public int ParseXmlToBlob(string blacklistXml, SOSyncScenario scenario = SOSyncScenario.REPUTATION_SO_SYNC)
+        #endregion
+        public SuspiciousObjectsModule()
         {
-            // Each call replaces the message and resets the count, so only the most recently
-            // parsed list can be sent.
-            m_blacklist = new Message();
-            m_iSoCount = 0;
-            XmlDocument blacklistXmlDoc = new XmlDocument();
-            // A null resolver stops external entities and DTDs referenced by the report XML from
-            // being fetched while it is parsed.
-            blacklistXmlDoc.XmlResolver = null;
-            XmlNode ndTmpXmlNode;
-            XmlNodeList xnSoLs;
-            string strGuid;
-            try
-            {
-                blacklistXmlDoc.LoadXml(blacklistXml);
-                //get GUID
-                ndTmpXmlNode = blacklistXmlDoc.SelectSingleNode("Return/SourceUUID");
-                // A missing SourceUUID gives a null node, and reading InnerText then throws. That
-                // exception is rethrown to the caller.
-                strGuid = ndTmpXmlNode.InnerText;
-                //check more report's flag
-                ndTmpXmlNode = blacklistXmlDoc.SelectSingleNode("Return/MoreReport");
-                // A missing flag, or any text other than "1" after trimming, means no more
-                // reports.
-                if (ndTmpXmlNode == null)
-                    m_bHasMoreReport = false;
-                else
-                    m_bHasMoreReport = (ndTmpXmlNode.InnerText.Trim() == "1");
-                //get all SO list
-                xnSoLs = blacklistXmlDoc.SelectNodes("Return/REPORTS/REPORT");
-                // SelectNodes normally returns an empty list rather than null. With zero REPORT
-                // nodes the method still builds a message with an empty SLF_Message and returns 0.
-                if (xnSoLs == null)
-                {
-                    return 0;
-                }
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-            //construct fixed filed of a request
-            try
-            {
-                m_blacklist.Add((int)McpKeySet.MCP_Action, (uint)McpActionSet.MSG_Info);
-                m_blacklist.Add((int)McpKeySet.MCP_ProductGUID, strGuid);
-                if (scenario == SOSyncScenario.HUB_TO_EDGE_SO_SYNC)
-                {
-                    // In the hub-to-edge scenario the sender comes from the configuration.
-                    // uint.Parse throws if that value is missing or not a number.
-                    m_blacklist.Add((int)McpKeySet.MCP_Sender, uint.Parse(m_syscfgWrapper.GetValueByParameterName("m_DDCloud_ProductID")));
-                }
-                else
-                {
-                    m_blacklist.Add((int)McpKeySet.MCP_Sender, uint.Parse("56"));
-                }
-                m_blacklist.Add((int)McpKeySet.MCP_DataType, (ushort)1);     //It's XML
-                m_blacklist.Add((int)McpKeySet.MCP_IsSLFFile, (ushort)0);     //Not SLF
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-            //translation of keys
-            Message msgBLTotal = new Message();
-            try
-            {
-                for (int i = 0; i < xnSoLs.Count; ++i)
-                {
-                    XmlNode xnSoItem = xnSoLs[i];
-                    Message msgSoBlob = ComposeBlob(xnSoItem);
-                    m_log.DebugFormat("[McpBlackListUtility]: Push Blacklist Report to BLOB -> xnReport={0}", xnSoItem.ToString());
-                    msgBLTotal.Add((int)McpKeySet.SLF_SO, (Message)msgSoBlob);
+            m_objWebConnectionString = new AlmeZo.CALLEDOR.Utilities.Web.WebConnectionStrings("db_CMConnectionString");
+            strDBConnection = m_objWebConnectionString.GetConnectionString();
+        }
 
-                    // refresh last query's ID
-                    if (scenario == SOSyncScenario.REPUTATION_SO_SYNC && i + 1 == xnSoLs.Count)
+        public SuspiciousObjectsModule(string strConnectionString)
+        {
+            strDBConnection = strConnectionString;
+        }
+
+        #region Managed Product Settings
+        public string GetAlmeZoManagedProductSettings(string key)
+        {
+            string val = string.Empty;
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(SuspiciousObjectsModule.SPs.sp_QuerySystemConfiguration, conn))
+                {
+                    try
                     {
-                        if (xnSoItem["ID"] != null)
+                        cmd.CommandType = CommandType.StoredProcedure;
+                        cmd.Parameters.Add(SuspiciousObjectsModule.SPInputKeys.Name, SqlDbType.NVarChar, 256).Value = key;
+
+                        conn.Open();
+                        using (SqlDataReader reader = cmd.ExecuteReader())
                         {
-                            m_latestQueryId = xnSoItem["ID"].InnerText;
-                            m_log.DebugFormat("[McpBlackListUtility]: the last query ID in XML reports -> m_strLastQueryId={0}", m_latestQueryId);
+                            // Only the first value is used, and a key with no row gives an empty
+                            // string.
+                            while (reader.Read())
+                            {
+                                val = reader.GetString(0);
+
+                                break;
+                            }
                         }
                     }
-                    m_iSoCount++;
+                    catch (System.Exception exp)
+                    {
+                        m_log.ErrorFormat("GetAlmeZoManagedProductSettings: Exception: {0}, key={1}", exp.Message, key);
+
+                        throw exp;
+                    }
                 }
-                m_blacklist.Add((int)McpKeySet.MCP_Message, (Message)msgBLTotal);
             }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-            return m_iSoCount;
+
+            return val;
         }
-        /// <summary>
-        /// Send blacklist via MCP's interface
-        /// </summary>
-        /// <param name="cmServerIP">CALLEDOR's server ip address</param>
-        /// <param name="portNumber">CALLEDOR agent's port number</param>
-        /// <param name="protocol">Protocol</param>
-        /// <param name="timeout">Timeout in milisecond</param>
-        /// <returns>MCP's ReturnCode: MCP_RET_OK(1) - successful, MCP_RET_FAILURE(0) - failed</returns>
-        public int SendToCgiDelegate(string calledorGuid, string cmServerIP, int portNumber, string protocol, int timeout)
+
+        public CalledorSoDist GetHubControlManagerSettings()
         {
-            // The return value is the MCP return code: 1 for success, 0 for failure.
-            CALLEDORConnectionInfo tciSvrInfo = new CALLEDORConnectionInfo(cmServerIP, portNumber, protocol);
+            CalledorSoDist info = new CalledorSoDist();
+
+            m_log.Debug("GetHubControlManagerSettings");
 
             try
             {
-                using (MCPKernel mcpKernel = new MCPKernel(calledorGuid, tciSvrInfo))
+                using (SqlConnection conn = new SqlConnection(strDBConnection))
                 {
-                    using (MCPResponse resp = mcpKernel.SendMessage(MessageAction.MSG_REQUEST, m_blacklist, timeout))
+                    using (SqlCommand cmd = new SqlCommand(SuspiciousObjectsModule.SPs.sp_GetHubControlManagerSetting, conn))
                     {
-                        m_log.DebugFormat("[McpBlackListUtility]: MCP's resp.ReturnCode={0}", resp.ReturnCode);
-                        // The message is cleared only after a response arrives. A second send then
-                        // needs a new ParseXmlToBlob, while after an exception the parsed message
-                        // is kept.
-                        m_blacklist = null;
-                        return resp.ReturnCode;     //MCP_RET_OK=1 , MCP_RET_FAILURE=0
+                        cmd.CommandType = CommandType.StoredProcedure;
+
+                        conn.Open();
+                        using (SqlDataReader reader = cmd.ExecuteReader())
+                        {
+                            if (reader.Read())
+                            {
+                                // The role text is parsed case-insensitively against
+                                // EnumHubControlManagerRole. A value that is not a member throws,
+                                // and that exception is logged and rethrown.
+                                info.CurrentRole = (EnumHubControlManagerRole)Enum.Parse(typeof(EnumHubControlManagerRole), reader["role"].ToString().ToLower(), true);
+                                info.HubSyncPeriod = reader["period"].ToString();
+
+                                // URL and API key are read only for the edge role. For other roles
+                                // they keep the defaults set by CalledorSoDist.
+                                if (info.CurrentRole == EnumHubControlManagerRole.edge)
+                                {
+                                    info.HubServerURL = reader["url"].ToString();
+                                    info.HubAPIkey = reader["api"].ToString();
+                                }
+                                // UseProxy is true only for a non-NULL value whose text is exactly
+                                // "1".
+                                if (reader["useProxy"] != DBNull.Value && reader["useProxy"].ToString() == "1")
+                                {
+                                    info.UseProxy = true;
+                                }
+                                else
+                                {
+                                    info.UseProxy = false;
+                                }
+                            }
+                        }
                     }
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception exp)
             {
-                m_log.DebugFormat("SendToCgiDelegate Exception : {0}", ex.ToString());
-                throw;
-            }
-        }
-    }
+                m_log.ErrorFormat("GetHubControlManagerSettings: Exception: {0}", exp.Message);
 
-    public class McpKeyTypeInfo
-    {
-        private McpKeySet m_mcpKey;
-        private DataType m_mcpDataType;
-        public McpKeyTypeInfo(McpKeySet mcpKey, DataType mcpDataType)
-        {
-            m_mcpKey = mcpKey;
-            m_mcpDataType = mcpDataType;
-        }
-        public McpKeySet McpKey
-        {
-            get
-            {
-                return m_mcpKey;
+                throw exp;
             }
-        }
-        public DataType McpDataType
-        {
-            get
-            {
-                return m_mcpDataType;
-            }
-        }
-    } //End of McpKeyTypeInfo
 
-    public class CalledorSoDist
-    {
-        public EnumHubControlManagerRole CurrentRole
-        {
-            get
-            {
-                return currentRole;
-            }
-            set
-            {
-                currentRole = value;
-            }
-        }
-        public string HubServerURL
-        {
-            get
-            {
-                return hubServerURL;
-            }
-            set
-            {
-                hubServerURL = value;
-                // The value is taken as a host (optionally with a port), and https and the upload
-                // path are added around it. Register and Unregister append their action names to
-                // this URI.
-                m_strRestfulUri = "https://" + value + "/web_service/sample_upload/";
-            }
-        }
-        public string HubAPIkey
-        {
-            get
-            {
-                return m_strRestfulApikey;
-            }
-            set
-            {
-                m_strRestfulApikey = value;
-            }
-        }
-        public string HubSyncPeriod
-        {
-            get
-            {
-                return hubSyncPeriod;
-            }
-            set
-            {
-                hubSyncPeriod = value;
-            }
+            return info;
         }
 
-
-        private bool useProxy = false;
-        public bool UseProxy
+        public bool SetHubControlManagerSettings(Dictionary<string, string> settingsDic)
         {
-            get { return useProxy; }
-            set { useProxy = value; }
-        }
+            m_log.DebugFormat("Enter SetHubControlManagerSettings >>>>");
 
-        private DateTime? lastUpdateTime = null;
-        public DateTime? LastUpdateTime
-        {
-            get { return lastUpdateTime; }
-            set { lastUpdateTime = value; }
-        }
+            bool isSuccess = false;
 
-        private bool isConnectedSuccess = false;
-        public bool IsConnectedSuccess
-        {
-            get { return isConnectedSuccess; }
-            set { isConnectedSuccess = value; }
-        }
+            // Set data to XML
+            isSuccess = SetAlmeZoManagedProductSettingsToXML(settingsDic);
 
-        public CalledorSoDist()
-        {
-        }
-
-        /// <summary>
-        /// The checksum is the lowercase hex SHA-1 (40 characters) of the API key followed by the
-        /// header values, with no separators. Only headers starting with "X-DTAS" are used, the
-        /// checksum header itself is excluded, and names not in the dictionary are skipped. The
-        /// result therefore depends on the order of the header values, and the hub must use the
-        /// same order.
-        /// </summary>
-        public static string GenerateHeaderChecksum(string strAPIKey, Dictionary<string, string> dictHeaders)
-        {
-            StringBuilder sbConstString = new StringBuilder(strAPIKey);
-            string strHashString = string.Empty;
-            List<string> orderList = null;
-            /*
-             * Since we have latestQueryID now, it will cause the order is uncertain.
-             * We define the order with defined header, in case there's remote server define some orders.
-             */
-            if (dictHeaders.ContainsKey(Header_CheckSumCalculatingOrder))
+            if (isSuccess)
             {
-                orderList = new List<string>(dictHeaders[Header_CheckSumCalculatingOrder].Split(','));
-                m_log.DebugFormat(" Defined CheckSumOrder. The order of the header is : {0}", dictHeaders[Header_CheckSumCalculatingOrder]);
+                // Set data to DB
+                isSuccess = SetAlmeZoManagedProductSettingsToDB(settingsDic);
             }
-            else
-            {
-                orderList = new List<string>(m_strHeaderNames);
-            }
-            foreach (string headerName in orderList)
-            {
-                m_log.DebugFormat("[header] {0}",headerName);
-                string header = headerName.Trim();
-                // Comparing against Header_Checksum keeps a checksum that is already present from
-                // signing itself.
-                if (header.StartsWith(Header_CnC_PREFIX) && dictHeaders.ContainsKey(header) && header.CompareTo(Header_Checksum) != 0)
-                {
-                    sbConstString.Append(dictHeaders[header]);
-                    m_log.DebugFormat("[NVC key: {0}] strConcatString: {1}", header, sbConstString.ToString());
-                }
-            }
-            // StreamWriter writes UTF-8 with no byte-order mark, so the hashed bytes are the UTF-8
-            // bytes of the key and values concatenated.
-            using (SHA1CryptoServiceProvider SHA1 = new SHA1CryptoServiceProvider())
-            {
-                using (Stream stream = GenerateStreamFromString(sbConstString.ToString()))
-                {
-                    strHashString = BitConverter.ToString(SHA1.ComputeHash(stream)).Replace("-", "").ToLower();
-                }
-            }
-            return strHashString;
+
+            m_log.DebugFormat("Leave SetHubControlManagerSettings({0}) <<<", isSuccess);
+            return isSuccess;
         }
 
-        /// <summary>
-        /// Construct stream from a give string
-        /// </summary>
-        /// <param name="s">input string</param>
-        /// <returns>a memory stream equal with input string</returns>
-        private static Stream GenerateStreamFromString(string s)
+        public bool SetAlmeZoManagedProductSettings(Dictionary<string, string> settingsDic)
         {
-            // 4096 is only the initial capacity, and the stream grows as needed for longer
-            // strings.
-            MemoryStream stream = new MemoryStream(m_iDefaultsize);//4096
-            StreamWriter writer = new StreamWriter(stream);
-            writer.Write(s);
-            writer.Flush();
-            // The position is rewound so ComputeHash reads from the start.
-            stream.Position = 0;
-            return stream;
-        }
+            m_log.Debug("Enter SetAlmeZoManagedProductSettings >>>");
 
-        //! libcurl write callback function
-        private int OnWriteData(byte[] buf, int size, int nmemb, object extraData)
-        {
-            byte[] lpBody = (byte[])extraData;
+            bool isSuccess = false;
 
-            // The buffer starts zero-filled, so the first zero byte marks how much has been
-            // written so far, and each chunk is appended there. The strict "<" keeps at least one
-            // zero byte at the end, so the fill length stays findable. For example, with 49,990
-            // bytes held, a 10-byte chunk gives 10 < 10, which is false. Returning a count other
-            // than size * nmemb makes libcurl abort the transfer, so a body of RESP_BODY_LEN bytes
-            // or more fails Perform().
-            if (size * nmemb < RESP_BODY_LEN - GetFirstOccurance(lpBody, 0))
+            // Set data to XML
+            isSuccess = SetAlmeZoManagedProductSettingsToXML(settingsDic);
+
+            if (isSuccess)
             {
-                buf.CopyTo((byte[])extraData, GetFirstOccurance(lpBody, 0));
-                return (size * nmemb);
+                // Set data to DB
+                isSuccess = SetAlmeZoManagedProductSettingsToDB(settingsDic);
             }
-            return 0;
+
+            m_log.DebugFormat("Leave SetAlmeZoManagedProductSettings({0}) <<<", isSuccess);
+            return isSuccess;
         }
+        #endregion
 
-        private static string DecryptString(string str)
+        #region TippingPointSettings
+        public bool SetTippingPointSettings(TippingPointInfo info)
         {
-            return new EncryptDecrypt().NewDecryptStr(str);
-        }
+            m_log.Debug("SetTippingPointSettings");
 
-        /// <summary>
-        /// Update curl round trip using parameter parameter to use proxy if proper config is present.
-        /// 
-        /// There are cases that the curl is NOT so flexible that he does not understand special environment 
-        /// variable (e.g. http_proxy etc.)
-        /// </summary>
-        /// <param name="easy">The curl round trip instance to be updated in order to honour the proxy setting</param>
-        private void UpdateCurlEasyToUseProxyIfSettingsAreValid(CurlEasy easy)
-        {
-            // The configuration is reloaded on every request, so proxy changes take effect without
-            // restarting.
-            SystemConfigurationXmlWrapper sys = new SystemConfigurationXmlWrapper(true);
-            sys.ClearResource();
-            sys.LoadFromFile("");
-            string strProtocol = string.Empty;
-            string strServer = string.Empty;
-            string strPort = string.Empty;
-            string strUsrName = string.Empty;
-            string strPasswd = string.Empty;
+            bool bResult = false;
 
-            strProtocol = sys.GetValueByParameterName("m_uiProxyProtocol");
-            m_log.DebugFormat("[CalledorSoDist]: m_strProxyProtocol = {0}", strProtocol);
-            strServer = sys.GetValueByParameterName("m_strProxyServer");
-            m_log.DebugFormat("[CalledorSoDist]: m_strProxyServer = {0}", strServer);
-            strPort = sys.GetValueByParameterName("m_strProxyPort");
-            m_log.DebugFormat("[CalledorSoDist]: m_strProxyPort = {0}", strPort);
-            strUsrName = sys.GetValueByParameterName("m_strProxyUserName");
-            m_log.DebugFormat("[CalledorSoDist]: m_strProxyUserName = {0}", strUsrName);
-            strPasswd = sys.GetValueByParameterName("m_strProxyPassword");
-            // Only whether a password is present is logged, never its value.
-            m_log.DebugFormat("[CalledorSoDist]: m_strProxyPassword = [{0}]", string.IsNullOrWhiteSpace(strPasswd) ? string.Empty : "XXXXXXXX");
-
-
-            // A proxy is set only when protocol, server and port are all non-blank. A protocol
-            // other than http, socks4 or socks5 leaves libcurl's default proxy type.
-            if (!string.IsNullOrWhiteSpace(strProtocol)
-                && !string.IsNullOrWhiteSpace(strServer)
-                && !string.IsNullOrWhiteSpace(strPort))
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
             {
-                if (strProtocol.ToLower().Equals("http"))
-                {
-                    easy.SetOpt(CurlOption.ProxyType, CurlProxyType.HTTP);
-                }
-                else if (strProtocol.ToLower().Equals("socks4"))
-                {
-                    easy.SetOpt(CurlOption.ProxyType, CurlProxyType.SOCKS4);
-                }
-                else if (strProtocol.ToLower().Equals("socks5"))
-                {
-                    easy.SetOpt(CurlOption.ProxyType, CurlProxyType.SOCKS5);
-                }
+                SqlCommand cmd = new SqlCommand(SuspiciousObjectsModule.SPs.sp_SetSuspiciousObjectDistribution, conn);
+                cmd.CommandType = CommandType.StoredProcedure;
+                // The bool properties are passed into SmallInt parameters, relying on ADO.NET to
+                // convert true and false to 1 and 0.
+                cmd.Parameters.Add("@bEnableSendToHP", SqlDbType.SmallInt).Value = info.BEnableSendToHP;
+                cmd.Parameters.Add("@bEnableTagRiskRating", SqlDbType.SmallInt).Value = info.BEnableTagRiskRating;
+                cmd.Parameters.Add("@bEnableTagProductName", SqlDbType.SmallInt).Value = info.BEnableTagProductName;
+                cmd.Parameters.Add("@bEnableTagPublisher", SqlDbType.SmallInt).Value = info.BEnableTagPublisher;
+                cmd.Parameters.Add("@bEnableTagCategory", SqlDbType.SmallInt).Value = info.BEnableTagCategory;
+                cmd.Parameters.Add("@strServerName", SqlDbType.VarChar, 512).Value = info.StrServerName;
+                cmd.Parameters.Add("@strUserName", SqlDbType.VarChar, 256).Value = info.StrUserName;
+                cmd.Parameters.Add("@strPassword", SqlDbType.VarChar, 256).Value = info.StrPassword;
+                cmd.Parameters.Add("@strTagProductName", SqlDbType.VarChar, 256).Value = info.StrTagProductName;
+                cmd.Parameters.Add("@strTagRiskRating", SqlDbType.VarChar, 256).Value = info.StrTagRiskRating;
+                cmd.Parameters.Add("@strTagPublisher", SqlDbType.VarChar, 256).Value = info.StrTagPublisher;
+                cmd.Parameters.Add("@strTagCategory", SqlDbType.VarChar, 256).Value = info.StrTagCategory;
+                cmd.Parameters.Add("@nriskrating", SqlDbType.SmallInt).Value = info.Nriskrating;
 
-                easy.SetOpt(CurlOption.Proxy, strServer);
-                easy.SetOpt(CurlOption.ProxyPort, strPort);
+                SqlParameter retVal;
+                retVal = cmd.Parameters.Add("@result", SqlDbType.Int);
+                retVal.Value = 0;
+                retVal.Direction = ParameterDirection.ReturnValue;
 
-                // With no user name, no proxy credentials are sent. With a user name but no
-                // password, "user:" is sent.
-                if(0 < strUsrName.Length)
-                {
-                    if (0 < strPasswd.Length)
-                    {
-                        // The stored password is encrypted and is decrypted only here, when
-                        // building the credential string.
-                        easy.SetOpt(CurlOption.ProxyUserPassword, strUsrName + ":" + DecryptString(strPasswd));
-                    }
-                    else
-                    {
-                        easy.SetOpt(CurlOption.ProxyUserPassword, strUsrName + ":");
-                    }
-                }
-            }
-        }
-
-        //libcurl wrapper
-        private bool CurlWrapper(enHTTPMethod enMethod, string strUri, bool bVerboseLite, Dictionary<string, string> dictRetHeaders, string reqBody, ref uint respCode, ref string respBody)
-        {
-            {
-                bool bRet = true;
-
-                Int32 httpStatus = 0;
                 try
                 {
-                    using (CurlEasy easy = new CurlEasy())
-                    using (CurlSlist slist = new CurlSlist())
-                    {
-                        // The buffer is allocated per request; the write callback appends into it
-                        // through WriteData.
-                        byte[] byteBuffer = new byte[RESP_BODY_LEN];
-                        Array.Clear(byteBuffer, 0, RESP_BODY_LEN);
+                    conn.Open();
 
-                        // Each entry becomes one "Name: value" request header line.
-                        foreach (KeyValuePair<string, string> kvpRetHeaders in dictRetHeaders)
-                        {
-                            slist.Append(kvpRetHeaders.Key + ": " + kvpRetHeaders.Value);
-                        }
-
-                        //libcurl options
-                        easy.HttpHeader = slist;
-
-                        // Verbose output is always on, whatever the bVerboseLite argument says.
-                        easy.SetOpt(CurlOption.Verbose, 1);
-                        easy.SetOpt(CurlOption.Url, strUri);
-
-                        m_log.DebugFormat("[CalledorSoDist]: UseProxy = {0}", UseProxy.ToString());
-                        if (UseProxy)
-                        {
-                            UpdateCurlEasyToUseProxyIfSettingsAreValid(easy);
-                        }
-
-                        easy.WriteFunction = OnWriteData;
-                        easy.WriteData = byteBuffer;
-
-                        // The status code and body are still read after a failed Perform, so a
-                        // transport error can leave respCode at 0 alongside a partial body.
-                        CurlCode code = easy.Perform();
-                        if (code != CurlCode.Ok)
-                        {
-                            m_log.ErrorFormat("[CurlWrapper]: Perform() failed, CurlCode = {0}", code);
-                            bRet = false;
-                        }
-
-                        easy.GetInfo(CurlInfo.ResponseCode, ref httpStatus);
-                        respCode = (uint)httpStatus;
-                        // The body length is the position of the first zero byte, the same marker
-                        // OnWriteData appends at. If no zero is found, IndexOf returns -1 and the
-                        // body is treated as empty.
-                        int iBodySize = GetFirstOccurance(byteBuffer, 0);
-                        if (iBodySize > 0)
-                        {
-                            byte[] byteResBody = new byte[iBodySize];
-                            Array.Copy(byteBuffer, byteResBody, iBodySize);
-                            respBody = System.Text.Encoding.UTF8.GetString(byteResBody);
-                        }
-                        else
-                        {
-                            respBody = string.Empty;
-                        }
-                    }
+                    cmd.ExecuteNonQuery();
+                    // The stored procedure's return value decides success: only 1 gives true, and
+                    // every other value or an exception gives false.
+                    if (1 == (int)retVal.Value)
+                        bResult = true;
                 }
-                catch (Exception ex)
+                catch (System.Exception e)
                 {
-                    bRet = false;
-                    m_log.ErrorFormat("{0}: failed, exception ({1}) callstack ({2})", System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message, ex.StackTrace);
+                    m_log.Error(
+                        String.Format(
+                            "Exception : Can't set the TippingPointSettings : {0} information.",
+                            "MockString"),
+                        e);
                 }
-
-                return bRet;
             }
+
+            return bResult;
         }
 
-        private int GetFirstOccurance(byte[] byteArray, byte byteToFind)
+        public TippingPointInfo GetTippingPointSettings()
         {
-            return Array.IndexOf(byteArray, byteToFind);
-        }
+            m_log.Debug("GetTippingPointSettings");
 
-        private string GetCalledorGuid(string strDbConn)
-        {
-            string strCmd = "SELECT SYS_SystemID_Guid FROM tb_SystemInfo WITH(NOLOCK)";
-            string strRet = string.Empty;
-            System.Data.SqlTypes.SqlGuid guidGuid;
-
-            try
+            TippingPointInfo info = new TippingPointInfo();
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
             {
-                using (SqlConnection conn = new SqlConnection(strDbConn))
+                using (SqlCommand cmd = new SqlCommand(SuspiciousObjectsModule.SPs.sp_GetSuspiciousObjectDistribution, conn))
                 {
-                    using (SqlCommand cmd = new SqlCommand(strCmd, conn))
+                    cmd.CommandType = CommandType.StoredProcedure;
+                    try
                     {
-                        cmd.CommandType = CommandType.Text;
                         conn.Open();
-                        using (SqlDataReader read = cmd.ExecuteReader())
+
+                        using (SqlDataReader reader = cmd.ExecuteReader())
                         {
-                            // Only the first row is read. An empty table throws, and that
-                            // exception is logged and rethrown to the caller.
-                            if (read.Read())
+                            // When there are no settings rows, the returned info is marked as
+                            // reset with an unknown (-1) success state, so callers can tell it
+                            // apart from a stored configuration.
+                            if (reader.HasRows)
                             {
-                                guidGuid = read.GetSqlGuid(0);
+                                reader.Read();
+                                ParseTippingPointInfoFromReader(reader, ref info);
                             }
                             else
                             {
-                                throw new Exception("GetCalledorGuid: 2 Exception: Can't read CALLEDOR's GUID from tb_SystemInfo");
+                                info.BIsReset = true;
+                                info.NIsSuccess = -1;
                             }
+                        }
+                    }
+                    catch (System.Exception e)
+                    {
+                        m_log.Error(
+                            String.Format(
+                                "Exception : Can't get the TippingPointSettings : {0} information.",
+                                "MockString"),
+                            e);
+                    }
+                }
+            }
+            return info;
+        }
+
+        public string GetTippingPointSettings_Sample()
+        {
+            string val = string.Empty;
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand("sp_MockStoredProcedure", conn))
+                {
+                    cmd.CommandType = CommandType.StoredProcedure;
+
+                    try
+                    {
+                        conn.Open();
+
+                        using (SqlDataReader reader = cmd.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                            }
+                        }
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error(
+                            String.Format(
+                                "SQL Exception : Can't get the TippingPointSettings : {0} information.",
+                                "MockString"),
+                            sqle);
+                    }
+                }
+            } //end of conn
+
+            return val;
+        }
+        #endregion
+
+
+        public string GetRestApiKey()
+        {
+            string apikey = null;
+
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(SuspiciousObjectsModule.SPs.sp_QuerySystemConfiguration, conn))
+                {
+                    cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.Add("@Name", SqlDbType.NVarChar, 256).Value = CONF_NAME_API_KEY;
+
+                    try
+                    {
+                        m_log.DebugFormat("[GetRestApiKey] SQL Command: {0}", cmd.CommandText);
+
+                        conn.Open();
+
+                        using (SqlDataReader reader = cmd.ExecuteReader())
+                        {
+                            // When several rows come back, the last value wins. When there is
+                            // none, the result is null.
+                            while (reader.Read())
+                            {
+                                apikey = reader.GetString(COL_IDX_API_KEY);
+                            }
+                        }
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQL Exception", sqle);
+                    }
+                }
+            }
+
+            // The API key itself is never written to the log, only whether it is set.
+            m_log.DebugFormat("apiKey: {0}", string.IsNullOrEmpty(apikey) ? "<empty>" : "<set>");
+            return apikey;
+        }
+
+        public System.Data.SqlTypes.SqlGuid GetSourceUuid()
+        {
+            System.Data.SqlTypes.SqlGuid sourceUuid = new System.Data.SqlTypes.SqlGuid();
+
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(SuspiciousObjectsModule.SPs.sp_QuerySystemInfo, conn))
+                {
+                    cmd.CommandType = CommandType.StoredProcedure;
+
+                    try
+                    {
+                        m_log.DebugFormat("[GetSourceUuid] SQL Command: {0}", cmd.CommandText);
+
+                        conn.Open();
+
+                        using (SqlDataReader reader = cmd.ExecuteReader())
+                        {
+                            // Without a row, the default SqlGuid is returned, which is
+                            // SqlGuid.Null, and its ToString gives "Null" in the XML.
+                            while (reader.Read())
+                            {
+                                sourceUuid = reader.GetSqlGuid(COL_IDX_SOURCE_GUID);
+                            }
+                        }
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQL Exception", sqle);
+                    }
+                }
+            }
+
+            return sourceUuid;
+        }
+
+#region Rest API "/suspicious/objects/updates" related
+        public bool isIdValid(long id, ref long lMaxID)
+        {
+            bool result = false;
+            // IDENT_CURRENT reports the last identity value issued for the table in any session.
+            // That value can be higher than any row still present, because deleted rows and
+            // rolled-back inserts also consume identities.
+            string strQuery = @"SELECT IDENT_CURRENT('tb_BlacklistRestJournal')";
+
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(strQuery, conn))
+                {
+                    cmd.CommandType = System.Data.CommandType.Text;
+                    cmd.Connection = conn;
+                    cmd.CommandText = strQuery;
+
+                    try
+                    {
+                        m_log.DebugFormat("[isIdValid] SQL Command: {0}", cmd.CommandText);
+                        conn.Open();
+
+                        using (SqlDataReader reader = cmd.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                if (!Convert.IsDBNull(reader.GetValue(0)))
+                                {
+                                    // IDENT_CURRENT returns a numeric value, so it is read as a
+                                    // decimal and then narrowed to long.
+                                    lMaxID = (long)reader.GetDecimal(0);
+                                }
+                                else
+                                {
+                                    lMaxID = 0;
+                                }
+                            }
+                        }
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQL Exception", sqle);
+                    }
+                    catch (InvalidCastException e)
+                    {
+                        m_log.Error("InvalidCastException", e);
+                    }
+                }
+            }
+
+            // If the journal query fails, lMaxID keeps the value the caller passed in, and the ID
+            // is checked against that. An empty journal gives a maximum of 0, which accepts only
+            // IDs of 0 or less.
+            if (id <= lMaxID)
+            {
+                result = true;
+            }
+
+            m_log.InfoFormat("result = {0}", result);
+
+            return result;
+        }
+
+        public bool isProductExist(string strProductGuid)
+        {
+            bool result = false;
+            string strQuery = @"SELECT ID FROM tb_BlacklistRESTRegisterProductList WITH(NOLOCK) WHERE EntityID=@strProductGuid";
+
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(strQuery, conn))
+                {
+                    cmd.CommandType = System.Data.CommandType.Text;
+                    cmd.Connection = conn;
+                    cmd.CommandText = strQuery;
+                    cmd.Parameters.Add("@strProductGuid", SqlDbType.VarChar).Value = strProductGuid;
+
+                    try
+                    {
+                        m_log.DebugFormat("[isProductExist] SQL Command: {0}", cmd.CommandText);
+                        conn.Open();
+
+                        using (SqlDataReader reader = cmd.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                // GetInt64 never returns DBNull, so any row found means the
+                                // product exists. A NULL ID throws SqlNullValueException, which
+                                // neither catch block handles.
+                                if (Convert.IsDBNull(reader.GetInt64(0)))
+                                {
+                                    result = false;
+                                }
+                                else
+                                {
+                                    result = true;
+                                }
+                            }
+                        }
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQL Exception", sqle);
+                    }
+                    catch (InvalidCastException e)
+                    {
+                        m_log.Error("InvalidCastException", e);
+                    }
+                }
+            }
+
+            m_log.InfoFormat("result = {0}", result);
+
+            return result;
+        }
+
+        public string GetWhitelistVersion()
+        {
+            m_log.DebugFormat("==> GetWhitelistVersion");
+            string strResult = string.Empty;
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(@"sp_GetSOExceptionListChangeKey", conn))
+                {
+                    cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Connection = conn;
+
+                    try
+                    {
+                        conn.Open();
+                        using (SqlDataReader reader = cmd.ExecuteReader())
+                        {
+                            // Read's result is not checked, so an empty result set makes GetValue
+                            // throw. That exception is caught and logged, and the method returns
+                            // an empty string.
+                            reader.Read();
+                            if (!Convert.IsDBNull(reader.GetValue(0)))
+                            {
+                                strResult = reader["SYS_SOExceptionChangeKey"].ToString();
+                            }
+                            else
+                            {
+                                // A NULL change key is reported as "0" and not as an empty string.
+                                strResult = "0";
+                            }
+                        }
+                    }
+                    catch (System.Exception ex)
+                    {
+                        m_log.ErrorFormat("{0}\n{1}", ex.Message, ex.StackTrace);
+                    }
+                }
+            }
+
+            m_log.DebugFormat("<== GetWhitelistVersion");
+            return strResult;
+        }
+
+        public string GetWhitelists(string strClientUUID, long lngLastQueryId)
+        {
+	        m_log.DebugFormat("GetWhitelists: strClientUUID={0}, lngLastQueryId={1}", strClientUUID, lngLastQueryId);
+            string xmlBlacklist = string.Empty;
+            
+            if (!this.IsAllowTMProductToQueryBlackList())
+            {
+                // When reputation list deployment is off, products still get a well-formed reply
+                // with MoreReport=0 and an empty list in place of an error.
+                xmlBlacklist = this.BuildBlacklistXmlString(string.Empty, false, GetSourceUuid().ToString());
+            }
+            else
+            {
+                System.Data.DataTable dataTable = null;
+
+                // This sets the batch size for exception-list paging, and the MoreReport
+                // calculation in BuildWhitelistXml_SAX depends on the rows it returns.
+                Int32 iWhitelistBatchSize = 500;
+
+                const string storedProcName = @"sp_GetSOExceptionList_ForWhitelistDist";
+
+                using (SqlConnection conn = new SqlConnection(strDBConnection))
+                {
+                    using (SqlCommand cmd = new SqlCommand(storedProcName, conn))
+                    {
+                        cmd.CommandType = CommandType.StoredProcedure;
+                        // The last query ID is passed as the start index into an Int parameter, so
+                        // a value above Int32.MaxValue fails when the command runs.
+                        cmd.Parameters.Add("@StartIndex", SqlDbType.Int).Value = lngLastQueryId;
+                        cmd.Parameters.Add("@BatchSize", SqlDbType.Int).Value = iWhitelistBatchSize;
+
+                        SqlParameter lTotalWhitelistCountInDbByThisStartIndex = cmd.Parameters.Add("@Result", SqlDbType.Int);
+                        lTotalWhitelistCountInDbByThisStartIndex.Value = 0;
+                        lTotalWhitelistCountInDbByThisStartIndex.Direction = ParameterDirection.Output;
+
+                        try
+                        {
+                            m_log.DebugFormat("[GetWhitelists] SQL Command: {0}", cmd.CommandText);
+
+                            conn.Open();
+
+                            using (dataTable = new DataTable())
+                            {
+                                using (SqlDataAdapter adapter = new SqlDataAdapter(cmd))
+                                {
+                                    adapter.Fill(dataTable);
+                                    // The output parameter is read only after Fill has run the
+                                    // command. Reading it before that would still give the initial
+                                    // 0.
+                                    xmlBlacklist = this.BuildWhitelistXml_SAX(dataTable, Convert.ToInt32(lTotalWhitelistCountInDbByThisStartIndex.Value), GetSourceUuid().ToString());
+                                }
+                            }
+                        }
+                        catch (SqlException sqle)
+                        {
+                            m_log.Error("SQLException", sqle);
                         }
                     }
                 }
             }
-            catch (Exception ex)
+
+            if (!string.IsNullOrEmpty(xmlBlacklist))
             {
-                m_log.ErrorFormat("GetCalledorGuid: 1 Exception: {0}\n{1}", ex.Message, ex.StackTrace);
-                throw (ex);
-            }
-            return guidGuid.ToString();
-        }
-
-        public bool Unregister(ref uint uintRespCode, ref string srRespBody)
-        {
-            string strRestApiKey = string.Empty;
-            //-----Database connection setting
-            WebConnectionStrings wwcTmp = new WebConnectionStrings("db_CMConnectionString");
-            string strDbConn = wwcTmp.GetConnectionString();
-            //-----Prepare needed headers
-            TimeSpan tsTimeBuf = (DateTime.UtcNow) - (new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
-            string strCalledorGuid = GetCalledorGuid(strDbConn);
-
-            Dictionary<string, string> dictRestHeaders = new Dictionary<string, string>();
-            // This protocol version string is part of the signed data, so changing it changes the
-            // checksum.
-            dictRestHeaders[Header_ProtocolVersion] = "1.3";       // it means GET (leverage device forensic) + PUT (suspicious object sync)
-
-            dictRestHeaders[Header_ClientUUID] = strCalledorGuid;
-
-            dictRestHeaders[Header_Time] = Convert.ToInt32(tsTimeBuf.TotalSeconds).ToString();
-
-            dictRestHeaders[Header_Challenge] = System.Guid.NewGuid().ToString();
-            // The checksum must be computed after every other header is set and before the
-            // checksum header is added. A header added later would not be covered by it.
-            string strChecksum = GenerateHeaderChecksum(m_strRestfulApikey, dictRestHeaders);
-            dictRestHeaders[Header_Checksum] = strChecksum;
-
-            //-----Curl
-            CurlWrapper(enHTTPMethod.GET, m_strRestfulUri + "unregister", false, dictRestHeaders, string.Empty, ref uintRespCode, ref srRespBody);
-
-            SystemConfigurationXmlWrapper scwTmp = new SystemConfigurationXmlWrapper();
-            scwTmp.LoadFromFile("");
-            scwTmp.SetValueByName("m_strCalledorSoDist_HubCalledorGuid", "");
-            scwTmp.SetValueByName("m_iCalledorSoDist_edgeRegisterResult", "0");
-            return true;
-        }
-
-        /// <summary>
-        /// On success the identifier is upper-cased and written to the configuration file, then to
-        /// tb_SystemConfiguration. On failure only the configuration file is reset.
-        /// </summary>
-        private bool UpdateRegistrationResult(string strDbConn, bool bRegisterResult, string strTuid)
-        {
-            m_log.DebugFormat("[SyncSo][Update]: --> UpdateRegistrationResult (bRegisterResult={0})", bRegisterResult);
-            bool bRet = true;
-            /////----- Write register result to XML
-            try
-            {
-                SystemConfigurationXmlWrapper scwTmp = new SystemConfigurationXmlWrapper();
-                scwTmp.LoadFromFile("");
-                if (bRegisterResult)
-                {
-                    strTuid = strTuid.ToUpper();
-                    scwTmp.SetValueByName("m_strCalledorSoDist_HubCalledorGuid", strTuid);
-                    scwTmp.SetValueByName("m_iCalledorSoDist_edgeRegisterResult", "1");
-                }
-                else
-                {
-                    scwTmp.SetValueByName("m_strCalledorSoDist_HubCalledorGuid", "");
-                    scwTmp.SetValueByName("m_iCalledorSoDist_edgeRegisterResult", "0");
-                }
-                scwTmp.ClearResource();
-            }
-            catch (Exception ex)
-            {
-                bRet = false;
-                m_log.ErrorFormat("[SyncSo][Update]:UpdateRegistrationResult: Failed to write results to XML. Exception: {0}\n{1}", ex.Message, ex.StackTrace);
-            }
-            ////----- Write hub's TUID into database
-            if (bRet & bRegisterResult)
-            {
-                //--- write hub's TUID into database
-                try
-                {
-                    using (SqlConnection conn = new SqlConnection(strDbConn))
-                    using (SqlCommand cmd = new SqlCommand("UPDATE tb_SystemConfiguration SET Value = @TUID WHERE Name = 'm_strCalledorSoDist_HubCalledorGuid'", conn))
-                    {
-                        cmd.CommandType = CommandType.Text;
-                        cmd.Parameters.Add("@TUID", SqlDbType.VarChar);
-                        cmd.Parameters["@TUID"].Value = strTuid;
-                        conn.Open();
-                        // Zero rows updated is logged but not treated as an error; only exceptions
-                        // make the result false.
-                        int iNumRes = cmd.ExecuteNonQuery();
-                        m_log.DebugFormat("[SyncSo][Update]: UpdateRegistrationResult: {0} record was updated", iNumRes);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    bRet = false;
-                    m_log.ErrorFormat("[SyncSo][Update]: UpdateRegistrationResult: Write TUID to DB. Exception: {0}\n{1}", ex.Message, ex.StackTrace);
-                }
-            }
-            m_log.DebugFormat("[SyncSo][Update]: <-- UpdateRegistrationResult");
-            return bRet;
-        }
-
-        /// <summary>
-        /// Register this CALLEDOR as a edge  
-        /// </summary>
-        public bool Register(ref uint uintRespCode, ref string srRespBody)
-        {
-            m_log.DebugFormat("[SyncSo][Register]: --> Register");
-            string strRestApiKey = string.Empty;
-            bool bRet = true;
-            //-----Database connection setting
-            WebConnectionStrings wwcTmp = new WebConnectionStrings("db_CMConnectionString");
-            string strDbConn = wwcTmp.GetConnectionString();
-
-            //-----Prepare needed headers
-            TimeSpan tsTimeBuf = (DateTime.UtcNow) - (new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
-            string strCalledorGuid = GetCalledorGuid(strDbConn);
-            Dictionary<string, string> dictRestHeaders = new Dictionary<string, string>();
-            dictRestHeaders[Header_ProtocolVersion] = "1.3";       // it means GET (leverage device forensic) + PUT (suspicious object sync)
-            dictRestHeaders[Header_ProductName] = "AlmeZo Control Manager";
-            dictRestHeaders[Header_ClientHostname] = System.Environment.MachineName;
-            dictRestHeaders[Header_ClientUUID] = strCalledorGuid;
-            dictRestHeaders[Header_SourceID] = "108";
-            dictRestHeaders[Header_SourceName] = "AlmeZo Control Manager";
-            dictRestHeaders[Header_Time] = Convert.ToInt32(tsTimeBuf.TotalSeconds).ToString();
-            dictRestHeaders[Header_Challenge] = System.Guid.NewGuid().ToString();
-            string strChecksum = GenerateHeaderChecksum(m_strRestfulApikey, dictRestHeaders);
-            dictRestHeaders[Header_Checksum] = strChecksum;
-
-            bRet = CurlWrapper(enHTTPMethod.GET, m_strRestfulUri + "register", false, dictRestHeaders, string.Empty, ref uintRespCode, ref srRespBody);
-
-            m_log.DebugFormat("[SyncSo][Register]: response of register -> uintRespCode:{0}, srRespBody:{1}", uintRespCode, srRespBody);
-
-            if (bRet && uintRespCode == 200)
-            {
-                // Expect response body contains hub's CALLEDOR GUID
-                if (srRespBody.Length != 36)
-                {
-                    bRet = false;
-                    m_log.ErrorFormat("[SyncSo][Register]: The srRespBody is incorrect [{0}]. (we expect it is a hub's TUID)", srRespBody);
-                }
+                m_log.DebugFormat("[GetBlacklistFullInfo] str_xmlWhitelist: {0}", xmlBlacklist);
             }
             else
             {
-                bRet = false;
+                m_log.Debug("[GetBlacklistFullInfo] str_xmlWhitelist is null");
             }
 
-            // This runs on failure too, so a failed registration clears the stored hub identifier
-            // and resets the result flag to 0.
-            bRet &= UpdateRegistrationResult(strDbConn, bRet, srRespBody);
-            m_log.DebugFormat("[SyncSo][Register]: <-- Register (bRet={0})", bRet);
-            return bRet;
+            return xmlBlacklist;
         }
-        #region - Class members -
 
-        private EnumHubControlManagerRole currentRole = EnumHubControlManagerRole.none;
-        private string hubServerURL = string.Empty;
-        private string hubSyncPeriod = string.Empty;
+        public string GetBlacklistFullInfo(string ClientUUID, long lastQueryId)
+        {
+            m_log.DebugFormat("GetBlacklistFullInfo: lastQueryId={0}", lastQueryId);
+            string xmlBlacklist = string.Empty;
+            
+            if (!this.IsAllowTMProductToQueryBlackList())
+            {
+                xmlBlacklist = this.BuildBlacklistXmlString(string.Empty, false, GetSourceUuid().ToString());
+            }
+            else
+            {
+                System.Data.DataTable dataTable = null;
+
+                const string storedProcName = @"sp_Restful_GetBlacklistWithFullInfo";
+
+                using (SqlConnection conn = new SqlConnection(strDBConnection))
+                {
+                    using (SqlCommand cmd = new SqlCommand(storedProcName, conn))
+                    {
+                        cmd.CommandType = CommandType.StoredProcedure;
+                        cmd.Parameters.Add("@nLastQueryId", SqlDbType.BigInt).Value = lastQueryId;
+                        // Client UUIDs are lowercased so that registration, unregistration and
+                        // queries all match the same stored form. A null ClientUUID throws
+                        // NullReferenceException here, before any database call.
+                        cmd.Parameters.Add("@sClientUuid", SqlDbType.Char, 36).Value = ClientUUID.ToLower();
+
+                        SqlParameter count = cmd.Parameters.Add("@nRecordCount", SqlDbType.Int);
+                        count.Value = 0;
+                        count.Direction = ParameterDirection.Output;
+
+                        SqlParameter moreReport = cmd.Parameters.Add("@nMoreReport", SqlDbType.Bit);
+                        moreReport.Value = 0;
+                        moreReport.Direction = ParameterDirection.Output;
+
+                        try
+                        {
+                            m_log.DebugFormat("[GetBlacklistFullInfo] SQL Command: {0}", cmd.CommandText);
+
+                            conn.Open();
+
+                            using (dataTable = new DataTable())
+                            {
+                                using (SqlDataAdapter adapter = new SqlDataAdapter(cmd))
+                                {
+                                    adapter.Fill(dataTable);
+                                    // Output parameters of a stored procedure are filled in after
+                                    // the adapter has consumed the result set, so moreReport must
+                                    // be read after Fill and never before it.
+                                    xmlBlacklist = this.BuildBlacklistXml_SAX(dataTable, Convert.ToBoolean(moreReport.Value), GetSourceUuid().ToString());
+                                }
+                            }
+                        }
+                        catch (SqlException sqle)
+                        {
+                            m_log.Error("SQLException", sqle);
+                        }
+                    }
+                }
+            }
+
+            if (!string.IsNullOrEmpty(xmlBlacklist))
+            {
+                m_log.DebugFormat("[GetBlacklistFullInfo] xmlBlacklist: {0}", xmlBlacklist);
+            }
+            else
+            {
+                m_log.Debug("[GetBlacklistFullInfo] xmlBlacklist is null");
+            }
+
+            return xmlBlacklist;
+        }
+
+        public string GetBlacklist(string ClientUUID, long lastQueryId)
+        {
+            string xmlBlacklist = string.Empty;
+            
+            if (!this.IsAllowTMProductToQueryBlackList())
+            {
+                xmlBlacklist = this.BuildBlacklistXmlString(string.Empty, false, GetSourceUuid().ToString());
+            }
+            else
+            {
+                Stopwatch sw = Stopwatch.StartNew();
+                System.Data.DataTable dataTable = null;
+
+                const string storedProcName = @"sp_Restful_GetBlacklist";
+
+                using (SqlConnection conn = new SqlConnection(strDBConnection))
+                {
+                    using (SqlCommand cmd = new SqlCommand(storedProcName, conn))
+                    {
+                        cmd.CommandType = CommandType.StoredProcedure;
+                        cmd.Parameters.Add("@nLastQueryId", SqlDbType.BigInt).Value = lastQueryId;
+                        cmd.Parameters.Add("@sClientUuid", SqlDbType.Char, 36).Value = ClientUUID.ToLower();
+
+                        SqlParameter count = cmd.Parameters.Add("@nRecordCount", SqlDbType.Int);
+                        count.Value = 0;
+                        count.Direction = ParameterDirection.Output;
+
+                        SqlParameter moreReport = cmd.Parameters.Add("@nMoreReport", SqlDbType.Bit);
+                        moreReport.Value = 0;
+                        moreReport.Direction = ParameterDirection.Output;
+
+                        try
+                        {
+                            m_log.DebugFormat("[GetBlacklist] SQL Command: {0}", cmd.CommandText);
+
+                            conn.Open();
+
+                            using (dataTable = new DataTable())
+                            {
+                                using (SqlDataAdapter adapter = new SqlDataAdapter(cmd))
+                                {
+                                    adapter.Fill(dataTable);
+                                    xmlBlacklist = this.BuildBlacklistXml_SAX(dataTable, Convert.ToBoolean(moreReport.Value), GetSourceUuid().ToString());
+                                }
+                            }
+                        }
+                        catch (SqlException sqle)
+                        {
+                            m_log.Error("SQLException", sqle);
+                        }
+                    }
+                }
+            }
+
+            if (!string.IsNullOrEmpty(xmlBlacklist))
+            {
+                m_log.DebugFormat("xmlBlacklist: {0}", xmlBlacklist);
+            }
+            else
+            {
+                m_log.Debug("xmlBlacklist is null");
+            }
+
+            return xmlBlacklist;
+        }
+
+        public void RegisterProduct(string clientUuid, string productName, string hostName, string sourceId)
+        {
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(@"sp_Restful_RegisterProduct", conn))
+                {
+                    cmd.CommandType = CommandType.StoredProcedure;
+                    // The UUID is lowercased in the same way as in the query methods, so a product
+                    // registered here is found again by the list queries.
+                    cmd.Parameters.Add("@sClientUuid", SqlDbType.Char, 36).Value = clientUuid.ToLower();
+                    cmd.Parameters.Add("@sProductName", SqlDbType.NChar, 256).Value = productName;
+                    cmd.Parameters.Add("@sHostName", SqlDbType.NChar, 256).Value = hostName;
+                    cmd.Parameters.Add("@sSourceId", SqlDbType.VarChar, 16).Value = sourceId;
+
+                    try
+                    {
+                        m_log.DebugFormat("[RegisterProduct] SQL Command: {0}", cmd.CommandText);
+                        conn.Open();
+                        cmd.ExecuteNonQuery();
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQLException", sqle);
+                    }
+                }
+            }
+        }
+
+        public void UnregisterProduct(string clientUuid)
+        {
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(@"sp_Restful_UnregisterProduct", conn))
+                {
+                    cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.Add("@sClientUuid", SqlDbType.Char, 36).Value = clientUuid.ToLower();
+
+                    try
+                    {
+                        m_log.DebugFormat("[UnregisterProduct] SQL Command: {0}", cmd.CommandText);
+                        conn.Open();
+                        cmd.ExecuteNonQuery();
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQLException", sqle);
+                    }
+                }
+            }
+        }
+
+        /* SAX Style: List<Dictionary<string, string>> */
+        private string BuildBlacklistXml_SAXByListDic(List<Dictionary<string, string>> records, bool bmoreReport, string sourceUuid)
+        {
+            string xmlStr = string.Empty;
+
+            try
+            {
+                MemoryStream wrt_memoryStr = new MemoryStream();
+                using (XmlTextWriter writer = new XmlTextWriter(wrt_memoryStr, Encoding.UTF8))
+                {
+                	writer.WriteStartDocument();
+                	writer.WriteStartElement("Return");
+                	writer.WriteAttributeString("version", "1.3");
+                	writer.WriteElementString("MoreReport", bmoreReport ? "1" : "0");
+                	writer.WriteElementString("SourceUUID", sourceUuid);
+                	writer.WriteStartElement("REPORTS");
+
+                    for (int i = 0; i < records.Count; i++)
+                    {
+                		writer.WriteStartElement("REPORT");
+                        Dictionary<string, string> dic = records[i];
+                        foreach (string ky in dic.Keys)
+                        {
+                            string val = dic[ky];
+                			// Each key becomes an element name, so it must be a valid XML name or
+                			// the writer throws.
+                			writer.WriteElementString(ky, val);
+                        }
+                		writer.WriteEndElement();
+                        // Each dictionary is cleared once it has been written, so the caller's
+                        // records are emptied by this call.
+                        dic.Clear();
+                	}
+
+                	writer.WriteEndElement();
+                	writer.WriteEndElement();
+                	writer.WriteEndDocument();
+                	writer.Flush();
+
+                	using (StreamReader rdr_memoryStr = new StreamReader(wrt_memoryStr, Encoding.UTF8, true))
+                    {
+                		// Flush must come before the rewind so that all buffered output reaches
+                		// the stream. The reader detects the UTF-8 BOM the writer emits and skips
+                		// it, so the string returned starts with the XML declaration.
+                		wrt_memoryStr.Seek(0, SeekOrigin.Begin);
+                		xmlStr = rdr_memoryStr.ReadToEnd();
+                	}
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+            return xmlStr;
+        }
+
+        /* SAX Style */
+        private string BuildWhitelistXml_SAX(System.Data.DataTable dtRecords, int iTotalWhitelistCountInDb, string strSourceUuid)
+        {
+            string strResult = string.Empty;
+            bool bmoreReport = false;
+            try
+            {
+                //To know if have more records by comparing the last record id is less than the total records.
+                if (dtRecords.Rows.Count > 0)
+                {
+                    DataRow rowLastRecord = dtRecords.Rows[dtRecords.Rows.Count - 1];
+                    int intLastId= 0;
+                    if (int.TryParse(rowLastRecord["ID"].ToString(), out intLastId))
+                    {
+                        // The flag is set only when the ID of the last row in this batch is below
+                        // the total the procedure reports. For example, a last row ID of 500 and a
+                        // total of 1200 gives MoreReport=1, while a last row ID of 1200 gives 0.
+                        // If the ID column does not parse as an int, the flag stays false.
+                        bmoreReport = iTotalWhitelistCountInDb > intLastId ? true : false;
+                    }
+                }
+                MemoryStream wrt_memoryStr = new MemoryStream();
+                using (XmlTextWriter writer = new XmlTextWriter(wrt_memoryStr, Encoding.UTF8))
+                {
+                    writer.WriteStartDocument();
+                    writer.WriteStartElement("Return");
+                    writer.WriteAttributeString("version", "1.3");
+                    writer.WriteElementString("MoreReport", bmoreReport ? "1" : "0");
+                    writer.WriteElementString("SourceUUID", strSourceUuid);
+                    writer.WriteStartElement("REPORTS");
+
+                    for (int i = 0; i < dtRecords.Rows.Count; i++)
+                    {
+                        writer.WriteStartElement("REPORT");
+                        for (int j = 0; j < dtRecords.Columns.Count; j++)
+                        {
+                            string columnName = dtRecords.Columns[j].ColumnName;
+                            object val = dtRecords.Rows[i][j];
+                            // NULL columns are left out of the element entirely, not written as
+                            // empty elements, so clients must treat a missing element as no value.
+                            if (val != DBNull.Value)
+                            {
+                                writer.WriteElementString(columnName, val.ToString());
+                            }
+                        }
+                        writer.WriteEndElement();
+                    }
+
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
+                    writer.WriteEndDocument();
+                    writer.Flush();
+
+                    using (StreamReader rdr_memoryStr = new StreamReader(wrt_memoryStr, Encoding.UTF8, true))
+                    {
+                        wrt_memoryStr.Seek(0, SeekOrigin.Begin);
+                        strResult = rdr_memoryStr.ReadToEnd();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_log.Error("SQLException", ex);
+                throw ex;
+            }
+
+            return strResult;
+        }
+
+        /* SAX Style */
+        private string BuildBlacklistXml_SAX(System.Data.DataTable records, bool bmoreReport, string sourceUuid)
+        {
+            string xmlStr = string.Empty;
+
+            try
+            {
+                MemoryStream wrt_memoryStr = new MemoryStream();
+                using (XmlTextWriter writer = new XmlTextWriter(wrt_memoryStr, Encoding.UTF8))
+                {
+                	writer.WriteStartDocument();
+                	writer.WriteStartElement("Return");
+                	writer.WriteAttributeString("version", "1.3");
+                	writer.WriteElementString("MoreReport", bmoreReport ? "1" : "0");
+                	writer.WriteElementString("SourceUUID", sourceUuid);
+                	writer.WriteStartElement("REPORTS");
+
+                    for (int i = 0; i < records.Rows.Count; i++)
+                    {
+                		writer.WriteStartElement("REPORT");
+                        for (int j = 0; j < records.Columns.Count; j++)
+                        {
+                            string columnName = records.Columns[j].ColumnName;
+                            object val = records.Rows[i][j];
+                            if (val != DBNull.Value)
+                            {
+                                // Each column name becomes an element name, so result set columns
+                                // must be valid XML names.
+                                writer.WriteElementString(columnName, val.ToString());
+                            }
+                        }
+                		writer.WriteEndElement();
+                	}
+
+                	writer.WriteEndElement();
+                	writer.WriteEndElement();
+                	writer.WriteEndDocument();
+                	writer.Flush();
+
+                	using (StreamReader rdr_memoryStr = new StreamReader(wrt_memoryStr, Encoding.UTF8, true))
+                    {
+                		wrt_memoryStr.Seek(0, SeekOrigin.Begin);
+                		xmlStr = rdr_memoryStr.ReadToEnd();
+                	}
+                }
+            }
+            catch (Exception ex)
+            {
+                m_log.Error("SQLException", ex);
+                throw ex;
+            }
+
+            return xmlStr;
+        }
+
+        /* The ORIGINAL XML Style: Find strictly following XML Schema. But we do not have memory efficiency. */
+        private string BuildBlacklistXml_OriXML(System.Data.DataTable records, bool bmoreReport, string sourceUuid)
+        {
+            var result = new XmlDocument();
+            result.XmlResolver = null;
+            var root = result.DocumentElement;
+            XmlDeclaration xmldecl = result.CreateXmlDeclaration("1.0", "UTF-8", null);
+            result.AppendChild(xmldecl);
+
+            XmlElement eRoot = result.CreateElement("Return");
+            XmlAttribute version = result.CreateAttribute("version");
+            version.InnerText = "1.3";
+            eRoot.Attributes.Append(version);
+            result.AppendChild(eRoot);
+
+            XmlElement eMore = result.CreateElement("MoreReport");
+            eMore.InnerText = bmoreReport ? "1" : "0";
+            eRoot.AppendChild(eMore);
+
+            XmlElement eUuid = result.CreateElement("SourceUUID");
+            eUuid.InnerText = sourceUuid;
+            eRoot.AppendChild(eUuid);
+
+            XmlElement eReports = result.CreateElement("REPORTS");
+
+            for (int i = 0; i < records.Rows.Count; i++)
+            {
+                XmlElement eReport = result.CreateElement("REPORT");
+
+                for (int j = 0; j < records.Columns.Count; j++)
+                {
+                    XmlElement eNewTag = result.CreateElement(records.Columns[j].ColumnName);
+                    // Unlike the streaming builders, a NULL column here produces an empty element.
+                    eNewTag.InnerText = records.Rows[i][j].ToString();
+                    eReport.AppendChild(eNewTag);
+                }
+
+                eReports.AppendChild(eReport);
+            }
+
+            eRoot.AppendChild(eReports);
+
+            return result.OuterXml;
+        }
+
+        /// <summary>
+        /// The declaration, root element and version here must stay the same as those of the
+        /// streaming builders, so clients parse both replies alike. The content is appended without
+        /// escaping and must already be valid XML.
+        /// </summary>
+        private string BuildBlacklistXmlString(string content, bool bmoreReport, string sourceUuid)
+        {
+            StringBuilder sb = new StringBuilder(4096);
+            sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
+            sb.Append("<Return version=\"1.3\">");
+            sb.Append("<MoreReport>");
+            sb.Append(bmoreReport ? "1" : "0");
+            sb.Append("</MoreReport>");
+            sb.Append("<SourceUUID>");
+            sb.Append(sourceUuid);
+            sb.Append("</SourceUUID>");
+            // An empty content string gives a reply with no REPORTS element at all.
+            if (!string.IsNullOrEmpty(content))
+                sb.Append(content);
+            sb.AppendLine("</Return>");
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Every row is copied into memory before the reader closes, so callers can use the data
+        /// after the connection has been disposed. A duplicate column name keeps only the last
+        /// value.
+        /// </summary>
+        private List<Dictionary<string, object>> SqlDataReader2Dictionary(SqlDataReader reader)
+        {
+            List <Dictionary<string, object>> result = new List<Dictionary<string, object>>();
+            if (reader != null)
+            {
+                while (reader.Read())
+                {
+                    Dictionary<string, object> row = new Dictionary<string, object>();
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        row[reader.GetName(i)] = reader.GetValue(i);
+                    }
+                    result.Add(row);
+                }
+            }
+            return result;
+        }
+
+        public List<Dictionary<string, object>> GetBlacklistRestJournal(long watermark, int batchSize, int riskLevel)
+        {
+            const string strStoreProcedureName1 = @"sp_QueryBlacklistJournalByBatch";
+            List<Dictionary<string, object>> reader = null;
+
+            m_log.DebugFormat("[Tipping Point]exec sp_QueryBlacklistJournalByBatch {0}, {1}, {2}", watermark, batchSize, riskLevel);
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(strStoreProcedureName1, conn))
+                {
+                    // The connection is opened outside the try block, so a connection failure is
+                    // not logged here and goes straight to the caller.
+                    conn.Open();
+
+                    cmd.CommandType = CommandType.StoredProcedure;
+                    try
+                    {
+                        cmd.Parameters.AddWithValue("@Watermark", watermark);
+                        cmd.Parameters.AddWithValue("@BatchSize", batchSize);
+                        cmd.Parameters.AddWithValue("@RiskLevel", riskLevel);
+                        using (SqlDataReader read = cmd.ExecuteReader())
+                        {
+                            reader = SqlDataReader2Dictionary(read);
+                        }
+                    }                       
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQLException", sqle);
+                    }                   
+                }
+            }
+            // The result is null, not an empty list, when the query throws SqlException. Callers
+            // must check for null before using it.
+            return reader;
+        }
+        public void UpdateTippingPointSettingStatus(long ID, long watermark, DateTime? lastUpdateTime, bool Success)
+        {
+            const string strStoreProcedureName2 = @"sp_UpdateTippingPointRelatedStatus";
+
+            m_log.DebugFormat("[Tipping Point]exec sp_UpdateTippingPointRelatedStatus {0}, {1}, {2}, {3}", ID, watermark, lastUpdateTime, Success);
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(strStoreProcedureName2, conn))
+                {
+                    conn.Open();
+
+                    cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                    try
+                    {
+                        cmd.Parameters.AddWithValue("@ID", ID);
+                        cmd.Parameters.AddWithValue("@Watermark", watermark);
+                        if (lastUpdateTime == null)
+                        {
+                            // AddWithValue with a null value is left without a value, so the
+                            // command does not send it. If the procedure declares no default for
+                            // @LastUpdateTime, the call then fails.
+                            cmd.Parameters.AddWithValue("@LastUpdateTime", null);
+                        }
+                        else
+                        {
+                            cmd.Parameters.AddWithValue("@LastUpdateTime", lastUpdateTime);
+                        }
+                        cmd.Parameters.AddWithValue("@IsSuccess", Success);
+                        cmd.ExecuteNonQuery();
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQLException", sqle);
+                    }
+                }
+            }
+        }
+        public Dictionary<string, string> GetEnabledTippingPointTag(long ID)
+        {
+            const string strStoreProcedureName3 = @"sp_QueryEnabledTippingPointTag";
+            Dictionary<string, string> result = new Dictionary<string, string>();
+
+            m_log.DebugFormat("[Tipping Point]exec sp_QueryEnabledTippingPointTag {0}", ID);
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(strStoreProcedureName3, conn))
+                {
+                    conn.Open();
+
+                    cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                    try
+                    {
+                        cmd.Parameters.AddWithValue("@ID", ID);
+                        using (SqlDataReader read = cmd.ExecuteReader())
+                        {
+                            while (read.Read())
+                            {
+                                // Dictionary.Add throws on a duplicate AppendColumn, and
+                                // SqlException is the only exception caught here, so a repeated
+                                // column name aborts the call.
+                                result.Add(read["AppendColumn"].ToString(), read["TagName"].ToString());//ex:RiskLevel,Risk  
+                            }
+                        }    
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQLException", sqle);
+                    }
+                }
+            }
+            return result;
+        }
+
+        public List<Dictionary<string, object>> GetAllEnabledTippingPointSetting()
+        {
+            const string strStoreProcedureName4 = @"sp_QueryAllEnabledTippingPointSetting";
+            m_log.DebugFormat("[Tipping Point]exec sp_QueryAllEnabledTippingPointSetting");
+            List<Dictionary<string, object>> reader = null;
+
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(strStoreProcedureName4, conn))
+                {
+                    conn.Open();
+
+                    cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                    try
+                    {
+                        using (SqlDataReader read = cmd.ExecuteReader())
+                        {
+                            reader = SqlDataReader2Dictionary(read);
+                        }  
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQLException", sqle);
+                    }
+                }
+            }
+            // The result is null when the query fails, and an empty list when it returns no rows.
+            return reader;
+        }
+
+        /// <summary>
+        /// The columns are read by position according to enTippingPointSettings, so the stored
+        /// procedure's column order must match the order of that enum exactly. A NULL in any column
+        /// read with GetString or GetInt16 throws, except for LastUpdateTime and IsSuccess, which
+        /// are checked first.
+        /// </summary>
+        private void ParseTippingPointInfoFromReader(SqlDataReader reader, ref TippingPointInfo info)
+        {
+            //add value one by one
+            string sValue = string.Empty;
+            Int16 nValue = -1;
+
+            // The first column must still be read by position, but its value is discarded.
+            sValue = reader.GetString((int)enTippingPointSettings.DefaultServerName);
+
+            sValue = string.Empty;  //reserved for early used
+            info.StrServerName = reader.GetString((int)enTippingPointSettings.ServerAddress);
+            info.StrUserName = reader.GetString((int)enTippingPointSettings.Username);
+            info.StrPassword = reader.GetString((int)enTippingPointSettings.Password);
+
+            nValue = reader.GetInt16((int)enTippingPointSettings.IsEnable);
+            if (1 == nValue)
+                info.BEnableSendToHP = true;
+            else
+                info.BEnableSendToHP = false;  //others means false , ex : 0 & null...
+
+            info.Nriskrating = reader.GetInt16((int)enTippingPointSettings.RiskRating);
+
+            // A NULL last update time means the export has never run, so the info is flagged as
+            // reset and the time is left unset.
+            if (DBNull.Value != reader.GetValue((int)enTippingPointSettings.LastUpdateTime))
+            {
+                DateTime? blah = new DateTime?();
+                blah = reader.GetDateTime((int)enTippingPointSettings.LastUpdateTime);
+                info.DT_LastUpdateTime = blah;
+                info.BIsReset = false;
+            }
+            else
+            {
+                info.BIsReset = true;
+            }
+
+            // The success state has three values: 1 means success, 0 means any other stored value,
+            // and -1 means NULL, so a caller can tell "never ran" apart from "failed".
+            if (DBNull.Value != reader.GetValue((int)enTippingPointSettings.IsSuccess))
+            {
+                nValue = reader.GetInt16((int)enTippingPointSettings.IsSuccess);
+                if (1 == nValue)
+                    info.NIsSuccess = 1;
+                else
+                    info.NIsSuccess = 0;
+            }
+            else
+            {
+                info.NIsSuccess = -1;   //means null value
+            }
+
+            nValue = reader.GetInt16((int)enTippingPointSettings.IsEnableTagRiskRating);
+            if (1 == nValue)
+                info.BEnableTagRiskRating = true;
+            else
+                info.BEnableTagRiskRating = false;
+                       
+            info.StrTagRiskRating = reader.GetString((int)enTippingPointSettings.TagNameRiskRating);
+
+            nValue = reader.GetInt16((int)enTippingPointSettings.IsEnableTagProductName);
+            if (1 == nValue)
+                info.BEnableTagProductName = true;
+            else
+                info.BEnableTagProductName = false;
+            info.StrTagProductName = reader.GetString((int)enTippingPointSettings.TagNameProductName);
+
+
+            nValue = reader.GetInt16((int)enTippingPointSettings.IsEnableTagPublisher);
+            if (1 == nValue)
+                info.BEnableTagPublisher = true;
+            else
+                info.BEnableTagPublisher = false;
+            info.StrTagPublisher = reader.GetString((int)enTippingPointSettings.TagNamePublisher);
+
+            nValue = reader.GetInt16((int)enTippingPointSettings.IsEnableTagCategory);
+            if (1 == nValue)
+                info.BEnableTagCategory = true;
+            else
+                info.BEnableTagCategory = false;
+            info.StrTagCategory = reader.GetString((int)enTippingPointSettings.TagNameCategory);
+        }        
+
+        private bool SetAlmeZoManagedProductSettingsToDB(Dictionary<string, string> settingsDic)
+        {
+            m_log.Debug("Enter SetAlmeZoManagedProductSettingsToDB >>>");
+
+            bool isSuccess = false;
+
+            // Execute sp
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(SuspiciousObjectsModule.SPs.sp_Update_SystemConfiguration, conn))
+                {
+                    cmd.CommandType = CommandType.StoredProcedure;
+
+                    try
+                    {
+                        conn.Open();
+
+                        // Each key is written with its own call and there is no transaction. If a
+                        // key fails partway through, the keys written before it remain in place
+                        // and the exception is rethrown.
+                        foreach (string key in settingsDic.Keys)
+                        {
+                            // The same command is reused for each key, so the parameters must be
+                            // cleared first. Without this the second Add of @Name would throw
+                            // because the name is already present.
+                            cmd.Parameters.Clear();
+                            cmd.Parameters.Add(SuspiciousObjectsModule.SPInputKeys.Name, SqlDbType.NVarChar, 256).Value = key;
+                            cmd.Parameters.Add(SuspiciousObjectsModule.SPInputKeys.Value, SqlDbType.NVarChar).Value = settingsDic[key].ToString();
+
+                            cmd.ExecuteNonQuery();
+                        }
+
+                        isSuccess = true;
+                    }
+                    catch (System.Exception exp)
+                    {
+                        m_log.ErrorFormat("SetAlmeZoManagedProductSettingsToXML: Exception: {0}", exp.Message);
+
+                        throw exp;
+                    }
+                }
+            }
+
+            m_log.Debug("Leave SetAlmeZoManagedProductSettingsToDB <<<");
+            return isSuccess;
+        }
+
+        private bool SetAlmeZoManagedProductSettingsToXML(Dictionary<string, string> settingsDic)
+        {
+            m_log.Debug("Enter SetAlmeZoManagedProductSettingsToXML >>>");
+
+            bool isSuccess = false;
+
+            AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.SystemConfigurationXmlWrapper systemCfg = new XmlUtility.SystemConfigurationXmlWrapper();
+
+            ((AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.XmlWrapper)systemCfg).LoadFromFile("");
+            try
+            {
+                foreach (string key in settingsDic.Keys)
+                {
+                    systemCfg.SetValueByName(key, settingsDic[key]);
+                }
+                isSuccess = true;
+            }
+            catch (System.Exception exp)
+            {
+                m_log.ErrorFormat("SetAlmeZoManagedProductSettingsToXML: Exception: {0}", exp.Message);
+
+                throw exp;
+            }
+
+            m_log.Debug("Leave SetAlmeZoManagedProductSettingsToXML <<<");
+            return isSuccess;
+        }
+
+        private bool IsAllowTMProductToQueryBlackList()
+        {
+            m_log.Debug("Enter IsAllowTMProductToQueryBlackList >>>");
+            bool isAllowToQuery = false;
+
+            // Convert.ToBoolean parses the stored string case-insensitively as "true" or "false";
+            // any other text, such as "1", throws FormatException, and an empty string also
+            // throws. A missing row leaves the value empty, so this throws rather than returning
+            // false, and the exception reaches the list methods that call it.
+            isAllowToQuery = Convert.ToBoolean(GetAlmeZoManagedProductSettings(SuspiciousObjectsModule.SettingKeys.m_chkReputationListDeployment));
+            
+            m_log.DebugFormat("Leave IsAllowTMProductToQueryBlackList return {0} <<<", isAllowToQuery);
+
+            return isAllowToQuery;
+        }
+
+        public bool IsStillHaveProduct(string scourceID)
+        {
+            bool result = false;
+            string strQuery = @"SELECT ID FROM tb_BlacklistRESTRegisterProductList WITH(NOLOCK) WHERE SourceID=@strScourceID";
+
+            using (SqlConnection conn = new SqlConnection(strDBConnection))
+            {
+                using (SqlCommand cmd = new SqlCommand(strQuery, conn))
+                {
+                    cmd.CommandType = System.Data.CommandType.Text;
+                    cmd.Connection = conn;
+                    cmd.CommandText = strQuery;
+                    cmd.Parameters.Add("@strScourceID", SqlDbType.VarChar).Value = scourceID;
+
+                    try
+                    {
+                        m_log.DebugFormat("[isProductExist] SQL Command: {0}", cmd.CommandText);
+                        conn.Open();
+
+                        using (SqlDataReader reader = cmd.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                // As in isProductExist, any returned row counts as a product still
+                                // registered.
+                                if (Convert.IsDBNull(reader.GetInt64(0)))
+                                {
+                                    result = false;
+                                }
+                                else
+                                {
+                                    result = true;
+                                }  
+                            }
+                        }
+                    }
+                    catch (SqlException sqle)
+                    {
+                        m_log.Error("SQL Exception", sqle);
+                    }
+                    catch (InvalidCastException e)
+                    {
+                        m_log.Error("InvalidCastException", e);
+                    }
+                }
+            }
+
+            m_log.InfoFormat("result = {0}", result);
+
+            return result;
+        }
         #endregion
-        private static readonly log4net.ILog m_log = log4net.LogManager.GetLogger(typeof(CalledorSoDist));
-
-        /// <summary>
-        /// This is the default signing order when no order header is supplied. Header_LastQueryID
-        /// is listed here but is not set by Register or Unregister, so it is skipped for them.
-        /// </summary>
-        private static string[] m_strHeaderNames = {
-            Header_ProtocolVersion,
-            Header_ProductName,
-            Header_ClientHostname,
-            Header_ClientUUID,
-            Header_SourceID,
-            Header_SourceName,
-            Header_LastQueryID,
-            Header_Time,
-            Header_Challenge
-        };
-
-        /// <summary>
-        /// This is the maximum response body the write callback accepts; a larger body aborts the
-        /// transfer.
-        /// </summary>
-        private static readonly int RESP_BODY_LEN = 50000;       //! 50000 bytes for reponse body's content
-        private const int m_iDefaultsize = 4096;
-        public const string Header_ProtocolVersion = "X-DTAS-ProtocolVersion";
-        public const string Header_ProductName = "X-DTAS-ProductName";
-        public const string Header_ClientHostname = "X-DTAS-ClientHostname";
-        public const string Header_ClientUUID = "X-DTAS-ClientUUID";
-        public const string Header_SourceID = "X-DTAS-SourceID";
-        public const string Header_SourceName = "X-DTAS-SourceName";
-        public const string Header_LastQueryID = "X-DTAS-LastQueryID";
-        public const string Header_Time = "X-DTAS-Time";
-        public const string Header_Challenge = "X-DTAS-Challenge";
-        public const string Header_Checksum = "X-DTAS-Checksum";
-        public const string Header_CnC_PREFIX = "X-DTAS";
-        public const string Header_CheckSumCalculatingOrder = "X-DTAS-ChecksumCalculatingOrder";
-        private string m_strRestfulUri = string.Empty;
-        private string m_strRestfulApikey = string.Empty;
     }
 }
