@@ -1,4 +1,4 @@
-// The wizard's start state (runtime.State = (int)ACTION.INIT in Program.cs.cs), written from its callers.
+// The wizard's start state (runtime.State = (int)ACTION.INIT in MainInstaller.cs), written from its callers.
 namespace MainInstallerMBA
 {
     public enum ACTION

@@ -1,5 +1,5 @@
 // The bundle's data file BootstrapperApplicationData.xml (WiX writes it beside the BA assembly):
-// the bal conditions and the packages' display names, written from their callers (Program.cs.cs, ProgressDialog).
+// the bal conditions and the packages' display names, written from their callers (MainInstaller.cs, ProgressDialog).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Setup log housekeeping (missing from the part), written from its callers in Program.cs.cs: the Burn
+// Setup log housekeeping (missing from the part), written from its callers in MainInstaller.cs: the Burn
 // log (variable WixBundleLog) and the package logs beside it that share its name are zipped into
 // <log name>.zip when setup ends and then removed; older logs of earlier runs in the temp folder go first.
 using System;

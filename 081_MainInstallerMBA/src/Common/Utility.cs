@@ -1,5 +1,5 @@
 // MainInstallerMBA.Common.Utility: the wizard's helpers (input checks, SQL Server, IIS sites, disk,
-// registry, addresses), written from their callers in the dialogs and Program.cs.cs.
+// registry, addresses), written from their callers in the dialogs and MainInstaller.cs.
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
