@@ -61,7 +61,7 @@ namespace MainInstallerMBA.CustomDialogs
                     BootstrapperApp.Engine.Log(LogLevel.Error, string.Format(Resources.GetString("ErrMsg_InstallPath_Length_Text")));
                     // -2 marks a path rejected for length or format; -3 below marks too little
                     // disk space.
-                    Runtime.State = -2;
+                    Runtime.State = (int)ActionState.InstallPathInvliad;
                     this.Exit();
                 }
                 else
@@ -75,7 +75,7 @@ namespace MainInstallerMBA.CustomDialogs
                 if (BootstrapperApp.Command.Display != Display.Full)
                 {
                     BootstrapperApp.Engine.Log(LogLevel.Error, string.Format(Resources.GetString("ErrMsg_InstallPath_Invalid_Text")));
-                    Runtime.State = -2;
+                    Runtime.State = (int)ActionState.InstallPathInvliad;
                     this.Exit();
                 }
                 else
@@ -89,7 +89,7 @@ namespace MainInstallerMBA.CustomDialogs
                 if (BootstrapperApp.Command.Display != Display.Full)
                 {
                     BootstrapperApp.Engine.Log(LogLevel.Error, string.Format(Resources.GetString("ErrMsg_NotEnough_DiskSpace_Text")));
-                    Runtime.State = -3;
+                    Runtime.State = (int)ActionState.DiskSpaceNotEnough;
                     this.Exit();
                 }
                 else

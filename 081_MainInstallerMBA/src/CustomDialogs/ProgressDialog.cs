@@ -76,7 +76,7 @@ namespace MainInstallerMBA.CustomDialogs
 
             PassVariablesToBootstrapperEngine(Runtime);
             BootstrapperApp.Engine.Plan((Runtime.Action == LaunchAction.Uninstall) ? LaunchAction.Uninstall : LaunchAction.Install);
-            Runtime.State = 2;
+            Runtime.State = (int)ActionState.Planing;
         }
 
         private void OnPlanRelatedBundle(object sender, PlanRelatedBundleEventArgs args)
@@ -215,11 +215,11 @@ namespace MainInstallerMBA.CustomDialogs
             }
             if (args.Result == Result.Error || args.Status != 0)
             {
-                Runtime.State = -99;
+                Runtime.State = (int)ActionState.InstallFail;
                 GoFail();
                 return;
             }
-            Runtime.State = 5;
+            Runtime.State = (int)ActionState.Completed;
 
             DeleteOldUninstallRegKey();
             GoNext();
@@ -229,7 +229,7 @@ namespace MainInstallerMBA.CustomDialogs
         {
             if (args.Status >= 0)
             {
-                Runtime.State = 3;
+                Runtime.State = (int)ActionState.Applying;
                 BootstrapperApp.Engine.Apply(IntPtr.Zero);
             }
             else
@@ -240,7 +240,7 @@ namespace MainInstallerMBA.CustomDialogs
                     this.Invoke(new MethodInvoker(() => OnPlanComplete(sender, args)));
                     return;
                 }
-                Runtime.State = -99;
+                Runtime.State = (int)ActionState.InstallFail;
                 GoFail();
             }
         }

@@ -56,7 +56,7 @@ namespace MainInstallerMBA.CustomDialogs
                     BootstrapperApp.Engine.Log(LogLevel.Error, mLogText);
                     // A failed silent validation always leaves the runtime state set to -7 before
                     // exiting.
-                    Runtime.State = -7;
+                    Runtime.State = (int)ActionState.InvalidUserInfo;
                     Exit();
                     return;
                 }             
