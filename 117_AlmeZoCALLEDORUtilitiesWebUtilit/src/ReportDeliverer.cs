@@ -696,7 +696,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
 
                             // Status 110 marks a finished report, the same test GetFilePath uses;
                             // only finished reports get download links.
-                            if (iReportStatus == 110)
+                            if (iReportStatus == (Int32)InstanceStatus.Complete)
                             {
                                 if (iReportVersion != (Int32)TemplateVersion.CM50)
                                 {
@@ -773,7 +773,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                             {
                                 String id = reader.GetString(0);
                                 Int32 iReportStatus = reader.GetInt32(2);
-                                if (iReportStatus == 110)//if finish add to file list
+                                if (iReportStatus == (Int32)InstanceStatus.Complete)//if finish add to file list
                                 {
                                     //RPT.InstanceID, RPT.OutputFormat, RPT.Status
                                     String pathList = string.Empty;
