@@ -387,7 +387,7 @@ namespace AlmeZo.CALLEDOR.MDRProcessor.NET.ScheduleJobs
                         nStatus = CTIStatus.TIMEOUT;
                     }
                 }
-                else if (nRet == -2 || nRet == -1)
+                else if (nRet == (int)CloudDispatchStatus.Timeout || nRet == (int)CloudDispatchStatus.FailConnection)
                 {
                     nStatus = CTIStatus.TIMEOUT;
                     strDescription = getCommandTrackingDescription(423);
