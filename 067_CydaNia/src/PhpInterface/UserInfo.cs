@@ -1,4 +1,4 @@
-// UserInfo and GroupInfo: written from their caller (GetGroupUserInfo in PhpInterface.6.cs), which
+// UserInfo and GroupInfo: written from their caller (GetGroupUserInfo in PhpInterface.GroupsAndCMSync.cs), which
 // fills the rest and writes the array as JSON for the console.
 using CydaNia.VELNENORServer.Types;
 

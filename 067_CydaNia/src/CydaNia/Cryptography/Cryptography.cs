@@ -1,4 +1,4 @@
-// CydaNia.Cryptography: written from its callers (VELNENORClient, PhpInterface.8.cs). AES-GCM comes from
+// CydaNia.Cryptography: written from its callers (VELNENORClient, PhpInterface.GenericRequests.cs). AES-GCM comes from
 // BouncyCastle (net48 has no AesGcm class); the rest is the framework's cryptography.
 using System;
 using System.Collections.Generic;

@@ -58,7 +58,7 @@ namespace CydaNia.VELNENORServer
             [DataMember]
             public int DecompLen { set; get; }
 
-            /// <summary>The name PhpInterface.8.cs uses for the results.</summary>
+            /// <summary>The name PhpInterface.GenericRequests.cs uses for the results.</summary>
             public static class Results { public const ServerResponceResult ok = ServerResponceResult.Success; }
         }
 

@@ -1,4 +1,4 @@
-// Written from its caller (PhpInterface.4.cs): the console's user types, parsed from the names the
+// Written from its caller (PhpInterface.UsersAndDevices.cs): the console's user types, parsed from the names the
 // console sends; the numbers are those of CydaNia.VELNENORServer.Types.UserType.
 namespace CydaNia.Web
 {

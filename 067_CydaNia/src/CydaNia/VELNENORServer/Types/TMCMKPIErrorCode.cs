@@ -1,4 +1,4 @@
-// TMCMKPIErrorCode: written from its callers (KPIResultForCALLEDOR, PhpInterface.3.cs): the state of
+// TMCMKPIErrorCode: written from its callers (KPIResultForCALLEDOR, PhpInterface.KPIResults.cs): the state of
 // the KPI schedule the server reports with a KPI result.
 namespace CydaNia.VELNENORServer.Types
 {
