@@ -141,7 +141,7 @@ namespace PhpInterface
                     device.DeviceID = guid.ToString();
                     // Names run "device0", "device1" and so on, restarting at "device0" on each
                     // call.
-                    device.DeviceName = "device" + ((int) i);
+                    device.DeviceName = "device" + i;
                     device.UserID = username;
                     device.Password = passwd;
                     device.EnterpriseName = enterprise;
@@ -175,8 +175,7 @@ namespace PhpInterface
             r.DeviceName = System.Environment.MachineName;
             // The "u" format gives the universal sortable form "yyyy-MM-dd HH:mm:ssZ" in UTC.
             r.DateInstalled = System.DateTime.UtcNow.ToString("u");
-            AuthenticateUserRequest request = r;
-            string json = VELNENORClient.ConvertToJson((object) request);
+            string json = VELNENORClient.ConvertToJson(r);
             ServerResponce t = this.velnenorClient.PostUri(uri, json);
             this.checkTokenFromResponce(t);
             // A null response or any non-ok result counts as not allowed.
