@@ -107,10 +107,10 @@ namespace PhpInterface
         private byte[] GenerateHashedGuidKey(Guid guid)
         {
             byte[] destination = new byte[0x20];
-            byte[] buffer2 = guid.ToByteArray();
+            byte[] guidBytes = guid.ToByteArray();
             byte[] inputMessage = new byte[0x20];
-            Array.Copy(buffer2, 0, inputMessage, 0, 0x10);
-            Array.Copy(buffer2, 0, inputMessage, 0x10, 0x10);
+            Array.Copy(guidBytes, 0, inputMessage, 0, 0x10);
+            Array.Copy(guidBytes, 0, inputMessage, 0x10, 0x10);
             Cryptography.Sha256(inputMessage, destination);
             return destination;
         }
@@ -133,10 +133,10 @@ namespace PhpInterface
                     AesKey aesKey = new AesKey(key);
                     // Only the encrypted forms of the two random values are sent; the plain values
                     // are not kept.
-                    byte[] inputMessage = Cryptography.Random(0x20);
-                    byte[] destination = Cryptography.AesEncryptPadded(inputMessage, aesKey);
-                    byte[] buffer3 = Cryptography.Random(0x20);
-                    byte[] buffer5 = Cryptography.AesEncryptPadded(buffer3, aesKey);
+                    byte[] commKey = Cryptography.Random(0x20);
+                    byte[] encryptedCommKey = Cryptography.AesEncryptPadded(commKey, aesKey);
+                    byte[] deviceKey = Cryptography.Random(0x20);
+                    byte[] encryptedDeviceKey = Cryptography.AesEncryptPadded(deviceKey, aesKey);
                     InstallClientDevice device = new InstallClientDevice();
                     device.DeviceID = guid.ToString();
                     // Names run "device0", "device1" and so on, restarting at "device0" on each
@@ -145,8 +145,8 @@ namespace PhpInterface
                     device.UserID = username;
                     device.Password = passwd;
                     device.EnterpriseName = enterprise;
-                    device.CommEncryptionKey = destination;
-                    device.DeviceEncryptionKey = buffer5;
+                    device.CommEncryptionKey = encryptedCommKey;
+                    device.DeviceEncryptionKey = encryptedDeviceKey;
                     list.Add(device);
                     string json = VELNENORClient.ConvertToJson(list);
                     Uri uri = new Uri(this._serverAddress, "/VELNENORService/device/" + guid.ToString() + "?action=install");
