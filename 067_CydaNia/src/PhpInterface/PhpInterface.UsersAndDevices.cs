@@ -566,24 +566,23 @@ namespace PhpInterface
                 if (addResult.Count > 0)
                 {
                     responceString2 = "{\"ok\":\"1\",\"data\":[";
-                    bool allOk = false;
+                    bool anyFailed = false;
                     foreach (UserShort user in addResult)
                     {
                         if (user.ResponseCode != (int) ServerResponceResult.OperationSuccessed)
                         {
                             ret += "{\"user_id\":\"" + EscapeJsonString(user.UserID) + "\",\"error_code\":\"" + user.ResponseCode + "\"},";
-                            allOk = true;
+                            anyFailed = true;
                         }
                     }
-                    // The name allOk is actually true when at least one user failed.
-                    if(allOk)
+                    if(anyFailed)
                     {
                         ret = ret.Substring(0, ret.Length - 1);
                         responceString2 = "{\"ok\":\"0\",\"data\":[";
                     }
                     ret = ret + "]}";
                     userResult = responceString2 + ret;
-                    return !allOk;
+                    return !anyFailed;
                 }
                 // Only reached when the server returns no per-user results.
                 ret = "{\"ok\":\"1\",\"data\":[]}";
