@@ -183,7 +183,7 @@ namespace PhpInterface
             {
                 User adduser = new User
                 {
-                    UserIndex = int.Parse(userIndex[i].ToString()),
+                    UserIndex = userIndex[i],
                     UserType = userType[i],
                     PasswordType = passwdType[i],
                     ResetPassword = null
