@@ -52,8 +52,8 @@ namespace PhpInterface
                     if (responceInfo.Result == ServerResponceResult.OperationSuccessed)
                     {
                         // bool.Parse throws if the value is not "True" or "False", ignoring case.
-                        string ret1 = bool.Parse(responceInfo.Value) ? "ok" : "err";
-                        response = "{\"response_code\":\"0000\",\"response_info\":{\"status\":\"" + ret1 + "\"}}";
+                        string status = bool.Parse(responceInfo.Value) ? "ok" : "err";
+                        response = "{\"response_code\":\"0000\",\"response_info\":{\"status\":\"" + status + "\"}}";
                     }
                     else
                     {
@@ -106,8 +106,8 @@ namespace PhpInterface
                 {
                     if (responceInfo.Result == ServerResponceResult.OperationSuccessed)
                     {
-                        string ret1 = bool.Parse(responceInfo.Value) ? "ok" : "err";
-                        response = "{\"response_code\":\"0000\",\"response_info\":{\"status\":\"" + ret1 + "\"}}";
+                        string status = bool.Parse(responceInfo.Value) ? "ok" : "err";
+                        response = "{\"response_code\":\"0000\",\"response_info\":{\"status\":\"" + status + "\"}}";
                     }
                     else
                     {
@@ -156,8 +156,8 @@ namespace PhpInterface
                 {
                     if (responceInfo.Result == ServerResponceResult.OperationSuccessed)
                     {
-                        string ret1 = bool.Parse(responceInfo.Value) ? "ok" : "err";
-                        response = "{\"response_code\":\"0000\",\"response_info\":{\"status\":\"" + ret1 + "\"}}";
+                        string status = bool.Parse(responceInfo.Value) ? "ok" : "err";
+                        response = "{\"response_code\":\"0000\",\"response_info\":{\"status\":\"" + status + "\"}}";
                     }
                     else
                     {
@@ -185,8 +185,8 @@ namespace PhpInterface
             string response = string.Empty;
             // Clears every indicator of the widget. The request body is an empty JSON string,
             // because the widget is given in the query.
-            string wiget = string.Format("/VELNENORService/calledor/general/kpi?action=clean&widgetid={0}", (widgetID));
-            Uri responceUri = new Uri(_serverAddress, wiget);
+            string subUrl = string.Format("/VELNENORService/calledor/general/kpi?action=clean&widgetid={0}", (widgetID));
+            Uri responceUri = new Uri(_serverAddress, subUrl);
             if (string.IsNullOrEmpty(_token))
             {
                 response = "{\"response_code\":\"2002\",\"response_info\":null}";
@@ -201,8 +201,8 @@ namespace PhpInterface
                 {
                     if (responceInfo.Result == ServerResponceResult.OperationSuccessed)
                     {
-                        string ret1 = bool.Parse(responceInfo.Value) ? "ok" : "err";
-                        response = "{\"response_code\":\"0000\",\"response_info\":{\"status\":\"" + ret1 + "\"}}";
+                        string status = bool.Parse(responceInfo.Value) ? "ok" : "err";
+                        response = "{\"response_code\":\"0000\",\"response_info\":{\"status\":\"" + status + "\"}}";
                     }
                     else
                     {
