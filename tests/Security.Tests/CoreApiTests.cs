@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>The web app with the database answers the Core command pipeline (issue 12) asks for.</summary>
+    /// <summary>The web app with the database answers the Core command pipeline asks for.</summary>
     public class CoreApiFixture : WebAppHost, IDisposable
     {
         const string User = @"""FROM v_UserInfo"": { ""results"": [ { ""columns"": [""UserGuid nvarchar(36)"", ""UserName nvarchar(64)"", ""RoleDisplayName nvarchar(64)"",

@@ -28,7 +28,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>The Core command pipeline, part 1 (124-126, 128, 129): the response aggregator by Aggregator.json,
+    /// <summary>The Core command pipeline (124-126, 128, 129): the response aggregator by Aggregator.json,
     /// the SQL DAOs and utils against stubs/SqlServer, the four decorator stages.</summary>
     [Collection("ProductRegistry")]
     public class CoreCommandTests : IDisposable

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>The iVP parts (issue 25): RuleUpdater started as the README starts it, the 030/083 library classes, all on stubs/SqlServer.</summary>
+    /// <summary>The iVP parts: RuleUpdater started as the README starts it, the 030/083 library classes, all on stubs/SqlServer.</summary>
     [Collection("ProductRegistry")]
     public class IvpTests
     {

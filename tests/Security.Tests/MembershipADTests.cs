@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>Issue 10: the role provider (049) over the SQL Server stand-in, AD credentials (003) against slapd.</summary>
+    /// <summary>The role provider (049) over the SQL Server stand-in, AD credentials (003) against slapd.</summary>
     [Collection("ProductRegistry")]
     public class MembershipADTests : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>The console tools of issue 27, each started as the README starts it, against stubs/SqlServer.</summary>
+    /// <summary>The console tools tested here, each started as the README starts it, against stubs/SqlServer.</summary>
     [Collection("ProductRegistry")]
     public class MigrationToolsTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>The Web API back-end resources of issue 14 (053, 062, 085, 095, 107, 033) called as the web layer calls them,
+    /// <summary>The Web API back-end resources (053, 062, 085, 095, 107, 033) called as the web layer calls them,
     /// for a signed-in console user, with the SQL Server stand-in answering and SystemConfiguration.xml in the home folder.</summary>
     [Collection("ProductRegistry")]
     public class WebApiResourcesTests : IDisposable

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>Issue 15: web back-end libraries (045 ACLProvider, 066, 077, 078, 097, 145, 146) through their own classes.</summary>
+    /// <summary>Web back-end libraries (045 ACLProvider, 066, 077, 078, 097, 145, 146) through their own classes.</summary>
     [Collection("ProductRegistry")] // sets the process-wide db_CMConnectionString, as other classes of this collection do
     public class WebLibrariesBTests : StandInDatabaseTest
     {
