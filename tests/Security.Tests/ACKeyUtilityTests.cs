@@ -53,7 +53,7 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(dir, "App_Data", "StringTable.xml"), "<StringTables><Language Type=\"en-US\"><Category Type=\"SLF_PRODUCT_TVCS\"><StringTable Name=\"UiString\">"
                 + "<String ID=\"ID_ERR_LICENSE_PROFILE_UNCHANGED\" DisplayName=\"unchanged\"/><String ID=\"ID_ERR_NO_ENTRY\" DisplayName=\"no entry\"/></StringTable></Category></Language></StringTables>");
             File.WriteAllText(Path.Combine(dir, "data2.json"), Data(2, 1, false));
-            var answers = WebLibrariesBTests.AspNetDomain.Create(dir).Run(conn, () =>
+            var answers = WebBackEndLibrariesTests.AspNetDomain.Create(dir).Run(conn, () =>
             {
                 string c = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["db_CMConnectionString"].ConnectionString;
                 var skipped = new ACKeyUtility(c, "root", "AC-1", "g1").GetDeployItems().Single();

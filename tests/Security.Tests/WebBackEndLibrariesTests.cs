@@ -18,9 +18,9 @@ namespace Security.Tests
 {
     /// <summary>Web back-end libraries (045 ACLProvider, 066, 077, 078, 097, 145, 146) through their own classes.</summary>
     [Collection("ProductRegistry")] // sets the process-wide db_CMConnectionString, as other classes of this collection do
-    public class WebLibrariesBTests : StandInDatabaseTest
+    public class WebBackEndLibrariesTests : StandInDatabaseTest
     {
-        public WebLibrariesBTests() : base("weblibb-") { }
+        public WebBackEndLibrariesTests() : base("webbackend-") { }
 
         /// <summary>045: which folders a user may see, the user's permission flags, and a tree edit.</summary>
         [Fact]
