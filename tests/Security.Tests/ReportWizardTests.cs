@@ -164,8 +164,7 @@ namespace Security.Tests
             {
                 cas.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
                 {
-                    var r = request;
-                    ushort id = r.PopUInt16();
+                    ushort id = request.PopUInt16();
                     requests.Add(id);
                     response.AddUInt16((ushort)(id + 1)).AddInt32(1);
                 };
@@ -209,8 +208,7 @@ namespace Security.Tests
             {
                 server.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
                 {
-                    var r = request;
-                    ushort id = r.PopUInt16();
+                    ushort id = request.PopUInt16();
                     requests.Add(id);
                     response.AddUInt16((ushort)(id + 1)).AddInt32(0);
                 };
@@ -233,8 +231,7 @@ namespace Security.Tests
             {
                 server.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
                 {
-                    var r = request;
-                    response.AddUInt16((ushort)(r.PopUInt16() + 1)).AddInt32(0);
+                    response.AddUInt16((ushort)(request.PopUInt16() + 1)).AddInt32(0);
                 };
                 Assert.True(new CustomProfileWrapper(conn).InsertSubscription(report));
             }
@@ -259,8 +256,7 @@ namespace Security.Tests
                 smtp.StandardOutput.ReadLine();
                 ipc.IPCResponseHandler += (IPCBufferReader request, ref StreamBuffer response) =>
                 {
-                    var r = request;
-                    ushort id = r.PopUInt16();
+                    ushort id = request.PopUInt16();
                     response.AddUInt16((ushort)(id + 1)).AddUnicodeStr("<UserInfos><User Id=\"U-1\" Name=\"root\" Mail=\"root@example.test\"/></UserInfos>");
                 };
                 var deliverer = new ReportDeliverer(new ReportInstance { ID = "I-1", Name = "Weekly", Recipients = "(G)G-1", Format = OutputFormat.XML,
