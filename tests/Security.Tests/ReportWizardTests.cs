@@ -175,7 +175,7 @@ namespace Security.Tests
             }
             Assert.Contains("@id='INST-1'", Log);
             Assert.Contains("@type=2", Log);
-            Assert.Equal(new ushort[] { 5039, (ushort)CALLEDORReportServerIPC.enReportServerIPCMessage.SC_RPT_DELETE_REPORT_REQUEST }, requests);
+            Assert.Equal(new ushort[] { (ushort)CALLEDORCasProcessorIPC.CasMcpCmd.SC_CAS_QUERY_CASCADING_STATE_REQUEST, (ushort)CALLEDORReportServerIPC.enReportServerIPCMessage.SC_RPT_DELETE_REPORT_REQUEST }, requests);
         }
 
 
