@@ -14,7 +14,7 @@ namespace Security.Tests
         const string Tvcs = @"HKEY_LOCAL_MACHINE\SOFTWARE\AlmeZo\TVCS";
 
         static string TempDir() =>
-            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tools27-" + Path.GetRandomFileName())).FullName;
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "migrationtools-" + Path.GetRandomFileName())).FullName;
 
         /// <summary>Starts the SQL Server stand-in on data.json in a new folder (the product home) and points the registry at it.</summary>
         static Process StartDb(string json, out string home)
