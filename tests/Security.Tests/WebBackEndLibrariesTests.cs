@@ -292,7 +292,7 @@ namespace Security.Tests
         {
             var meta = CommonDataReturnCodeUtility.CreateMeta(CommonDataGenericError.Success);
             Assert.Equal("1", meta.Result);
-            var failed = CommonDataReturnCodeUtility.CreateMeta((CommonDataGenericError)10);
+            var failed = CommonDataReturnCodeUtility.CreateMeta(CommonDataGenericError.IncorrectInput);
             Assert.Equal("0", failed.Result);
             Assert.Equal("10", failed.ErrorCode);
         }
