@@ -14,7 +14,7 @@ namespace Security.Tests
 {
     public class XmlWrapperTests
     {
-        static string File_(string name, string xml)
+        static string WriteFile(string name, string xml)
         {
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "xmlw-" + Path.GetRandomFileName())).FullName;
             var path = Path.Combine(dir, name);
@@ -25,7 +25,7 @@ namespace Security.Tests
         [Fact]
         public void IDMappingLooksUpIdsAndNamesAlsoInHex()
         {
-            var file = File_("IDMapping.xml", "<IDMapping><Category Type='SLF_PRODUCT_TVCS'><IDMappingTable Name='ProductType'>" +
+            var file = WriteFile("IDMapping.xml", "<IDMapping><Category Type='SLF_PRODUCT_TVCS'><IDMappingTable Name='ProductType'>" +
                 "<MapItem Name='Server' ID='20' AliasName='srv'/><MapItem Name='Agent' ID='0x1F' AliasName='ag'/></IDMappingTable></Category></IDMapping>");
             var map = XmlResourceManager.GetIDMappingResource(file);
             Assert.Same(map, XmlResourceManager.GetIDMappingResource(file));
@@ -40,7 +40,7 @@ namespace Security.Tests
         [Fact]
         public void PermissionControlGivesPageElementsAndRestfulChecks()
         {
-            var file = File_("PermissionControl.xml", "<calledor><UIs><pages><page ID='7'><component elementID='btnA' type='button'/><component elementID='txt'/></page></pages></UIs>" +
+            var file = WriteFile("PermissionControl.xml", "<calledor><UIs><pages><page ID='7'><component elementID='btnA' type='button'/><component elementID='txt'/></page></pages></UIs>" +
                 "<RestfulResources><resource MenuID='7' Path='/api/x' Method='GET,POST' Action='list' PermissionCheck='True' InvokePermission='3'/></RestfulResources></calledor>");
             var pc = XmlResourceManager.GetPermissionControlResource(file);
             Assert.Equal(new[] { "btnA:button", "txt:" }, pc.GetEnabledElementsByMenuID("7").Select(e => e.elementID + ":" + e.elementType));
@@ -54,7 +54,7 @@ namespace Security.Tests
         public void PermissionControlKeepsItsDataWhileTheFileIsHalfWrittenAndReloadsOnceItIsDone()
         {
             const string xml = "<calledor><RestfulResources><resource MenuID='7' Path='/api/x' Method='GET' Action='list' PermissionCheck='True'/></RestfulResources></calledor>";
-            var file = File_("PermissionControl.xml", xml);
+            var file = WriteFile("PermissionControl.xml", xml);
             var pc = XmlResourceManager.GetPermissionControlResource(file);
             File.WriteAllText(file, xml.Substring(0, 40)); // the writer is not done yet
             Thread.Sleep(2500);
@@ -68,7 +68,7 @@ namespace Security.Tests
         [Fact]
         public void SystemConfigurationReadsAndWritesParameters()
         {
-            var file = File_("SystemConfiguration.xml", "<Document><MSG><P Name='m_strTMS_Language' Value='ja_JP'/><P Name='m_uiWebServer_Port' Value='8080'/></MSG></Document>");
+            var file = WriteFile("SystemConfiguration.xml", "<Document><MSG><P Name='m_strTMS_Language' Value='ja_JP'/><P Name='m_uiWebServer_Port' Value='8080'/></MSG></Document>");
             var cfg = new SystemConfigurationXmlWrapper();
             cfg.LoadFromFile(file);
             Assert.Equal("ja_JP", cfg.GetValueByParameterName("m_strTMS_Language"));
@@ -87,7 +87,7 @@ namespace Security.Tests
         {
             const string xml = "<StringTables><Language Type='en_US'><Category Type='SLF_PRODUCT_TVCS'><StringTable Name='UiString'><String ID='ID_A' DisplayName='Apple'/></StringTable></Category></Language>" +
                 "<Language Type='ja_JP'><Category Type='SLF_PRODUCT_TVCS'><StringTable Name='UiString'><String ID='ID_A' DisplayName='Ringo'/><String ID='ID_B' DisplayName='Budou'/></StringTable></Category></Language></StringTables>";
-            var file = File_("StringTable.xml", xml);
+            var file = WriteFile("StringTable.xml", xml);
             var st = XmlResourceManager.GetStringTableResource(file, "ja_JP");
             Assert.Equal("Ringo", st.GetDisplayNameByID("ID_A", "SLF_PRODUCT_TVCS", "UiString"));
             Assert.Equal("Apple", st.GetDisplayNameByID("ID_A", "SLF_PRODUCT_TVCS", "UiString", "en_US"));
@@ -102,21 +102,21 @@ namespace Security.Tests
         [Fact]
         public void SmallXmlHelpersReadTheirFiles()
         {
-            var audit = new AuditUserEventXmlWrapper(File_("AuditUserEventLog.xml", "<TMCM><EVENT EVENT_ID='5' EVENT_NAME='Logon' Description='Log on'/><EVENT EVENT_ID='6' Description='No name'/></TMCM>"));
+            var audit = new AuditUserEventXmlWrapper(WriteFile("AuditUserEventLog.xml", "<TMCM><EVENT EVENT_ID='5' EVENT_NAME='Logon' Description='Log on'/><EVENT EVENT_ID='6' Description='No name'/></TMCM>"));
             Assert.Equal(5, audit.GetEventIDByName("Logon"));
             Assert.Equal(-1, audit.GetEventIDByName("Other"));
             Assert.Equal("No name", audit.GetDescriptionByEventID(6));
             Assert.Equal("", audit.GetDescriptionByEventID(7));
 
-            var menu = new CCGIMenuXmlWrapper(File_("CCGIMenu.xml", "<TMCM><MENU ASP_MENU_ID='100' CCGI_MENU_ID='2' MENU_CGI='cgi/x.cgi' NeedApInfo='1'/></TMCM>"));
+            var menu = new CCGIMenuXmlWrapper(WriteFile("CCGIMenu.xml", "<TMCM><MENU ASP_MENU_ID='100' CCGI_MENU_ID='2' MENU_CGI='cgi/x.cgi' NeedApInfo='1'/></TMCM>"));
             Assert.Equal("cgi/x.cgi", menu.GetURL(2));
             Assert.True(menu.IsNeedApInfo(2));
             Assert.Equal(100, menu.GetAspPageIDByCCGIPageID(2));
 
-            XmlErrorMessageWrapper.InitErrorMessageWrapper(File_("ErrorMessage.xml", "<TMCM><ERROR ERROR_CODE='-5' Description='Denied'/></TMCM>"));
+            XmlErrorMessageWrapper.InitErrorMessageWrapper(WriteFile("ErrorMessage.xml", "<TMCM><ERROR ERROR_CODE='-5' Description='Denied'/></TMCM>"));
             Assert.Equal("Denied", XmlErrorMessageWrapper.GetErrorMessage(-5));
 
-            var meta = new LogMetaQuery(File_("Log_Meta.xml", "<document><ExtractorTypes><Type name='d' value='3'/><Type name='t' value='7'/></ExtractorTypes><Logs>" +
+            var meta = new LogMetaQuery(WriteFile("Log_Meta.xml", "<document><ExtractorTypes><Type name='d' value='3'/><Type name='t' value='7'/></ExtractorTypes><Logs>" +
                 "<Log MsgID='1725'><Processing><Parsing><ExtractorsTypeList>14 3;10</ExtractorsTypeList></Parsing></Processing></Log>" +
                 "<Log MsgID='1723'><Processing><Parsing><ExtractorsTypeList>3 5</ExtractorsTypeList></Parsing></Processing></Log><Log MsgID='9'/></Logs></document>"));
             var types = new System.Collections.Generic.List<int>();
@@ -126,7 +126,7 @@ namespace Security.Tests
             Assert.Equal(new[] { 3, 5, 10, 14 }, types.OrderBy(x => x));
 
             var au = new ActiveUpdateInfoXmlWrapper();
-            au.LoadFromFile(File_("ActiveUpdateInfo.xml", "<ActiveUpdateInfo><Component Type='Pattern' Value='0x00001234' StrMapId='PTN'/><Component Type='Engine' Value='5678' StrMapId='ENG'/></ActiveUpdateInfo>"));
+            au.LoadFromFile(WriteFile("ActiveUpdateInfo.xml", "<ActiveUpdateInfo><Component Type='Pattern' Value='0x00001234' StrMapId='PTN'/><Component Type='Engine' Value='5678' StrMapId='ENG'/></ActiveUpdateInfo>"));
             Assert.Equal("PTN", au.GetStrMapIdByComponentTypeValue("Pattern", 0x1234));
             Assert.Equal("ENG", au.GetStrMapIdByComponentTypeValue("Engine", 0x12345678));
             Assert.Null(au.GetStrMapIdByComponentTypeValue("Engine", 1));
