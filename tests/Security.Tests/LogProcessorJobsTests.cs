@@ -260,7 +260,7 @@ namespace Security.Tests
                     for (int i = 0; i < 600 && !(Array.TrueForAll(Jobs, j => log.Contains($"Scheduled job {j.Split('.')[0]} is run")) && log.Contains("[PostInstallation] Exit")); i++, Thread.Sleep(200))
                         lock (output) log = output.ToString();
                     // then a bad new engine (not a loadable library): rolled back, and the job goes on
-                    OldEngine = File_("ProductData/TMIA/TMIA.dll_OLD");
+                    OldEngine = ReadFile("ProductData/TMIA/TMIA.dll_OLD");
                     File.WriteAllText(Path.Combine(dir, "ProductData/TMIA/TMIA.dll_NEW"), "bad");
                     for (int i = 0; i < 100 && !(log.Contains(RolledBack) && log.IndexOf("Scheduled job TMIARetriver is run successfully.", log.IndexOf(RolledBack)) > 0); i++, Thread.Sleep(200))
                         lock (output) log = output.ToString();
@@ -281,7 +281,7 @@ namespace Security.Tests
 
             public string Sql => File.ReadAllText(Path.Combine(Home.Dir, "sql.txt"));
             public string Web => File.ReadAllText(Path.Combine(Home.Dir, "web.txt"));
-            public string File_(string name) => File.ReadAllText(Path.Combine(Home.Dir, name));
+            public string ReadFile(string name) => File.ReadAllText(Path.Combine(Home.Dir, name));
 
             public void Dispose()
             {
@@ -383,7 +383,7 @@ namespace Security.Tests
         {
             Assert.Contains("MigrationJobExecutor.NET.exe -f=PostInstallation.xml", run.Output);
             Assert.Contains("sp_PostInstallStep", run.Sql);
-            Assert.Contains("<CurrentJobID>-1</CurrentJobID>", run.File_("PostInstallation.xml"));
+            Assert.Contains("<CurrentJobID>-1</CurrentJobID>", run.ReadFile("PostInstallation.xml"));
         }
     }
 }
