@@ -120,7 +120,7 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
             String strExportColumns = String.Empty;
             String[] lstJsonKey;
             // Any resource type other than the user type is exported with the endpoint columns.
-            if (strResourceType == (String)ResourcetypeDef.RESOURCETYPE_USER)//"UserResource"
+            if (strResourceType == ResourcetypeDef.RESOURCETYPE_USER)//"UserResource"
             {
                 lstJsonKey = m_lstJsonKey_User;
             }
@@ -131,7 +131,7 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
             foreach (String jsonKey in lstJsonKey)
             {
                 String exportColName;
-                if (strResourceType == (String)ResourcetypeDef.RESOURCETYPE_USER)//"UserResource"
+                if (strResourceType == ResourcetypeDef.RESOURCETYPE_USER)//"UserResource"
                     exportColName = getExportColumnName_User(jsonKey);
                 else
                     exportColName = getExportColumnName_Endpoint(jsonKey);
@@ -148,7 +148,7 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET
         private int exportRows(StreamWriter sw, String strJson)
         {
             String[] lstJsonKey;
-            if (m_strResourceType == (String)ResourcetypeDef.RESOURCETYPE_USER)
+            if (m_strResourceType == ResourcetypeDef.RESOURCETYPE_USER)
             {
                 lstJsonKey = m_lstJsonKey_User;
             }
