@@ -57,7 +57,7 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
           row["PI_Name"]              = processName;
           row["PI_State"]             = 0;
           row["PI_FileName"]          = Process.GetCurrentProcess().ProcessName + ".exe";
-          row["PI_ListenPort"]        = (int)port;
+          row["PI_ListenPort"]        = port;
           row["PI_HostName"]          = hostName;
 
           procInfoTable.ProcessesInfoTable.Rows.Add(row);
@@ -69,7 +69,7 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
           rowArray[0]["PI_Name"]        = processName;
           rowArray[0]["PI_State"]       = 0;
           rowArray[0]["PI_FileName"]    = Process.GetCurrentProcess().ProcessName + ".exe";
-          rowArray[0]["PI_ListenPort"]  = (int)port;
+          rowArray[0]["PI_ListenPort"]  = port;
           rowArray[0]["PI_HostName"]    = hostName;
           procInfoTable.Update();
         }
