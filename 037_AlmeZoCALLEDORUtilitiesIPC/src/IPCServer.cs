@@ -38,7 +38,7 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
         {
             m_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
-            IPEndPoint ep = new IPEndPoint(IPAddress.Loopback, (int)port);
+            IPEndPoint ep = new IPEndPoint(IPAddress.Loopback, port);
             // Bind throws if the port is already in use, so the constructor fails.
             m_socket.Bind(ep);
             m_socket.Listen(BACKLOG);
