@@ -177,7 +177,7 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
                 request.AddInt32(nCompCount);
 
                 request.AddAnsiStr(strDownloadGUID);
-                request.AddInt32((int)nDownloadCompID);
+                request.AddInt32(nDownloadCompID);
 
                 IPCClient client = new IPCClient(m_ServerAddress, m_port);
                 byte[] bytesRead = client.Send(request);
