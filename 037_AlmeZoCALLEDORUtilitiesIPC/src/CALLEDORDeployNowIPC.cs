@@ -101,7 +101,7 @@ namespace AlmeZo.CALLEDOR.Utilities.IPC
         sbuifToAgent.AddSalt(Helper.Secret);
         sbuifToAgent.AddUInt16((ushort)CALLEDORDeployNowIPC.eMessage.SC_DEPLOY_NOW_REST_REQUEST);
         sbuifToAgent.AddInt32((int)eDeployType);
-        int deployTarget = (int)-1;
+        int deployTarget = -1;
         sbuifToAgent.AddInt32(deployTarget);
         sbuifToAgent.AddAnsiStr(strNodeInfo);
         sbuifToAgent.AddAnsiStr(strTrackingNum);
