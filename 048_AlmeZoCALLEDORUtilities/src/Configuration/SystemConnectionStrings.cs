@@ -108,7 +108,7 @@ namespace AlmeZo.CALLEDOR.Utilities.Configuration
             System.Configuration.Configuration config = System.Web.Configuration.WebConfigurationManager.OpenWebConfiguration(path);
 
             // Get the connectionStrings section.
-            ConfigurationSection csSection = (ConfigurationSection)config.GetSection("connectionStrings");
+            ConfigurationSection csSection = config.GetSection("connectionStrings");
 
             // Protecting an already protected section is skipped, so calling this twice leaves the
             // file as it is.
@@ -132,7 +132,7 @@ namespace AlmeZo.CALLEDOR.Utilities.Configuration
             System.Configuration.Configuration config = System.Web.Configuration.WebConfigurationManager.OpenWebConfiguration(path);
 
             // Get the connectionStrings section.
-            ConfigurationSection csSection = (ConfigurationSection)config.GetSection("connectionStrings");
+            ConfigurationSection csSection = config.GetSection("connectionStrings");
 
             // An unprotected or absent section is left alone, so repeated calls are harmless.
             if ((csSection != null) && (csSection.SectionInformation.IsProtected))
