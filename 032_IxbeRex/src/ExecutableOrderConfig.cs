@@ -45,7 +45,7 @@ namespace IxbeRex
 
         protected override Object GetElementKey(ConfigurationElement element)
         {
-            return (int)((Executor)element).Id;
+            return ((Executor)element).Id;
         }
     }
     public class Executor : ConfigurationElement
