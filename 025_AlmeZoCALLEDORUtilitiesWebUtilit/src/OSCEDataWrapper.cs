@@ -55,7 +55,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility
     {
       EncryptDecrypt encrypter = new EncryptDecrypt();
 
-      string userName = ((CALLEDOR_MembershipUser)editUser).UserName;
+      string userName = editUser.UserName;
       string password = String.Empty;
       string oldPassword = String.Empty;
       string entityGuid = String.Empty;
@@ -64,7 +64,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility
       {
         // AD names carry a domain prefix plus one separator character; this strips both, so it
         // assumes UserName starts with DomainName.
-        userName = ((CALLEDOR_MembershipUser)editUser).UserName.Substring(editUser.DomainName.Length + 1);
+        userName = editUser.UserName.Substring(editUser.DomainName.Length + 1);
       }
       else
       {
