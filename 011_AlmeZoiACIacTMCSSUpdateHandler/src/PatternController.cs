@@ -273,12 +273,12 @@ namespace AlmeZo.iAC.IacTMCSSUpdateHandler
                         versionModel.AirScore = version.AirScore;
                         // The usage indexer is read with fixed region keys. A version missing one
                         // of them throws, and that failure aborts the load.
-                        versionModel.GlobalUsage = (int)version.Usage["global"];
-                        versionModel.ApacUsage = (int)version.Usage["apac"];
-                        versionModel.EmeaUsage = (int)version.Usage["emea"];
-                        versionModel.LarUsage = (int)version.Usage["lar"];
-                        versionModel.JpnUsage = (int)version.Usage["jpn"];
-                        versionModel.NabuUsage = (int)version.Usage["nabu"];
+                        versionModel.GlobalUsage = version.Usage["global"];
+                        versionModel.ApacUsage = version.Usage["apac"];
+                        versionModel.EmeaUsage = version.Usage["emea"];
+                        versionModel.LarUsage = version.Usage["lar"];
+                        versionModel.JpnUsage = version.Usage["jpn"];
+                        versionModel.NabuUsage = version.Usage["nabu"];
 
                         // The application score is the maximum over its versions for each region.
                         // For example, global values of 10 and 40 give the application 40. The
