@@ -256,8 +256,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
             }
 
             tab.PrimaryKey = primaryKeyCols;
-            DataRow r = tab.Rows.Find(primaryKeyVals);
-            return r;
+            return tab.Rows.Find(primaryKeyVals);
         }
 
         internal int GetRowCount()
