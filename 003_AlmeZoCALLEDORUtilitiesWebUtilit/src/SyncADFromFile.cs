@@ -357,9 +357,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ADServices
                 setting.FailType = syncResult == true ? SyncFailType.NoFailType : SyncFailType.OUTreeSyncFail;
             }
 
-            var result = originalAdSetting.ToSmallObjectHeapList();
-
-            return result;
+            return originalAdSetting.ToSmallObjectHeapList();
         }
     }
 }
