@@ -117,8 +117,7 @@ namespace AlmeZo.CALLEDOR.Utilities.Web
       // Enlist = false keeps connections opened with this string out of any ambient
       // System.Transactions transaction, so they do not join or promote it.
       connStringBuilder.Enlist = false;
-      string connString = connStringBuilder.ConnectionString;
-      return connString;
+      return connStringBuilder.ConnectionString;
     }
 
     public void EncryptConnectionStringsSection(string path)
