@@ -363,9 +363,7 @@ namespace AlmeZo.CALLEDOR.Utilities.Web
                                                bool asc,
                                                string[] checkedlist)
         {
-            XmlDocument reVal = new XmlDocument();
-
-            return reVal;
+            return new XmlDocument();
         }
 
         /// <summary>
