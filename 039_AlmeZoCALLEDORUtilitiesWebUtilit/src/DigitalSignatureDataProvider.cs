@@ -273,9 +273,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPICryptographyUtility
 
         private RSAParameters createPrivateKey()
         {            
-            RSAParameters param = new RSAParameters();
-
-            return param;
+            return new RSAParameters();
         }
 
         private String getHashAlgorithmIdentifierOID()
