@@ -198,8 +198,7 @@ namespace AlmeZo.CALLEDOR.Utilities.Configuration
                 // Everything from the keyword on is dropped from the log, so any keys after the
                 // password are not logged either, e.g. "Server=a;Pwd=x;Database=b" logs as
                 // "Server=a;".
-                string temp = res.Substring(0, pos);
-                logger.Info(string.Format("SystemConnectionStringsEx : GetConnectionStringInfo : {0} !", temp));
+                logger.Info(string.Format("SystemConnectionStringsEx : GetConnectionStringInfo : {0} !", res.Substring(0, pos)));
             }
             else
             {
