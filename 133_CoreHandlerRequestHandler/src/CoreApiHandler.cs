@@ -1,4 +1,4 @@
-// The web start of RequestHandler.ApiEntry (written for issue 12; the host handler is not in the code): the signed-in
+// The web start of RequestHandler.ApiEntry (the host handler is not in the code): the signed-in
 // user is the console user the session holds under "TMCMRestfulServiceUser" (where the SDK services read it); a session
 // without one signs in by the web API session cookie (WebApiSessionIDHelper, as the web app's filters take it) and keeps
 // that account's console user (TMCMUserInfoService). The RequestHandler's response is written as JSON.
