@@ -173,10 +173,10 @@ namespace Core.Handler.HttpCmdHandler
         /// <summary>
         /// The third argument is the fallback int returned when the path is missing.
         /// </summary>
-        public int GetIntFromJsonObject(JObject jobj, string path, int defaultList)
+        public int GetIntFromJsonObject(JObject jobj, string path, int defaultVal)
         {
             if (!GetJsonToken(path, jobj, out JToken jToken))
-            { return defaultList; }
+            { return defaultVal; }
             return jToken.ToObject<int>();
         }
 

@@ -47,8 +47,8 @@ namespace CommonDefinition
 
         public List<string> GetStringListFromJsonObject(JObject jobj, string path, List<string> defaultList) { return Get(jobj, path, defaultList); }
         public List<int> GetIntListFromJsonObject(JObject jobj, string path, List<int> defaultList) { return Get(jobj, path, defaultList); }
-        public bool GetBoolFromJsonObject(JObject jobj, string path, bool defaultList) { return Get(jobj, path, defaultList); }
-        public int GetIntFromJsonObject(JObject jobj, string path, int defaultList) { return Get(jobj, path, defaultList); }
+        public bool GetBoolFromJsonObject(JObject jobj, string path, bool defaultVal) { return Get(jobj, path, defaultVal); }
+        public int GetIntFromJsonObject(JObject jobj, string path, int defaultVal) { return Get(jobj, path, defaultVal); }
         public string GetStringFromJsonObject(JObject jobj, string path, string defaultVal) { return Get(jobj, path, defaultVal); }
         public JArray GetJArrayFromJsonObject(JObject jobj, string path, JArray defaultVal) { return Get(jobj, path, defaultVal); }
         public JObject GetJObjectFromJsonObject(JObject jobj, string path, JObject defaultVal) { return Get(jobj, path, defaultVal); }

@@ -14,11 +14,8 @@ namespace CommonDefinition.Interface
         bool GetJsonToken(string path, JObject jsonObj, out JToken jsonToken);
         List<string> GetStringListFromJsonObject(JObject jobj, string path, List<string> defaultList);
         List<int> GetIntListFromJsonObject(JObject jobj, string path, List<int> defaultList);
-        /// <summary>
-        /// The parameter is called defaultList, but it is a single default value.
-        /// </summary>
-        bool GetBoolFromJsonObject(JObject jobj, string path, bool defaultList);
-        int GetIntFromJsonObject(JObject jobj, string path, int defaultList);
+        bool GetBoolFromJsonObject(JObject jobj, string path, bool defaultVal);
+        int GetIntFromJsonObject(JObject jobj, string path, int defaultVal);
         string GetStringFromJsonObject(JObject jobj, string path, string defaultVal);
         JArray GetJArrayFromJsonObject(JObject jobj, string path, JArray defaultVal);
         JObject GetJObjectFromJsonObject(JObject jobj, string path, JObject defaultVal);
