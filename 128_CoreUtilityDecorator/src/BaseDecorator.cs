@@ -96,7 +96,7 @@ namespace Core.Utility.Decorator
             }
             catch (Exception e)
             {
-                throw new BaseApiError(CMEFErrorCode.F7FB_7P3J_TJTT_BTQQ_9RRD_T, "Initial BaseDecorator error, failed to read config file.", e);
+                throw new BaseApiError(CMEFErrorCode.DECORATOR_CONFIG_FILE_READ_FAILURE, "Initial BaseDecorator error, failed to read config file.", e);
             }
         }
 
@@ -186,7 +186,7 @@ namespace Core.Utility.Decorator
             catch (Exception e)
             {
                 m_log.Error($"<< Exception={e}");
-                throw new BaseApiError(CMEFErrorCode.F7FB_7P3J_TJTT_BTQQ_9RRD_T, "Failed to create the config dictionary.");
+                throw new BaseApiError(CMEFErrorCode.DECORATOR_CONFIG_FILE_READ_FAILURE, "Failed to create the config dictionary.");
             }
         }
     }

@@ -71,7 +71,7 @@ namespace Core.Common.CommonDefinition.Error
         RESP_AGGREGATION = -107000,
         RespAggregationGeneralError = RESP_AGGREGATION,
         AGGREGATOR_CONFIG_FILE_READ_FAILURE = -107001,
-        F7FB_7P3J_TJTT_BTQQ_9RRD_T = CMEF_E_GENERAL_CONFIG_FILE_LOAD_FAILED,
+        DECORATOR_CONFIG_FILE_READ_FAILURE = CMEF_E_GENERAL_CONFIG_FILE_LOAD_FAILED,
         GetScanCriteriaFailed = -102003,
         DataProviderDeleteError = -105001,
         E_SCANSUMMARY_INPUTNOTMATCH = -104007,
