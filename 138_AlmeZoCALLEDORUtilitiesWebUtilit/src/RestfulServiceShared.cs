@@ -2,7 +2,7 @@
 // RestfulServiceAuthentication, RestfulServiceBaseController), 047, 086, 115, 148, 150 and 137/109
 // (PermissionControlService), with only the members they use. The response envelope of the console's
 // Web API: Meta {Result, ErrorCode, ErrorMsg}, Data, and the control object naming user, controller,
-// action and method. GeneralError also holds the members 093/061 use (branch mdr wrote them in 069).
+// action and method. GeneralError also holds the members 093/061 use.
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
