@@ -31,7 +31,7 @@ namespace AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussine
             request.Method = "POST";
             request.ContentType = "application/json";
             if (userId != null) request.Headers["X-UserGuid"] = userId;
-            byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { Url = url, TaskType = 4, IsSync = true, Payload = payload }));
+            byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { Url = url, TaskType = (int)Core.Common.CommonDefinition.Type.TaskType.V1, IsSync = true, Payload = payload }));
             using (var s = request.GetRequestStream()) s.Write(body, 0, body.Length);
             using (var response = request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream()))
