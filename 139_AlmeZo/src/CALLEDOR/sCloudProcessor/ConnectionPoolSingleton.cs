@@ -19,9 +19,9 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor
         public ConnectionPoolSingleton()
         {
             // Registry defaults apply when a value is absent: min 10, max 200, timeout 50.
-            int dbPoolMin = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", (string)"DbPoolMin", 10);
-            int dbPoolMax = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", (string)"DbPoolMax", 200);
-            int dbPoolMaxProcess = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", (string)"DbPoolMaxTimeout", 50);
+            int dbPoolMin = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", "DbPoolMin", 10);
+            int dbPoolMax = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", "DbPoolMax", 200);
+            int dbPoolMaxProcess = (int)CALLEDORRegistry.GetValue(@"\Package\CALLEDOR\LogProcessor", "DbPoolMaxTimeout", 50);
             Logger.Instance.Debug(string.Format("WEB_APP_VIRTUAL_PATH : [{0}], SYSTEM_DATABASE_CONNECTION_STRING : [{1}]", "/WebApp", "db_CMConnectionString"));
 
             IConnectionString connStr = new SystemConnectionStrings("/WebApp", "db_CMConnectionString");
