@@ -690,7 +690,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
 					{
 						cmd.CommandType = System.Data.CommandType.StoredProcedure;
 						cmd.Parameters.Add("@cmdid", System.Data.SqlDbType.Char, 36).Value = messageGuid;
-						cmd.Parameters.Add("@CT_TargetGroup", System.Data.SqlDbType.Int).Value = (int)1;
+						cmd.Parameters.Add("@CT_TargetGroup", System.Data.SqlDbType.Int).Value = 1;
 						cmd.Parameters.Add("@CT_ReceiverID", System.Data.SqlDbType.Char, 36).Value = receiverID;
 						cmd.Parameters.Add("@CT_UserAccessID", System.Data.SqlDbType.NVarChar, 33).Value = userAccessID;
 						cmd.Parameters.Add("@CT_MessageID", System.Data.SqlDbType.Int).Value = messageID;
