@@ -42,7 +42,7 @@ namespace Core.Utility.CommandUtil.Util
             // Uri.EscapeDataString rejects very long input, so the string is escaped in chunks of
             // 65519 characters; 140000 characters give divider 2, so two full chunks and a
             // remainder of 8962.
-            int divider = (int)inputString.Length / maxEncodingLength;
+            int divider = inputString.Length / maxEncodingLength;
             StringBuilder strBuilder = new StringBuilder();
             for (int i = 0; i <= divider; i++)
             {
