@@ -207,8 +207,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
 		/// </summary>
 		private static string GetCalledorHomeDirectory()
 		{
-			string home = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\AlmeZo\\TVCS", "HomeDirectory", string.Empty).ToString();
-			return home;
+			return Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\AlmeZo\\TVCS", "HomeDirectory", string.Empty).ToString();
 		}
 
 		/// <summary>
