@@ -175,8 +175,7 @@ namespace Core.Utility.ServerMsgSender
         public override async Task<bool> SendRequestAsync(AWebConnector connector)
         {
             m_log.Debug(">>");
-            var result = await connector.SendRequestAsync();
-            return result;
+            return await connector.SendRequestAsync();
         }
 
         public override void PostSendRequest(ParmDictionary parms, List<AWebConnector> connectors, out List<ParmDictionary> successResponses, out List<ParmDictionary> errorResponses)

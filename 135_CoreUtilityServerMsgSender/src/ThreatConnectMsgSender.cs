@@ -98,8 +98,7 @@ namespace Core.Utility.ServerMsgSender
         public override async Task<bool> SendRequestAsync(AWebConnector connector)
         {
             m_log.Debug(">>");
-            var result = await connector.SendRequestAsync();
-            return result;
+            return await connector.SendRequestAsync();
         }
 
         /// <summary>
