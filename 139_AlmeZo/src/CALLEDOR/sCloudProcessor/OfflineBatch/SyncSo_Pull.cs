@@ -350,8 +350,7 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
                 m_sysConfig.LoadFromFile("");
             }
 
-            string value = m_sysConfig.GetValueByParameterName(strKey).Trim();
-            return value;
+            return m_sysConfig.GetValueByParameterName(strKey).Trim();
         }
 
         private static string ReadLastQueryIdFromXml(string strKey)
