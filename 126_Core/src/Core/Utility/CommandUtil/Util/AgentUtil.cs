@@ -28,9 +28,9 @@ namespace Core.Utility.CommandUtil.Util
         {
             m_log.Debug($">> agentEntityList.count={agentEntityList.Count}");
 
-            List<EndpointInfo> endpointInfoListFromWin = GetEndpointInfoByGuidList(agentEntityList, 15, 9, null, isRBAC);
+            List<EndpointInfo> endpointInfoListFromWin = GetEndpointInfoByGuidList(agentEntityList, (int)ProductType.Win, (int)ProductVersion.Win, null, isRBAC);
             m_log.Debug($" [endpointInfoListFromWin.Count = {endpointInfoListFromWin.Count}]");
-            List<EndpointInfo> endpointInfoListFromMac = GetEndpointInfoByGuidList(agentEntityList, 31001, 9, null, isRBAC);
+            List<EndpointInfo> endpointInfoListFromMac = GetEndpointInfoByGuidList(agentEntityList, (int)ProductType.Mac, (int)ProductVersion.Mac, null, isRBAC);
             m_log.Debug($" [endpointInfoListFromMac.Count = {endpointInfoListFromMac.Count}]");
             endpointInfoListFromWin.AddRange(endpointInfoListFromMac);
 
