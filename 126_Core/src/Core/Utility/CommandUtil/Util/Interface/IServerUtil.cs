@@ -40,12 +40,12 @@ namespace Core.Utility.CommandUtil.Util.Interface
         /// <summary>
         /// The result is keyed by string. productTypeId defaults to 15.
         /// </summary>
-        Dictionary<string, ParmDictionary> GetServerListByScanSummaryId(Int64 scanSummaryId, TMCM_UserInfo userInfo, int productTypeId = 15);
+        Dictionary<string, ParmDictionary> GetServerListByScanSummaryId(Int64 scanSummaryId, TMCM_UserInfo userInfo, int productTypeId = (int)ProductType.Win);
         /// <summary>
         /// Schedule counterpart of GetServerListByScanSummaryId, with the same default
         /// productTypeId of 15.
         /// </summary>
-        Dictionary<string, ParmDictionary> GetServerListByScanScheduleId(Int64 scanScheduleId, TMCM_UserInfo userInfo, int productTypeId = 15);
+        Dictionary<string, ParmDictionary> GetServerListByScanScheduleId(Int64 scanScheduleId, TMCM_UserInfo userInfo, int productTypeId = (int)ProductType.Win);
 
         /// <summary>
         /// Current time in UTC, so stored times do not depend on the local time zone.
