@@ -194,7 +194,7 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation
             // up only once.
             List<EndpointEntity> listAgentGuid = listScanSummaryTarget.Select(x=>(string)x["agentGuid"]).Distinct().ToList().Select(x => new EndpointEntity { Guid = m_agentUtil.ConvertGuidToTuid(x) }).ToList();
 
-            List<EndpointInfo> listAgentInfo = m_agentUtil.GetEndpointInfoByGuidList(listAgentGuid, 15, 9, userInfo, true);
+            List<EndpointInfo> listAgentInfo = m_agentUtil.GetEndpointInfoByGuidList(listAgentGuid, (int)ProductType.Win, (int)ProductVersion.Win, userInfo, true);
 
             MyDictionary<string, EndpointInfo> dictAgentInfo = new MyDictionary<string, EndpointInfo>();
 
