@@ -199,7 +199,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
                         // each.
                         response.AddUInt16((ushort)SystemInternalMessage.SM_ACK_PROCESS_INFO_RESP);
                         response.AddUInt32(PID);
-                        response.AddUInt32((uint)cpuTime);
+                        response.AddUInt32(cpuTime);
                     }
                     break; 
                 case SystemInternalMessage.SM_PRODUCT_SYNCNOW_REQ:
