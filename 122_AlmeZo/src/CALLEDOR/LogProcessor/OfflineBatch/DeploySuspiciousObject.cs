@@ -613,7 +613,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
         private List<TippingPointSetting> GetAllEnabledTippingPointSetting()
         {
             List<TippingPointSetting> listRet = new List<TippingPointSetting>();
-            List<Dictionary<String, object>> listSetting = (List<Dictionary<String, object>>)m_dao.GetAllEnabledTippingPointSetting();
+            List<Dictionary<String, object>> listSetting = m_dao.GetAllEnabledTippingPointSetting();
             foreach (Dictionary<String, object> setting in listSetting)
             {
                 TippingPointSetting info = new TippingPointSetting();
