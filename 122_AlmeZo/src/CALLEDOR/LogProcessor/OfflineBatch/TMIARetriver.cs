@@ -49,27 +49,27 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             // dropped, but 1 is still returned to the engine.
             switch (iLogLevel)
             {
-                case (Int32)TMIALogLevel.TMIA_LOG_DEBUG:
+                case TMIALogLevel.TMIA_LOG_DEBUG:
                     {
                         m_log.DebugFormat(strForamt, cszModule, eErrorCode, cszMessage, cszFilename, ui32LineNo);
                         break;
                     }
-                case (Int32)TMIALogLevel.TMIA_LOG_INFO:
+                case TMIALogLevel.TMIA_LOG_INFO:
                     {
                         m_log.InfoFormat(strForamt, cszModule, eErrorCode, cszMessage, cszFilename, ui32LineNo);
                         break;
                     }
-                case (Int32)TMIALogLevel.TMIA_LOG_WARN:
+                case TMIALogLevel.TMIA_LOG_WARN:
                     {
                         m_log.WarnFormat(strForamt, cszModule, eErrorCode, cszMessage, cszFilename, ui32LineNo);
                         break;
                     }
-                case (Int32)TMIALogLevel.TMIA_LOG_ERROR:
+                case TMIALogLevel.TMIA_LOG_ERROR:
                     {
                         m_log.ErrorFormat(strForamt, cszModule, eErrorCode, cszMessage, cszFilename, ui32LineNo);
                         break;
                     }
-                case (Int32)TMIALogLevel.TMIA_LOG_FATAL:
+                case TMIALogLevel.TMIA_LOG_FATAL:
                     {
                         m_log.FatalFormat(strForamt, cszModule, eErrorCode, cszMessage, cszFilename, ui32LineNo);
                         break;
@@ -89,23 +89,23 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
             // discard; unknown levels report false.
             switch (iLogLevel)
             {
-                case (Int32)TMIALogLevel.TMIA_LOG_DEBUG:
+                case TMIALogLevel.TMIA_LOG_DEBUG:
                     {
                         return m_log.IsDebugEnabled;
                     }
-                case (Int32)TMIALogLevel.TMIA_LOG_INFO:
+                case TMIALogLevel.TMIA_LOG_INFO:
                     {
                         return m_log.IsInfoEnabled;
                     }
-                case (Int32)TMIALogLevel.TMIA_LOG_WARN:
+                case TMIALogLevel.TMIA_LOG_WARN:
                     {
                         return m_log.IsWarnEnabled;
                     }
-                case (Int32)TMIALogLevel.TMIA_LOG_ERROR:
+                case TMIALogLevel.TMIA_LOG_ERROR:
                     {
                         return m_log.IsErrorEnabled;
                     }
-                case (Int32)TMIALogLevel.TMIA_LOG_FATAL:
+                case TMIALogLevel.TMIA_LOG_FATAL:
                     {
                         return m_log.IsFatalEnabled;
                     }
