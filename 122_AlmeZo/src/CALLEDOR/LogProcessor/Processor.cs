@@ -528,7 +528,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor
         {
             //we can only show 26 categories at maximum (if there is more then 26, we return an empty string)
             if (category >= 1 && category <= 26)
-                return Convert.ToString((char)('A' + ((int)category) - 1));
+                return Convert.ToString((char)('A' + category - 1));
             else
                 return String.Empty;
         }
