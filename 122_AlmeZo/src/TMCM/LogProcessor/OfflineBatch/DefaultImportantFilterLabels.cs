@@ -343,7 +343,7 @@ namespace AlmeZo.CALLEDOR.LogProcessor.OfflineBatch
                         // JSON string, and then flattens AdvU_ADGroup. For example,
                         // [["g1"],["g2"]] becomes ["g1","g2"]. A row whose JSON lacks either key
                         // throws here.
-                        foreach (var val in (JArray)((JObject)JsonConvert.DeserializeObject<JObject>(((JObject)JsonConvert.DeserializeObject<JObject>(data.lists[i].json_stmt))["AdvSearchResource"].ToString()))["AdvU_ADGroup"])
+                        foreach (var val in (JArray)JsonConvert.DeserializeObject<JObject>(JsonConvert.DeserializeObject<JObject>(data.lists[i].json_stmt)["AdvSearchResource"].ToString())["AdvU_ADGroup"])
                         {
                             foreach (JValue item in ((JArray)val))
                             {
