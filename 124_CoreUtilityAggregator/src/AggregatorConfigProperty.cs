@@ -86,7 +86,7 @@ namespace Core.Utility.Aggregator
         /// <param name="key">Key name of propert value</param>
         public bool GetBool(string key)
         {
-            return ((JValue)m_defaultValues[(string)key]).ToObject<bool>();
+            return ((JValue)m_defaultValues[key]).ToObject<bool>();
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Core.Utility.Aggregator
         /// <param name="key">Key name of propert value</param>
         public int GetInt(string key)
         {
-            return ((JValue)m_defaultValues[(string)key]).ToObject<int>();
+            return ((JValue)m_defaultValues[key]).ToObject<int>();
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace Core.Utility.Aggregator
         /// <param name="key">Key name of propert value</param>
         public float GetFloat(string key)
         {
-            return ((JValue)m_defaultValues[(string)key]).ToObject<float>();
+            return ((JValue)m_defaultValues[key]).ToObject<float>();
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace Core.Utility.Aggregator
         /// <param name="key">Key name of propert value</param>
         public double GetDouble(string key)
         {
-            return ((JValue)m_defaultValues[(string)key]).ToObject<double>();
+            return ((JValue)m_defaultValues[key]).ToObject<double>();
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace Core.Utility.Aggregator
         /// <param name="key">Key name of propert value</param>
         public string GetString(string key)
         {
-            return ((JValue)m_defaultValues[(string)key]).ToObject<string>();
+            return ((JValue)m_defaultValues[key]).ToObject<string>();
         }
 
         /// <summary>
