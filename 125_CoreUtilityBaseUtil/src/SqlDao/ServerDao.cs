@@ -214,7 +214,7 @@ namespace Core.Utility.BaseUtil.SqlDao
                     {
                         // Only the first row is used. Any further rows the procedure returns are
                         // ignored.
-                        serverInfoDic = ParseServerInfo((DataRow)dtServerInfoByServerListId.Rows[0]);
+                        serverInfoDic = ParseServerInfo(dtServerInfoByServerListId.Rows[0]);
                     }
                     else
                     {
@@ -247,7 +247,7 @@ namespace Core.Utility.BaseUtil.SqlDao
                     if (dtServerInfoByServerId.Rows.Count > 0)
                     {
                         // Only the first matching row is read. Extra rows are ignored.
-                        serverInfoDic = ParseServerInfo((DataRow)dtServerInfoByServerId.Rows[0]);
+                        serverInfoDic = ParseServerInfo(dtServerInfoByServerId.Rows[0]);
                     }
                     else
                     {
