@@ -59,7 +59,7 @@ namespace Core.Utility.CommandUtil.Util
             JToken token = null;
             if (m_helper.GetJsonToken(key, request, out token))
             {
-                result = (List<string>)request.SelectToken(key).ToObject<List<string>>();
+                result = request.SelectToken(key).ToObject<List<string>>();
             }
 
             return result;
