@@ -31,7 +31,7 @@ namespace Core.Handler.HttpPostCmdHandler.Aggregation.CmdHandler
         /// </summary>
         public virtual JObject GetResponseWithSuccessAndFailedList(JObject request, JObject response, out Dictionary<string, JObject> AllSuccessTargetList)
         {
-            JObject responseResult = response as JObject;
+            JObject responseResult = response;
 
             Dictionary<string, JObject> AllTargetList = GetRequestAllTargetList(request);
 
