@@ -36,8 +36,8 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation.Audit
         {
             m_log.Debug($">> [{nameof(parms)}]={parms.ToString()}");
 
-            JObject request = parms.GetJObject("Request") as JObject;
-            JObject response = parms.GetJObject("Response") as JObject;
+            JObject request = parms.GetJObject("Request");
+            JObject response = parms.GetJObject("Response");
             TMCM_UserInfo userInfo = parms.GetTMCM_UserInfo("UserInfo");
 
             List<string> requestScanSummaryId = m_helper.GetScanSummaryStringValuePropListFromRequest("scanSummaryId", "Payload.scanSummaryStatusInfo", request, true);

@@ -30,7 +30,7 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation.Audit
         {
             m_log.Debug($">> [{nameof(parms)}]={parms.ToString()}");
 
-            JObject response = parms.GetJObject("Response") as JObject;
+            JObject response = parms.GetJObject("Response");
             TMCM_UserInfo userInfo = parms.GetTMCM_UserInfo("UserInfo");
 
             // One result covers the whole response, whatever number of servers took part.
