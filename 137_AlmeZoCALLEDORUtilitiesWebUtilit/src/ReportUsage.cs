@@ -173,8 +173,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                             // startrecord is 1-based and endrecord is inclusive. For example, with
                             // 10 per page on page 2, startrecord is 11 and endrecord is 20, which
                             // gives indexes 10 through 19.
-                            int i_startrecord = (int)startrecord - 1;
-                            int i_endrecord = (int)endrecord;
+                            int i_startrecord = startrecord - 1;
+                            int i_endrecord = endrecord;
                             StringBuilder sbExportContent = new StringBuilder();
 
                             for (int i = i_startrecord; i < i_endrecord; i++)
@@ -387,8 +387,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 strXmlResult += GetHeaders( headertext, headertype, no_sort, headerwidth,
                                             redirectPage, sortingcolIdx, asc, perpage);
 
-                int i_startrecord = (int)startrecord - 1;
-                int i_endrecord = (int)endrecord;
+                int i_startrecord = startrecord - 1;
+                int i_endrecord = endrecord;
                 StringBuilder sb = new StringBuilder();
                 for (int i = i_startrecord; i < i_endrecord; i++)
                 {
