@@ -74,6 +74,25 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ReportDataIsReadOnlyAsADataSet()
+        {
+            var set = new System.Data.DataSet();
+            var table = set.Tables.Add("T");
+            foreach (var column in new[] { "ExecutionDateTime", "DeviceName", "FailureCount", "LastFailDate" }) table.Columns.Add(column);
+            table.Rows.Add("", "pc1", "3", "");
+            Func<object, string> bytes = o => { var ms = new MemoryStream(); new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(ms, o); return Convert.ToBase64String(ms.ToArray()); };
+            int errorCode = 0;
+            Run($@", ""GET /VELNENORService/report/1/data?offset=0&size=65536"": {{ ""Value"": {{ ""Data"": ""{bytes(set)}"" }} }},
+  ""GET /VELNENORService/report/2/data?offset=0&size=65536"": {{ ""Value"": {{ ""Data"": ""{bytes(table)}"" }} }}", (php, url) =>
+            {
+                Assert.True(php.Connect("admin", "pw", url, "Ent", 15, null, ref errorCode));
+                Assert.True(php.GetReportDetailView(101, 1, 10));
+                Assert.Contains("\"device_name\":\"pc1\",\"attempts\":3", php.userResult);
+                Assert.Throws<System.Runtime.Serialization.SerializationException>(() => php.GetReportDetailView(101, 2, 10));
+            });
+        }
+
+        [Fact]
         public void NonAdministratorIsRefused()
         {
             int errorCode = 0;

@@ -371,7 +371,7 @@ namespace PhpInterface
             }
             if (TotalBlock != null)
             {
-                IFormatter formatter = new BinaryFormatter();
+                IFormatter formatter = new BinaryFormatter { Binder = new DataSetBinder() };
                 MemoryStream stream = new MemoryStream(TotalBlock, false);
                 DataSet ds = (DataSet)formatter.Deserialize(stream);
                 if (ds != null && ds.Tables[0] != null)
@@ -761,5 +761,27 @@ namespace PhpInterface
             return requestResult;
         }
         #endregion
+
+        /// <summary>
+        /// Binds only the types a serialized DataSet is written with, so report bytes holding any
+        /// other type are refused before it is made.
+        /// </summary>
+        private sealed class DataSetBinder : SerializationBinder
+        {
+            private static readonly Type[] s_types = { typeof(DataSet), typeof(SerializationFormat), typeof(SchemaSerializationMode),
+                typeof(PropertyCollection), typeof(Version), typeof(ArrayList), typeof(BitArray), typeof(Hashtable) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type type in s_types)
+                {
+                    if (type.FullName == typeName)
+                    {
+                        return type;
+                    }
+                }
+                throw new SerializationException("The report data holds a type a DataSet is not written with: " + typeName);
+            }
+        }
     }
 }
