@@ -128,6 +128,39 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.ADFS
                 throw new ArgumentException("No assertions in response");
             }
 
+            // The assertion counts only within its validity period (with the usual 5 minutes of
+            // clock skew) and only when each of its audience restrictions names this console, the
+            // issuer of the AuthnRequest.
+            string strAudience = GetTMCMUrl(false);
+            bool bHasAudience = false;
+            bool bValidForThisConsole = samlAssertion.Conditions != null && samlAssertion.Conditions.IsWithinTimePeriod(TimeSpan.FromMinutes(5));
+
+            if (bValidForThisConsole)
+            {
+                foreach (object condition in samlAssertion.Conditions.ConditionsList)
+                {
+                    SAML.AudienceRestriction audienceRestriction = condition as SAML.AudienceRestriction;
+
+                    if (audienceRestriction != null)
+                    {
+                        bool bListed = false;
+
+                        foreach (SAML.Audience audience in audienceRestriction.Audiences)
+                        {
+                            bListed |= string.Equals(audience.URI, strAudience, StringComparison.OrdinalIgnoreCase);
+                        }
+
+                        bHasAudience = true;
+                        bValidForThisConsole &= bListed;
+                    }
+                }
+            }
+
+            if (!bValidForThisConsole || !bHasAudience)
+            {
+                throw new ArgumentException("The SAML assertion is outside its validity period or not meant for this console.");
+            }
+
             strLogonUsername = samlAssertion.GetAttributeValue("http://schemas.microsoft.com/ws/2008/06/identity/claims/windowsaccountname");
 
             m_log.DebugFormat("{0}: samlAssertion=\n{1}", System.Reflection.MethodBase.GetCurrentMethod().Name, samlAssertion.ToXml().OuterXml);

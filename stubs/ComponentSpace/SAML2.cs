@@ -1,6 +1,6 @@
 // Stands in for ComponentSpace SAML v2.0 for .NET (commercial, licensed; not served on NuGet), with only
 // the members the product calls: the AuthnRequest sent by HTTP-POST, the SAML response received by
-// HTTP-POST, its assertions and attributes, relay-state cache and XML signature checks
+// HTTP-POST, its assertions, attributes and conditions, relay-state cache and XML signature checks
 // (System.Security.Cryptography.Xml against the given certificate).
 using System;
 using System.Collections.Generic;
@@ -87,13 +87,59 @@ namespace ComponentSpace.SAML2.Assertions
         public string Name { get; }
     }
 
+    public class Audience
+    {
+        public Audience(string uri) { URI = uri; }
+        public string URI { get; }
+    }
+
+    public class AudienceRestriction
+    {
+        public IList<Audience> Audiences { get; } = new List<Audience>();
+    }
+
+    /// <summary>The assertion's Conditions: its validity period (unbounded where an attribute is absent) and audience restrictions.</summary>
+    public class Conditions
+    {
+        public DateTime NotBefore { get; set; } = DateTime.MinValue;
+        public DateTime NotOnOrAfter { get; set; } = DateTime.MaxValue;
+        public IList<object> ConditionsList { get; } = new List<object>();
+
+        public bool IsWithinTimePeriod(TimeSpan clockSkew)
+        {
+            DateTime now = DateTime.UtcNow;
+            return (NotBefore == DateTime.MinValue || now >= NotBefore - clockSkew) && (NotOnOrAfter == DateTime.MaxValue || now < NotOnOrAfter + clockSkew);
+        }
+    }
+
     public class SAMLAssertion
     {
         private readonly XmlElement m_element;
 
-        public SAMLAssertion(XmlElement element) { m_element = element; }
+        public SAMLAssertion(XmlElement element)
+        {
+            m_element = element;
+            XmlElement conditions = null;
+            foreach (XmlNode n in element.ChildNodes)
+                if (n is XmlElement e && e.LocalName == "Conditions" && e.NamespaceURI == Saml.Assertion) conditions = e;
+            if (conditions == null) return;
+            Conditions = new Conditions();
+            if (conditions.HasAttribute("NotBefore")) Conditions.NotBefore = XmlConvert.ToDateTime(conditions.GetAttribute("NotBefore"), XmlDateTimeSerializationMode.Utc);
+            if (conditions.HasAttribute("NotOnOrAfter")) Conditions.NotOnOrAfter = XmlConvert.ToDateTime(conditions.GetAttribute("NotOnOrAfter"), XmlDateTimeSerializationMode.Utc);
+            foreach (XmlNode n in conditions.ChildNodes)
+                if (n is XmlElement e && e.LocalName == "AudienceRestriction" && e.NamespaceURI == Saml.Assertion)
+                {
+                    AudienceRestriction restriction = new AudienceRestriction();
+                    foreach (XmlNode a in e.ChildNodes)
+                        if (a is XmlElement ae && ae.LocalName == "Audience") restriction.Audiences.Add(new Audience(ae.InnerText.Trim()));
+                    Conditions.ConditionsList.Add(restriction);
+                }
+        }
 
         public XmlElement ToXml() { return m_element; }
+
+        /// <summary>The Conditions element, or null when the assertion has none.</summary>
+        public Conditions Conditions { get; }
 
         /// <summary>The first value of the named attribute, or null.</summary>
         public string GetAttributeValue(string name)

@@ -51,11 +51,13 @@ namespace Security.Tests
             return (dir, cert);
         }
 
-        static string SignedResponse(X509Certificate2 cert, string account)
+        static string SignedResponse(X509Certificate2 cert, string account, double hours = 1, string audience = "https://cm.example.test")
         {
             var doc = new XmlDocument { PreserveWhitespace = true };
+            Func<double, string> at = h => XmlConvert.ToString(DateTime.UtcNow.AddHours(h), XmlDateTimeSerializationMode.Utc);
             doc.LoadXml("<samlp:Response xmlns:samlp='urn:oasis:names:tc:SAML:2.0:protocol' xmlns:saml='urn:oasis:names:tc:SAML:2.0:assertion' ID='_r1' Version='2.0'>" +
                 "<samlp:Status><samlp:StatusCode Value='urn:oasis:names:tc:SAML:2.0:status:Success'/></samlp:Status><saml:Assertion ID='_a1' Version='2.0'>" +
+                $"<saml:Conditions NotBefore='{at(hours - 1)}' NotOnOrAfter='{at(hours)}'><saml:AudienceRestriction><saml:Audience>{audience}</saml:Audience></saml:AudienceRestriction></saml:Conditions>" +
                 $"<saml:AttributeStatement><saml:Attribute Name='{WindowsAccountName}'><saml:AttributeValue>{account}</saml:AttributeValue></saml:Attribute></saml:AttributeStatement>" +
                 "</saml:Assertion></samlp:Response>");
             var assertion = (XmlElement)doc.DocumentElement.LastChild;
@@ -96,6 +98,14 @@ namespace Security.Tests
 
             Assert.Equal("relay-1", Post(dir, SignedResponse(cert, @"CORP\alice"), "relay-1", out string user));
             Assert.Equal(@"CORP\alice", user);
+        }
+
+        [Fact]
+        public void AnExpiredOrMisdirectedAssertionIsRefused()
+        {
+            var (dir, cert) = Setup();
+            Assert.Throws<ArgumentException>(() => Post(dir, SignedResponse(cert, @"CORP\alice", hours: -1), "r", out string user));
+            Assert.Throws<ArgumentException>(() => Post(dir, SignedResponse(cert, @"CORP\alice", audience: "https://other.example.test"), "r", out string user));
         }
 
         [Fact]
