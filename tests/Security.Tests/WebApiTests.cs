@@ -122,6 +122,8 @@ namespace Security.Tests
             Assert.Contains("dbo.sp_UDSO_AddUserDefinedSO @UserGuid='11111111-1111-1111-1111-111111111111', @Type=1, @Content='http://bad.example/x', @Notes='n1', @ScanAction=4", web.SqlLog);
             (status, body) = web.Send("PUT", "/api/v1/SuspiciousObjects/UserDefinedSO/", "{\"param\":{\"type\":\"file_sha1\",\"content\":\"123\",\"scan_action\":\"quarantine\"}}", session: true);
             Assert.Equal((200, 0, 501), (status, (int)JObject.Parse(body)["Meta"]["Result"], (int)JObject.Parse(body)["Meta"]["ErrorCode"]));   // MSG_RET_USERID_ERROR
+            (status, body) = web.Send("PUT", "/api/v1/SuspiciousObjects/UserDefinedSO/", "{\"param\":{\"type\":\"url\",\"content\":\"http://bad.example/y\",\"scan_action\":null}}", session: true);
+            Assert.Equal((200, 0, 501), (status, (int)JObject.Parse(body)["Meta"]["Result"], (int)JObject.Parse(body)["Meta"]["ErrorCode"]));   // a null scan_action
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
 
         /// <summary>
         /// The order matters: type is checked first, so content is only matched against a type that
-        /// passed the length check. Null type or scan_action throws at ToLower here.
+        /// passed the length check. A null type throws at ToLower here; a null scan_action fails below.
         /// </summary>
         public bool UDSOFiledValidate(UDSOEntity udso)
         {
@@ -32,7 +32,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.RESTful.Bussiness
             {
                 return false;
             }
-            if(!UDSOFiledValidateScanAction(udso.type.ToLower(), udso.scan_action.ToLower()))
+            if(!UDSOFiledValidateScanAction(udso.type.ToLower(), udso.scan_action?.ToLower()))
             {
                 return false;
             }
