@@ -137,8 +137,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIADWidgetSettingUtility
             m_log.DebugFormat("{0}: >>>> Enter {1}.{2}", m_strDbgName, this.GetType().Name, MethodBase.GetCurrentMethod().Name);
             string strSubnetInXML = string.Empty;
             ADWidgetSettingGenericError eRet = ComposeSubnetListInXML(siteInfo, ref strSubnetInXML);
-            // Audit logging further down runs whether or not composition succeeded, so a rejected
-            // subnet list is still logged as a successful add.
+            // Only a site that was created is audited as added; a rejected subnet list creates none.
             if (ADWidgetSettingGenericError.Success == eRet)
             {
                 m_log.DebugFormat("{0}: AddCustomSite: strSubnetInXML={1}", m_strDbgName, strSubnetInXML);
@@ -154,8 +153,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIADWidgetSettingUtility
                     dbCommand.Parameters.Add("@LogonUserGuid", SqlDbType.Char, 36).Value = m_strUserGuid;
                     dbCommand.ExecuteNonQuery();
                 }
+                AuditUtilityModule.AuditUserLog(m_webConnStr.GetConnectionString(), m_objUser.UserName, m_objUser.ADGroupName, m_objUser.UserGuid, enAuditEventID.Site_Custom_List_Add, enUserOperationResult.Succeed, siteInfo.SiteName);
             }
-            AuditUtilityModule.AuditUserLog(m_webConnStr.GetConnectionString(), m_objUser.UserName, m_objUser.ADGroupName, m_objUser.UserGuid, enAuditEventID.Site_Custom_List_Add, enUserOperationResult.Succeed, siteInfo.SiteName);
             m_log.DebugFormat("{0}: <<<< Leave {1}.{2}", m_strDbgName, this.GetType().Name, MethodBase.GetCurrentMethod().Name);
             return eRet;
         }

@@ -76,6 +76,9 @@ namespace Security.Tests
             Assert.Equal("L1", (string)labels[0]["Label"]);
             Assert.Equal("", (string)labels[0]["Note"]);
             Assert.Contains("@Inticator=3, @IsGlobal=1", Log);
+            var site = new AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPIADWidgetSettingUtility.DataModels.Site { SiteName = "Lab", Subnets = new System.Collections.Generic.List<string> { "10.0.0.0" } };
+            Assert.Equal(ADWidgetSettingGenericError.IncorrectParameter, db.AddCustomSite(site));
+            Assert.DoesNotContain("sp_InsertAuditUserEvent", Log);   // no site, no audited add
         }
 
         /// <summary>078: a table configured for log maintenance, and a visible log item by type.</summary>
