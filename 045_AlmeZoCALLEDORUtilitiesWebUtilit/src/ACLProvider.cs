@@ -1210,6 +1210,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities
             {
                 m_logger.ErrorFormat("SqlException={0}", e.Message);
                 m_logger.Error(" Update product permission error !.");
+                throw;
             }
             finally
             {

@@ -57,6 +57,10 @@ namespace Security.Tests
             Assert.Contains("BULK #TempEntityList: 1 rows ('G1'", Log);
             Assert.Contains("sp_InsertProductResource @AccountGuid='U1', @Permission=5", Log);
             Assert.Contains("COMMIT TRANSACTION", Log);
+            // a failed rebuild reaches the caller, which rolls the new account back
+            File.WriteAllText(Path.Combine(dir, "data.json"), File.ReadAllText(Path.Combine(dir, "data.json")).Replace(@"""sp_InsertProductResource"": {}", @"""sp_InsertProductResource"": { ""error"": ""x"" }"));
+            Assert.Throws<System.Data.SqlClient.SqlException>(() => new ACLProvider(ACLProvider.ACLProviderType.DATABASE).UpdateUserResourcePermission("U2", new[] { "G1" }, 5, conn, folders));
+            Assert.EndsWith("ROLLBACK TRANSACTION", Log.TrimEnd());   // the delete is undone with the rest
         }
 
         /// <summary>145: the AD site list and the compliance exception labels from the database.</summary>
