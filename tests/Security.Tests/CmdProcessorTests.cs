@@ -127,6 +127,19 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AFailedAdvancedSearchMarksTheJobError()
+        {
+            string data = Path.Combine(host.Dir, "data.json"), old = File.ReadAllText(data);
+            File.WriteAllText(data, old.Replace(@"""procedures"": {", @"""procedures"": { ""sp_CmdInventory_DoAdvSearch"": { ""error"": ""timeout"" },"));
+            try
+            {
+                string jobId = NewSearch();
+                Assert.Contains("@Status='6', @JobID='" + jobId, Until(() => host.SqlLog, l => l.Contains("@JobID='" + jobId + "'") && l.Contains("UPDATE tb_CmdJobList")));
+            }
+            finally { File.WriteAllText(data, old); }
+        }
+
+        [Fact]
         public void QueryJobProgressAndQueryJobGiveTheRowsOfTheSearch()
         {
             string jobId = NewSearch();

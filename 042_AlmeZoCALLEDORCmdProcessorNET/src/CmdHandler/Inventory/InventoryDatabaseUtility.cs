@@ -138,8 +138,8 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET.CmdHandler.Inventory
 
         /// <summary>
         /// Runs the advanced search inside the database, which writes its results to the scope and
-        /// count tables named by the caller. The returned string is always empty, and failures are
-        /// only logged.
+        /// count tables named by the caller. The returned string is always empty; failures are
+        /// logged and rethrown, so the caller marks the job as failed.
         /// </summary>
         public string DoInventoryAdvSearch(
             string strUserGuid,
@@ -207,13 +207,13 @@ namespace AlmeZo.CALLEDOR.CmdProcessor.NET.CmdHandler.Inventory
                         {
                             m_log.ErrorFormat("{0}: {1}: SQL Exception from sp_CmdInventory_DoAdvSearch: {2}",
                                 m_Mod, MethodInfo.GetCurrentMethod().Name, sqlEx.Message);
-                            break;
+                            throw;
                         }
                         catch (Exception ex)
                         {
                             m_log.ErrorFormat("{0}: {1}: Exception: {2}",
                                 m_Mod, MethodInfo.GetCurrentMethod().Name, ex.Message);
-                            break;
+                            throw;
                         }
                     }
                 }
