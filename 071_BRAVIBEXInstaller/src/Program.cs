@@ -135,15 +135,15 @@ namespace BRAVIBEXInstaller
                         log.ErrorFormat("ExecuteCommand: Command error: \n{0}", sbError.ToString());
                     }
 
-                    // Polls every second with no timeout until the setup writes Status 999 under
-                    // BRAVIBEX_REG_ROOT, the path passed to it as STATUSKEYPATH; if setup fails and
-                    // never writes that value, this loop never ends.
-                    while (!CheckBRAVIBEXInstallStatus())
+                    // Polls every second until the setup writes Status 999 under BRAVIBEX_REG_ROOT,
+                    // the path passed to it as STATUSKEYPATH; a setup that exited with a failure
+                    // code ends the wait, and the install then succeeded only if Status is 999.
+                    while (errcode == 0 && !CheckBRAVIBEXInstallStatus())
                     {
                         Thread.Sleep(1000);
                     }
 
-                    isInstallSuccess = true;
+                    isInstallSuccess = CheckBRAVIBEXInstallStatus();
 
                 }
                 else

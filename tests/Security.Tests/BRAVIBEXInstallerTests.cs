@@ -28,6 +28,22 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AFailedSetupEndsTheWaitForStatus999()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bravibex-" + Path.GetRandomFileName())).FullName;
+            var app = Directory.CreateDirectory(Path.Combine(dir, "app")).FullName;
+            foreach (var f in new[] { "BRAVIBEXInstaller.exe", "BRAVIBEXInstaller.exe.config", "INIFileParser.dll", "log4net.dll", "libBRAVIBEXCfgApi.so", "Setup.exe" })
+                File.Copy(Path.Combine(ProgramRunner.Root, "bin", f), Path.Combine(app, f));
+            File.WriteAllText(Path.Combine(app, "PackVersion.ini"), "[BRAVIBEX_VERSION]\nVersion=1.2\nBuild=3456\n");
+            Registry.LocalMachine.DeleteSubKeyTree(StatusKey, false);
+            // The install folder can't be made under a file, so the setup exits with 1 and writes no Status.
+            var (_, output) = ProgramRunner.Run(Path.Combine(app, "BRAVIBEXInstaller.exe"), $"\"InstallPath={Path.Combine(app, "PackVersion.ini", "x")}\"", workDir: dir, timeoutMs: 30000);
+
+            Assert.Contains("Command error code: 1", output);
+            Assert.Contains("End Install BRAVIBEX", output);
+        }
+
+        [Fact]
         public void MissingPackVersionIniIsLoggedAndNothingRuns()
         {
             var installPath = Path.Combine(Path.GetTempPath(), "bravibex-" + Path.GetRandomFileName());
