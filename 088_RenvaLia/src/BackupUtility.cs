@@ -112,6 +112,8 @@ namespace RenvaLia
                     m_log.ErrorFormat("StartBackup: Fail to upload '{0}' to Azure storage container '{1}'", m_Settings.ZipFileName, m_Settings.ContainerName);
                     return false;
                 }
+                // Remove backup temp directory: its Web.config copy holds the decrypted identity section.
+                Directory.Delete(m_Settings.BackupTempDir, true);
             }
             catch (Exception e)
             {

@@ -145,6 +145,7 @@ namespace Security.Tests
 
             Assert.True(code == 0, o);
             Assert.False(File.Exists(zip));   // removed once uploaded
+            Assert.False(Directory.Exists(Path.Combine(home, "temp")));   // with the decrypted Web.config copy
             Microsoft.WindowsAzure.Storage.CloudStorageAccount.Parse(storage).CreateCloudBlobClient().GetContainerReference("settings")
                 .GetBlockBlobReference("backup.zip").DownloadToFile(zip, FileMode.Create);
             using (var archive = ZipFile.OpenRead(zip))
