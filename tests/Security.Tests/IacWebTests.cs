@@ -243,5 +243,18 @@ namespace Security.Tests
             Assert.Empty(r["Data"]["data"]["01-01"]);
             Assert.Contains("OSCE_iAC.sp_GetBlockedApplication @RFKEY=NULL, @UserGuid=", web.SqlLog);
         }
+
+        [Fact]
+        public void ARequestKeepsItsUserWhileAnotherRequestStarts()
+        {
+            var alice = new AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared.TMCM_UserInfo { userGuid = "A" };
+            using (new AlmeZo.TMCM.SDK.OSCE_iAC.CategoryRouting(alice))
+            {
+                var other = new System.Threading.Thread(() => new AlmeZo.TMCM.SDK.OSCE_iAC.CategoryRouting(new AlmeZo.TMCM.SDK.TMCMDataProvider.NET.Shared.TMCM_UserInfo { userGuid = "B" }).Dispose());
+                other.Start();
+                other.Join();
+                Assert.Same(alice, AlmeZo.TMCM.SDK.OSCE_iAC.CategoryRouting._UserInfo);
+            }
+        }
     }
 }

@@ -62,6 +62,8 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC
     {
         private readonly ILog _log = LogManager.GetLogger(LOG_NAME_OSCE_iAC);
 
+        // One per thread: concurrent requests each construct their own routing, and each keeps its own user.
+        [ThreadStatic]
         public static TMCM_UserInfo _UserInfo;
         public static string LOG_NAME_OSCE_iAC = "OSCE_iAC";
 

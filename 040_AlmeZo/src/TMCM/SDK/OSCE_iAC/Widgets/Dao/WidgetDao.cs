@@ -34,7 +34,7 @@ namespace AlmeZo.TMCM.SDK.OSCE_iAC.Widgets.Dao
             IacErrorCode returnCode = IacErrorCode.GENERAL_UNKNOWN_ERROR;
             try
             {
-                // Results are scoped to the current user through the shared user info GUID.
+                // Results are scoped to the current user through the request thread's user info GUID.
                 Dictionary<string, object> argsDictionary = new Dictionary<string, object>() {
                     { string.Format("@{0}", WidgetTableColumnsCollections.RFKEY), RFKEY},
                     { string.Format("@{0}", WidgetTableColumnsCollections.USER_GUID), CategoryRouting._UserInfo.userGuid},
