@@ -46,13 +46,11 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility
      
       AsyncSessionState asyncSession = new AsyncSessionState();
       asyncSession.Request = cpiRequest;
-      // The session is captured now because HttpContext.Current is not available on the callback
-      // thread.
       asyncSession.Session = HttpContext.Current.Session;
 
-      // Returns before the response arrives; the session cookies are replaced later in the
-      // callback.
-      cpiRequest.BeginGetResponse(new AsyncCallback(HandleSessionOperationResponse), asyncSession);
+      // Waits for the response, so the session cookies are replaced while this request still
+      // holds its session.
+      HandleSessionOperationResponse(cpiRequest.BeginGetResponse(null, asyncSession));
       m_logger.Info("HandleOSCESessionState <==");
     }
 
@@ -60,7 +58,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility
     {
       m_logger.Info("HandleSessionOperationResponse ==>");
       AsyncSessionState asyncSession = (AsyncSessionState)arResult.AsyncState;
-      // EndGetResponse rethrows any request failure here, on the callback thread.
+      // EndGetResponse rethrows any request failure here.
       try
       {
       using (WebResponse response = asyncSession.Request.EndGetResponse(arResult))

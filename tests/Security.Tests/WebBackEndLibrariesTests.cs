@@ -264,6 +264,25 @@ namespace Security.Tests
             http.Close();
         }
 
+        /// <summary>025: renewing the managed console's session stores its cookies in the console session before returning.</summary>
+        [Fact]
+        public void RenewingTheConsoleSessionStoresItsCookiesBeforeReturning()
+        {
+            var (url, request, http) = OneAnswer("ok");
+            Environment.SetEnvironmentVariable("OSCE_SESSION_URL", url + "/officescan/cgi");
+            string[] kept = AspNetDomain.Create(dir).Run("", () =>
+            {
+                var context = System.Web.HttpContext.Current;
+                System.Web.SessionState.SessionStateUtility.AddHttpSessionStateToContext(context, new System.Web.SessionState.HttpSessionStateContainer("s",
+                    new System.Web.SessionState.SessionStateItemCollection(), null, 20, true, System.Web.HttpCookieMode.UseCookies, System.Web.SessionState.SessionStateMode.InProc, false));
+                AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility.SessionStateUtility.HandleOSCESessionState(Environment.GetEnvironmentVariable("OSCE_SESSION_URL"),
+                    new System.Net.CookieCollection { new System.Net.Cookie("session", "s1", "/officescan") }, AlmeZo.CALLEDOR.Utilities.WebUtilities.SingleConsoleUtility.SessionOperation.Renew);
+                return new[] { (context.Session["OSCEConnInfo"] as System.Net.CookieCollection)?["session_expired"]?.Value };
+            });
+            Assert.Equal("no", kept[0]);
+            http.Close();
+        }
+
         /// <summary>021: a flat product-tree table becomes the tree control's nodes: each node under its parent, a managed
         /// product with its status icon and tooltip, and a disabled node not selectable.</summary>
         [Fact]
