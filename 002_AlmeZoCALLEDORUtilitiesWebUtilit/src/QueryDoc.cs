@@ -598,12 +598,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery
             }
 
             queryDoc.__OrderByClause = new OrderByClause();
-            // The order-by and group-by clauses of the clone are set to the original's clause
-            // objects, replacing the fresh instances made on the line above.
-            queryDoc.__OrderByClause = this.m_queryDoc.__OrderByClause;
+            // The order-by and group-by texts are copied into the clone's own clause objects, so
+            // adding items to one document leaves the other as it was.
+            queryDoc.__OrderByClause.__value = this.m_queryDoc.__OrderByClause?.__value;
 
             queryDoc.__GroupByClause = new GroupByClause();
-            queryDoc.__GroupByClause = this.m_queryDoc.__GroupByClause;
+            queryDoc.__GroupByClause.__value = this.m_queryDoc.__GroupByClause?.__value;
 
             QueryDocWrapper by_wrapper = new QueryDocWrapper(queryDoc);
             // OnlyCALLEDORSelected is set through the new wrapper, which writes straight into the

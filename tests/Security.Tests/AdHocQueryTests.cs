@@ -264,6 +264,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void CloneGetsItsOwnOrderAndGroupByClauses()
+        {
+            var doc = new QueryDocWrapper();
+            doc.AddGroupByItem("VirusLog_VirusName");
+            doc.AddOrderByItem("VirusLog_VirusName", OrderByClauseType.ASC);
+            QueryDocWrapper clone = doc.Clone();
+            clone.AddGroupByItem("VirusLog_Action");
+            clone.AddOrderByItem("VirusLog_Action", OrderByClauseType.DESC);
+
+            Assert.Equal(("VirusLog_VirusName", "VirusLog_VirusName ASC"), (doc.GroupByClause, doc.OrderByClause));
+            Assert.Equal(("VirusLog_VirusName, VirusLog_Action", "VirusLog_VirusName ASC, VirusLog_Action DESC"), (clone.GroupByClause, clone.OrderByClause));
+        }
+
+        [Fact]
         public void JumpFromAResultCellGivesADocumentOnTheDestinationView()
         {
             var parameters = new JumpInfoParameters();
