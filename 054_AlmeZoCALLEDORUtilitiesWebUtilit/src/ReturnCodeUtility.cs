@@ -14,9 +14,9 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.WebAPILogSearchUtility
         {
             GeneralMeta meta = new GeneralMeta();
 
-            // Result is "1" only for codes above 11, so the order of LogSearchError numbers
-            // decides whether success is reported.
-            if ((int)nErrorCode > 11)
+            // Result is "1" (success) for the codes below 11: Success, NoData and
+            // ExceedRecordsLimitation. The failures, from 11 up, give "0".
+            if ((int)nErrorCode < 11)
             {
                 meta.Result = TRUE;
             }
