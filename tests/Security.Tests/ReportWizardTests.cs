@@ -311,6 +311,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void EndpointTopNReadFromAParameterDocumentTakesTheConfiguredOverride()
+        {
+            File.WriteAllText(Home + "SystemConfiguration.xml", $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{Home}\"/><P Name=\"m_ID_CTD_N_ENDPOINT_TOP_N\" Value=\"50\"/></MSG></Document>");
+            Directory.CreateDirectory(Home + "Resource");
+            foreach (var f in new[] { @"Resource\\ReportTemplateProfile.xml", "Resource/ReportTemplateProfile.xml" })
+                File.WriteAllText(Home + f, "<Document/>");
+            var param = new TemplateParamWrapper();
+            param.SetTemplateParam("<Document><MSG><Group><P Name=\"TypeID\" Value=\"ID_CTD_N_ENDPOINT\"/><P Name=\"ID_TOP_N\" Value=\"10\"/></Group></MSG></Document>");
+            Assert.Equal("50", param.GetGroupValueWithKey()["ID_CTD_N_ENDPOINT_TOP_N"]);
+        }
+
+        [Fact]
         public void TemplateTableShowsACreatorNameWithAnAmpersand()
         {
             Data("{\"statements\":{\"tb_ReportCustomTemplate RCT\":{\"results\":[{\"columns\":[\"RPT_TemplateID varchar(36)\",\"RPT_TemplateName nvarchar(50)\",\"RPT_TemplateDescription nvarchar(50)\",\"RPT_Creator nvarchar(50)\"," +

@@ -851,12 +851,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 if (item.HasTopN)
                 {
                     this.m_Log.Debug("__TemplateParamWrapper__:ReadGroup>> Attribute Name is ID_TOP_N");
-                    // With the config override set, the read value is replaced by "100", not by
-                    // the configured value that SetGroupValue uses.
+                    // With the config override set, the read value is replaced by the configured
+                    // value, as SetGroupValue does.
                     if (item.ID == "ID_CTD_N_ENDPOINT" && !string.IsNullOrEmpty(m_ID_CTD_N_ENDPOINT_TOP_N))
                     {
                         this.m_Log.Debug("__TemplateParamWrapper__:ReadGroup>> Type ID is ID_CTD_N_ENDPOINT");
-                        item.GroupValue = "100";
+                        item.GroupValue = m_ID_CTD_N_ENDPOINT_TOP_N;
                     }
                     this.m_Log.DebugFormat("__TemplateParamWrapper__:ReadGroup>> item.GroupValue= {0}", item.GroupValue);
                     // TOP_N takes priority: an item with both flags gets the "_TOP_N" key. That
