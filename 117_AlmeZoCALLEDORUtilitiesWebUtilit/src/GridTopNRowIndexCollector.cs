@@ -66,11 +66,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             switch (this.m_OrderType)
             {
                 case OrderType.DESC://因為要拿ASC的第一個，因此Order by 都是ASC
-                    // This is reversed from the string and date comparers: Descending puts the
-                    // smaller value first here, and Ascending puts the larger value first.
-                    return float.Parse(aItem.RowData).CompareTo(float.Parse(bItem.RowData));
-                case OrderType.ASC:
+                    // As in the string and date comparers, descending puts the larger value first.
                     return float.Parse(bItem.RowData).CompareTo(float.Parse(aItem.RowData));
+                case OrderType.ASC:
+                    return float.Parse(aItem.RowData).CompareTo(float.Parse(bItem.RowData));
                 default:
                     // float.Parse uses the current culture, so a value that is not numeric throws
                     // here.

@@ -322,6 +322,24 @@ namespace Security.Tests
             Assert.Equal("50", param.GetGroupValueWithKey()["ID_CTD_N_ENDPOINT_TOP_N"]);
         }
 
+        /// <summary>The rows of a grid result whose one numeric column holds the values given, in order; the top 2, descending.</summary>
+        int[] TopTwoDescending(params string[] values)
+        {
+            File.WriteAllText(Path.Combine(dir, "meta.xml"), "<InformationMetaDatas><InformationMetaData><QueryViews><View ViewID=\"V\"><FieldSet>" +
+                "<Field FieldID=\"V_Count\" FieldType=\"Number\" FunctorAssID=\"FT_ASS_NUMERIC\"/></FieldSet></View></QueryViews></InformationMetaData></InformationMetaDatas>");
+            File.WriteAllText(Path.Combine(dir, "grid.xml"), "<R><VIEW>" + string.Concat(values.Select(v => $"<ITEM><FIELD>{v}</FIELD></ITEM>")) + "</VIEW></R>");
+            var meta = new AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery.UIMetaQuery(Path.Combine(dir, "meta.xml"));
+            var translator = new AlmeZo.CALLEDOR.Utilities.WebUtilities.AdHocQuery.UITranslator(meta, new AlmeZo.CALLEDOR.Utilities.WebUtilities.XmlUtility.StringTableXmlWrapper(), null);
+            var unit = new ContentUnit { MyType = ContentType.GridTable };
+            unit.DataField.Add(new ReportField(FieldType.Data, "V_Count") { SortedRank = 1, OrderBy = OrderType.DESC });
+            unit.MyProperties.Add(new Property(FieldType.Data) { TopN = 2 });
+            string[] fields = { "V_Count" };
+            return (int[])new GridTopNRowIndexCollector("I-1", Path.Combine(dir, "grid.xml"), translator, meta).GetTopNRowIndexArray(ref unit, ref fields);
+        }
+
+        [Fact]
+        public void NumericTopNDescendingKeepsTheLargestValues() => Assert.Equal(new[] { 2, 1 }, TopTwoDescending("2", "5", "9", "4"));
+
         [Fact]
         public void TemplateTableShowsACreatorNameWithAnAmpersand()
         {
