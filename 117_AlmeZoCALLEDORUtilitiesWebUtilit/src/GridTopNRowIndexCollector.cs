@@ -270,11 +270,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                             }
                                             if (m_enRowData == enRowDataType.enNumber)
                                             {
-                                                int intTest = -1;
-                                                // Numeric values must parse as int. Decimal values
-                                                // become "0" here, even though NumberSort can read
-                                                // floats.
-                                                if (!int.TryParse(displayValue, out intTest))
+                                                float floatTest = -1;
+                                                // Numeric values must parse as the float that
+                                                // NumberSort reads, so decimal values are kept.
+                                                if (!float.TryParse(displayValue, out floatTest))
                                                 {
                                                     // DisplayValue is not valid, change it to zero
                                                     // normally this should not happen
@@ -296,7 +295,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                     SortData(0, m_TopNData.Count);
                                 }
 
-                                // After TopN rows, values are buffered and not converted to int. A
+                                // After TopN rows, values are buffered without the numeric check. A
                                 // buffer with no comparer throws on its first sort.
                                 if (currentRowIndex >= m_iTopN)
                                 {
