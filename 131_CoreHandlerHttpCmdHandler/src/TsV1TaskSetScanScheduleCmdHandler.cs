@@ -63,8 +63,9 @@ namespace Core.Handler.HttpCmdHandler
                     m_scanScheduleUtil.DeleteCMScheduleJob(cmJobGuid, out isDeleteScheduleJobSuccess); //cm job guid
                     if (!isDeleteScheduleJobSuccess)
                     {
-                        // Throwing here leaves the status already changed in the first update, and
-                        // the stored job guid unchanged.
+                        // The job was not deleted, so the status is set back to match the stored
+                        // job guid (left unchanged) before this is thrown.
+                        m_scanScheduleUtil.SetScanScheduleStatusByScanScheduleId(m_userInfo, scanScheduleId, string.IsNullOrEmpty(cmJobGuid) ? 0 : 1, out effectRow);
                         throw new BaseApiError(CMEFErrorCode.DeleteCMScheduleJobFailed, "Delete CM Schedule job failed.");
                     }
                     //Asyn modify DB
@@ -80,8 +81,9 @@ namespace Core.Handler.HttpCmdHandler
                     m_scanScheduleUtil.AddCMScheduleJob(m_userInfo.userGuid, scanScheduleProperties.GetString("cmCronExpression"), out cmJobGuid, out isAddScheduleJobSuccess);
                     if (!isAddScheduleJobSuccess)
                     {
-                        // As in the disable branch, the status update has already happened when
-                        // this is thrown.
+                        // No new job exists, so as in the disable branch the status is set back to
+                        // match the stored job guid before this is thrown.
+                        m_scanScheduleUtil.SetScanScheduleStatusByScanScheduleId(m_userInfo, scanScheduleId, string.IsNullOrEmpty(scanScheduleProperties.GetString("cmJobGuid")) ? 0 : 1, out effectRow);
                         throw new BaseApiError(CMEFErrorCode.AddCMScheduleJobFailed, "Add CM Schedule job failed.");
                     }
                     else

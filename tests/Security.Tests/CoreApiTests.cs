@@ -46,6 +46,12 @@ namespace Security.Tests
         const string SummaryColumns = @"""columns"": [""ScanSummaryId bigint"", ""ScanSummaryGuid uniqueidentifier"", ""Name nvarchar(50)"", ""Status smallint"", ""TaskType smallint"", ""ScanType smallint"",
             ""EndpointType smallint"", ""SubmitTime int"", ""FinishTime int"", ""ScanScheduleId bigint"", ""CMAccountGuid varchar(36)"", ""CMAccountName nvarchar(50)""]";
 
+        /// <summary>Schedule 42 of the root user, with its console job.</summary>
+        const string Schedule = @"{ ""results"": [ { ""columns"": [""ScanScheduleId bigint"", ""ScanScheduleGuid uniqueidentifier"", ""CmJobGuid varchar(36)"",
+                ""CmCronExpression varchar(50)"", ""CriteriaId bigint"", ""Name nvarchar(50)"", ""UserTimezone smallint"", ""Status smallint"", ""RepeatType smallint"", ""RepeatValue varchar(20)"",
+                ""EndpointType smallint"", ""StartDate int"", ""EndDate int"", ""ScanType smallint""], ""rows"": [[42, ""5C500000-0000-4000-8000-000000000001"", ""10B00000-0000-4000-8000-000000000001"",
+                ""30 08 * * 1"", 7, ""weekly retro"", 0, 1, 6, ""1:08:30"", 0, 1797206400, 1799884800, 0]] } ] }";
+
         public static string ManagedLog => File.Exists(Path.Combine(Managed, "managed.log")) ? File.ReadAllText(Path.Combine(Managed, "managed.log")) : "";
 
         public CoreApiFixture() : base(@"{ ""procedures"": {
@@ -71,12 +77,11 @@ namespace Security.Tests
                 ""UpdatedTime int"", ""CMAccountGuid varchar(36)"", ""CMAccountName nvarchar(50)""], ""rows"": [[1, """ + Tuid + @""", ""C7000000-0000-4000-8000-000000000001"",
                 ""7E3D0000-0000-4000-8000-000000000001"", ""bad.exe"", 0, 0, 0, 0, ""11111111-1111-1111-1111-111111111111"", ""root""]] } ] },
             ""dbo.sp_TMCMSDK_AddScheduleJob"": { ""output"": { ""@JobGUID"": ""10B00000-0000-4000-8000-000000000001"" } },
+            ""dbo.sp_TMCMSDK_DeleteScheduleJob"": { ""return"": 1 }, ""OSCE_iES.sp_ScanSchedule_UpdateStatusById"": { ""rows_affected"": 1 },
             ""OSCE_iES.sp_ScanCriteria_InsertScanCriteria"": { ""results"": [ { ""columns"": [""CriteriaId bigint"", ""CriteriaName nvarchar(50)"", ""CriteriaHashId char(40)"",
                 ""CriteriaContent nvarchar(max)""], ""rows"": [[7, ""retro"", ""h"", ""{}""]] } ] },
-            ""OSCE_iES.sp_ScanSchedule_CreateRow"": { ""results"": [ { ""columns"": [""ScanScheduleId bigint"", ""ScanScheduleGuid uniqueidentifier"", ""CmJobGuid varchar(36)"",
-                ""CmCronExpression varchar(50)"", ""CriteriaId bigint"", ""Name nvarchar(50)"", ""UserTimezone smallint"", ""Status smallint"", ""RepeatType smallint"", ""RepeatValue varchar(20)"",
-                ""EndpointType smallint"", ""StartDate int"", ""EndDate int"", ""ScanType smallint""], ""rows"": [[42, ""5C500000-0000-4000-8000-000000000001"", ""10B00000-0000-4000-8000-000000000001"",
-                ""30 08 * * 1"", 7, ""weekly retro"", 0, 1, 6, ""1:08:30"", 0, 1797206400, 1799884800, 0]] } ] },
+            ""OSCE_iES.sp_ScanSchedule_GetRowByScanScheduleId"": " + Schedule + @",
+            ""OSCE_iES.sp_ScanSchedule_CreateRow"": " + Schedule + @",
             ""OSCE_iES.sp_Server_GetRows"": { ""results"": [ { ""columns"": [""ServerID varchar(36)"", ""ServerName nvarchar(50)"", ""ServerDisplayName nvarchar(50)"", ""ID int"",
                 ""HOST varchar(50)"", ""Protocol varchar(8)"", ""PORT int""], ""rows"": [["""  + Tuid + @""", ""apex"", ""Apex One"", 3, ""127.0.0.1"", ""http"", 80]] } ] },
             ""OSCE_iES.sp_ScanSummary_GetScanSummaryByUserGuid"": { ""results"": [ { " + SummaryColumns + @", ""rows"": [
@@ -169,6 +174,14 @@ namespace Security.Tests
             Assert.Contains("@CommandText='SchedulerHandler.Task::ScheduleTaskJobHandler.Process', @CronExpression='30 08 * * 1'", sql);
             Assert.Contains("@CMJobGuid='10B00000-0000-4000-8000-000000000001', @CMCronExpression='30 08 * * 1', @CriteriaId=7, @Name='weekly retro'", sql);
             Assert.Contains("BULK OSCE_iES.tb_AgentGuidScanSchedule: 1 rows (42, 3, '" + CoreApiFixture.Agent.ToLower() + "')", sql);
+        }
+
+        [Fact]
+        public void ADisableWhoseConsoleJobIsNotDeletedLeavesTheScheduleEnabled()
+        {
+            Assert.Equal(0, (int)Post(@"{ ""Url"": ""V1/Task/SetScanSchedule"", ""TaskType"": 4, ""Payload"": { ""scanScheduleId"": 42, ""status"": 0 } }")["Meta"]["result"]);
+            Assert.Contains("dbo.sp_TMCMSDK_DeleteScheduleJob @JobGUID='10B00000-0000-4000-8000-000000000001'", web.SqlLog);
+            Assert.Contains("OSCE_iES.sp_ScanSchedule_UpdateStatusById @ScanScheduleId=42, @Status=1", web.SqlLog);
         }
 
         [Fact]
