@@ -60,7 +60,7 @@ namespace Core.Handler.HttpCmdHandler
                 var serverGuid = serverInfoDict.GetString(ConstItem.PARM_KEY_SERVERGUID);             
                 var scanInfo = new JObject();
                 scanInfo["scheduleGuid"] = serverInfoDict.GetString("ScanScheduleGuid");
-                scanInfo["scanScheduleId"] = serverInfoDict.GetLong(ConstItem.PARM_KEY_SCHEDULE_ID);
+                scanInfo["scanScheduleId"] = serverInfoDict.GetLong(ParmId.ScanScheduleId);
                 scanInfo["name"] = serverInfoDict.GetString("Name");
 
                 // A server guid is added to the list only on its first occurrence, so it never
