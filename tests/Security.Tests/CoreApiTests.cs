@@ -31,6 +31,7 @@ namespace Security.Tests
                     { ""scanSummaryGuid"": """ + Summary1 + @""", ""agentGuid"": """ + Agent + @""" }, { ""scanSummaryGuid"": """ + Summary2 + @""", ""agentGuid"": """ + Agent2 + @""" } ] } } ] } } },
                 ""PUT /officescan_iesconsole/V1/Content/ShowContent"": { ""body"": { ""Code"": 0, ""Data"": { ""lastContentId"": 2, ""hasMore"": false, ""content"": [ { ""statusCode"": 0, ""content"": {
                     ""agentServerMeta"": [ { ""agentGuid"": """ + Agent + @""", ""content"": ""bad.exe"" }, { ""agentGuid"": """ + Agent2 + @""", ""content"": ""bad.exe"" } ] } } ] } } },
+                ""POST /officescan_iesconsole/V1/Task/DeleteScan scheduleGuid"": { ""status"": 500, ""body"": { ""Code"": -1 } },
                 ""POST /officescan_iesconsole/V1/Task/"": { ""body"": { ""Code"": 0, ""Data"": { ""content"": [ { ""statusCode"": 0, ""content"": { ""scanSummaryGuid"": """ + Summary1 + @""" } } ] } } } }");
             managed = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "CloudServer.exe")}\" 0 answers.json managed.log")
                 { WorkingDirectory = Managed, UseShellExecute = false, RedirectStandardOutput = true });
@@ -78,6 +79,8 @@ namespace Security.Tests
                 ""7E3D0000-0000-4000-8000-000000000001"", ""bad.exe"", 0, 0, 0, 0, ""11111111-1111-1111-1111-111111111111"", ""root""]] } ] },
             ""dbo.sp_TMCMSDK_AddScheduleJob"": { ""output"": { ""@JobGUID"": ""10B00000-0000-4000-8000-000000000001"" } },
             ""dbo.sp_TMCMSDK_DeleteScheduleJob"": { ""return"": 1 }, ""OSCE_iES.sp_ScanSchedule_UpdateStatusById"": { ""rows_affected"": 1 },
+            ""OSCE_iES.sp_ScanSchedule_GetServerInfoListByScanScheduleIdList"": { ""results"": [ { ""columns"": [""ServerGuid varchar(36)"", ""ScanScheduleId bigint"",
+                ""ScanScheduleGuid uniqueidentifier"", ""Name nvarchar(50)""], ""rows"": [[""" + Tuid + @""", 44, ""5C500000-0000-4000-8000-000000000044"", ""nightly""]] } ] },
             ""OSCE_iES.sp_ScanCriteria_InsertScanCriteria"": { ""results"": [ { ""columns"": [""CriteriaId bigint"", ""CriteriaName nvarchar(50)"", ""CriteriaHashId char(40)"",
                 ""CriteriaContent nvarchar(max)""], ""rows"": [[7, ""retro"", ""h"", ""{}""]] } ] },
             ""OSCE_iES.sp_ScanSchedule_GetRowByScanScheduleId"": " + Schedule + @",
@@ -90,7 +93,7 @@ namespace Security.Tests
             ""OSCE_iES.sp_ScanSummary_CreateRow"": { ""results"": [ { " + SummaryColumns + @", ""rows"": [
                 [3, """ + Summary1 + @""", ""retro now"", 0, 4, 0, 0, 1797206600, 0, null, ""11111111-1111-1111-1111-111111111111"", ""root""]] } ] },
             ""OSCE_iES.sp_ScanSummary_GetScanSummaryGuidList"": { ""results"": [ { ""columns"": [""ScanSummaryGuid uniqueidentifier""], ""rows"": [["""  + Summary1 + @"""], [""" + Summary2 + @"""]] } ] } },
-            ""tables"": { ""#Tmp_*"": [""guid char(36)"", ""ScanSummaryId bigint""], ""OSCE_iES.tb_ServerGuidScanSummary"": [""ScanSummaryId bigint"", ""ServerGuid varchar(36)"", ""ServerListId int"",
+            ""tables"": { ""#Tmp_*"": [""guid char(36)"", ""ScanSummaryId bigint"", ""ScanScheduleId char(36)""], ""OSCE_iES.tb_ServerGuidScanSummary"": [""ScanSummaryId bigint"", ""ServerGuid varchar(36)"", ""ServerListId int"",
                 ""Status int"", ""SafeCount int"", ""RiskCount int"", ""PendingCount int"", ""TimeoutCount int"", ""NoneCount int"", ""ProcessingCount int"", ""ErrorCount int"", ""AbortCount int"",
                 ""ConnectionFailCount int"", ""SubmitTime int"", ""FinishTime int"", ""IsTimeout smallint""], ""OSCE_iES.tb_AgentGuidScanSchedule"": [""ScanScheduleId bigint"", ""ServerListId int"", ""AgentGuid varchar(36)""],
                 ""OSCE_iES.tb_ServerGuidScanSchedule"": [""ScanScheduleId bigint"", ""ServerGuid varchar(36)""] },
@@ -182,6 +185,14 @@ namespace Security.Tests
             Assert.Equal(0, (int)Post(@"{ ""Url"": ""V1/Task/SetScanSchedule"", ""TaskType"": 4, ""Payload"": { ""scanScheduleId"": 42, ""status"": 0 } }")["Meta"]["result"]);
             Assert.Contains("dbo.sp_TMCMSDK_DeleteScheduleJob @JobGUID='10B00000-0000-4000-8000-000000000001'", web.SqlLog);
             Assert.Contains("OSCE_iES.sp_ScanSchedule_UpdateStatusById @ScanScheduleId=42, @Status=1", web.SqlLog);
+        }
+
+        [Fact]
+        public void AScheduleItsServerFailedToDeleteIsKept()
+        {
+            Post(@"{ ""Url"": ""V1/Task/DeleteScanSchedule"", ""TaskType"": 4, ""Payload"": { ""scanScheduleIds"": [44] } }");
+            Assert.Contains("5C500000-0000-4000-8000-000000000044", CoreApiFixture.ManagedLog, StringComparison.OrdinalIgnoreCase);
+            Assert.DoesNotContain("sp_ScanSchedule_DeleteRowsByIds", web.SqlLog);
         }
 
         [Fact]

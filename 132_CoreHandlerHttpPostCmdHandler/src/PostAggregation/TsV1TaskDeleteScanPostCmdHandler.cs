@@ -56,7 +56,7 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation
                 switch (actionType)
                 {
                     case 1:
-                        DeleteScanSchedulePostHandle(request, userInfo);
+                        DeleteScanSchedulePostHandle(request, userInfo, successList);
                         break;
                     case 2:
                         // The scan summaries are read into parms before they are deleted locally,
@@ -89,11 +89,11 @@ namespace Core.Handler.HttpPostCmdHandler.PostAggregation
             return parms;
         }
 
-        public void DeleteScanSchedulePostHandle(JObject request, TMCM_UserInfo userInfo)
+        public void DeleteScanSchedulePostHandle(JObject request, TMCM_UserInfo userInfo, Dictionary<string, JObject> successList)
         {
-            // Reads scanScheduleIds from Payload; a missing Payload or a missing id list throws
-            // here.
-            List<long> listScanScheduleId = JsonConvert.DeserializeObject<V1TaskDeleteScanSchedulePayloadRequestJson>(request["Payload"].ToString()).scanScheduleIds;
+            // Reads scanScheduleIds from Payload and keeps those the servers reported as deleted; a
+            // missing Payload or a missing id list throws here.
+            List<long> listScanScheduleId = JsonConvert.DeserializeObject<V1TaskDeleteScanSchedulePayloadRequestJson>(request["Payload"].ToString()).scanScheduleIds.Intersect(GetScanScheduleIdList(successList)).ToList();
             List<ParmDictionary> listScheduleScanSchedule = new List<ParmDictionary>();
             string userGuid = userInfo.userGuid;
             int i = 0;
