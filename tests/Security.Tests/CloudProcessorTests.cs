@@ -202,6 +202,12 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ADuePushStoresItsTimeSoTheIntervalCountsFromIt()
+        {
+            Assert.Contains("sp_Update_SystemConfiguration @Name='m_iCalledorSoDist_edgeLastPushTime'", File.ReadAllText(run.SqlLog));
+        }
+
+        [Fact]
         public void KeepAliveTasksAreCreatedAndTheWebServerIsCalled()
         {
             Assert.Contains("GET /WebApp/Login.aspx |", File.ReadAllText(run.CloudLog));

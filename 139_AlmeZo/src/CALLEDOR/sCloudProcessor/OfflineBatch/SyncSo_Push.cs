@@ -484,9 +484,9 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
 
         /// <summary>
         /// With no stored push time, it records now and reports due, so the first run pushes at
-        /// once. Example: a stored time of 10:00:00 with interval 300 is due from 10:05:00. The
-        /// time is written and parsed with the current culture, and a value that does not parse
-        /// throws out of here.
+        /// once. Example: a stored time of 10:00:00 with interval 300 is due from 10:05:00, and a
+        /// due check records now as the next stored time. The time is written and parsed with the
+        /// current culture, and a value that does not parse throws out of here.
         /// </summary>
         public bool CheckHubControlManagerSyncPeriod()
         {
@@ -536,6 +536,7 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
             {
                 return false;
             }
+            InsertValueToDb("m_iCalledorSoDist_edgeLastPushTime", DateTime.Now.ToString());
             return true;
         }
 
