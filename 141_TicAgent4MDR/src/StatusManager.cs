@@ -284,23 +284,22 @@ namespace TicAgent4MDR
         private ServerStatusInstance GetServerStatusInstance(string name)
         {
             ServerStatusInstance statusInstance = null;
-            if (!serverStatusMap.TryGetValue(name, out statusInstance))
+            bool lockHeld = _status_lock.IsWriteLockHeld;
+            if (!lockHeld)
+                _status_lock.EnterWriteLock();
+            try
             {
-                LOGGER.ErrorFormat(LanguageString.ServerStatusErrorNotFound, name);
-                statusInstance = CreateServerStatusInstance(name);
-
-                bool lockHeld = _status_lock.IsWriteLockHeld;
-                if (!lockHeld)
-                    _status_lock.EnterWriteLock();
-                try
+                if (!serverStatusMap.TryGetValue(name, out statusInstance))
                 {
+                    LOGGER.ErrorFormat(LanguageString.ServerStatusErrorNotFound, name);
+                    statusInstance = CreateServerStatusInstance(name);
                     serverStatusMap.Add(name, statusInstance);
                 }
-                finally
-                {
-                    if (!lockHeld)
-                        _status_lock.ExitWriteLock();
-                }
+            }
+            finally
+            {
+                if (!lockHeld)
+                    _status_lock.ExitWriteLock();
             }
             return statusInstance;
         }
