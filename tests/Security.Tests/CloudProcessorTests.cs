@@ -202,9 +202,10 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void ADuePushStoresItsTimeSoTheIntervalCountsFromIt()
+        public void ADuePushOrPullStoresItsTimeSoTheIntervalCountsFromIt()
         {
             Assert.Contains("sp_Update_SystemConfiguration @Name='m_iCalledorSoDist_edgeLastPushTime'", File.ReadAllText(run.SqlLog));
+            Assert.Contains("sp_Update_SystemConfiguration @Name='m_iCalledorSoDist_edgeLastPullTime'", File.ReadAllText(run.SqlLog));
         }
 
         [Fact]

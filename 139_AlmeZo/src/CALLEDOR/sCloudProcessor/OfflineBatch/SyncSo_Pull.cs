@@ -1600,13 +1600,13 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
                 }
             }
 
-            // The pull is due once the interval has passed. For example, a last pull at 10:00:00
-            // with interval 300 is due at 10:05:00.
+            // The pull is due once the interval has passed, and then now is stored as the last pull
+            // time. For example, a last pull at 10:00:00 with interval 300 is due at 10:05:00.
             if (DateTime.Now < dtLastPullTime.AddSeconds(intInterval))
             {
                 return false;
             }
-
+            InsertValueToDb("m_iCalledorSoDist_edgeLastPullTime", DateTime.Now.ToString());
             return true;
         }
         /// <summary>
