@@ -9,8 +9,8 @@ namespace Security.Tests
     {
         const string StatusKey = @"SOFTWARE\AlmeZo\TVCS\Package\BRAVIBEX";
 
-        [Fact]
-        public void InstallRunsSetupIntoInstallPathAndWaitsForStatus999()
+        /// <summary>A folder whose app/ holds the installer, its stand-ins and PackVersion.ini 1.2.3456; the Status key is removed.</summary>
+        static (string dir, string app) CopyInstallerWithPackVersion()
         {
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bravibex-" + Path.GetRandomFileName())).FullName;
             var app = Directory.CreateDirectory(Path.Combine(dir, "app")).FullName;
@@ -18,6 +18,13 @@ namespace Security.Tests
                 File.Copy(Path.Combine(ProgramRunner.Root, "bin", f), Path.Combine(app, f));
             File.WriteAllText(Path.Combine(app, "PackVersion.ini"), "[BRAVIBEX_VERSION]\nVersion=1.2\nBuild=3456\n");
             Registry.LocalMachine.DeleteSubKeyTree(StatusKey, false);
+            return (dir, app);
+        }
+
+        [Fact]
+        public void InstallRunsSetupIntoInstallPathAndWaitsForStatus999()
+        {
+            var (dir, app) = CopyInstallerWithPackVersion();
             var installPath = Path.Combine(dir, "Almezo dir");
 
             var (code, output) = ProgramRunner.Run(Path.Combine(app, "BRAVIBEXInstaller.exe"), $"Mode=Install \"InstallPath={installPath}\"", workDir: dir, timeoutMs: 30000);
@@ -30,12 +37,7 @@ namespace Security.Tests
         [Fact]
         public void AFailedSetupEndsTheWaitForStatus999()
         {
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bravibex-" + Path.GetRandomFileName())).FullName;
-            var app = Directory.CreateDirectory(Path.Combine(dir, "app")).FullName;
-            foreach (var f in new[] { "BRAVIBEXInstaller.exe", "BRAVIBEXInstaller.exe.config", "INIFileParser.dll", "log4net.dll", "libBRAVIBEXCfgApi.so", "Setup.exe" })
-                File.Copy(Path.Combine(ProgramRunner.Root, "bin", f), Path.Combine(app, f));
-            File.WriteAllText(Path.Combine(app, "PackVersion.ini"), "[BRAVIBEX_VERSION]\nVersion=1.2\nBuild=3456\n");
-            Registry.LocalMachine.DeleteSubKeyTree(StatusKey, false);
+            var (dir, app) = CopyInstallerWithPackVersion();
             // The install folder can't be made under a file, so the setup exits with 1 and writes no Status.
             var (_, output) = ProgramRunner.Run(Path.Combine(app, "BRAVIBEXInstaller.exe"), $"\"InstallPath={Path.Combine(app, "PackVersion.ini", "x")}\"", workDir: dir, timeoutMs: 30000);
 
