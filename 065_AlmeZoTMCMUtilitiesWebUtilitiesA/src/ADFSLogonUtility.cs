@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Web;
 using System.Xml;
 
@@ -132,31 +134,11 @@ namespace AlmeZo.TMCM.Utilities.WebUtilities.ADFS
             // clock skew) and only when each of its audience restrictions names this console, the
             // issuer of the AuthnRequest.
             string strAudience = GetTMCMUrl(false);
-            bool bHasAudience = false;
-            bool bValidForThisConsole = samlAssertion.Conditions != null && samlAssertion.Conditions.IsWithinTimePeriod(TimeSpan.FromMinutes(5));
+            SAML.Conditions conditions = samlAssertion.Conditions;
+            List<SAML.AudienceRestriction> audienceRestrictions = conditions == null ? null : conditions.ConditionsList.OfType<SAML.AudienceRestriction>().ToList();
 
-            if (bValidForThisConsole)
-            {
-                foreach (object condition in samlAssertion.Conditions.ConditionsList)
-                {
-                    SAML.AudienceRestriction audienceRestriction = condition as SAML.AudienceRestriction;
-
-                    if (audienceRestriction != null)
-                    {
-                        bool bListed = false;
-
-                        foreach (SAML.Audience audience in audienceRestriction.Audiences)
-                        {
-                            bListed |= string.Equals(audience.URI, strAudience, StringComparison.OrdinalIgnoreCase);
-                        }
-
-                        bHasAudience = true;
-                        bValidForThisConsole &= bListed;
-                    }
-                }
-            }
-
-            if (!bValidForThisConsole || !bHasAudience)
+            if (audienceRestrictions == null || !conditions.IsWithinTimePeriod(TimeSpan.FromMinutes(5)) || audienceRestrictions.Count == 0
+                || !audienceRestrictions.All(restriction => restriction.Audiences.Any(audience => string.Equals(audience.URI, strAudience, StringComparison.OrdinalIgnoreCase))))
             {
                 throw new ArgumentException("The SAML assertion is outside its validity period or not meant for this console.");
             }

@@ -119,9 +119,7 @@ namespace ComponentSpace.SAML2.Assertions
         public SAMLAssertion(XmlElement element)
         {
             m_element = element;
-            XmlElement conditions = null;
-            foreach (XmlNode n in element.ChildNodes)
-                if (n is XmlElement e && e.LocalName == "Conditions" && e.NamespaceURI == Saml.Assertion) conditions = e;
+            XmlElement conditions = element["Conditions", Saml.Assertion];
             if (conditions == null) return;
             Conditions = new Conditions();
             if (conditions.HasAttribute("NotBefore")) Conditions.NotBefore = XmlConvert.ToDateTime(conditions.GetAttribute("NotBefore"), XmlDateTimeSerializationMode.Utc);
