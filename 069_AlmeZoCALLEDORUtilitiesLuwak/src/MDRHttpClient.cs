@@ -669,6 +669,11 @@ namespace AlmeZo.CALLEDOR.Utilities.Luwak
                             {
                                 m_log.InfoFormat("reqBody: {0}", data);
                                 curl.SetOpt(CurlOption.PostFields, data);
+                                if (enMethod == EnumHTTPMethod.GET)
+                                {
+                                    //PostFields turns the request into a POST: a GET with a payload keeps its verb, as PUT and DELETE do
+                                    curl.SetOpt(CurlOption.CustomRequest, "GET");
+                                }
                             }
                         }
                         else if (null != reqBody && reqBody.GetType() == typeof(byte[]))
