@@ -53,6 +53,14 @@ namespace XMLModify.NET
             return string.Join("/", Regex.Split(strPath, @"/(?![^\[]*\])").Select(s => s.Length == 0 ? s : "ns:" + s).ToArray());
         }
 
+        private void SetPredicateAttributes(XmlNode xmlNode)
+        {
+            // Each attribute test of the last step, such as [@name="a"] or [@name='a'], becomes an
+            // attribute of the new element, so the next call finds it instead of adding another.
+            foreach (Match m in Regex.Matches(m_sectionPath.Substring(m_sectionName.Length), @"@([\w.-]+)\s*=\s*([""'])(.*?)\2"))
+                ((XmlElement)xmlNode).SetAttribute(m.Groups[1].Value, m.Groups[3].Value);
+        }
+
         /// <summary>
         /// Get value of specified attribute
         /// </summary>
@@ -111,8 +119,8 @@ namespace XMLModify.NET
                 listXmlNode.Add(xmlAssociatedNodeIterated);
             }
 
-            // When nothing matches, one element is created under the first node matching m_path.
-            // Any predicate in the path is not applied to the new element. If m_path itself is
+            // When nothing matches, one element is created under the first node matching m_path,
+            // carrying the attribute tests of the last step's predicate. If m_path itself is
             // missing, the call throws.
             if (listXmlNode.Count <= 0)
             {
@@ -127,6 +135,7 @@ namespace XMLModify.NET
 
                 // The element is created in the root element's namespace.
                 XmlNode xmlNodeCreate = m_xmlDoc.CreateNode(XmlNodeType.Element, m_sectionName, m_xmlDoc.DocumentElement.NamespaceURI);
+                SetPredicateAttributes(xmlNodeCreate);
                 xmlNodePath.AppendChild(xmlNodeCreate);
                 listXmlNode.Add(xmlNodeCreate);
             }
@@ -198,6 +207,7 @@ namespace XMLModify.NET
                     throw new InvalidOperationException(m_path + " section are not found");
 
                 XmlNode xmlNodeCreate = m_xmlDoc.CreateNode(XmlNodeType.Element, m_sectionName, m_xmlDoc.DocumentElement.NamespaceURI);
+                SetPredicateAttributes(xmlNodeCreate);
                 xmlNodePath.AppendChild(xmlNodeCreate);
                 listXmlNode.Add(xmlNodeCreate);
             }
@@ -280,6 +290,7 @@ namespace XMLModify.NET
                     throw new InvalidOperationException(m_path + " section are not found");
 
                 XmlNode xmlNodeCreate = m_xmlDoc.CreateNode(XmlNodeType.Element, m_sectionName, m_xmlDoc.DocumentElement.NamespaceURI);
+                SetPredicateAttributes(xmlNodeCreate);
                 xmlNodePath.AppendChild(xmlNodeCreate);
                 listXmlNode.Add(xmlNodeCreate);
             }

@@ -48,6 +48,23 @@ namespace Security.Tests
             Assert.Equal("literal", LoadStep(file).InnerXml);
         }
 
+        [Fact]
+        public void MissingStepIsCreatedOnceWithItsPredicateAttribute()
+        {
+            var file = Path.Combine(NewDir(), "Jobs.xml");
+            File.WriteAllText(file, "<Jobs><Job/></Jobs>");
+
+            for (int i = 0; i < 2; i++)
+                Assert.Equal(0, ProgramRunner.Run("XMLModify.NET.exe", $"\"{file}\" Job/JobStep[@name=\\\"b\\\"] state=on").ExitCode);
+
+            var doc = new XmlDocument();
+            doc.Load(file);
+            var step = (XmlElement)doc.SelectSingleNode("/Jobs/Job/JobStep");
+            Assert.Equal(1, doc.SelectNodes("/Jobs/Job/JobStep").Count);
+            Assert.Equal("b", step.GetAttribute("name"));
+            Assert.Equal("on", step.GetAttribute("state"));
+        }
+
         static XmlNode LoadStep(string file)
         {
             var doc = new XmlDocument();
