@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
@@ -192,6 +193,28 @@ namespace Security.Tests
             Assert.Equal("_blank", rows[1]["Target"]);
             Assert.Equal("Logs", rows[1]["Alias"]);
             Assert.Equal("Kid", rows[2]["Alias"]);
+        }
+
+        [Fact]
+        public void MenuListKeepsItsRowsWhenTheNewRowsAreRefused()
+        {
+            using (var server = StartSqlServer(@"{ ""statements"": { ""INSERT INTO"": { ""error"": ""insert refused"" },
+                ""SELECT TOP 0 * FROM [tb_MenuList]"": { ""results"": [ { ""table"": ""tb_MenuList"", ""keys"": [""MenuId""], ""columns"": [""MenuId varchar(10)"", ""Title nvarchar(50)""], ""rows"": [] } ] } } }",
+                out string port, out string dir))
+            {
+                try
+                {
+                    using (var conn = new TmConnectionPool(1, 0, $"Data Source=127.0.0.1,{port};User ID=sa;Password=x").GetConnection())
+                    {
+                        var menu = new List<Dictionary<string, string>> { new Dictionary<string, string> { { "MenuId", "1" }, { "Title", "Home" } } };
+                        Assert.Throws<SqlException>(() => MenuListWrapper.UpdateDatabase(conn, menu));
+                    }
+                    var log = File.ReadAllText(Path.Combine(dir, "log.txt"));
+                    Assert.Contains("TRUNCATE TABLE [tb_MenuList]", log);
+                    Assert.DoesNotContain("COMMIT TRANSACTION", log);
+                }
+                finally { server.Kill(); }
+            }
         }
 
         [Fact]

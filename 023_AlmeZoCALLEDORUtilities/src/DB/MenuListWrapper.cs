@@ -16,10 +16,10 @@ namespace AlmeZo.CALLEDOR.Utilities.DB
             m_log.Debug("__MENU__: Enter UpdateDatabase");
             MenuListDatabaseWrapper table = new MenuListDatabaseWrapper(conn, "tb_MenuList");
             table.RetrieveSchemaFromDatabase();
-            // The clear is committed before the new rows are added, so a failure later on leaves
-            // the table empty rather than half old, half new.
+            // The database table is truncated only by the UpdateToDatabase below, in the same
+            // transaction as the inserts, so a failure while building or saving the new rows
+            // leaves the old rows in place.
             table.ClearTable();
-            table.UpdateToDatabase();
 
             m_log.DebugFormat("__MENU__: Start to update MenuList to database. Menu count = {0}", menuData.Count);
             for (int i = 0; i < menuData.Count; i++)
