@@ -218,6 +218,14 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void GreyCheckBoxHeaderIsADisabledCheckBox()
+        {
+            string header = new AlmeZo.CALLEDOR.Utilities.Web.TableDataProvider().GetHeaders(new[] { "All" },
+                new[] { AlmeZo.CALLEDOR.Utilities.Web.TableHeaderType.GreyCheckBox }, new string[0], "list.aspx", "", true, 10, new[] { false });
+            Assert.Contains("<Header Type=\"checkbox\" ID=\"selectitems\" Value=\"all\"  Check=\"disable\" ", header);
+        }
+
+        [Fact]
         public void ScanEngineHandsTheFileSha1ToTheCallback()
         {
             var file = Path.Combine(TempDir(), "sample.tmp");

@@ -24,7 +24,7 @@ namespace AlmeZo.CALLEDOR.Utilities.Web
         }
         public static string GreyCheckBox
         {
-            get { return "greycheckbox"; }
+            get { return "graycheckbox"; }
         }
         public static string Data
         {
