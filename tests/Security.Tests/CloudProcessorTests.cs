@@ -202,6 +202,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void PushedTimesKeepTheirSlashesAndColonsUnderAnotherCulture()
+        {
+            var compose = System.Reflection.Assembly.LoadFrom(Path.Combine(ProgramRunner.Root, "bin", "sCloudProcessor.NET.exe"))
+                .GetType("AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch.SyncSo_Push").GetMethod("composeBlackListXml", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var rows = new System.Data.DataTable();
+            rows.Columns.Add("SubmitTime", typeof(DateTime));
+            rows.Rows.Add(new DateTime(2024, 5, 6, 14, 30, 5));
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
+            try { Assert.Contains("<SubmitTime>05/06/2024 14:30:05</SubmitTime>", (string)compose.Invoke(null, new object[] { rows })); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void ADuePushOrPullStoresItsTimeSoTheIntervalCountsFromIt()
         {
             Assert.Contains("sp_Update_SystemConfiguration @Name='m_iCalledorSoDist_edgeLastPushTime'", File.ReadAllText(run.SqlLog));

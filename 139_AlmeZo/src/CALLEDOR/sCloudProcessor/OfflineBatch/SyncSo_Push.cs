@@ -248,11 +248,11 @@ namespace AlmeZo.CALLEDOR.sCloudProcessor.OfflineBatch
                             if (objValue != DBNull.Value)
                             {
                                 // Column names are matched case-insensitively, so the two time
-                                // columns get a fixed format instead of the culture-dependent
-                                // ToString.
+                                // columns get a fixed format, with the invariant culture's "/" and
+                                // ":", instead of the culture-dependent ToString.
                                 if (strName.ToLower() == "submittime" || strName.ToLower() == "analyzetime")
                                 {
-                                    xmlWriter.WriteElementString(strName, Convert.ToDateTime(objValue).ToString("MM/dd/yyyy HH:mm:ss"));
+                                    xmlWriter.WriteElementString(strName, Convert.ToDateTime(objValue).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                                 }
                                 else
                                 {
