@@ -219,6 +219,19 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ServerMetricsAreStoredWithADecimalPointUnderACommaCulture()
+        {
+            Database(@"""sp_UpdateServerDetailStatus"": { ""return"": 0 }");
+            string conn = AlmeZo.CALLEDOR.Utilities.CALLEDORUtilities.TMCMAPIUtility.NET.Bussiness.Config.ConnectionString;
+            var status = JObject.Parse("{ 'status': 101, 'disk_now': '12.5', 'disk_total': 100, 'disk_percent': 12.5, 'cpu_average': 3.25, 'memory_now': 1.5, 'memory_total': 8, 'memory_percent': 18.75 }");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility.ServerCommonUtility.UpdateServerDetailStatus(conn, "S-1", status); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Contains("@DiskUsage='12.5', @DiskTotal='100', @DiskPercent='12.5', @CPUUsage='3.25', @MemoryUsage='1.5', @MemoryTotal='8', @MemoryPercent='18.75'", Log);
+        }
+
+        [Fact]
         public void SaasDbConfigAndWebConsoleCheck()
         {
             Registry.SetValue(Tvcs, "SQLServer", "127.0.0.1,1433");

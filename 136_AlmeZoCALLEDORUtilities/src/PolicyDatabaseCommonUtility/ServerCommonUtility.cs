@@ -196,20 +196,19 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 					cmd.Parameters.Add("@ServerID", System.Data.SqlDbType.VarChar, 36).Value = serverID;
 					
 					// A metric key may be left out only when status is 101, and the column is then
-					// sent as NULL. For any other status a missing key makes ToString throw on the
-					// null token before TryParse runs, and a present but non-numeric value raises
-					// the ArgumentException.
+					// sent as NULL. For any other status a missing key or a non-numeric value raises
+					// the ArgumentException. A JSON number is read as text in the invariant culture,
+					// as the string conversion of a token gives it.
 					if ((statusInfo["disk_now"] == null) && (int.Parse(statusInfo["status"].ToString()) == 101))
 					{
 						cmd.Parameters.Add("@DiskUsage", System.Data.SqlDbType.VarChar, 10).Value = DBNull.Value;
 					}
-					else if (float.TryParse(statusInfo["disk_now"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
+					else if (float.TryParse((string)statusInfo["disk_now"], NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
 					{
-                        // Incoming numbers are parsed with the invariant culture but written back
-                        // in the current culture. For example, "12.5" is stored as "12,5" on a
-                        // comma-decimal server, which is why the culture name is logged above. The
+                        // Incoming numbers are parsed and written back with the invariant culture,
+                        // so "12.5" is stored as "12.5" on a comma-decimal server too. The
                         // VarChar(10) size limits the text to ten characters.
-                        string diskUsage = checknum.ToString(CultureInfo.CurrentCulture);
+                        string diskUsage = checknum.ToString(CultureInfo.InvariantCulture);
                         cmd.Parameters.Add("@DiskUsage", System.Data.SqlDbType.VarChar, 10).Value = diskUsage;
 						m_logger.DebugFormat("__UpdateServerDetailStatus__: checknum(disk_now) = {0}", diskUsage);
 					}
@@ -222,9 +221,9 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 					{
 						cmd.Parameters.Add("@DiskTotal", System.Data.SqlDbType.VarChar, 10).Value = DBNull.Value;
 					}
-					else if (float.TryParse(statusInfo["disk_total"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
+					else if (float.TryParse((string)statusInfo["disk_total"], NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
 					{
-						cmd.Parameters.Add("@DiskTotal", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.CurrentCulture);
+						cmd.Parameters.Add("@DiskTotal", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.InvariantCulture);
                     }
 					else
 					{
@@ -235,9 +234,9 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 					{
 						cmd.Parameters.Add("@DiskPercent", System.Data.SqlDbType.VarChar, 10).Value = DBNull.Value;
 					}
-					else if (float.TryParse(statusInfo["disk_percent"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
+					else if (float.TryParse((string)statusInfo["disk_percent"], NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
 					{
-						cmd.Parameters.Add("@DiskPercent", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.CurrentCulture);
+						cmd.Parameters.Add("@DiskPercent", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.InvariantCulture);
                     }
 					else
 					{
@@ -248,9 +247,9 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 					{
 						cmd.Parameters.Add("@CPUUsage", System.Data.SqlDbType.VarChar, 10).Value = DBNull.Value;
 					}
-					else if (float.TryParse(statusInfo["cpu_average"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
+					else if (float.TryParse((string)statusInfo["cpu_average"], NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
 					{
-						cmd.Parameters.Add("@CPUUsage", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.CurrentCulture);
+						cmd.Parameters.Add("@CPUUsage", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.InvariantCulture);
                     }
 					else
 					{
@@ -261,9 +260,9 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 					{
 						cmd.Parameters.Add("@MemoryUsage", System.Data.SqlDbType.VarChar, 10).Value = DBNull.Value;
 					}
-					else if (float.TryParse(statusInfo["memory_now"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
+					else if (float.TryParse((string)statusInfo["memory_now"], NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
 					{
-						cmd.Parameters.Add("@MemoryUsage", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.CurrentCulture);
+						cmd.Parameters.Add("@MemoryUsage", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.InvariantCulture);
                     }
 					else
 					{
@@ -274,9 +273,9 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 					{
 						cmd.Parameters.Add("@MemoryTotal", System.Data.SqlDbType.VarChar, 10).Value = DBNull.Value;
 					}
-					else if (float.TryParse(statusInfo["memory_total"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
+					else if (float.TryParse((string)statusInfo["memory_total"], NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
 					{
-						cmd.Parameters.Add("@MemoryTotal", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.CurrentCulture);
+						cmd.Parameters.Add("@MemoryTotal", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.InvariantCulture);
                     }
 					else
 					{
@@ -287,9 +286,9 @@ namespace AlmeZo.CALLEDOR.Utilities.PolicyDatabaseCommonUtility
 					{
 						cmd.Parameters.Add("@MemoryPercent", System.Data.SqlDbType.VarChar, 10).Value = DBNull.Value;
 					}
-					else if (float.TryParse(statusInfo["memory_percent"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
+					else if (float.TryParse((string)statusInfo["memory_percent"], NumberStyles.Float, CultureInfo.InvariantCulture, out checknum))
 					{
-						cmd.Parameters.Add("@MemoryPercent", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.CurrentCulture);
+						cmd.Parameters.Add("@MemoryPercent", System.Data.SqlDbType.VarChar, 10).Value = checknum.ToString(CultureInfo.InvariantCulture);
                     }
 					else
 					{
