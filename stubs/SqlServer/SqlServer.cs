@@ -11,7 +11,9 @@
 // Without a log file the lines go to standard output.
 //
 // Data file (JSON, read anew for each request; a missing section or entry answers an empty DONE):
-// { "procedures": { "<name>": <answer> },        exact procedure name (case and [ ] ignored)
+// { "procedures": { "<name>": <answer> },        exact procedure name (case and [ ] ignored); a key of the name
+//                                                followed by its parameters as the log writes them answers that
+//                                                call alone and is tried first
 //   "statements": { "<text>": <answer> },        the first key found in the batch text or in the
 //                                                statement of sp_executesql (or sp_prepexec, procid 13, as a
 //                                                prepared SqlCommand sends it) followed by its parameters
@@ -409,7 +411,7 @@ class Connection
         string args = string.Join(", ", ps.Select(p => (p.Name == "" ? "" : p.Name + "=") + SqlServer.Format(p.Value) + ((p.Status & 1) != 0 ? " OUTPUT" : "")));
         SqlServer.Log(name + " " + args);
         Reply(w, name == "sp_executesql" || procId == 13 ? SqlServer.Find("statements", ps.Count == 0 ? null : ps[0].Value + " " + args, false)
-            : SqlServer.Find("procedures", name, true), ps);
+            : SqlServer.Find("procedures", name + " " + args, true) ?? SqlServer.Find("procedures", name, true), ps);
     }
 
     /// <summary>Answers a batch (ps null) or an RPC with what the data file lists for it.</summary>

@@ -159,6 +159,16 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AFailedAgentDeleteIsNotHiddenByALaterOneThatSucceeds()
+        {
+            Database(@"{ ""procedures"": { ""OSCE_iES.sp_ScanSummaryAgent_DeleteRowByGuid @ScanSummaryGuid='s1', @AgentGuid='a1', @CMAccountGuid='u'"": { ""error"": ""locked"" } } }");
+            using (var dao = new ScanSummaryDao())
+                Assert.True(CMEFErrorResult.IsFailed(dao.DeleteScanSummaryAgentByGuid(new TMCM_UserInfo { userGuid = "u" },
+                    new List<Tuple<string, string>> { Tuple.Create("s1", "a1"), Tuple.Create("s2", "a2") })));
+            Assert.Contains("@ScanSummaryGuid='s2'", Log);
+        }
+
+        [Fact]
         public void DefaultConfigsComeFromTheDatabaseElseTheCallersDefault()
         {
             Database(@"{ ""procedures"": { ""OSCE_iES.sp_Config_GetDefaultConfig"": { ""results"": [ { ""columns"":

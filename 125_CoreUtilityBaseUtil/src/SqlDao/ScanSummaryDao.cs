@@ -955,11 +955,12 @@ namespace Core.Utility.BaseUtil.SqlDao
             m_log.Debug($">> [CMAccountGuid]={userInfo.userGuid}");
             CMEFErrorCode err = CMEFErrorCode.Success;
 
-            // Deletes run one procedure call per pair, with no shared transaction. The returned
-            // code is from the last call only, and an empty list returns Success.
+            // Deletes run one procedure call per pair, with no shared transaction. Every pair is
+            // tried; the returned code is the first failure, and an empty list returns Success.
             foreach (var tuple in tupleListOfScanGuidAndAgentGuid)
             {
-                err = _DeleteScanSummaryAgentByGuid(userInfo, tuple.Item1, tuple.Item2);
+                CMEFErrorCode deleteErr = _DeleteScanSummaryAgentByGuid(userInfo, tuple.Item1, tuple.Item2);
+                err = CMEFErrorResult.IsFailed(err) ? err : deleteErr;
             }
 
             return err;
