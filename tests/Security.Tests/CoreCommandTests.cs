@@ -213,6 +213,21 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void TheEntryDecoratorReportsEveryAgentItDrops()
+        {
+            const string g1 = "00000000-0000-0000-0000-000000000001", g2 = "00000000-0000-0000-0000-000000000002", g3 = "00000000-0000-0000-0000-000000000003";
+            var accessible = new MyDictionary<string, List<EndpointEntity>> {
+                ["S-1"] = new List<EndpointEntity> { new EndpointEntity { Guid = CommandUtilFactory.CreateAgentUtil().ConvertGuidToTuid(g1) } }, ["S-2"] = new List<EndpointEntity>() };
+            var payload = new EntryDecorator().Process(new ParmDictionary().SetString("URL", "V1/Task/ShowAgentInfo").SetTMCM_UserInfo("UserInfo", new TMCM_UserInfo())
+                .SetJObject("Request", JObject.Parse($@"{{ ""Payload"": {{ ""agentGuid"": {{ ""s-1"": [""{g1}"", ""{g2}""], ""s-2"": [""{g3}""] }} }} }}"))
+                .SetTMCMEndpointEntityListDictionary("ServersAccessibleAgentInfo", accessible)).GetJObject("Request")["Payload"];
+
+            Assert.Equal(new[] { g1 }, payload["agentGuid"]["S-1"].ToObject<string[]>());
+            Assert.Equal(new[] { g2 }, payload["unaccessibleAgentGuid"]["s-1"].ToObject<string[]>());
+            Assert.Equal(new[] { g3 }, payload["unaccessibleAgentGuid"]["s-2"].ToObject<string[]>());
+        }
+
+        [Fact]
         public void AServersErrorReplyToTheScanStatusBatchPassesItsDecorator()
         {
             Database(@"{ ""tables"": { ""#Tmp_*"": [""ScanSummaryGuid char(36)""] }, ""procedures"": {

@@ -534,24 +534,20 @@ namespace Core.Utility.CommandUtil.Util
 
         /// <summary>
         /// Returns, per server, the user-supplied agents that are absent from the filtered result.
-        /// Keys are matched exactly, while agent ids ignore case. A server missing entirely from
-        /// the filtered dictionary is skipped, not reported with all its agents.
+        /// Keys and agent ids ignore case (the filters upper-case the keys). A server missing
+        /// entirely from the filtered dictionary is reported with all its agents.
         /// </summary>
         public Dictionary<string, List<string>> GetExceptServerTuid2AgentTuidListDict(Dictionary<string, List<string>> userInputServerTuid2AgentTuidListDict, Dictionary<string, List<string>> filteredServerTuid2AgentTuidListDict)
         {
             Dictionary<string, List<string>> exceptServerTipleKeyList = new Dictionary<string, List<string>>();
             foreach (KeyValuePair<string, List<string>> entry in userInputServerTuid2AgentTuidListDict)
             {
-                // Get Key
-                if (filteredServerTuid2AgentTuidListDict.ContainsKey(entry.Key))
+                // Get value by key; a server left out of the filtered result keeps no agent
+                var oriServerValueList = filteredServerTuid2AgentTuidListDict.FirstOrDefault(x => string.Equals(x.Key, entry.Key, StringComparison.OrdinalIgnoreCase)).Value ?? new List<string>();
+                List<string> curentExceptServerValueList = entry.Value.Except(oriServerValueList, StringComparer.OrdinalIgnoreCase).ToList();
+                if (curentExceptServerValueList.Count > 0)
                 {
-                    // Get value
-                    var oriServerValueList = filteredServerTuid2AgentTuidListDict[entry.Key];
-                    List<string> curentExceptServerValueList = entry.Value.Except(oriServerValueList, StringComparer.OrdinalIgnoreCase).ToList();
-                    if (curentExceptServerValueList.Count > 0)
-                    {
-                        exceptServerTipleKeyList.Add(entry.Key, curentExceptServerValueList);
-                    }
+                    exceptServerTipleKeyList.Add(entry.Key, curentExceptServerValueList);
                 }
             }
             return exceptServerTipleKeyList;
