@@ -395,9 +395,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             //比較TopN Data，分析TopN Data找到Column，從Column找到Data，轉成陣列
             if (m_TopNData.Count > 0)
             {
-                // The array has TopN slots. When fewer rows exist, the unused slots stay 0, which
-                // is also a valid row index.
-                Array rowIDArray = Array.CreateInstance(typeof(int), m_iTopN);
+                // One slot per row kept: at most TopN, fewer when the result has fewer rows.
+                Array rowIDArray = Array.CreateInstance(typeof(int), m_TopNData.Count);
                 for (int i = 0; i < m_TopNData.Count; i++)
                     rowIDArray.SetValue(((GridReportItem)m_TopNData[i]).Index, i);
                 return rowIDArray;

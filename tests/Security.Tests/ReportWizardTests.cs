@@ -344,6 +344,9 @@ namespace Security.Tests
         public void NumericTopNKeepsADecimalValueOfTheFirstRows() => Assert.Equal(new[] { 3, 1 }, TopTwoDescending("2", "7.5", "5", "9"));
 
         [Fact]
+        public void NumericTopNOfFewerRowsListsEachRowOnce() => Assert.Equal(new[] { 0 }, TopTwoDescending("4"));
+
+        [Fact]
         public void TemplateTableShowsACreatorNameWithAnAmpersand()
         {
             Data("{\"statements\":{\"tb_ReportCustomTemplate RCT\":{\"results\":[{\"columns\":[\"RPT_TemplateID varchar(36)\",\"RPT_TemplateName nvarchar(50)\",\"RPT_TemplateDescription nvarchar(50)\",\"RPT_Creator nvarchar(50)\"," +
