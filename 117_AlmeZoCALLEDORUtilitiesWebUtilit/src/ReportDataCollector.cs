@@ -1702,7 +1702,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                     for (int j = 0; j < aTable.Columns.Count; j++)
                     {
 
-                        if (aTable.Columns[j].DataType == typeof(DateTime))
+                        if (Result.Columns[j].DataType == typeof(DateTime))
                         {
                             DateTime dtValue;
                             // Values that do not parse as dates become DBNull. Such rows go first

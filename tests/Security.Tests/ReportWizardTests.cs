@@ -89,12 +89,14 @@ namespace Security.Tests
         string TemplateRow(string id) => "\"FROM tb_ReportCustomTemplate\":{\"results\":[{\"columns\":[\"RPT_TemplateID varchar(36)\",\"Name nvarchar(50)\",\"Descr nvarchar(50)\",\"Location nvarchar(256)\",\"Creator nvarchar(50)\"]," +
             $"\"rows\":[[\"{id}\",\"Viruses\",\"d\",\"Custom\\\\{id}.xml\",\"root\"]]}}]}}";
 
-        /// The template saved, its report instance and the virus rows in the database; returns the instance.
-        ReportInstance Generate(OutputFormat format)
+        /// The template (the virus template if none) saved, its report instance and the query's result in the database (the virus rows
+        /// if none); returns the instance.
+        ReportInstance Generate(OutputFormat format, Template tpl = null,
+            string result = "{\"columns\":[\"VirusLog_VirusName nvarchar(50)\",\"VirusLog_LogTime int\"],\"rows\":[[\"EICAR\",3],[\"Nimda\",1]]}")
         {
-            string id = SaveTemplate(VirusTemplate());
+            string id = SaveTemplate(tpl ?? VirusTemplate());
             Data("{\"statements\":{" + TemplateRow(id) + ",\"sp_RPT_QueryTemplateInfos\":{\"results\":[{\"columns\":[\"ID varchar(36)\",\"Name nvarchar(50)\"],\"rows\":[[\"" + id + "\",\"Viruses\"]]}]}," +
-                "\"FROM [tb_VirusLog]\":{\"results\":[{\"columns\":[\"VirusLog_VirusName nvarchar(50)\",\"VirusLog_LogTime int\"],\"rows\":[[\"EICAR\",3],[\"Nimda\",1]]}]}}}");
+                "\"FROM [tb_VirusLog]\":{\"results\":[" + result + "]}}}");
             return new ReportInstance { ID = Guid.NewGuid().ToString(), Name = "Weekly", Format = format, DateFrom = new DateTime(2026, 12, 1), DateTo = new DateTime(2026, 12, 8),
                 ReportID = Guid.NewGuid().ToString(), SubmittedTime = new DateTime(2026, 12, 8, 1, 2, 3), EntityInfos = new string[0] };
         }
@@ -122,6 +124,27 @@ namespace Security.Tests
             string report = File.ReadAllText(Home + @"WebUI\exports\OutputReports\Weekly_2026-12-08_01-02-03.000.csv");
             Assert.Contains("Viruses found this week", report);
             Assert.Contains("EICAR", report);
+        }
+
+        [Fact]
+        public void PieChartOfADateFieldCountsTheRowsWithoutADate()
+        {
+            // The log time marked as a date field of the wizard.
+            foreach (var to in new[] { @"WebUI\WebApp\App_Data\", "WebUI/WebApp/App_Data/" })
+                File.WriteAllText(Home + to + "UIMeta.xml", File.ReadAllText(Path.Combine(AppData, "UIMeta.xml"))
+                    .Replace("\"VirusLog_LogTime\" FieldType=\"Date\"", "\"VirusLog_LogTime\" FieldType=\"Date\" OperatorAssID=\"OP_ASS_DATE_WIZARD\""));
+            var tpl = new Template { Title = "Times", Description = "Viruses by time" };
+            var pie = new ContentUnit { Priority = 1, Title = "By time", MyType = ContentType.PieChart, ViewID = "VirusLog", CustomViewID = "", CreatorGuid = "",
+                CategoryTitle = "Time", ValueTitle = "Count" };
+            pie.CategoryField.Add(new ReportField(FieldType.Category, "VirusLog_LogTime"));
+            pie.DataField.Add(new ReportField(FieldType.Data, "VirusLog_VirusName", 0));
+            tpl.AddUnit(pie);
+            var creator = new XMLReportCreator(Generate(OutputFormat.XML, tpl,
+                "{\"columns\":[\"VirusLog_LogTime datetime\",\"TotalCount int\"],\"rows\":[[\"2026-12-02 10:00:00\",3],[null,1]]}"), "issuer-guid", conn);
+            creator.SetQueryConfigurationInfo(Home + AppDataDir + "UIMeta.xml", Home + AppDataDir + "AdHocQueryXSD.xsd", Home + "log4net.config", "en_US");
+            Assert.True(creator.CreateReport(), Log);
+            string report = File.ReadAllText(Home + @"WebUI\exports\OutputReports\Weekly_2026-12-08_01-02-03.000.xml");
+            Assert.Contains("<Category DisplayName=\"N/A\">1</Category>", report);
         }
 
         [Fact]
