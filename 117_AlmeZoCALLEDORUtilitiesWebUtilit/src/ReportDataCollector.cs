@@ -400,8 +400,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             m_logger.Debug(string.Format("[InstanceID = {0}] expended time of query major document  {1}, Output file path =  {2}",
                 m_InstId, GetExpendedTime(), resultFilePath));
 
-            // A null table marks the unit as not ready and skips output. Only the last unit
-            // processed decides IsResultReady.
+            // A null table marks the unit as not ready and skips output, as a failed write of the
+            // result file does below. Only the last unit processed decides IsResultReady.
             if (qTable != null)
             {
                 m_ResultIsReady = true;
@@ -510,7 +510,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             }
             #endregion
 
-            OutputXMLResult(resultFilePath, ref qTable, ref refView, ref refData, ref aUnit);
+            m_ResultIsReady = OutputXMLResult(resultFilePath, ref qTable, ref refView, ref refData, ref aUnit);
 
             #endregion
 
@@ -646,7 +646,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
             {
                 m_logger.Error(string.Format("[{0}]Error occurs while writing result to file {1}", m_InstId, filePath), err);
                 // Write errors are logged and reported through the return value, not thrown.
-                // ComposeQueryDocs ignores it.
+                // ComposeQueryDocs marks the result as not ready.
                 return false;
             }
             return true;

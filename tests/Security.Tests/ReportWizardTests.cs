@@ -89,12 +89,14 @@ namespace Security.Tests
         string TemplateRow(string id) => "\"FROM tb_ReportCustomTemplate\":{\"results\":[{\"columns\":[\"RPT_TemplateID varchar(36)\",\"Name nvarchar(50)\",\"Descr nvarchar(50)\",\"Location nvarchar(256)\",\"Creator nvarchar(50)\"]," +
             $"\"rows\":[[\"{id}\",\"Viruses\",\"d\",\"Custom\\\\{id}.xml\",\"root\"]]}}]}}";
 
+        string templateId;
+
         /// The template (the virus template if none) saved, its report instance and the query's result in the database (the virus rows
         /// if none); returns the instance.
         ReportInstance Generate(OutputFormat format, Template tpl = null,
             string result = "{\"columns\":[\"VirusLog_VirusName nvarchar(50)\",\"VirusLog_LogTime int\"],\"rows\":[[\"EICAR\",3],[\"Nimda\",1]]}")
         {
-            string id = SaveTemplate(tpl ?? VirusTemplate());
+            string id = templateId = SaveTemplate(tpl ?? VirusTemplate());
             Data("{\"statements\":{" + TemplateRow(id) + ",\"sp_RPT_QueryTemplateInfos\":{\"results\":[{\"columns\":[\"ID varchar(36)\",\"Name nvarchar(50)\"],\"rows\":[[\"" + id + "\",\"Viruses\"]]}]}," +
                 "\"FROM [tb_VirusLog]\":{\"results\":[" + result + "]}}}");
             return new ReportInstance { ID = Guid.NewGuid().ToString(), Name = "Weekly", Format = format, DateFrom = new DateTime(2026, 12, 1), DateTo = new DateTime(2026, 12, 8),
@@ -145,6 +147,24 @@ namespace Security.Tests
             Assert.True(creator.CreateReport(), Log);
             string report = File.ReadAllText(Home + @"WebUI\exports\OutputReports\Weekly_2026-12-08_01-02-03.000.xml");
             Assert.Contains("<Category DisplayName=\"N/A\">1</Category>", report);
+        }
+
+        [Fact]
+        public void ResultIsNotReadyWhenAChartsResultFileCannotBeWritten()
+        {
+            // Grouped by day on a date field that the metadata gives no date association: its values stay text, and writing
+            // them as dates fails.
+            var tpl = new Template { Title = "Days", Description = "Viruses by day" };
+            var pie = new ContentUnit { Priority = 1, Title = "By day", MyType = ContentType.PieChart, ViewID = "VirusLog", CustomViewID = "", CreatorGuid = "",
+                CategoryTitle = "Day", ValueTitle = "Count" };
+            pie.CategoryField.Add(new ReportField(FieldType.Category, "VirusLog_LogTime", GroupType.Day));
+            pie.DataField.Add(new ReportField(FieldType.Data, "VirusLog_VirusName", 0));
+            tpl.AddUnit(pie);
+            var instance = Generate(OutputFormat.XML, tpl, "{\"columns\":[\"VirusLog_LogTime datetime\",\"VirusLog_VirusName nvarchar(50)\"],\"rows\":[[\"2026-12-02 10:00:00\",\"EICAR\"]]}");
+            var collector = new ReportDataCollector(conn, instance, "issuer-guid", "en_US");
+            collector.IntiQueryEngine(Home + AppDataDir + "UIMeta.xml", Home + AppDataDir + "AdHocQueryXSD.xsd", Home + "log4net.config");
+            collector.Execute(templateId);
+            Assert.False(collector.IsResultReady, Log);
         }
 
         [Fact]
