@@ -857,8 +857,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 string datefrom = m_Instance.DateFrom.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                 string dateto = m_Instance.DateTo.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                 ExecutJob(out m_AdhocQueryReader, ref job, datefrom, dateto);
-                // An empty FailReason marks success. On any other outcome qTable stays an empty
-                // table, not null.
+                // An empty FailReason marks success. On any other outcome qTable is null, which
+                // ComposeQueryDocs marks as a query failure.
                 if (m_AdhocQueryReader != null && m_AdhocQueryReader.FailReason == string.Empty)
                 {
                     filePath = m_AdhocQueryReader.GetResultByName(docName).FilePath;
@@ -929,6 +929,7 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                         m_logger.Error(string.Format("[InstanceID = {0}] Error reported from AdhocQueryReader: {1}", m_InstId, m_AdhocQueryReader.FailReason));
                     }
                     m_AdhocQueryReader = null;
+                    qTable = null;
                 }
             }
             catch (Exception err)
@@ -944,7 +945,8 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                 m_logger.Error(string.Format("[InstanceID = {0}] Error occurred while executed query ", m_InstId), err);
                 throw err;
             }
-            qTable.TableName = viewName;
+            if (qTable != null)
+                qTable.TableName = viewName;
             m_logger.Info(string.Format("[InstanceID = {0}] FINISH QueryMajorResult() , Filepath = {1}", m_InstId, filePath));
             return filePath;
         }

@@ -168,6 +168,17 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ResultIsNotReadyWhenAChartsQueryFails()
+        {
+            var instance = Generate(OutputFormat.XML);
+            Data("{\"statements\":{" + TemplateRow(templateId) + ",\"FROM [tb_VirusLog]\":{\"error\":\"Query timeout expired\"}}}");
+            var collector = new ReportDataCollector(conn, instance, "issuer-guid", "en_US");
+            collector.IntiQueryEngine(Home + AppDataDir + "UIMeta.xml", Home + AppDataDir + "AdHocQueryXSD.xsd", Home + "log4net.config");
+            collector.Execute(templateId);
+            Assert.False(collector.IsResultReady, Log);
+        }
+
+        [Fact]
         public void InstanceIsRecordedAndDeletedWithItsReportFile()
         {
             var wrapper = new InstanceWrapper(conn);
