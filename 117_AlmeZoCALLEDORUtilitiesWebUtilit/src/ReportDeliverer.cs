@@ -710,10 +710,10 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                     strInstanceID = dr["RPT_InstanceID"].ToString();
                                     strInstanceLocation = dr["RPT_InstanceLocation"].ToString();
                                     // Regular reports use their stored location without the file
-                                    // extension as the link's InstID. LastIndexOf returns -1 when
-                                    // the location has no '.', and Substring then throws; the
-                                    // catch below turns that into true.
-                                    strInstanceLocation = strInstanceLocation.Substring(0, strInstanceLocation.LastIndexOf("."));
+                                    // extension as the link's InstID; a location without a '.' is
+                                    // used as it is.
+                                    if (strInstanceLocation.LastIndexOf(".") > -1)
+                                        strInstanceLocation = strInstanceLocation.Substring(0, strInstanceLocation.LastIndexOf("."));
                                 }
 
                                 m_logger.DebugFormat("IsAbleToAttach: strInstID={0}", strInstanceLocation);
@@ -725,9 +725,12 @@ namespace AlmeZo.CALLEDOR.Utilities.WebUtilities.ReportWizard
                                 strReportDownloadLink = strReportDownloadLink.Replace(" ", "+");
                                 m_logger.DebugFormat("IsAbleToAttach: strReportDownloadLink={0}", strReportDownloadLink);
 
-                                // Report names are keys, so two reports with the same name make
-                                // Add throw, and the catch then reports the mail as attachable.
-                                dictDownloadLinkList.Add(strReportName, strReportDownloadLink);
+                                // Report names are keys: of two reports with the same name, only
+                                // the first one's link is kept.
+                                if (!dictDownloadLinkList.ContainsKey(strReportName))
+                                {
+                                    dictDownloadLinkList.Add(strReportName, strReportDownloadLink);
+                                }
                             }
                         }
                     }

@@ -293,15 +293,16 @@ namespace Security.Tests
             Assert.Contains($"@isSchedule=0, @format=0, @orientation=0, @from={DateTime.Today.AddDays(-1):yyyy-MM-dd} 00:00:00.000,", Log);
         }
 
-        [Fact]
-        public void FinishedReportIsMailedToTheGroupsUsersAndItsExtraAddresses()
+        /// <summary>The instance mailed through the SMTP stand-in to group G-1 (user U-1, extra address ops@example.test),
+        /// with the settings and statements given besides; returns the mail as the stand-in wrote it.</summary>
+        string MailOf(ReportInstance instance, string settings = "", string statements = "")
         {
             int smtpPort = ProgramRunner.FreePort(), ipcPort = ProgramRunner.FreePort();
             var mails = Directory.CreateDirectory(Path.Combine(dir, "mails")).FullName;
             File.WriteAllText(Home + "SystemConfiguration.xml", $"<Document><MSG><P Name=\"m_strTMS_InstallPath\" Value=\"{Home}\"/><P Name=\"m_strSMTPServerName\" Value=\"127.0.0.1\"/>" +
-                $"<P Name=\"m_strSMTPServerPort\" Value=\"{smtpPort}\"/><P Name=\"m_strAdminEMailAddress\" Value=\"admin@example.test\"/><P Name=\"m_iSMTPEnable\" Value=\"0\"/></MSG></Document>");
+                $"<P Name=\"m_strSMTPServerPort\" Value=\"{smtpPort}\"/><P Name=\"m_strAdminEMailAddress\" Value=\"admin@example.test\"/><P Name=\"m_iSMTPEnable\" Value=\"0\"/>{settings}</MSG></Document>");
             Data("{\"statements\":{\"FROM dbo.tb_GroupAndUserRelation\":{\"results\":[{\"columns\":[\"USER_ID nvarchar(64)\"],\"rows\":[[\"U-1\"]]}]}," +
-                "\"FROM dbo.tb_NtfUserGROUP\":{\"results\":[{\"columns\":[\"Add_EMailAddress nvarchar(64)\"],\"rows\":[[\"ops@example.test\"]]}]}," + ProcessRow("ID_CMD_PROCESSOR", ipcPort) + "}}");
+                "\"FROM dbo.tb_NtfUserGROUP\":{\"results\":[{\"columns\":[\"Add_EMailAddress nvarchar(64)\"],\"rows\":[[\"ops@example.test\"]]}]}," + statements + ProcessRow("ID_CMD_PROCESSOR", ipcPort) + "}}");
             UseWebConnection();
             using (var smtp = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(ProgramRunner.Root, "bin", "SmtpServer.exe")}\" {smtpPort} {mails}") { UseShellExecute = false, RedirectStandardOutput = true }))
             using (var ipc = new IPCServer(ipcPort))
@@ -313,16 +314,36 @@ namespace Security.Tests
                     ushort id = request.PopUInt16();
                     response.AddUInt16((ushort)(id + 1)).AddUnicodeStr("<UserInfos><User Id=\"U-1\" Name=\"root\" Mail=\"root@example.test\"/></UserInfos>");
                 };
-                var deliverer = new ReportDeliverer(new ReportInstance { ID = "I-1", Name = "Weekly", Recipients = "(G)G-1", Format = OutputFormat.XML,
-                    DateFrom = new DateTime(2026, 12, 1), DateTo = new DateTime(2026, 12, 8), NotifictionSubject = "", NotifictionBody = "" });
+                var deliverer = new ReportDeliverer(instance);
                 Assert.Equal(new[] { "U-1" }, deliverer.Recipients);
                 Assert.True(deliverer.SendMail(), deliverer.FailReason);
             }
             finally { smtp.Kill(); }
-            string mail = File.ReadAllText(Directory.GetFiles(mails).Single());
+            return File.ReadAllText(Directory.GetFiles(mails).Single());
+        }
+
+        [Fact]
+        public void FinishedReportIsMailedToTheGroupsUsersAndItsExtraAddresses()
+        {
+            string mail = MailOf(new ReportInstance { ID = "I-1", Name = "Weekly", Recipients = "(G)G-1", Format = OutputFormat.XML,
+                DateFrom = new DateTime(2026, 12, 1), DateTo = new DateTime(2026, 12, 8), NotifictionSubject = "", NotifictionBody = "" });
             Assert.Contains("RCPT TO:<root@example.test>", mail);
             Assert.Contains("RCPT TO:<ops@example.test>", mail);
             Assert.Contains("Subject: Report: Weekly", mail);
+        }
+
+        [Fact]
+        public void ReportsOverTheMailLimitAreNotAttachedWhenTwoShareANameAndOneHasNoExtension()
+        {
+            string id1 = Guid.NewGuid().ToString(), id2 = Guid.NewGuid().ToString();
+            foreach (var file in new[] { "Weekly_1.xml", "Weekly_2" })
+                File.WriteAllText(Home + @"WebUI\exports\OutputReports\" + file, "<CALLEDORReport>" + new string('x', 2048) + "</CALLEDORReport>");
+            string mail = MailOf(new ReportInstance { ID = id1, Name = "Weekly", Recipients = "(G)G-1", Format = OutputFormat.XML, IsAttached = true,
+                DateFrom = new DateTime(2026, 12, 1), DateTo = new DateTime(2026, 12, 8), NotifictionSubject = "", NotifictionBody = "" },
+                "<P Name=\"m_iZipReportAttachment\" Value=\"0\"/><P Name=\"m_strMaxSMTPReportKBSize\" Value=\"1\"/>",
+                "\"From v_ReportInstance\":{\"results\":[{\"columns\":[\"RPT_InstanceID varchar(36)\",\"RPT_OutputFormat int\",\"RPT_Status int\",\"RPT_Version int\",\"RPT_InstanceLocation nvarchar(50)\",\"RPT_Name nvarchar(50)\"]," +
+                $"\"rows\":[[\"{id1}\",2,110,2,\"Weekly_1.xml\",\"Weekly\"],[\"{id2}\",2,110,2,\"Weekly_2\",\"Weekly\"]]}}]}},");
+            Assert.DoesNotContain("Content-Disposition: attachment", mail, StringComparison.OrdinalIgnoreCase);
         }
 
         [Fact]
