@@ -161,10 +161,7 @@ namespace Security.Tests
             pie.DataField.Add(new ReportField(FieldType.Data, "VirusLog_VirusName", 0));
             tpl.AddUnit(pie);
             var instance = Generate(OutputFormat.XML, tpl, "{\"columns\":[\"VirusLog_LogTime datetime\",\"VirusLog_VirusName nvarchar(50)\"],\"rows\":[[\"2026-12-02 10:00:00\",\"EICAR\"]]}");
-            var collector = new ReportDataCollector(conn, instance, "issuer-guid", "en_US");
-            collector.IntiQueryEngine(Home + AppDataDir + "UIMeta.xml", Home + AppDataDir + "AdHocQueryXSD.xsd", Home + "log4net.config");
-            collector.Execute(templateId);
-            Assert.False(collector.IsResultReady, Log);
+            Assert.False(Collect(instance).IsResultReady, Log);
         }
 
         [Fact]
@@ -172,10 +169,15 @@ namespace Security.Tests
         {
             var instance = Generate(OutputFormat.XML);
             Data("{\"statements\":{" + TemplateRow(templateId) + ",\"FROM [tb_VirusLog]\":{\"error\":\"Query timeout expired\"}}}");
+            Assert.False(Collect(instance).IsResultReady, Log);
+        }
+
+        ReportDataCollector Collect(ReportInstance instance)
+        {
             var collector = new ReportDataCollector(conn, instance, "issuer-guid", "en_US");
             collector.IntiQueryEngine(Home + AppDataDir + "UIMeta.xml", Home + AppDataDir + "AdHocQueryXSD.xsd", Home + "log4net.config");
             collector.Execute(templateId);
-            Assert.False(collector.IsResultReady, Log);
+            return collector;
         }
 
         [Fact]
