@@ -57,10 +57,8 @@ namespace Security.Tests
             for (int i = 0; i < 2; i++)
                 Assert.Equal(0, ProgramRunner.Run("XMLModify.NET.exe", $"\"{file}\" Job/JobStep[@name=\\\"b\\\"] state=on").ExitCode);
 
-            var doc = new XmlDocument();
-            doc.Load(file);
-            var step = (XmlElement)doc.SelectSingleNode("/Jobs/Job/JobStep");
-            Assert.Equal(1, doc.SelectNodes("/Jobs/Job/JobStep").Count);
+            var step = (XmlElement)LoadStep(file);
+            Assert.Equal(1, step.ParentNode.SelectNodes("JobStep").Count);
             Assert.Equal("b", step.GetAttribute("name"));
             Assert.Equal("on", step.GetAttribute("state"));
         }
